@@ -1,0 +1,49 @@
+namespace DorraVex.Core.Entities
+{
+	using DorraVex.Common;
+
+	/// <summary>
+	/// Represents query to EntitySchema function, wgich get tarting from the current week's Monday.
+	/// </summary>
+	[DCT]
+	public class EntitySchemaStartOfCurrentWeekQueryFunction : EntitySchemaBaseCurrentDateQueryFunction
+	{
+
+		#region Constructors: Public
+
+		public EntitySchemaStartOfCurrentWeekQueryFunction(EntitySchemaQuery parentQuery, int offset = 0) : this(parentQuery, null, offset) {
+		}
+
+		/// <summary>
+		/// With a column expression the parameter takes the column's type; otherwise it takes the
+		/// CurrentDateTime system value's type.
+		/// </summary>
+		public EntitySchemaStartOfCurrentWeekQueryFunction(EntitySchemaQuery parentQuery, EntitySchemaQueryExpression expression, int offset = 0) : base(parentQuery, expression, offset) {
+		}
+
+		public EntitySchemaStartOfCurrentWeekQueryFunction(EntitySchemaStartOfCurrentWeekQueryFunction source) : base(source) {
+		}
+
+		#endregion
+
+		#region Methods: Public
+
+		/// <inheritdoc cref="EntitySchemaBaseCurrentDateQueryFunction.SpecifyValueExpressionParameterValue" />
+		protected override System.DateTime SpecifyValueExpressionParameterValue(System.DateTime value) {
+			// Offset is passed straight to StartOfWeek. The base class then trims the result to
+			// the date, dropping any time part it carries.
+			return value.StartOfWeek(Offset);
+		}
+
+		public override string GetCaption() {
+			return new LocalizableString("DorraVex.Core", "EntitySchemaStartOfCurrentWeekQueryFunction.Caption").Value;
+		}
+
+		public override object Clone() {
+			return new EntitySchemaStartOfCurrentWeekQueryFunction(this);
+		}
+
+		#endregion
+
+	}
+}

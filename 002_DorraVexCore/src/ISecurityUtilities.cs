@@ -1,0 +1,10 @@
+namespace DorraVex.Core
+{
+	/// <summary>
+	/// Same purpose as ISecurePathUtilities, applied to any string.
+	/// </summary>
+	internal interface ISecurityUtilities
+	{
+		string RemoveLocalPath(string stringWithLocalPath);
+	}
+}

@@ -1,0 +1,11 @@
+namespace DorraVex.Core
+{
+	/// <summary>
+	/// Returns the directory used for temporary files.
+	/// </summary>
+	internal interface ITempDirectoryInfo
+	{
+
+		string GetTempDirectoryPath();
+	}
+}

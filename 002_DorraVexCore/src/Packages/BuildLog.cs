@@ -1,0 +1,12 @@
+namespace DorraVex.Core.Packages
+{
+	using Common.Logging;
+
+	/// <summary>
+	/// Logger for build activity, under the "Build" category.
+	/// </summary>
+	internal static class BuildLog
+	{
+		public static ILog Logger { get; } = LogManager.GetLogger("Build");
+	}
+}

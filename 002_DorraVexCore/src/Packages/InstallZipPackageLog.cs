@@ -1,0 +1,12 @@
+namespace DorraVex.Core.Packages
+{
+	using Common.Logging;
+	
+	/// <summary>
+	/// Logger for zip package install activity, under the "InstallZipPackage" category.
+	/// </summary>
+	internal static class InstallZipPackageLog
+	{
+		public static ILog Logger { get; } = LogManager.GetLogger("InstallZipPackage");
+	}
+}

@@ -1,0 +1,12 @@
+namespace DorraVex.Core.Process
+{
+	/// <summary>
+	/// Marks the start, end and error of an iteration.
+	/// </summary>
+	internal enum FlowIterationTokenType
+	{
+		Start,
+		End,
+		Error
+	}
+}

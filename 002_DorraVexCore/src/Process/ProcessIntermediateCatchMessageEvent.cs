@@ -1,0 +1,10 @@
+namespace DorraVex.Core.Process {
+	/// <summary>
+	/// A catch event that waits for the message named in Message.
+	/// </summary>
+	public class ProcessIntermediateCatchMessageEvent : ProcessIntermediateCatchEvent {
+		public ProcessIntermediateCatchMessageEvent() { }
+		public ProcessIntermediateCatchMessageEvent(UserConnection userConnection) : base(userConnection) { }
+		public string Message { get; set; }
+	}
+}

@@ -1,0 +1,48 @@
+namespace DorraVex.Core
+{
+	#region Imports
+
+	using System;
+
+	using DorraVex.Common;
+	using System.Runtime.Serialization;
+
+	#endregion
+
+	[Serializable]
+	public class ProcessSchemaIsNotEnabledException : ProcessStartupException
+	{
+		#region Constructors: Public
+		/// <summary>
+		/// The caption goes to the base as its own argument and also into the localized message
+		/// text.
+		/// </summary>
+		public ProcessSchemaIsNotEnabledException(string processSchemaCaption)
+			: base(processSchemaCaption, GetMessage(processSchemaCaption)) { }
+
+		/// <summary>
+		/// Initializes a new instance of the <see cref="ProcessSchemaIsNotEnabledException"/>.
+		/// </summary>
+		/// <param name="info">Data for deserialization</param>
+		/// <param name="context">serialization Context</param>
+		public ProcessSchemaIsNotEnabledException(SerializationInfo info,
+				StreamingContext context)
+				: base(info, context) { }
+
+		#endregion
+
+		#region Methods: Private
+
+		/// <summary>
+		/// Must be static because it runs inside the constructor initializer, before the instance
+		/// exists.
+		/// </summary>
+		private static string GetMessage(string processSchemaCaption) {
+			return StringUtilities.Format(
+				new LocalizableString("DorraVex.Core", "ProcessEngine.Exception.ProcessSchemaDisabled.ProcessName"),
+				new object[] { processSchemaCaption });
+		}
+
+		#endregion
+	}
+}

@@ -1,0 +1,20 @@
+namespace DorraVex.Core.PubSub
+{
+
+	/// <summary>
+	/// Interface for handling events.
+	/// </summary>
+	/// <typeparam name="TEvent">The type of event that should be handled.</typeparam>
+	internal interface IPubSubEventHandler<in TEvent>
+		: IPubSubEventHandler
+	{
+		#region Methods: Public
+
+		/// <summary>
+		/// Handle the event.
+		/// </summary>
+		/// <param name="eventData">The event data.</param>
+		void Handle(TEvent eventData);
+		#endregion
+	}
+}
