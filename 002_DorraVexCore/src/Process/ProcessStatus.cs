@@ -37,7 +37,27 @@ namespace DorraVex.Core.Process
 		/// <summary>
 		/// The process is in a cancelling mode.
 		/// </summary>
-		Cancelling = 5
+		Cancelling = 5,
+
+		/// <summary>
+		/// The process element is created and has not been executed yet.
+		/// </summary>
+		Idle = 6,
+
+		/// <summary>
+		/// The process is registered and has not been started yet.
+		/// </summary>
+		Registered = 7,
+
+		/// <summary>
+		/// The process element is waiting for an event.
+		/// </summary>
+		Wait = 8,
+
+		/// <summary>
+		/// The process element is being executed.
+		/// </summary>
+		Executing = 9
 	}
 
 	#endregion

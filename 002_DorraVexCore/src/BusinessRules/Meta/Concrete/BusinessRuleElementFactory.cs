@@ -4,7 +4,6 @@ using DorraVex.Core.BusinessRules.Meta.Concrete.Actions;
 using DorraVex.Core.BusinessRules.Meta.Concrete.Conditions;
 using DorraVex.Core.BusinessRules.Meta.Concrete.Expressions;
 using DorraVex.Core.Entities;
-using DorraVex.IO.EntitySchemaParsing;
 
 namespace DorraVex.Core.BusinessRules.Meta.Concrete
 {

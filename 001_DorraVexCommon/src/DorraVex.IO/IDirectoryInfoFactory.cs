@@ -1,0 +1,6 @@
+namespace DorraVex.IO
+{
+	public interface IDirectoryInfoFactory
+	{
+	}
+}

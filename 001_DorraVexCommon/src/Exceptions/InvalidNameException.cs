@@ -1,0 +1,68 @@
+namespace DorraVex.Common
+{
+	using System;
+	using System.Runtime.Serialization;
+
+	#region Class: InvalidNameException
+
+	/// <summary>
+	/// The exception thrown when a name is not valid.
+	/// </summary>
+	[Serializable]
+	public class InvalidNameException : Exception
+	{
+
+		#region Constructors: Protected
+
+		/// <summary>
+		/// Initializes a new instance with serialized data.
+		/// </summary>
+		protected InvalidNameException(SerializationInfo info, StreamingContext context) : base(info, context) {
+		}
+
+		#endregion
+
+		#region Constructors: Public
+
+		/// <summary>
+		/// Initializes a new instance of the <see cref="InvalidNameException"/> class.
+		/// </summary>
+		public InvalidNameException() {
+		}
+
+		/// <summary>
+		/// Initializes a new instance with the given message.
+		/// </summary>
+		public InvalidNameException(string message) : base(message) {
+		}
+
+		/// <summary>
+		/// Initializes a new instance with the given message and inner exception.
+		/// </summary>
+		public InvalidNameException(string message, Exception innerException) : base(message, innerException) {
+		}
+
+		/// <summary>
+		/// Initializes a new instance with a message formatted from the given format and arguments.
+		/// </summary>
+		public InvalidNameException(string messageFormat, params object[] args) : base(FormatMessage(messageFormat, args)) {
+		}
+
+		#endregion
+
+		#region Methods: Private
+
+		private static string FormatMessage(string messageFormat, object[] args) {
+			if (messageFormat == null || args == null || args.Length == 0) {
+				return messageFormat;
+			}
+			return string.Format(messageFormat, args);
+		}
+
+		#endregion
+
+	}
+
+	#endregion
+
+}

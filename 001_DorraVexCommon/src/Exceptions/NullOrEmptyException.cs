@@ -1,0 +1,68 @@
+namespace DorraVex.Common
+{
+	using System;
+	using System.Runtime.Serialization;
+
+	#region Class: NullOrEmptyException
+
+	/// <summary>
+	/// The exception thrown when a required value is null or empty.
+	/// </summary>
+	[Serializable]
+	public class NullOrEmptyException : Exception
+	{
+
+		#region Constructors: Protected
+
+		/// <summary>
+		/// Initializes a new instance with serialized data.
+		/// </summary>
+		protected NullOrEmptyException(SerializationInfo info, StreamingContext context) : base(info, context) {
+		}
+
+		#endregion
+
+		#region Constructors: Public
+
+		/// <summary>
+		/// Initializes a new instance of the <see cref="NullOrEmptyException"/> class.
+		/// </summary>
+		public NullOrEmptyException() {
+		}
+
+		/// <summary>
+		/// Initializes a new instance with the given message.
+		/// </summary>
+		public NullOrEmptyException(string message) : base(message) {
+		}
+
+		/// <summary>
+		/// Initializes a new instance with the given message and inner exception.
+		/// </summary>
+		public NullOrEmptyException(string message, Exception innerException) : base(message, innerException) {
+		}
+
+		/// <summary>
+		/// Initializes a new instance with a message formatted from the given format and arguments.
+		/// </summary>
+		public NullOrEmptyException(string messageFormat, params object[] args) : base(FormatMessage(messageFormat, args)) {
+		}
+
+		#endregion
+
+		#region Methods: Private
+
+		private static string FormatMessage(string messageFormat, object[] args) {
+			if (messageFormat == null || args == null || args.Length == 0) {
+				return messageFormat;
+			}
+			return string.Format(messageFormat, args);
+		}
+
+		#endregion
+
+	}
+
+	#endregion
+
+}

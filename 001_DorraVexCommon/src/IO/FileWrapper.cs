@@ -1,0 +1,7 @@
+namespace DorraVex.Common.IO
+{
+	using DorraVex.IO;
+	public class FileWrapper : IFile
+	{
+	}
+}

@@ -1,0 +1,6 @@
+namespace DorraVex.Common.IO
+{
+	public interface IFileStream
+	{
+	}
+}
