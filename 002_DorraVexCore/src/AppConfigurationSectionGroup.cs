@@ -50,7 +50,7 @@ namespace DorraVex.Core {
 		/// Gets or sets Конфигурация приложения,
 		/// содержащая в себе данные об расположении исходных бинарников, ресурсов.
 		/// </summary>
-		public Configuration RootConfiguration {
+		public System.Configuration.Configuration RootConfiguration {
 			// Not set anywhere in this class; stays null until a caller assigns it.
 			get;
 			set;

@@ -28,6 +28,7 @@ using System.Text;
 using DorraVex.Common;
 using DorraVex.Common.IO;
 using DorraVex.Core.DI;
+using Microsoft.Extensions.DependencyInjection;
 using DorraVex.Core.ContentGeneration.Common.Data;
 using DorraVex.Core.ContentGeneration.Common.Interfaces;
 using DorraVex.IO;
@@ -858,6 +859,7 @@ namespace DorraVex.Core
 		/// </summary>
 		/// <param name="appSettingsSectionGroup">Group of configuration sections of the application.</param>
 		public void Initialize(ConfigurationSectionGroup appSettingsSectionGroup) {
+				CoreApiContainer.Register(services => services.AddSingleton(this));
 				InitializeGlobalAppSettings(appSettingsSectionGroup);
 				Initialize();
 		}
@@ -1100,7 +1102,7 @@ namespace DorraVex.Core
 						var level = Enum.Parse(levelType, storeConfig.LevelName);
 						InitializeStoreParameters(parsed as IBaseStore, storeConfig.Parameters);
 						if (level is DataLevel dataLevel) {
-								Store.Data[dataLevel] = parsed as IDataStore;
+								Store.Store.Data[dataLevel] = parsed as IDataStore;
 						} else if (level is CacheLevel cacheLevel) {
 								ICacheStore store = parsed as ICacheStore;
 								// Each proxy wraps the store built so far, so the last proxy
@@ -1113,7 +1115,7 @@ namespace DorraVex.Core
 										proxyStore.CacheStore = store;
 										store = proxyStore;
 								}
-								Store.Cache[cacheLevel] = store;
+								Store.Store.Cache[cacheLevel] = store;
 						}
 				}
 		}

@@ -5,7 +5,7 @@ namespace DorraVex.Core
 	using System;
 	using System.Threading;
 	using DorraVex.Core.Store;
-	using Common.Logging;
+	using global::Common.Logging;
 
 	#endregion
 

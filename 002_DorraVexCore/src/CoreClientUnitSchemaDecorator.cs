@@ -21,7 +21,7 @@ namespace DorraVex.Core {
 
 	public class CoreClientUnitSchemaDecorator : IClientUnitSchemaDecorator {
 
-		private static readonly Common.Logging.ILog _logBundle = Common.Logging.LogManager.GetLogger("CreateBundle");
+		private static readonly global::Common.Logging.ILog _logBundle = global::Common.Logging.LogManager.GetLogger("CreateBundle");
 
 		#region Fields: Private
 

@@ -15,7 +15,7 @@ namespace DorraVex.Core
 			get
 			{
 				string assemblyPath = AssemblyUtilities.GetCurrentAssemblyPath("DorraVex.UI.WebControls");
-				if (!File.Exists(assemblyPath))
+				if (!System.IO.File.Exists(assemblyPath))
 				{
 					return null;
 				}

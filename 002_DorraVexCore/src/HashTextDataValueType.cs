@@ -6,7 +6,6 @@ namespace DorraVex.Core
 	using System.Text;
 	using DorraVex.Common;
 	using DorraVex.Core.DB;
-	using DorraVex.Core.DB.Expressions;
 	using DorraVex.Core.Entities;
 	using DorraVex.Core.Factories;
 

@@ -19,7 +19,6 @@ namespace DorraVex.Core
 	using DorraVex.Core.DB;
 	using DorraVex.Core.Entities;
 	using DorraVex.Core.Store;
-	using DB = DorraVex.Core.DB;
 	using global::Common.Logging;
 
 	#endregion

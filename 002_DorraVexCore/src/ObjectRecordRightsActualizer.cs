@@ -155,7 +155,7 @@ namespace DorraVex.Core
 						.IsEqual("SysAdminUnit", "Id")
 						.And("SysAdminUnitInRole", "SysAdminUnitRoleId")
 						.IsEqual("DefRights", "AuthorSysAdminUnitId"))
-					.And("SubjectSchema", "Id").In(parameters);
+					.And("SubjectSchema", "Id").In(parameters) as Select;
 			}
 
 			/// <summary>
@@ -174,26 +174,26 @@ namespace DorraVex.Core
 					.Column("SubjectSchema", "Id").As("RecordId")
 					.Column("SysAdminUnit", "Id").As("SysAdminUnitId")
 					.Column("DefRights", "Operation")
-					.Column(Column.Parameter((int)RightLevels.Change)).As("RightLevel")
+					.Column(Column.Parameter((int)Configuration.EntitySchemaRecordRightLevel.AllowAndGrant)).As("RightLevel")
 					.Column(Column.Parameter(0)).As("Position")
 					.Column(Column.Parameter(sourceId)).As("SourceId")
 					.Column("SubjectSchema", author).As("CreatedById")
 					.Column("SubjectSchema", author).As("ModifiedById")
 					.From(new Select(UserConnection)
-						.Column(Column.Parameter((int)SchemaOperationRight.CanRead)).As("Operation")
+						.Column(Column.Parameter((int)Configuration.EntitySchemaRecordRightOperation.Read)).As("Operation")
 						.From("SysOneRecord")
 						.Union(new Select(UserConnection)
-							.Column(Column.Parameter((int)SchemaOperationRight.CanEdit))
+							.Column(Column.Parameter((int)Configuration.EntitySchemaRecordRightOperation.Edit))
 							.As("Operation")
 							.From("SysOneRecord"))
 						.Union(new Select(UserConnection)
-							.Column(Column.Parameter((int)SchemaOperationRight.CanDelete))
+							.Column(Column.Parameter((int)Configuration.EntitySchemaRecordRightOperation.Delete))
 							.As("Operation")
 							.From("SysOneRecord"))).As("DefRights")
 					.CrossJoin(Schema.Name).As("SubjectSchema")
 					.InnerJoin("SysAdminUnit").As("SysAdminUnit")
 					.On("SysAdminUnit", "ContactId").IsEqual("SubjectSchema", author)
-					.Where("SubjectSchema", "Id").In(parameters);
+					.Where("SubjectSchema", "Id").In(parameters) as Select;
 			}
 
 			/// <summary>
@@ -211,26 +211,26 @@ namespace DorraVex.Core
 					.Column("SubjectSchema", "Id").As("RecordId")
 					.Column("SysAdminUnit", "Id").As("SysAdminUnitId")
 					.Column("DefRights", "Operation")
-					.Column(Column.Parameter((int)RightLevels.Change)).As("RightLevel")
+					.Column(Column.Parameter((int)Configuration.EntitySchemaRecordRightLevel.AllowAndGrant)).As("RightLevel")
 					.Column(Column.Parameter(-1)).As("Position")
 					.Column(Column.Parameter(sourceId)).As("SourceId")
 					.Column("SubjectSchema", author).As("CreatedById")
 					.Column("SubjectSchema", author).As("ModifiedById")
 					.From(new Select(UserConnection)
-						.Column(Column.Parameter((int)SchemaOperationRight.CanRead)).As("Operation")
+						.Column(Column.Parameter((int)Configuration.EntitySchemaRecordRightOperation.Read)).As("Operation")
 						.From("SysOneRecord")
 						.Union(new Select(UserConnection)
-							.Column(Column.Parameter((int)SchemaOperationRight.CanEdit))
+							.Column(Column.Parameter((int)Configuration.EntitySchemaRecordRightOperation.Edit))
 							.As("Operation")
 							.From("SysOneRecord"))
 						.Union(new Select(UserConnection)
-							.Column(Column.Parameter((int)SchemaOperationRight.CanDelete))
+							.Column(Column.Parameter((int)Configuration.EntitySchemaRecordRightOperation.Delete))
 							.As("Operation")
 							.From("SysOneRecord"))).As("DefRights")
 					.CrossJoin(Schema.Name).As("SubjectSchema")
 					.InnerJoin("SysAdminUnit").As("SysAdminUnit")
 					.On("SysAdminUnit", "ContactId").IsEqual("SubjectSchema", author)
-					.Where("SubjectSchema", "Id").In(parameters);
+					.Where("SubjectSchema", "Id").In(parameters) as Select;
 			}
 
 			/// <summary>

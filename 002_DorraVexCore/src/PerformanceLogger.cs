@@ -8,7 +8,7 @@ namespace DorraVex.Core
 	using System.Collections.Immutable;
 	using System.Runtime.CompilerServices;
 	using System.Threading;
-	using Common.Logging;
+	using global::Common.Logging;
 	using Newtonsoft.Json;
 
 	/// <summary>

@@ -145,7 +145,7 @@ namespace DorraVex.Core
 				.From(_storageName)
 				.WithHints(Hints.RowLock)
 				.Where(ConvertQueryParametersToUpper("GroupKey"))
-				.In(Column.Parameters(groupKeys));
+				.In(Column.Parameters(groupKeys)) as Delete;
 		}
 
 		private Stream GetValueStream(string key, string groupKey) {

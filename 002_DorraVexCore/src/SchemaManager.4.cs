@@ -14,7 +14,7 @@ namespace DorraVex.Core
 	using System.Runtime.CompilerServices;
 	using System.Security;
 	using System.Security.Cryptography;
-	using Common.Logging;
+	using global::Common.Logging;
 	using DorraVex.Common;
 	using DorraVex.Core.CodeGeneration;
 	using DorraVex.Core.Configuration;

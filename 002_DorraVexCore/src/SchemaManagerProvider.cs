@@ -6,7 +6,7 @@ namespace DorraVex.Core
 	using System.Collections.ObjectModel;
 	using System.Configuration;
 	using System.Linq;
-	using Common.Logging;
+	using global::Common.Logging;
 	using DorraVex.Common;
 	using DorraVex.Core.Configuration;
 	using DorraVex.Core.Store;

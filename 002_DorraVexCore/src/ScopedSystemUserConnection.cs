@@ -1,6 +1,6 @@
 namespace DorraVex.Core
 {
-	using Common.Logging;
+	using global::Common.Logging;
 	using System;
 	using System.Runtime.Serialization;
 

@@ -3,6 +3,7 @@ namespace DorraVex.Core{
 	using System.Collections.Generic;
 	using DorraVex.Common;
 	using DorraVex.Core.DB;
+	using DorraVex.Core.Factories;
 	using System.Linq;
 	using System.Data;
 

@@ -2,6 +2,7 @@ namespace DorraVex.Core
 {
 	using System;
 	using System.Collections.Generic;
+	using System.Linq;
 	using DorraVex.Common;
 	using TimeZoneConverter;
 

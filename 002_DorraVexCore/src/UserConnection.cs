@@ -2152,9 +2152,9 @@ namespace DorraVex.Core
 			// The password check runs after InitializeCurrentUser, so a session may already be
 			// registered when validation fails.
 			InitializeCurrentUser(userName, timeZone, null, null, needRegisterSessionStart);
-			ValidatePasswordResults result = SysAdminUnit.ValidateAdminUnitNamePassword(this, ref userName, userPassword, UserType.General);
+			UserValidateResult result = SysAdminUnit.ValidateAdminUnitNamePassword(this, ref userName, userPassword, UserType.General);
 			switch (result) {
-				case ValidatePasswordResults.Ok:
+				case UserValidateResult.Success:
 					break;
 				default:
 					throw new SecurityException(new LocalizableString("DorraVex.Core",

@@ -48,6 +48,19 @@ namespace DorraVex.Common
 		public InvalidObjectStateException(string messageFormat, params object[] args) : base(FormatMessage(messageFormat, args)) {
 		}
 
+		/// <summary>
+		/// Initializes a new instance with the message of the localizable string.
+		/// </summary>
+		public InvalidObjectStateException(LocalizableString rm) : base(rm?.ToString()) {
+		}
+
+		/// <summary>
+		/// Initializes a new instance with the message formatted with the name.
+		/// </summary>
+		public InvalidObjectStateException(string messageFormat, string name)
+			: base(FormatMessage(messageFormat, new object[] { name })) {
+		}
+
 		#endregion
 
 		#region Methods: Private

@@ -196,6 +196,18 @@ namespace DorraVex.Core.DB
 				: dbExecutor.InternalExecuteScalar<TResult>(cmdText);
 		}
 
+		/// <summary>
+		/// Выполняет процедуру в исполнителе вызывающего.
+		/// </summary>
+		/// <param name="dbExecutor">Исполнитель запросов.</param>
+		/// <returns>Количество обработанных записей.</returns>
+		public virtual int Execute(DBExecutor dbExecutor) {
+			string cmdText = GetSqlText();
+			return HasParameters
+				? dbExecutor.InternalExecute(cmdText, Parameters)
+				: dbExecutor.InternalExecute(cmdText);
+		}
+
 		public void ResetParameters() {
 			if (!HasParameters) {
 				return;

@@ -1,5 +1,4 @@
 using DorraVex.Common;
-using DorraVex.Core.DB.Sql.SqlNode;
 using DorraVex.Core.Entities;
 using System;
 using System.Collections.Generic;
@@ -483,7 +482,7 @@ namespace DorraVex.Core.DB
 			// Foreign key properties are stored only for lookup columns that are not weak
 			// references.
 			if (entityColumn.IsLookupType && !entityColumn.IsWeakReference) {
-				var foreignKeyAction = DBMetaScript.CreateForeignKeyAction(schema, entityColumn, null);
+				var foreignKeyAction = DBMetaScript.CreateForeignKeyAction(schema, entityColumn);
 				properties.Add(foreignKeyAction.GetMetaProperties());
 			}
 			// Default value properties are stored only for columns that the meta script reports as

@@ -12,6 +12,7 @@ namespace DorraVex.Core.DB
 	using System.Threading.Tasks;
 	using DorraVex.Common;
 	using DorraVex.Common.Json;
+	using DorraVex.Common.Logging;
 	using DorraVex.Core.PerfLogger;
 	using DorraVex.Security.Cryptography;
 	using global::Common.Logging;

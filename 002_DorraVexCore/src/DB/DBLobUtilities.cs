@@ -8,8 +8,6 @@ using DorraVex.Core;
 using DorraVex.Core.Entities;
 using DorraVex.Core.Entities.Events;
 using DorraVex.Core.Factories;
-using DorraVex.Core.DB.Interfaces;
-using DorraVex.Core.DB.Factories;
 using DorraVex.Common.Interfaces;
 #endregion
 

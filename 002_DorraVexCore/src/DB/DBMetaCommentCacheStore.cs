@@ -2,7 +2,6 @@ namespace DorraVex.Core.DB
 {
 	using DorraVex.Common;
 	using DorraVex.Core.Entities;
-	using DorraVex.Core.DB.Interfaces;
 	using System;
 	using System.Collections.Generic;
 	using System.Linq;

@@ -90,7 +90,7 @@ namespace DorraVex.Core.DB
 			if (GetCanExecuteOperation("CanChangeEntitySchemaRecordRight")) {
 				return;
 			}
-			if ((operation == EntitySchemaRecordRightOperation.Select
+			if ((operation == EntitySchemaRecordRightOperation.Read
 				&& !rightLevels.HasFlag(SchemaRecordRightLevels.CanChangeReadRight))
 				|| (operation == EntitySchemaRecordRightOperation.Edit
 				&& !rightLevels.HasFlag(SchemaRecordRightLevels.CanChangeEditRight))

@@ -620,7 +620,7 @@ namespace DorraVex.Core.DB
 					continue;
 				EntitySchema schema = schemaItem.Instance;
 				foreach (var entitySchemaColumn in schema.Columns) {
-					if (entitySchemaColumn.UsageType == UsageType.None) {
+					if (entitySchemaColumn.UsageType == EntitySchemaColumnUsageType.None) {
 						continue;
 					}
 					stringBuilder.Length = 0;

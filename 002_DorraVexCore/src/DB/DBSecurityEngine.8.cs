@@ -7,7 +7,7 @@ namespace DorraVex.Core.DB
 	using System.Data.SqlTypes;
 	using System.Linq;
 	using System.Security;
-	using Common.Logging;
+	using global::Common.Logging;
 	using DorraVex.Common;
 	using DorraVex.Core;
 	using DorraVex.Core.DB;
@@ -275,7 +275,7 @@ namespace DorraVex.Core.DB
 	using System.Data;
 	using System.Linq;
 	using System.Runtime.Versioning;
-	using Common.Logging;
+	using global::Common.Logging;
 	using DorraVex.Common;
 	using DorraVex.IO;
 	using DorraVex.Core.DB;
@@ -285,7 +285,6 @@ namespace DorraVex.Core.DB
 	using DorraVex.Core.Process.Configuration;
 	using DorraVex.Core.Entities.Events;
 	using DorraVex.Core.Configuration;
-	using DorraVex.Core.ConfigurationStructure;
 	using DorraVex.Core.Configuration.Pkg;
 	
 	/// <summary>

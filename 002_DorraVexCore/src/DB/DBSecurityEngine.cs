@@ -279,7 +279,7 @@ namespace DorraVex.Core.DB
 				foreach (EntitySchemaColumn column in schema.Columns) {
 					// Columns with usage type None get no entry at all, so they are absent from
 					// the map rather than defaulted.
-					if (column.UsageType == ColumnUsageType.None) {
+					if (column.UsageType == EntitySchemaColumnUsageType.None) {
 						continue;
 					}
 					string indexName = GetEntitySchemaColumnRightIndexName(schema.Name, column.UId);
@@ -520,7 +520,7 @@ namespace DorraVex.Core.DB
 		private bool IsIgnoreSelectAdministratedByRecordsRights(RecordsByRightOptions options) {
 			Dictionary<string, IEnumerable<string>> ignoreSelectRightsSchemaNames = UserConnection.GetIgnoreSelectRightsSchemaNames();
 			// Only reads can ignore record rights, and only for schemas on the ignore list.
-			if (options.Operation == EntitySchemaOperationRight.CanRead && !ignoreSelectRightsSchemaNames.IsNullOrEmpty() && ignoreSelectRightsSchemaNames.ContainsKey(options.EntitySchemaName)) {
+			if (options.Operation == EntitySchemaRecordRightOperation.Read && !ignoreSelectRightsSchemaNames.IsNullOrEmpty() && ignoreSelectRightsSchemaNames.ContainsKey(options.EntitySchemaName)) {
 				var administratedColumnNames = ignoreSelectRightsSchemaNames[options.EntitySchemaName]?.ToArray();
 				var optionsColumnNames = options.QueryColumnNames;
 				// The ignore does not apply when the query touches one of the listed columns or

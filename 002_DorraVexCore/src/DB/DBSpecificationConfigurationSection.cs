@@ -22,9 +22,9 @@ namespace DorraVex.Core.DB
 
 		#region Property: DBSpecifications
 
-		public DBSpecificationSectionCollection DBSpecifications {
+		public DBSectionCollection DBSpecifications {
 			get {
-				return (DBSpecificationSectionCollection)base[_dbSpecificationsProperty];
+				return (DBSectionCollection)base[_dbSpecificationsProperty];
 			}
 		}
 		#endregion
@@ -48,7 +48,7 @@ namespace DorraVex.Core.DB
 		/// inside the section element; IsRequired makes a section without them fail to load.
 		/// </summary>
 		private static readonly ConfigurationProperty _dbSpecificationsProperty =
-			new ConfigurationProperty(string.Empty, typeof(DBSpecificationSectionCollection), null,
+			new ConfigurationProperty(string.Empty, typeof(DBSectionCollection), null,
 				ConfigurationPropertyOptions.IsDefaultCollection | ConfigurationPropertyOptions.IsRequired);
 
 		/// <summary>

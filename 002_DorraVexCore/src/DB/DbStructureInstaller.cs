@@ -13,7 +13,7 @@ namespace DorraVex.Core.DB
 	using DorraVex.Core.DB.DbStructureReader;
 	using DorraVex.Core.Entities;
 	using DorraVex.Core.Packages;
-	using Common.Logging;
+	using global::Common.Logging;
 
 	#endregion
 

@@ -16,6 +16,11 @@ namespace DorraVex.Core.DB {
 		public OrderByItem() {
 		}
 
+		/// <summary>Инициализирует экземпляр данного класса с сортировкой по возрастанию.</summary>
+		public OrderByItem(QueryColumnExpression expression)
+				: this(expression, DorraVex.Common.OrderDirectionStrict.Ascending) {
+		}
+
 		/// <summary>Инициализирует экземпляр данного класса.</summary>
 		public OrderByItem(QueryColumnExpression expression, DorraVex.Common.OrderDirectionStrict direction) {
 			Expression = expression;

@@ -458,7 +458,7 @@ namespace DorraVex.Core.DB
 		/// </summary>
 		/// <param name="dbExecutor">Connection in where command will be executed.</param>
 		/// <returns>DataReader opened for SQL command in particular connection.</returns>
-		public IDataReader ExecuteReader(DBExecutor dbExecutor) {
+		public override IDataReader ExecuteReader(DBExecutor dbExecutor) {
 			// Safe to block on, because with sync true the inner method completes synchronously.
 			return ExecuteReaderAsync(dbExecutor, sync: true).GetAwaiter().GetResult();
 		}
@@ -472,7 +472,7 @@ namespace DorraVex.Core.DB
 			return ExecuteReaderAsync(dbExecutor, behavior, sync: true).GetAwaiter().GetResult();
 		}
 
-		public void ExecuteReader(ExecuteReaderReadMethod readMethod)
+		public override void ExecuteReader(ExecuteReaderReadMethod readMethod)
 		{
 			ExecuteReaderAsync(readMethod, true).GetAwaiter().GetResult();
 		}
@@ -482,7 +482,7 @@ namespace DorraVex.Core.DB
 		/// </summary>
 		/// <typeparam name="TResult">Тип результата запроса.</typeparam>
 		/// <returns>Результат запроса.</returns>
-		public TResult ExecuteScalar<TResult>()
+		public override TResult ExecuteScalar<TResult>()
 		{
 			return ExecuteScalarAsync<TResult>(sync: true).GetAwaiter().GetResult();
 		}
@@ -498,7 +498,7 @@ namespace DorraVex.Core.DB
 		/// <typeparam name="TResult">Тип значения.</typeparam>
 		/// <param name="dbExecutor">DB-исполнитель.</param>
 		/// <returns>Значение.</returns>
-		public TResult ExecuteScalar<TResult>(DBExecutor dbExecutor) {
+		public override TResult ExecuteScalar<TResult>(DBExecutor dbExecutor) {
 			string sqlText = GetSqlText();
 			if (!HasParameters) {
 				return dbExecutor.InternalExecuteScalar<TResult>(sqlText);

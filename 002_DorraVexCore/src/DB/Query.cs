@@ -3,6 +3,7 @@ namespace DorraVex.Core.DB
 
 	using System;
 	using DorraVex.Common;
+	using System.Data;
 	using System.Text;
 	using System.Collections.Generic;
 	using System.Threading.Tasks;
@@ -442,6 +443,56 @@ namespace DorraVex.Core.DB
 			// Safe to wait here only because the sync path finishes before returning; see the
 			// private ExecuteAsync.
 			return ExecuteAsync(dbExecutor, true).GetAwaiter().GetResult();
+		}
+
+		/// <summary>
+		/// Выполняет запрос и возвращает объект чтения данных.
+		/// </summary>
+		/// <param name="dbExecutor">Исполнитель запросов.</param>
+		/// <returns>Объект чтения данных.</returns>
+		public virtual IDataReader ExecuteReader(DBExecutor dbExecutor) {
+			string sqlText = GetSqlText();
+			return HasParameters
+				? dbExecutor.InternalExecuteReader(sqlText, Parameters)
+				: dbExecutor.InternalExecuteReader(sqlText);
+		}
+
+		/// <summary>
+		/// Выполняет запрос и вызывает метод чтения для каждой строки.
+		/// </summary>
+		/// <param name="readMethod">Метод чтения.</param>
+		public virtual void ExecuteReader(Select.ExecuteReaderReadMethod readMethod) {
+			using (DBExecutor dbExecutor = UserConnection.EnsureDBConnection()) {
+				using (IDataReader dataReader = ExecuteReader(dbExecutor)) {
+					while (dataReader.Read()) {
+						readMethod(dataReader);
+					}
+				}
+			}
+		}
+
+		/// <summary>
+		/// Выполняет скалярный запрос.
+		/// </summary>
+		/// <typeparam name="TResult">Тип результата.</typeparam>
+		/// <returns>Результат запроса.</returns>
+		public virtual TResult ExecuteScalar<TResult>() {
+			using (DBExecutor dbExecutor = UserConnection.EnsureDBConnection()) {
+				return ExecuteScalar<TResult>(dbExecutor);
+			}
+		}
+
+		/// <summary>
+		/// Выполняет скалярный запрос.
+		/// </summary>
+		/// <typeparam name="TResult">Тип результата.</typeparam>
+		/// <param name="dbExecutor">Исполнитель запросов.</param>
+		/// <returns>Результат запроса.</returns>
+		public virtual TResult ExecuteScalar<TResult>(DBExecutor dbExecutor) {
+			string sqlText = GetSqlText();
+			return HasParameters
+				? dbExecutor.InternalExecuteScalar<TResult>(sqlText, Parameters)
+				: dbExecutor.InternalExecuteScalar<TResult>(sqlText);
 		}
 
 		/// <summary>
@@ -1119,6 +1170,15 @@ namespace DorraVex.Core.DB
 			return HasCondition
 				? (logicalOperation == LogicalOperation.And ? And(condition) : Or(condition))
 				: Where(condition);
+		}
+
+		/// <summary>
+		/// Добавляет условие через AND (или как первое условие WHERE).
+		/// </summary>
+		/// <param name="condition">Новое условие.</param>
+		/// <returns>Текущий запрос.</returns>
+		public Query AddCondition(QueryCondition condition) {
+			return AddCondition(condition, LogicalOperation.And);
 		}
 
 		/// <summary>

@@ -9,14 +9,14 @@ namespace DorraVex.Core.DB
 	public enum QueryConditionType
 	{
 		/// <summary>
-		/// Условие без сравнения.
+		/// Не задан: условие-контейнер, вложенные условия без скобок.
 		/// </summary>
 		None,
 
 		/// <summary>
-		/// Группа условий без скобок.
+		/// Группа условий без скобок (то же, что None).
 		/// </summary>
-		Blank,
+		Blank = None,
 
 		/// <summary>
 		/// Группа условий в скобках.

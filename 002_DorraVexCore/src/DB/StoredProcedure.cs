@@ -98,7 +98,7 @@ namespace DorraVex.Core.DB
 		/// </summary>
 		/// <param name="dbExecutor">Database executor.</param>
 		/// <returns>The number of rows affected.</returns>
-		public int Execute(DBExecutor dbExecutor) {
+		public override int Execute(DBExecutor dbExecutor) {
 			// The caller owns this executor and its disposal; nothing here disposes it, so it can
 			// be shared across several commands.
 			string query = GetSqlText();

@@ -7,7 +7,7 @@ namespace DorraVex.Core.DcmProcess
 	using DorraVex.Core.Entities;
 	using DorraVex.Core.Factories;
 	using DorraVex.Core.Process;
-	using Common.Logging;
+	using global::Common.Logging;
 	using DorraVex.Common;
 	using System.Collections.ObjectModel;
 	using System.Linq;

@@ -121,7 +121,7 @@ namespace DorraVex.Core.DcmProcess
 		protected internal override bool CheckOperationUserRights(UserConnection userConnection) {
 			// Changes are allowed only for general connections whose user may run the operation
 			// "CanManageDcm"; otherwise this throws rather than returning false.
-			if (userConnection.CurrentUser.ConnectionType != SysUserConnectionType.General
+			if (userConnection.CurrentUser.ConnectionType != UserType.General
 				|| !userConnection.DBSecurityEngine.GetCanExecuteOperation("CanManageDcm")) {
 				throw new SecurityException(new LocalizableString(ResourceGroupName, "SchemaManager.Exception.NoRightForModify"));
 			}

@@ -2430,6 +2430,33 @@ namespace DorraVex.Core.Entities
 			return GetIsColumnValueLoaded(column);
 		}
 
+		/// <summary>
+		/// Returns the value of the column; when it is not loaded, reads it from the database by the
+		/// primary column value, without changing the entity.
+		/// </summary>
+		/// <param name="valueName">Name of the column value.</param>
+		public TResult GetOrFetchColumnValue<TResult>(string valueName) {
+			if (IsColumnValueLoaded(valueName)) {
+				return GetTypedColumnValue<TResult>(valueName);
+			}
+			EntitySchemaColumn column = Schema.Columns.GetByColumnValueName(valueName);
+			Entity fetchedEntity = Schema.CreateEntity(UserConnection);
+			fetchedEntity.PrimaryColumnValue = PrimaryColumnValue;
+			fetchedEntity.FetchFromDB(new[] { column.Name }, false);
+			return fetchedEntity.GetTypedColumnValue<TResult>(valueName);
+		}
+
+		/// <summary>
+		/// Returns the value of the column, or <paramref name="defValue"/> when the entity has no
+		/// loaded value of it.
+		/// </summary>
+		/// <param name="valueName">Name of the column value.</param>
+		/// <param name="defValue">Value returned when the column value is not loaded.</param>
+		public TResult SafeGetColumnValue<TResult>(string valueName, TResult defValue) {
+			EntityColumnValue columnValue = ColumnValues.FindByName(valueName);
+			return columnValue != null && columnValue.IsLoaded ? GetTypedColumnValue<TResult>(valueName) : defValue;
+		}
+
 		public void LoadShallowColumnValue(string columnValueName, object value) {
 			ColumnValues.ForceLoadColumnValue(columnValueName, value);
 			_isLoadStateActualized = false;

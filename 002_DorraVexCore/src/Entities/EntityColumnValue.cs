@@ -335,7 +335,7 @@ namespace DorraVex.Core.Entities
 		public bool Validate(EntityValidationMessageCollection validationMessages) {
 			// Required columns that are not read-only fail when unloaded or empty. Type validation
 			// is skipped after this failure.
-			if (Column.RequirementType != ColumnRequirementType.None && !Column.IsDBReadOnly) {
+			if (Column.RequirementType != EntitySchemaColumnRequirementType.None && !Column.IsDBReadOnly) {
 				if (!IsLoaded || DataTypeUtilities.ValueIsNullOrEmpty(Value)) {
 					string message = string.Format(CultureInfo.CurrentCulture,
 						(string)new LocalizableString("DorraVex.Core",

@@ -557,7 +557,7 @@ namespace DorraVex.Core.Entities
 	    private bool CanNotColumnTrackChanges(UserConnection userConnection, EntitySchemaColumn column) {
 		    EntitySchemaColumnRightLevel columnRightLevel = userConnection.DBSecurityEngine.GetEntitySchemaColumnRightLevel(Name,
 			    column.ColumnValueName, SchemaOperationRightLevels.CanRead);
-		    return (columnRightLevel == EntitySchemaColumnRightLevel.None) &&
+		    return (columnRightLevel == EntitySchemaColumnRightLevel.Deny) &&
 			       (column.RequirementType != EntitySchemaColumnRequirementType.DBLevel);
 	    }
 

@@ -15,7 +15,12 @@ namespace DorraVex.Core.Entities
 		/// <summary>
 		/// Advanced.
 		/// </summary>
-		Advanced
+		Advanced,
+
+		/// <summary>
+		/// Not used: the column has no usage type.
+		/// </summary>
+		None
 	}
 
 	#endregion

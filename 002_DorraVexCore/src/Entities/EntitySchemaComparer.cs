@@ -180,7 +180,7 @@ namespace DorraVex.Core.Entities
 				}
 				// Default values are compared only when the schema defines one, so a database
 				// default on a column without a schema default is not treated as a difference.
-				if (currentColumn.DefValue.Source != ColumnValueSource.None) {
+				if (currentColumn.DefValue.Source != EntitySchemaColumnDefSource.None) {
 					string dbStructureDefValue = dbStructureColumn.Item2;
 					// The engine normalises the schema default against the stored text before the
 					// case-insensitive comparison, so the same value written in a different form

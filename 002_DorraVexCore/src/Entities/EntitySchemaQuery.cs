@@ -16,7 +16,6 @@ namespace DorraVex.Core.Entities
 	using DorraVex.Core.Security;
 	using System.Threading;
 	using DorraVex.Core.Entities.Optimization;
-	using DorraVex.Core.Extensibility;
 	using DorraVex.Core.DI;
 
 	#region Class: EntitySchemaQuery

@@ -11,6 +11,7 @@ using System.Threading;
 namespace DorraVex.Core.Entities
 {
 	using global::Common.Logging;
+	using Constants = DorraVex.Core.Configuration.Constants;
 
 	/// <summary>
 	/// Registers the system entity schemas whose classes live in the core library, so access

@@ -45,7 +45,7 @@ namespace DorraVex.Core.OperationLog
 				.Column("ModifiedById")
 				.From("SysOperationAudit")
 					.Where("Date").IsGreater(Column.Parameter(start))
-					.And("Date").IsLessOrEqual(Column.Parameter(end));
+					.And("Date").IsLessOrEqual(Column.Parameter(end)) as Select;
 
 
 			// An empty type list means no type filter; a non-empty list keeps only rows whose type

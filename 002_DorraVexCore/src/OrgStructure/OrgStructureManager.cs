@@ -7,10 +7,8 @@ namespace DorraVex.Core.OrgStructure
 	using DorraVex.Common.Messaging;
 	using DorraVex.Core.DB;
 	using DorraVex.Core.OrgStructure.Dtos;
-	using DorraVex.Core.Policy.Dto;
-	using DorraVex.Core.SchemaValidation;
 	using DorraVex.Core.SystemSettings.DataProvider;
-	using Common.Logging;
+	using global::Common.Logging;
 
 	public class OrgStructureManager : IOrgStructureManager
 	{
@@ -645,8 +643,8 @@ namespace DorraVex.Core.OrgStructure
 		/// was reached from; this role itself is only added when a child is passed. A cycle in the
 		/// parent links would recurse without end.
 		/// </summary>
-		internal HashSet<OrgStructureRoleSource> GetUpperHierarchy(HashSet<OrgStructureRoleSource> resultRoles,
-			OrgStructureAdminUnit childRole)
+		internal HashSet<OrgStructureRoleSource> GetUpperHierarchy(HashSet<OrgStructureRoleSource> resultRoles = null,
+			OrgStructureAdminUnit childRole = null)
 		{
 			if (resultRoles == null) {
 				resultRoles = new HashSet<OrgStructureRoleSource>();
@@ -662,8 +660,8 @@ namespace DorraVex.Core.OrgStructure
 		/// Same as the upward walk but toward descendants; a cycle in ChildRoles would likewise
 		/// recurse without end.
 		/// </summary>
-		internal HashSet<OrgStructureRoleSource> GetDownHierarchy(HashSet<OrgStructureRoleSource> resultRoles,
-			OrgStructureAdminUnit parentRole)
+		internal HashSet<OrgStructureRoleSource> GetDownHierarchy(HashSet<OrgStructureRoleSource> resultRoles = null,
+			OrgStructureAdminUnit parentRole = null)
 		{
 			if (resultRoles == null) {
 				resultRoles = new HashSet<OrgStructureRoleSource>();

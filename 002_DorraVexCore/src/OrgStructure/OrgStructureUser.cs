@@ -134,7 +134,7 @@ namespace DorraVex.Core.OrgStructure
 				// A top-level manager role has no parent, so it gives no inherited roles.
 				if (managerRole.ParentRole != null) {
 					inheritedAsManagerRoles.UnionWith(managerRole.ParentRole.GetDownHierarchy(
-							managerHierarchyItem: managerRole));
+							parentRole: managerRole));
 					// Stops the manager role being re-tagged as ManagerInherited on top of its
 					// Manual source.
 					inheritedAsManagerRoles.RemoveWhere(inheritedRole => inheritedRole.Role == managerRole);

@@ -1,6 +1,6 @@
 namespace DorraVex.Core.Packages
 {
-	using Common.Logging;
+	using global::Common.Logging;
 	
 	/// <summary>
 	/// Logger for zip package install activity, under the "InstallZipPackage" category.

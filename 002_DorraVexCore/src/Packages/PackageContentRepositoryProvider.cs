@@ -4,6 +4,7 @@ namespace DorraVex.Core.Packages {
 	using System.IO;
 	using System.Net;
 	using DorraVex.Common;
+	using DorraVex.Common.IO;
 	using DorraVex.Core.DesignMode;
 
 	/// <summary>

@@ -8,7 +8,7 @@ namespace DorraVex.Core.Packages
 	using System.IO;
 	using System.Linq;
 	using System.Threading.Tasks;
-	using Common.Logging;
+	using global::Common.Logging;
 	using DorraVex.Common;
 	using DorraVex.Common.Culture;
 	using DorraVex.Common.Hash;

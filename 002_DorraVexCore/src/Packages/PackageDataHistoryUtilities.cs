@@ -11,7 +11,7 @@ namespace DorraVex.Core.Packages
 	using DorraVex.Common;
 	using DorraVex.Core.DB;
 	using DorraVex.Core.Entities;
-	using Common.Logging;
+	using global::Common.Logging;
 
 	#endregion
 	/// <inheritdoc cref="Packages.IPackageDataHistoryUtilities" />

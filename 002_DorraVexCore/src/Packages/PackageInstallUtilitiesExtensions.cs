@@ -4,7 +4,7 @@ using System.Diagnostics;
 namespace DorraVex.Core.Packages
 {
 
-	using Common.Logging;
+	using global::Common.Logging;
 
 	internal static class PackageInstallUtilitiesExtensions
 	{

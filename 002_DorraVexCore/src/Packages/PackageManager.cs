@@ -13,7 +13,7 @@ namespace DorraVex.Core.Packages
 	using DorraVex.Core.Entities;
 	using DorraVex.Core.PackageHierarchy;
 	using DorraVex.Core.Process;
-	using Common.Logging;
+	using global::Common.Logging;
 
 	#region Class: PackageManager
 

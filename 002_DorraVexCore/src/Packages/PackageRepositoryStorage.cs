@@ -51,8 +51,8 @@ namespace DorraVex.Core.Packages
 			string filePath = GetManifestFilePath();
 			// Any previous manifest is removed first so that the new gzip file never keeps stale
 			// bytes.
-			if(File.Exists(filePath)) {
-				File.Delete(filePath);
+			if(System.IO.File.Exists(filePath)) {
+				System.IO.File.Delete(filePath);
 			}
 			using(var fileStream = new FileStream(filePath, FileMode.Create))
 			using(var gZipStream = new GZipStream(fileStream, CompressionMode.Compress))
@@ -254,8 +254,8 @@ namespace DorraVex.Core.Packages
 			}
 			// The storage path can exist as a plain file, which would block CreateDirectory, so it
 			// is removed too.
-			if(File.Exists(StorageDirectoryPath)) {
-				File.Delete(StorageDirectoryPath);
+			if(System.IO.File.Exists(StorageDirectoryPath)) {
+				System.IO.File.Delete(StorageDirectoryPath);
 			}
 			Directory.CreateDirectory(StorageDirectoryPath);
 			var manifestUri = new Uri(_repositoryUri, GetManifestFileName());

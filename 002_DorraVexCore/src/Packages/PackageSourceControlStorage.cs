@@ -6,7 +6,7 @@ namespace DorraVex.Core.Packages {
 	using
 		System.Threading;
 		using DorraVex.Common;
-		using Common.Logging;
+		using global::Common.Logging;
 		using DorraVex.Packages.Common;
 
 	internal class PackageSourceControlStorage : PackageFileStorage {

@@ -9,7 +9,7 @@ namespace DorraVex.Core.Packages
 	using DorraVex.Core.Database;
 	using DorraVex.Data;
 	using DorraVex.File.Abstractions;
-	using Common.Logging;
+	using global::Common.Logging;
 
 	#region Class: PackageStorageComposer
 

@@ -1,6 +1,6 @@
 namespace DorraVex.Core.Packages
 {
-	using Common.Logging;
+	using global::Common.Logging;
 
 	/// <summary>
 	/// The auxiliary class of storing the loggers with categories

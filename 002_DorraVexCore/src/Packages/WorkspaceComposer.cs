@@ -36,7 +36,7 @@ namespace DorraVex.Core.Packages
 		/// </summary>
 		private IDictionary<Package, IEnumerable<Package>> _packageDependenciesCache;
 
-		private static readonly Common.Logging.ILog _log = Common.Logging.LogManager.GetLogger("Build");
+		private static readonly global::Common.Logging.ILog _log = global::Common.Logging.LogManager.GetLogger("Build");
 
 		#endregion
 

@@ -16,7 +16,7 @@ namespace DorraVex.Core.Packages {
 	using DorraVex.Core.Entities;
 	using DorraVex.Core.PackageHierarchy;
 	using DorraVex.Core.SchemaChanges.Extensions;
-	using Common.Logging;
+	using global::Common.Logging;
 
 
 	/// <summary>

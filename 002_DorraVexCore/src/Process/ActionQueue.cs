@@ -3,7 +3,7 @@ using System.Collections.Generic;
 
 namespace DorraVex.Core.Process {
 
-	using Common.Logging;
+	using global::Common.Logging;
 
 	/// <summary>
 	/// Defines queue of asynchronous action for specified DorraVex element, like process or process element.

@@ -10,7 +10,7 @@ namespace DorraVex.Core.Process
 	using DorraVex.Common;
 	using DorraVex.CodeAnalyzer;
 	using System.Collections;
-	using Common.Logging;
+	using global::Common.Logging;
 	using DorraVex.Core.Entities;
 
 	#endregion

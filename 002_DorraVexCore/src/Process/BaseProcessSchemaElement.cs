@@ -150,6 +150,46 @@ namespace DorraVex.Core.Process
 			}
 		}
 
+		/// <summary>
+		/// Creates the element of the flow schema for the schema element.
+		/// </summary>
+		/// <param name="flowSchema">Flow schema.</param>
+		public override FlowElement CreateFlowElement(FlowSchema flowSchema) {
+			flowSchema.CheckArgumentNull("flowSchema");
+			return flowSchema.CreateFlowElement(UId, Name, BpmnElementName);
+		}
+
+		/// <summary>
+		/// Returns the default outgoing flows of the element.
+		/// </summary>
+		public virtual IEnumerable<ProcessSchemaSequenceFlow> GetOutgoingsDefaultFlows() {
+			return Array.Empty<ProcessSchemaSequenceFlow>();
+		}
+
+		/// <summary>
+		/// Returns the default outgoing flows of the flow node.
+		/// </summary>
+		/// <param name="flowNode">Flow node.</param>
+		public virtual IEnumerable<ProcessSchemaSequenceFlow> GetOutgoingsDefaultFlows(ProcessSchemaFlowNode flowNode) {
+			return Array.Empty<ProcessSchemaSequenceFlow>();
+		}
+
+		/// <summary>
+		/// Returns the conditional outgoing flows of the element.
+		/// </summary>
+		public virtual IEnumerable<ProcessSchemaConditionalFlow> GetOutgoingsConditionalFlows() {
+			return Array.Empty<ProcessSchemaConditionalFlow>();
+		}
+
+		/// <summary>
+		/// Returns the conditional outgoing flows of the flow node.
+		/// </summary>
+		/// <param name="flowNode">Flow node.</param>
+		public virtual IEnumerable<ProcessSchemaConditionalFlow> GetOutgoingsConditionalFlows(
+				ProcessSchemaFlowNode flowNode) {
+			return Array.Empty<ProcessSchemaConditionalFlow>();
+		}
+
 		public string GetCaptionOrName()
 		{
 			// An empty or null caption falls back to Name, so the result is the name for an

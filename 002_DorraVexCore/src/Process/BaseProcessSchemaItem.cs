@@ -114,6 +114,15 @@ namespace DorraVex.Core.Process
 		}
 
 		/// <summary>
+		/// Creates the element of the flow schema for the item. An item of a kind that has no flow
+		/// element does not support it.
+		/// </summary>
+		/// <param name="flowSchema">Flow schema.</param>
+		public virtual FlowElement CreateFlowElement(FlowSchema flowSchema) {
+			throw new NotSupportedException(TypeName);
+		}
+
+		/// <summary>
 		/// Adds only this item; derived types can override it to add nested meta items as well.
 		/// </summary>
 		public virtual void GetMetaItems(ICollection<IMetaItem> metaItems) {

@@ -18,7 +18,7 @@ namespace DorraVex.Core.Process
 	using DorraVex.Core.Entities;
 	using DorraVex.Core.Packages;
 	using DorraVex.Core.Store;
-	using Common.Logging;
+	using global::Common.Logging;
 	using Newtonsoft.Json;
 
 	/// <summary>

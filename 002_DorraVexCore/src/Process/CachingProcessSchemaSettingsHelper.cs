@@ -52,7 +52,7 @@ namespace DorraVex.Core.Process
 		/// </summary>
 		internal static ISynchronizedLocalCache GetCache() {
 			// Local-only cache, so each node keeps its own copy of the disabled list.
-			var cache = CacheStoreUtilities.LocalOnly(Store.Store.Cache, "BaseProcessSchemaSettingsHelper");
+			var cache = CacheStoreUtilities.LocalOnly(Store.Cache, "BaseProcessSchemaSettingsHelper");
 			return cache;
 		}
 

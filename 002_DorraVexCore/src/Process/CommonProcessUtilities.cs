@@ -7,7 +7,7 @@ namespace DorraVex.Core.Process
 	using DorraVex.Core.JsonConverters;
 	using DorraVex.Core.Store;
 	using DorraVex.Monitoring;
-	using Common.Logging;
+	using global::Common.Logging;
 	using Newtonsoft.Json;
 	using System;
 	using System.Collections.Generic;

@@ -10,7 +10,9 @@ namespace DorraVex.Core.Process
 	[Serializable]
 	public enum ConditionEvalStrategy
 	{
-		Exclusive, Inclusive
+		Exclusive, Inclusive,
+		Single = Exclusive,
+		FirstMatch = Exclusive
 	}
 
 	#endregion

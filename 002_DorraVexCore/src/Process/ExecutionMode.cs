@@ -7,6 +7,7 @@ namespace DorraVex.Core.Process
 	{
 		Compile,
 		Interpretable,
-		CompileInterpretable
+		CompileInterpretable,
+		CompileOnly = Compile
 	}
 }

@@ -1,6 +1,6 @@
 namespace DorraVex.Core.Process
 {
-	using Common.Logging;
+	using global::Common.Logging;
 
 	using DorraVex.Core.Entities;
 

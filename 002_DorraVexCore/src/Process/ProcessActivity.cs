@@ -425,7 +425,7 @@ namespace DorraVex.Core.Process
 				return;
 			}
 
-			IProcessParametersDataWriter dataWriter = Owner.CreateParametersDataWriter(SchemaElementUId, parameterValueMap.Keys);
+			IDataWriter dataWriter = Owner.CreateParametersDataWriter(SchemaElementUId, parameterValueMap.Keys);
 			foreach (var keyValuePair in parameterValueMap) {
 				ProcessSchemaParameter parameter = keyValuePair.Key;
 				Type type = parameter.DataValueType.ValueType;
@@ -764,7 +764,7 @@ namespace DorraVex.Core.Process
 
 		#region Methods: Internal
 
-		internal override void UpdateStatusInLog(UserConnection userConnection, ProcessStatus newStatus, string error)
+		internal override void UpdateStatusInLog(UserConnection userConnection, ProcessStatus newStatus, string error = null)
 		{
 			// A top-level process element with no owner has no log record to update here.
 			if (IsProcess && Owner == null) {

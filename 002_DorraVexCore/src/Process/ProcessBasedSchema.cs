@@ -178,6 +178,23 @@ namespace DorraVex.Core.Process
 		private const string EventsProcessSchemaPropertyName = "EG1";
 		private const string EventsProcessSchemaPropertyNameOld = "CN1";
 
+		/// <summary>
+		/// Namespace of the generated classes of the events processes.
+		/// </summary>
+		private const string EventsProcessNamespace = "DorraVex.Configuration";
+
+		/// <summary>
+		/// Creates the embedded process of the schema events: the generated class of the workspace
+		/// assembly, or an empty embedded process when the workspace has no such class.
+		/// </summary>
+		/// <param name="userConnection">User connection.</param>
+		public virtual EmbeddedProcess CreateEventsProcess(UserConnection userConnection) {
+			System.Reflection.Assembly assembly = userConnection.Workspace.WorkspaceAssembly;
+			Type processType = assembly?.GetType($"{EventsProcessNamespace}.{Name}{EventsProcessPartName}", false)
+				?? typeof(EmptyEmbeddedProcess);
+			return (EmbeddedProcess)Activator.CreateInstance(processType, userConnection);
+		}
+
 		public override void WriteMetaData(DataWriter writer) {
 			base.WriteMetaData(writer);
 			// Reading the property may create the process, so saving can store a process that was

@@ -1339,7 +1339,7 @@ namespace DorraVex.Core.Process
 					// Under the Lenient strategy evaluation stops at the first condition that
 					// evaluates true; otherwise every false condition is evaluated and every true
 					// one is kept.
-					if (request.EvalStrategy == GatewayEvalStrategy.Lenient) {
+					if (request.EvalStrategy == ConditionEvalStrategy.Single) {
 						break;
 					}
 				}

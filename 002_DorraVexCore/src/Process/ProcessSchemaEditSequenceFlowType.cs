@@ -14,6 +14,7 @@ namespace DorraVex.Core.Process
 		Conditional,
 		Data,
 		Message,
-		Association
+		Association,
+		NotDefined = Sequence
 	}
 }

@@ -14,7 +14,12 @@ namespace DorraVex.Core.Process
 		/// <summary>
 		/// Represents invalid elements.
 		/// </summary>
-		InvalidElement
+		InvalidElement,
+
+		/// <summary>
+		/// Represents isolated elements.
+		/// </summary>
+		IsolatedElements = IsolatedElement
 
 	}
 }

@@ -245,6 +245,19 @@ namespace DorraVex.Core.Process
 		}
 		#endregion
 
+		#region Methods: Internal
+
+		/// <summary>
+		/// Creates the sequence flow of the flow schema for the schema element.
+		/// </summary>
+		/// <param name="flowSchema">Flow schema.</param>
+		internal virtual SequenceFlow CreateSequenceFlowElement(FlowSchema flowSchema) {
+			ValidateUtilities.CheckArgumentNull(flowSchema, "flowSchema");
+			return flowSchema.CreateSequenceFlow(UId, Name);
+		}
+
+		#endregion
+
 		#region Methods: Public
 		
 		/// <summary>

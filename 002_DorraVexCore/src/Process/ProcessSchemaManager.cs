@@ -229,7 +229,7 @@ namespace DorraVex.Core.Process
 			if (userConnection.IsSystemOperationsRestricted) {
 				throw new SystemOperationRestrictedException();
 			}
-			if (userInfo.ConnectionType != SysUserConnectionType.System
+			if (userInfo.ConnectionType != UserType.General
 				|| !dbSecurityEngine.GetCanExecuteOperation("CanManageProcessDesign")) {
 				throw new SecurityException(new LocalizableString("DorraVex.Core", "ProcessSchemaManager.Exception.NoRightForModify"));
 			}

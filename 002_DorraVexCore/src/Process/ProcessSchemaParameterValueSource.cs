@@ -20,7 +20,12 @@ namespace DorraVex.Core.Process
 		SystemValue,
 		SystemSetting,
 		EntityMapping,
-		SamplingEntityMapping
+		SamplingEntityMapping,
+		Const,
+		Value,
+		Constant = Const,
+		Empty = None,
+		Default = None
 	}
 
 	#endregion

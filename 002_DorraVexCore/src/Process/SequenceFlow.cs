@@ -114,6 +114,18 @@ namespace DorraVex.Core.Process
 		/// </summary>
 		public Guid SourceFlowElementUId { get; set; }
 
+		#region Methods: Public
+
+		/// <summary>
+		/// Checks the condition of the flow. A flow without a condition can always be passed.
+		/// </summary>
+		/// <param name="processUId">Process identifier.</param>
+		public virtual bool CheckCondition(Guid processUId) {
+			return true;
+		}
+
+		#endregion
+
 		#region Methods: Public-Override
 
 		/// <summary>

@@ -144,11 +144,11 @@ namespace DorraVex.Core.Process {
 			return GetStartTimerEventsMetaInfo(item.Instance).Select(x => {
 				string jobGroupName = GetJobGroupName(item);
 				var jobKey = new JobKey($"{x.UId}", jobGroupName);
-				ITrigger trigger = AppScheduler.Instance.GetTriggersOfJob(jobKey).FirstOrDefault();
+				ITrigger trigger = AppScheduler.Instance.GetTriggersOfJob(jobKey).Result.FirstOrDefault();
 				var timerEventInfo = new TimerEventInfo {
 					Caption = x.Caption,
 					UId = x.UId,
-					State = AppScheduler.Instance.GetTriggerState(trigger?.Key),
+					State = AppScheduler.Instance.GetTriggerState(trigger?.Key).Result,
 				};
 				DateTime? localPrevFireTime = trigger?.GetPreviousFireTimeUtc()?.DateTime;
 				if (localPrevFireTime != null) {

@@ -1,5 +1,4 @@
 using System.Collections.Generic;
-using DorraVex.Core.Cache;
 
 namespace DorraVex.Core.Store
 {

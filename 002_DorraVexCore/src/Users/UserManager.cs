@@ -2,7 +2,6 @@ namespace DorraVex.Core.Users
 {
 	using DorraVex.Core;
 	using DorraVex.Core.Configuration;
-	using DorraVex.Core.Statistics;
 
 	/// <summary>
 	/// Обеспечивает работу с участниками безопасности.
@@ -35,7 +34,7 @@ namespace DorraVex.Core.Users
 		public bool TryGetUser(string name, UserType type, out SysAdminUnit sysAdminUnit) {
 			// Null from the lookup means no user of that name and type; the out value is then
 			// null.
-			sysAdminUnit = SysAdminUnit.GetUser(_userConnection, name, type);
+			sysAdminUnit = (SysAdminUnit)SysAdminUnit.GetUser(_userConnection, name, type);
 			return sysAdminUnit != null;
 		}
 

@@ -22,7 +22,7 @@ namespace DorraVex.Core.Entities.Events
 		/// Maps a schema name to listener types. Global listeners are stored under
 		/// _globalListenersSchemaName.
 		/// </summary>
-		private IDictionary<string, IEnumerable<Type>> _schemaListenerTypes;
+		private Dictionary<string, IEnumerable<Type>> _schemaListenerTypes;
 
 		/// <summary>
 		/// Key for listeners with IsGlobal set. GetListeners adds them to the listeners of every
@@ -49,7 +49,7 @@ namespace DorraVex.Core.Entities.Events
 		#endregion
 
 		#region Properties: Private
-		private IDictionary<string, IEnumerable<Type>> SchemaListenerTypes =>
+		private Dictionary<string, IEnumerable<Type>> SchemaListenerTypes =>
 			_schemaListenerTypes ?? (_schemaListenerTypes = new Dictionary<string, IEnumerable<Type>>());
 
 		private ILog Logger => _logger ?? (_logger = LogManager.GetLogger(typeof(EntityEventListenersLoader)));

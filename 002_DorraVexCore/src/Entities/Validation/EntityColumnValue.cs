@@ -4,7 +4,7 @@ namespace DorraVex.Core.Entities.Validation
 	using System.Collections.Generic;
 	using System.Linq;
 	using System.Runtime.Serialization;
-	using Common.Logging;
+	using global::Common.Logging;
 	using Newtonsoft.Json;
 	using DorraVex.Common;
 	using DorraVex.Security;

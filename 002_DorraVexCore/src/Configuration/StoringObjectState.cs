@@ -1,4 +1,4 @@
-namespace DorraVex.Core.Entities
+namespace DorraVex.Core.Configuration
 {
 	#region Enum: StoringObjectState
 

@@ -1,0 +1,46 @@
+namespace DorraVex.Core.DB
+{
+	using System;
+	using System.ComponentModel;
+	using System.Globalization;
+
+	#region Class: GuidDBMetaTypeConverter
+
+	/// <summary>
+	/// Converts unique identifiers to and from their stored meta property form.
+	/// </summary>
+	public class GuidDBMetaTypeConverter : TypeConverter
+	{
+
+		#region Methods: Public
+
+		public override bool CanConvertTo(ITypeDescriptorContext context, Type destinationType) {
+			return destinationType == typeof(string) || base.CanConvertTo(context, destinationType);
+		}
+
+		public override object ConvertTo(ITypeDescriptorContext context, CultureInfo culture, object value,
+				Type destinationType) {
+			if (destinationType == typeof(string) && value is Guid guid) {
+				return guid.ToString();
+			}
+			return base.ConvertTo(context, culture, value, destinationType);
+		}
+
+		public override bool CanConvertFrom(ITypeDescriptorContext context, Type sourceType) {
+			return sourceType == typeof(string) || base.CanConvertFrom(context, sourceType);
+		}
+
+		public override object ConvertFrom(ITypeDescriptorContext context, CultureInfo culture, object value) {
+			if (value is string text) {
+				return new Guid(text);
+			}
+			return base.ConvertFrom(context, culture, value);
+		}
+
+		#endregion
+
+	}
+
+	#endregion
+
+}

@@ -1,0 +1,61 @@
+namespace DorraVex.Core.DB
+{
+	using DorraVex.Core.Entities;
+
+	#region Class: PrimaryKeyAction
+
+	/// <summary>
+	/// Action on a table primary key.
+	/// </summary>
+	public class PrimaryKeyAction : ConstraintAction
+	{
+
+		#region Constructors: Public
+
+		public PrimaryKeyAction(UserConnection userConnection, EntitySchema entitySchema,
+				EntitySchemaColumn entitySchemaColumn)
+			: base(userConnection, entitySchema, entitySchemaColumn) {
+			ActionType = ActionType.PrimaryKey;
+		}
+
+		public PrimaryKeyAction(PrimaryKeyAction source) : base(source) {
+		}
+
+		#endregion
+
+		#region Methods: Protected
+
+		protected override string GetConstraintNamePrefix() {
+			return "PK";
+		}
+
+		/// <summary>
+		/// A table has one primary key, so its default name is made from the table name only.
+		/// </summary>
+		protected override string GetDefaultConstraintName() {
+			if (EntitySchema == null) {
+				return null;
+			}
+			return GetConstraintNamePrefix() + EntitySchema.Name;
+		}
+
+		protected override ActionTypeOrder GetActionTypeOrder() {
+			return GetActionTypeOrder(ActionModifyType, ActionTypeOrder.CreatePrimaryKey, ActionTypeOrder.CreatePrimaryKey,
+				ActionTypeOrder.RenameConstraint, ActionTypeOrder.DeletePrimaryKey);
+		}
+
+		#endregion
+
+		#region Methods: Public
+
+		public override object Clone() {
+			return new PrimaryKeyAction(this);
+		}
+
+		#endregion
+
+	}
+
+	#endregion
+
+}
