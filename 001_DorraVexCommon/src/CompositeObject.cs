@@ -56,7 +56,7 @@ namespace DorraVex.Common
 
 		/// <inheritdoc />
 		public bool TryGetValue(string key, Type type, out object value) {
-			if (!TryGetValue(key, out object rawValue)) {
+			if (!base.TryGetValue(key, out object rawValue)) {
 				value = null;
 				return false;
 			}

@@ -58,9 +58,14 @@ namespace DorraVex.Common
 		}
 
 		/// <summary>
-		/// Имя текущего узла; пустая строка, если узла нет.
+		/// Имя текущего узла; null, если узла нет.
 		/// </summary>
-		public string CurrentName => Current?.Name ?? string.Empty;
+		public string CurrentName {
+			get {
+				DataNode current = Current;
+				return current == null ? null : current.Name ?? string.Empty;
+			}
+		}
 
 		#endregion
 

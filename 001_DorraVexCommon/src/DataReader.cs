@@ -22,7 +22,7 @@ namespace DorraVex.Common
 		#region Properties: Public
 
 		/// <summary>
-		/// Имя текущего значения; пустая строка в конце объекта.
+		/// Имя текущего значения; пустое (null или пустая строка) в конце объекта.
 		/// </summary>
 		public abstract string CurrentName { get; }
 
@@ -92,7 +92,7 @@ namespace DorraVex.Common
 		/// <summary>
 		/// Переходит к следующему значению текущего объекта.
 		/// </summary>
-		/// <returns>Имя значения или пустая строка в конце объекта.</returns>
+		/// <returns>Имя значения; пустое в конце объекта.</returns>
 		public abstract string Read();
 
 		/// <summary>

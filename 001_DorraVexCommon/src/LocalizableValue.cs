@@ -3,6 +3,7 @@ namespace DorraVex.Common
 	using System;
 	using System.Collections.Generic;
 	using System.Globalization;
+	using Newtonsoft.Json;
 
 	#region Class: LocalizableValue
 
@@ -64,6 +65,7 @@ namespace DorraVex.Common
 		/// <summary>
 		/// Storage of the resources. The general resource storage when none is set.
 		/// </summary>
+		[JsonIgnore]
 		public IResourceStorage ResourceStorage {
 			get { return _resourceStorage; }
 		}

@@ -23,6 +23,20 @@ namespace DorraVex.Common
 		}
 
 		/// <summary>
+		/// Whether the URI starts with the prefix URI, ignoring case; the prefix must end at a path segment
+		/// boundary, so "http://host/repo" is a prefix of "http://host/repo/trunk" but not of
+		/// "http://host/repository".
+		/// </summary>
+		public static bool StartsWith(this Uri uri, Uri prefix) {
+			if (uri == null || prefix == null) {
+				return false;
+			}
+			string uriString = uri.ToString().TrimEnd('/') + "/";
+			string prefixString = prefix.ToString().TrimEnd('/') + "/";
+			return uriString.StartsWith(prefixString, StringComparison.OrdinalIgnoreCase);
+		}
+
+		/// <summary>
 		/// Returns the URI with the segment appended to its path.
 		/// </summary>
 		public static Uri Append(this Uri uri, string segment) {

@@ -48,7 +48,8 @@ namespace DorraVex.Common
 		#region Properties: Public
 
 		/// <inheritdoc />
-		public override string CurrentName => _cursor.CurrentName;
+		/// <remarks>At the end of an element the name is an empty string.</remarks>
+		public override string CurrentName => _cursor.CurrentName ?? string.Empty;
 
 		/// <inheritdoc />
 		public override object CurrentValue {
@@ -79,17 +80,17 @@ namespace DorraVex.Common
 
 		/// <inheritdoc />
 		public override string Read() {
-			return _cursor.Read();
+			return _cursor.Read() ?? string.Empty;
 		}
 
 		/// <inheritdoc />
 		public override string ReadInto() {
-			return _cursor.ReadInto();
+			return _cursor.ReadInto() ?? string.Empty;
 		}
 
 		/// <inheritdoc />
 		public override string ReadOut() {
-			return _cursor.ReadOut();
+			return _cursor.ReadOut() ?? string.Empty;
 		}
 
 		/// <inheritdoc />

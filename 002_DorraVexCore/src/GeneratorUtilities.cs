@@ -17,6 +17,7 @@ using DorraVex.Core.Process;
 using Microsoft.CodeAnalysis;
 using Microsoft.CodeAnalysis.CSharp;
 using Microsoft.CodeAnalysis.CSharp.Syntax;
+using LocalizableString = DorraVex.Common.LocalizableString;
 
 namespace DorraVex.Core
 {

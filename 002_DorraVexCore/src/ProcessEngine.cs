@@ -10,11 +10,7 @@ namespace DorraVex.Core
 	using DorraVex.Core.Entities;
 	using DorraVex.Core.Process;
 	using DorraVex.Core.Process.Configuration;
-	using DorraVex.Core.Process.Configuration.Schema;
-	using DorraVex.Core.Process.Scheduler;
 	using DorraVex.Core.DcmProcess;
-	using DorraVex.Core.Process.Configuration.SourceCode;
-	using DorraVex.Core.Process.Configuration.SourceCode.DynamicProperty;
 
 	/// <summary>
 	/// Shared names and limits used by the process engine.

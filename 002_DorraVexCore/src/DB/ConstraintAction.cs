@@ -1,5 +1,7 @@
 namespace DorraVex.Core.DB
 {
+	using System;
+	using DorraVex.Common;
 	using DorraVex.Core.Entities;
 
 	#region Class: ConstraintAction
@@ -34,8 +36,8 @@ namespace DorraVex.Core.DB
 		#region Properties: Public
 
 		/// <summary>
-		/// Constraint name. When not set, the name made from the constraint prefix, the table name and the
-		/// column name.
+		/// Constraint name. When not set, the database object name made from the constraint prefix, the table
+		/// schema and the column.
 		/// </summary>
 		[DBMetaTypeProperty(DBMetaInfoItemType.PrimaryKey | DBMetaInfoItemType.ForeignKey |
 			DBMetaInfoItemType.DefValue)]
@@ -75,14 +77,17 @@ namespace DorraVex.Core.DB
 		protected abstract string GetConstraintNamePrefix();
 
 		/// <summary>
-		/// Returns the constraint name made from the prefix, the table name and the column name, or null
-		/// when the table or the column is unknown.
+		/// Returns the database object name made from the prefix, the table schema and the column unique
+		/// identifiers, or null when the schema or the column is unknown. A schema that extends its parent uses
+		/// the table of the parent, so the parent identifier is taken.
 		/// </summary>
 		protected virtual string GetDefaultConstraintName() {
-			if (EntitySchema == null || EntitySchemaColumn == null) {
+			EntitySchema entitySchema = EntitySchema;
+			if (entitySchema == null || EntitySchemaColumn == null) {
 				return null;
 			}
-			return GetConstraintNamePrefix() + EntitySchema.Name + EntitySchemaColumn.ColumnValueName;
+			Guid schemaUId = entitySchema.ExtendParent ? entitySchema.ParentSchemaUId : entitySchema.UId;
+			return DBUtilities.GetUniqueDBObjectName(GetConstraintNamePrefix(), schemaUId, EntitySchemaColumn.UId);
 		}
 
 		#endregion

@@ -1,5 +1,6 @@
 namespace DorraVex.Core.DB
 {
+	using DorraVex.Common;
 	using DorraVex.Core.Entities;
 
 	#region Class: IndexAction
@@ -58,15 +59,21 @@ namespace DorraVex.Core.DB
 		}
 
 		/// <summary>
-		/// Index name. When not set, the name of the entity schema index.
+		/// Index name. When not set, the name of the entity schema index; an automatically named index without
+		/// a name, such as the own index of a column, gets the database object name made from the table name
+		/// and the index unique identifier.
 		/// </summary>
 		[DBMetaTypeProperty(DBMetaInfoItemType.Index)]
 		public string IndexName {
 			get {
-				if (string.IsNullOrEmpty(_indexName) && _entitySchemaIndex != null) {
-					return _entitySchemaIndex.Name;
+				if (!string.IsNullOrEmpty(_indexName) || _entitySchemaIndex == null) {
+					return _indexName;
 				}
-				return _indexName;
+				string indexName = _entitySchemaIndex.Name;
+				if (string.IsNullOrEmpty(indexName) && _entitySchemaIndex.IsAutoName && EntitySchema != null) {
+					return DBUtilities.GetUniqueDBObjectName("I" + EntitySchema.Name, _entitySchemaIndex.UId);
+				}
+				return indexName;
 			}
 			set {
 				_indexName = value;

@@ -29,16 +29,6 @@ namespace DorraVex.Core.DB
 			return "PK";
 		}
 
-		/// <summary>
-		/// A table has one primary key, so its default name is made from the table name only.
-		/// </summary>
-		protected override string GetDefaultConstraintName() {
-			if (EntitySchema == null) {
-				return null;
-			}
-			return GetConstraintNamePrefix() + EntitySchema.Name;
-		}
-
 		protected override ActionTypeOrder GetActionTypeOrder() {
 			return GetActionTypeOrder(ActionModifyType, ActionTypeOrder.CreatePrimaryKey, ActionTypeOrder.CreatePrimaryKey,
 				ActionTypeOrder.RenameConstraint, ActionTypeOrder.DeletePrimaryKey);

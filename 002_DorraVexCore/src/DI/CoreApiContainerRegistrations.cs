@@ -52,6 +52,7 @@ namespace DorraVex.Core.DI
 			services.AddSingleton<ICultureProvider, CultureProvider>();
 			services.AddSingleton<IPubSubServer, InMemoryPubSubServer>();
 			services.AddSingleton<ITaskRunner, TaskRunner>();
+			services.AddSingleton<IAppSchedulerWraper, AppSchedulerWraper>();
 			services.AddSingleton<IFormulaItemFactoryMediator, FormulaItemFactoryMediator>();
 			services.AddTransient<IDataIsolationHelper>(serviceProvider => new DataIsolationHelper());
 			services.AddTransient<IClientUnitSchemaDecorator>(serviceProvider =>

@@ -2,8 +2,6 @@ using DorraVex.Common;
 using DorraVex.Core.Factories;
 using DorraVex.Core.Process.Configuration;
 using DorraVex.Core.Process.Models;
-using DorraVex.Core.Process.ProcessEngine;
-using DorraVex.Core.Process.Requests;
 using DorraVex.Security;
 using DorraVex.Security.Abstractions;
 using System;

@@ -508,6 +508,34 @@ namespace DorraVex.Core.Process
 			return processEngine;
 		}
 
+		/// <summary>
+		/// Gives the text of the localizable string when a string is expected.
+		/// </summary>
+		private static bool TryGetStringFromLocalizableString<TValue>(object parameterValue, out TValue value)
+		{
+			if (typeof(TValue) == typeof(string) && parameterValue is LocalizableString localizableString)
+			{
+				value = (TValue)(object)localizableString.Value;
+				return true;
+			}
+			value = default(TValue);
+			return false;
+		}
+
+		/// <summary>
+		/// Gives the localizable string of the text when a localizable string is expected.
+		/// </summary>
+		private static bool TryGetLocalizableStringFromString<TValue>(object parameterValue, out TValue value)
+		{
+			if (typeof(TValue) == typeof(LocalizableString) && parameterValue is string stringValue)
+			{
+				value = (TValue)(object)new LocalizableString(stringValue);
+				return true;
+			}
+			value = default(TValue);
+			return false;
+		}
+
 		#region ProcessSchemaStartEvent
 
 		internal static bool ShouldUseStartBackgroundToken(this BaseProcessSchemaElement source, BaseProcessSchema schema)

@@ -7,7 +7,7 @@ namespace DorraVex.Core.Process
 	/// <summary>
 	/// Artifact managemnt service, which is created with the component itself.
 	/// </summary>
-	public interface IProcessComponentSetStateService : IProcessParameterStore
+	public interface IProcessComponentSetStateService : IProcessParameterStore, IFlowSchemaManager
 	{
 		/// <summary>
 		/// Returns the <see cref="ProcessComponentSet"/> by identifier. If the <see cref="ProcessComponentSet"/> does not exist, returns null.

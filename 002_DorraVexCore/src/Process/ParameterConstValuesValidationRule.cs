@@ -109,7 +109,7 @@ namespace DorraVex.Core.Process
 			else {
 				ProcessParameterStoreFactory storeFactory = Core.DI.CoreApiContainer.Resolve<ProcessParameterStoreFactory>();
 				var parametersDataStorage = new DummyParameterDataStorage();
-				Configuration.SysUserInfo currentUser = UserConnection.CurrentUser;
+				Core.Configuration.SysUserInfo currentUser = UserConnection.CurrentUser;
 				FlowSchema flowSchema = Schema.ForceGetFlowSchema(currentUser.ContactId, true);
 				processParameterStore = storeFactory(() => Schema.UId, parametersDataStorage, Schema, flowSchema);
 			}

@@ -107,7 +107,7 @@ namespace DorraVex.Core.Process
 		}
 
 		private static bool GetIsProcessParameterBinding(ProcessSchemaParameterValue parameterValue) {
-			IProcessParameterMapData parameterMapData =
+			LinkedList<ProcessParameterMapInfo> parameterMapData =
 				BaseFlowSchemaGenerator<ProcessSchema>.GetParameterMapData(parameterValue.Value);
 			return BaseFlowSchemaGenerator<ProcessSchema>.GetIsProcessParameterBinding(parameterMapData,
 				parameterValue.Value);
@@ -272,7 +272,7 @@ namespace DorraVex.Core.Process
 				result = GetParameterDirectionValidationResult(generator, parameterData, mapInfo);
 				return result;
 			}
-			IProcessParameterMapData mapData = BaseFlowSchemaGenerator<BaseProcessSchema>
+			LinkedList<ProcessParameterMapInfo> mapData = BaseFlowSchemaGenerator<BaseProcessSchema>
 				.GetParameterMapData(parameterSource);
 			foreach (ProcessParameterMapInfo mapInfo in mapData) {
 				result = GetParameterDirectionValidationResult(generator, parameterData, mapInfo);
@@ -295,7 +295,7 @@ namespace DorraVex.Core.Process
 			if (GuidUtilities.IsEmpty(targetMapInfo.SchemaElementUId)) {
 				return result;
 			}
-			if (schemaElementParameter.Direction == ProcessParameterDirectionType.In) {
+			if (schemaElementParameter.Direction == ProcessSchemaParameterDirection.In) {
 				string targetName =
 					generator.GetParametrizedProcessSchemaElement(targetMapInfo.SchemaElementUId).Name;
 				ProcessParameterMapInfo mapInfo =

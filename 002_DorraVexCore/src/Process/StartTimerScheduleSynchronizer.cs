@@ -99,7 +99,7 @@ namespace DorraVex.Core.Process {
 				};
 				// Any expression type other than the default one is passed on as a cron schedule.
 				bool isCronExpressionType =
-					startTimerEvent.ExpressionType != default(TimerScheduleExpressionType);
+					startTimerEvent.ExpressionType != default(StartTimerEventExpresionType);
 				bool isFireNowMisfireInstruction =
 					startTimerEvent.MisfireInstruction == TimerMisfireInstructionType.FireNow;
 				string timeZoneOffset = startTimerEvent.TimeZoneOffset;

@@ -8,7 +8,6 @@ namespace DorraVex.Core.Process
 	using DorraVex.Common;
 	using DorraVex.Core.Process;
 	using DorraVex.Core.Process.FlowMessages;
-	using DorraVex.Core.Process.FlowRuntime;
 
 	/// <summary>
 	/// Handles engine messages from the internal bus. Each handler resolves the process component
