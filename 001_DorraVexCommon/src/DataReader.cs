@@ -56,6 +56,12 @@ namespace DorraVex.Common
 			if (type == typeof(string)) {
 				return text;
 			}
+			if (type == typeof(byte[])) {
+				return Convert.FromBase64String(text ?? string.Empty);
+			}
+			if (typeof(Stream).IsAssignableFrom(type)) {
+				return new MemoryStream(Convert.FromBase64String(text ?? string.Empty));
+			}
 			if (string.IsNullOrEmpty(text)) {
 				return type.IsValueType && type == valueType ? Activator.CreateInstance(type) : null;
 			}
@@ -75,12 +81,6 @@ namespace DorraVex.Common
 			}
 			if (type == typeof(LocalizableString)) {
 				return new LocalizableString(text);
-			}
-			if (type == typeof(byte[])) {
-				return Convert.FromBase64String(text);
-			}
-			if (typeof(Stream).IsAssignableFrom(type)) {
-				return new MemoryStream(Convert.FromBase64String(text));
 			}
 			return Convert.ChangeType(text, type, CultureInfo.InvariantCulture);
 		}

@@ -72,8 +72,15 @@ namespace DorraVex.Common
 		/// <inheritdoc />
 		public override string CurrentName => _cursor.CurrentName;
 
-		/// <inheritdoc />
-		public override object CurrentValue => _cursor.Current?.Value;
+		/// <summary>
+		/// Значение текущего свойства или элемента коллекции; у объекта и коллекции - null.
+		/// </summary>
+		public override object CurrentValue {
+			get {
+				DataNode node = _cursor.Current;
+				return node?.Children == null ? node?.Value : null;
+			}
+		}
 
 		#endregion
 
@@ -149,7 +156,7 @@ namespace DorraVex.Common
 		/// any other object is read back by its type names as the serializer wrote it.
 		/// </summary>
 		public override object GetSerializableObjectValue() {
-			object value = CurrentValue;
+			object value = _cursor.Current?.Value;
 			if (!(value is JToken token)) {
 				return value;
 			}
@@ -174,7 +181,7 @@ namespace DorraVex.Common
 		/// Objects that are not <see cref="ISerializableObject"/> are read straight as the type asked for.
 		/// </summary>
 		public override T GetSerializableObjectValue<T>() {
-			if (CurrentValue is JToken token && !typeof(ISerializableObject).IsAssignableFrom(typeof(T))) {
+			if (_cursor.Current?.Value is JToken token && !typeof(ISerializableObject).IsAssignableFrom(typeof(T))) {
 				return (T)JsonConvert.DeserializeObject(token.ToString(Formatting.None), typeof(T),
 					JsonDataWriter.SerializableObjectSettings);
 			}

@@ -95,17 +95,20 @@ namespace DorraVex.Common
 		}
 
 		/// <summary>
-		/// Merges the source into the target: the target takes the resource of the source, when the source has
-		/// one, and the texts that the source holds; cultures that the source lacks keep the target's text.
-		/// Returns the target, or the source when there is no target.
+		/// Merges the source into the target: the target takes the texts that the source holds, and cultures
+		/// that the source lacks keep the target's text. When the source is bound to another resource, the
+		/// target is bound to it and drops its texts first. Returns the target, or the source when there is no
+		/// target.
 		/// </summary>
 		public static LocalizableString Merge(LocalizableString target, LocalizableString source) {
 			if (target == null || source == null || ReferenceEquals(target, source)) {
 				return source;
 			}
 			if (source.HasResourceInfo) {
+				bool isSameResource = target.ResourceManagerName == source.ResourceManagerName
+					&& target.ResourceItemName == source.ResourceItemName;
 				target.SetResourceInfo(source.ResourceStorage, source.ResourceManagerName, source.ResourceItemName,
-					false);
+					!isSameResource);
 			}
 			foreach (KeyValuePair<CultureInfo, string> cultureValue in source.CultureValues) {
 				target.SetCultureValue(cultureValue.Key, cultureValue.Value);

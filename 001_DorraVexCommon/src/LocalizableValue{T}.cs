@@ -142,14 +142,6 @@ namespace DorraVex.Common
 		}
 
 		/// <inheritdoc />
-		public override void ClearCultureValues() {
-			lock (_syncRoot) {
-				_cultureValues.Clear();
-				_loadedCultures.Clear();
-			}
-		}
-
-		/// <inheritdoc />
 		protected override void LoadCultureValue(CultureInfo culture) {
 			if (culture == null) {
 				return;
@@ -227,6 +219,14 @@ namespace DorraVex.Common
 			ValidateUtilities.CheckArgumentNull(culture, "culture");
 			lock (_syncRoot) {
 				_cultureValues[culture] = value;
+			}
+		}
+
+		/// <inheritdoc />
+		public override void ClearCultureValues() {
+			lock (_syncRoot) {
+				_cultureValues.Clear();
+				_loadedCultures.Clear();
 			}
 		}
 

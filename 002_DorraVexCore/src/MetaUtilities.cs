@@ -134,9 +134,9 @@ namespace DorraVex.Core
 				DateParseHandling = DateParseHandling.None
 			};
 			// The stored data must be a JSON object at the top level; otherwise this cast throws.
-			var dataObject = (JObject)Json.Json.Deserialize(metaData, settings);
+			var dataObject = (JObject)DorraVex.Common.Json.Json.Deserialize(metaData, settings);
 			ConvertMetaNamesToReadable(dataObject.Children<JProperty>(), metaPropertyNameMap, toLowerCamelCase);
-			return (Json.Json.Serialize(dataObject));
+			return (DorraVex.Common.Json.Json.Serialize(dataObject));
 		}
 
 		#endregion

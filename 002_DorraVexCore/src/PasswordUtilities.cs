@@ -9,7 +9,6 @@ namespace DorraVex.Core
 	using System.Text.RegularExpressions;
 	using System.Collections.Immutable;
 	using DorraVex.Common;
-	using DorraVex.Core.Config;
 	using DorraVex.Core.Configuration;
 	using DorraVex.Core.Entities;
 	using DorraVex.Core.DB;

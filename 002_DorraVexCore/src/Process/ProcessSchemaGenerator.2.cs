@@ -13,7 +13,7 @@ namespace DorraVex.Core.Process
     /// <summary>
 	/// Generator of managed source code of the process schema.
 	/// </summary>
-	public partial class ProcessSchemaGenerator : SchemaCodeGenerator<ProcessSchema>
+	public partial class ProcessSchemaGenerator : ProcessSchemaGeneratorNew
 	{
 	#region Fields: Private
 
@@ -192,8 +192,8 @@ namespace DorraVex.Core.Process
 				writePropertiesDataValuesMethodBody = new Collection<string>();
 				applyPropertiesDataValuesMethodBody = new Collection<string>();
 				cloneShallowMethodBody = new Collection<string>();
-				WriteReadAndWritePropertiesDataMethodsBody(item, applyPropertiesDataValuesMethodBody,
-					writePropertiesDataValuesMethodBody);
+				WriteReadAndWritePropertiesDataMethodBodies(applyPropertiesDataValuesMethodBody,
+					writePropertiesDataValuesMethodBody, item);
 				WriteCloneShallowMethodBody(item, cloneShallowMethodBody);
 				processUserDefinedMethods.Add(new MethodCollectionItem("WritePropertiesData", 
 					true, 

@@ -14,7 +14,7 @@ namespace DorraVex.Core.Process
 
 	#region Class: ProcessSchemaGenerator
 
-	public partial class ProcessSchemaGenerator : SchemaCodeGenerator<ProcessSchema>
+	public partial class ProcessSchemaGenerator : ProcessSchemaGeneratorNew
 	{
 		protected const string WriteSerializeMethodBodyCallBaseMethod = "Dictionary<string, object> processData = base.Serialize();";
 		protected const string WriteDeserializeMethodBodyCallBaseMethod = "base.Deserialize(processData);";

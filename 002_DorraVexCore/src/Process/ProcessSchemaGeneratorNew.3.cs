@@ -67,7 +67,7 @@ namespace DorraVex.Core.Process
 			publicProperties.Add(decisionGateWayPropertyInfo);
 		}
 
-		private string CreateBranchingDecisionPropertyInitializer(ICollection<BranchingDecision> decisions,
+		protected string CreateBranchingDecisionPropertyInitializer(ICollection<BranchingDecision> decisions,
 			string propertyName, string levelTabs) {
 			// Capacity is a guess of 256 chars per decision plus one for the header; it only
 			// presizes the buffer and never limits the output. With 3 decisions it reserves 1024
@@ -128,7 +128,7 @@ namespace DorraVex.Core.Process
 			return sb.ToString();
 		}
 
-		private string CreateSelectedResultsPropertyInitializer(ProcessSchemaConditionalFlow conditionalFlow,
+		protected string CreateSelectedResultsPropertyInitializer(ProcessSchemaConditionalFlow conditionalFlow,
 			string levelTabs) {
 			var processActivitySelectedResultsInitializer =
 				GenerateProcessActivitiesSelectedResultsInitializer(conditionalFlow);

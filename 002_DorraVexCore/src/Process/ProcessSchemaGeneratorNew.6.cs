@@ -205,7 +205,7 @@ namespace DorraVex.Core.Process {
 		/// <param name="executedBody">Generated Executed method body.</param>
 		/// <param name="throwEventBody">Generated ThrowEvent method body.</param>
 		/// <param name="prepareStartBody">Method body to prepare Start events to execution.</param>
-		private void WriteElementsProcessCode(ProcessSchema schema, Collection<string> processQueueBody,
+		protected void WriteElementsProcessCode(ProcessSchema schema, Collection<string> processQueueBody,
 				Collection<string> executedBody, Collection<string> throwEventBody, Collection<string> prepareStartBody) {
 			foreach (ProcessSchemaFlowElement flowElement in schema.GetFlowElements()) {
 				// Inherited elements are skipped, so cases are generated only for elements
@@ -277,7 +277,7 @@ namespace DorraVex.Core.Process {
 			}
 		}
 
-		private Guid GetOwnerSchemaUId(ProcessSchema schema) {
+		protected Guid GetOwnerSchemaUId(ProcessSchema schema) {
 			// Embedded process schemas report the UId of their owner schema.
 			if (!IsEmbeddedProcessSchemaGenerator) {
 				return schema.UId;
@@ -407,7 +407,7 @@ namespace DorraVex.Core.Process {
 			}
 		}
 
-		private string GetExecutionContextItemMethodName(ProcessSchemaParameter parameter) {
+		protected string GetExecutionContextItemMethodName(ProcessSchemaParameter parameter) {
 			return "Get" + parameter.Name;
 		}
 

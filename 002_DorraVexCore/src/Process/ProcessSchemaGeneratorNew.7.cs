@@ -20,7 +20,7 @@ namespace DorraVex.Core.Process
 	{
 		#region Methods: Private
 
-		private void WriteReadAndWritePropertiesDataMethodBodies(Collection<string> applyMetaDataMethodBody,
+		protected void WriteReadAndWritePropertiesDataMethodBodies(Collection<string> applyMetaDataMethodBody,
 				Collection<string> writePropertyValuesMethodBody, ProcessSchema schema) {
 			FillApplyMetaDataAndWritePropertyValuesMethodBody(applyMetaDataMethodBody, writePropertyValuesMethodBody,
 				schema.FlowElements);
