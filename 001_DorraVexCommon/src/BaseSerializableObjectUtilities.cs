@@ -49,7 +49,7 @@ namespace DorraVex.Common
 		/// Writes the UTF-8 JSON text of the object with its type into the stream and moves the stream to its
 		/// start. The stream stays open.
 		/// </summary>
-		public static void SerializeToJson(ISerializableObject value, Stream stream) {
+		public static void SerializeToJson(this ISerializableObject value, Stream stream) {
 			ValidateUtilities.CheckArgumentNull(stream, "stream");
 			byte[] bytes = Serialize(value);
 			stream.Write(bytes, 0, bytes.Length);

@@ -79,6 +79,14 @@ namespace DorraVex.Common
 			});
 		}
 
+		private bool GetIsInCollectionItem() {
+			if (_levels.Count < 2 || _levels.Peek().IsImplicit) {
+				return false;
+			}
+			Level[] levels = _levels.ToArray();
+			return levels[1].Node.IsCollection;
+		}
+
 		#endregion
 
 		#region Methods: Public
@@ -122,10 +130,14 @@ namespace DorraVex.Common
 		/// </summary>
 		public bool ReadNextCollectionItem() {
 			if (!LevelNode.IsCollection) {
-				if (Current == null || !Current.IsCollection) {
+				if (Current != null && Current.IsCollection) {
+					Enter(Current, true);
+				} else if (GetIsInCollectionItem()) {
+					// An item entered and not left: like a reader of a stream, go on after it.
+					_levels.Pop();
+				} else {
 					return false;
 				}
-				Enter(Current, true);
 			}
 			Level level = _levels.Peek();
 			int count = level.Node.Children.Count;

@@ -145,13 +145,6 @@ namespace DorraVex.Common
 		}
 
 		/// <summary>
-		/// Возвращает текущее значение как десятичное число.
-		/// </summary>
-		public virtual decimal GetDecimalValue() {
-			return (decimal)ConvertValue(CurrentValue, typeof(decimal));
-		}
-
-		/// <summary>
 		/// Возвращает текущее значение как число с плавающей точкой.
 		/// </summary>
 		public virtual double GetDoubleValue() {
@@ -184,13 +177,6 @@ namespace DorraVex.Common
 		/// </summary>
 		public virtual LocalizableString GetLocalizableStringValue() {
 			return new LocalizableString(GetStringValue());
-		}
-
-		/// <summary>
-		/// Возвращает текущее значение как поток.
-		/// </summary>
-		public virtual Stream GetStreamValue() {
-			return (Stream)ConvertValue(CurrentValue, typeof(Stream));
 		}
 
 		/// <summary>

@@ -1,5 +1,6 @@
 namespace DorraVex.Common
 {
+	using System;
 	using System.Collections.Generic;
 	using System.IO;
 	using System.Linq;
@@ -17,6 +18,14 @@ namespace DorraVex.Common
 		#region Fields: Private
 
 		private readonly DataNodeCursor _cursor;
+
+		#endregion
+
+		#region Constructors: Private
+
+		private XmlDataReader(DataNode root) {
+			_cursor = new DataNodeCursor(root);
+		}
 
 		#endregion
 
@@ -65,7 +74,10 @@ namespace DorraVex.Common
 
 		private static DataNode CreateNode(XElement element) {
 			var node = new DataNode { Name = element.Name.LocalName };
-			if (element.HasElements) {
+			if (element.Attribute(XmlDataWriter.TypeAttributeName) != null) {
+				node.Value = element;
+				node.Children = element.Elements().Select(CreateNode).ToList();
+			} else if (element.HasElements) {
 				node.Children = element.Elements().Select(CreateNode).ToList();
 				node.IsCollection = element.Elements().All(item => item.Name.LocalName == XmlDataWriter.ItemElementName);
 			} else {
@@ -96,6 +108,26 @@ namespace DorraVex.Common
 		/// <inheritdoc />
 		public override bool ReadNextCollectionItem() {
 			return _cursor.ReadNextCollectionItem();
+		}
+
+		/// <summary>
+		/// An <see cref="ISerializableObject"/> is created by the type of its element and reads its own
+		/// values; any other value is read as text.
+		/// </summary>
+		public override object GetSerializableObjectValue() {
+			DataNode node = _cursor.Current;
+			if (!(node?.Value is XElement element)) {
+				return CurrentValue;
+			}
+			Type type = Type.GetType((string)element.Attribute(XmlDataWriter.TypeAttributeName), false);
+			if (type == null || !typeof(ISerializableObject).IsAssignableFrom(type)) {
+				return null;
+			}
+			var serializableObject = (ISerializableObject)Activator.CreateInstance(type, true);
+			var reader = new XmlDataReader(node);
+			reader.Read();
+			serializableObject.Deserialize(reader);
+			return serializableObject;
 		}
 
 		#endregion

@@ -22,6 +22,11 @@ namespace DorraVex.Common
 		/// </summary>
 		internal const string ItemElementName = "Item";
 
+		/// <summary>
+		/// Name of the attribute that holds the type of a serializable object.
+		/// </summary>
+		internal const string TypeAttributeName = "type";
+
 		#endregion
 
 		#region Fields: Private
@@ -214,7 +219,9 @@ namespace DorraVex.Common
 				return;
 			}
 			if (value is ISerializableObject serializableObject) {
+				Type type = value.GetType();
 				_xmlWriter.WriteStartElement(name);
+				_xmlWriter.WriteAttributeString(TypeAttributeName, type.FullName + ", " + type.Assembly.GetName().Name);
 				serializableObject.Serialize(this);
 				_xmlWriter.WriteEndElement();
 				return;

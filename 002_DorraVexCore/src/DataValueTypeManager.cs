@@ -8,7 +8,6 @@ using DorraVex.Core.Entities;
 using DorraVex.Core.Factories;
 using DorraVex.Core.Process;
 using DorraVex.Core.Schema;
-using DorraVex.Core.Web.Json;
 using DorraVex.File.Abstractions;
 
 namespace DorraVex.Core

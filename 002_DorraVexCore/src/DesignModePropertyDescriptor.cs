@@ -35,19 +35,9 @@ namespace DorraVex.Core
 		public string MetaPropertyName => Attribute.MetaPropertyName;
 
 		/// <summary>
-		/// Имя группы.
-		/// </summary>
-		public string Group => Attribute.Group;
-
-		/// <summary>
 		/// Позиция в группе.
 		/// </summary>
 		public int Position => Attribute.Position;
-
-		/// <summary>
-		/// Способ применения свойства при конструировании.
-		/// </summary>
-		public DesignModeUsageType UsageType => Attribute.UsageType;
 
 		/// <summary>
 		/// Тип значения свойства.
@@ -62,13 +52,6 @@ namespace DorraVex.Core
 		#endregion
 
 		#region Methods: Public
-
-		/// <summary>
-		/// Возвращает значение свойства объекта.
-		/// </summary>
-		public object GetValue(object item) {
-			return PropertyInfo?.GetValue(item);
-		}
 
 		/// <summary>
 		/// Устанавливает значение свойства объекта.

@@ -20,13 +20,6 @@ namespace DorraVex.Core
 			return this.FirstOrDefault(descriptor => descriptor.Name == name);
 		}
 
-		/// <summary>
-		/// Возвращает описание свойства по имени в метаданных или null.
-		/// </summary>
-		public DesignModePropertyDescriptor FindByMetaPropertyName(string metaPropertyName) {
-			return this.FirstOrDefault(descriptor => descriptor.MetaPropertyName == metaPropertyName);
-		}
-
 		#endregion
 
 	}

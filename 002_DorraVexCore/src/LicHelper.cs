@@ -1526,7 +1526,7 @@ namespace DorraVex.Core
 
 		#region Properties: Protected
 
-		protected virtual ICacheStore ApplicationData => Store.Cache[CacheLevel.Application];
+		protected virtual ICacheStore ApplicationData => Store.Store.Cache[CacheLevel.Application];
 
 		#endregion
 

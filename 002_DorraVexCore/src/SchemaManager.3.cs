@@ -2,7 +2,6 @@ using System;
 using System.Collections.Generic;
 using System.Linq;
 using DorraVex.Common;
-using DorraVex.Core.Security;
 using System.IO;
 using System.Reflection;
 using System.Text;
@@ -23,17 +22,13 @@ using DorraVex.Core.Process;
 using DorraVex.Core.Process.Configuration;
 using Polly;
 using DorraVex.Core.Attributes;
-using DorraVex.Core.HashProviders;
 using DorraVex.Common.Hash;
 using DorraVex.File.Abstractions;
 
 namespace DorraVex.Core
 {
-	using DorraVex.Core.ContentGeneration;
 	using Microsoft.CodeAnalysis.CSharp.Syntax;
 	using System.ComponentModel;
-    using static DorraVex.Core.ContentGeneration.Model.DesignTime.DesignTimeBuilder;
-	using DorraVex.Core.AuditLogGroup.Configuration;
 
 	#region Class: SchemaManager
 

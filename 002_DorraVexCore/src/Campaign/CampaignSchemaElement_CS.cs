@@ -14,7 +14,6 @@ using DorraVex.Core.Process;
 using DorraVex.Core.Process.Configuration;
 using DorraVex.Core.Process.Runtime;
 using DorraVex.Core.Process.WebServiceUtilities;
-using DorraVex.Core.Ssp;
 using DorraVex.Core.DB;
 using DorraVex.Core.CodeGeneration;
 using DorraVex.Core.Configuration;

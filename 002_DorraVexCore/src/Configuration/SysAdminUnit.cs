@@ -351,11 +351,11 @@ namespace DorraVex.Core.Configuration
 		/// <summary>
 		/// ConnectionType.
 		/// </summary>
-		public Core.Configuration.UserType ConnectionType
+		public UserType ConnectionType
 		{
 			get
 			{
-				return GetTypedColumnValue<Core.Configuration.UserType>("ConnectionType");
+				return GetTypedColumnValue<UserType>("ConnectionType");
 			}
 			set
 			{

@@ -8,7 +8,6 @@ namespace DorraVex.Core.Configuration
     using DorraVex.Core.DB;
     using DorraVex.Common.ServiceModel.DataContract;
     using DorraVex.Core;
-    using DorraVex.Core.Scheduler;
 
     #region Class: SysOperationType
 

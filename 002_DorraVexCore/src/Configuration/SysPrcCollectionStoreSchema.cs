@@ -2,7 +2,6 @@ namespace DorraVex.Core.Configuration
 {
 	using DorraVex.Common;
 	using DorraVex.Core;
-	using DorraVex.Core.Data;
 	using DorraVex.Core.DB;
 	using DorraVex.Core.Entities;
 	using System;

@@ -5,7 +5,6 @@ namespace DorraVex.Core.Configuration
 	using DorraVex.Core.Entities.Events;
 	using DorraVex.Core.Entities;
 	using DorraVex.Core.DS;
-	using DorraVex.Core.Data.Filters;
 	using DorraVex.Core.Process;
 
 

@@ -11,7 +11,6 @@ namespace DorraVex.Core.DB
 	using DorraVex.Core.DB.DbStructureReader;
 	using DorraVex.Core.DB.DBStructureCache;
 	using DorraVex.Core.Entities;
-	using DorraVex.Core.Scheduler;
 	using DorraVex.Common;
 	using DorraVex.Core.DI;
 

@@ -5,7 +5,6 @@ namespace DorraVex.Core.DB
 	using DorraVex.Configuration;
 	using DorraVex.Core.Configuration;
 	using DorraVex.Core.Entities;
-	using DorraVex.Core.FactoryConfiguration;
 	using DorraVex.Core.Packages;
 	using DorraVex.Core.Process;
 	using global::Common.Logging;

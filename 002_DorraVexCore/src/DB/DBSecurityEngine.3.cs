@@ -12,7 +12,6 @@ namespace DorraVex.Core.DB
 	using DorraVex.Core.Configuration;
 	using DorraVex.Core.Entities;
 	using DorraVex.Core.OperationLog;
-	using DorraVex.Core.Sys;
 
 	public partial class DBSecurityEngine {
 

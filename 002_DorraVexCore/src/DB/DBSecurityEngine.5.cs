@@ -13,9 +13,7 @@ namespace DorraVex.Core.DB
 	using DorraVex.Core.OperationLog;
 	using DorraVex.Common.ServiceModel;
 	using DorraVex.Core.BusinessRules;
-	using DorraVex.Core.Environment;
 	using DorraVex.Core.Factories;
-	using DorraVex.Core.Web;
 	using DorraVex.Core.Packages;
 	using System.Collections.Immutable;
 	using Newtonsoft.Json;

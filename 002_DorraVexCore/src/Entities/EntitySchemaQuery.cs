@@ -10,10 +10,8 @@ namespace DorraVex.Core.Entities
 	using DorraVex.Common;
 	using DorraVex.Common.Json;
 	using DorraVex.Core.Configuration;
-	using DorraVex.Core.ContentGeneration;
 	using DorraVex.Core.DB;
 	using DorraVex.Core.Store;
-	using DorraVex.Core.Security;
 	using System.Threading;
 	using DorraVex.Core.Entities.Optimization;
 	using DorraVex.Core.DI;

@@ -2,7 +2,6 @@ namespace DorraVex.Core.Entities
 {
 	using DorraVex.Common;
 	using DorraVex.Core.DB;
-	using DorraVex.Core.Web;
 	using System;
 
 	public class EntitySchemaStartOfCurrentHourQueryFunction : EntitySchemaBaseCurrentDateTimeQueryFunction

@@ -1,4 +1,4 @@
-namespace DorraVex.Core.Json
+namespace DorraVex.Core.JsonConverters
 {
 	using System;
 	using System.Text;

@@ -5,7 +5,6 @@ using System.Collections.Generic;
 using System.IO;
 using System.Linq;
 using DorraVex.Common;
-using DorraVex.Core.ContentGeneration;
 using DorraVex.Core.Packages.FileStorage;
 using DorraVex.IO;
 using global::Common.Logging;

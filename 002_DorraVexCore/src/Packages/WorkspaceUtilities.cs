@@ -9,7 +9,6 @@ namespace DorraVex.Core.Packages {
 	using System.Text.RegularExpressions;
 	using DorraVex.Common;
 	using DorraVex.Common.Culture;
-	using DorraVex.Core.ContentGeneration;
 	using DorraVex.Core.Configuration;
 	using DorraVex.Core.DB;
 	using DorraVex.Core.DesignMode;

@@ -9,7 +9,6 @@ using DorraVex.Core.CodeGeneration;
 using static DorraVex.Core.CodeGeneration.CodeGenerator;
 using static DorraVex.Core.CodeGeneration.SchemaCodeGenerator;
 using static DorraVex.Core.CodeGeneration.GeneratorUtilities;
-using static DorraVex.Core.ReferenceConstant;
 using System.Collections;
 
 namespace DorraVex.Core.Process {

@@ -39,12 +39,12 @@ namespace DorraVex.Core.Process
 			_elementData[propertyName] = JToken.FromObject(value);
 		}
 
-		public TValue GetValue<TValue>(string propertyName, TValue defaultValue)
+		public TValue GetValue<TValue>(string propertyName, TValue defValue)
 		{
 			JProperty jProperty = _elementData.Property(propertyName);
 			// A missing property yields the default; a property present with a JSON null still
 			// goes through ToObject.
-			return jProperty == null ? defaultValue : jProperty.Value.ToObject<TValue>();
+			return jProperty == null ? defValue : jProperty.Value.ToObject<TValue>();
 		}
 
 		public byte[] GetBytes()

@@ -5,9 +5,7 @@ using DorraVex.Common;
 
 namespace DorraVex.Core.Process
 {
-    using DorraVex.Core.DependencyInjection;
 	using DorraVex.Core.Serializers;
-    using DorraVex.Core.Factories.Abstractions;
 
 	#region Class: ProcessSchemaBaseElement
 	/// <summary>

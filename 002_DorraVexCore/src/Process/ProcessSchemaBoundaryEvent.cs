@@ -3,7 +3,6 @@ using DorraVex.Common;
 using DorraVex.Core.Factories;
 namespace DorraVex.Core.Process
 {
-	using DorraVex.Core.Factories.Abstractions;
 
 	#region Class: ProcessSchemaBoundaryEvent
 

@@ -4,7 +4,6 @@ using DorraVex.Common;
 using Newtonsoft.Json;
 namespace DorraVex.Core.Process
 {
-	using DorraVex.Core.Factories.Abstractions;
 
 	#region Class: ProcessSchemaConditionalFlow
 

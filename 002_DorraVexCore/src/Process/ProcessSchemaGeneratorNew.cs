@@ -1,10 +1,7 @@
 using DorraVex.Core.CodeGeneration;
-using DorraVex.Core.ContentGeneration;
 using DorraVex.Core.Process;
-using DorraVex.Core.UI.Macros;
 using DorraVex.Common;
 using DorraVex.Core.DB;
-using DorraVex.Core.File;
 using DorraVex.Core.Packages;
 using DorraVex.Core.Entities;
 using DorraVex.Core.Configuration;

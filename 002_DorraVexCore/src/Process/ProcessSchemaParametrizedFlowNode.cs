@@ -4,7 +4,7 @@ namespace DorraVex.Core.Process
 	using System.Collections;
 	using DorraVex.Common;
 	using DorraVex.Core.Factories;
-	using Core.Db;
+	using Core.DB;
 	using System.Security;
 
 	/// <summary>

@@ -13,7 +13,6 @@ namespace DorraVex.Core.Process
 	using DorraVex.Core.Factories;
 	using DorraVex.Core.Entities;
 	using DorraVex.Core.DesignMode;
-	using DorraVex.Core.Localization;
 	using DorraVex.Common.EntitySchema;
 	using DorraVex.Monitoring.Data;
 

@@ -7,7 +7,6 @@ namespace DorraVex.Core.Process
 	using System.Text;
 	using DorraVex.Common;
 	using DorraVex.Common.Json;
-	using SysSettings = DorraVex.Core.SysSettings;
 
 	/// <summary>
 	/// Builds JSON object text by hand. AddProperty appends name-value pairs, and WrapData adds the
