@@ -121,6 +121,14 @@ namespace DorraVex.Common
 		}
 
 		/// <summary>
+		/// Binds the value to the resource item of the resource manager. With <paramref name="resetValue"/> the
+		/// values held for the cultures are dropped, so they are read again from the new resource.
+		/// </summary>
+		public void SetResourceInfo(string resourceManagerName, string resourceItemName, bool resetValue) {
+			SetResourceInfo(_resourceStorage, resourceManagerName, resourceItemName, resetValue);
+		}
+
+		/// <summary>
 		/// Binds the value to the resource item of the resource manager of the storage.
 		/// </summary>
 		public void SetResourceInfo(IResourceStorage resourceStorage, string resourceManagerName,

@@ -23,11 +23,9 @@ using System.Text;
 using DorraVex.Common;
 using DorraVex.Common.IO;
 using DorraVex.Core.DI;
-using Microsoft.Extensions.DependencyInjection;
 using DorraVex.IO;
 using Common.Logging;
 using static DorraVex.Core.DesignMode.FileDesignModePathBuilder;
-using AssemblyExtensions = DorraVex.Common.AssemblyExtensions;
 
 namespace DorraVex.Core
 {
@@ -852,7 +850,7 @@ namespace DorraVex.Core
 		/// </summary>
 		/// <param name="appSettingsSectionGroup">Group of configuration sections of the application.</param>
 		public void Initialize(ConfigurationSectionGroup appSettingsSectionGroup) {
-				CoreApiContainer.Register(services => services.AddSingleton(this));
+				CoreApiContainer.AppConnection = this;
 				InitializeGlobalAppSettings(appSettingsSectionGroup);
 				Initialize();
 		}

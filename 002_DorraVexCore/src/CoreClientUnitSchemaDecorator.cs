@@ -227,8 +227,8 @@ namespace DorraVex.Core {
 				_newLine);
 			Int16 usageType = Convert.ToInt16(entitySchemaColumn.UsageType);
 			resultBuilder.AppendFormat("\t\t\t\t\tusageType: {0},{1}", usageType, _newLine);
-			resultBuilder.AppendFormat("\t\t\t\t\tisInherited: {0},{1}", DorraVex.Common.Json.Json.ToJson(entitySchemaColumn.IsInherited), _newLine);
-			resultBuilder.AppendFormat("\t\t\t\t\tisValueCloneable: {0}", DorraVex.Common.Json.Json.ToJson(entitySchemaColumn.IsValueCloneable));
+			resultBuilder.AppendFormat("\t\t\t\t\tisInherited: {0},{1}", Json.ToJson(entitySchemaColumn.IsInherited), _newLine);
+			resultBuilder.AppendFormat("\t\t\t\t\tisValueCloneable: {0}", Json.ToJson(entitySchemaColumn.IsValueCloneable));
 			if (entitySchemaColumn.RequirementType != EntitySchemaColumnRequirementType.None) {
 				resultBuilder.AppendLine(",");
 				resultBuilder.Append("\t\t\t\t\tisRequired: true");
@@ -1159,14 +1159,14 @@ namespace DorraVex.Core {
 				$"\"{HttpUtility.JavaScriptStringEncode(entitySchema.Caption)}\"";
 			resultBuilder.AppendFormat("\t\t\tcaption: {0},{1}", captionValue, _newLine);
 			resultBuilder.AppendFormat("\t\t\tadministratedByRecords: {0},{1}",
-				DorraVex.Common.Json.Json.ToJson(entitySchema.AdministratedByRecords), _newLine);
+				Json.ToJson(entitySchema.AdministratedByRecords), _newLine);
 			resultBuilder.AppendFormat("\t\t\tadministratedByOperations: {0},{1}",
-				DorraVex.Common.Json.Json.ToJson(entitySchema.AdministratedByOperations), _newLine);
+				Json.ToJson(entitySchema.AdministratedByOperations), _newLine);
 			resultBuilder.AppendFormat("\t\t\tisTrackChangesInDB: {0},{1}",
-				DorraVex.Common.Json.Json.ToJson(entitySchema.IsTrackChangesInDB), _newLine);
+				Json.ToJson(entitySchema.IsTrackChangesInDB), _newLine);
 			bool useMasterRecordRights = entitySchema.MasterRecordColumn != null;
 			resultBuilder.AppendFormat("\t\t\tuseMasterRecordRights: {0},{1}",
-				DorraVex.Common.Json.Json.ToJson(useMasterRecordRights), _newLine);
+				Json.ToJson(useMasterRecordRights), _newLine);
 			resultBuilder.AppendFormat("\t\t\tmasterRecordSchemaName: \"{0}\",{1}",
 				entitySchema.MasterRecordSchemaName, _newLine);
 			Action<EntitySchemaColumn, string> appendSchemaColumnName = (column, clientName) => {

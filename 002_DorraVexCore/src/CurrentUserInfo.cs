@@ -4,7 +4,6 @@ using DorraVex.Common;
 namespace DorraVex.Core
 {
 
-	using DorraVex.Common.ServiceModel;
 	using DorraVex.Core.Process;
 	
 	#region Class: CurrentUserInfo

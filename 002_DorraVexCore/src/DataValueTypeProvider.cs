@@ -44,7 +44,7 @@ namespace DorraVex.Core {
 			// The UId must be registered. The result is the UId as a JSON string, with the caption
 			// as display text.
 			var dataValueTypeItem = userConnection.DataValueTypeManager.GetItemByUId((Guid)designValue);
-			value = DorraVex.Common.Json.Json.Serialize(dataValueTypeItem.UId.ToString());
+			value = Json.Serialize(dataValueTypeItem.UId.ToString());
 			displayValue = dataValueTypeItem.Caption;
 		}
 

@@ -3,7 +3,6 @@ namespace DorraVex.Core
 	using System;
 	using System.Collections.Generic;
 	using System.Collections.Specialized;
-	using System.Configuration;
 	using System.Globalization;
 	using System.Linq;
 	using System.Reflection;
@@ -1147,6 +1146,7 @@ namespace DorraVex.Core
 		/// Switch "web farm enabled".
 		/// </summary>
 		public static bool WebFarmEnabled { get; set; }
+
 		#endregion
 
 		#region Methods: Private

@@ -2,7 +2,7 @@ namespace DorraVex.Core
 {
 	using System.Collections.ObjectModel;
 	using DorraVex.Core.CodeGeneration;
-	using DorraVex.Core.CodeGeneration.CodeGenerator;
+	using static DorraVex.Core.CodeGeneration.CodeGenerator;
 
 	/// <exclude/>
 	public class ImageListSchemaGenerator : SchemaCodeGenerator<ImageListSchema>

@@ -37,6 +37,11 @@ namespace DorraVex.Core
 
 		public abstract IManager Manager { get; }
 
+		/// <summary>
+		/// Queues the rename of the localized properties of the schema or of its child item.
+		/// </summary>
+		public abstract void RenameLocalizedProperty(string oldName, IMetaItem childProperty);
+
 		#endregion
 
 	}

@@ -5,7 +5,6 @@ namespace DorraVex.Core
 	using DorraVex.Common;
 	using DorraVex.Core.Entities;
 	using DorraVex.Core.Packages;
-	using DorraVex.Common.Assemblies;
 
 	/// <summary>
 	/// Picks the lock handler for a package element by its storage type; every type without a

@@ -10,8 +10,6 @@ namespace DorraVex.Core
 	using Packages;
 	using CodeGeneration;
 	using DorraVex.Core.DI;
-	using DorraVex.Common.Caching;
-	using DorraVex.Encryption;
 	using DorraVex.Core.DesignMode;
 	using System.Linq;
 	using System.Globalization;
@@ -599,7 +597,7 @@ namespace DorraVex.Core
 		// An empty or null old name queues nothing. For the schema itself the names get a "Schema"
 		// suffix, e.g. "Order" becomes "OrderSchema"; for a child item both names become
 		// "NewNameSchema.ItemName" forms, with the old item name under the current schema name.
-		public void RenameLocalizedProperty(string oldName, IMetaItem childProperty) {
+		public override void RenameLocalizedProperty(string oldName, IMetaItem childProperty) {
 			if(string.IsNullOrEmpty(oldName)) {
 				return;
 			}

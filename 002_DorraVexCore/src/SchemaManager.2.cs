@@ -23,7 +23,7 @@ namespace DorraVex.Core
 
 	public abstract partial class SchemaManager<TSchemaManagerSchema> : Manager<ISchemaManagerItem<TSchemaManagerSchema>,
 				TSchemaManagerSchema>, ISchemaManager, ISourceCodeSchemaManager
-			where TSchemaManagerSchema : Schema, ISchemaManagerSchema<TSchemaManagerSchema>
+			where TSchemaManagerSchema : Schema, ISchemaManagerSchema<TSchemaManagerSchema>, IManagerItemInstance, ICloneable
 	{
 
 		#region Methods: Private

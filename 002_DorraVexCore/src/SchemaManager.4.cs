@@ -34,10 +34,6 @@ namespace DorraVex.Core
 
 		#region Properties: Protected
 
-		/// <summary>
-		/// Gets or sets the collection of items owned by the manager.
-		/// </summary>
-		protected SchemaManagerItemCollection<TSchemaManagerSchema> SchemaManagerItems { get; set; }
 
 		#endregion
 

@@ -12,7 +12,6 @@ namespace DorraVex.Core
 	using DorraVex.Common;
 	using DorraVex.Common.Json;
 	using DorraVex.Core.Configuration;
-	using DorraVex.Common.ResourceStorage;
 	using DorraVex.Core.DB;
 	using DorraVex.Core.Entities;
 	using DorraVex.Core.Process;

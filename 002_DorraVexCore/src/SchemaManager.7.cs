@@ -10,7 +10,7 @@ namespace DorraVex.Core {
 	using global::Common.Logging;
 	
 	public abstract partial class SchemaManager<TSchemaManagerSchema> : Manager<ISchemaManagerItem<TSchemaManagerSchema>, TSchemaManagerSchema>, ISchemaManager
-			where TSchemaManagerSchema : Schema, ISchemaManagerSchema<TSchemaManagerSchema> {
+			where TSchemaManagerSchema : Schema, ISchemaManagerSchema<TSchemaManagerSchema>, IManagerItemInstance, ICloneable {
 
 		private static readonly ILog _log = LogManager.GetLogger(typeof(SchemaManager<TSchemaManagerSchema>));
 

@@ -1,6 +1,4 @@
 using DorraVex.Common;
-using DorraVex.Common.Caching;
-using DorraVex.Common.Cryptography;
 using DorraVex.Common.Hash;
 using DorraVex.Common.IO;
 using DorraVex.Common.Json;
@@ -23,7 +21,6 @@ using System.Linq;
 using System.Reflection;
 using System.Security;
 using System.Threading;
-using DorraVex.Common.Client;
 
 namespace DorraVex.Core
 {

@@ -1,7 +1,7 @@
 namespace DorraVex.Core
 {
 	using DorraVex.Core.CodeGeneration;
-	using DorraVex.Core.CodeGeneration.CodeGenerator;
+	using static DorraVex.Core.CodeGeneration.CodeGenerator;
 	using System;
 	using System.Collections.ObjectModel;
 

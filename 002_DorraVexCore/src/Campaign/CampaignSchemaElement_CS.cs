@@ -1,6 +1,5 @@
 using System;
 using System.Collections.Generic;
-using DorraVex.Common.ServiceModel;
 using DorraVex.Core.Entities;
 using System.CodeDom;
 using System.Collections.ObjectModel;

@@ -109,7 +109,7 @@ namespace DorraVex.Core.CodeGeneration
 		/// Closes every open token at or above topLevel, innermost first; removal waits until after
 		/// the loop, because changing a collection while enumerating it throws.
 		/// </summary>
-		public void CloseOpenedTokens(int topLevel) {
+		public void CloseOpenedTokens(int topLevel = 0) {
 			var closedTokens = new Collection<GeneratorToken>();
 			foreach (GeneratorToken openedToken in OpenedTokens) {
 				if (openedToken.Level >= topLevel) {
@@ -119,6 +119,22 @@ namespace DorraVex.Core.CodeGeneration
 			}
 			foreach (GeneratorToken token in closedTokens) {
 				OpenedTokens.Remove(token);
+			}
+		}
+
+		/// <summary>
+		/// Closes the outermost open token of the given visibility together with every token opened inside it.
+		/// </summary>
+		public void CloseOpenedTokens(GeneratorTokenVisibility visibility) {
+			for (int i = OpenedTokens.Count - 1; i >= 0; i--) {
+				GeneratorToken openedToken = OpenedTokens[i];
+				var regionToken = openedToken as RegionToken;
+				var visibilityToken = openedToken as VisibilityConfigurableToken;
+				if ((regionToken != null && regionToken.RegionTokenVisibility == visibility) ||
+						(visibilityToken != null && visibilityToken.TokenVisibility == visibility)) {
+					CloseOpenedTokens(openedToken.Level);
+					return;
+				}
 			}
 		}
 

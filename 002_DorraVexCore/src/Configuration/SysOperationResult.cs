@@ -6,7 +6,6 @@ namespace DorraVex.Core.Configuration
     using DorraVex.Core.Entities.Events;
     using DorraVex.Core.Factories;
     using DorraVex.Core.DB;
-    using DorraVex.Common.ServiceModel.DataContract;
     using DorraVex.Core;
     #region Class: SysOperationResultSchema
     

@@ -4,7 +4,6 @@ namespace DorraVex.Core.Configuration
 	using DorraVex.Core;
 	using DorraVex.Core.Entities.Events;
 	using DorraVex.Core.Entities;
-	using DorraVex.Core.DS;
 	using DorraVex.Core.Process;
 
 

@@ -21,7 +21,7 @@ namespace DorraVex.Core.Configuration {
 	#region Class: SysSettings
 
 	/// <exclude/>
-	public class SysSettings : SysCodeLookup
+	public class SysSettings : SysCodeLookup, ISysSettings
 	{
 		private readonly SysSettingsValue _settingsDefValue;
 		private bool _isDefValueChanged = false;
@@ -388,7 +388,7 @@ namespace DorraVex.Core.Configuration {
 			// Logs the first changed value column. Binary values are never logged and leave
 			// newValue null.
 			foreach (EntityColumnValue change in _settingsDefValue.GetChangedColumnValues()) {
-				if (change.Column.UsageType == BaseSchemaColumnUsageType.Column) {
+				if (change.Column.UsageType == EntitySchemaColumnUsageType.General) {
 					if (change.Column.DataValueType.Name != "Binary") {
 						newValue = change.Value;
 					}
@@ -734,6 +734,13 @@ namespace DorraVex.Core.Configuration {
 		/// <exclude/>
 		public override object Clone() {
 			return new SysSettings(this);
+		}
+
+		/// <summary>
+		/// Loads the setting by code and returns whether it was found.
+		/// </summary>
+		public bool Fetch(string code) {
+			return FetchFromDB("Code", code);
 		}
 
 		public override bool InsertToDB(bool skipLookupColumnValues = false, bool validateRequired = true) {

@@ -2,6 +2,7 @@ namespace DorraVex.Core.Configuration
 {
 	using System;
 	using System.Collections.ObjectModel;
+	using DorraVex.Common;
 	using DorraVex.Core.DB;
 
 	#region Class: SysSettingsReferenceSchemaCollection

@@ -48,7 +48,7 @@ namespace DorraVex.Core.Configuration
 			var select = base.CreateSelect(userConnection, columns, takeDisplayLookupValues, out columnMap, useAdminRights, localizationCultureId);
 			// Applied after the base select is built, so only admin units of type User are
 			// returned.
-			select.AddCondition(Name, "SysAdminUnitTypeValue")
+			select.AddCondition(Name, "SysAdminUnitTypeValue", LogicalOperation.And)
 				.IsEqual(Column.Parameter(SysAdminUnitType.User));
 			return select;
 		}
@@ -57,7 +57,7 @@ namespace DorraVex.Core.Configuration
 				IEnumerable<EntitySchemaColumn> columns, bool takeDisplayLookupValues,
 				out EntitySchemaColumnMap columnMap, bool useAdminRights) {
 			var select = base.CreateSelectWithoutLocalization(userConnection, columns, takeDisplayLookupValues, out columnMap, useAdminRights);
-			select.AddCondition(Name, "SysAdminUnitTypeValue")
+			select.AddCondition(Name, "SysAdminUnitTypeValue", LogicalOperation.And)
 				.IsEqual(Column.Parameter(SysAdminUnitType.User));
 			return select;
 		}

@@ -17,7 +17,6 @@ namespace DorraVex.Core.Configuration
     using DorraVex.Core.Entities.Events;
     using DorraVex.Core.Entities.Extensions;
     using DorraVex.Core.Process;
-    using DorraVex.Core.Schema;
     using Newtonsoft.Json.Linq;
 
     /// <summary>

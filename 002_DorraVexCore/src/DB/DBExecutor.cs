@@ -14,7 +14,6 @@ namespace DorraVex.Core.DB
 	using DorraVex.Common.Json;
 	using DorraVex.Common.Logging;
 	using DorraVex.Core.PerfLogger;
-	using DorraVex.Security.Cryptography;
 	using global::Common.Logging;
 
 	public abstract class DBExecutor: IDisposable

@@ -2,7 +2,6 @@ namespace DorraVex.Core.DB
 {
 	#region Using
 
-	using DorraVex.Configuration;
 	using DorraVex.Core.Configuration;
 	using DorraVex.Core.Entities;
 	using DorraVex.Core.Packages;

@@ -7,7 +7,6 @@ namespace DorraVex.Core.DB
 	using System.Diagnostics;
 	using System.Linq;
 	using DorraVex.Common;
-	using DorraVex.Common.ImportExport;
 	using DorraVex.Core;
 	using DorraVex.Core.Configuration;
 	using DorraVex.Core.Entities;

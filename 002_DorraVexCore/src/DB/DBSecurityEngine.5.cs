@@ -11,7 +11,6 @@ namespace DorraVex.Core.DB
 	using DorraVex.Core.Store;
 	using DorraVex.Common;
 	using DorraVex.Core.OperationLog;
-	using DorraVex.Common.ServiceModel;
 	using DorraVex.Core.BusinessRules;
 	using DorraVex.Core.Factories;
 	using DorraVex.Core.Packages;

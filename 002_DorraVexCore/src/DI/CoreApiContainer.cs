@@ -22,6 +22,15 @@ namespace DorraVex.Core.DI
 
 		#endregion
 
+		#region Properties: Internal
+
+		/// <summary>
+		/// The application connection, registered by <see cref="Core.AppConnection"/> on initialization.
+		/// </summary>
+		internal static AppConnection AppConnection { get; set; }
+
+		#endregion
+
 		#region Properties: Public
 
 		/// <summary>
@@ -66,7 +75,8 @@ namespace DorraVex.Core.DI
 		#region Methods: Public
 
 		/// <summary>
-		/// Adds registrations; the provider is rebuilt on the next resolve.
+		/// Adds registrations; the provider is rebuilt on the next resolve, so singletons resolved before are made
+		/// again.
 		/// </summary>
 		/// <param name="registration">Method that adds services to the collection.</param>
 		public static void Register(Action<IServiceCollection> registration) {

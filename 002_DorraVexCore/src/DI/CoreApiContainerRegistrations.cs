@@ -1,7 +1,9 @@
 namespace DorraVex.Core.DI
 {
+	using System.Linq;
 	using DorraVex.Common.Culture;
 	using DorraVex.Common.IO;
+	using DorraVex.Common.Messaging;
 	using DorraVex.Core.Compilation;
 	using DorraVex.Core.Culture;
 	using DorraVex.Core.DB;
@@ -13,10 +15,17 @@ namespace DorraVex.Core.DI
 	using DorraVex.Core.Entities.Optimization.Interfaces;
 	using DorraVex.Core.Formula.Converter;
 	using DorraVex.Core.Formula.Converter.Interfaces;
+	using DorraVex.Core.OperationLog;
+	using DorraVex.Core.OrgStructure;
 	using DorraVex.Core.Packages;
+	using DorraVex.Core.Packages.FileStorage;
 	using DorraVex.Core.PackageHierarchy;
+	using DorraVex.Core.Process;
 	using DorraVex.Core.PubSub;
+	using DorraVex.Core.Reminding;
+	using DorraVex.Core.SystemSettings.Notification;
 	using DorraVex.Core.Tasks;
+	using DorraVex.Core.Users;
 	using DorraVex.IO;
 	using Microsoft.Extensions.DependencyInjection;
 
@@ -24,8 +33,8 @@ namespace DorraVex.Core.DI
 
 	/// <summary>
 	/// The default registrations of <see cref="CoreApiContainer"/>: the code's own implementations of the services
-	/// that it resolves. <see cref="AppConnection"/> registers itself on initialization; the host registers the
-	/// scoped <see cref="UserConnection"/>.
+	/// that it resolves. <see cref="AppConnection"/> sets itself on initialization; the host registers the scoped
+	/// <see cref="UserConnection"/>.
 	/// </summary>
 	internal static class CoreApiContainerRegistrations
 	{
@@ -36,6 +45,10 @@ namespace DorraVex.Core.DI
 			return serviceProvider.GetRequiredService<AppConnection>().SystemUserConnection;
 		}
 
+		private static UserConnection GetUserConnection(System.IServiceProvider serviceProvider) {
+			return serviceProvider.GetService<UserConnection>() ?? GetSystemUserConnection(serviceProvider);
+		}
+
 		#endregion
 
 		#region Methods: Internal
@@ -44,6 +57,7 @@ namespace DorraVex.Core.DI
 		/// Adds the default registrations to the collection.
 		/// </summary>
 		internal static void Register(IServiceCollection services) {
+			services.AddTransient(serviceProvider => CoreApiContainer.AppConnection);
 			services.AddTransient(serviceProvider => (SystemUserConnection)GetSystemUserConnection(serviceProvider));
 			services.AddSingleton<IFile, FileWrapper>();
 			services.AddSingleton<IDirectory, DirectoryWrapper>();
@@ -64,19 +78,61 @@ namespace DorraVex.Core.DI
 			services.AddTransient<IPackageTypeProvider>(serviceProvider =>
 				new PackageTypeProvider(GetSystemUserConnection(serviceProvider)));
 			services.AddTransient<IDbStructureReader>(serviceProvider => {
-				UserConnection userConnection = serviceProvider.GetService<UserConnection>()
-					?? GetSystemUserConnection(serviceProvider);
+				UserConnection userConnection = GetUserConnection(serviceProvider);
 				return new DbStructureReader(userConnection, userConnection.DBEngine);
 			});
 			services.AddTransient<IEntitySchemaDbComparer, EntitySchemaDbComparer>();
 			services.AddTransient<IEntitySchemaForeignKeyDbComparer, EntitySchemaForeignKeyDbComparer>();
 			services.AddTransient<IEntitySchemaIndexDbComparer, EntitySchemaIndexDbComparer>();
-			services.AddTransient<IEntitySchemaColumnDbComparer, EntitySchemaColumnDbComparer>();
+			services.AddTransient<IEntitySchemaColumnDbComparer>(serviceProvider => {
+				UserConnection userConnection = GetUserConnection(serviceProvider);
+				return new EntitySchemaColumnDbComparer(serviceProvider.GetRequiredService<IDbStructureReader>(),
+					userConnection.DBMetaScript.DbDataValueTypeResolver, userConnection.DBEngine, userConnection.DBEngine);
+			});
 			services.AddTransient<IQueryOptimizeHandlersFactory, QueryOptimizeHandlersFactory>();
 			services.AddTransient<EntitySchemaQueryOptimizer>();
 			services.AddTransient<EntitySchemaQueryAnalyzer>();
 			services.AddTransient<IEntitySchemaQueryAnalyzeFilterRule, EntitySchemaQueryAnalyzeExistsFilterRule>();
 			services.AddTransient<IEntitySchemaQueryOptimizeModeHandler, QuerySeparateModeHandler>();
+			services.AddSingleton<IDbMetaCommentCacheStore, DbMetaCommentCacheStore>();
+			services.AddTransient<IEntityBackReferencePropertiesGenerator>(serviceProvider =>
+				new EntityBackReferencePropertiesGenerator(GetUserConnection(serviceProvider)));
+			services.AddTransient<IFileStorage>(serviceProvider =>
+				new WorkspaceModuleStorage(GetUserConnection(serviceProvider)));
+			services.AddTransient<IFileStorageTransaction>(serviceProvider =>
+				new WorkspaceModuleStorageTransaction(GetUserConnection(serviceProvider)));
+			services.AddTransient<IPackageHierarchyActualizer>(serviceProvider => {
+				UserConnection userConnection = GetUserConnection(serviceProvider);
+				return new PackageHierarchyActualizer(
+					new PackageHierarchyDbProvider(userConnection, new QueryExecutor(userConnection)));
+			});
+			services.AddSingleton<ISysSettingsListener, SysSettingsOperationLogListener>();
+			services.AddSingleton<RemindingSender>();
+			services.AddSingleton<IRemindingSender>(serviceProvider => serviceProvider.GetRequiredService<RemindingSender>());
+			services.AddSingleton<INotificationHandler<BaseRemindingNotification>>(serviceProvider =>
+				serviceProvider.GetRequiredService<RemindingSender>());
+			services.AddSingleton<INotificationHandler<ODataBackgroundBuildNotification>>(serviceProvider =>
+				serviceProvider.GetRequiredService<RemindingSender>());
+			services.AddSingleton(serviceProvider =>
+				new AdminUnitRepository((SystemUserConnection)GetSystemUserConnection(serviceProvider)));
+			services.AddSingleton<IAdminUnitRepository>(serviceProvider =>
+				serviceProvider.GetRequiredService<AdminUnitRepository>());
+			services.AddSingleton<INotificationHandler<OrgStructureChangedEvent>>(serviceProvider =>
+				serviceProvider.GetRequiredService<AdminUnitRepository>());
+			services.AddSingleton<INotificationHandler<AdminUnitChangedEvent>>(serviceProvider =>
+				serviceProvider.GetRequiredService<AdminUnitRepository>());
+			services.AddSingleton<ProcessEventBridge>();
+			services.AddSingleton<IProcessEventBridge>(serviceProvider =>
+				serviceProvider.GetRequiredService<ProcessEventBridge>());
+			services.AddSingleton<IPubSubEventHandler>(serviceProvider =>
+				serviceProvider.GetRequiredService<ProcessEventBridge>());
+			services.AddSingleton(serviceProvider => new PubSubEventServer(
+				serviceProvider.GetRequiredService<IPubSubServer>(),
+				serviceProvider.GetServices<IPubSubEventHandler>().ToList()));
+			services.AddSingleton<IPubSubEventPublisher>(serviceProvider =>
+				serviceProvider.GetRequiredService<PubSubEventServer>());
+			services.AddSingleton<IPubSubEventSubscriber>(serviceProvider =>
+				serviceProvider.GetRequiredService<PubSubEventServer>());
 		}
 
 		#endregion

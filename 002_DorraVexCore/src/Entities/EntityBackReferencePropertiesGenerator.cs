@@ -28,7 +28,7 @@ namespace DorraVex.Core.Entities
 	using global::DorraVex.Core.Configuration;
 	using global::DorraVex.Core.Entities;
 	using global::DorraVex.Core.CodeGeneration;
-	using global::DorraVex.Core.CodeGeneration.CodeGenerator;
+	using static global::DorraVex.Core.CodeGeneration.CodeGenerator;
 	#endregion
 
 	/// <summary>

@@ -1,4 +1,4 @@
-namespace DorraVex.Core.Packages
+namespace DorraVex.Core
 {
 	using System;
 

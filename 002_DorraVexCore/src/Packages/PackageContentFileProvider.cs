@@ -548,6 +548,25 @@ namespace DorraVex.Core.Packages {
 			return SchemaContentReader.ReadLess(schemaDescriptor);
 		}
 
+		/// <summary>
+		/// Returns the C# source of each schema of the package that has one, keyed by the source file
+		/// name; client unit schemas are skipped.
+		/// </summary>
+		public virtual IEnumerable<KeyValuePair<string, string>> GetSchemasSources(Package package) {
+			ValidateUtilities.CheckArgumentNull(package, "package");
+			foreach (SchemaDescriptor schema in package.Schemas) {
+				if (schema.ManagerName == "ClientUnitSchemaManager") {
+					continue;
+				}
+				using (Stream source = GetSchemaCs(package, schema)) {
+					if (source != null) {
+						yield return new KeyValuePair<string, string>(schema.OriginalName + ".cs",
+							new StreamReader(source).ReadToEnd());
+					}
+				}
+			}
+		}
+
 		#endregion
 
 	}

@@ -522,7 +522,7 @@ namespace DorraVex.Core.Packages
 			// the move the source package no longer lists them and MoveSchemas would receive
 			// nothing.
 			SchemaDescriptor[] schemaDescriptorsToMove =
-				sourcePackage.Schemas.Where(elementPredicate).ToArray();
+				sourcePackage.Schemas.Where<SchemaDescriptor>(elementPredicate).ToArray();
 			MovePackageElementsDescriptors(sourcePackage, targetPackage, elementPredicate, resultPackageStorage.SchemaUIdToIdMap);
 			IPackageContentProvider resultContentProvider = resultPackageStorage.GetPackageContentProvider();
 			var movedContentProvider = new MovePackageContentProvider(resultContentProvider, sourcePackage,

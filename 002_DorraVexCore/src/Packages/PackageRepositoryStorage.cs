@@ -142,7 +142,7 @@ namespace DorraVex.Core.Packages
 					package.InstallType = SysPackageInstallType.Repository;
 					// Loaded packages are added without the modify flag, so a save straight after
 					// a load writes none of them into the manifest.
-					Add(package, skipModifyFlag: true);
+					Add(package);
 				}
 				reader.ReadOut();
 			}

@@ -7,7 +7,6 @@ namespace DorraVex.Core.Packages {
 		System.Threading;
 		using DorraVex.Common;
 		using global::Common.Logging;
-		using DorraVex.Packages.Common;
 
 	internal class PackageSourceControlStorage : PackageFileStorage {
 

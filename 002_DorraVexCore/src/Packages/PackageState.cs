@@ -11,6 +11,11 @@ namespace DorraVex.Core.Packages
 		Absent,
 
 		/// <summary>
+		/// Package is not installed (absent).
+		/// </summary>
+		NotInstalled = Absent,
+
+		/// <summary>
 		/// Package is absent on disk but present in workspace.xml.
 		/// </summary>
 		Virtual,

@@ -6,8 +6,6 @@ namespace DorraVex.Core.Packages
 	using System.Linq;
 	using System.Runtime.CompilerServices;
 	using DorraVex.Common;
-	using DorraVex.Core.Database;
-	using DorraVex.Data;
 	using DorraVex.File.Abstractions;
 	using global::Common.Logging;
 

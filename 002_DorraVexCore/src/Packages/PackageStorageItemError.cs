@@ -41,7 +41,7 @@ namespace DorraVex.Core.Packages
 	/// Представляет класс описывающий набор ошибок при работе с хранилищем пакетов.
 	/// </summary>
 	[Serializable]
-	internal class PackageStorageItemErrors : List<PackageStorageItemError>
+	internal class PackageStorageItemErrors : List<PackageStorageItemError>, IPackageStorageItemErrors
 	{
 		#region Constructors: Public
 

@@ -125,7 +125,7 @@ namespace DorraVex.Core.Packages
 			var rootPackage = packages.Find(item => item.UId == _packageUId);
 			// Only the package this storage was created for is added, replacing any entry already
 			// held; all other packages are ignored.
-			Add(rootPackage, overwrite: true);
+			Add(rootPackage, replace: true);
 		}
 
 		internal override void SpecifyParentSchemas(IEnumerable<Package> source,

@@ -1,8 +1,6 @@
 namespace DorraVex.Core.Packages
 {
     using System.IO;
-    using DorraVex.Common.Configuration;
-    using DorraVex.Common.Lock;
     using DorraVex.Core;
     using DorraVex.Core.Factories;
     using DorraVex.Core.Packages;

@@ -21,7 +21,7 @@ namespace DorraVex.Core.Packages
 			_changes = changes;
 		}
 
-		public SynchronizationResult(PackageStorageChangeCollection changes, PackageStorageItemErrors errors) {
+		public SynchronizationResult(PackageStorageChangeCollection changes, IPackageStorageItemErrors errors) {
 			_changes = changes;
 			_errors = errors;
 		}
@@ -31,7 +31,7 @@ namespace DorraVex.Core.Packages
 		#region Fields: Private
 
 		private PackageStorageChangeCollection _changes;
-		private PackageStorageItemErrors _errors;
+		private IPackageStorageItemErrors _errors;
 		
 		#endregion
 
@@ -42,7 +42,7 @@ namespace DorraVex.Core.Packages
 			set => _changes = value;
 		}
 
-		public PackageStorageItemErrors Errors => 
+		public IPackageStorageItemErrors Errors => 
 			_errors ?? (_errors = new PackageStorageItemErrors(Array.Empty<PackageStorage>()));
 
 		/// <summary>

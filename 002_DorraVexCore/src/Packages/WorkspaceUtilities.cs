@@ -14,7 +14,6 @@ namespace DorraVex.Core.Packages {
 	using DorraVex.Core.DesignMode;
 	using DorraVex.Core.Entities;
 	using DorraVex.Core.PackageHierarchy;
-	using DorraVex.Core.SchemaChanges.Extensions;
 	using global::Common.Logging;
 
 

@@ -17,6 +17,7 @@ namespace DorraVex.Core.Process
 		private readonly CancellationTokenSource _cancellationTokenSource = new CancellationTokenSource();
 		private IProcessDataStorage _dataStorage;
 		private IProcessLogStorage _logStorage;
+		private DateTime _startDate = DateTime.UtcNow;
 
 		#endregion
 
@@ -112,7 +113,10 @@ namespace DorraVex.Core.Process
 		/// <summary>
 		/// Process start date.
 		/// </summary>
-		public virtual DateTime StartDate { get; set; }
+		public virtual DateTime StartDate {
+			get => _startDate;
+			set => _startDate = value;
+		}
 
 		#endregion
 

@@ -3,7 +3,6 @@ using DorraVex.Core.Factories;
 using DorraVex.Core.Process.Configuration;
 using DorraVex.Core.Process.Models;
 using DorraVex.Security;
-using DorraVex.Security.Abstractions;
 using System;
 
 

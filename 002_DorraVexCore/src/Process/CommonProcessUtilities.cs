@@ -1,7 +1,6 @@
 namespace DorraVex.Core.Process
 {
 	using DorraVex.Common;
-	using DorraVex.Configuration;
 	using DorraVex.Core.DI;
 	using DorraVex.Core.Factories;
 	using DorraVex.Core.JsonConverters;

@@ -7,8 +7,8 @@ using Newtonsoft.Json;
 using DorraVex.Common;
 using DorraVex.Core.CodeGeneration;
 using static DorraVex.Core.CodeGeneration.CodeGenerator;
-using static DorraVex.Core.CodeGeneration.SchemaCodeGenerator;
-using static DorraVex.Core.CodeGeneration.GeneratorUtilities;
+using static DorraVex.Core.CodeGeneration.SchemaCodeGenerator<DorraVex.Core.Process.ProcessSchema>;
+using static DorraVex.Core.GeneratorUtilities;
 using System.Collections;
 
 namespace DorraVex.Core.Process {
@@ -269,7 +269,7 @@ namespace DorraVex.Core.Process {
 				if(ShouldSkipPrepareStartMethodBody(element)) {
 					continue;
 				}
-				IEnumerator<ProcessSchemaSequenceFlow> sourceSeqFlowsEnumerator =
+				IEnumerator<ProcessSchemaFlowNode> sourceSeqFlowsEnumerator =
 					processSchema.GetSourceFlowNodes(element.UId).GetEnumerator();
 				// Only top-level elements with no incoming sequence flow become start points;
 				// elements inside subprocesses, or that any flow leads into, are skipped.

@@ -63,7 +63,7 @@ namespace DorraVex.Core.Process
 		/// <param name="schemaUId">Process schema identifier.</param>
 		/// <returns>Process schema.</returns>
 		protected override Schema GetSchema(Guid schemaUId) {
-			return SchemaManager.GetInstanceByUId(schemaUId);
+			return (Schema)SchemaManager.GetInstanceByUId(schemaUId);
 		}
 
 		/// <summary>

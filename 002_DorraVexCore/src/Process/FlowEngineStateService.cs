@@ -302,7 +302,7 @@ namespace DorraVex.Core.Process
 		private void SetProcessParameterPaths(Guid processUId, HashSet<string> parameterPaths) {
 			string absoluteKey = GetAbsoluteProcessParameterKey(processUId, ProcessParameterPathsPrefix);
 			string transformedKey = TransformKey(processUId);
-			_parameterPathsStorage.AddOrUpdate(absoluteKey, transformedKey, parameterPaths);
+			_parameterPathsStorage.AddOrUpdate(absoluteKey, transformedKey, parameterPaths, null);
 		}
 
 		/// <summary>
@@ -324,7 +324,7 @@ namespace DorraVex.Core.Process
 			VerifyArguments(uId, path);
 			string absoluteKey = GetAbsoluteProcessParameterKey(uId, path);
 			string transformedKey = TransformKey(uId);
-			localStore.AddOrUpdate(absoluteKey, transformedKey, value, skipAddValue: SkipAddValue);
+			localStore.AddOrUpdate(absoluteKey, transformedKey, value, null, SkipAddValue);
 			if (needUpdatePaths) {
 				AddOrUpdateParameterPaths(uId, path);
 			}
@@ -334,7 +334,7 @@ namespace DorraVex.Core.Process
 			VerifyArguments(processUId, path);
 			string absoluteKey = GetAbsoluteProcessParameterKey(processUId, path);
 			string transformedKey = TransformKey(processUId);
-			return storage.TryGetOrInitValue(absoluteKey, transformedKey, out value);
+			return storage.TryGetOrInitValue(absoluteKey, transformedKey, out value, null);
 		}
 
 		private bool TryDeserializeLocalizableValue(string parameterValue, out LocalizableString value) {
@@ -370,14 +370,14 @@ namespace DorraVex.Core.Process
 		private object FindValue(Guid processUId, string parameterPath) {
 			string absoluteKey = GetAbsoluteProcessParameterKey(processUId, parameterPath);
 			string transformedKey = TransformKey(processUId);
-			_objectValueStorage.TryGetOrInitValue(absoluteKey, transformedKey, out object value);
+			_objectValueStorage.TryGetOrInitValue(absoluteKey, transformedKey, out object value, null);
 			return value;
 		}
 
 		private void SetParameterInfoPaths(Guid processUId, HashSet<string> parameterInfoPaths) {
 			string absoluteKey = GetAbsoluteProcessParameterInfoKey(processUId, ProcessParameterPathsPrefix);
 			string transformedKey = TransformKey(processUId);
-			_parameterInfoPathsStorage.AddOrUpdate(absoluteKey, transformedKey, parameterInfoPaths);
+			_parameterInfoPathsStorage.AddOrUpdate(absoluteKey, transformedKey, parameterInfoPaths, null);
 		}
 
 		private void SetLocalizableStringValue(Guid processUId, string parameterPath, LocalizableString localizableString,
@@ -401,7 +401,7 @@ namespace DorraVex.Core.Process
 			VerifyArguments(processUId, parameterPath);
 			string absoluteKey = GetAbsoluteProcessParameterKey(processUId, parameterPath);
 			string transformedKey = TransformKey(processUId);
-			_objectValueStorage.AddOrUpdate(absoluteKey, transformedKey, value);
+			_objectValueStorage.AddOrUpdate(absoluteKey, transformedKey, value, null);
 			if (needUpdatePaths) {
 				AddOrUpdateParameterPaths(processUId, parameterPath);
 			}
@@ -476,7 +476,7 @@ namespace DorraVex.Core.Process
 			ValidateUtilities.CheckArgumentNull(parameterInfo, "parameterInfo");
 			string absoluteKey = GetAbsoluteProcessParameterInfoKey(processUId, parameterPath);
 			string transformedKey = TransformKey(processUId);
-			_parameterInfoStorage.AddOrUpdate(absoluteKey, transformedKey, parameterInfo);
+			_parameterInfoStorage.AddOrUpdate(absoluteKey, transformedKey, parameterInfo, null);
 			if (needUpdatePaths) {
 				HashSet<string> parameterPathes = GetParameterInfoPathes(processUId);
 				parameterPathes.Add(parameterPath);
@@ -533,7 +533,7 @@ namespace DorraVex.Core.Process
 		public FlowSchema FindFlowSchema(Guid schemaId) {
 			string absoluteKey = GetFlowSchemaKey(schemaId);
 			string transform = TransformKey(schemaId);
-			if (!_flowSchemaStorage.TryGetOrInitValue(absoluteKey, transform, out string schema)) {
+			if (!_flowSchemaStorage.TryGetOrInitValue(absoluteKey, transform, out string schema, null)) {
 				return null;
 			}
 			return FlowSchema.Deserialize(schema);
@@ -582,7 +582,7 @@ namespace DorraVex.Core.Process
 			string absoluteKey = GetFlowSchemaKey(uId);
 			string transformKey = TransformKey(uId);
 			string serializedData = flowSchema.Serialize();
-			_flowSchemaStorage.AddOrUpdate(absoluteKey, transformKey, serializedData);
+			_flowSchemaStorage.AddOrUpdate(absoluteKey, transformKey, serializedData, null);
 		}
 
 		/// <inheritdoc />
@@ -670,7 +670,7 @@ namespace DorraVex.Core.Process
 			foreach (var item in pathParametersInfo) {
 				string absoluteKey = GetAbsoluteProcessParameterInfoKey(processUId, item.Key);
 				parameterPathes.Add(item.Key);
-				_parameterInfoStorage.AddOrUpdate(absoluteKey, transformedKey, item.Value);
+				_parameterInfoStorage.AddOrUpdate(absoluteKey, transformedKey, item.Value, null);
 			}
 			SetParameterInfoPaths(processUId, parameterPathes);
 		}

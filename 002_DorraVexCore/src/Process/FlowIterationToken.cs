@@ -190,7 +190,7 @@ namespace DorraVex.Core.Process
 
             FlowService.SendUpdateProcessElementLogRequest(visitor.ProcessUId, IterableElementUId, iteratorContext.Id,
                 ProcessStatus.Error, compensationData.ErrorDescription);
-            FlowService.SendErrorMessage(visitor.ProcessUId, compensationData.FailedElement, errorDescription: compensationData.ErrorDescription);
+            FlowService.SendErrorMessage(visitor.ProcessUId, compensationData.FailedElement, null, compensationData.ErrorDescription);
         }
 
 		#endregion

@@ -364,13 +364,13 @@ namespace DorraVex.Core.Process
 		/// The cast throws InvalidCastException if the code does not create a TElement.
 		/// </summary>
 		internal TElement InsertElement<TElement>(IFlowElement referenceElement, string bpmElementName, string name = null,
-				bool insertAfter = true)
+				bool isBackgroundToEnd = true)
 				where TElement : FlowElement {
 			var flowElement = CreateFlowElement(bpmElementName);
 			flowElement.UId = Guid.NewGuid();
 			flowElement.Name = name ?? typeof(TElement).Name + "_" + referenceElement.Name;
 			Add(flowElement);
-			if (insertAfter) {
+			if (isBackgroundToEnd) {
 				InsertAfter(referenceElement, flowElement);
 			} else {
 				InsertBefore(referenceElement, flowElement);

@@ -283,8 +283,8 @@ namespace DorraVex.Core.Process
 			switch (schemaFlowElement.BpmnElementName) {
 				case "ESP": {
 					var eventSubProcess = (ProcessSchemaEventSubProcess)schemaFlowElement;
-					foreach (ProcessSchemaFlowElement flowElement in eventSubProcess.FlowElements) {
-						AddFlowElement(flowSchema, flowElement, isUsedInEventSubProcess: true);
+					foreach (ProcessSchemaFlowElement subProcessFlowElement in eventSubProcess.FlowElements) {
+						AddFlowElement(flowSchema, subProcessFlowElement, isUsedInEventSubProcess: true);
 					}
 					return;
 				}

@@ -346,7 +346,7 @@ namespace DorraVex.Core.Process
 		/// <param name="status"> Element status. </param>
 		/// <param name="errorDescription"> Error description. </param>
 		public static void SendUpdateProcessElementLogRequest(this IFlowService source, Guid processUId,
-			Guid schemaElementUId, Guid elementId, ProcessStatus status, string errorDescription)
+			Guid schemaElementUId, Guid elementId, ProcessStatus status, string errorDescription = null)
 		{
 			var message = new UpdateProcessElementLogRequest {
 				ProcessUId = processUId,

@@ -75,7 +75,6 @@ namespace DorraVex.Core.Process
 		private IProcessInstanceParameterStore _instanceParameterStore;
 		private ProcessParameterValueProvider _parameterValueProvider;
 		private IProcessElementParametersTracer _parametersTracer;
-		private IProcessModel _processModel;
 		private IProcessFileStorage _fileStorage;
 
 		#endregion
@@ -86,7 +85,6 @@ namespace DorraVex.Core.Process
 		/// Initializes a new instance of the <see cref="Process"/> class.
 		/// </summary>
 		protected Process() {
-			StartDate = DateTime.UtcNow;
 		}
 
 		#endregion
@@ -98,7 +96,6 @@ namespace DorraVex.Core.Process
 		/// </summary>
 		/// <param name="userConnection">User connection.</param>
 		public Process(UserConnection userConnection) : base(userConnection) {
-			StartDate = DateTime.UtcNow;
 		}
 
 		#endregion
@@ -125,9 +122,9 @@ namespace DorraVex.Core.Process
 		#region Properties: Protected
 
 		/// <summary>
-		/// Model of the process methods.
+		/// Model of the process methods. A compiled process holds its methods itself and has no model.
 		/// </summary>
-		protected virtual IProcessModel ProcessModel => _processModel;
+		protected virtual IProcessModel ProcessModel => null;
 
 		#endregion
 
@@ -318,16 +315,19 @@ namespace DorraVex.Core.Process
 				reader.ReadInto();
 				string schemaElementUIdValue = reader.CurrentName;
 				Guid.TryParse(schemaElementUIdValue, out Guid schemaElementUId);
+				int index = 0;
 				while (reader.ReadNextCollectionItem()) {
 					reader.ReadInto();
 					string propertyName = reader.CurrentName;
-					ProcessFlowElement flowElement = FindFlowElementBySchemaElementUId(schemaElementUId);
+					reader.ReadOut();
+					ProcessFlowElement flowElement =
+						GetFlowElementsBySchemaElementUId(schemaElementUId).ElementAtOrDefault(index);
 					if (flowElement == null &&
 							TryCreateFlowElementInstance(propertyName, schemaElementUId, out flowElement)) {
 						AddFlowElement(flowElement);
 					}
 					flowElement?.ReadPropertiesDataFromOwner(reader);
-					reader.ReadOut();
+					index++;
 				}
 				reader.ReadOut();
 			}
@@ -823,14 +823,10 @@ namespace DorraVex.Core.Process
 		}
 
 		/// <summary>
-		/// Initializes the memory store of the parameter values.
+		/// Initializes the memory store of the parameter values. A compiled process keeps the parameter
+		/// values in its own properties, so it has no store to switch.
 		/// </summary>
 		internal virtual void InitMemoryParameterStore() {
-			if (!(ProcessParameterStore is ProcessParameterMemoryStore)) {
-				ProcessParameterStore = new ProcessParameterMemoryStore();
-				_instanceParameterStore = null;
-				_parameterValueProvider = null;
-			}
 		}
 
 		/// <summary>
@@ -967,6 +963,13 @@ namespace DorraVex.Core.Process
 		/// <param name="fileId">File identifier.</param>
 		internal IFile GetTempFile(Guid fileId) {
 			return FileStorage.GetTempFile(GetParentProcess().UId, fileId, UserConnection);
+		}
+
+		/// <summary>
+		/// A process keeps its state in its own process data, not in the element data of the owner.
+		/// </summary>
+		internal override bool GetCanRegisterElementData() {
+			return false;
 		}
 
 		/// <inheritdoc />

@@ -18,7 +18,6 @@ namespace DorraVex.Core.Process
 	using DorraVex.Core.Factories;
 	using DorraVex.Core.Entities;
 	using DorraVex.Core.Configuration.Controls.WizardController;
-	using DorraVex.Configuration;
 
 	public class ProcessActivity : ProcessFlowElement, IHandler<ChangeProcessElementPerformerCommand>
 	{
@@ -981,6 +980,24 @@ namespace DorraVex.Core.Process
 		#endregion
 
 		#region Methods: Public
+
+		/// <summary>
+		/// Returns the performer of the activity: the assigned performer, or the value of the performer parameter.
+		/// </summary>
+		/// <param name="performerUId">Performer contact identifier.</param>
+		/// <returns>True if the activity has a performer.</returns>
+		public override bool TryGetPerformer(out Guid performerUId)
+		{
+			performerUId = PerformerAssignmentOptions?.PerformerId ?? Guid.Empty;
+			if (performerUId != Guid.Empty) {
+				return true;
+			}
+			if (ElementSchema == null || !TryGetPerformerParameterUId(out Guid performerParameterUId)) {
+				return false;
+			}
+			performerUId = ReadParameterValue<Guid>(performerParameterUId);
+			return true;
+		}
 
 		public override object CloneShallow()
 		{

@@ -15,7 +15,6 @@ namespace DorraVex.Core.Process
 	using DorraVex.Core.DB;
 	using DorraVex.Core.Entities;
 	using DorraVex.Core.Process.FlowMessages;
-	using DorraVex.Configuration;
 	using DorraVex.Core.ServiceBus;
 	using DorraVex.Core.EntityMonitoring;
 	using DorraVex.Core.DI;
@@ -498,7 +497,7 @@ namespace DorraVex.Core.Process
 
 		private void InitializeFlowElementProperties(ProcessFlowElement flowElement, IProcessElementMetaInfo schemaFlowElement,
 			bool isReExecution, bool useOnlySchemaValues) {
-			var currentSchemaElementParameters = schemaFlowElement.ForceGetParameters();
+			IEnumerable<ProcessSchemaParameter> currentSchemaElementParameters = schemaFlowElement.ForceGetParameters();
 			// With schema-only values, parameters with no constant or plain value set are dropped;
 			// if none remain the element is left untouched.
 			if (useOnlySchemaValues) {

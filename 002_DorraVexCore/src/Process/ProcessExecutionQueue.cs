@@ -101,7 +101,7 @@ namespace DorraVex.Core.Process
 				visitor.EnqueueCompensate(compensationData, compensatingElements);
 				return;
 			}
-			this.SendErrorMessage(message.ProcessUId, flowElement, message: message.ErrorMessage);
+			this.SendErrorMessage(message.ProcessUId, flowElement, null, message.ErrorMessage);
 		}
 
 		/// <summary>

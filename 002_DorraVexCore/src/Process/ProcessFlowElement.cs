@@ -104,6 +104,7 @@ namespace DorraVex.Core.Process
 			global::Common.Logging.LogManager.GetLogger("Process");
 
 		private Collection<string> _previousFlowElements;
+		private ProcessStatus _status = ProcessStatus.Idle;
 
 		#endregion
 
@@ -114,7 +115,6 @@ namespace DorraVex.Core.Process
 		/// </summary>
 		public ProcessFlowElement() {
 			IsInteractive = true;
-			Status = ProcessStatus.Idle;
 		}
 
 		/// <summary>
@@ -199,7 +199,10 @@ namespace DorraVex.Core.Process
 		/// <summary>
 		/// Element status.
 		/// </summary>
-		public virtual ProcessStatus Status { get; set; }
+		public virtual ProcessStatus Status {
+			get => _status;
+			set => _status = value;
+		}
 
 		/// <summary>
 		/// Indicates whether the element state is stored in the database.
@@ -254,6 +257,12 @@ namespace DorraVex.Core.Process
 		#region Methods: Private
 
 		private string GetProcessElementTypeName() => Type.IsNullOrEmpty() ? GetType().Name : Type;
+
+		private static string ReadIntoPropertiesData(IDataReader reader) {
+			reader.ReadInto();
+			string name = reader.CurrentName;
+			return name.IsNullOrEmpty() ? reader.Read() : name;
+		}
 
 		private void ApplyBasePropertiesDataValue(DataReader reader) {
 			switch (reader.CurrentName) {
@@ -324,21 +333,25 @@ namespace DorraVex.Core.Process
 
 		/// <summary>
 		/// Reads the values of the current object of the reader and passes each of them to the action.
+		/// The values that an element wrote inside an object named after itself are read from that object.
 		/// </summary>
 		/// <param name="reader">Data reader.</param>
 		/// <param name="applyPropertiesDataValue">Action that applies the current value.</param>
 		protected void ReadPropertiesData<TReader>(TReader reader, Action<TReader> applyPropertiesDataValue)
 				where TReader : IDataReader {
-			reader.ReadInto();
-			string name = reader.CurrentName;
-			if (name.IsNullOrEmpty()) {
-				name = reader.Read();
+			string name = ReadIntoPropertiesData(reader);
+			bool isNamedObject = !(reader is IProcessParametersDataReader) && name.IsNotNullOrEmpty() && name == Name;
+			if (isNamedObject) {
+				name = ReadIntoPropertiesData(reader);
 			}
 			while (name.IsNotNullOrEmpty()) {
 				applyPropertiesDataValue(reader);
 				name = reader.Read();
 			}
 			reader.ReadOut();
+			if (isNamedObject) {
+				reader.ReadOut();
+			}
 		}
 
 		/// <summary>

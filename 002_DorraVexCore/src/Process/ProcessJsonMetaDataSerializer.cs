@@ -3,7 +3,6 @@ using DorraVex.Common;
 
 namespace DorraVex.Core.Process
 {
-	using DorraVex.Configuration;
 	using DorraVex.Core;
 
 	public class ProcessJsonMetaDataSerializer : MetaDataSerializer

@@ -230,6 +230,34 @@ namespace DorraVex.Core.Process
 		}
 
 		/// <summary>
+		/// Removes every parameter description, since description keys ignore the process id.
+		/// </summary>
+		public void RemoveParametersInfo(Guid processUId)
+		{
+			ParameterInfoLocalStore.Clear();
+			ParameterInfoPathes.Clear();
+		}
+
+		/// <summary>
+		/// Removes the values of the paths recorded for the process from every typed store.
+		/// </summary>
+		public void RemoveParameterValues(Guid processUId)
+		{
+			if (!_parameterMapPaths.TryGetValue(processUId, out HashSet<string> parameterPaths))
+			{
+				return;
+			}
+			foreach (string parameterPath in parameterPaths)
+			{
+				foreach (object parameterStore in ParameterStores.Values)
+				{
+					((IValueStore)parameterStore).Remove(processUId, parameterPath);
+				}
+			}
+			_parameterMapPaths.Remove(processUId);
+		}
+
+		/// <summary>
 		/// Stores are searched in map order and the first one holding the path wins; a path set in
 		/// several kinds returns only one of them.
 		/// </summary>
@@ -514,6 +542,12 @@ namespace DorraVex.Core.Process
 				return _store.ContainsKey(key);
 			}
 
+			public void Remove(Guid uid, string path)
+			{
+				string key = _getKey.Invoke(uid, path);
+				_store.Remove(key);
+			}
+
 			/// <summary>
 			/// Stored keys are plain paths, so they can be passed back as paths. Dynamic dispatch
 			/// picks the target overload from the runtime value type.
@@ -542,6 +576,8 @@ namespace DorraVex.Core.Process
 			bool TryGetValue(Guid uid, string path, out object value);
 
 			bool Contains(Guid uid, string path);
+
+			void Remove(Guid uid, string path);
 
 			void Replicate(IProcessParameterStore store, Guid uid);
 

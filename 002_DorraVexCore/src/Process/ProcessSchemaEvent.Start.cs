@@ -5,7 +5,6 @@ using System.Text.RegularExpressions;
 using DorraVex.Core.Entities;
 using DorraVex.Common;
 using DorraVex.Common.Json;
-using DorraVex.ConfigurationApi;
 using DorraVex.Core.DB;
 using DorraVex.Core.Factories;
 using System.Collections.ObjectModel;

@@ -24,7 +24,7 @@ namespace DorraVex.Core.Process
 		public ProcessSchemaGenerator(UserConnection userConnection, string namespaceName)
 			: base(userConnection, namespaceName) { }
 
-		private bool IsEmbeddedProcessSchemaGenerator {
+		private protected override bool IsEmbeddedProcessSchemaGenerator {
 			get {
 				return true;
 			}

@@ -7,6 +7,7 @@ using System.Text;
 using DorraVex.Common;
 using DorraVex.Core.CodeGeneration;
 using static DorraVex.Core.CodeGeneration.CodeGenerator;
+using CodeGenerator = DorraVex.Core.CodeGeneration.CodeGenerator;
 using Newtonsoft.Json;
 
 namespace DorraVex.Core.Process {

@@ -303,7 +303,7 @@ namespace DorraVex.Core.Process {
 			return string.Concat(conditionalFlow.Name, "ExpressionExecute");
 		}
 
-		private void WriteConditionalFlowExpressionExecuteMethods(ProcessSchema processSchema,
+		protected void WriteConditionalFlowExpressionExecuteMethods(ProcessSchema processSchema,
 				Collection<CodeGenerator.MethodCollectionItem> methodCollection) {
 			foreach (ProcessSchemaFlowElement flowElement in processSchema.GetFlowElements()) {
 				var methodBody = new Collection<string>();
@@ -385,7 +385,7 @@ namespace DorraVex.Core.Process {
 
 		#region Methods: Private
 
-		private void WriteProcessExecutionContextItemMethods(ProcessSchema processSchema,
+		protected void WriteProcessExecutionContextItemMethods(ProcessSchema processSchema,
 				Collection<CodeGenerator.MethodCollectionItem> methodCollection) {
 			foreach (ProcessSchemaParameter executionContext in processSchema.ExecutionContexts) {
 				if (executionContext.IsInherited) {

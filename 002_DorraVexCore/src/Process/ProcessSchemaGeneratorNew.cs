@@ -33,7 +33,7 @@ namespace DorraVex.Core.Process
 			: base(userConnection, namespaceName) {
 		}
 
-		private bool IsEmbeddedProcessSchemaGenerator => false;
+		private protected virtual bool IsEmbeddedProcessSchemaGenerator => false;
 
 		private static string GenerateExtendedTypeValue(object value) {
 			Type valueType = value.GetType();

@@ -1068,6 +1068,17 @@ namespace DorraVex.Core.Process
 			}
 		}
 
+		/// <summary>
+		/// Adds the parameter to its container: the process schema itself when ContainerUId is empty,
+		/// otherwise the element with that identifier. This mirrors the removal of a parameter.
+		/// </summary>
+		public override void AddToProcessSchema() {
+			IProcessElementMetaInfo container = Guid.Empty.Equals(ContainerUId)
+				? ProcessSchema
+				: (IProcessElementMetaInfo)ProcessSchema.GetBaseElementByUId(ContainerUId);
+			container.Parameters.Add(this);
+		}
+
 		public override object Clone() {
 			return new ProcessSchemaParameter(this);
 		}

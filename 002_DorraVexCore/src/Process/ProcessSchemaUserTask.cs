@@ -2,7 +2,6 @@ using DorraVex.Common;
 using DorraVex.Core.DI;
 using DorraVex.Core.Entities;
 using DorraVex.Core.Store;
-using CyviVan.DesignTime;
 using System;
 using System.Diagnostics;
 using System.Text;

@@ -4,7 +4,6 @@ using System.Linq;
 using DorraVex.Common;
 using DorraVex.Core.DI;
 using DorraVex.Core.Entities;
-using CyviVan.DesignTime;
 
 namespace DorraVex.Core.Process
 {

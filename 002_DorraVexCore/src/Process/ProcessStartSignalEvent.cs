@@ -1,7 +1,6 @@
 using System;
 using DorraVex.Common;
 using DorraVex.Core.Entities;
-using CyviVan.DesignTime;
 
 namespace DorraVex.Core.Process
 {

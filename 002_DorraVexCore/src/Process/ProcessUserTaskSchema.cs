@@ -14,7 +14,6 @@ namespace DorraVex.Core.Process
 	using DorraVex.Core.Entities;
 	using DorraVex.Core.DesignMode;
 	using DorraVex.Common.EntitySchema;
-	using DorraVex.Monitoring.Data;
 
 	/// <exclude />
 	[MetaType("{40BDA81D-0238-46f2-90C8-3C23B5540820}")]

@@ -6,6 +6,7 @@ namespace DorraVex.Core.Process
 	using System.Collections.ObjectModel;
 	using DorraVex.Common;
 	using DorraVex.Core.CodeGeneration;
+	using CodeGenerator = DorraVex.Core.CodeGeneration.CodeGenerator;
 	using DorraVex.Core.Factories;
 
 	/// <summary>

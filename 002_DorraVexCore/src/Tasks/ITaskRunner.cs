@@ -1,7 +1,6 @@
 namespace DorraVex.Core.Tasks
 {
 	using System.Threading.Tasks;
-	using DorraVex.Database;
 
 	/// <summary>
 	/// Интерфейс, содержащий методы для запуска подготовленных фоновых задач

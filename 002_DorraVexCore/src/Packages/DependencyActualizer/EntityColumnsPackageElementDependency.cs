@@ -2,7 +2,6 @@ using System;
 using System.Collections.Generic;
 using System.Linq;
 using DorraVex.Common;
-using DorraVex.Common.ObjectPool;
 using DorraVex.Core.Entities;
 
 namespace DorraVex.Core.Packages.DependencyActualizer

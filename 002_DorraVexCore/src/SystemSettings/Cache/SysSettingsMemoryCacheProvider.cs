@@ -72,7 +72,7 @@ namespace DorraVex.Core.SystemSettings.Cache
 
 		private void OnMessageReceived(string channelName, string message)
 		{
-			var syncMessage = DorraVex.Common.Json.Json.DeserializeObject<SyncSysSettingsCacheMessage>(message,
+			var syncMessage = Json.DeserializeObject<SyncSysSettingsCacheMessage>(message,
 				JsonSerializerSettings);
 
 			// Skips messages this node published itself; its own cache state was already set.
@@ -141,7 +141,7 @@ namespace DorraVex.Core.SystemSettings.Cache
 				return;
 			}
 
-			var syncMessage = DorraVex.Common.Json.Json.SerializeObject(new SyncSysSettingsCacheMessage
+			var syncMessage = Json.SerializeObject(new SyncSysSettingsCacheMessage
 			{
 				CacheName = cacheName,
 				Message = _expireCacheMessage,
