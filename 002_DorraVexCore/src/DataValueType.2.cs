@@ -9,7 +9,6 @@ namespace DorraVex.Core
 	using DorraVex.Core.Entities;
 	using DorraVex.Core.Entities.Events;
 	using DorraVex.Core.Factories;
-	using DorraVex.Core.ImageTransform;
 	using DorraVex.Core.Packages;
 	using DorraVex.Core.Process;
 	using DorraVex.File.Abstractions;

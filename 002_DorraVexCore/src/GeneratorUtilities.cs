@@ -455,6 +455,17 @@ namespace DorraVex.Core
 			return GenerateValue(value, generateExtendedTypeValue, 0);
 		}
 
+		/// <summary>
+		/// Generation inner value of the given type.
+		/// </summary>
+		/// <param name="value">Value to generate.</param>
+		/// <param name="generateExtendedTypeValue">Parameter generator.</param>
+		/// <param name="valueType">Type of the value.</param>
+		/// <returns>String to <paramref name="value"/>.</returns>
+		public static string GenerateValue(object value, OnGenerateExtendedTypeValue generateExtendedTypeValue, Type valueType) {
+			return GenerateValue(value, generateExtendedTypeValue, valueType, 0);
+		}
+
 		public static string GenerateValue(object value, OnGenerateExtendedTypeValue generateExtendedTypeValue, Type valueType, int tabCount)
 		{
 			// The order matters. Null is checked first, then the extended generator may claim any

@@ -237,7 +237,10 @@ namespace DorraVex.Core
 		/// <summary>
 		/// Marks cached state stale so that it is rebuilt on next use.
 		/// </summary>
-		void Invalidate();
+		void Invalidate();		/// <summary>
+		/// Sets the caption of the culture.
+		/// </summary>
+		void SetCaptionValue(System.Globalization.CultureInfo culture, string value);
 	}
 
 	/// <summary>

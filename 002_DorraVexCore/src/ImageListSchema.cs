@@ -5,7 +5,6 @@ namespace DorraVex.Core
 	using System.Globalization;
 
 	using DorraVex.Common;
-	using DorraVex.Core.Design;
 
 	/// <exclude/>
 	[DesignModeClass(ResourceManager = "DorraVex.Core")]

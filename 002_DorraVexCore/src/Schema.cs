@@ -388,7 +388,7 @@ namespace DorraVex.Core
 
 		// Tries each finder in order and returns the first non-null result, or null when none
 		// finds the item or the list is empty.
-		protected static MetaItem FindItem<T>(T arg, IEnumerable<Func<T, MetaItem>> methods) {
+		protected static MetaItem FindItem<T>(T arg, params Func<T, MetaItem>[] methods) {
 			return methods
 				.Select(findMethod => findMethod(arg))
 				.FirstOrDefault(result => result != null);
@@ -450,6 +450,22 @@ namespace DorraVex.Core
 				s.IsInherited = true;
 				s.IsOverride = false;
 			}
+		}
+
+		/// <summary>
+		/// Returns the first index from 1 up whose name, the prefix followed by the index, no item of the
+		/// schema has, comparing without regard to case.
+		/// </summary>
+		protected int GenerateItemUniqueIndex(string prefix) {
+			var metaItems = new List<IMetaItem>();
+			GetMetaItems(metaItems);
+			var names = new HashSet<string>(metaItems.Select(metaItem => metaItem.Name).Where(name => name != null),
+				StringComparer.OrdinalIgnoreCase);
+			int index = 1;
+			while (names.Contains(prefix + index.ToString(CultureInfo.InvariantCulture))) {
+				index++;
+			}
+			return index;
 		}
 
 		protected string GenerateItemNamePrefix(IDesignItem item, DesignModeClassDescriptor classDescriptor) {

@@ -519,7 +519,7 @@ namespace DorraVex.Core
 			}
 			schemaItem.Id = sysSchema.Id;
 			schema.ActualizeFormatData();
-			processSchemaManager.SaveSchema(schemaItem, userConnection, createNew: true);
+			processSchemaManager.SaveSchema(schemaItem, userConnection, true);
 		}
 
 		/// <summary>
@@ -542,11 +542,11 @@ namespace DorraVex.Core
 		/// <param name="userConnection">User connection.</param>
 		private static void SaveSchema(ISchemaManager manager, Guid itemUId, UserConnection userConnection) {
 			if (manager is ClientUnitSchemaManager clientUnitManager) {
-				clientUnitManager.SaveSchema(itemUId, useCache: true, userConnection, createNew: true);
+				clientUnitManager.SaveSchema(itemUId, true, userConnection, true);
 			} else if (manager is SourceCodeSchemaManager sourceCodeManager) {
-				sourceCodeManager.SaveSchema(itemUId, useCache: true, userConnection, createNew: true);
+				sourceCodeManager.SaveSchema(itemUId, true, userConnection, true);
 			} else if (manager is EntitySchemaManager entitySchemaManager) {
-				entitySchemaManager.SaveSchema(itemUId, useCache: true, userConnection, createNew: true);
+				entitySchemaManager.SaveSchema(itemUId, true, userConnection, true);
 			}
 		}
 

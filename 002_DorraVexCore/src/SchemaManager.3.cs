@@ -14,8 +14,6 @@ using DorraVex.Core.DB;
 using DorraVex.Core.Entities;
 using Newtonsoft.Json;
 using Common.Logging;
-using DorraVex.Core.Develop;
-using DorraVex.Core.EntitySchemaManager.ReferenceSchemaFile;
 using DorraVex.Core.ResourceProviders;
 using DorraVex.Core.Packages;
 using DorraVex.Core.Process;

@@ -64,7 +64,7 @@ namespace DorraVex.Core
 			// A missing MetaData value on the last entity starts from an empty stream, so the fold
 			// below always has a stream to work on; position is reset so the first merge reads
 			// from the start.
-			var actualSchemaMetaData = ((SysSchema) lastSchema.Value).GetStreamValue("MetaData") ?? new MemoryStream();
+			Stream actualSchemaMetaData = ((SysSchema) lastSchema.Value).GetStreamValue("MetaData") ?? new MemoryStream();
 			actualSchemaMetaData.Position = 0;
 			// Walks from the last node towards the first, merging each earlier schema's metadata
 			// into the accumulated stream; the last entity's metadata is the base and earlier ones
@@ -740,7 +740,7 @@ namespace DorraVex.Core
 		/// <param name="userConnection">Объект подключения пользователя.</param>
 		/// <returns>Поток содержащий мета данные схемы.</returns>
 		public Stream GetSchemaMetaData(Guid schemaUId, UserConnection userConnection) {
-			EntityCollection schemas = GetParentSchemas(schemaUId, userConnection, false);
+			EntityCollection schemas = GetParentSchemas(schemaUId, userConnection, false, Guid.Empty);
 			// No parent chain found means no metadata, so null is returned instead of an empty
 			// stream.
 			if (schemas.Count == 0) {

@@ -85,6 +85,13 @@ namespace DorraVex.Core {
 			userConnection.SessionData.Remove(sessionKey);
 		}
 
+		/// <summary>
+		/// Generates the sources of the schema into its schema record, whose identifier is the schema's.
+		/// </summary>
+		protected bool GenerateItemSource(TSchemaManagerSchema schema, UserConnection userConnection) {
+			return GenerateSchemaSources(schema, schema.Id, userConnection);
+		}
+
 		public void GenerateSchemaSources(Guid sysSchemaId, ISchemaManagerItem schemaManagerItem, UserConnection userConnection) {
 			GenerateSchemaSources(schemaManagerItem.Instance as TSchemaManagerSchema, sysSchemaId, userConnection);
 		}

@@ -557,6 +557,18 @@ namespace DorraVex.Core
 		}
 
 		/// <summary>
+		/// Sets the caption of the culture.
+		/// </summary>
+		/// <param name="culture">Culture.</param>
+		/// <param name="value">Caption of the culture.</param>
+		public void SetCaptionValue(System.Globalization.CultureInfo culture, string value) {
+			if (_caption == null) {
+				_caption = new LocalizableString();
+			}
+			_caption.SetCultureValue(culture, value);
+		}
+
+		/// <summary>
 		/// Drop instance
 		/// </summary>
 		public void DropInstance() {

@@ -257,6 +257,14 @@ namespace DorraVex.Core
 			}
 		}
 
+		/// <summary>
+		/// Returns the argument with the unique identifier, or null.
+		/// </summary>
+		/// <param name="uid">Unique identifier of the argument.</param>
+		public MetaItem FindItemByUId(Guid uid) {
+			return Arguments.FindByUId(uid);
+		}
+
 		public override object Clone() {
 			return new SchemaMethod(this);
 		}

@@ -242,6 +242,27 @@ namespace DorraVex.Core
 			// Игнорирование рекомендуемой инициализации для этой схемы
 		}
 
+		/// <summary>
+		/// Makes the schema the child of the parent schema and adds the parent's items it does not have,
+		/// as inherited items with the same UIds.
+		/// </summary>
+		public bool AssignParentSchema(ValueListSchema parentSchema) {
+			ParentSchema = parentSchema;
+			foreach (ValueListSchemaItem parentItem in parentSchema.Items) {
+				if (Items.FindByUId(parentItem.UId) != null) {
+					continue;
+				}
+				Items.Add(new ValueListSchemaItem {
+					UId = parentItem.UId,
+					Name = parentItem.Name,
+					Caption = parentItem.Caption,
+					Value = parentItem.Value,
+					CreatedInSchemaUId = parentItem.CreatedInSchemaUId
+				});
+			}
+			return true;
+		}
+
 		public override object Clone() {
 			return new ValueListSchema(this);
 		}

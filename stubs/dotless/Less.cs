@@ -5,6 +5,7 @@ namespace dotless.Core
 	using System;
 	using System.Diagnostics;
 	using System.IO;
+	using System.Reflection;
 	using System.Text;
 	using dotless.Core.configuration;
 	using dotless.Core.Plugins;
@@ -21,6 +22,11 @@ namespace dotless.Core
 		/// Environment variable that may name the node_modules folder that holds the "less" package.
 		/// </summary>
 		private const string NodeModulesVariableName = "DOTLESS_NODE_MODULES";
+
+		/// <summary>
+		/// Key of the assembly metadata that names the node_modules folder of the stand-in's project.
+		/// </summary>
+		private const string NodeModulesMetadataKey = "NodeModulesDirectory";
 
 		/// <summary>
 		/// Environment variable that may name the node executable; "node" from the PATH otherwise.
@@ -47,6 +53,12 @@ namespace dotless.Core
 			string configured = Environment.GetEnvironmentVariable(NodeModulesVariableName);
 			if (!string.IsNullOrEmpty(configured)) {
 				return configured;
+			}
+			foreach (AssemblyMetadataAttribute metadata in
+					typeof(Less).Assembly.GetCustomAttributes<AssemblyMetadataAttribute>()) {
+				if (metadata.Key == NodeModulesMetadataKey && Directory.Exists(Path.Combine(metadata.Value, "less"))) {
+					return metadata.Value;
+				}
 			}
 			string[] startDirectories = {
 				AppContext.BaseDirectory,

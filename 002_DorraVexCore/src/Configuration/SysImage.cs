@@ -50,6 +50,30 @@ namespace DorraVex.Core.Configuration
 			set => SetStreamValue("Data", value);
 		}
 
+		/// <summary>
+		/// Preview of the image.
+		/// </summary>
+		public Stream PreviewData {
+			get => GetStreamValue("PreviewData");
+			set => SetStreamValue("PreviewData", value);
+		}
+
+		/// <summary>
+		/// Whether the image is referenced.
+		/// </summary>
+		public bool HasRef {
+			get => GetTypedColumnValue<bool>("HasRef");
+			set => SetColumnValue("HasRef", value);
+		}
+
+		/// <summary>
+		/// Date the image was uploaded.
+		/// </summary>
+		public DateTime UploadedOn {
+			get => GetTypedColumnValue<DateTime>("UploadedOn");
+			set => SetColumnValue("UploadedOn", value);
+		}
+
 		#endregion
 
 		#region Methods: Public

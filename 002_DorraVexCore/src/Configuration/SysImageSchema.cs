@@ -39,11 +39,19 @@ namespace DorraVex.Core.Configuration
 			PrimaryDisplayColumn = CreateNameColumn();
 		}
 
+		protected override void InitializePrimaryImageColumn() {
+			base.InitializePrimaryImageColumn();
+			PrimaryImageColumn = CreateDataColumn();
+		}
+
 		protected override void InitializeColumns() {
 			base.InitializeColumns();
 			Columns.Add(PrimaryDisplayColumn);
 			Columns.Add(CreateMimeTypeColumn());
-			Columns.Add(CreateDataColumn());
+			Columns.Add(PrimaryImageColumn);
+			Columns.Add(CreatePreviewDataColumn());
+			Columns.Add(CreateHasRefColumn());
+			Columns.Add(CreateUploadedOnColumn());
 		}
 
 		protected virtual EntitySchemaColumn CreateNameColumn() {
@@ -70,6 +78,36 @@ namespace DorraVex.Core.Configuration
 			return new EntitySchemaColumn(this, DataValueTypeManager.GetInstanceByName("Binary")) {
 				UId = new Guid("ddaa94e2-aa6c-59f5-ae56-41009f1dad40"),
 				Name = "Data",
+				CreatedInSchemaUId = new Guid("93986bfe-2dbd-46bc-9bf9-d03dfefbf3b8"),
+				ModifiedInSchemaUId = new Guid("93986bfe-2dbd-46bc-9bf9-d03dfefbf3b8"),
+				CreatedInPackageId = Constants.BasePackageId
+			};
+		}
+
+		protected virtual EntitySchemaColumn CreatePreviewDataColumn() {
+			return new EntitySchemaColumn(this, DataValueTypeManager.GetInstanceByName("Binary")) {
+				UId = new Guid("41e385d1-d04e-567c-a0c3-e3a7816eab18"),
+				Name = "PreviewData",
+				CreatedInSchemaUId = new Guid("93986bfe-2dbd-46bc-9bf9-d03dfefbf3b8"),
+				ModifiedInSchemaUId = new Guid("93986bfe-2dbd-46bc-9bf9-d03dfefbf3b8"),
+				CreatedInPackageId = Constants.BasePackageId
+			};
+		}
+
+		protected virtual EntitySchemaColumn CreateHasRefColumn() {
+			return new EntitySchemaColumn(this, DataValueTypeManager.GetInstanceByName("Boolean")) {
+				UId = new Guid("f58c7320-9db1-5fe8-ab09-691fac62824f"),
+				Name = "HasRef",
+				CreatedInSchemaUId = new Guid("93986bfe-2dbd-46bc-9bf9-d03dfefbf3b8"),
+				ModifiedInSchemaUId = new Guid("93986bfe-2dbd-46bc-9bf9-d03dfefbf3b8"),
+				CreatedInPackageId = Constants.BasePackageId
+			};
+		}
+
+		protected virtual EntitySchemaColumn CreateUploadedOnColumn() {
+			return new EntitySchemaColumn(this, DataValueTypeManager.GetInstanceByName("DateTime")) {
+				UId = new Guid("3b262a23-43d3-5f51-8e1b-5b9b5cc62ada"),
+				Name = "UploadedOn",
 				CreatedInSchemaUId = new Guid("93986bfe-2dbd-46bc-9bf9-d03dfefbf3b8"),
 				ModifiedInSchemaUId = new Guid("93986bfe-2dbd-46bc-9bf9-d03dfefbf3b8"),
 				CreatedInPackageId = Constants.BasePackageId

@@ -102,7 +102,7 @@ namespace DorraVex.Core.Packages
 			var sysSchemaUIdParameters = ids.Select(e => Column.Parameter(e));
 			Update updateChecksum = new Update("SysSchema")
 				.Set("Checksum", Column.Parameter(string.Empty))
-				.Where("Id").In(sysSchemaUIdParameters);
+				.Where("Id").In(sysSchemaUIdParameters) as Update;
 			updateChecksum.InitializeParameters();
 			_queryExecutor.Execute(updateChecksum);
 		}

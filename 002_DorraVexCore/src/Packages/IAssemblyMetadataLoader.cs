@@ -1,7 +1,5 @@
 namespace DorraVex.Core.Packages
 {
-	using DorraVex.Core.Compiler;
-
 	/// <summary>
 	/// Reads assembly metadata straight from raw bytes without loading the assembly from a path.
 	/// </summary>

@@ -416,9 +416,32 @@ namespace DorraVex.Core.Packages
 					} else {
 						SchemaUIdToIdMap[schema.UId] = schemaId;
 						ModifiedSchemas[schemaId] = schema;
+						SaveSchemaContent(package, schema, contentProvider);
 					}
 					OnSchemaSaved(package, schema);
 				});
+			}
+		}
+
+		private void SaveSchemaContent(Package package, SchemaDescriptor schema, IPackageContentProvider contentProvider) {
+			if (_schemaContentSaver == null) {
+				return;
+			}
+			ItemDescriptor itemDescriptor = ItemDescriptor.GetFromSchemaDescriptor(schema, package.Name);
+			using (Stream content = contentProvider.GetSchemaCs(package, schema)) {
+				if (content != null) {
+					_schemaContentSaver.SaveCs(itemDescriptor, content);
+				}
+			}
+			using (Stream content = contentProvider.GetSchemaJs(package, schema)) {
+				if (content != null) {
+					_schemaContentSaver.SaveJs(itemDescriptor, content);
+				}
+			}
+			using (Stream content = contentProvider.GetSchemaLess(package, schema)) {
+				if (content != null) {
+					_schemaContentSaver.SaveLess(itemDescriptor, content);
+				}
 			}
 		}
 
@@ -939,7 +962,7 @@ namespace DorraVex.Core.Packages
 			LogInfoOperationStart();
 			ModifiedSchemas.Clear();
 			DeletedSchemaReferences.Clear();
-			ItemErrors.Clear();
+			int itemErrorsCount = ItemErrors.Count;
 			bool continueIfError = PackageInstallOptions.ContinueIfError;
 			List<Package> changedPackages = PackagesProcessingOrderFunction(Packages)
 				.Where(package => package.IsChanged).ToList();
@@ -950,7 +973,7 @@ namespace DorraVex.Core.Packages
 					foreach (Package package in changedPackages) {
 						SafeItemOperation(package, () => SavePackage(dbExecutor, package, packageContentProvider));
 					}
-					if (!continueIfError && ItemErrors.Any()) {
+					if (!continueIfError && ItemErrors.Count > itemErrorsCount) {
 						dbExecutor.RollbackTransaction();
 						return false;
 					}
@@ -971,7 +994,7 @@ namespace DorraVex.Core.Packages
 				InstallUtilities.InstallSchemasAssociatedData(ModifiedSchemas, continueIfError);
 			}
 			LogInfoOperationEnd();
-			return !ItemErrors.Any();
+			return ItemErrors.Count == itemErrorsCount;
 		}
 
 		#endregion

@@ -671,7 +671,7 @@ namespace DorraVex.Core.Packages {
 				.Column(tableName, "Id")
 				.From(tableName)
 				.Where(tableName, SysPackageIdParameterName).IsEqual("Package", "Id")
-				.And(tableName, "IsChanged").IsEqual(Column.Parameter(true));
+				.And(tableName, "IsChanged").IsEqual(Column.Parameter(true)) as Select;
 			return select;
 		}
 
@@ -1110,7 +1110,7 @@ namespace DorraVex.Core.Packages {
 			IEnumerable<Guid> packageElementIds, bool isLocked) {
 			Update update = new Update(SystemUserConnection, tableName)
 				.Set(IsLockedParameterName, Column.Parameter(isLocked))
-				.Where("Id").In(Column.Parameters(packageElementIds));
+				.Where("Id").In(Column.Parameters(packageElementIds)) as Update;
 			return update as Update;
 		}
 

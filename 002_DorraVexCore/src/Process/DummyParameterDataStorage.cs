@@ -3,6 +3,7 @@ namespace DorraVex.Core.Process
 	using System;
 	using System.Collections.Generic;
 	using DorraVex.Common;
+	using DorraVex.Core.Process.Models;
 
 	/// <summary>
 	/// Parameter store that holds nothing: reads return empty results, and every write or

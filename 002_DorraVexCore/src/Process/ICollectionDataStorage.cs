@@ -3,6 +3,7 @@ namespace DorraVex.Core.Process
 	using System;
 	using System.Collections.Generic;
 	using DorraVex.Common;
+	using DorraVex.Core.Process.Models;
 	using Store;
 
 	/// <summary>

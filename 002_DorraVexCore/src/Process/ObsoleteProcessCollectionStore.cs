@@ -1,4 +1,5 @@
 using DorraVex.Common;
+using DorraVex.Core.Process.Models;
 using DorraVex.Core.Store;
 using System;
 using System.Collections.Generic;

@@ -22,6 +22,8 @@ namespace DorraVex.Core.Rtl
 			@"(?<name>[-\w]+)(?<separator>\s*:\s*)(?<value>[^;]*)", RegexOptions.Compiled);
 		private static readonly Regex _sideRegex = new Regex(@"(?<![-\w])(?<side>left|right|ltr|rtl)(?![-\w])",
 			RegexOptions.Compiled | RegexOptions.IgnoreCase);
+		private static readonly Regex _nameSideRegex = new Regex(@"(?<=^|-)(?<side>left|right)(?=$|-)",
+			RegexOptions.Compiled | RegexOptions.IgnoreCase);
 		private static readonly Regex _urlRegex = new Regex(@"url\([^)]*\)", RegexOptions.Compiled | RegexOptions.IgnoreCase);
 		private static readonly Regex _valuePartRegex = new Regex(@"\S+", RegexOptions.Compiled);
 
@@ -30,7 +32,7 @@ namespace DorraVex.Core.Rtl
 		};
 
 		private static readonly string[] _keywordProperties = {
-			"float", "clear", "text-align", "direction", "background-position", "background-position-x",
+			"float", "clear", "text-align", "direction", "background", "background-position", "background-position-x",
 			"caption-side", "justify-content", "text-align-last"
 		};
 
@@ -126,7 +128,7 @@ namespace DorraVex.Core.Rtl
 			} else if (_keywordProperties.Contains(lowerName)) {
 				value = SwapValueSides(value);
 			}
-			return SwapSides(name) + match.Groups["separator"].Value + value;
+			return _nameSideRegex.Replace(name, SwapSide) + match.Groups["separator"].Value + value;
 		}
 
 		private static string MirrorBlock(Match match) {

@@ -1,0 +1,8 @@
+namespace DorraVex.DB.PostgreSql
+{
+	using DorraVex.Core.DB;
+
+	public class PostgreSqlMetaScript : DBMetaScript
+	{
+	}
+}
