@@ -99,7 +99,7 @@ namespace DorraVex.Common
 		/// <summary>
 		/// Gets the value of the property of the object. Returns false when the object has no such property.
 		/// </summary>
-		public static bool TryGetPropertyValue(object source, string propertyName, out object value) {
+		public static bool TryGetPropertyValue(this object source, string propertyName, out object value) {
 			value = null;
 			if (source == null || string.IsNullOrEmpty(propertyName)) {
 				return false;

@@ -5,7 +5,6 @@ namespace DorraVex.Core
 	using System.Collections.ObjectModel;
 	using System.Drawing;
 	using DorraVex.Common;
-	using DorraVex.Common.Collections;
 	using DorraVex.Core.Entities;
 	using DorraVex.Core.Entities.Events;
 	using DorraVex.Core.Factories;

@@ -7,7 +7,6 @@ using DorraVex.Common;
 using DorraVex.Core.Entities;
 using DorraVex.Core.Factories;
 using DorraVex.Core.Process;
-using DorraVex.Core.Schema;
 using DorraVex.File.Abstractions;
 
 namespace DorraVex.Core

@@ -7,7 +7,6 @@ namespace DorraVex.Core
 	using System.Collections.Generic;
 	using DorraVex.Common;
 	using Core.Configuration;
-	using DorraVex.Core.PackageSchemaSource;
 	using System.Collections.ObjectModel;
 	using DorraVex.Core.Process;
 	using DorraVex.Core.Entities;

@@ -3,7 +3,6 @@ using DorraVex.Common.Hash;
 using DorraVex.Common.IO;
 using DorraVex.Common.Json;
 using DorraVex.Core.CodeGeneration;
-using DorraVex.Core.Collections.Generic;
 using DorraVex.Core.Configuration;
 using DorraVex.Core.DB;
 using DorraVex.Core.DesignMode;

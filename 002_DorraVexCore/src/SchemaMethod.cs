@@ -104,7 +104,7 @@ namespace DorraVex.Core
 		/// Sets the archived byte array which contains the C# body of the method.
 		/// </summary>
 		public byte[] ZipBody {
-			set => Body = Encoding.UTF8.GetString(Compressor.UnZip(value));
+			set => Body = Encoding.UTF8.GetString(new CompressionUtilities().UnZip(value));
 		}
 
 		/// <summary>

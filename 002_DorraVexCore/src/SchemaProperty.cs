@@ -10,10 +10,20 @@ namespace DorraVex.Core
 	/// Property of a schema: a named item with caption, description, data value type and the schemas it
 	/// refers to.
 	/// </summary>
+	[DesignModeProperty(Name = "DataValueType", MetaPropertyName = DataValueTypePropertyName)]
+	[DesignModeProperty(Name = "ReferenceSchemaUId", MetaPropertyName = ReferenceSchemaUIdPropertyName)]
+	[DesignModeProperty(Name = "ReferenceValueListSchemaUId", MetaPropertyName = ReferenceValueListSchemaUIdPropertyName)]
 	public abstract class SchemaProperty : MetaItem
 	{
 
 		#region Constants: Private
+
+		/// <summary>
+		/// Metadata keys of the data value type and of the referenced schemas, stored as unique identifiers.
+		/// </summary>
+		private const string DataValueTypePropertyName = "B1";
+		private const string ReferenceSchemaUIdPropertyName = "B2";
+		private const string ReferenceValueListSchemaUIdPropertyName = "B3";
 
 		private const string DefEntitySchemaManagerName = "EntitySchemaManager";
 		private const string DefValueListSchemaManagerName = "ValueListSchemaManager";
@@ -25,6 +35,7 @@ namespace DorraVex.Core
 		private bool _isIsInheritedInitialized;
 		private bool _isInherited;
 		private DataValueType _dataValueType;
+		private Guid _dataValueTypeUId;
 		private EntitySchema _referenceSchema;
 		private Guid _referenceSchemaUId;
 		private ValueListSchema _referenceValueListSchema;
@@ -49,6 +60,7 @@ namespace DorraVex.Core
 		protected SchemaProperty(SchemaProperty source) : base(source) {
 			DataValueTypeManager = source.DataValueTypeManager;
 			_dataValueType = source._dataValueType;
+			_dataValueTypeUId = source._dataValueTypeUId;
 			EntitySchemaManagerName = source.EntitySchemaManagerName;
 			ValueListSchemaManagerName = source.ValueListSchemaManagerName;
 		}
@@ -69,20 +81,33 @@ namespace DorraVex.Core
 		public DataValueTypeManager DataValueTypeManager { get; set; }
 
 		/// <summary>
-		/// Gets or sets the data value type.
+		/// Gets or sets the data value type. A type known only by its unique identifier (as read from
+		/// metadata) is taken from <see cref="DataValueTypeManager"/> on first access.
 		/// </summary>
 		public virtual DataValueType DataValueType {
-			get => _dataValueType;
-			set => _dataValueType = value;
+			get {
+				if (_dataValueType == null && _dataValueTypeUId.IsNotEmpty() && DataValueTypeManager != null) {
+					_dataValueType = DataValueTypeManager.GetInstanceByUId(_dataValueTypeUId);
+				}
+				return _dataValueType;
+			}
+			set {
+				_dataValueType = value;
+				_dataValueTypeUId = value?.UId ?? Guid.Empty;
+			}
 		}
 
 		/// <summary>
-		/// Gets or sets the unique identifier of the data value type; setting it takes the type from
-		/// <see cref="DataValueTypeManager"/>.
+		/// Gets or sets the unique identifier of the data value type.
 		/// </summary>
 		public Guid DataValueTypeUId {
-			get => DataValueType?.UId ?? Guid.Empty;
-			set => DataValueType = value.IsEmpty() ? null : DataValueTypeManager.GetInstanceByUId(value);
+			get => _dataValueType?.UId ?? _dataValueTypeUId;
+			set {
+				if (_dataValueTypeUId != value) {
+					_dataValueType = null;
+				}
+				_dataValueTypeUId = value;
+			}
 		}
 
 		/// <summary>
@@ -226,6 +251,21 @@ namespace DorraVex.Core
 
 		#region Methods: Protected
 
+		protected override void ApplyMetaDataValue(DataReader reader) {
+			base.ApplyMetaDataValue(reader);
+			switch (reader.CurrentName) {
+				case DataValueTypePropertyName:
+					DataValueTypeUId = reader.GetGuidValue();
+					break;
+				case ReferenceSchemaUIdPropertyName:
+					ReferenceSchemaUId = reader.GetGuidValue();
+					break;
+				case ReferenceValueListSchemaUIdPropertyName:
+					ReferenceValueListSchemaUId = reader.GetGuidValue();
+					break;
+			}
+		}
+
 		/// <summary>
 		/// Sets the resource information of the caption and the description, under the group's
 		/// "Caption" and "Description" keys.
@@ -236,6 +276,21 @@ namespace DorraVex.Core
 				StringUtilities.ConcatIfNotEmpty(resourceGroupName, "Caption", "."), resetCachedValues);
 			Description.SetResourceInfo(storage, resourceManagerName,
 				StringUtilities.ConcatIfNotEmpty(resourceGroupName, "Description", "."), resetCachedValues);
+		}
+
+		#endregion
+
+		#region Methods: Public
+
+		/// <summary>
+		/// Writes the metadata of the item, with the data value type and the referenced schemas.
+		/// </summary>
+		/// <param name="writer">Data writer.</param>
+		public override void WriteMetaData(DataWriter writer) {
+			base.WriteMetaData(writer);
+			writer.WriteValue(DataValueTypePropertyName, DataValueTypeUId, Guid.Empty);
+			writer.WriteValue(ReferenceSchemaUIdPropertyName, ReferenceSchemaUId, Guid.Empty);
+			writer.WriteValue(ReferenceValueListSchemaUIdPropertyName, ReferenceValueListSchemaUId, Guid.Empty);
 		}
 
 		#endregion

@@ -19,7 +19,7 @@ namespace DorraVex.Common.Json
 		/// </summary>
 		/// <param name="value">Объект.</param>
 		/// <param name="converters">Конвертеры.</param>
-		public static string Serialize(object value, params JsonConverter[] converters) {
+		public static string Serialize(this object value, params JsonConverter[] converters) {
 			return JsonConvert.SerializeObject(value, Formatting.None, converters);
 		}
 

@@ -50,11 +50,11 @@ namespace DorraVex.Core.Configuration
 		public string DateTimeFormatCode => GetLoadedValue("DateTimeFormatCode") as string;
 
 		/// <summary>
-		/// Time zone of the user, found by TimeZoneId; null when the user has no time zone.
+		/// Time zone of the user, found by TimeZoneId; null when no time zone is loaded for the user.
 		/// </summary>
 		public TimeZoneInfo TimeZone {
 			get {
-				string timeZoneId = TimeZoneId;
+				string timeZoneId = GetLoadedValue("TimeZoneId") as string;
 				if (string.IsNullOrEmpty(timeZoneId)) {
 					return null;
 				}
@@ -67,12 +67,12 @@ namespace DorraVex.Core.Configuration
 		}
 
 		/// <summary>
-		/// Culture of the user, found by the culture name; the default culture when the user has
-		/// none.
+		/// Culture of the user, found by the culture name; the default culture when no culture name
+		/// is loaded for the user.
 		/// </summary>
 		public CultureInfo Culture {
 			get {
-				string cultureName = SysCultureName;
+				string cultureName = GetLoadedValue("SysCultureName") as string;
 				if (string.IsNullOrEmpty(cultureName)) {
 					return GeneralResourceStorage.DefCulture;
 				}
@@ -90,7 +90,7 @@ namespace DorraVex.Core.Configuration
 
 		private object GetLoadedValue(string valueName) {
 			EntityColumnValue columnValue = FindEntityColumnValue(valueName);
-			return columnValue?.Value;
+			return columnValue != null && columnValue.IsLoaded ? columnValue.Value : null;
 		}
 
 		#endregion

@@ -10,7 +10,6 @@ namespace DorraVex.Core.Configuration
     using System.Reflection;
     using DorraVex.Common;
     using DorraVex.Core;
-    using DorraVex.Common.Abstractions;
     using DorraVex.Core.ConfigurationAssembly;
     using DorraVex.Core.DB;
     using DorraVex.Core.Entities;

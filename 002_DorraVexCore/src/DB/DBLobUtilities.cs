@@ -8,7 +8,6 @@ using DorraVex.Core;
 using DorraVex.Core.Entities;
 using DorraVex.Core.Entities.Events;
 using DorraVex.Core.Factories;
-using DorraVex.Common.Interfaces;
 #endregion
 
 /// <summary>

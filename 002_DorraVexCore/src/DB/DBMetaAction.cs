@@ -4,7 +4,6 @@ namespace DorraVex.Core.DB {
 	using System.Data;
 	using System.CodeDom;
 	using DorraVex.Common;
-	using DorraVex.Common.Collections;
 	using DorraVex.Core.DB;
 	using DorraVex.Core;
 	using DorraVex.Core.Entities;

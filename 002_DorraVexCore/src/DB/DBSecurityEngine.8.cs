@@ -13,9 +13,7 @@ namespace DorraVex.Core.DB
 	using DorraVex.Core.DB;
 	using DorraVex.Core.Configuration;
 	using DorraVex.Core.Entities;
-	using DorraVex.Core.DCM;
 	using DorraVex.Core.Process;
-	using DorraVex.Core.Configuration.Culture;
 
 	public abstract partial class DBSecurityEngine : IOperationRightsChecker
 	{
@@ -285,7 +283,6 @@ namespace DorraVex.Core.DB
 	using DorraVex.Core.Process.Configuration;
 	using DorraVex.Core.Entities.Events;
 	using DorraVex.Core.Configuration;
-	using DorraVex.Core.Configuration.Pkg;
 	
 	/// <summary>
 	/// Carries the result of adding database actions for one schema, with its package and how long

@@ -492,6 +492,9 @@ namespace DorraVex.Core.Packages
 					var values = new Dictionary<string, object> {
 						{ "InstallType", (int)data.InstallType }
 					};
+					if (data.Schema != null && SchemaUIdToIdMap.TryGetValue(data.Schema.UId, out Guid schemaId)) {
+						values["SysSchemaId"] = schemaId;
+					}
 					if (data.State != PackageStorageObjectState.Deleted && dataProvider != null) {
 						values["Data"] = ReadBytes(dataProvider.GetPackageSchemaData(package, data));
 					}
@@ -545,6 +548,21 @@ namespace DorraVex.Core.Packages
 			OnPackageSaved(package);
 		}
 
+		/// <summary>
+		/// Returns the identifiers of the changed (or, with <paramref name="deleted"/>, the deleted)
+		/// elements of the changed packages.
+		/// </summary>
+		private QueryParameter[] GetChangedElementsIds(Func<Package, IEnumerable<Descriptor>> elementsSelector,
+				IDictionary<Guid, Guid> uidToIdMap, bool deleted) {
+			return Packages.Where(package => package.IsChanged)
+				.SelectMany(elementsSelector)
+				.Where(element => element.IsChanged && element.IsDeleted == deleted)
+				.Select(element => uidToIdMap.TryGetValue(element.UId, out Guid id) ? id : Guid.Empty)
+				.Where(id => id.IsNotEmpty())
+				.Select(id => new QueryParameter(id))
+				.ToArray();
+		}
+
 		private void SavePackageDependencies(Package package) {
 			Guid packageId = GetPackageId(package);
 			new Delete(UserConnection).From("SysPackageDependency")
@@ -565,18 +583,6 @@ namespace DorraVex.Core.Packages
 		#endregion
 
 		#region Methods: Protected
-
-		/// <summary>
-		/// Creates the storage of the package file content in the workspace packages folder.
-		/// </summary>
-		internal static IFileContentStorage CreateFileContentStorage() {
-			var directoryWrapper = new DorraVex.Common.IO.DirectoryWrapper();
-			var fileWrapper = new DorraVex.Common.IO.FileWrapper();
-			var hashProvider = new DorraVex.Common.Hash.HashProvider(directoryWrapper);
-			var hashCombiner = new DorraVex.Common.Hash.HashCombiner(hashProvider);
-			return new FileContentStorage(FileDesignModePathBuilder.GetWorkspacePackagesPath(), hashProvider,
-				hashCombiner, directoryWrapper, fileWrapper);
-		}
 
 		/// <summary>
 		/// Creates the select of the schemas of the workspace.
@@ -640,7 +646,9 @@ namespace DorraVex.Core.Packages
 		/// </summary>
 		protected virtual void SaveDependencies() {
 			foreach (Package package in Packages.Where(item => item.IsChanged && !item.IsDeleted)) {
-				SavePackageDependencies(package);
+				if (LoadOptions.LoadPackagesDependencies) {
+					SavePackageDependencies(package);
+				}
 				SaveSqlScriptsDependencies(package);
 				SaveSchemasParent(package);
 				LinkSchemasDataToSchemas(package);
@@ -677,7 +685,7 @@ namespace DorraVex.Core.Packages
 		protected void SaveSqlScriptsDependencies(Package package) {
 			Dictionary<Guid, Guid> sqlScriptUIdToIdMap = PackageDBStorageUtilities.GetSqlScriptUIdToIdMap(UserConnection,
 				WorkspaceId);
-			foreach (SqlScriptDescriptor sqlScript in package.SqlScripts.Where(item => !item.IsDeleted)) {
+			foreach (SqlScriptDescriptor sqlScript in package.SqlScripts.Where(item => item.IsChanged && !item.IsDeleted)) {
 				if (!sqlScriptUIdToIdMap.TryGetValue(sqlScript.UId, out Guid scriptId)) {
 					continue;
 				}
@@ -698,7 +706,7 @@ namespace DorraVex.Core.Packages
 		/// Saves the parents of the schemas of <paramref name="package"/>.
 		/// </summary>
 		protected void SaveSchemasParent(Package package) {
-			foreach (SchemaDescriptor schema in package.Schemas.Where(item => !item.IsDeleted && item.Parent != null)) {
+			foreach (SchemaDescriptor schema in package.Schemas.Where(item => item.IsChanged && !item.IsDeleted && item.Parent != null)) {
 				if (SchemaUIdToIdMap.TryGetValue(schema.UId, out Guid schemaId) &&
 						SchemaUIdToIdMap.TryGetValue(schema.Parent.UId, out Guid parentId)) {
 					new Update(UserConnection, "SysSchema")
@@ -715,7 +723,7 @@ namespace DorraVex.Core.Packages
 		protected void LinkSchemasDataToSchemas(Package package) {
 			Dictionary<Guid, Guid> dataUIdToIdMap = PackageDBStorageUtilities.GetSchemaDataUIdToIdMap(UserConnection,
 				WorkspaceId);
-			foreach (PackageSchemaDataDescriptor data in package.PackageData.Where(item => !item.IsDeleted)) {
+			foreach (PackageSchemaDataDescriptor data in package.PackageData.Where(item => item.IsChanged && !item.IsDeleted)) {
 				if (data.Schema != null && dataUIdToIdMap.TryGetValue(data.UId, out Guid dataId) &&
 						SchemaUIdToIdMap.TryGetValue(data.Schema.UId, out Guid schemaId)) {
 					new Update(UserConnection, "SysPackageSchemaData")
@@ -727,40 +735,54 @@ namespace DorraVex.Core.Packages
 		}
 
 		/// <summary>
-		/// Clears the parents of the schemas of the changed packages.
+		/// Clears the parents of the changed schemas and the links of schemas to the deleted schemas.
 		/// </summary>
 		protected void ClearPackagesSchemasParent() {
-			QueryParameter[] packageIds = GetWorkspacePackagesIds(Packages.Where(item => item.IsChanged));
-			if (packageIds.Any()) {
+			QueryParameter[] changedIds = GetChangedElementsIds(package => package.Schemas, SchemaUIdToIdMap, false);
+			QueryParameter[] deletedIds = GetChangedElementsIds(package => package.Schemas, SchemaUIdToIdMap, true);
+			if (changedIds.Any()) {
 				new Update(UserConnection, "SysSchema")
 					.Set("ParentId", Column.Const(null))
-					.Where("SysPackageId").In(packageIds)
+					.Where("Id").In(changedIds)
+					.Execute();
+			}
+			if (deletedIds.Any()) {
+				new Update(UserConnection, "SysSchema")
+					.Set("ParentId", Column.Const(null))
+					.Where("ParentId").In(deletedIds)
 					.Execute();
 			}
 		}
 
 		/// <summary>
-		/// Deletes the dependencies of the SQL scripts of the changed packages.
+		/// Deletes the dependencies of the changed SQL scripts and the dependencies on the deleted ones.
 		/// </summary>
 		protected void DeleteSqlScriptDependencies() {
-			QueryParameter[] packageIds = GetWorkspacePackagesIds(Packages.Where(item => item.IsChanged));
-			if (packageIds.Any()) {
+			Dictionary<Guid, Guid> sqlScriptUIdToIdMap = PackageDBStorageUtilities.GetSqlScriptUIdToIdMap(UserConnection,
+				WorkspaceId);
+			QueryParameter[] changedIds = GetChangedElementsIds(package => package.SqlScripts, sqlScriptUIdToIdMap, false);
+			QueryParameter[] deletedIds = GetChangedElementsIds(package => package.SqlScripts, sqlScriptUIdToIdMap, true);
+			if (changedIds.Any()) {
 				new Delete(UserConnection).From("SysSqlScriptDependency")
-					.Where("SysSqlScriptId").In(new Select(UserConnection).Column("Id").From("SysPackageSqlScript")
-						.Where("SysPackageId").In(packageIds))
+					.Where("SysSqlScriptId").In(changedIds)
+					.Execute();
+			}
+			if (deletedIds.Any()) {
+				new Delete(UserConnection).From("SysSqlScriptDependency")
+					.Where("DependOnSqlScriptId").In(deletedIds)
 					.Execute();
 			}
 		}
 
 		/// <summary>
-		/// Clears the links of the schema data of the changed packages to their schemas.
+		/// Clears the links of the schema data to the deleted schemas.
 		/// </summary>
 		protected void ClearPackagesSchemasDataToSchemasLinks() {
-			QueryParameter[] packageIds = GetWorkspacePackagesIds(Packages.Where(item => item.IsChanged));
-			if (packageIds.Any()) {
+			QueryParameter[] deletedIds = GetChangedElementsIds(package => package.Schemas, SchemaUIdToIdMap, true);
+			if (deletedIds.Any()) {
 				new Update(UserConnection, "SysPackageSchemaData")
 					.Set("SysSchemaId", Column.Const(null))
-					.Where("SysPackageId").In(packageIds)
+					.Where("SysSchemaId").In(deletedIds)
 					.Execute();
 			}
 		}
@@ -804,6 +826,18 @@ namespace DorraVex.Core.Packages
 		#region Methods: Internal
 
 		/// <summary>
+		/// Creates the storage of the package file content in the workspace packages folder.
+		/// </summary>
+		internal static IFileContentStorage CreateFileContentStorage() {
+			var directoryWrapper = new DorraVex.Common.IO.DirectoryWrapper();
+			var fileWrapper = new DorraVex.Common.IO.FileWrapper();
+			var hashProvider = new DorraVex.Common.Hash.HashProvider(directoryWrapper);
+			var hashCombiner = new DorraVex.Common.Hash.HashCombiner(hashProvider);
+			return new FileContentStorage(FileDesignModePathBuilder.GetWorkspacePackagesPath(), hashProvider,
+				hashCombiner, directoryWrapper, fileWrapper);
+		}
+
+		/// <summary>
 		/// Sets the parents of the schemas <paramref name="childSchemaInfos"/> (schema to parent unique
 		/// identifier) from the schemas of <paramref name="source"/>.
 		/// </summary>
@@ -816,14 +850,6 @@ namespace DorraVex.Core.Packages
 					childSchemaInfo.Key.Parent = parent;
 				}
 			}
-		}
-
-		/// <summary>
-		/// Returns the identifiers of <paramref name="packages"/> as query parameters.
-		/// </summary>
-		internal QueryParameter[] GetWorkspacePackagesIds(IEnumerable<Package> packages) {
-			return packages.Select(GetPackageId).Where(id => id.IsNotEmpty())
-				.Select(id => new QueryParameter(id)).ToArray();
 		}
 
 		/// <summary>
@@ -898,11 +924,17 @@ namespace DorraVex.Core.Packages
 		public void LoadPackagesData(IEnumerable<Package> packages) {
 			Dictionary<Guid, Package> packagesMap = GetPackagesMap(packages);
 			var data = new Dictionary<Guid, PackageSchemaDataDescriptor>();
-			Select select = CreateWorkspaceSelect("SysPackageSchemaData")
+			var select = (Select)new Select(UserConnection)
+				.Column("SysPackageSchemaData", "UId").As("UId")
+				.Column("SysPackageSchemaData", "Name").As("Name")
 				.Column("SysPackageSchemaData", "InstallType").As("InstallType")
+				.Column("SysPackage", "UId").As("PackageUId")
 				.Column("SysSchema", "UId").As("SchemaUId")
 				.Column("SysSchema", "Name").As("SchemaName")
-				.LeftOuterJoin("SysSchema").On("SysSchema", "Id").IsEqual("SysPackageSchemaData", "SysSchemaId") as Select;
+				.From("SysPackageSchemaData")
+				.InnerJoin("SysPackage").On("SysPackage", "Id").IsEqual("SysPackageSchemaData", "SysPackageId")
+				.LeftOuterJoin("SysSchema").On("SysSchema", "Id").IsEqual("SysPackageSchemaData", "SysSchemaId")
+				.Where("SysPackage", "SysWorkspaceId").IsEqual(Column.Parameter(WorkspaceId));
 			AddLoadPackagesDataExtraFilters(select);
 			select.ExecuteReader(dataReader => {
 				Package package = FindPackage(packagesMap, dataReader);
@@ -978,7 +1010,7 @@ namespace DorraVex.Core.Packages
 						return false;
 					}
 					SaveDependencies();
-					if (changedPackages.Any()) {
+					if (changedPackages.Any(package => package.IsNew || package.IsDeleted || package.IsPackageDescriptorChanged)) {
 						DeletePackageHierarchy();
 						UpdatePackageHierarchy(dbExecutor);
 					}

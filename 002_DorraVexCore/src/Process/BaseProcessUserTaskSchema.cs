@@ -3,7 +3,6 @@ namespace DorraVex.Core.Process
 	using System.Collections.Generic;
 	using DorraVex.Common;
 	using DorraVex.Core.Entities;
-	using DorraVex.Core.Entities.MetaData.Process.Diagram;
 
 	/// <summary>
 	/// Meta type identifiers are stored in metadata; changing them breaks reading of saved schemas.

@@ -17,7 +17,6 @@ namespace DorraVex.Core.Process
 	using DorraVex.Core.DB;
 	using DorraVex.Core.Factories;
 	using DorraVex.Core.Entities;
-	using DorraVex.Core.Configuration.Controls.WizardController;
 
 	public class ProcessActivity : ProcessFlowElement, IHandler<ChangeProcessElementPerformerCommand>
 	{

@@ -3,7 +3,6 @@ namespace DorraVex.Core.Process
 	using System;
 	using System.Collections.Generic;
 	using DorraVex.Common;
-	using DorraVex.Common.Model;
 	using DorraVex.Core.CodeGeneration;
 	using DorraVex.Core.Entities;
 	using DorraVex.Core.Packages;

@@ -16,9 +16,7 @@ namespace DorraVex.Core.Process
 	using DorraVex.Core.Entities;
 	using DorraVex.Core.Process.FlowMessages;
 	using DorraVex.Core.ServiceBus;
-	using DorraVex.Core.EntityMonitoring;
 	using DorraVex.Core.DI;
-	using DorraVex.Common.Exceptions;
 	using DorraVex.Common.Data;
 
 	

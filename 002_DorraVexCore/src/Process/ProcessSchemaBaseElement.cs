@@ -5,7 +5,6 @@ using DorraVex.Common;
 
 namespace DorraVex.Core.Process
 {
-	using DorraVex.Core.Serializers;
 
 	#region Class: ProcessSchemaBaseElement
 	/// <summary>

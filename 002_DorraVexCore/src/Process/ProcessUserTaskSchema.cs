@@ -13,7 +13,6 @@ namespace DorraVex.Core.Process
 	using DorraVex.Core.Factories;
 	using DorraVex.Core.Entities;
 	using DorraVex.Core.DesignMode;
-	using DorraVex.Common.EntitySchema;
 
 	/// <exclude />
 	[MetaType("{40BDA81D-0238-46f2-90C8-3C23B5540820}")]
