@@ -1,6 +1,7 @@
 namespace DorraVex.DB.PostgreSql
 {
 	using DorraVex.Common;
+	using DorraVex.Core;
 	using DorraVex.Core.DB;
 
 	#region Class: PostgreSqlSecurityEngine

@@ -315,7 +315,7 @@ namespace DorraVex.Core.DB
 										.And("SysAdminUnitInRole", "SysAdminUnitRoleId").IsEqual("MinRightPosition", "SysAdminUnitId")
 							)
 							.And("MinRightPosition", "SubjectSchemaUId").IsEqual("SysEntitySchemaColumnRight", "SubjectSchemaUId")
-							.And("MinRightPosition", "SubjectColumnUId").IsEqual("SysEntitySchemaColumnRight", "SubjectColumnUId"));
+							.And("MinRightPosition", "SubjectColumnUId").IsEqual("SysEntitySchemaColumnRight", "SubjectColumnUId")) as Select;
 			using (DBExecutor dbExecutor = UserConnection.EnsureDBConnection()) {
 				using (IDataReader reader = select.ExecuteReader(dbExecutor)) {
 					while (reader.Read()) {
@@ -418,7 +418,7 @@ namespace DorraVex.Core.DB
 				.Column(grantSelect).As("CanExecute")
 				.Column(systemOperationRestrictionColumn).As("UseSystemOperationRestrictions")
 				.From("SysAdminOperation")
-				.Where("SysAdminOperation", "Code").In(Column.Parameters(codes));
+				.Where("SysAdminOperation", "Code").In(Column.Parameters<string>(codes)) as Select;
 			return select;
 		}
 
@@ -426,7 +426,7 @@ namespace DorraVex.Core.DB
 			Select select = new Select(UserConnection)
 				.Column("Id").From(operationsRightSchemaName)
 					.Where("SubjectSchemaUId")
-						.IsEqual(Column.Parameter(schemaUId)).And("SysAdminUnitId").IsEqual(Column.Parameter(adminUnitId));
+						.IsEqual(Column.Parameter(schemaUId)).And("SysAdminUnitId").IsEqual(Column.Parameter(adminUnitId)) as Select;
 			using (DBExecutor dbExecutor = UserConnection.EnsureDBConnection()) {
 				using (IDataReader reader = select.ExecuteReader(dbExecutor)) {
 					// Only the first matching row is used; Guid.Empty means that no row exists for

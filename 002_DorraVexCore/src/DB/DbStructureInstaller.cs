@@ -263,7 +263,7 @@ namespace DorraVex.Core.DB
 				.Set(StructureModifiedOnParameterName,
 					new QueryParameter(StructureModifiedOnParameterName, _userConnection.CurrentUser.GetCurrentDateTime(), "DateTime"))
 				.Set(LastErrorParameterName, Column.Parameter(null, "Text"))
-				.Where("SysPackageId").In(PackageIdSubSelect);
+				.Where("SysPackageId").In(PackageIdSubSelect) as Update;
 			// A null or empty list means no UId is excluded.
 			if (uids != null && uids.Count > 0) {
 				updateQuery.And("UId").Not().In(Column.Parameters(uids));
@@ -276,7 +276,7 @@ namespace DorraVex.Core.DB
 				.Column("UId")
 				.From("VwSysEntitySchemaInWorkspace")
 				.Where("SysWorkspaceId").IsEqual(Column.Parameter(WorkspaceId))
-				.And("NeedUpdateStructure").IsEqual(Column.Parameter(true));
+				.And("NeedUpdateStructure").IsEqual(Column.Parameter(true)) as Select;
 			_requiredSchemasDbStructureSelect.InitializeParameters();
 		}
 
@@ -284,7 +284,7 @@ namespace DorraVex.Core.DB
 			_schemaLastErrorByUIdUpdate = new Update(_userConnection, SysSchemaSchemaName)
 				.Set(LastErrorParameterName, new QueryParameter(LastErrorParameterName, null, "Text"))
 				.Where("SysPackageId").In(PackageIdSubSelect)
-				.And("UId").IsEqual(new QueryParameter(UIdParameterName, null, "Guid"));
+				.And("UId").IsEqual(new QueryParameter(UIdParameterName, null, "Guid")) as Update;
 			_schemaLastErrorByUIdUpdate.InitializeParameters();
 		}
 
@@ -292,13 +292,13 @@ namespace DorraVex.Core.DB
 			_schemaLastErrorByNameUpdate = new Update(_userConnection, SysSchemaSchemaName)
 				.Set(LastErrorParameterName, new QueryParameter(LastErrorParameterName, null, "Text"))
 				.Where(NameParameterName).IsEqual(new QueryParameter(NameParameterName, null, "Text"))
-				.And("ManagerName").IsEqual(new QueryParameter(SchemaManagerParameterName, "EntitySchemaManager"));
+				.And("ManagerName").IsEqual(new QueryParameter(SchemaManagerParameterName, "EntitySchemaManager")) as Update;
 			_schemaLastErrorByNameUpdate.InitializeParameters();
 		}
 
 		private void InitializePackageIdSubSelect() {
 			_packageIdSubSelect = new Select(_userConnection).Column("Id").From(SysPackageSchemaName)
-				.Where(SysPackageSchemaName, "SysWorkspaceId").IsEqual(Column.Parameter(WorkspaceId));
+				.Where(SysPackageSchemaName, "SysWorkspaceId").IsEqual(Column.Parameter(WorkspaceId)) as Select;
 			_packageIdSubSelect.InitializeParameters();
 		}
 
@@ -307,7 +307,7 @@ namespace DorraVex.Core.DB
 				.Set(StructureModifiedOnParameterName, new QueryParameter(StructureModifiedOnParameterName, null, "DateTime"))
 				.Set(LastErrorParameterName, Column.Parameter(null, "Text"))
 				.Where("SysPackageId").In(PackageIdSubSelect)
-				.And("UId").IsEqual(new QueryParameter(UIdParameterName, null, "Guid"));
+				.And("UId").IsEqual(new QueryParameter(UIdParameterName, null, "Guid")) as Update;
 			_schemaDbStructureSuccessUpdate.InitializeParameters();
 		}
 
@@ -316,7 +316,7 @@ namespace DorraVex.Core.DB
 				.Set(StructureModifiedOnParameterName, new QueryParameter(StructureModifiedOnParameterName, null, "DateTime"))
 				.Set(LastErrorParameterName, Column.Parameter(null, "Text"))
 				.Where("SysPackageId").In(PackageIdSubSelect)
-				.And(NameParameterName).IsEqual(new QueryParameter(NameParameterName, null, "Text"));
+				.And(NameParameterName).IsEqual(new QueryParameter(NameParameterName, null, "Text")) as Update;
 			_schemaDbStructureSuccessUpdateByName.InitializeParameters();
 		}
 
