@@ -291,9 +291,55 @@ namespace DorraVex.Core
 			return null;
 		}
 
+		/// <summary>
+		/// Selects the memberships of the user in the role that owns a row of the given rights
+		/// source, kept to the requested role sources.
+		/// </summary>
+		private Select GetUserInRoleSelect(string rightSchemaAlias, Guid userId, AdminUnitRoleSources adminUnitRoleSources) {
+			var select = new Select(UserConnection)
+				.Column(Column.Const(1))
+				.From("SysAdminUnitInRole")
+				.Where("SysAdminUnitInRole", "SysAdminUnitId").IsEqual(Column.Parameter(userId))
+				.And("SysAdminUnitInRole", "SysAdminUnitRoleId").IsEqual(rightSchemaAlias, "SysAdminUnitId") as Select;
+			if (adminUnitRoleSources != AdminUnitRoleSources.None && adminUnitRoleSources != AdminUnitRoleSources.All) {
+				select.And(Column.SourceColumn("SysAdminUnitInRole", "Source") & Column.Parameter((int)adminUnitRoleSources))
+					.IsGreater(Column.Parameter(0));
+			}
+			return select;
+		}
+
 		#endregion
 
 		#region Methods: Protected
+
+		/// <summary>
+		/// Gets the condition on the records the portal user may access when deny rights are used:
+		/// of the record's rights rows for the operation granted to the user's roles, the one at the
+		/// lowest position decides.
+		/// </summary>
+		protected override QueryCondition GetRecordsByRightConditionUseDenyRecordRights(RecordsByRightOptions options) {
+			var result = new QueryCondition();
+			string rightSchemaName = options.RightEntitySchemaName;
+			Guid userId = options.UserId.ValueIsNullOrEmpty() ? CurrentUserId : options.UserId;
+			const string minPositionAlias = "MinRightPosition";
+			var minPositionSelect = new Select(UserConnection)
+				.Column(Func.Min(minPositionAlias, "Position"))
+				.From(rightSchemaName).As(minPositionAlias)
+				.Where().Exists(GetUserInRoleSelect(minPositionAlias, userId, options.AdminUnitRoleSources))
+				.And(minPositionAlias, "RecordId").IsEqual(options.EntitySchemaSourceAlias, options.PrimaryColumnName)
+				.And(minPositionAlias, "Operation").IsEqual(Column.Const((int)options.Operation)) as Select;
+			var rightSelect = new Select(UserConnection)
+				.Column(Column.Const(null))
+				.From(rightSchemaName)
+				.Where(rightSchemaName, "RecordId").IsEqual(options.EntitySchemaSourceAlias, options.PrimaryColumnName)
+				.And().Exists(GetUserInRoleSelect(rightSchemaName, userId, options.AdminUnitRoleSources))
+				.And(rightSchemaName, "Operation").IsEqual(Column.Const((int)options.Operation))
+				.And(rightSchemaName, "RightLevel").IsGreaterOrEqual(Column.Const(1))
+				.And(rightSchemaName, "Position").IsEqual(minPositionSelect) as Select;
+			HintsHelper.SpecifyNoLockHints(rightSelect, hintIfMsSql: true);
+			result.Exists(rightSelect);
+			return result;
+		}
 
 		protected virtual SchemaOperationRightLevels GetBaseEntitySchemaOperationsRightLevel(string name) {
 			return base.GetEntitySchemaOperationsRightLevel(name);

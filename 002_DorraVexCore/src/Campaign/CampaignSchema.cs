@@ -708,6 +708,14 @@ public class CampaignSchema : BaseProcessSchema, ISchemaManagerSchema<CampaignSc
         return IsValid && !HasWarnings;
     }
 
+	/// <summary>
+	/// The parent of a campaign schema is always the manager's default schema, so no other parent
+	/// is assigned.
+	/// </summary>
+	public bool AssignParentSchema(CampaignSchema parentSchema) {
+		return false;
+	}
+
 	#endregion
 }
 

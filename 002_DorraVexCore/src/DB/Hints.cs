@@ -166,20 +166,24 @@ namespace DorraVex.Core.DB
 			return source;
 		}
 
-		public static void SpecifyNoLockHints(this Select source, bool useHint = true) {
+		/// <summary>
+		/// Adds NOLOCK hints to the query and its sub-queries; only the MS SQL engine writes them into
+		/// the SQL text.
+		/// </summary>
+		public static void SpecifyNoLockHints(this Select source, bool hintIfMsSql = true) {
 			if (source == null) {
 				return;
 			}
-			SwitchNoLockHintsState(source.SourceExpression, useHint);
-			SpecifyNoLockHints(source.Columns, useHint);
+			SwitchNoLockHintsState(source.SourceExpression, hintIfMsSql);
+			SpecifyNoLockHints(source.Columns, hintIfMsSql);
 			if (source.HasCondition) {
-				SpecifyNoLockHints(source.Condition, useHint);
+				SpecifyNoLockHints(source.Condition, hintIfMsSql);
 			}
 			if (source.HasJoins) {
-				SpecifyNoLockHints(source.Joins, useHint);
+				SpecifyNoLockHints(source.Joins, hintIfMsSql);
 			}
 			if (source.HasUnionQueries) {
-				SpecifyNoLockHints(source.UnionQueries, useHint);
+				SpecifyNoLockHints(source.UnionQueries, hintIfMsSql);
 			}
 		}
 

@@ -629,6 +629,19 @@ namespace DorraVex.Core.DcmProcess
 		}
 
 		/// <summary>
+		/// Makes the schema the child of the parent schema; the stages are not copied from it.
+		/// </summary>
+		/// <param name="parentSchema">Parent schema.</param>
+		/// <returns>False when no parent schema is given.</returns>
+		public bool AssignParentSchema(DcmSchema parentSchema) {
+			if (parentSchema == null) {
+				return false;
+			}
+			ParentSchema = parentSchema;
+			return true;
+		}
+
+		/// <summary>
 		/// Заполняет коллекцию мета-объектами схемы.
 		/// </summary>
 		/// <param name="metaItems">Коллекция мета-объектов.</param>

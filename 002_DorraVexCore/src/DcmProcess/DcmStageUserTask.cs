@@ -175,7 +175,7 @@ namespace DorraVex.Core.DcmProcess
 			base.InternalExecute(context);
 			// Only one stage stays active: every other running stage task is completed, and this
 			// one is excluded by UId.
-			IList<DcmStageUserTask> stages = ElementDispatcher.GetRunningElements<DcmStageUserTask>();
+			IList<DcmStageUserTask> stages = ElementDispatcher.GetRunningElements<DcmStageUserTask>().ToList();
 			IList<Guid> taskProcessUIds = stages.Select(userTask => userTask.UId)
 				.Where(elementUId => elementUId != UId).ToList(); // Without self.
 			ElementDispatcher.CompleteActivityExecution(taskProcessUIds);

@@ -1687,10 +1687,11 @@ namespace DorraVex.Core.Entities
 		}
 
 		// Builds the translation table once and caches it. Later calls return the cached one
-		// whatever includeParents they pass, even if columns have changed since. Only General
+		// whatever isBaseStructureOnly they pass, even if columns have changed since. Only General
 		// schemas with at least one localizable column get a translation table; all others get
-		// null.
-		internal EntitySchema GetLocalizationSchema(bool includeParents) {
+		// null. For the database structure (isBaseStructureOnly) the table also takes the localizable
+		// columns of the parent schemas of the same name, which share it.
+		internal EntitySchema GetLocalizationSchema(bool isBaseStructureOnly) {
 			if (_localizationSchema != null) {
 				return _localizationSchema;
 			}
@@ -1727,7 +1728,7 @@ namespace DorraVex.Core.Entities
 			localizationSchemaColumns.Add(recordColumn);
 			EntitySchemaColumn cultureColumn = CreateSysCultureColumn(cultureColumnUId);
 			localizationSchemaColumns.Add(cultureColumn);
-			AddLocalizableColumns(localizationSchema, includeParents);
+			AddLocalizableColumns(localizationSchema, isBaseStructureOnly);
 			EntitySchemaIndexColumn indexRecordColumn = EntitySchemaIndexUtilities.CreateEntitySchemaIndexColumn(recordColumn,
 				OrderDirectionStrict.Asc);
 			EntitySchemaIndexColumn indexCultureColumn = EntitySchemaIndexUtilities.CreateEntitySchemaIndexColumn(cultureColumn,

@@ -87,7 +87,7 @@ namespace DorraVex.Core.DB.DbComparer
 
 		private bool GetAreDefValuesEqual(EntitySchemaColumn schemaColumn, DbColumnDto columnDto) {
 			// Columns with the default source are never compared on default value.
-			if (schemaColumn.DefValue.Source == EntitySchemaColumnDefValue.DefValueSource.Default) {
+			if (schemaColumn.DefValue.Source == EntitySchemaColumnDefSource.None) {
 				return true;
 			}
 			string dbColumnDefValue = columnDto.DataDefaultValue;
