@@ -18,11 +18,19 @@ namespace DorraVex.Common
 		/// its encoding is used.
 		/// </summary>
 		public static string ToString(byte[] bytes, Encoding encoding) {
+			return ToString(bytes, encoding, true);
+		}
+
+		/// <summary>
+		/// Returns the text that the bytes hold in the encoding; with detectEncodingFromByteOrderMarks a byte
+		/// order mark, when present, is skipped and its encoding is used.
+		/// </summary>
+		public static string ToString(this byte[] bytes, Encoding encoding, bool detectEncodingFromByteOrderMarks) {
 			if (bytes == null) {
 				return null;
 			}
 			using (var stream = new MemoryStream(bytes))
-			using (var reader = new StreamReader(stream, encoding ?? Encoding.UTF8, true)) {
+			using (var reader = new StreamReader(stream, encoding ?? Encoding.UTF8, detectEncodingFromByteOrderMarks)) {
 				return reader.ReadToEnd();
 			}
 		}

@@ -200,6 +200,13 @@ namespace DorraVex.Common
 		}
 
 		/// <summary>
+		/// Возвращает текущее значение, прочитанное конвертером.
+		/// </summary>
+		public virtual object GetValue(DataConverter converter) {
+			return converter.ReadValue(this);
+		}
+
+		/// <summary>
 		/// Возвращает сериализуемый объект, записанный <see cref="DataWriter.WriteSerializableObjectValue(string, object, object)"/>.
 		/// </summary>
 		public virtual object GetSerializableObjectValue() {

@@ -34,7 +34,7 @@ namespace DorraVex.Common
 		/// <summary>
 		/// Copies the whole source stream into the destination and moves both streams to their start.
 		/// </summary>
-		public static void Write(Stream source, Stream destination) {
+		public static void Write(this Stream source, Stream destination) {
 			ValidateUtilities.CheckArgumentNull(destination, "destination");
 			if (source == null) {
 				return;
@@ -86,6 +86,14 @@ namespace DorraVex.Common
 			ValidateUtilities.CheckArgumentNull(stream, "stream");
 			MoveToStart(stream);
 			return ReadAllBytes(stream);
+		}
+
+		/// <summary>
+		/// Returns the text of all bytes of the memory stream, also of a closed one, in the encoding.
+		/// </summary>
+		public static string ToString(this MemoryStream stream, Encoding encoding) {
+			ValidateUtilities.CheckArgumentNull(stream, "stream");
+			return BytesToStringUtilities.ToString(stream.ToArray(), encoding);
 		}
 
 		/// <summary>

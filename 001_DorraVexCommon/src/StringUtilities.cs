@@ -441,6 +441,13 @@ namespace DorraVex.Common
 		}
 
 		/// <summary>
+		/// Returns the string without any of the given characters.
+		/// </summary>
+		public static string Remove(this string value, char[] chars) {
+			return value == null || chars == null || chars.Length == 0 ? value : string.Concat(value.Split(chars));
+		}
+
+		/// <summary>
 		/// Returns the UTF-8 bytes of the string.
 		/// </summary>
 		public static byte[] ToUtf8Bytes(string value) {

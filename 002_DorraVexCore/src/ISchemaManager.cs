@@ -285,7 +285,7 @@ namespace DorraVex.Core
 		/// Returns defaultValue where the property value cannot be found.
 		/// </summary>
 		TValue FindPropertyValue<TValue>(
-			System.Linq.Expressions.Expression<Func<TSchemaManagerSchema, TValue>> propertyExpression, TValue defaultValue);
+			System.Linq.Expressions.Expression<Func<TSchemaManagerSchema, TValue>> propertyExpression, TValue defaultValue = default);
 	}
 
 	/// <summary>

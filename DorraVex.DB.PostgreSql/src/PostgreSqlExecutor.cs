@@ -24,6 +24,8 @@ namespace DorraVex.DB.PostgreSql
 
 		private const string ValidateBatchesSavepointName = "validate_batches";
 
+		private const string SearchPathSettingName = "search_path";
+
 		#endregion
 
 		#region Fields: Private
@@ -133,12 +135,17 @@ namespace DorraVex.DB.PostgreSql
 		}
 
 		private static NpgsqlParameter CreateDbParameter(QueryParameter queryParameter) {
+			object value = queryParameter.Value;
+			Type declaredType = queryParameter.ValueType?.ValueType;
+			if (declaredType == typeof(Guid) && value is string text && Guid.TryParse(text, out Guid guid)) {
+				value = guid;
+			}
 			var dbParameter = new NpgsqlParameter {
 				ParameterName = queryParameter.Name,
 				Direction = GetDbParameterDirection(queryParameter.Direction),
-				Value = GetDbValue(queryParameter.Value)
+				Value = GetDbValue(value)
 			};
-			Type valueType = queryParameter.Value?.GetType() ?? queryParameter.ValueType?.ValueType;
+			Type valueType = value?.GetType() ?? declaredType;
 			NpgsqlDbType? npgsqlDbType = GetNpgsqlDbType(valueType);
 			if (npgsqlDbType.HasValue) {
 				dbParameter.NpgsqlDbType = npgsqlDbType.Value;
@@ -191,20 +198,31 @@ namespace DorraVex.DB.PostgreSql
 		}
 
 		/// <summary>
-		/// Applies the configured session settings to the opened connection.
+		/// Sets the search path to the current schema and applies the configured session settings to
+		/// the opened connection.
 		/// </summary>
 		protected override void InitilizeConnectionAfterOpen(DbConnection dbConnection) {
+			var settings = new List<KeyValuePair<string, string>>();
+			if (!string.IsNullOrEmpty(CurrentSchemaName)) {
+				settings.Add(new KeyValuePair<string, string>(SearchPathSettingName,
+					"\"" + CurrentSchemaName.Replace("\"", "\"\"") + "\""));
+			}
 			DBSectionCollection sessionSettings = DBSessionSettings;
-			if (sessionSettings == null || sessionSettings.Count == 0) {
+			if (sessionSettings != null) {
+				foreach (DBConfigurationElement setting in sessionSettings) {
+					settings.Add(new KeyValuePair<string, string>(setting.Key, setting.Value ?? string.Empty));
+				}
+			}
+			if (settings.Count == 0) {
 				return;
 			}
 			using (var command = new NpgsqlCommand("SELECT set_config(@Name, @Value, false)",
 					(NpgsqlConnection)dbConnection)) {
 				NpgsqlParameter nameParameter = command.Parameters.Add("Name", NpgsqlDbType.Text);
 				NpgsqlParameter valueParameter = command.Parameters.Add("Value", NpgsqlDbType.Text);
-				foreach (DBConfigurationElement setting in sessionSettings) {
+				foreach (KeyValuePair<string, string> setting in settings) {
 					nameParameter.Value = setting.Key;
-					valueParameter.Value = setting.Value ?? string.Empty;
+					valueParameter.Value = setting.Value;
 					command.ExecuteNonQuery();
 				}
 			}

@@ -59,7 +59,7 @@ namespace DorraVex.Common.Data
 		/// <summary>
 		/// Записывает значение заданного типа.
 		/// </summary>
-		void WriteValue(string name, Type valueType, object value, object defValue);
+		void WriteValue(string name, Type valueType, object value, object defaultValue);
 
 		/// <summary>
 		/// Записывает содержимое потока.

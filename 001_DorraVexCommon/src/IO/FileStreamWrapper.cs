@@ -20,6 +20,11 @@ namespace DorraVex.Common.IO
 			return new FileStream(path, mode, access);
 		}
 
+		/// <inheritdoc />
+		public Stream Create(string path, FileMode mode, FileAccess access, FileShare share) {
+			return new FileStream(path, mode, access, share);
+		}
+
 		#endregion
 
 	}

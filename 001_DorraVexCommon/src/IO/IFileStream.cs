@@ -21,6 +21,11 @@ namespace DorraVex.Common.IO
 		/// </summary>
 		Stream Open(string path, FileMode mode, FileAccess access);
 
+		/// <summary>
+		/// Opens the file in the given mode with the given access and sharing.
+		/// </summary>
+		Stream Create(string path, FileMode mode, FileAccess access, FileShare share);
+
 		#endregion
 
 	}

@@ -11,8 +11,6 @@ using DorraVex.Core.Attributes;
 using DorraVex.Core.Entities;
 using DorraVex.Core.Process;
 using DorraVex.Core.Process.Configuration;
-using DorraVex.Core.Process.Runtime;
-using DorraVex.Core.Process.WebServiceUtilities;
 using DorraVex.Core.DB;
 using DorraVex.Core.CodeGeneration;
 using DorraVex.Core.Configuration;
@@ -544,6 +542,14 @@ namespace DorraVex.Core.Campaign
 
 		public CampaignSchema GetSchemaInstance(Guid uId) {
 			return GetInstanceFromMetaData(uId);
+		}
+
+		/// <summary>
+		/// Campaign schemas have no code generator: their sources are an empty collection, see
+		/// GetSchemaSources.
+		/// </summary>
+		public override SchemaCodeGenerator<CampaignSchema> GetGenerator(UserConnection userConnection) {
+			throw new NotSupportedException();
 		}
 
 		public virtual void ActualizeCampaignSchemaInfo(CampaignSchema schema, UserConnection connection) {

@@ -1,20 +1,33 @@
 namespace DorraVex.Core.DI
 {
+	using System;
 	using System.Linq;
 	using DorraVex.Common.Culture;
 	using DorraVex.Common.IO;
 	using DorraVex.Common.Messaging;
 	using DorraVex.Core.Compilation;
+	using DorraVex.Core.ConfigurationAssembly;
 	using DorraVex.Core.Culture;
 	using DorraVex.Core.DB;
 	using DorraVex.Core.DB.DbComparer;
 	using DorraVex.Core.DB.DbStructureReader;
 	using DorraVex.Core.DesignMode;
 	using DorraVex.Core.Entities;
+	using DorraVex.Core.Entities.Events;
+	using DorraVex.Core.Entities.Events.Interfaces;
 	using DorraVex.Core.Entities.Optimization;
 	using DorraVex.Core.Entities.Optimization.Interfaces;
 	using DorraVex.Core.Formula.Converter;
+	using DorraVex.Core.Formula.Converter.Function;
+	using DorraVex.Core.Formula.Converter.Function.Date;
 	using DorraVex.Core.Formula.Converter.Interfaces;
+	using DorraVex.Core.Formula.Converter.Operands;
+	using DorraVex.Core.Formula.Converter.Operators;
+	using DorraVex.Core.Formula.Models;
+	using DorraVex.Core.Formula.Models.Functions;
+	using DorraVex.Core.Formula.Models.Functions.Dates;
+	using DorraVex.Core.Formula.Models.Operands;
+	using DorraVex.Core.Formula.Models.Operators;
 	using DorraVex.Core.OperationLog;
 	using DorraVex.Core.OrgStructure;
 	using DorraVex.Core.Packages;
@@ -23,6 +36,7 @@ namespace DorraVex.Core.DI
 	using DorraVex.Core.Process;
 	using DorraVex.Core.PubSub;
 	using DorraVex.Core.Reminding;
+	using DorraVex.Core.SchemaResource;
 	using DorraVex.Core.SystemSettings.Notification;
 	using DorraVex.Core.Tasks;
 	using DorraVex.Core.Users;
@@ -39,6 +53,17 @@ namespace DorraVex.Core.DI
 	internal static class CoreApiContainerRegistrations
 	{
 
+		#region Fields: Private
+
+		/// <summary>
+		/// The mediator that was made last on this thread: <see cref="FormulaItemConverter"/> resolves a new mediator
+		/// and then, on the same thread, the factories that it registers in it, so each factory gets that mediator.
+		/// </summary>
+		[ThreadStatic]
+		private static IFormulaItemFactoryMediator _formulaItemFactoryMediator;
+
+		#endregion
+
 		#region Methods: Private
 
 		private static UserConnection GetSystemUserConnection(System.IServiceProvider serviceProvider) {
@@ -47,6 +72,52 @@ namespace DorraVex.Core.DI
 
 		private static UserConnection GetUserConnection(System.IServiceProvider serviceProvider) {
 			return serviceProvider.GetService<UserConnection>() ?? GetSystemUserConnection(serviceProvider);
+		}
+
+		private static IFormulaItemFactoryMediator CreateFormulaItemFactoryMediator() {
+			return _formulaItemFactoryMediator = new FormulaItemFactoryMediator();
+		}
+
+		private static void RegisterFormulaItemFactories(IServiceCollection services) {
+			services.AddTransient(serviceProvider => CreateFormulaItemFactoryMediator());
+			services.AddTransient<IFormulaItemFactory<FormulaItem>>(serviceProvider =>
+				new FormulaItemFactory(_formulaItemFactoryMediator));
+			services.AddTransient<IFormulaItemFactory<OperandFormulaItem>>(serviceProvider =>
+				new OperandFormulaItemFactory(_formulaItemFactoryMediator));
+			services.AddTransient<IFormulaItemFactory<ColumnOperandFormulaItem>>(serviceProvider =>
+				new ColumnOperandFormulaItemFactory(_formulaItemFactoryMediator));
+			services.AddTransient<IFormulaItemFactory<ConstOperandFormulaItem>>(serviceProvider =>
+				new ConstOperandFormulaItemFactory(_formulaItemFactoryMediator));
+			services.AddTransient<IFormulaItemFactory<OperatorFormulaItem>>(serviceProvider =>
+				new OperatorFormulaItemFactory(_formulaItemFactoryMediator));
+			services.AddTransient<IFormulaItemFactory<ParenthesesOperatorFormulaItem>>(serviceProvider =>
+				new ParenthesesOperatorFormulaItemFactory(_formulaItemFactoryMediator));
+			services.AddTransient<IFormulaItemFactory<ArithmeticOperatorFormulaItem>>(serviceProvider =>
+				new ArithmeticOperatorFormulaItemFactory(_formulaItemFactoryMediator));
+			services.AddTransient<IFormulaItemFactory<FunctionFormulaItem>>(serviceProvider =>
+				new FunctionFormulaItemFactory(_formulaItemFactoryMediator));
+			services.AddTransient<IFormulaItemFactory<DateAddFunctionFormulaItem>>(serviceProvider =>
+				new DateAddFunctionFormulaItemFactory(_formulaItemFactoryMediator));
+			services.AddTransient<IFormulaItemFactory<DateDiffFunctionFormulaItem>>(serviceProvider =>
+				new DateDiffFunctionFormulaItemFactory(_formulaItemFactoryMediator));
+			services.AddTransient<IFormulaItemFactory<GetDateFunctionFormulaItem>>(serviceProvider =>
+				new GetDateFunctionFormulaItemFactory(_formulaItemFactoryMediator));
+		}
+
+		private static void RegisterConfigurationAssembly(IServiceCollection services) {
+			services.AddSingleton<IConfigurationRuntimeDirectoryProvider, ConfigurationRuntimeDirectoryProvider>();
+			services.AddSingleton<IConfigurationMetaInfoFileReader, ConfigurationMetaInfoFileReader>();
+			services.AddSingleton<IConfigurationMetaInfoFileWriter, ConfigurationMetaInfoFileWriter>();
+			services.AddSingleton<IConfigurationAssemblyCurrentDirectoryProvider,
+				ConfigurationAssemblyCurrentDirectoryProvider>();
+			services.AddSingleton<ConfigurationAssemblyReader>();
+			services.AddSingleton<IConfigurationAssemblyReader>(serviceProvider =>
+				serviceProvider.GetRequiredService<ConfigurationAssemblyReader>());
+			services.AddSingleton<IConfigurationAssemblyModuleReader>(serviceProvider =>
+				serviceProvider.GetRequiredService<ConfigurationAssemblyReader>());
+			services.AddSingleton<IWorkspaceAssemblyLoader, WorkspaceAssemblyLoader>();
+			services.AddTransient<IWorkspaceBuilder>(serviceProvider =>
+				WorkspaceBuilderUtility.CreateWorkspaceBuilder(serviceProvider.GetRequiredService<AppConnection>()));
 		}
 
 		#endregion
@@ -67,7 +138,29 @@ namespace DorraVex.Core.DI
 			services.AddSingleton<IPubSubServer, InMemoryPubSubServer>();
 			services.AddSingleton<ITaskRunner, TaskRunner>();
 			services.AddSingleton<IAppSchedulerWraper, AppSchedulerWraper>();
-			services.AddSingleton<IFormulaItemFactoryMediator, FormulaItemFactoryMediator>();
+			RegisterFormulaItemFactories(services);
+			RegisterConfigurationAssembly(services);
+			services.AddTransient<DBExecutorFactory>(serviceProvider =>
+				() => GetUserConnection(serviceProvider).EnsureDBConnection());
+			services.AddSingleton<RightsStorageFactory>(serviceProvider =>
+				userConnection => new RightsStorage(userConnection));
+			services.AddTransient<ObsoleteCollectionStoreFactory>(serviceProvider => {
+				var dbProvider = new CollectionStoreDBProvider((SystemUserConnection)GetSystemUserConnection(serviceProvider),
+					serviceProvider.GetRequiredService<DBExecutorFactory>());
+				return (processParameterStore, processUId) =>
+					new ObsoleteProcessCollectionStore(dbProvider, processParameterStore, processUId);
+			});
+			services.AddSingleton<SystemFileStorageTransactionFactory>(serviceProvider =>
+				userConnection => new WorkspaceModuleStorageTransaction(userConnection));
+			services.AddSingleton<IEntityEventListenerRegistration,
+				EntityEventListenerRegistration<SysAdminUnitListener>>();
+			services.AddTransient<ISchemaResourceInvalidator>(serviceProvider => {
+				AppConnection appConnection = serviceProvider.GetRequiredService<AppConnection>();
+				return new ConfigurationResourceInvalidator(appConnection.Workspace.ResourceStorage,
+					appConnection.Workspace.SchemaManagerProvider, appConnection);
+			});
+			services.AddTransient<IPackageNameResolver>(serviceProvider =>
+				new WorkspaceUtilities(serviceProvider.GetRequiredService<AppConnection>()));
 			services.AddTransient<IDataIsolationHelper>(serviceProvider => new DataIsolationHelper());
 			services.AddTransient<IClientUnitSchemaDecorator>(serviceProvider =>
 				new CoreClientUnitSchemaDecorator(serviceProvider.GetRequiredService<AppConnection>()));
@@ -99,8 +192,19 @@ namespace DorraVex.Core.DI
 				new EntityBackReferencePropertiesGenerator(GetUserConnection(serviceProvider)));
 			services.AddTransient<IFileStorage>(serviceProvider =>
 				new WorkspaceModuleStorage(GetUserConnection(serviceProvider)));
-			services.AddTransient<IFileStorageTransaction>(serviceProvider =>
-				new WorkspaceModuleStorageTransaction(GetUserConnection(serviceProvider)));
+			services.AddTransient<IFileStorageTransaction>(serviceProvider => new ConfigurationAssemblyFileStorageTransaction(
+				serviceProvider.GetRequiredService<IConfigurationMetaInfoFileReader>(),
+				serviceProvider.GetRequiredService<IConfigurationMetaInfoFileWriter>(),
+				serviceProvider.GetRequiredService<IDirectory>(), serviceProvider.GetRequiredService<IFile>(),
+				serviceProvider.GetRequiredService<IConfigurationRuntimeDirectoryProvider>()));
+			services.AddTransient<IPackageDataHistoryUtilities>(serviceProvider => {
+				UserConnection userConnection = GetUserConnection(serviceProvider);
+				return new PackageDataHistoryUtilities(userConnection, new QueryExecutor(userConnection));
+			});
+			services.AddTransient<ISchemaRightPositionsActualizer>(serviceProvider => {
+				UserConnection userConnection = GetUserConnection(serviceProvider);
+				return new SchemaRightPositionsActualizer(userConnection, new QueryExecutor(userConnection));
+			});
 			services.AddTransient<IPackageHierarchyActualizer>(serviceProvider => {
 				UserConnection userConnection = GetUserConnection(serviceProvider);
 				return new PackageHierarchyActualizer(

@@ -129,6 +129,18 @@ namespace DorraVex.Core.DcmProcess
 		}
 
 		#endregion
+
+		#region Methods: Public
+
+		/// <summary>
+		/// Case schemas have no code generator: their sources are an empty collection, see
+		/// GetSchemaSources.
+		/// </summary>
+		public override SchemaCodeGenerator<DcmSchema> GetGenerator(UserConnection userConnection) {
+			throw new NotSupportedException();
+		}
+
+		#endregion
 	}
 
 	#endregion

@@ -71,7 +71,7 @@ namespace DorraVex.Core.Packages
 				return;
 			}
 			PackagesLog.Logger.InfoFormat((string)new LocalizableString(ResourceManagerName, "PackageZipFileStorage.Messages.CreatingStorageDirectoryMessage"), StorageDirectoryPath);
-			storageDirectory.CreateDirectory();
+			storageDirectory.Create();
 		}
 
 		private void DownloadZipPackage(string packageFileName, string destination) {

@@ -505,7 +505,7 @@ namespace DorraVex.Core.Process
 				foreach (SysEntityPrcStartEvent sysEntityPrcStartEvent in sysEntityPrcStartEvents) {
 					// Unchanged means no start signal in the current schema maps to this row, so
 					// it is removed.
-					if (sysEntityPrcStartEvent.StoringState == EntityStoringState.Unchanged) {
+					if (sysEntityPrcStartEvent.StoringState == StoringObjectState.NotChanged) {
 						Delete deleteFromDbSql = GetSysEntityPrcStartEventDelete(userConnection);
 						deleteFromDbSql.Parameters.GetByName(IdParameterName).Value = sysEntityPrcStartEvent.PrimaryColumnValue;
 						queryExecutor.Execute(deleteFromDbSql);

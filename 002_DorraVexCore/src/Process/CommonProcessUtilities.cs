@@ -386,7 +386,7 @@ namespace DorraVex.Core.Process
 		internal static IBaseProcessSchemaManager FindBaseProcessSchemaManager(
 				this UserConnection source, string managerName)
 		{
-			SchemaManager manager = source.GetSchemaManager(managerName);
+			ISchemaManager manager = source.GetSchemaManager(managerName);
 			var baseProcessSchemaManager = manager as IBaseProcessSchemaManager;
 			return baseProcessSchemaManager;
 		}

@@ -163,7 +163,7 @@ namespace DorraVex.Core.Process
 				}
 			}
 			if (value != null && typeof(ISerializableObject).IsAssignableFrom(valueType)) {
-				return BaseSerializableObjectUtilities.DeserializeFromJsonBytes(value);
+				return BaseSerializableObjectUtilities.DeserializeFromJsonBytes((byte[])value);
 			}
 			return value;
 		}

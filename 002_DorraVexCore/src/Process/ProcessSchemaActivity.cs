@@ -200,9 +200,9 @@ namespace DorraVex.Core.Process {
 			IMetaSchema schema = sourceParameters.ParentMetaSchema;
 			// The source collection is briefly given the source element's parent so the copy is
 			// built against it, then restored.
-			sourceParameters.ParentMetaSchema = source.ParentMetaSchema;
+			sourceParameters.ParentMetaSchema = (MetaSchema)source.ParentMetaSchema;
 			_parameters = new ProcessSchemaParameterCollection(sourceParameters);
-			sourceParameters.ParentMetaSchema = schema;
+			sourceParameters.ParentMetaSchema = (MetaSchema)schema;
 		}
 
 		private void SynchronizeParameter(ProcessSchemaParameter target, ProcessSchemaParameter source, ProcessSchemaMapping mappingInfo) {

@@ -192,6 +192,11 @@ namespace DorraVex.Core.Process
 			}
 		}
 
+		/// <summary>
+		/// Manager of the element's manager item.
+		/// </summary>
+		IManager IManagerItemInstance.Manager => ManagerItem?.Manager;
+
 		[MetaTypeProperty("{88B53822-DF6F-43CA-B060-A5E5858C56B1}")]
 		public Guid CreatedInOwnerSchemaUId {
 			get {

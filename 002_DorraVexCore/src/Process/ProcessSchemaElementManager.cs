@@ -548,6 +548,22 @@ namespace DorraVex.Core.Process
 			return _items;
 		}
 
+		/// <summary>
+		/// Creates the element of the item in a new empty process schema and keeps it on the item.
+		/// </summary>
+		protected override ProcessSchemaBaseElement InitializeInstance(ProcessSchemaElementManagerItem item) {
+			var processSchema = new ProcessSchema(Provider.UserConnection.ProcessSchemaManager);
+			item.Instance = CreateBaseElementInstance<ProcessSchemaBaseElement>(processSchema, item);
+			return item.Instance;
+		}
+
+		/// <summary>
+		/// Same as InitializeInstance; a type that is not found gives a null instance.
+		/// </summary>
+		protected override ProcessSchemaBaseElement InitializeSafeInstance(ProcessSchemaElementManagerItem item) {
+			return InitializeInstance(item);
+		}
+
 		protected void InitializeItems() {
 			// Tasks are loaded first; the order here sets the order of items written to the
 			// designer.

@@ -391,7 +391,7 @@ namespace DorraVex.Core.Process
 		/// </summary>
 		public void Save(UserConnection userConnection, ISchemaManagerItem<ProcessSchema> managerItem, bool isNewSchema) {
 			CheckOperationUserRights(userConnection);
-			SystemUserConnection sysUserConnection = SchemaManagerProvider.AppConnection.SystemUserConnection;
+			SystemUserConnection sysUserConnection = (SystemUserConnection)SchemaManagerProvider.AppConnection.SystemUserConnection;
 			using (var dbExecutor = sysUserConnection.EnsureDBConnection()) {
 				dbExecutor.StartTransaction();
 				try {

@@ -1028,7 +1028,7 @@ namespace DorraVex.Core.Process
 				return;
 			}
 			var schemaData = Json.Deserialize<EntitySchemaProcessData>(sourceValue.Value);
-			EntitySchemaManager.ForceGetSchema(schemaData, dynamicSchemaOnly: false);
+			EntitySchemaManager.ForceGetSchema(schemaData);
 		}
 
 		#endregion
