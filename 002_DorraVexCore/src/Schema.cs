@@ -456,7 +456,7 @@ namespace DorraVex.Core
 		/// Returns the first index from 1 up whose name, the prefix followed by the index, no item of the
 		/// schema has, comparing without regard to case.
 		/// </summary>
-		protected int GenerateItemUniqueIndex(string prefix) {
+		public virtual int GenerateItemUniqueIndex(string prefix) {
 			var metaItems = new List<IMetaItem>();
 			GetMetaItems(metaItems);
 			var names = new HashSet<string>(metaItems.Select(metaItem => metaItem.Name).Where(name => name != null),

@@ -468,7 +468,7 @@ namespace DorraVex.Core
 			sysSchema.FetchPrimaryColumnFromDB(sysSchemaId);
 			sysSchema.LocalizationCultureId = sysCultureId;
 			sysSchema.SetColumnValue("Caption", caption);
-			sysSchema.Save(saveNulls: true, createNew: true);
+			sysSchema.Save(true, true);
 		}
 
 		/// <summary>
@@ -493,7 +493,7 @@ namespace DorraVex.Core
 			foreach (SysLocalizableValue localizableValue in localizableValues) {
 				localizableValue.SysSchemaId = schemaId;
 				localizableValue.SysPackageId = packageId;
-				var isSaved = localizableValue.Save(saveNulls: true, createNew: true);
+				var isSaved = localizableValue.Save(true, true);
 				// The caption on the schema row is updated only for a "Caption" key that was
 				// saved.
 				if (localizableValue.Key == "Caption" && GuidUtilities.IsNotEmpty(schemaId) && isSaved) {
@@ -691,7 +691,7 @@ namespace DorraVex.Core
 			};
 			// The package must exist in the current workspace. Otherwise the import fails with the
 			// package UId and the workspace name.
-			if (!sysPackage.FetchFromDB(parameters, useRecordFromCache: true)) {
+			if (!sysPackage.FetchFromDB(parameters, true)) {
 				throw new ImportException(string.Format(new LocalizableString("DorraVex.Core",
 						"SchemaImporter.Error.PackageNotFoundException"), packageUId.ToString(), userConnection.Workspace.Name));
 			}
@@ -772,7 +772,7 @@ namespace DorraVex.Core
 			if (sysSchema.GetIsColumnValueLoaded("Id") && GuidUtilities.IsNotEmpty(sysSchema.Id)) {
 				TryLockSchema(packageName, sysSchema, userConnection);
 			}
-			if (!sysSchema.Save(saveNulls: true, createNew: true)) {
+			if (!sysSchema.Save(true, true)) {
 				throw new ImportException(new LocalizableString("DorraVex.Core",
 						"SchemaImporter.Result.SchemaNotImportedMessage"));
 			}
@@ -817,7 +817,7 @@ namespace DorraVex.Core
 
 		private string ImportExistingSchema(SysSchema sysSchema, Guid existingSysSchemaRecordId, SchemaDataDescriptor schemaDescriptor, UserConnection userConnection) {
 			var existingSysSchema = new SysSchema((UserConnection)userConnection.AppConnection.SystemUserConnection);
-			existingSysSchema.FetchFromDB(existingSysSchemaRecordId, useRecordFromCache: true);
+			existingSysSchema.FetchFromDB(existingSysSchemaRecordId, true);
 			Guid existingSysSchemaPackageId = existingSysSchema.SysPackageId;
 			string existingSysSchemaPackageName = existingSysSchema.SysPackageName;
 			// Only the columns that the JSON actually set overwrite the stored record. Fields
@@ -941,7 +941,7 @@ namespace DorraVex.Core
 		public static string ExportSchema(Guid schemaId, SystemUserConnection systemUserConnection)
 		{
 			var sysSchema = new SysSchema(systemUserConnection);
-			if (!sysSchema.FetchFromDB(schemaId, useRecordFromCache: true)) {
+			if (!sysSchema.FetchFromDB(schemaId, true)) {
 				throw new ItemNotFoundException(new LocalizableString("DorraVex.Core",
 						"ManagerItemCollection.Exception.ItemNotFoundBy.UId"),
 					new[] {

@@ -5,12 +5,14 @@ namespace DorraVex.Core.DI
 	using DorraVex.Common.Culture;
 	using DorraVex.Common.IO;
 	using DorraVex.Common.Messaging;
+	using DorraVex.Core.Campaign;
 	using DorraVex.Core.Compilation;
 	using DorraVex.Core.ConfigurationAssembly;
 	using DorraVex.Core.Culture;
 	using DorraVex.Core.DB;
 	using DorraVex.Core.DB.DbComparer;
 	using DorraVex.Core.DB.DbStructureReader;
+	using DorraVex.Core.DcmProcess;
 	using DorraVex.Core.DesignMode;
 	using DorraVex.Core.Entities;
 	using DorraVex.Core.Entities.Events;
@@ -120,6 +122,22 @@ namespace DorraVex.Core.DI
 				WorkspaceBuilderUtility.CreateWorkspaceBuilder(serviceProvider.GetRequiredService<AppConnection>()));
 		}
 
+		/// <summary>
+		/// The schema managers that <see cref="SchemaManagerProvider"/> resolves while
+		/// <see cref="GlobalAppSettings.UseSchemaManagersDI"/> is on.
+		/// </summary>
+		private static void RegisterSchemaManagers(IServiceCollection services) {
+			services.AddTransient<EntitySchemaManager>();
+			services.AddTransient<ValueListSchemaManager>();
+			services.AddTransient<ImageListSchemaManager>();
+			services.AddTransient<ClientUnitSchemaManager>();
+			services.AddTransient<SourceCodeSchemaManager>();
+			services.AddTransient<ProcessSchemaManager>();
+			services.AddTransient<ProcessUserTaskSchemaManager>();
+			services.AddTransient<CampaignSchemaManager>();
+			services.AddTransient<DcmSchemaManager>();
+		}
+
 		#endregion
 
 		#region Methods: Internal
@@ -140,6 +158,7 @@ namespace DorraVex.Core.DI
 			services.AddSingleton<IAppSchedulerWraper, AppSchedulerWraper>();
 			RegisterFormulaItemFactories(services);
 			RegisterConfigurationAssembly(services);
+			RegisterSchemaManagers(services);
 			services.AddTransient<DBExecutorFactory>(serviceProvider =>
 				() => GetUserConnection(serviceProvider).EnsureDBConnection());
 			services.AddSingleton<RightsStorageFactory>(serviceProvider =>

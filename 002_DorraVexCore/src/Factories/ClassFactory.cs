@@ -59,7 +59,7 @@ namespace DorraVex.Core.Factories
 		/// <summary>
 		/// Kernel that wraps DI container.
 		/// </summary>
-		private static IKernel Kernel => _kernel ?? (_kernel = new DorraVexKernel(new InitializeModule()));
+		private static IKernel Kernel => _kernel ?? CreateKernel();
 
 
 		#endregion
@@ -411,6 +411,19 @@ namespace DorraVex.Core.Factories
 		#endregion
 
 		#region Methods: private
+
+		/// <summary>
+		/// Creates the kernel and binds the classes of this assembly marked with <see cref="DefaultBindingAttribute"/>.
+		/// </summary>
+		private static IKernel CreateKernel() {
+			lock (_lockObject) {
+				if (_kernel == null) {
+					_kernel = new DorraVexKernel(new InitializeModule());
+					DefaultBinder.BindDefaultImplementationsToServices(typeof(ClassFactory).Assembly);
+				}
+				return _kernel;
+			}
+		}
 
 		/// <summary>
 		/// The binding built through Bind has already been added by Kernel.Bind, so after the
