@@ -6,6 +6,7 @@ namespace DorraVex.DB.PostgreSql
 	using System.Data.Common;
 	using System.IO;
 	using System.Text.RegularExpressions;
+	using System.Threading.Tasks;
 	using DorraVex.Core;
 	using DorraVex.Core.DB;
 	using Npgsql;
@@ -153,9 +154,49 @@ namespace DorraVex.DB.PostgreSql
 			return dbParameter;
 		}
 
+		private static IDataReader CreateBufferedDataReader(IDataReader dataReader) {
+			var dataSet = new DataSet {
+				EnforceConstraints = false
+			};
+			bool hasResult = true;
+			while (hasResult && !dataReader.IsClosed) {
+				if (dataReader.FieldCount == 0) {
+					hasResult = dataReader.NextResult();
+					continue;
+				}
+				var table = new DataTable();
+				dataSet.Tables.Add(table);
+				table.Load(dataReader);
+			}
+			if (dataSet.Tables.Count == 0) {
+				dataSet.Tables.Add(new DataTable());
+			}
+			return dataSet.CreateDataReader();
+		}
+
 		#endregion
 
 		#region Methods: Protected
+
+		/// <summary>
+		/// Reads the whole result before returning it: a PostgreSQL connection runs one command at a
+		/// time, and the callers run further queries while they read.
+		/// </summary>
+		protected override IDataReader FailoverExecuteReader(DbCommand command, Func<IDataReader> func) {
+			using (IDataReader dataReader = base.FailoverExecuteReader(command, func)) {
+				return CreateBufferedDataReader(dataReader);
+			}
+		}
+
+		/// <summary>
+		/// Reads the whole result before returning it, as the synchronous form does.
+		/// </summary>
+		protected override async Task<IDataReader> FailoverExecuteReaderAsync(DbCommand command,
+				Func<Task<IDataReader>> func) {
+			using (IDataReader dataReader = await base.FailoverExecuteReaderAsync(command, func).ConfigureAwait(false)) {
+				return CreateBufferedDataReader(dataReader);
+			}
+		}
 
 		/// <summary>
 		/// Creates a new connection.

@@ -1,0 +1,34 @@
+namespace DorraVex.Tests.Core
+{
+	using System;
+	using System.Configuration;
+	using System.IO;
+	using System.Linq;
+	using DorraVex.Core;
+	using DorraVex.Core.Store;
+	using Xunit;
+
+	public class AppConnectionTests
+	{
+
+		[Fact]
+		public void Initialize_BuildsManagersStoresAndSettingsFromConfigurationFile() {
+			string configPath = System.IO.Path.Combine(AppContext.BaseDirectory, "Core", "AppConnection.config");
+			AppDomain.CurrentDomain.SetData("APP_CONFIG_FILE", configPath);
+			ConfigurationManager.RefreshSection("appSettings");
+			var configuration = ConfigurationManager.OpenMappedExeConfiguration(
+				new ExeConfigurationFileMap { ExeConfigFilename = configPath }, ConfigurationUserLevel.None);
+			var appConnection = new AppConnection { WithoutConnectionToDB = true };
+			appConnection.Initialize(configuration.GetSectionGroup("dorraVex"));
+			Assert.IsType<LicManager>(appConnection.LicManager);
+			Assert.Contains("LicManager", appConnection.AppManagerProvider.ManagerNames);
+			Assert.IsType<MemoryCacheStore>(Store.Cache[CacheLevel.Session]);
+			SysSettingRule rule = Assert.Single(appConnection.SysSettingRules);
+			Assert.Equal(("MaxFileSize", "10", SysSettingRuleType.Int, SysSettingRuleOperation.Max),
+				(rule.Key, rule.Value, rule.ValueType, rule.Operation));
+			Assert.True(appConnection.AutoUpdateDBStructure);
+			Assert.Equal(500, appConnection.MaxEntityRowCount);
+		}
+
+	}
+}
