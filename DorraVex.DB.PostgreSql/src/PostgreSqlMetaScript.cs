@@ -483,29 +483,6 @@ namespace DorraVex.DB.PostgreSql
 			}
 		}
 
-		/// <summary>
-		/// Replaces the trigger drop with the PostgreSQL form, which names the table and drops the
-		/// trigger function too.
-		/// </summary>
-		public override void InitializeTriggerQuery(TriggerAction action) {
-			if (action == null || action.ActionModifyType != ActionModifyType.Delete) {
-				base.InitializeTriggerQuery(action);
-				return;
-			}
-			if (string.IsNullOrEmpty(action.TriggerName)) {
-				action.TriggerName = DBEngine.GetTriggerName(action.EntitySchema, action.TriggerType);
-			}
-			var sb = new StringBuilder();
-			sb.Append("DROP TRIGGER IF EXISTS ");
-			DBEngine.BuildQualifyNameSqlText(sb, action.TriggerName);
-			sb.Append(" ON ");
-			DBEngine.BuildQualifySchemaNameSqlText(sb, GetSchemaName(action) ?? action.EntitySchema.Name);
-			sb.Append(";\nDROP FUNCTION IF EXISTS ");
-			DBEngine.BuildQualifySchemaNameSqlText(sb, action.TriggerName + "_Function");
-			sb.Append("()");
-			action.Query = new CustomQuery(UserConnection, sb.ToString());
-		}
-
 		#endregion
 
 		#region Methods: Internal
@@ -533,6 +510,29 @@ namespace DorraVex.DB.PostgreSql
 		#endregion
 
 		#region Methods: Public
+
+		/// <summary>
+		/// Replaces the trigger drop with the PostgreSQL form, which names the table and drops the
+		/// trigger function too.
+		/// </summary>
+		public override void InitializeTriggerQuery(TriggerAction action) {
+			if (action == null || action.ActionModifyType != ActionModifyType.Delete) {
+				base.InitializeTriggerQuery(action);
+				return;
+			}
+			if (string.IsNullOrEmpty(action.TriggerName)) {
+				action.TriggerName = DBEngine.GetTriggerName(action.EntitySchema, action.TriggerType);
+			}
+			var sb = new StringBuilder();
+			sb.Append("DROP TRIGGER IF EXISTS ");
+			DBEngine.BuildQualifyNameSqlText(sb, action.TriggerName);
+			sb.Append(" ON ");
+			DBEngine.BuildQualifySchemaNameSqlText(sb, GetSchemaName(action) ?? action.EntitySchema.Name);
+			sb.Append(";\nDROP FUNCTION IF EXISTS ");
+			DBEngine.BuildQualifySchemaNameSqlText(sb, action.TriggerName + "_Function");
+			sb.Append("()");
+			action.Query = new CustomQuery(UserConnection, sb.ToString());
+		}
 
 		/// <summary>
 		/// Gets the index of the column itself as it stands in the database, or null.

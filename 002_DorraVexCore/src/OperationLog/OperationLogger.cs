@@ -72,6 +72,12 @@ namespace DorraVex.Core.OperationLog
 			Log(userConnection, type, Format("{0}: record {1} of {2}.", type, recordId, schemaName));
 		}
 
+		private void LogRecordRight(UserConnection userConnection, OperationType type, string schemaName,
+				string recordRightsSchemaName, Guid recordId) {
+			Log(userConnection, type, Format("{0}: record {1} of {2} for schema '{3}'.", type, recordId,
+				recordRightsSchemaName, schemaName));
+		}
+
 		#endregion
 
 		#region Methods: Public
@@ -199,9 +205,8 @@ namespace DorraVex.Core.OperationLog
 		/// </summary>
 		public void LogEntitySchemaRecordRightAdd(UserConnection userConnection, string schemaName,
 				string recordRightsSchemaName, Guid recordId) {
-			Log(userConnection, OperationType.EntitySchemaRecordRightAdd,
-				Format("{0}: record {1} of {2} for schema '{3}'.", OperationType.EntitySchemaRecordRightAdd, recordId,
-					recordRightsSchemaName, schemaName));
+			LogRecordRight(userConnection, OperationType.EntitySchemaRecordRightAdd, schemaName, recordRightsSchemaName,
+				recordId);
 		}
 
 		/// <summary>
@@ -209,9 +214,8 @@ namespace DorraVex.Core.OperationLog
 		/// </summary>
 		public void LogEntitySchemaRecordRightEdit(UserConnection userConnection, string schemaName,
 				string recordRightsSchemaName, Guid recordId) {
-			Log(userConnection, OperationType.EntitySchemaRecordRightEdit,
-				Format("{0}: record {1} of {2} for schema '{3}'.", OperationType.EntitySchemaRecordRightEdit, recordId,
-					recordRightsSchemaName, schemaName));
+			LogRecordRight(userConnection, OperationType.EntitySchemaRecordRightEdit, schemaName, recordRightsSchemaName,
+				recordId);
 		}
 
 		/// <summary>
@@ -219,9 +223,8 @@ namespace DorraVex.Core.OperationLog
 		/// </summary>
 		public void LogEntitySchemaRecordRightDelete(UserConnection userConnection, string schemaName,
 				string recordRightsSchemaName, Guid recordId) {
-			Log(userConnection, OperationType.EntitySchemaRecordRightDelete,
-				Format("{0}: record {1} of {2} for schema '{3}'.", OperationType.EntitySchemaRecordRightDelete, recordId,
-					recordRightsSchemaName, schemaName));
+			LogRecordRight(userConnection, OperationType.EntitySchemaRecordRightDelete, schemaName, recordRightsSchemaName,
+				recordId);
 		}
 
 		/// <summary>
