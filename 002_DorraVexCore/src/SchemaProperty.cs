@@ -139,7 +139,7 @@ namespace DorraVex.Core
 				if (_isIsInheritedInitialized) {
 					return _isInherited;
 				}
-				if (ParentMetaSchema == null) {
+				if (ParentMetaSchema == null || CreatedInSchemaUId == Guid.Empty) {
 					return false;
 				}
 				_isInherited = !CreatedInSchemaUId.Equals(ParentMetaSchema.UId);

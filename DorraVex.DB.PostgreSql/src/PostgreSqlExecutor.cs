@@ -56,6 +56,15 @@ namespace DorraVex.DB.PostgreSql
 
 		#endregion
 
+		#region Properties: Protected
+
+		/// <summary>
+		/// PostgreSQL pages with OFFSET and FETCH.
+		/// </summary>
+		protected internal override bool IsOffsetPagingFeatureEnabled => true;
+
+		#endregion
+
 		#region Methods: Private
 
 		private static ParameterDirection GetDbParameterDirection(CommonParameterDirection direction) {

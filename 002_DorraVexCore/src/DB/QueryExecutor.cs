@@ -36,6 +36,7 @@ namespace DorraVex.Core.DB
 
 		/// <inheritdoc cref="IQueryExecutor.Execute(Query)"/>
 		public int Execute(Query query) {
+			query.UserConnection = query.UserConnection ?? _userConnection;
 			using (DBExecutor dbExecutor = _userConnection.EnsureDBConnection()) {
 				return query.Execute(dbExecutor);
 			}
@@ -50,6 +51,7 @@ namespace DorraVex.Core.DB
 
 		/// <inheritdoc cref="IQueryExecutor.ExecuteReader(Select, Action{IDataReader})"/>
 		public void ExecuteReader(Select select, Action<IDataReader> readAction) {
+			select.UserConnection = select.UserConnection ?? _userConnection;
 			using (DBExecutor dbExecutor = _userConnection.EnsureDBConnection()) {
 				using (IDataReader dataReader = select.ExecuteReader(dbExecutor)) {
 					readAction(dataReader);
@@ -77,6 +79,7 @@ namespace DorraVex.Core.DB
 
 		/// <inheritdoc cref="IQueryExecutor.ExecuteScalar{TResult}"/>
 		public TResult ExecuteScalar<TResult>(Select select) {
+			select.UserConnection = select.UserConnection ?? _userConnection;
 			using (DBExecutor dbExecutor = _userConnection.EnsureDBConnection()) {
 				return select.ExecuteScalar<TResult>(dbExecutor);
 			}

@@ -148,6 +148,20 @@ namespace DorraVex.Core.Packages
 			}
 		}
 
+		private static void SaveContent(Stream content, Action<Stream> save) {
+			using (content) {
+				if (content != null) {
+					save(content);
+				}
+			}
+		}
+
+		private static void ExecuteIfAny(QueryParameter[] ids, Func<QueryParameter[], Query> createQuery) {
+			if (ids.Any()) {
+				createQuery(ids).Execute();
+			}
+		}
+
 		private Select CreateWorkspaceSelect(string tableName) {
 			return (Select)new Select(UserConnection)
 				.Column(tableName, "Id").As("Id")
@@ -428,21 +442,12 @@ namespace DorraVex.Core.Packages
 				return;
 			}
 			ItemDescriptor itemDescriptor = ItemDescriptor.GetFromSchemaDescriptor(schema, package.Name);
-			using (Stream content = contentProvider.GetSchemaCs(package, schema)) {
-				if (content != null) {
-					_schemaContentSaver.SaveCs(itemDescriptor, content);
-				}
-			}
-			using (Stream content = contentProvider.GetSchemaJs(package, schema)) {
-				if (content != null) {
-					_schemaContentSaver.SaveJs(itemDescriptor, content);
-				}
-			}
-			using (Stream content = contentProvider.GetSchemaLess(package, schema)) {
-				if (content != null) {
-					_schemaContentSaver.SaveLess(itemDescriptor, content);
-				}
-			}
+			SaveContent(contentProvider.GetSchemaCs(package, schema),
+				content => _schemaContentSaver.SaveCs(itemDescriptor, content));
+			SaveContent(contentProvider.GetSchemaJs(package, schema),
+				content => _schemaContentSaver.SaveJs(itemDescriptor, content));
+			SaveContent(contentProvider.GetSchemaLess(package, schema),
+				content => _schemaContentSaver.SaveLess(itemDescriptor, content));
 		}
 
 		private void SaveAssemblies(DBExecutor dbExecutor, Package package, Guid packageId,
@@ -740,18 +745,10 @@ namespace DorraVex.Core.Packages
 		protected void ClearPackagesSchemasParent() {
 			QueryParameter[] changedIds = GetChangedElementsIds(package => package.Schemas, SchemaUIdToIdMap, false);
 			QueryParameter[] deletedIds = GetChangedElementsIds(package => package.Schemas, SchemaUIdToIdMap, true);
-			if (changedIds.Any()) {
-				new Update(UserConnection, "SysSchema")
-					.Set("ParentId", Column.Const(null))
-					.Where("Id").In(changedIds)
-					.Execute();
-			}
-			if (deletedIds.Any()) {
-				new Update(UserConnection, "SysSchema")
-					.Set("ParentId", Column.Const(null))
-					.Where("ParentId").In(deletedIds)
-					.Execute();
-			}
+			ExecuteIfAny(changedIds,
+				ids => new Update(UserConnection, "SysSchema").Set("ParentId", Column.Const(null)).Where("Id").In(ids));
+			ExecuteIfAny(deletedIds,
+				ids => new Update(UserConnection, "SysSchema").Set("ParentId", Column.Const(null)).Where("ParentId").In(ids));
 		}
 
 		/// <summary>
@@ -762,29 +759,19 @@ namespace DorraVex.Core.Packages
 				WorkspaceId);
 			QueryParameter[] changedIds = GetChangedElementsIds(package => package.SqlScripts, sqlScriptUIdToIdMap, false);
 			QueryParameter[] deletedIds = GetChangedElementsIds(package => package.SqlScripts, sqlScriptUIdToIdMap, true);
-			if (changedIds.Any()) {
-				new Delete(UserConnection).From("SysSqlScriptDependency")
-					.Where("SysSqlScriptId").In(changedIds)
-					.Execute();
-			}
-			if (deletedIds.Any()) {
-				new Delete(UserConnection).From("SysSqlScriptDependency")
-					.Where("DependOnSqlScriptId").In(deletedIds)
-					.Execute();
-			}
+			ExecuteIfAny(changedIds,
+				ids => new Delete(UserConnection).From("SysSqlScriptDependency").Where("SysSqlScriptId").In(ids));
+			ExecuteIfAny(deletedIds,
+				ids => new Delete(UserConnection).From("SysSqlScriptDependency").Where("DependOnSqlScriptId").In(ids));
 		}
 
 		/// <summary>
 		/// Clears the links of the schema data to the deleted schemas.
 		/// </summary>
 		protected void ClearPackagesSchemasDataToSchemasLinks() {
-			QueryParameter[] deletedIds = GetChangedElementsIds(package => package.Schemas, SchemaUIdToIdMap, true);
-			if (deletedIds.Any()) {
-				new Update(UserConnection, "SysPackageSchemaData")
-					.Set("SysSchemaId", Column.Const(null))
-					.Where("SysSchemaId").In(deletedIds)
-					.Execute();
-			}
+			ExecuteIfAny(GetChangedElementsIds(package => package.Schemas, SchemaUIdToIdMap, true),
+				ids => new Update(UserConnection, "SysPackageSchemaData").Set("SysSchemaId", Column.Const(null))
+					.Where("SysSchemaId").In(ids));
 		}
 
 		/// <summary>

@@ -1,7 +1,6 @@
 namespace DorraVex.Core.Process
 {
 	using System;
-	using DorraVex.Common;
 
 	#region Class: ProcessSchemaIntermediateThrowMessageEvent
 
@@ -14,17 +13,8 @@ namespace DorraVex.Core.Process
 	DesignModeProperty(Name = "Message", UsageType = DesignModeUsageType.General, DefValue = "",
 			IsRequired = true, Position = 1, Group = "Behaviour", MetaPropertyName = "GL1"),
 	DesignModeProperty(Name = "Name", IsRequired = true, Position = 2)]
-	public class ProcessSchemaIntermediateThrowMessageEvent : ProcessSchemaThrowEvent
+	public class ProcessSchemaIntermediateThrowMessageEvent : ProcessSchemaIntermediateThrowEvent
 	{
-
-		#region Constants: Private
-
-		/// <summary>
-		/// This key must match MetaPropertyName on the Message design-mode attribute.
-		/// </summary>
-		private const string MessagePropertyName = "GL1";
-
-		#endregion
 
 		#region Constructors: Public
 
@@ -40,8 +30,6 @@ namespace DorraVex.Core.Process
 		/// </summary>
 		public ProcessSchemaIntermediateThrowMessageEvent(ProcessSchemaIntermediateThrowMessageEvent source)
 				: base(source) {
-			Message = source.Message;
-			ThrowToBase = source.ThrowToBase;
 			Initialize();
 		}
 
@@ -54,12 +42,12 @@ namespace DorraVex.Core.Process
 
 		#endregion
 
-		#region Properties: Public
+		#region Properties: Protected
 
 		/// <summary>
-		/// Message the event throws.
+		/// This key must match MetaPropertyName on the Message design-mode attribute.
 		/// </summary>
-		public string Message { get; set; }
+		protected override string MessagePropertyName => "GL1";
 
 		#endregion
 
@@ -68,21 +56,6 @@ namespace DorraVex.Core.Process
 		private void Initialize() {
 			BpmnElementName = "ITM";
 			ManagerItemUId = ProcessSchemaElementManager.IntermediateThrowMessageEventUId;
-		}
-
-		#endregion
-
-		#region Methods: Protected
-
-		/// <summary>
-		/// Applies value to metadata property.
-		/// </summary>
-		/// <param name="reader">Data reader.</param>
-		protected override void ApplyMetaDataValue(DataReader reader) {
-			base.ApplyMetaDataValue(reader);
-			if (reader.CurrentName == MessagePropertyName) {
-				Message = reader.GetStringValue();
-			}
 		}
 
 		#endregion
@@ -97,15 +70,6 @@ namespace DorraVex.Core.Process
 		#endregion
 
 		#region Methods: Public
-
-		/// <summary>
-		/// Writes metadata to the data record.
-		/// </summary>
-		/// <param name="writer">Data writer.</param>
-		public override void WriteMetaData(DataWriter writer) {
-			base.WriteMetaData(writer);
-			writer.WriteValue(MessagePropertyName, Message, string.Empty);
-		}
 
 		/// <inheritdoc />
 		public override FlowElement CreateFlowElement(FlowSchema flowSchema) {
