@@ -8,6 +8,7 @@ namespace DorraVex.Tests.Core
 	using DorraVex.Core.Store;
 	using Xunit;
 
+	[Collection("AppConnection")]
 	public class AppConnectionTests
 	{
 

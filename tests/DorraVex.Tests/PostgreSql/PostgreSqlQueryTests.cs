@@ -1,0 +1,116 @@
+namespace DorraVex.Tests.PostgreSql
+{
+	using System;
+	using System.Collections.Generic;
+	using System.Configuration;
+	using DorraVex.Core;
+	using DorraVex.Core.DB;
+	using Xunit;
+
+	/// <summary>
+	/// Starts the library once on PostgreSQL (DORRAVEX_CONNECTION_STRING, else the configuration file) and
+	/// runs each query job through the system user connection on the SysAdminUnit table.
+	/// </summary>
+	[Collection("AppConnection")]
+	public class PostgreSqlQueryTests : IClassFixture<PostgreSqlQueryTests.StartedApp>
+	{
+
+		public class StartedApp : IDisposable
+		{
+			public StartedApp() {
+				string configPath = System.IO.Path.Combine(AppContext.BaseDirectory, "PostgreSql", "PostgreSql.config");
+				AppDomain.CurrentDomain.SetData("APP_CONFIG_FILE", configPath);
+				ConfigurationManager.RefreshSection("appSettings");
+				var configuration = ConfigurationManager.OpenMappedExeConfiguration(
+					new ExeConfigurationFileMap { ExeConfigFilename = configPath }, ConfigurationUserLevel.None);
+				string connectionString = Environment.GetEnvironmentVariable("DORRAVEX_CONNECTION_STRING");
+				if (!string.IsNullOrEmpty(connectionString)) {
+					configuration.ConnectionStrings.ConnectionStrings["db"].ConnectionString = connectionString;
+				}
+				var group = (AppConfigurationSectionGroup)configuration.GetSectionGroup("dorraVex");
+				group.RootConfiguration = configuration;
+				var appConnection = new AppConnection();
+				appConnection.Initialize(group);
+				UserConnection = appConnection.SystemUserConnection;
+			}
+
+			public UserConnection UserConnection { get; }
+
+			public void Dispose() {
+				new Delete(UserConnection).From("SysAdminUnit")
+					.Where("Name").IsLike(Column.Parameter(NamePrefix + "%"))
+					.Execute();
+			}
+		}
+
+		private const string NamePrefix = "Test ";
+
+		private readonly UserConnection _userConnection;
+
+		public PostgreSqlQueryTests(StartedApp app) {
+			_userConnection = app.UserConnection;
+		}
+
+		private Guid InsertUnit(string name) {
+			Guid id = Guid.NewGuid();
+			name = NamePrefix + name;
+			int count = new Insert(_userConnection).Into("SysAdminUnit")
+				.Set("Id", Column.Parameter(id))
+				.Set("Name", Column.Parameter(name))
+				.Execute();
+			Assert.Equal(1, count);
+			return id;
+		}
+
+		private string SelectName(Guid id) {
+			return new Select(_userConnection).Column("Name").From("SysAdminUnit")
+				.Where("Id").IsEqual(Column.Parameter(id))
+				.ExecuteScalar<string>();
+		}
+
+		[Fact]
+		public void Insert_ThenSelectByParameter() {
+			string name = "Inserted " + Guid.NewGuid();
+			Guid id = InsertUnit(name);
+			Assert.Equal(NamePrefix + name, SelectName(id));
+		}
+
+		[Fact]
+		public void Update_ThenRead() {
+			Guid id = InsertUnit("Before update");
+			int count = new Update(_userConnection, "SysAdminUnit")
+				.Set("Name", Column.Parameter(NamePrefix + "After update"))
+				.Where("Id").IsEqual(Column.Parameter(id))
+				.Execute();
+			Assert.Equal(1, count);
+			Assert.Equal(NamePrefix + "After update", SelectName(id));
+		}
+
+		[Fact]
+		public void Delete_ThenCount() {
+			Guid id = InsertUnit("Deleted");
+			Assert.Equal(1, new Delete(_userConnection).From("SysAdminUnit")
+				.Where("Id").IsEqual(Column.Parameter(id))
+				.Execute());
+			Assert.Equal(0, new Select(_userConnection).Column(Func.Count("Id")).From("SysAdminUnit")
+				.Where("Id").IsEqual(Column.Parameter(id))
+				.ExecuteScalar<int>());
+		}
+
+		[Fact]
+		public void OffsetFetch_ReturnsPageInOrder() {
+			string prefix = "Page " + Guid.NewGuid() + " ";
+			foreach (string letter in new[] { "D", "B", "A", "C" }) {
+				InsertUnit(prefix + letter);
+			}
+			var select = ((Select)new Select(_userConnection).Column("Name").From("SysAdminUnit")
+				.Where("Name").IsLike(Column.Parameter(NamePrefix + prefix + "%"))
+				.OrderByAsc("Name"))
+				.OffsetFetch(1, 2);
+			var names = new List<string>();
+			select.ExecuteReader(reader => names.Add(reader.GetString(0)));
+			Assert.Equal(new[] { NamePrefix + prefix + "B", NamePrefix + prefix + "C" }, names);
+		}
+
+	}
+}
