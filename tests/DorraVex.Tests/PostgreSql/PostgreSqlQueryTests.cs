@@ -2,52 +2,22 @@ namespace DorraVex.Tests.PostgreSql
 {
 	using System;
 	using System.Collections.Generic;
-	using System.Configuration;
 	using DorraVex.Core;
 	using DorraVex.Core.DB;
 	using Xunit;
 
 	/// <summary>
-	/// Starts the library once on PostgreSQL (DORRAVEX_CONNECTION_STRING, else the configuration file) and
-	/// runs each query job through the system user connection on the SysAdminUnit table.
+	/// Runs each query job through the system user connection on the SysAdminUnit table.
 	/// </summary>
 	[Collection("AppConnection")]
-	public class PostgreSqlQueryTests : IClassFixture<PostgreSqlQueryTests.StartedApp>
+	public class PostgreSqlQueryTests
 	{
 
-		public class StartedApp : IDisposable
-		{
-			public StartedApp() {
-				string configPath = System.IO.Path.Combine(AppContext.BaseDirectory, "PostgreSql", "PostgreSql.config");
-				AppDomain.CurrentDomain.SetData("APP_CONFIG_FILE", configPath);
-				ConfigurationManager.RefreshSection("appSettings");
-				var configuration = ConfigurationManager.OpenMappedExeConfiguration(
-					new ExeConfigurationFileMap { ExeConfigFilename = configPath }, ConfigurationUserLevel.None);
-				string connectionString = Environment.GetEnvironmentVariable("DORRAVEX_CONNECTION_STRING");
-				if (!string.IsNullOrEmpty(connectionString)) {
-					configuration.ConnectionStrings.ConnectionStrings["db"].ConnectionString = connectionString;
-				}
-				var group = (AppConfigurationSectionGroup)configuration.GetSectionGroup("dorraVex");
-				group.RootConfiguration = configuration;
-				var appConnection = new AppConnection();
-				appConnection.Initialize(group);
-				UserConnection = appConnection.SystemUserConnection;
-			}
-
-			public UserConnection UserConnection { get; }
-
-			public void Dispose() {
-				new Delete(UserConnection).From("SysAdminUnit")
-					.Where("Name").IsLike(Column.Parameter(NamePrefix + "%"))
-					.Execute();
-			}
-		}
-
-		private const string NamePrefix = "Test ";
+		private const string NamePrefix = PostgreSqlApp.NamePrefix;
 
 		private readonly UserConnection _userConnection;
 
-		public PostgreSqlQueryTests(StartedApp app) {
+		public PostgreSqlQueryTests(PostgreSqlApp app) {
 			_userConnection = app.UserConnection;
 		}
 

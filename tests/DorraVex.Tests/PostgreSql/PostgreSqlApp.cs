@@ -1,0 +1,55 @@
+namespace DorraVex.Tests.PostgreSql
+{
+	using System;
+	using System.Configuration;
+	using DorraVex.Core;
+	using DorraVex.Core.DB;
+	using Xunit;
+
+	/// <summary>
+	/// Starts the library once on PostgreSQL (DORRAVEX_CONNECTION_STRING, else the configuration file) for the
+	/// tests of the collection; the administration units that the tests add are named with <see cref="NamePrefix"/>
+	/// and deleted at the end.
+	/// </summary>
+	public class PostgreSqlApp : IDisposable
+	{
+
+		public const string NamePrefix = "Test ";
+
+		public PostgreSqlApp() {
+			string configPath = System.IO.Path.Combine(AppContext.BaseDirectory, "PostgreSql", "PostgreSql.config");
+			AppDomain.CurrentDomain.SetData("APP_CONFIG_FILE", configPath);
+			ConfigurationManager.RefreshSection("appSettings");
+			var configuration = ConfigurationManager.OpenMappedExeConfiguration(
+				new ExeConfigurationFileMap { ExeConfigFilename = configPath }, ConfigurationUserLevel.None);
+			string connectionString = Environment.GetEnvironmentVariable("DORRAVEX_CONNECTION_STRING");
+			if (!string.IsNullOrEmpty(connectionString)) {
+				configuration.ConnectionStrings.ConnectionStrings["db"].ConnectionString = connectionString;
+			}
+			var group = (AppConfigurationSectionGroup)configuration.GetSectionGroup("dorraVex");
+			group.RootConfiguration = configuration;
+			AppConnection = new AppConnection();
+			AppConnection.Initialize(group);
+			UserConnection = AppConnection.SystemUserConnection;
+		}
+
+		public AppConnection AppConnection { get; }
+
+		public UserConnection UserConnection { get; }
+
+		public void Dispose() {
+			new Delete(UserConnection).From("SysAdminUnit")
+				.Where("Name").IsLike(Column.Parameter(NamePrefix + "%"))
+				.Execute();
+		}
+
+	}
+
+	/// <summary>
+	/// The tests that start the library; they run one after another, since the start sets process-wide state.
+	/// </summary>
+	[CollectionDefinition("AppConnection")]
+	public class AppConnectionCollection : ICollectionFixture<PostgreSqlApp>
+	{
+	}
+}
