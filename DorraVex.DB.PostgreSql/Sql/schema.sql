@@ -94,3 +94,52 @@ INSERT INTO "SysSettings"("Id", "Name", "Code", "ValueTypeName") VALUES
 INSERT INTO "SysSettingsValue"("Id", "SysSettingsId", "SysAdminUnitId", "TextValue") VALUES
 	('6e1d0b7c-93a2-4f55-8c1e-5b7f2d4a9c02', '2c8ff6a4-4a3f-4c8b-9a0e-0d3b5c2f7a01',
 		'a29a3ba5-4b0d-de11-9a51-005056c00008', '1.0.0.0');
+
+-- System settings job: values are written with their audit columns; a user's value is the first, by Position,
+-- of the rows of the user and of the roles it holds (SysAdminUnitInRole: the Supervisor holds the root group,
+-- where default values are stored); Integer settings whose values the tests read and change (TestSettingsMaximum
+-- has a Max rule in the tests' configuration file).
+ALTER TABLE "SysSettingsValue"
+	ADD COLUMN IF NOT EXISTS "CreatedOn" timestamp DEFAULT now(),
+	ADD COLUMN IF NOT EXISTS "CreatedById" uuid,
+	ADD COLUMN IF NOT EXISTS "ModifiedOn" timestamp DEFAULT now(),
+	ADD COLUMN IF NOT EXISTS "ModifiedById" uuid;
+CREATE TABLE IF NOT EXISTS "SysAdminUnitInRole" (
+	"Id" uuid PRIMARY KEY,
+	"SysAdminUnitId" uuid NOT NULL REFERENCES "SysAdminUnit"("Id"),
+	"SysAdminUnitRoleId" uuid NOT NULL REFERENCES "SysAdminUnit"("Id")
+);
+-- tsp_SetRecordPosition puts a row at a position among the rows that share its grouping columns (a negative or
+-- too large position: last) and numbers the group's rows from 0 in their order.
+CREATE OR REPLACE PROCEDURE "tsp_SetRecordPosition"("TableName" text, "PrimaryColumnName" text,
+	"PrimaryColumnValue" uuid, "GrouppingColumnNames" text, "Position" integer)
+LANGUAGE plpgsql AS $$
+DECLARE
+	group_condition text;
+	others_count integer;
+	new_position integer;
+BEGIN
+	SELECT string_agg(format('t.%1$I IS NOT DISTINCT FROM r.%1$I', trim(name)), ' AND ')
+		INTO group_condition FROM unnest(string_to_array("GrouppingColumnNames", ',')) AS name;
+	EXECUTE format('SELECT count(*) FROM %1$I AS t, %1$I AS r WHERE r.%2$I = $1 AND t.%2$I <> $1 AND %3$s',
+		"TableName", "PrimaryColumnName", group_condition) INTO others_count USING "PrimaryColumnValue";
+	new_position := CASE WHEN "Position" < 0 OR "Position" > others_count THEN others_count ELSE "Position" END;
+	EXECUTE format('UPDATE %1$I AS u SET "Position" = o.n + CASE WHEN o.n >= $2 THEN 1 ELSE 0 END
+		FROM (SELECT t.%2$I AS id, row_number() OVER (ORDER BY t."Position", t.%2$I) - 1 AS n
+			FROM %1$I AS t, %1$I AS r WHERE r.%2$I = $1 AND t.%2$I <> $1 AND %3$s) AS o
+		WHERE u.%2$I = o.id', "TableName", "PrimaryColumnName", group_condition)
+		USING "PrimaryColumnValue", new_position;
+	EXECUTE format('UPDATE %1$I SET "Position" = $2 WHERE %2$I = $1', "TableName", "PrimaryColumnName")
+		USING "PrimaryColumnValue", new_position;
+END $$;
+INSERT INTO "SysAdminUnitInRole"("Id", "SysAdminUnitId", "SysAdminUnitRoleId") VALUES
+	('5b0e7d3a-1c64-4f1e-9d2b-8a7c3e6f4b10', '7f3b869f-34f3-4f20-ab4d-7480a5fdf647',
+		'a29a3ba5-4b0d-de11-9a51-005056c00008');
+INSERT INTO "SysSettings"("Id", "Name", "Code", "ValueTypeName") VALUES
+	('5b0e7d3a-1c64-4f1e-9d2b-8a7c3e6f4b11', 'Test settings integer', 'TestSettingsInteger', 'Integer'),
+	('5b0e7d3a-1c64-4f1e-9d2b-8a7c3e6f4b13', 'Test settings maximum', 'TestSettingsMaximum', 'Integer');
+INSERT INTO "SysSettingsValue"("Id", "SysSettingsId", "SysAdminUnitId", "IntegerValue") VALUES
+	('5b0e7d3a-1c64-4f1e-9d2b-8a7c3e6f4b12', '5b0e7d3a-1c64-4f1e-9d2b-8a7c3e6f4b11',
+		'a29a3ba5-4b0d-de11-9a51-005056c00008', 10),
+	('5b0e7d3a-1c64-4f1e-9d2b-8a7c3e6f4b14', '5b0e7d3a-1c64-4f1e-9d2b-8a7c3e6f4b13',
+		'a29a3ba5-4b0d-de11-9a51-005056c00008', 50);

@@ -34,14 +34,15 @@ namespace dotless.Core
 		private const string NodeVariableName = "DOTLESS_NODE";
 
 		/// <summary>
-		/// Reads the LESS text from the standard input and writes the CSS to the standard output.
+		/// Reads the LESS text from the standard input and writes the CSS to the standard output; math is always
+		/// evaluated (@a / 2 divides), as dotless does.
 		/// </summary>
 		private const string CompileScript =
 			"const less = require('less');" +
 			"let input = '';" +
 			"process.stdin.setEncoding('utf8');" +
 			"process.stdin.on('data', chunk => input += chunk);" +
-			"process.stdin.on('end', () => less.render(input).then(" +
+			"process.stdin.on('end', () => less.render(input, { math: 'always' }).then(" +
 			"output => process.stdout.write(output.css)," +
 			"error => { process.stderr.write(String(error && error.message || error)); process.exit(1); }));";
 
@@ -83,6 +84,9 @@ namespace dotless.Core
 		}
 
 		private static string Compile(string less) {
+			if (less.Trim().Length == 0) {
+				return string.Empty;
+			}
 			var startInfo = new ProcessStartInfo {
 				FileName = Environment.GetEnvironmentVariable(NodeVariableName) ?? "node",
 				RedirectStandardInput = true,
@@ -104,7 +108,9 @@ namespace dotless.Core
 				process.WaitForExit();
 				string output = outputTask.Result;
 				if (process.ExitCode != 0) {
-					throw new InvalidOperationException("LESS compilation failed: " + errorTask.Result);
+					// As dotless does, a LESS error is logged and gives empty CSS.
+					Console.Error.WriteLine("LESS compilation failed: " + errorTask.Result);
+					return string.Empty;
 				}
 				return output;
 			}

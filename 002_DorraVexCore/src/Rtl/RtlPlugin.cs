@@ -96,6 +96,12 @@ namespace DorraVex.Core.Rtl
 				return value;
 			}
 			string[] parts = _valuePartRegex.Matches(trimmed).Cast<Match>().Select(match => match.Value).ToArray();
+			// A trailing !important stays at the end.
+			string important = parts.Length > 0 && parts[parts.Length - 1].Equals("!important",
+				StringComparison.OrdinalIgnoreCase) ? " " + parts[parts.Length - 1] : string.Empty;
+			if (important.Length > 0) {
+				parts = parts.Take(parts.Length - 1).ToArray();
+			}
 			string[] mirrored;
 			if (isRadius) {
 				if (parts.Length == 4) {
@@ -114,7 +120,7 @@ namespace DorraVex.Core.Rtl
 			}
 			string leading = value.Substring(0, value.Length - value.TrimStart().Length);
 			string trailing = value.Substring(value.TrimEnd().Length);
-			return leading + string.Join(" ", mirrored) + trailing;
+			return leading + string.Join(" ", mirrored) + important + trailing;
 		}
 
 		private static string MirrorDeclaration(Match match) {
