@@ -1,7 +1,9 @@
 namespace DorraVex.Tests.SystemSettings
 {
+	using System;
 	using DorraVex.Core;
 	using DorraVex.Core.Configuration;
+	using DorraVex.Core.DB;
 	using DorraVex.Tests.PostgreSql;
 	using Xunit;
 
@@ -10,13 +12,28 @@ namespace DorraVex.Tests.SystemSettings
 	/// and the user's own value, which comes before the default.
 	/// </summary>
 	[Collection("AppConnection")]
-	public class SysSettingsTests
+	public class SysSettingsTests : IDisposable
 	{
 
 		private readonly UserConnection _userConnection;
 
 		public SysSettingsTests(PostgreSqlApp app) {
 			_userConnection = app.UserConnection;
+		}
+
+		/// <summary>
+		/// Puts the seeded values back, so that the tests run again on the same database.
+		/// </summary>
+		public void Dispose() {
+			foreach ((string code, int value) in new[] { ("TestSettingsInteger", 10), ("TestSettingsMaximum", 50) }) {
+				Select settingsId = new Select(_userConnection).Column("Id").From("SysSettings")
+					.Where("Code").IsEqual(Column.Parameter(code)) as Select;
+				new Delete(_userConnection).From("SysSettingsValue")
+					.Where("SysSettingsId").In(settingsId)
+					.And("SysAdminUnitId").IsNotEqual(Column.Parameter(new Guid("a29a3ba5-4b0d-de11-9a51-005056c00008")))
+					.Execute();
+				SysSettings.SetDefValue(_userConnection, code, value);
+			}
 		}
 
 		[Fact]
