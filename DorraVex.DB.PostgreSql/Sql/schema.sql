@@ -54,11 +54,34 @@ CREATE TABLE "Contact" (
 -- Administration units (users and groups): the example's and the tests' table.
 CREATE TABLE "SysAdminUnit" (
 	"Id" uuid PRIMARY KEY,
+	"CreatedOn" timestamp DEFAULT now(),
+	"CreatedById" uuid,
+	"ModifiedOn" timestamp DEFAULT now(),
+	"ModifiedById" uuid,
 	"Name" varchar(250) NOT NULL,
-	"SysAdminUnitTypeValue" integer NOT NULL DEFAULT 0,
-	"ConnectionType" integer NOT NULL DEFAULT 0,
+	"Description" varchar(250) NOT NULL DEFAULT '',
+	"ParentRoleId" uuid,
 	"ContactId" uuid REFERENCES "Contact"("Id"),
-	"Active" boolean NOT NULL DEFAULT true
+	"AccountId" uuid,
+	"IsDirectoryEntry" boolean NOT NULL DEFAULT false,
+	"TimeZoneId" varchar(250) NOT NULL DEFAULT '',
+	"UserPassword" varchar(250) NOT NULL DEFAULT '',
+	"SysAdminUnitTypeValue" integer NOT NULL DEFAULT 0,
+	"SysCultureId" uuid,
+	"Active" boolean NOT NULL DEFAULT true,
+	"LoggedIn" boolean NOT NULL DEFAULT false,
+	"LoginAttemptCount" integer NOT NULL DEFAULT 0,
+	"SourceControlLogin" varchar(250) NOT NULL DEFAULT '',
+	"SourceControlPassword" varchar(250) NOT NULL DEFAULT '',
+	"ConnectionType" integer NOT NULL DEFAULT 0,
+	"UnblockTime" timestamp,
+	"PasswordExpireDate" timestamp,
+	"ForceChangePassword" boolean NOT NULL DEFAULT false,
+	"DateTimeFormatId" uuid,
+	"LDAPEntryDN" text NOT NULL DEFAULT '',
+	"SynchronizeWithLDAP" boolean NOT NULL DEFAULT false,
+	"Email" varchar(250) NOT NULL DEFAULT '',
+	"OpenIDSub" varchar(250) NOT NULL DEFAULT ''
 );
 
 -- Workspaces: read by AppConnection.InitializeWorkspace.
@@ -143,3 +166,19 @@ INSERT INTO "SysSettingsValue"("Id", "SysSettingsId", "SysAdminUnitId", "Integer
 		'a29a3ba5-4b0d-de11-9a51-005056c00008', 10),
 	('5b0e7d3a-1c64-4f1e-9d2b-8a7c3e6f4b14', '5b0e7d3a-1c64-4f1e-9d2b-8a7c3e6f4b13',
 		'a29a3ba5-4b0d-de11-9a51-005056c00008', 50);
+
+-- Entities job: an entity save reads the number of licences (none: demo mode, whose record limit leaves system
+-- schemas alone).
+CREATE TABLE "SysLic" (
+	"Id" uuid PRIMARY KEY
+);
+
+-- Entities job: lookups of SysAdminUnit that an entity fetch joins for their display values.
+CREATE TABLE "Account" (
+	"Id" uuid PRIMARY KEY,
+	"Name" varchar(250) NOT NULL DEFAULT ''
+);
+CREATE TABLE "SysLanguage" (
+	"Id" uuid PRIMARY KEY,
+	"Name" varchar(250) NOT NULL DEFAULT ''
+);
