@@ -78,6 +78,7 @@ namespace DorraVex.DB.PostgreSql
 			}
 		}
 
+		// A column without direction is built descending (DBEngine.BuildOrderDirectionSqlText).
 		private static bool GetIsIndexStructureEqual(EntitySchemaIndex dbIndex, EntitySchemaIndex schemaIndex) {
 			if (dbIndex.IsUnique != schemaIndex.IsUnique || dbIndex.Columns.Count != schemaIndex.Columns.Count) {
 				return false;
@@ -86,7 +87,8 @@ namespace DorraVex.DB.PostgreSql
 				EntitySchemaIndexColumn dbColumn = dbIndex.Columns[i];
 				EntitySchemaIndexColumn schemaColumn = schemaIndex.Columns[i];
 				if (!string.Equals(dbColumn.Column?.ColumnValueName, schemaColumn.Column?.ColumnValueName,
-						StringComparison.Ordinal) || dbColumn.OrderDirection != schemaColumn.OrderDirection) {
+						StringComparison.Ordinal)
+						|| (dbColumn.OrderDirection == OrderDirectionStrict.Desc) != (schemaColumn.OrderDirection != OrderDirectionStrict.Asc)) {
 					return false;
 				}
 			}
@@ -297,7 +299,8 @@ namespace DorraVex.DB.PostgreSql
 			}
 			EntitySchemaIndex schemaIndex = column.Index;
 			string schemaName = GetSchemaName(columnAction);
-			EntitySchemaIndex dbIndex = FindDbIndex(schemaName, entitySchema, schemaIndex.Name);
+			EntitySchemaIndex dbIndex = FindDbIndex(schemaName, entitySchema,
+				CreateIndexAction(entitySchema, schemaIndex).IndexName);
 			if (dbIndex == null) {
 				AddIndexCreatingActions(actions, entitySchema, schemaIndex, true);
 				AddUniqueDataValidateSavingActions(actions, columnAction);
@@ -316,7 +319,8 @@ namespace DorraVex.DB.PostgreSql
 				EntitySchemaAction entitySchemaAction, EntitySchemaIndex entitySchemaIndex) {
 			EntitySchema entitySchema = entitySchemaAction.EntitySchema;
 			string schemaName = GetSchemaName(entitySchemaAction) ?? entitySchema.Name;
-			EntitySchemaIndex dbIndex = FindDbIndex(schemaName, entitySchema, entitySchemaIndex.Name);
+			EntitySchemaIndex dbIndex = FindDbIndex(schemaName, entitySchema,
+				CreateIndexAction(entitySchema, entitySchemaIndex).IndexName);
 			if (dbIndex != null && GetIsIndexStructureEqual(dbIndex, entitySchemaIndex)) {
 				return;
 			}

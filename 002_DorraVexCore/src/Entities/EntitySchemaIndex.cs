@@ -1,6 +1,8 @@
 namespace DorraVex.Core.Entities
 {
+	using System;
 	using DorraVex.Common;
+	using DorraVex.Core.DB;
 
 	#region Class: EntitySchemaIndex
 
@@ -45,6 +47,15 @@ namespace DorraVex.Core.Entities
 		#endregion
 
 		#region Properties: Public
+
+		/// <summary>
+		/// Unique identifier of the index; the structure keeps it in the index meta properties.
+		/// </summary>
+		[DBMetaTypeProperty(DBMetaInfoItemType.Index, typeof(GuidDBMetaTypeConverter))]
+		public override Guid UId {
+			get { return base.UId; }
+			set { base.UId = value; }
+		}
 
 		/// <summary>
 		/// Whether the name of the index is made from the schema name.
