@@ -182,3 +182,63 @@ CREATE TABLE "SysLanguage" (
 	"Id" uuid PRIMARY KEY,
 	"Name" varchar(250) NOT NULL DEFAULT ''
 );
+
+-- Code generation job: packages and schema records that the process schema manager reads at its start (the entity
+-- schema generator writes each entity's events process through that manager).
+CREATE TABLE "SysPackage" (
+	"Id" uuid PRIMARY KEY,
+	"UId" uuid NOT NULL,
+	"Name" varchar(250) NOT NULL,
+	"Maintainer" varchar(250) NOT NULL DEFAULT '',
+	"InstallType" integer NOT NULL DEFAULT 0,
+	"Position" integer NOT NULL DEFAULT 0,
+	"SysWorkspaceId" uuid REFERENCES "SysWorkspace"("Id")
+);
+
+CREATE TABLE "SysPackageDependency" (
+	"Id" uuid PRIMARY KEY,
+	"SysPackageId" uuid REFERENCES "SysPackage"("Id"),
+	"DependOnPackageId" uuid REFERENCES "SysPackage"("Id")
+);
+
+CREATE TABLE "SysSchema" (
+	"Id" uuid PRIMARY KEY,
+	"ModifiedOn" timestamp DEFAULT now(),
+	"UId" uuid NOT NULL,
+	"Name" varchar(250) NOT NULL,
+	"Caption" varchar(250) NOT NULL DEFAULT '',
+	"ManagerName" varchar(250) NOT NULL DEFAULT '',
+	"ExtendParent" boolean NOT NULL DEFAULT false,
+	"DenyExtending" boolean NOT NULL DEFAULT false,
+	"IsNetStandard" boolean NOT NULL DEFAULT false,
+	"Checksum" varchar(250) NOT NULL DEFAULT '',
+	"MetaDataModifiedOn" timestamp,
+	"Descriptor" text,
+	"ParentId" uuid,
+	"SysPackageId" uuid REFERENCES "SysPackage"("Id")
+);
+
+CREATE TABLE "SysSchemaProperty" (
+	"Id" uuid PRIMARY KEY,
+	"SysSchemaId" uuid REFERENCES "SysSchema"("Id"),
+	"Name" varchar(250) NOT NULL,
+	"Value" varchar(250) NOT NULL DEFAULT ''
+);
+
+CREATE TABLE "SysLocalizableValue" (
+	"Id" uuid PRIMARY KEY,
+	"ModifiedOn" timestamp DEFAULT now(),
+	"SysSchemaId" uuid REFERENCES "SysSchema"("Id"),
+	"SysPackageId" uuid REFERENCES "SysPackage"("Id")
+);
+
+CREATE TABLE "SysSchemaUserProperty" (
+	"Id" uuid PRIMARY KEY,
+	"CreatedOn" timestamp DEFAULT now(),
+	"CreatedById" uuid,
+	"ModifiedOn" timestamp DEFAULT now(),
+	"ModifiedById" uuid,
+	"SysSchemaId" uuid REFERENCES "SysSchema"("Id"),
+	"Name" varchar(250) NOT NULL,
+	"Value" varchar(250) NOT NULL DEFAULT ''
+);

@@ -372,7 +372,7 @@ namespace DorraVex.Core.Entities
 				throw new NullReferenceException(string.Format(new LocalizableString("DorraVex.Core", "EntitySchema.Exception.Unspecified.EventsProcessSchemaIsNull"),
 						entitySchema.Name));
 			}
-			var processGenerator = new ProcessSchemaGenerator(this.UserConnection, ProcessSchemaManager.Namespace);
+			var processGenerator = new EntitySchemaProcessGenerator(this.UserConnection, ProcessSchemaManager.Namespace);
 			processGenerator.IsNetStandardIncompatible = IsNetStandardIncompatible;
 			string processParentSchema;
 			string processParentFullSchemaName;

@@ -990,7 +990,7 @@ namespace DorraVex.Core.Entities
 
 		/// <inheritdoc />
 		public override ProcessSchemaGenerator GetProcessSchemaGenerator(UserConnection userConnection) {
-			return new ProcessSchemaGenerator(userConnection, ProcessSchemaManager.Namespace);
+			return new EntitySchemaProcessGenerator(userConnection, ProcessSchemaManager.Namespace);
 		}
 
 		/// <inheritdoc />

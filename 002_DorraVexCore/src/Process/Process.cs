@@ -467,6 +467,13 @@ namespace DorraVex.Core.Process
 		}
 
 		/// <summary>
+		/// Fills <see cref="MetaPathParameterValues"/> with the getters of the parameter values; the generated
+		/// processes add their own parameters.
+		/// </summary>
+		protected virtual void InitializeMetaPathParameterValues() {
+		}
+
+		/// <summary>
 		/// Called when the properties data of all flow elements is applied.
 		/// </summary>
 		protected virtual void CompleteApplyingFlowElementsPropertiesData() {

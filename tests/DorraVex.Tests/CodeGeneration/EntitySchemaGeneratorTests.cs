@@ -1,0 +1,96 @@
+namespace DorraVex.Tests.CodeGeneration
+{
+	using System;
+	using System.IO;
+	using System.Linq;
+	using System.Reflection;
+	using DorraVex.Core;
+	using DorraVex.Core.CodeGeneration;
+	using DorraVex.Core.Entities;
+	using DorraVex.Core.Process;
+	using DorraVex.Tests.PostgreSql;
+	using Microsoft.CodeAnalysis;
+	using Microsoft.CodeAnalysis.CSharp;
+	using Microsoft.Extensions.DependencyInjection;
+	using Xunit;
+
+	/// <summary>
+	/// Generates the C# source of an entity schema built in code, as the schema manager does, and compiles it
+	/// with Roslyn against the library.
+	/// </summary>
+	[Collection("AppConnection")]
+	public class EntitySchemaGeneratorTests
+	{
+
+		/// <summary>
+		/// Stands in for the process engine, which the library does not hold: only the loop limit is read.
+		/// </summary>
+		public class ProcessEngineStandIn : DispatchProxy
+		{
+
+			protected override object Invoke(MethodInfo targetMethod, object[] args) {
+				return targetMethod.Name == "get_MaxLoopCount" ? ProcessEngineConstants.DefMaxLoopCount : (object)null;
+			}
+
+		}
+
+		private readonly UserConnection _userConnection;
+
+		public EntitySchemaGeneratorTests(PostgreSqlApp app) {
+			app.AppConnection.InitializeWorkspace("Default");
+			_userConnection = app.UserConnection;
+		}
+
+		private EntitySchema CreateSchema() {
+			EntitySchemaManager manager = _userConnection.SystemEntitySchemaManager;
+			var schema = (EntitySchema)((ISchemaManager)manager).CreateSchema("UsrCodeGen", null, _userConnection, true)
+				.Instance;
+			foreach (string typeName in new[] { "ShortText", "Integer", "Boolean", "DateTime" }) {
+				schema.Columns.Add(new EntitySchemaColumn(schema, manager.DataValueTypeManager.GetInstanceByName(typeName)) {
+					UId = Guid.NewGuid(),
+					Name = "Usr" + typeName
+				});
+			}
+			EmbeddedProcessSchema defProcessSchema = _userConnection.ProcessSchemaManager.DefEmbeddedProcessSchema;
+			schema.EventsProcessSchema = new EmbeddedProcessSchema(defProcessSchema) {
+				UId = Guid.NewGuid(),
+				OwnerSchema = schema,
+				Name = schema.Name + "EventsProcess",
+				ParentSchema = defProcessSchema
+			};
+			return schema;
+		}
+
+		[Fact]
+		public void GeneratedSource_Compiles() {
+			EntitySchemaManager manager = _userConnection.SystemEntitySchemaManager;
+			EntitySchema schema = CreateSchema();
+			var resource = manager.GetSchemaCodeGeneratorResource(schema, Guid.NewGuid());
+			IServiceProvider services = _userConnection.RequestServices;
+			_userConnection.RequestServices = new ServiceCollection()
+				.AddSingleton(DispatchProxy.Create<IProcessEngine, ProcessEngineStandIn>()).BuildServiceProvider();
+			GlobalAppSettings.FeatureGenerateEntitySchemaClasses = true;
+			EntityCollection sources;
+			try {
+				sources = manager.GetGenerator(_userConnection).GenerateSources(resource);
+			} finally {
+				GlobalAppSettings.FeatureGenerateEntitySchemaClasses = false;
+				_userConnection.RequestServices = services;
+			}
+			var trees = sources.Select(source => CSharpSyntaxTree.ParseText(
+				new StreamReader(source.GetStreamValue("Source")).ReadToEnd()
+					.Replace(CodeGenerator.SchemaNameMacros, schema.Name)
+					.Replace(CodeGenerator.ParentSchemaNameMacros, resource.ParentName)));
+			var references = ((string)AppContext.GetData("TRUSTED_PLATFORM_ASSEMBLIES")).Split(Path.PathSeparator)
+				.Select(path => MetadataReference.CreateFromFile(path));
+			CSharpCompilation compilation = CSharpCompilation.Create("Generated", trees, references,
+				new CSharpCompilationOptions(OutputKind.DynamicallyLinkedLibrary));
+			var errors = compilation.GetDiagnostics().Where(d => d.Severity == DiagnosticSeverity.Error);
+			Assert.Empty(errors);
+			var property = (IPropertySymbol)compilation.GetTypeByMetadataName(manager.Namespace + ".UsrCodeGen")
+				.GetMembers("UsrInteger").Single();
+			Assert.Equal(SpecialType.System_Int32, property.Type.SpecialType);
+		}
+
+	}
+}
