@@ -116,6 +116,13 @@ namespace DorraVex.Common
 		}
 
 		/// <summary>
+		/// Записывает значение заданного типа без значения по умолчанию.
+		/// </summary>
+		public void WriteValue(string name, Type valueType, object value) {
+			WriteValue(name, valueType, value, null);
+		}
+
+		/// <summary>
 		/// Записывает сериализуемый объект.
 		/// </summary>
 		public abstract void WriteSerializableObjectValue(string name, object value, object defValue);
