@@ -242,3 +242,111 @@ CREATE TABLE "SysSchemaUserProperty" (
 	"Name" varchar(250) NOT NULL,
 	"Value" varchar(250) NOT NULL DEFAULT ''
 );
+
+-- CRUD data service job: the portal security engine reads the schemas granted to the portal in the workspace; a
+-- query on a schema that may not be read selects from SysEmpty, which has no rows.
+CREATE TABLE "SysSSPEntitySchemaAccessList" (
+	"Id" uuid PRIMARY KEY,
+	"EntitySchemaUId" uuid NOT NULL
+);
+CREATE TABLE "VwSysEntitySchemaInWorkspace" (
+	"UId" uuid NOT NULL,
+	"Name" varchar(250) NOT NULL,
+	"SysWorkspaceId" uuid NOT NULL
+);
+CREATE TABLE "SysEmpty" (
+	"Id" uuid PRIMARY KEY
+);
+
+-- Login job: the user's login reads the contact's account and photo and the date format code of the user's
+-- language.
+ALTER TABLE "Contact"
+	ADD COLUMN IF NOT EXISTS "AccountId" uuid,
+	ADD COLUMN IF NOT EXISTS "PhotoId" uuid;
+ALTER TABLE "SysLanguage"
+	ADD COLUMN IF NOT EXISTS "Code" varchar(250) NOT NULL DEFAULT '';
+
+-- Login job: the licence check of a login reads the user's licensed packages (SysLic, SysLicPackage, SysLicUser);
+-- the tables hold no licence, so the check sees demo mode (no SysLic row) as the program defines it.
+ALTER TABLE "SysLic"
+	ADD COLUMN IF NOT EXISTS "SysLicPackageId" uuid,
+	ADD COLUMN IF NOT EXISTS "LicVersion" varchar(250) NOT NULL DEFAULT '',
+	ADD COLUMN IF NOT EXISTS "Count" integer NOT NULL DEFAULT 0,
+	ADD COLUMN IF NOT EXISTS "StartDate" date,
+	ADD COLUMN IF NOT EXISTS "DueDate" date,
+	ADD COLUMN IF NOT EXISTS "Key" text NOT NULL DEFAULT '',
+	ADD COLUMN IF NOT EXISTS "LicType" integer NOT NULL DEFAULT 0,
+	ADD COLUMN IF NOT EXISTS "SSPSchemaCount" integer NOT NULL DEFAULT 0,
+	ADD COLUMN IF NOT EXISTS "SSPAdministratedSchemaCount" integer NOT NULL DEFAULT 0;
+CREATE TABLE IF NOT EXISTS "SysLicPackage" (
+	"Id" uuid PRIMARY KEY,
+	"CreatedOn" timestamp DEFAULT now(),
+	"CreatedById" uuid,
+	"ModifiedOn" timestamp DEFAULT now(),
+	"ModifiedById" uuid,
+	"Name" varchar(250) NOT NULL DEFAULT '',
+	"Description" varchar(250) NOT NULL DEFAULT '',
+	"Operations" text NOT NULL DEFAULT '',
+	"Key" text NOT NULL DEFAULT '',
+	"PublicKey" text NOT NULL DEFAULT '',
+	"IsSsp" boolean NOT NULL DEFAULT false,
+	"UseUserAssociation" boolean NOT NULL DEFAULT false,
+	"ServerConditionMaxCount" integer NOT NULL DEFAULT 0
+);
+CREATE TABLE IF NOT EXISTS "SysLicUser" (
+	"Id" uuid PRIMARY KEY,
+	"SysLicPackageId" uuid,
+	"SysUserId" uuid,
+	"Active" boolean NOT NULL DEFAULT true
+);
+
+-- Images job: the image store that ImageAPI writes and reads and EntityResource fetches images from.
+CREATE TABLE "SysImage" (
+	"Id" uuid PRIMARY KEY,
+	"CreatedOn" timestamp DEFAULT now(),
+	"CreatedById" uuid,
+	"ModifiedOn" timestamp DEFAULT now(),
+	"ModifiedById" uuid,
+	"Name" varchar(500) NOT NULL DEFAULT '',
+	"MimeType" varchar(500) NOT NULL DEFAULT '',
+	"Data" bytea,
+	"PreviewData" bytea,
+	"HasRef" boolean NOT NULL DEFAULT false,
+	"UploadedOn" timestamp
+);
+
+-- Operation log job: the operation log appender writes one SysOperationAudit row per logged operation, its type and
+-- result looked up by Code (the names of OperationType and OperationResult) and its owner the operating contact.
+CREATE TABLE "SysOperationType" (
+	"Id" uuid PRIMARY KEY DEFAULT gen_random_uuid(),
+	"Code" varchar(250) NOT NULL UNIQUE,
+	"Name" varchar(250) NOT NULL DEFAULT ''
+);
+CREATE TABLE "SysOperationResult" (
+	"Id" uuid PRIMARY KEY DEFAULT gen_random_uuid(),
+	"Code" varchar(250) NOT NULL UNIQUE,
+	"Name" varchar(250) NOT NULL DEFAULT ''
+);
+CREATE TABLE "SysOperationAudit" (
+	"Id" uuid PRIMARY KEY DEFAULT gen_random_uuid(),
+	"CreatedOn" timestamp DEFAULT now(),
+	"CreatedById" uuid,
+	"ModifiedOn" timestamp DEFAULT now(),
+	"ModifiedById" uuid,
+	"Date" timestamp,
+	"TypeId" uuid REFERENCES "SysOperationType"("Id"),
+	"ResultId" uuid REFERENCES "SysOperationResult"("Id"),
+	"OwnerId" uuid REFERENCES "Contact"("Id"),
+	"ClientIP" varchar(250),
+	"Description" text NOT NULL DEFAULT ''
+);
+INSERT INTO "SysOperationType"("Code") VALUES ('UserLogin'), ('UserSessionEnd'), ('SettingsEdit'),
+	('OperationAuditArchive'), ('EntitySchemaOperationRightEdit'), ('EntitySchemaOperationRightDelete'),
+	('EntitySchemaRecordDefRightEdit'), ('EntitySchemaRecordDefRightDelete'), ('EntitySchemaColumnRightEdit'),
+	('EntitySchemaColumnRightDelete'), ('EntitySchemaRecordRightAdd'), ('EntitySchemaRecordRightEdit'),
+	('EntitySchemaRecordRightDelete'), ('EntitySchemaExternalServiceRightEdit'),
+	('EntitySchemaExternalServiceRightDelete'), ('AdminOperationRightEdit'), ('AdminOperationRightDelete'),
+	('DeniedOperationAppend'), ('DeniedOperationEdit'), ('DeniedOperationDelete');
+INSERT INTO "SysOperationResult"("Code") VALUES ('Success'), ('Failure');
+-- The archive to which OperationLogUtilities.MoveToArchive moves the log rows: the same columns.
+CREATE TABLE "SysOperationAuditArch" (LIKE "SysOperationAudit" INCLUDING ALL);

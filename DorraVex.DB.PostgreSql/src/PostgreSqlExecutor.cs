@@ -144,9 +144,13 @@ namespace DorraVex.DB.PostgreSql
 			}
 		}
 
-		private static NpgsqlParameter CreateDbParameter(QueryParameter queryParameter) {
+		private NpgsqlParameter CreateDbParameter(QueryParameter queryParameter) {
 			object value = queryParameter.Value;
 			Type declaredType = queryParameter.ValueType?.ValueType;
+			if (queryParameter.ValueType != null) {
+				// A typed value is stored as its data value type saves it (a HashText value as its hash).
+				value = queryParameter.ValueType.GetValueForSave(UserConnection, value);
+			}
 			if (declaredType == typeof(Guid) && value is string text && Guid.TryParse(text, out Guid guid)) {
 				value = guid;
 			}
@@ -155,7 +159,7 @@ namespace DorraVex.DB.PostgreSql
 				Direction = GetDbParameterDirection(queryParameter.Direction),
 				Value = GetDbValue(value)
 			};
-			Type valueType = value?.GetType() ?? declaredType;
+			Type valueType = value == null || value is DBNull ? declaredType : value.GetType();
 			NpgsqlDbType? npgsqlDbType = GetNpgsqlDbType(valueType);
 			if (npgsqlDbType.HasValue) {
 				dbParameter.NpgsqlDbType = npgsqlDbType.Value;

@@ -17,7 +17,7 @@ namespace DorraVex.Nui.ServiceModel.DataContract
 		#region Properties: Public
 
 		/// <summary>
-		/// Rows read, each keyed by query column name.
+		/// Rows read, each keyed by the column path of the query.
 		/// </summary>
 		[DataMember(Name = "rows")]
 		public List<Dictionary<string, object>> Rows { get; set; }

@@ -49,7 +49,7 @@ namespace DorraVex.Nui.ServiceModel.Extensions
 			foreach (Entity entity in entities) {
 				var row = new Dictionary<string, object>();
 				foreach (EntitySchemaQueryColumn queryColumn in queryColumns) {
-					row[queryColumn.Name] = entity.GetColumnValue(schemaColumns.GetByName(queryColumn.Name));
+					row[queryColumn.Path] = entity.GetColumnValue(schemaColumns.GetByName(queryColumn.Name));
 				}
 				rows.Add(row);
 			}

@@ -1,0 +1,65 @@
+namespace DorraVex.Tests.ServiceModel
+{
+	using System;
+	using System.Collections.Generic;
+	using DorraVex.Core;
+	using DorraVex.Core.DB;
+	using DorraVex.Nui.ServiceModel;
+	using DorraVex.Nui.ServiceModel.DataContract;
+	using DorraVex.Tests.PostgreSql;
+	using Xunit;
+
+	/// <summary>
+	/// Reads and adds records of the system schemas through the CRUD data service, as a host posts queries to it.
+	/// </summary>
+	[Collection("AppConnection")]
+	public class CrudDataServiceTests
+	{
+
+		private readonly PostgreSqlApp _app;
+
+		public CrudDataServiceTests(PostgreSqlApp app) {
+			_app = app;
+		}
+
+		private static SelectQuery CreateQuery(string schemaName, string filterValue) {
+			return new SelectQuery {
+				RootSchemaName = schemaName,
+				Columns = new List<string> { "Id", "Name" },
+				Filters = new Dictionary<string, object> { { "Name", filterValue } }
+			};
+		}
+
+		[Fact]
+		public void Post_SelectsSeededUnitAndInsertsUnit() {
+			var service = new BaseCrudDataService(_app.UserConnection, null);
+			SelectQueryResponse response = service.Post(CreateQuery("SysAdminUnit", "Supervisor"));
+			Assert.True(response.Success);
+			Dictionary<string, object> row = Assert.Single(response.Rows);
+			Assert.Equal(new Guid("7f3b869f-34f3-4f20-ab4d-7480a5fdf647"), row["Id"]);
+			Assert.Equal("Supervisor", row["Name"]);
+			string name = PostgreSqlApp.NamePrefix + "Service " + Guid.NewGuid();
+			InsertQueryResponse insertResponse = service.Post(new InsertQuery {
+				RootSchemaName = "SysAdminUnit",
+				ColumnValues = new Dictionary<string, object> { { "Name", name } }
+			});
+			Assert.True(insertResponse.Success);
+			Assert.Equal(insertResponse.Id, Assert.Single(service.Post(CreateQuery("SysAdminUnit", name)).Rows)["Id"]);
+		}
+
+		[Fact]
+		public void SspPost_ReadsSystemSchemasOpenToPortalOnly() {
+			_app.AppConnection.InitializeWorkspace("Default");
+			UserConnection userConnection = _app.UserConnection;
+			DBSecurityEngine securityEngine = userConnection.DBSecurityEngine;
+			var service = new BaseSspCrudDataService(userConnection);
+			SelectQueryResponse units = service.Post(CreateQuery("SysAdminUnit", "Supervisor"));
+			Assert.True(units.Success);
+			Assert.Empty(units.Rows);
+			SelectQueryResponse cultures = service.Post(CreateQuery("SysCulture", "en-US"));
+			Assert.Equal("en-US", Assert.Single(cultures.Rows)["Name"]);
+			Assert.Same(securityEngine, userConnection.DBSecurityEngine);
+		}
+
+	}
+}
