@@ -350,3 +350,75 @@ INSERT INTO "SysOperationType"("Code") VALUES ('UserLogin'), ('UserSessionEnd'),
 INSERT INTO "SysOperationResult"("Code") VALUES ('Success'), ('Failure');
 -- The archive to which OperationLogUtilities.MoveToArchive moves the log rows: the same columns.
 CREATE TABLE "SysOperationAuditArch" (LIKE "SysOperationAudit" INCLUDING ALL);
+
+-- Org structure job: OrgStructureManager reads the units (SysAdminUnit), the users put into roles (SysUserInRole),
+-- the rights delegations (SysAdminUnitGrantedRight) and the functional roles of organizational roles
+-- (SysFuncRoleInOrgRole), and writes each user's roles to SysAdminUnitInRole with their source (AdminUnitRoleSources)
+-- and the unit they come through (rows that go with their unit); the root role of portal users is the root of users
+-- of other connection types.
+ALTER TABLE "SysAdminUnitInRole"
+	ALTER COLUMN "Id" SET DEFAULT gen_random_uuid(),
+	DROP CONSTRAINT "SysAdminUnitInRole_SysAdminUnitId_fkey",
+	DROP CONSTRAINT "SysAdminUnitInRole_SysAdminUnitRoleId_fkey",
+	ADD FOREIGN KEY ("SysAdminUnitId") REFERENCES "SysAdminUnit"("Id") ON DELETE CASCADE,
+	ADD FOREIGN KEY ("SysAdminUnitRoleId") REFERENCES "SysAdminUnit"("Id") ON DELETE CASCADE,
+	ADD COLUMN IF NOT EXISTS "Source" integer,
+	ADD COLUMN IF NOT EXISTS "SourceAdminUnitId" uuid;
+CREATE TABLE "SysUserInRole" (
+	"Id" uuid PRIMARY KEY DEFAULT gen_random_uuid(),
+	"SysUserId" uuid NOT NULL REFERENCES "SysAdminUnit"("Id") ON DELETE CASCADE,
+	"SysRoleId" uuid NOT NULL REFERENCES "SysAdminUnit"("Id") ON DELETE CASCADE
+);
+CREATE TABLE "SysAdminUnitGrantedRight" (
+	"Id" uuid PRIMARY KEY DEFAULT gen_random_uuid(),
+	"GrantorSysAdminUnitId" uuid NOT NULL,
+	"GranteeSysAdminUnitId" uuid NOT NULL
+);
+CREATE TABLE "SysFuncRoleInOrgRole" (
+	"Id" uuid PRIMARY KEY DEFAULT gen_random_uuid(),
+	"OrgRoleId" uuid NOT NULL,
+	"FuncRoleId" uuid NOT NULL
+);
+INSERT INTO "SysAdminUnit"("Id", "Name", "SysAdminUnitTypeValue") VALUES
+	('720b771c-e7a7-4f31-9cfb-52cd21c3739f', 'All portal users', 1);
+
+-- Record rights job: an ordinary user's query of a schema administered by records reads only the records that
+-- the schema's rights table (Sys<Schema>Right) grants (Operation 0 = read, RightLevel >= 1) to the user or to a
+-- role it holds (SysAdminUnitInRole); with deny rights the row at the lowest Position decides. The blanket
+-- right CanSelectEverything is an administration operation that no one is granted here; the user's query also
+-- reads the schema operation rights (none here: the schema is not administered by operations).
+CREATE TABLE "UsrRightsRecord" (
+	"Id" uuid PRIMARY KEY,
+	"Name" varchar(250) NOT NULL DEFAULT ''
+);
+CREATE TABLE "SysUsrRightsRecordRight" (
+	"Id" uuid PRIMARY KEY,
+	"RecordId" uuid NOT NULL REFERENCES "UsrRightsRecord"("Id") ON DELETE CASCADE,
+	"SysAdminUnitId" uuid NOT NULL REFERENCES "SysAdminUnit"("Id") ON DELETE CASCADE,
+	"Operation" integer NOT NULL,
+	"RightLevel" integer NOT NULL,
+	"Position" integer NOT NULL DEFAULT 0
+);
+CREATE TABLE "SysAdminOperation" (
+	"Id" uuid PRIMARY KEY,
+	"Code" varchar(250) NOT NULL
+);
+CREATE TABLE "SysAdminOperationGrantee" (
+	"Id" uuid PRIMARY KEY,
+	"SysAdminOperationId" uuid NOT NULL REFERENCES "SysAdminOperation"("Id"),
+	"SysAdminUnitId" uuid NOT NULL REFERENCES "SysAdminUnit"("Id") ON DELETE CASCADE,
+	"CanExecute" boolean NOT NULL,
+	"Position" integer NOT NULL DEFAULT 0
+);
+INSERT INTO "SysAdminOperation"("Id", "Code") VALUES ('5b0d6f2e-8c1a-4a43-9e7d-2f6c3b1a9d01', 'CanSelectEverything');
+CREATE TABLE "SysEntitySchemaOperationRight" (
+	"Id" uuid PRIMARY KEY,
+	"ModifiedOn" timestamp DEFAULT now(),
+	"SysAdminUnitId" uuid NOT NULL REFERENCES "SysAdminUnit"("Id") ON DELETE CASCADE,
+	"SubjectSchemaUId" uuid NOT NULL,
+	"CanRead" boolean NOT NULL DEFAULT false,
+	"CanAppend" boolean NOT NULL DEFAULT false,
+	"CanEdit" boolean NOT NULL DEFAULT false,
+	"CanDelete" boolean NOT NULL DEFAULT false,
+	"Position" integer NOT NULL DEFAULT 0
+);

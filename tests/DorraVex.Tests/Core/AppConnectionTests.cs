@@ -5,12 +5,23 @@ namespace DorraVex.Tests.Core
 	using System.IO;
 	using System.Linq;
 	using DorraVex.Core;
+	using DorraVex.Core.DI;
 	using DorraVex.Core.Store;
 	using Xunit;
 
 	[Collection("AppConnection")]
-	public class AppConnectionTests
+	public class AppConnectionTests : IDisposable
 	{
+
+		private readonly AppConnection _startedAppConnection = CoreApiContainer.AppConnection;
+
+		/// <summary>
+		/// The start below makes its application the container's; the application that the collection started comes
+		/// back for the other tests.
+		/// </summary>
+		public void Dispose() {
+			CoreApiContainer.AppConnection = _startedAppConnection;
+		}
 
 		[Fact]
 		public void Initialize_BuildsManagersStoresAndSettingsFromConfigurationFile() {
