@@ -15,12 +15,15 @@ namespace DorraVex.Tests.Core
 
 		private readonly AppConnection _startedAppConnection = CoreApiContainer.AppConnection;
 
+		private readonly ICacheStore _startedSessionCache = Store.Cache[CacheLevel.Session];
+
 		/// <summary>
-		/// The start below makes its application the container's; the application that the collection started comes
-		/// back for the other tests.
+		/// The start below makes its application the container's and its stores the process's; the application and
+		/// the session cache that the collection started come back for the other tests.
 		/// </summary>
 		public void Dispose() {
 			CoreApiContainer.AppConnection = _startedAppConnection;
+			Store.Cache[CacheLevel.Session] = _startedSessionCache;
 		}
 
 		[Fact]

@@ -7,7 +7,6 @@ namespace DorraVex.Tests.DB
 	using DorraVex.Core.Configuration;
 	using DorraVex.Core.DB;
 	using DorraVex.Core.Entities;
-	using DorraVex.Core.Store;
 	using DorraVex.Tests.PostgreSql;
 	using Xunit;
 
@@ -34,9 +33,6 @@ namespace DorraVex.Tests.DB
 		public RecordRightsTests(PostgreSqlApp app) {
 			_app = app;
 			_system = app.UserConnection;
-			// The stores are process-wide and set by the last started AppConnection: AppConnectionTests starts one whose
-			// session cache keeps no user buckets, so the session cache of PostgreSql.config is set again.
-			Store.Cache[CacheLevel.Session] = new ConcurrentDictionaryAdapter();
 			_schema = new EntitySchema(_system.EntitySchemaManager) {
 				UId = Guid.NewGuid(),
 				Name = SchemaName,
