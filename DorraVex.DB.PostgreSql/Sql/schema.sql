@@ -422,3 +422,17 @@ CREATE TABLE "SysEntitySchemaOperationRight" (
 	"CanDelete" boolean NOT NULL DEFAULT false,
 	"Position" integer NOT NULL DEFAULT 0
 );
+
+-- Profiles job: ProfileManager saves a contact's serialized profile of an object under a key (update first,
+-- insert when no row was updated) and reads it back; a missing row leaves the object as it was.
+CREATE TABLE "SysProfileData" (
+	"Id" uuid PRIMARY KEY,
+	"CreatedOn" timestamp DEFAULT now(),
+	"CreatedById" uuid,
+	"ModifiedOn" timestamp DEFAULT now(),
+	"ModifiedById" uuid,
+	"ContactId" uuid NOT NULL,
+	"ObjectId" uuid NOT NULL,
+	"Key" varchar(250),
+	"ObjectData" bytea
+);

@@ -109,6 +109,8 @@ namespace DorraVex.Core.Profiles
 		/// </summary>
 		private bool SaveProfileInternal(UserConnection userConnection, IProfileSerializable source, Guid sourceUId, string key) {
 			lock (_saveProfileSyncObject) {
+				// The parameter objects are replaced below, so the next read rebuilds its selects.
+				_isProfileDataSelectCreated = false;
 				var update = CreateProfileDataUpdate(userConnection, string.IsNullOrEmpty(key));
 				_contactIdParameter.Value = userConnection.CurrentUser.ContactId;
 				_objectUIdParameter.Value = sourceUId;
