@@ -436,3 +436,16 @@ CREATE TABLE "SysProfileData" (
 	"Key" varchar(250),
 	"ObjectData" bytea
 );
+
+-- Client unit content job: the schema metadata, the content that the metadata processor extracts from it
+-- (SysSchemaContent) and the schemas of the workspace through which the content provider reads that content.
+ALTER TABLE "SysSchema" ADD COLUMN "MetaData" bytea;
+CREATE TABLE "SysSchemaContent" (
+	"Id" uuid PRIMARY KEY,
+	"SysSchemaId" uuid REFERENCES "SysSchema"("Id") ON DELETE CASCADE,
+	"ContentType" integer NOT NULL,
+	"Content" bytea
+);
+CREATE VIEW "VwSysSchemaInWorkspace" AS
+	SELECT "SysSchema"."Id", "SysSchema"."UId", "SysSchema"."Name", "SysPackage"."SysWorkspaceId"
+	FROM "SysSchema" INNER JOIN "SysPackage" ON "SysPackage"."Id" = "SysSchema"."SysPackageId";
