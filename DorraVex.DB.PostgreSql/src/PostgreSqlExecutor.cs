@@ -5,6 +5,7 @@ namespace DorraVex.DB.PostgreSql
 	using System.Data;
 	using System.Data.Common;
 	using System.IO;
+	using System.Linq;
 	using System.Text.RegularExpressions;
 	using System.Threading.Tasks;
 	using DorraVex.Core;
@@ -167,6 +168,32 @@ namespace DorraVex.DB.PostgreSql
 			return dbParameter;
 		}
 
+		/// <summary>
+		/// Npgsql reads date and time columns as DateOnly and TimeOnly; the data value types take them
+		/// as DateTime and TimeSpan.
+		/// </summary>
+		private static void ConvertDateAndTimeColumns(DataTable table) {
+			foreach (DataColumn column in table.Columns.Cast<DataColumn>().ToList()) {
+				Type dataType = column.DataType == typeof(DateOnly) ? typeof(DateTime)
+					: column.DataType == typeof(TimeOnly) ? typeof(TimeSpan) : null;
+				if (dataType == null) {
+					continue;
+				}
+				var convertedColumn = new DataColumn(null, dataType);
+				table.Columns.Add(convertedColumn);
+				foreach (DataRow row in table.Rows) {
+					object value = row[column];
+					row[convertedColumn] = value is DateOnly date ? date.ToDateTime(TimeOnly.MinValue)
+						: value is TimeOnly time ? time.ToTimeSpan() : value;
+				}
+				int ordinal = column.Ordinal;
+				string columnName = column.ColumnName;
+				table.Columns.Remove(column);
+				convertedColumn.ColumnName = columnName;
+				convertedColumn.SetOrdinal(ordinal);
+			}
+		}
+
 		private static IDataReader CreateBufferedDataReader(IDataReader dataReader) {
 			var dataSet = new DataSet {
 				EnforceConstraints = false
@@ -180,6 +207,7 @@ namespace DorraVex.DB.PostgreSql
 				var table = new DataTable();
 				dataSet.Tables.Add(table);
 				table.Load(dataReader);
+				ConvertDateAndTimeColumns(table);
 			}
 			if (dataSet.Tables.Count == 0) {
 				dataSet.Tables.Add(new DataTable());

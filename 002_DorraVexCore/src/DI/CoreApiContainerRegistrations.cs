@@ -249,9 +249,13 @@ namespace DorraVex.Core.DI
 				serviceProvider.GetRequiredService<ProcessEventBridge>());
 			services.AddSingleton<IPubSubEventHandler>(serviceProvider =>
 				serviceProvider.GetRequiredService<ProcessEventBridge>());
-			services.AddSingleton(serviceProvider => new PubSubEventServer(
-				serviceProvider.GetRequiredService<IPubSubServer>(),
-				serviceProvider.GetServices<IPubSubEventHandler>().ToList()));
+			services.AddSingleton(serviceProvider => {
+				// The one server subscribes its handlers when it is made, so that published events reach them.
+				var pubSubEventServer = new PubSubEventServer(serviceProvider.GetRequiredService<IPubSubServer>(),
+					serviceProvider.GetServices<IPubSubEventHandler>().ToList());
+				pubSubEventServer.SubscribeHandlers();
+				return pubSubEventServer;
+			});
 			services.AddSingleton<IPubSubEventPublisher>(serviceProvider =>
 				serviceProvider.GetRequiredService<PubSubEventServer>());
 			services.AddSingleton<IPubSubEventSubscriber>(serviceProvider =>

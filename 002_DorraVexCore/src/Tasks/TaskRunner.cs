@@ -42,11 +42,13 @@ namespace DorraVex.Core.Tasks
 		}
 
 		/// <inheritdoc />
-		/// <remarks>The task gets the user connection of the current scope; without one it keeps its own.</remarks>
+		/// <remarks>The task gets the user connection of the current scope, else the system user connection of the
+		/// started application; without either it keeps its own.</remarks>
 		public void RunWithUserConnection<TTask, TParameters>(TParameters parameters)
 				where TTask : class, IBackgroundTask<TParameters>, IUserConnectionRequired {
 			TTask task = ClassFactory.Get<TTask>();
-			UserConnection userConnection = CoreApiContainer.Resolve<UserConnection>();
+			UserConnection userConnection = CoreApiContainer.Resolve<UserConnection>()
+				?? CoreApiContainer.AppConnection?.SystemUserConnection;
 			if (userConnection != null) {
 				task.SetUserConnection(userConnection);
 			}
