@@ -66,7 +66,10 @@ namespace DorraVex.Common
 		/// </summary>
 		public static object ForceGetValue(this PropertyInfo property, object source, object[] index = null) {
 			ValidateUtilities.CheckArgumentNull(property, "property");
-			MethodInfo getter = property.GetGetMethod(true);
+			// An override that holds only the setter takes the getter of the property it overrides.
+			MethodInfo getter = property.GetGetMethod(true) ?? property.GetSetMethod(true)?.GetBaseDefinition()
+				.DeclaringType.GetProperty(property.Name, BindingFlags.Instance | BindingFlags.Public
+					| BindingFlags.NonPublic | BindingFlags.DeclaredOnly)?.GetGetMethod(true);
 			if (getter == null) {
 				throw new InvalidOperationException($"Property \"{property.Name}\" has no getter.");
 			}

@@ -2,6 +2,7 @@ namespace DorraVex.Common
 {
 	using System;
 	using System.Collections.Concurrent;
+	using System.Collections.Generic;
 
 	/// <summary>
 	/// Cache of values by key that many threads can read and change at once.
@@ -38,13 +39,38 @@ namespace DorraVex.Common
 
 		#endregion
 
+		#region Methods: Private
+
+		/// <summary>
+		/// Moves each value whose key has changed since it was cached to its current key.
+		/// </summary>
+		private void Rekey() {
+			foreach (KeyValuePair<TKey, TValue> item in _items) {
+				TKey key = KeySelector(item.Value);
+				if (!Equals(key, item.Key) && _items.TryRemove(item.Key, out TValue _) && key != null) {
+					_items[key] = item.Value;
+				}
+			}
+		}
+
+		#endregion
+
 		#region Methods: Public
 
 		/// <summary>
 		/// Returns the value of the key, or the default value when the key is not cached.
 		/// </summary>
 		public TValue Find(TKey key) {
-			return key != null && _items.TryGetValue(key, out TValue value) ? value : default(TValue);
+			if (key == null) {
+				return default(TValue);
+			}
+			if (_items.TryGetValue(key, out TValue value) && (KeySelector == null || Equals(KeySelector(value), key))) {
+				return value;
+			}
+			if (KeySelector != null) {
+				Rekey();
+			}
+			return _items.TryGetValue(key, out value) ? value : default(TValue);
 		}
 
 		/// <summary>
@@ -65,8 +91,16 @@ namespace DorraVex.Common
 		/// Removes the key from the cache.
 		/// </summary>
 		public void Remove(TKey key) {
-			if (key != null) {
-				_items.TryRemove(key, out TValue _);
+			if (key == null) {
+				return;
+			}
+			_items.TryRemove(key, out TValue _);
+			if (KeySelector != null) {
+				foreach (KeyValuePair<TKey, TValue> item in _items) {
+					if (Equals(KeySelector(item.Value), key)) {
+						_items.TryRemove(item.Key, out TValue _);
+					}
+				}
 			}
 		}
 

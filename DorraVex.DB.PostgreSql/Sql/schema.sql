@@ -449,3 +449,9 @@ CREATE TABLE "SysSchemaContent" (
 CREATE VIEW "VwSysSchemaInWorkspace" AS
 	SELECT "SysSchema"."Id", "SysSchema"."UId", "SysSchema"."Name", "SysPackage"."SysWorkspaceId"
 	FROM "SysSchema" INNER JOIN "SysPackage" ON "SysPackage"."Id" = "SysSchema"."SysPackageId";
+
+-- Process schemas job: the processes excluded from execution, read when a process schema writes its metadata.
+CREATE TABLE "SysProcessDisabled" (
+	"Id" uuid PRIMARY KEY,
+	"SysSchemaId" uuid NOT NULL
+);

@@ -543,6 +543,13 @@ namespace DorraVex.Core.Process
 			}
 		}
 
+		/// <summary>
+		/// Writes the values of the process properties; the generated process class writes those of its schema.
+		/// </summary>
+		/// <param name="writer">Properties data writer.</param>
+		protected virtual void WritePropertyValues(DataWriter writer) {
+		}
+
 		/// <inheritdoc />
 		protected override void WriteProcessParameters() {
 			Owner?.ReadSubProcessParameters((IProcessElementMetaInfo)GetSchemaElement(), this);

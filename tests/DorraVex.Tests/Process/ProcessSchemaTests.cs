@@ -1,0 +1,135 @@
+namespace DorraVex.Tests.Process
+{
+	using System;
+	using System.Collections.Generic;
+	using System.IO;
+	using System.Linq;
+	using System.Reflection;
+	using DorraVex.Core;
+	using DorraVex.Core.CodeGeneration;
+	using DorraVex.Core.Entities;
+	using DorraVex.Core.Process;
+	using DorraVex.Tests.CodeGeneration;
+	using DorraVex.Tests.PostgreSql;
+	using Microsoft.CodeAnalysis;
+	using Microsoft.CodeAnalysis.CSharp;
+	using Microsoft.Extensions.DependencyInjection;
+	using Xunit;
+
+	/// <summary>
+	/// A process schema built in code as the designer builds it (start event, script task, exclusive gateway with
+	/// a conditional and a default flow, end event, a parameter): written to JSON metadata and read back through
+	/// the manager's serializer, and its C# source generated and compiled with Roslyn against the library.
+	/// </summary>
+	[Collection("AppConnection")]
+	public class ProcessSchemaTests
+	{
+
+		private readonly UserConnection _userConnection;
+		private readonly ProcessSchemaManager _manager;
+
+		public ProcessSchemaTests(PostgreSqlApp app) {
+			app.AppConnection.InitializeWorkspace("Default");
+			_userConnection = app.UserConnection;
+			_manager = _userConnection.ProcessSchemaManager;
+		}
+
+		private ProcessSchema CreateSchema() {
+			var schema = (ProcessSchema)((ISchemaManager)_manager)
+				.CreateSchema("UsrProcessTest", null, _userConnection, true).Instance;
+			schema.Parameters.Add(new ProcessSchemaParameter(schema) {
+				UId = Guid.NewGuid(),
+				Name = "UsrAmount",
+				DataValueType = _userConnection.DataValueTypeManager.GetInstanceByName("Integer")
+			});
+			var laneSet = new ProcessSchemaLaneSet(schema) { UId = Guid.NewGuid(), Name = "LaneSet1" };
+			schema.LaneSets.Add(laneSet);
+			var lane = new ProcessSchemaLane(schema) { UId = Guid.NewGuid(), Name = "Lane1", ContainerUId = laneSet.UId };
+			laneSet.Lanes.Add(lane);
+			var start = new ProcessSchemaStartEvent(schema) { UId = Guid.NewGuid(), Name = "Start1" };
+			var script = new ProcessSchemaScriptTask(schema) {
+				UId = Guid.NewGuid(), Name = "ScriptTask1", Body = "return true;"
+			};
+			var gateway = new ProcessSchemaExclusiveGateway(schema) { UId = Guid.NewGuid(), Name = "Gateway1" };
+			var end = new ProcessSchemaTerminateEvent(schema) { UId = Guid.NewGuid(), Name = "End1" };
+			foreach (ProcessSchemaFlowElement element in new ProcessSchemaFlowElement[] { start, script, gateway, end }) {
+				element.ContainerUId = lane.UId;
+				schema.FlowElements.Add(element);
+			}
+			AddFlow(schema, start, script, ProcessSchemaEditSequenceFlowType.Sequence, null);
+			AddFlow(schema, script, gateway, ProcessSchemaEditSequenceFlowType.Sequence, null);
+			AddFlow(schema, gateway, end, ProcessSchemaEditSequenceFlowType.Conditional,
+				"[#" + schema.Parameters.First().GetMetaPath() + "#] > 0");
+			AddFlow(schema, gateway, end, ProcessSchemaEditSequenceFlowType.Default, null);
+			return schema;
+		}
+
+		private static void AddFlow(ProcessSchema schema, ProcessSchemaFlowElement source,
+				ProcessSchemaFlowElement target, ProcessSchemaEditSequenceFlowType flowType, string condition) {
+			ProcessSchemaSequenceFlow flow = flowType == ProcessSchemaEditSequenceFlowType.Conditional
+				? new ProcessSchemaConditionalFlow(schema)
+				: new ProcessSchemaSequenceFlow(schema, flowType);
+			flow.UId = Guid.NewGuid();
+			flow.Name = "Flow" + schema.FlowElements.Count;
+			flow.FlowType = flowType;
+			flow.SourceRefUId = source.UId;
+			flow.TargetRefUId = target.UId;
+			flow.ConditionExpression = condition;
+			schema.FlowElements.Add(flow);
+		}
+
+		private static IEnumerable<object> Describe(ProcessSchema schema) {
+			return schema.FlowElements.Select(element => (object)(element.GetType().Name, element.UId, element.Name,
+					(element as ProcessSchemaSequenceFlow)?.SourceRefUId, (element as ProcessSchemaSequenceFlow)?.TargetRefUId,
+					(element as ProcessSchemaSequenceFlow)?.FlowType, (element as ProcessSchemaSequenceFlow)?.ConditionExpression,
+					(element as ProcessSchemaScriptTask)?.Body, element.ContainerUId))
+				.Concat(schema.Parameters.Select(parameter => (object)(parameter.Name, parameter.UId,
+					parameter.DataValueType.UId)))
+				.Concat(schema.LaneSets.SelectMany(laneSet => laneSet.Lanes)
+					.Select(lane => (object)(lane.Name, lane.UId, lane.ContainerUId)))
+				.Append((schema.Name, schema.UId));
+		}
+
+		[Fact]
+		public void ProcessSchema_SerializeThenDeserialize_ReadsSameSchema() {
+			ProcessSchema schema = CreateSchema();
+			string metaData;
+			using (IMetaDataSerializer serializer = _manager.GetMetaDataSerializer(_userConnection))
+			using (var writer = new StringWriter()) {
+				serializer.Serialize(schema, writer);
+				metaData = writer.ToString();
+			}
+			ProcessSchema result;
+			using (IMetaDataSerializer serializer = _manager.GetMetaDataSerializer(_userConnection)) {
+				result = (ProcessSchema)serializer.Deserialize(new StringReader(metaData)).First().Instance;
+			}
+			Assert.Equal(Describe(schema), Describe(result));
+		}
+
+		[Fact]
+		public void GeneratedSource_Compiles() {
+			ProcessSchema schema = CreateSchema();
+			var resource = _manager.GetSchemaCodeGeneratorResource(schema, Guid.NewGuid());
+			IServiceProvider services = _userConnection.RequestServices;
+			_userConnection.RequestServices = new ServiceCollection().AddSingleton(DispatchProxy.Create<IProcessEngine,
+				EntitySchemaGeneratorTests.ProcessEngineStandIn>()).BuildServiceProvider();
+			EntityCollection sources;
+			try {
+				sources = _manager.GetGenerator(_userConnection).GenerateSources(resource);
+			} finally {
+				_userConnection.RequestServices = services;
+			}
+			var trees = sources.Select(source => CSharpSyntaxTree.ParseText(
+				new StreamReader(source.GetStreamValue("Source")).ReadToEnd()
+					.Replace(CodeGenerator.SchemaNameMacros, schema.Name)
+					.Replace(CodeGenerator.ParentSchemaNameMacros, resource.ParentName)));
+			var references = ((string)AppContext.GetData("TRUSTED_PLATFORM_ASSEMBLIES")).Split(Path.PathSeparator)
+				.Select(path => MetadataReference.CreateFromFile(path));
+			CSharpCompilation compilation = CSharpCompilation.Create("Generated", trees, references,
+				new CSharpCompilationOptions(OutputKind.DynamicallyLinkedLibrary));
+			Assert.Empty(compilation.GetDiagnostics().Where(d => d.Severity == DiagnosticSeverity.Error));
+			Assert.NotNull(compilation.GetTypeByMetadataName(_manager.Namespace + ".UsrProcessTest"));
+		}
+
+	}
+}
