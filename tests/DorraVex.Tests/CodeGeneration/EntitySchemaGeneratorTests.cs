@@ -77,14 +77,7 @@ namespace DorraVex.Tests.CodeGeneration
 				GlobalAppSettings.FeatureGenerateEntitySchemaClasses = false;
 				_userConnection.RequestServices = services;
 			}
-			var trees = sources.Select(source => CSharpSyntaxTree.ParseText(
-				new StreamReader(source.GetStreamValue("Source")).ReadToEnd()
-					.Replace(CodeGenerator.SchemaNameMacros, schema.Name)
-					.Replace(CodeGenerator.ParentSchemaNameMacros, resource.ParentName)));
-			var references = ((string)AppContext.GetData("TRUSTED_PLATFORM_ASSEMBLIES")).Split(Path.PathSeparator)
-				.Select(path => MetadataReference.CreateFromFile(path));
-			CSharpCompilation compilation = CSharpCompilation.Create("Generated", trees, references,
-				new CSharpCompilationOptions(OutputKind.DynamicallyLinkedLibrary));
+			CSharpCompilation compilation = GeneratedSources.Compile(sources, schema.Name, resource.ParentName);
 			var errors = compilation.GetDiagnostics().Where(d => d.Severity == DiagnosticSeverity.Error);
 			Assert.Empty(errors);
 			var property = (IPropertySymbol)compilation.GetTypeByMetadataName(manager.Namespace + ".UsrCodeGen")

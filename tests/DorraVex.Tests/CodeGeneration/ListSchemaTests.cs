@@ -39,14 +39,7 @@ namespace DorraVex.Tests.CodeGeneration
 				schema.Items.Add(new ValueListSchemaItem { UId = Guid.NewGuid(), Name = name, Value = value });
 			}
 			var resource = manager.GetSchemaCodeGeneratorResource(schema, Guid.NewGuid());
-			var trees = manager.GetGenerator(_userConnection).GenerateSources(resource)
-				.Select(source => CSharpSyntaxTree.ParseText(new StreamReader(source.GetStreamValue("Source")).ReadToEnd()
-					.Replace(CodeGenerator.SchemaNameMacros, schema.Name)
-					.Replace(CodeGenerator.ParentSchemaNameMacros, resource.ParentName)));
-			var references = ((string)AppContext.GetData("TRUSTED_PLATFORM_ASSEMBLIES")).Split(Path.PathSeparator)
-				.Select(path => MetadataReference.CreateFromFile(path));
-			CSharpCompilation compilation = CSharpCompilation.Create("Generated", trees, references,
-				new CSharpCompilationOptions(OutputKind.DynamicallyLinkedLibrary));
+			CSharpCompilation compilation = GeneratedSources.Compile(manager.GetGenerator(_userConnection).GenerateSources(resource), schema.Name, resource.ParentName);
 			Assert.Empty(compilation.GetDiagnostics().Where(d => d.Severity == DiagnosticSeverity.Error));
 			INamedTypeSymbol enumType = compilation.GetTypeByMetadataName(manager.Namespace + ".UsrColor");
 			Assert.Equal(TypeKind.Enum, enumType.TypeKind);

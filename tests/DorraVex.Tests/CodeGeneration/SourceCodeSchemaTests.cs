@@ -51,15 +51,7 @@ namespace DorraVex.Tests.CodeGeneration
 			Assert.Equal((schema.UId, "UsrGreeter", schema.ParentSchemaUId, Body),
 				(read.UId, read.Name, read.ParentSchemaUId, read.Body));
 			var resource = manager.GetSchemaCodeGeneratorResource(schema, Guid.NewGuid());
-			var trees = manager.GetGenerator(_userConnection).GenerateSources(resource)
-				.Select(source => CSharpSyntaxTree.ParseText(new StreamReader(source.GetStreamValue("Source")).ReadToEnd()
-					.Replace(CodeGenerator.SchemaNameMacros, schema.Name)
-					.Replace(CodeGenerator.ParentSchemaNameMacros, resource.ParentName)))
-				.ToList();
-			var references = ((string)AppContext.GetData("TRUSTED_PLATFORM_ASSEMBLIES")).Split(Path.PathSeparator)
-				.Select(path => MetadataReference.CreateFromFile(path));
-			CSharpCompilation compilation = CSharpCompilation.Create("Generated", trees, references,
-				new CSharpCompilationOptions(OutputKind.DynamicallyLinkedLibrary));
+			CSharpCompilation compilation = GeneratedSources.Compile(manager.GetGenerator(_userConnection).GenerateSources(resource), schema.Name, resource.ParentName);
 			Assert.Empty(compilation.GetDiagnostics().Where(d => d.Severity == DiagnosticSeverity.Error));
 			Assert.NotNull(compilation.GetTypeByMetadataName(manager.Namespace + ".UsrGreeter"));
 			INamedTypeSymbol schemaType = compilation.GetTypeByMetadataName(manager.Namespace + ".UsrGreeterSchema");

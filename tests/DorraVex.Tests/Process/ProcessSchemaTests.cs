@@ -119,14 +119,7 @@ namespace DorraVex.Tests.Process
 			} finally {
 				_userConnection.RequestServices = services;
 			}
-			var trees = sources.Select(source => CSharpSyntaxTree.ParseText(
-				new StreamReader(source.GetStreamValue("Source")).ReadToEnd()
-					.Replace(CodeGenerator.SchemaNameMacros, schema.Name)
-					.Replace(CodeGenerator.ParentSchemaNameMacros, resource.ParentName)));
-			var references = ((string)AppContext.GetData("TRUSTED_PLATFORM_ASSEMBLIES")).Split(Path.PathSeparator)
-				.Select(path => MetadataReference.CreateFromFile(path));
-			CSharpCompilation compilation = CSharpCompilation.Create("Generated", trees, references,
-				new CSharpCompilationOptions(OutputKind.DynamicallyLinkedLibrary));
+			CSharpCompilation compilation = GeneratedSources.Compile(sources, schema.Name, resource.ParentName);
 			Assert.Empty(compilation.GetDiagnostics().Where(d => d.Severity == DiagnosticSeverity.Error));
 			Assert.NotNull(compilation.GetTypeByMetadataName(_manager.Namespace + ".UsrProcessTest"));
 		}
