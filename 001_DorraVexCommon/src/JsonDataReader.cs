@@ -70,7 +70,7 @@ namespace DorraVex.Common
 		#region Properties: Public
 
 		/// <inheritdoc />
-		public override string CurrentName => _cursor.CurrentName;
+		public override string CurrentName => _cursor.CurrentName ?? string.Empty;
 
 		/// <summary>
 		/// Значение текущего свойства или элемента коллекции; у объекта и коллекции - null.
