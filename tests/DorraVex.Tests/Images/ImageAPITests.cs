@@ -1,6 +1,8 @@
 namespace DorraVex.Tests.Images
 {
 	using System;
+	using System.Drawing;
+	using System.Drawing.Imaging;
 	using System.IO;
 	using System.Text;
 	using DorraVex.Common;
@@ -43,6 +45,23 @@ namespace DorraVex.Tests.Images
 			Assert.True(imageAPI.Remove(id));
 			Assert.False(imageAPI.Remove(id));
 			Assert.Throws<ItemNotFoundException>(() => imageAPI.Get(id));
+		}
+
+		[Fact]
+		public void SaveThumbnail_PngScaledDown() {
+			var upload = new MemoryStream();
+			using (var bitmap = new Bitmap(40, 20)) {
+				bitmap.Save(upload, ImageFormat.Png);
+			}
+			IImageAPI imageAPI = new ImageAPI(_userConnection);
+			Guid id = imageAPI.Save(upload, "image/png", "picture.png");
+			imageAPI.SaveThumbnail(id, 10, 10, ImageFormat.Png);
+			using (ImageData image = imageAPI.Get(id)) {
+				using (Image thumbnail = Image.FromStream(image.PreviewStream)) {
+					Assert.Equal(new Size(10, 5), thumbnail.Size);
+				}
+			}
+			imageAPI.Remove(id);
 		}
 
 		[Theory]
