@@ -33,7 +33,7 @@ namespace DorraVex.Core.Configuration
 			base.InitializeProperties();
 			UId = new Guid("22703FC3-94E5-4bea-A7E2-6EFAA337FEBD");
 			Name = "SysEmpty";
-			ParentSchemaUId = new Guid("00000000-0000-0000-0000-000000000000");
+			ParentSchemaUId = Guid.Empty;
 		}
 
 		protected override void InitializePrimaryColumn() {

@@ -33,7 +33,7 @@ namespace DorraVex.Core.Configuration
 			base.InitializeProperties();
 			UId = new Guid("7B4EAEAA-79E5-48CE-8B63-912330ACC3DA");
 			Name = "SysOneRecord";
-			ParentSchemaUId = new Guid("00000000-0000-0000-0000-000000000000");
+			ParentSchemaUId = Guid.Empty;
 		}
 
 		protected override void InitializePrimaryColumn() {
