@@ -455,3 +455,53 @@ CREATE TABLE "SysProcessDisabled" (
 	"Id" uuid PRIMARY KEY,
 	"SysSchemaId" uuid NOT NULL
 );
+
+-- System entity schema classes: the tables above that a system schema class describes get its columns (an entity
+-- save writes them all; the disabled processes are inserted without Id).
+ALTER TABLE "SysUserInRole"
+	ADD COLUMN IF NOT EXISTS "CreatedOn" timestamp DEFAULT now(),
+	ADD COLUMN IF NOT EXISTS "CreatedById" uuid,
+	ADD COLUMN IF NOT EXISTS "ModifiedOn" timestamp DEFAULT now(),
+	ADD COLUMN IF NOT EXISTS "ModifiedById" uuid;
+ALTER TABLE "SysAdminUnitGrantedRight"
+	ADD COLUMN IF NOT EXISTS "CreatedOn" timestamp DEFAULT now(),
+	ADD COLUMN IF NOT EXISTS "CreatedById" uuid,
+	ADD COLUMN IF NOT EXISTS "ModifiedOn" timestamp DEFAULT now(),
+	ADD COLUMN IF NOT EXISTS "ModifiedById" uuid;
+ALTER TABLE "SysFuncRoleInOrgRole"
+	ADD COLUMN IF NOT EXISTS "CreatedOn" timestamp DEFAULT now(),
+	ADD COLUMN IF NOT EXISTS "CreatedById" uuid,
+	ADD COLUMN IF NOT EXISTS "ModifiedOn" timestamp DEFAULT now(),
+	ADD COLUMN IF NOT EXISTS "ModifiedById" uuid;
+ALTER TABLE "SysEntitySchemaOperationRight"
+	ADD COLUMN IF NOT EXISTS "CreatedOn" timestamp DEFAULT now(),
+	ADD COLUMN IF NOT EXISTS "CreatedById" uuid,
+	ADD COLUMN IF NOT EXISTS "ModifiedById" uuid;
+ALTER TABLE "SysSSPEntitySchemaAccessList"
+	ADD COLUMN IF NOT EXISTS "CreatedOn" timestamp DEFAULT now(),
+	ADD COLUMN IF NOT EXISTS "CreatedById" uuid,
+	ADD COLUMN IF NOT EXISTS "ModifiedOn" timestamp DEFAULT now(),
+	ADD COLUMN IF NOT EXISTS "ModifiedById" uuid,
+	ADD COLUMN IF NOT EXISTS "IsPreset" boolean NOT NULL DEFAULT false;
+ALTER TABLE "VwSysEntitySchemaInWorkspace"
+	ADD COLUMN IF NOT EXISTS "Id" uuid,
+	ADD COLUMN IF NOT EXISTS "CreatedOn" timestamp DEFAULT now(),
+	ADD COLUMN IF NOT EXISTS "CreatedById" uuid,
+	ADD COLUMN IF NOT EXISTS "ModifiedOn" timestamp DEFAULT now(),
+	ADD COLUMN IF NOT EXISTS "ModifiedById" uuid,
+	ADD COLUMN IF NOT EXISTS "ManagerName" varchar(250) NOT NULL DEFAULT '',
+	ADD COLUMN IF NOT EXISTS "ParentId" uuid,
+	ADD COLUMN IF NOT EXISTS "ExtendParent" boolean NOT NULL DEFAULT false,
+	ADD COLUMN IF NOT EXISTS "IsChanged" boolean NOT NULL DEFAULT false,
+	ADD COLUMN IF NOT EXISTS "NeedUpdateSourceCode" boolean NOT NULL DEFAULT false,
+	ADD COLUMN IF NOT EXISTS "SysPackageId" uuid,
+	ADD COLUMN IF NOT EXISTS "PackageUId" uuid,
+	ADD COLUMN IF NOT EXISTS "NeedUpdateStructure" boolean NOT NULL DEFAULT false;
+ALTER TABLE "SysProcessDisabled"
+	ALTER COLUMN "Id" SET DEFAULT gen_random_uuid(),
+	ADD COLUMN IF NOT EXISTS "CreatedOn" timestamp DEFAULT now(),
+	ADD COLUMN IF NOT EXISTS "CreatedById" uuid,
+	ADD COLUMN IF NOT EXISTS "ModifiedOn" timestamp DEFAULT now(),
+	ADD COLUMN IF NOT EXISTS "ModifiedById" uuid,
+	ADD COLUMN IF NOT EXISTS "Name" varchar(250) NOT NULL DEFAULT '',
+	ADD COLUMN IF NOT EXISTS "Description" varchar(250) NOT NULL DEFAULT '';
