@@ -32,9 +32,9 @@ namespace DorraVex.Core.Configuration
 
 		protected override void InitializeProperties() {
 			base.InitializeProperties();
-			UId = new Guid("233347BA-8FD9-990B-3AB7-A60E182C8A0D");
-			Name = "SysBaseSchemaOperationRight";
-			ParentSchemaUId = new Guid("1BAB9DCF-17D5-49F8-9536-8E0064F1DCE0");
+			UId = Constants.SysBaseSchemaOperationRightSchemaUId;
+			Name = Constants.SysBaseSchemaOperationRightSchemaName;
+			ParentSchemaUId = Constants.SysBaseEntitySchemaUId;
 		}
 
 		protected override void InitializeColumns() {

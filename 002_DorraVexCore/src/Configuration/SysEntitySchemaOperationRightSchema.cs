@@ -31,9 +31,9 @@ namespace DorraVex.Core.Configuration
 
 		protected override void InitializeProperties() {
 			base.InitializeProperties();
-			UId = new Guid("F028C2C5-FACC-4109-8CFA-75B2B6620527");
-			Name = "SysEntitySchemaOperationRight";
-			ParentSchemaUId = new Guid("233347BA-8FD9-990B-3AB7-A60E182C8A0D");
+			UId = Constants.SysEntitySchemaOperationRightSchemaUId;
+			Name = Constants.SysEntitySchemaOperationRightSchemaName;
+			ParentSchemaUId = Constants.SysBaseSchemaOperationRightSchemaUId;
 		}
 
 		#endregion
