@@ -237,7 +237,7 @@ namespace DorraVex.Core.Entities
 			}
 			throw new ItemNotFoundException(
 				new LocalizableString("DorraVex.Core",
-					"EntitySchemaQueryFilterCollection.Exception.\r\n\t\t\t\tEntitySchemaQueryFilterByNameNotFound"), name);
+					"EntitySchemaQueryFilterCollection.Exception.EntitySchemaQueryFilterByNameNotFound"), name);
 		}
 
 		public object Clone() {
