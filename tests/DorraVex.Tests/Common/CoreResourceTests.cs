@@ -7,6 +7,7 @@ namespace DorraVex.Tests.Common
 	using System.Reflection.Emit;
 	using DorraVex.Common;
 	using DorraVex.Core;
+	using DorraVex.Core.DB;
 	using DorraVex.Core.Entities;
 	using DorraVex.Tests.PostgreSql;
 	using Xunit;
@@ -109,11 +110,18 @@ namespace DorraVex.Tests.Common
 		}
 
 		[Fact]
+		public void CheckIsActionRequiredPropertyNull_ExceptionCarriesItsText() {
+			var exception = Assert.Throws<InvalidObjectStateException>(
+				() => DBMetaAction.CheckIsActionRequiredPropertyNull(null, "Query"));
+			Assert.Equal("The required property \"Query\" of the action is not set.", exception.Message);
+		}
+
+		[Fact]
 		public void CreateDesignSchema_NamesSchemaAndCaptionWithPrefixes() {
 			EntitySchemaManager manager = _userConnection.EntitySchemaManager;
 			var item = manager.CreateDesignSchema(_userConnection, Guid.Empty, Guid.Empty, false);
 			Assert.Matches("^" + manager.ItemName + "[0-9]+$", item.Name);
-			Assert.Matches("^Entity [0-9]+$", item.Instance.Caption.Value);
+			Assert.Matches("^Object [0-9]+$", item.Instance.Caption.Value);
 		}
 
 	}
