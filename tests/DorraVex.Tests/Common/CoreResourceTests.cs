@@ -20,17 +20,17 @@ namespace DorraVex.Tests.Common
 	public class CoreResourceTests
 	{
 
+		private static readonly Dictionary<short, OpCode> _opCodes = typeof(OpCodes)
+			.GetFields(BindingFlags.Public | BindingFlags.Static)
+			.Select(field => (OpCode)field.GetValue(null))
+			.ToDictionary(opCode => opCode.Value);
+
 		private readonly UserConnection _userConnection;
 
 		public CoreResourceTests(PostgreSqlApp app) {
 			app.AppConnection.InitializeWorkspace("Default");
 			_userConnection = app.UserConnection;
 		}
-
-		private static readonly Dictionary<short, OpCode> _opCodes = typeof(OpCodes)
-			.GetFields(BindingFlags.Public | BindingFlags.Static)
-			.Select(field => (OpCode)field.GetValue(null))
-			.ToDictionary(opCode => opCode.Value);
 
 		private static int GetOperandSize(OpCode opCode, byte[] il, int position) {
 			switch (opCode.OperandType) {
