@@ -388,8 +388,8 @@ namespace DorraVex.Core
 				.From("SysSchema");
 			// These parameters are registered for the hierarchical query that GetQuerySqlText
 			// builds. Only the starting condition, set below, is bound to a schema id here.
-			select.Parameters.Add(new QueryParameter("StartingUnitId"));
-			select.Parameters.Add(new QueryParameter("MaxDepth"));
+			select.Parameters.Add(new QueryParameter("StartingUnitId", null));
+			select.Parameters.Add(new QueryParameter("MaxDepth", null));
 			select.InitializeParameters();
 			var hierarchyOptions = new HierarchicalSelectOptions {
 				PrimaryColumnName = SysSchemaIdParameterName,
@@ -399,7 +399,7 @@ namespace DorraVex.Core
 			};
 			QueryCondition condition = hierarchyOptions.StartingPrimaryColumnCondition;
 			condition.LeftExpression = new QueryColumnExpression(SysSchemaIdParameterName);
-			condition.IsEqual(new QueryParameter(SchemaIdParameterName));
+			condition.IsEqual(new QueryParameter(SchemaIdParameterName, null));
 			// Returns SQL text rather than a query object, so callers must supply SchemaId and the
 			// registered parameters when executing it.
 			return systemUserConnection.DBEngine.GetQuerySqlText(select, hierarchyOptions);
@@ -449,8 +449,8 @@ namespace DorraVex.Core
 				.InnerJoin("SysSchema").On("SysSchema", SysSchemaIdParameterName).IsEqual("SysSchemaSource", "SysSchemaId")
 				.InnerJoin("SysPackage").On("SysPackage", SysSchemaIdParameterName).IsEqual("SysSchema", "SysPackageId")
 				.Where("SysSchema", SysSchemaUIdParameterName)
-					.IsEqual(new QueryParameter(SchemaUIdParameterName))
-					.And("SysPackage", "SysWorkspaceId").IsEqual(new QueryParameter(WorkspaceIdParameterName))
+					.IsEqual(new QueryParameter(SchemaUIdParameterName, null))
+					.And("SysPackage", "SysWorkspaceId").IsEqual(new QueryParameter(WorkspaceIdParameterName, null))
 					.OrderByDesc("SysSchemaSource", "CreatedOn");
 			selectTableSources.InitializeParameters();
 			return selectTableSources;
@@ -462,8 +462,8 @@ namespace DorraVex.Core
 				.Column("SysSchema", "MetaData")
 				.From("SysSchema")
 				.InnerJoin("SysPackage").On("SysPackage", SysSchemaIdParameterName).IsEqual("SysSchema", "SysPackageId")
-				.Where("SysSchema", SysSchemaUIdParameterName).IsEqual(new QueryParameter(SchemaUIdParameterName))
-					.And("SysPackage", "SysWorkspaceId").IsEqual(new QueryParameter(WorkspaceIdParameterName));
+				.Where("SysSchema", SysSchemaUIdParameterName).IsEqual(new QueryParameter(SchemaUIdParameterName, null))
+					.And("SysPackage", "SysWorkspaceId").IsEqual(new QueryParameter(WorkspaceIdParameterName, null));
 			selectSchemaMetaData.InitializeParameters();
 			return selectSchemaMetaData;
 		}
@@ -488,8 +488,8 @@ namespace DorraVex.Core
 			var selectQuery = (Select)new Select(SystemUserConnectionInject)
 				.Column("SysPackageId")
 				.From("VwSysSchemaInWorkspace")
-				.Where("SysWorkspaceId").IsEqual(new QueryParameter(WorkspaceIdParameterName))
-				.And(SysSchemaUIdParameterName).IsEqual(new QueryParameter(SchemaUIdParameterName));
+				.Where("SysWorkspaceId").IsEqual(new QueryParameter(WorkspaceIdParameterName, null))
+				.And(SysSchemaUIdParameterName).IsEqual(new QueryParameter(SchemaUIdParameterName, null));
 			selectQuery.InitializeParameters();
 			return selectQuery;
 		}
@@ -500,7 +500,7 @@ namespace DorraVex.Core
 		/// </summary>
 		/// <returns>Select query.</returns>
 		private Select InitializePackageDependencyByUIdAndSchemaUIdSelect() {
-			var workspaceIdParameter = new QueryParameter(WorkspaceIdParameterName);
+			var workspaceIdParameter = new QueryParameter(WorkspaceIdParameterName, null);
 			Select packageIdSchemaUidSelect = InitializePackageIdFromSchemaUIdSelect();
 			var selectQuery = (Select)new Select(SystemUserConnectionInject).Column(Func.Count(Column.Asterisk()))
 				.From("SysPackageDependency").As("Dependency")
@@ -508,7 +508,7 @@ namespace DorraVex.Core
 				.InnerJoin("SysPackage").As("PackageDependOn").On("PackageDependOn", SysSchemaIdParameterName).IsEqual("Dependency", "DependOnPackageId")
 				.Where("Package", "SysWorkspaceId").IsEqual(workspaceIdParameter)
 				.And("PackageDependOn", "SysWorkspaceId").IsEqual(workspaceIdParameter)
-				.And("Package", SysSchemaUIdParameterName).IsEqual(new QueryParameter(PackageUIdParameterName))
+				.And("Package", SysSchemaUIdParameterName).IsEqual(new QueryParameter(PackageUIdParameterName, null))
 				.And("PackageDependOn", SysSchemaIdParameterName).IsEqual(packageIdSchemaUidSelect);
 			selectQuery.InitializeParameters();
 			return selectQuery;

@@ -187,8 +187,19 @@ CREATE TABLE "SysLanguage" (
 -- schema generator writes each entity's events process through that manager).
 CREATE TABLE "SysPackage" (
 	"Id" uuid PRIMARY KEY,
+	"CreatedOn" timestamp DEFAULT now(),
+	"CreatedById" uuid,
+	"ModifiedOn" timestamp DEFAULT now(),
+	"ModifiedById" uuid,
 	"UId" uuid NOT NULL,
 	"Name" varchar(250) NOT NULL,
+	"Description" text NOT NULL DEFAULT '',
+	"Version" varchar(250) NOT NULL DEFAULT '',
+	"Type" integer NOT NULL DEFAULT 0,
+	"SysRepositoryId" uuid,
+	"RepositoryRevisionNumber" integer NOT NULL DEFAULT 0,
+	"IsLocked" boolean NOT NULL DEFAULT false,
+	"IsChanged" boolean NOT NULL DEFAULT false,
 	"Maintainer" varchar(250) NOT NULL DEFAULT '',
 	"InstallType" integer NOT NULL DEFAULT 0,
 	"Position" integer NOT NULL DEFAULT 0,
@@ -203,7 +214,17 @@ CREATE TABLE "SysPackageDependency" (
 
 CREATE TABLE "SysSchema" (
 	"Id" uuid PRIMARY KEY,
+	"CreatedOn" timestamp DEFAULT now(),
+	"CreatedById" uuid,
 	"ModifiedOn" timestamp DEFAULT now(),
+	"ModifiedById" uuid,
+	"IsLocked" boolean NOT NULL DEFAULT false,
+	"IsChanged" boolean NOT NULL DEFAULT false,
+	"Description" text NOT NULL DEFAULT '',
+	"LockedById" uuid,
+	"ClientContentModifiedOn" timestamp,
+	"StructureModifiedOn" timestamp,
+	"LastError" text NOT NULL DEFAULT '',
 	"UId" uuid NOT NULL,
 	"Name" varchar(250) NOT NULL,
 	"Caption" varchar(250) NOT NULL DEFAULT '',
@@ -220,16 +241,29 @@ CREATE TABLE "SysSchema" (
 
 CREATE TABLE "SysSchemaProperty" (
 	"Id" uuid PRIMARY KEY,
+	"CreatedOn" timestamp DEFAULT now(),
+	"CreatedById" uuid,
+	"ModifiedOn" timestamp DEFAULT now(),
+	"ModifiedById" uuid,
 	"SysSchemaId" uuid REFERENCES "SysSchema"("Id"),
 	"Name" varchar(250) NOT NULL,
-	"Value" varchar(250) NOT NULL DEFAULT ''
+	"Value" text NOT NULL DEFAULT ''
 );
 
 CREATE TABLE "SysLocalizableValue" (
 	"Id" uuid PRIMARY KEY,
+	"CreatedOn" timestamp DEFAULT now(),
+	"CreatedById" uuid,
 	"ModifiedOn" timestamp DEFAULT now(),
+	"ModifiedById" uuid,
 	"SysSchemaId" uuid REFERENCES "SysSchema"("Id"),
-	"SysPackageId" uuid REFERENCES "SysPackage"("Id")
+	"SysPackageId" uuid REFERENCES "SysPackage"("Id"),
+	"SysCultureId" uuid REFERENCES "SysCulture"("Id"),
+	"Key" text NOT NULL DEFAULT '',
+	"Value" text NOT NULL DEFAULT '',
+	"ResourceType" integer NOT NULL DEFAULT 0,
+	"ImageData" bytea,
+	"ResourceManager" varchar(250) NOT NULL DEFAULT ''
 );
 
 CREATE TABLE "SysSchemaUserProperty" (
@@ -447,7 +481,10 @@ CREATE TABLE "SysSchemaContent" (
 	"Content" bytea
 );
 CREATE VIEW "VwSysSchemaInWorkspace" AS
-	SELECT "SysSchema"."Id", "SysSchema"."UId", "SysSchema"."Name", "SysPackage"."SysWorkspaceId"
+	SELECT "SysSchema"."Id", "SysSchema"."UId", "SysSchema"."Name", "SysPackage"."SysWorkspaceId",
+		"SysPackage"."UId" AS "PackageUId", "SysSchema"."SysPackageId", "SysSchema"."ManagerName",
+		"SysSchema"."MetaData", "SysSchema"."ExtendParent", "SysSchema"."ParentId", "SysSchema"."Caption",
+		"SysSchema"."IsChanged", "SysSchema"."ModifiedOn"
 	FROM "SysSchema" INNER JOIN "SysPackage" ON "SysPackage"."Id" = "SysSchema"."SysPackageId";
 
 -- Process schemas job: the processes excluded from execution, read when a process schema writes its metadata.
@@ -455,3 +492,175 @@ CREATE TABLE "SysProcessDisabled" (
 	"Id" uuid PRIMARY KEY,
 	"SysSchemaId" uuid NOT NULL
 );
+
+-- Schemas, packages and workspaces: the package elements (assemblies, SQL scripts and their dependencies, schema
+-- data and its columns), the package hierarchy (each package with every package it depends on, itself at level
+-- 0, at the length of the longest path), the references of entity schemas, schema sources, the workspace's
+-- compiled modules, resource checksums and the repositories that packages name.
+CREATE TABLE "SysRepository" (
+	"Id" uuid PRIMARY KEY,
+	"CreatedOn" timestamp DEFAULT now(),
+	"CreatedById" uuid,
+	"ModifiedOn" timestamp DEFAULT now(),
+	"ModifiedById" uuid,
+	"Name" varchar(250) NOT NULL DEFAULT '',
+	"Address" text NOT NULL DEFAULT '',
+	"IsActive" boolean NOT NULL DEFAULT true
+);
+CREATE TABLE "SysRepositoryUser" (
+	"Id" uuid PRIMARY KEY,
+	"CreatedOn" timestamp DEFAULT now(),
+	"CreatedById" uuid,
+	"ModifiedOn" timestamp DEFAULT now(),
+	"ModifiedById" uuid,
+	"SysRepositoryId" uuid REFERENCES "SysRepository"("Id") ON DELETE CASCADE,
+	"SysAdminUnitId" uuid REFERENCES "SysAdminUnit"("Id") ON DELETE CASCADE,
+	"Login" varchar(250) NOT NULL DEFAULT '',
+	"Password" varchar(250) NOT NULL DEFAULT ''
+);
+CREATE TABLE "SysPackageReferenceAssembly" (
+	"Id" uuid PRIMARY KEY,
+	"CreatedOn" timestamp DEFAULT now(),
+	"CreatedById" uuid,
+	"ModifiedOn" timestamp DEFAULT now(),
+	"ModifiedById" uuid,
+	"UId" uuid NOT NULL,
+	"Name" varchar(250) NOT NULL,
+	"SysPackageId" uuid REFERENCES "SysPackage"("Id") ON DELETE CASCADE,
+	"IsLocked" boolean NOT NULL DEFAULT false,
+	"IsChanged" boolean NOT NULL DEFAULT false,
+	"FullName" text NOT NULL DEFAULT '',
+	"Data" bytea,
+	"IsNetStandard" boolean NOT NULL DEFAULT false
+);
+-- Body: the script's text, which the package storage writes and the installer runs.
+CREATE TABLE "SysPackageSqlScript" (
+	"Id" uuid PRIMARY KEY,
+	"CreatedOn" timestamp DEFAULT now(),
+	"CreatedById" uuid,
+	"ModifiedOn" timestamp DEFAULT now(),
+	"ModifiedById" uuid,
+	"UId" uuid NOT NULL,
+	"Name" varchar(250) NOT NULL,
+	"SysPackageId" uuid REFERENCES "SysPackage"("Id") ON DELETE CASCADE,
+	"IsLocked" boolean NOT NULL DEFAULT false,
+	"IsChanged" boolean NOT NULL DEFAULT false,
+	"DBEngineType" integer NOT NULL DEFAULT 0,
+	"InstallType" integer NOT NULL DEFAULT 0,
+	"NeedInstall" boolean NOT NULL DEFAULT false,
+	"LastError" text NOT NULL DEFAULT '',
+	"Body" text NOT NULL DEFAULT ''
+);
+CREATE TABLE "SysSqlScriptDependency" (
+	"Id" uuid PRIMARY KEY DEFAULT gen_random_uuid(),
+	"CreatedOn" timestamp DEFAULT now(),
+	"CreatedById" uuid,
+	"ModifiedOn" timestamp DEFAULT now(),
+	"ModifiedById" uuid,
+	"SysSqlScriptId" uuid NOT NULL REFERENCES "SysPackageSqlScript"("Id") ON DELETE CASCADE,
+	"DependOnSqlScriptId" uuid NOT NULL REFERENCES "SysPackageSqlScript"("Id") ON DELETE CASCADE
+);
+CREATE TABLE "SysPackageSchemaData" (
+	"Id" uuid PRIMARY KEY,
+	"CreatedOn" timestamp DEFAULT now(),
+	"CreatedById" uuid,
+	"ModifiedOn" timestamp DEFAULT now(),
+	"ModifiedById" uuid,
+	"UId" uuid NOT NULL,
+	"Name" varchar(250) NOT NULL,
+	"SysPackageId" uuid REFERENCES "SysPackage"("Id") ON DELETE CASCADE,
+	"IsLocked" boolean NOT NULL DEFAULT false,
+	"IsChanged" boolean NOT NULL DEFAULT false,
+	"SysSchemaId" uuid REFERENCES "SysSchema"("Id"),
+	"InstallType" integer NOT NULL DEFAULT 0,
+	"Data" bytea
+);
+CREATE TABLE "SysPackageSchemaDataColumn" (
+	"Id" uuid PRIMARY KEY DEFAULT gen_random_uuid(),
+	"CreatedOn" timestamp DEFAULT now(),
+	"CreatedById" uuid,
+	"ModifiedOn" timestamp DEFAULT now(),
+	"ModifiedById" uuid,
+	"SysPackageSchemaDataId" uuid NOT NULL REFERENCES "SysPackageSchemaData"("Id") ON DELETE CASCADE,
+	"PackageSchemaColumnUId" uuid,
+	"ColumnName" varchar(250) NOT NULL DEFAULT '',
+	"DataValueTypeUId" uuid,
+	"IsKey" boolean NOT NULL DEFAULT false,
+	"IsForceUpdate" boolean NOT NULL DEFAULT false
+);
+CREATE TABLE "SysPackageHierarchy" (
+	"Id" uuid PRIMARY KEY DEFAULT gen_random_uuid(),
+	"CreatedOn" timestamp DEFAULT now(),
+	"CreatedById" uuid,
+	"ModifiedOn" timestamp DEFAULT now(),
+	"ModifiedById" uuid,
+	"SysPackageId" uuid,
+	"BaseSysPackageId" uuid NOT NULL,
+	"DependOnPackageId" uuid,
+	"Level" integer NOT NULL DEFAULT 0,
+	"SysWorkspaceId" uuid NOT NULL
+);
+CREATE TABLE "SysEntitySchemaReference" (
+	"Id" uuid PRIMARY KEY DEFAULT gen_random_uuid(),
+	"CreatedOn" timestamp DEFAULT now(),
+	"CreatedById" uuid,
+	"ModifiedOn" timestamp DEFAULT now(),
+	"ModifiedById" uuid,
+	"SysSchemaId" uuid REFERENCES "SysSchema"("Id") ON DELETE CASCADE,
+	"ColumnUId" uuid,
+	"ColumnName" varchar(250) NOT NULL DEFAULT '',
+	"ColumnCaption" varchar(250) NOT NULL DEFAULT '',
+	"UsageType" integer NOT NULL DEFAULT 0,
+	"ReferenceSchemaId" uuid
+);
+CREATE TABLE "SysSchemaSource" (
+	"Id" uuid PRIMARY KEY DEFAULT gen_random_uuid(),
+	"CreatedOn" timestamp DEFAULT now(),
+	"CreatedById" uuid,
+	"ModifiedOn" timestamp DEFAULT now(),
+	"ModifiedById" uuid,
+	"SysSchemaId" uuid REFERENCES "SysSchema"("Id") ON DELETE CASCADE,
+	"Name" varchar(250) NOT NULL DEFAULT '',
+	"Source" text NOT NULL DEFAULT ''
+);
+CREATE TABLE "SysPackageModule" (
+	"Id" uuid PRIMARY KEY,
+	"CreatedOn" timestamp DEFAULT now(),
+	"CreatedById" uuid,
+	"ModifiedOn" timestamp DEFAULT now(),
+	"ModifiedById" uuid,
+	"Name" varchar(250) NOT NULL,
+	"SysWorkspaceId" uuid REFERENCES "SysWorkspace"("Id") ON DELETE CASCADE,
+	"Data" bytea
+);
+CREATE TABLE "SysPackageResourceChecksum" (
+	"Id" uuid PRIMARY KEY DEFAULT gen_random_uuid(),
+	"CreatedOn" timestamp DEFAULT now(),
+	"CreatedById" uuid,
+	"ModifiedOn" timestamp DEFAULT now(),
+	"ModifiedById" uuid,
+	"SysPackageId" uuid REFERENCES "SysPackage"("Id") ON DELETE CASCADE,
+	"SysSchemaId" uuid,
+	"SysCultureId" uuid,
+	"ResourceManager" varchar(250) NOT NULL DEFAULT '',
+	"Checksum" varchar(250) NOT NULL DEFAULT '',
+	"IsChanged" boolean NOT NULL DEFAULT false
+);
+-- tsp_ActualizePackageHierarchy rewrites the workspace's hierarchy from SysPackageDependency.
+CREATE OR REPLACE PROCEDURE "tsp_ActualizePackageHierarchy"("SysWorkspaceId" uuid)
+LANGUAGE plpgsql AS $$
+BEGIN
+	DELETE FROM "SysPackageHierarchy" AS h WHERE h."SysWorkspaceId" = "tsp_ActualizePackageHierarchy"."SysWorkspaceId";
+	INSERT INTO "SysPackageHierarchy"("SysPackageId", "BaseSysPackageId", "DependOnPackageId", "Level", "SysWorkspaceId")
+	WITH RECURSIVE "Hierarchy"("PackageId", "DependOnPackageId", "Level") AS (
+		SELECT p."Id", p."Id", 0 FROM "SysPackage" AS p
+		WHERE p."SysWorkspaceId" = "tsp_ActualizePackageHierarchy"."SysWorkspaceId"
+		UNION
+		SELECT h."PackageId", d."DependOnPackageId", h."Level" + 1
+		FROM "Hierarchy" AS h INNER JOIN "SysPackageDependency" AS d ON d."SysPackageId" = h."DependOnPackageId"
+		WHERE d."DependOnPackageId" IS NOT NULL
+	)
+	SELECT h."PackageId", h."PackageId", h."DependOnPackageId", max(h."Level"),
+		"tsp_ActualizePackageHierarchy"."SysWorkspaceId"
+	FROM "Hierarchy" AS h GROUP BY h."PackageId", h."DependOnPackageId";
+END $$;

@@ -515,7 +515,7 @@ namespace DorraVex.Core.DB
 				.From("SysSchema")
 				.InnerJoin("SysPackage")
 				.On("SysPackage", "Id").IsEqual("SysSchema", "SysPackageId")
-				.Where("SysPackage", "SysWorkspaceId").IsEqual(new QueryParameter(_workspaceIdParameterName)) as Select;
+				.Where("SysPackage", "SysWorkspaceId").IsEqual(new QueryParameter(_workspaceIdParameterName, null)) as Select;
 			select.InitializeParameters();
 			var selectOptions = new HierarchicalSelectOptions {
 				PrimaryColumnName = _defaultPrimaryColumnName,
@@ -527,7 +527,7 @@ namespace DorraVex.Core.DB
 			// Id, because callers only know schema UIds.
 			QueryCondition startingCondition = selectOptions.StartingPrimaryColumnCondition;
 			startingCondition.LeftExpression = new QueryColumnExpression ("UId");
-			startingCondition.IsEqual(new QueryParameter(_childSchemaUIdParameterName));
+			startingCondition.IsEqual(new QueryParameter(_childSchemaUIdParameterName, null));
 			_parentSchemasSelectText = systemUserConnection.DBEngine.GetQuerySqlText(select, selectOptions);
 		}
 

@@ -211,7 +211,7 @@ namespace DorraVex.Core.DB {
 			// reused, once for each operation.
 			var insert = (Insert)new Insert(UserConnection)
 				.Into("SysEntitySchemaRecordDefRight")
-					.Set("Id", new QueryParameter("Id"))
+					.Set("Id", new QueryParameter("Id", null))
 					.Set("CreatedOn", now)
 					.Set("CreatedById", currentUserId)
 					.Set("ModifiedOn", now)
@@ -220,8 +220,8 @@ namespace DorraVex.Core.DB {
 					.Set("AuthorSysAdminUnitId", Column.Parameter(authorId))
 					.Set("GranteeSysAdminUnitId", Column.Parameter(granteeId))
 					.Set("Position", Column.Parameter(0))
-					.Set("Operation", new QueryParameter("Operation"))
-					.Set("RightLevel", new QueryParameter("RightLevel"));
+					.Set("Operation", new QueryParameter("Operation", null))
+					.Set("RightLevel", new QueryParameter("RightLevel", null));
 			ExecuteInsertRecordDefRights(EntitySchemaRecordRightOperation.Read, read, insert, useDenyRecordRights);
 			ExecuteInsertRecordDefRights(EntitySchemaRecordRightOperation.Edit, edit, insert, useDenyRecordRights);
 			// Three rows are inserted, one for each operation. The id returned and logged is the
@@ -261,7 +261,7 @@ namespace DorraVex.Core.DB {
 			var currentUserId = new QueryParameter("currentUserId", _currentUserId);
 			var insert = (Insert)new Insert(UserConnection)
 				.Into("SysEntitySchemaRecordDefRight")
-					.Set("Id", new QueryParameter("Id"))
+					.Set("Id", new QueryParameter("Id", null))
 					.Set("CreatedOn", now)
 					.Set("CreatedById", currentUserId)
 					.Set("ModifiedOn", now)
@@ -270,8 +270,8 @@ namespace DorraVex.Core.DB {
 					.Set("AuthorSysAdminUnitId", Column.Parameter(authorId))
 					.Set("GranteeSysAdminUnitId", Column.Parameter(granteeId))
 					.Set("Position", Column.Parameter(0))
-					.Set("Operation", new QueryParameter("Operation"))
-					.Set("RightLevel", new QueryParameter("RightLevel"));
+					.Set("Operation", new QueryParameter("Operation", null))
+					.Set("RightLevel", new QueryParameter("RightLevel", null));
 			// The parameters are prepared before the single insert fills the Id, Operation and
 			// RightLevel values.
 			insert.InitializeParameters();
@@ -307,7 +307,7 @@ namespace DorraVex.Core.DB {
 			var currentUserId = new QueryParameter("currentUserId", _currentUserId);
 			var insert = (Insert)new Insert(UserConnection)
 				.Into("SysEntitySchemaRecordDefRight")
-					.Set("Id", new QueryParameter("Id"))
+					.Set("Id", new QueryParameter("Id", null))
 					.Set("CreatedOn", now)
 					.Set("CreatedById", currentUserId)
 					.Set("ModifiedOn", now)
@@ -316,8 +316,8 @@ namespace DorraVex.Core.DB {
 					.Set("AuthorSysAdminUnitId", Column.Parameter(authorId))
 					.Set("GranteeSysAdminUnitId", Column.Parameter(granteeId))
 					.Set("Position", Column.Parameter(0))
-					.Set("Operation", new QueryParameter("Operation"))
-					.Set("RightLevel", new QueryParameter("RightLevel"));
+					.Set("Operation", new QueryParameter("Operation", null))
+					.Set("RightLevel", new QueryParameter("RightLevel", null));
 			insert.InitializeParameters();
 			rightId = ExecuteInsertRecordDefRights(operation, rightLevel, insert, useDenyRecordRights);
 			OperationLogger.Instance.LogEntitySchemaRecordDefRightEdit(UserConnection, rightId);
@@ -378,7 +378,7 @@ namespace DorraVex.Core.DB {
 			var currentUserId = new QueryParameter("currentUserId", _currentUserId);
 			var insert = (Insert)new Insert(UserConnection)
 				.Into("SysEntitySchemaRecordDefRight")
-					.Set("Id", new QueryParameter("Id"))
+					.Set("Id", new QueryParameter("Id", null))
 					.Set("CreatedOn", now)
 					.Set("CreatedById", currentUserId)
 					.Set("ModifiedOn", now)
@@ -387,8 +387,8 @@ namespace DorraVex.Core.DB {
 					.Set("AuthorSysAdminUnitId", Column.Parameter(authorId))
 					.Set("GranteeSysAdminUnitId", Column.Parameter(granteeId))
 					.Set("Position", Column.Parameter(0))
-					.Set("Operation", new QueryParameter("Operation"))
-					.Set("RightLevel", new QueryParameter("RightLevel"));
+					.Set("Operation", new QueryParameter("Operation", null))
+					.Set("RightLevel", new QueryParameter("RightLevel", null));
 			ExecuteInsertRecordDefRights(EntitySchemaRecordRightOperation.Read, read, insert, useDenyRecordRights);
 			ExecuteInsertRecordDefRights(EntitySchemaRecordRightOperation.Edit, edit, insert, useDenyRecordRights);
 			// The id returned is the Delete row's id, as in the name-based overload.

@@ -220,8 +220,8 @@ namespace DorraVex.Core.Packages
 				.Column("SysSchema", SchemaMetaDataColumnName)
 				.From("SysSchema")
 					.InnerJoin("SysPackage").On("SysSchema", SysPackageIdParameter).IsEqual("SysPackage", "Id")
-				.Where("SysSchema", "UId").IsEqual(new QueryParameter(SysSchemaUIdParameter))
-				.And("SysPackage", "UId").IsEqual(new QueryParameter(SysPackageUIdParameter))
+				.Where("SysSchema", "UId").IsEqual(new QueryParameter(SysSchemaUIdParameter, null))
+				.And("SysPackage", "UId").IsEqual(new QueryParameter(SysPackageUIdParameter, null))
 					.And("SysPackage", "SysWorkspaceId").IsEqual(Column.Parameter(WorkspaceId))
 				as Select;
 			// Parameters are created once here and later only have their values replaced; the
@@ -235,8 +235,8 @@ namespace DorraVex.Core.Packages
 				.Column("SysPackageSchemaData", "Data")
 				.From("SysPackageSchemaData")
 					.InnerJoin("SysPackage").On("SysPackageSchemaData", SysPackageIdParameter).IsEqual("SysPackage", "Id")
-				.Where("SysPackageSchemaData", "UId").IsEqual(new QueryParameter(SysSchemaDataUIdParameter))
-				.And("SysPackage", "UId").IsEqual(new QueryParameter(SysPackageUIdParameter))
+				.Where("SysPackageSchemaData", "UId").IsEqual(new QueryParameter(SysSchemaDataUIdParameter, null))
+				.And("SysPackage", "UId").IsEqual(new QueryParameter(SysPackageUIdParameter, null))
 					.And("SysPackage", "SysWorkspaceId").IsEqual(Column.Parameter(WorkspaceId))
 				as Select;
 			_packageSchemaDataSelect.InitializeParameters();
@@ -248,8 +248,8 @@ namespace DorraVex.Core.Packages
 				.Column("SysPackageSchemaData", PackageSchemaDataFilterColumnName)
 				.From("SysPackageSchemaData")
 					.InnerJoin("SysPackage").On("SysPackageSchemaData", SysPackageIdParameter).IsEqual("SysPackage", "Id")
-				.Where("SysPackageSchemaData", "UId").IsEqual(new QueryParameter(SysSchemaDataUIdParameter))
-				.And("SysPackage", "UId").IsEqual(new QueryParameter(SysPackageUIdParameter))
+				.Where("SysPackageSchemaData", "UId").IsEqual(new QueryParameter(SysSchemaDataUIdParameter, null))
+				.And("SysPackage", "UId").IsEqual(new QueryParameter(SysPackageUIdParameter, null))
 					.And("SysPackage", "SysWorkspaceId").IsEqual(Column.Parameter(WorkspaceId))
 				as Select;
 			_packageSchemaDataFilterSelect.InitializeParameters();
@@ -292,8 +292,8 @@ namespace DorraVex.Core.Packages
 				.From("SysPackageDataLcz")
 					.InnerJoin("SysPackageSchemaData").On("SysPackageDataLcz", "SysPackageSchemaDataId").IsEqual("SysPackageSchemaData", "Id")
 						.InnerJoin("SysPackage").On("SysPackageSchemaData", SysPackageIdParameter).IsEqual("SysPackage", "Id")
-				.Where("SysPackageSchemaData", "UId").IsEqual(new QueryParameter(SysSchemaDataUIdParameter))
-				.And("SysPackage", "UId").IsEqual(new QueryParameter(SysPackageUIdParameter))
+				.Where("SysPackageSchemaData", "UId").IsEqual(new QueryParameter(SysSchemaDataUIdParameter, null))
+				.And("SysPackage", "UId").IsEqual(new QueryParameter(SysPackageUIdParameter, null))
 					.And("SysPackage", "SysWorkspaceId").IsEqual(Column.Parameter(WorkspaceId))
 				as Select;
 			_packageSchemaDataLocalizationSelect.InitializeParameters();
@@ -346,7 +346,7 @@ namespace DorraVex.Core.Packages
 				.From("SysSchemaSource")
 					.InnerJoin("SysSchema").On("SysSchemaSource", "SysSchemaId").IsEqual("SysSchema", "Id")
 						.InnerJoin("SysPackage").On("SysSchema", SysPackageIdParameter).IsEqual("SysPackage", "Id")
-				.Where("SysPackage", "UId").IsEqual(new QueryParameter(SysPackageUIdParameter))
+				.Where("SysPackage", "UId").IsEqual(new QueryParameter(SysPackageUIdParameter, null))
 				.And("SysPackage", "SysWorkspaceId").IsEqual(Column.Parameter(WorkspaceId));
 			// In compatibility mode only schemas flagged for .NET Standard, plus entity schemas,
 			// are loaded; the block keeps the OR from escaping the package and workspace filters.
@@ -364,8 +364,8 @@ namespace DorraVex.Core.Packages
 				.Column("SysPackageReferenceAssembly", PackageRefAssemblyDataColumnName)
 				.From("SysPackageReferenceAssembly")
 					.InnerJoin("SysPackage").On("SysPackageReferenceAssembly", SysPackageIdParameter).IsEqual("SysPackage", "Id")
-				.Where("SysPackageReferenceAssembly", "UId").IsEqual(new QueryParameter(SysPackageRefAssemblyUIdParameter))
-				.And("SysPackage", "UId").IsEqual(new QueryParameter(SysPackageUIdParameter))
+				.Where("SysPackageReferenceAssembly", "UId").IsEqual(new QueryParameter(SysPackageRefAssemblyUIdParameter, null))
+				.And("SysPackage", "UId").IsEqual(new QueryParameter(SysPackageUIdParameter, null))
 				.And("SysPackage", "SysWorkspaceId").IsEqual(Column.Parameter(WorkspaceId))
 				as Select;
 			_refAssemblyDataSelect.InitializeParameters();
@@ -377,8 +377,8 @@ namespace DorraVex.Core.Packages
 				.Column("SysPackageSqlScript", PackageSqlScriptBodyColumnName)
 				.From("SysPackageSqlScript")
 					.InnerJoin("SysPackage").On("SysPackageSqlScript", SysPackageIdParameter).IsEqual("SysPackage", "Id")
-				.Where("SysPackageSqlScript", "UId").IsEqual(new QueryParameter(SysPackageSqlScriptUIdParameter))
-				.And("SysPackage", "UId").IsEqual(new QueryParameter(SysPackageUIdParameter))
+				.Where("SysPackageSqlScript", "UId").IsEqual(new QueryParameter(SysPackageSqlScriptUIdParameter, null))
+				.And("SysPackage", "UId").IsEqual(new QueryParameter(SysPackageUIdParameter, null))
 				.And("SysPackage", "SysWorkspaceId").IsEqual(Column.Parameter(WorkspaceId))
 				as Select;
 			_sqlScriptBodySelect.InitializeParameters();
@@ -392,8 +392,8 @@ namespace DorraVex.Core.Packages
 				.From("SysSchemaProperty")
 					.InnerJoin("SysSchema").On("SysSchemaProperty", "SysSchemaId").IsEqual("SysSchema", "Id")
 						.InnerJoin("SysPackage").On("SysSchema", SysPackageIdParameter).IsEqual("SysPackage", "Id")
-				.Where("SysSchema", "UId").IsEqual(new QueryParameter(SysSchemaUIdParameter))
-				.And("SysPackage", "UId").IsEqual(new QueryParameter(SysPackageUIdParameter))
+				.Where("SysSchema", "UId").IsEqual(new QueryParameter(SysSchemaUIdParameter, null))
+				.And("SysPackage", "UId").IsEqual(new QueryParameter(SysPackageUIdParameter, null))
 				.And("SysPackage", "SysWorkspaceId").IsEqual(Column.Parameter(WorkspaceId))
 				as Select;
 			_propertiesSelect.InitializeParameters();

@@ -806,14 +806,14 @@ namespace DorraVex.Core.Packages {
 		private Update CreatePackageIsLockedStatusUpdate(bool isLockedValue) {
 			var update = new Update(SystemUserConnection, "SysPackage")
 				.Set(IsLockedParameterName, Column.Parameter(isLockedValue))
-				.Where("Id").IsEqual(new QueryParameter(SysPackageIdParameterName)) as Update;
+				.Where("Id").IsEqual(new QueryParameter(SysPackageIdParameterName, null)) as Update;
 			return update;
 		}
 
 		private Update CreatePackageElementIsLockedUpdate(string tableName) {
 			var update = new Update(SystemUserConnection, tableName)
 				.Set(IsLockedParameterName, Column.Parameter(true))
-				.Where(SysPackageIdParameterName).IsEqual(new QueryParameter(SysPackageIdParameterName)) as Update;
+				.Where(SysPackageIdParameterName).IsEqual(new QueryParameter(SysPackageIdParameterName, null)) as Update;
 			return update;
 		}
 
@@ -823,7 +823,7 @@ namespace DorraVex.Core.Packages {
 		private Update CreatePackageElementIsNotLockedUpdate(string tableName) {
 			var update = new Update(SystemUserConnection, tableName)
 				.Set(IsLockedParameterName, Column.Parameter(false))
-				.Where(SysPackageIdParameterName).IsEqual(new QueryParameter(SysPackageIdParameterName))
+				.Where(SysPackageIdParameterName).IsEqual(new QueryParameter(SysPackageIdParameterName, null))
 					.And(IsLockedParameterName).IsEqual(Column.Parameter(true)) as Update;
 			return update;
 		}
@@ -884,7 +884,7 @@ namespace DorraVex.Core.Packages {
 		private Update CreatePackageElementColumnSetFalseValueUpdate_New(string tableName, string columnName) {
 			var update = new Update(SystemUserConnection, tableName)
 				.Set(columnName, Column.Parameter(false))
-				.Where(tableName, SysPackageIdParameterName).IsEqual(new QueryParameter(SysPackageIdParameterName))
+				.Where(tableName, SysPackageIdParameterName).IsEqual(new QueryParameter(SysPackageIdParameterName, null))
 					.And(tableName, columnName).IsEqual(Column.Parameter(true)) as Update;
 			return update;
 		}
@@ -971,7 +971,7 @@ namespace DorraVex.Core.Packages {
 		private Update CreatePackageColumnSetFalseValueUpdate_New(string columnName) {
 			Update update = new Update(SystemUserConnection, "SysPackage")
 				.Set(columnName, Column.Parameter(false))
-				.Where("SysPackage", "Id").IsEqual(new QueryParameter(SysPackageIdParameterName))
+				.Where("SysPackage", "Id").IsEqual(new QueryParameter(SysPackageIdParameterName, null))
 					.And("SysPackage", columnName).IsEqual(Column.Parameter(true)) as Update;
 			return update;
 		}
@@ -995,14 +995,14 @@ namespace DorraVex.Core.Packages {
 		private void InitializePackageResourceChecksumIsNotChangedUpdate() {
 			_packageResourceChecksumIsNotChangedUpdate = new Update(SystemUserConnection, "SysPackageResourceChecksum")
 				.Set("IsChanged", Column.Parameter(false))
-				.Where(SysPackageIdParameterName).IsEqual(new QueryParameter(SysPackageIdParameterName)) as Update;
+				.Where(SysPackageIdParameterName).IsEqual(new QueryParameter(SysPackageIdParameterName, null)) as Update;
 			_packageResourceChecksumIsNotChangedUpdate.InitializeParameters();
 		}
 
 		private void InitializeSysLocalizableValueIsNotChangedUpdate() {
 			_sysLocalizableValueIsNotChangedUpdate = new Update(SystemUserConnection, "SysLocalizableValue")
 				.Set("IsChanged", Column.Parameter(false))
-				.Where(SysPackageIdParameterName).IsEqual(new QueryParameter(SysPackageIdParameterName)) as Update;
+				.Where(SysPackageIdParameterName).IsEqual(new QueryParameter(SysPackageIdParameterName, null)) as Update;
 			_sysLocalizableValueIsNotChangedUpdate.InitializeParameters();
 		}
 
@@ -1032,8 +1032,8 @@ namespace DorraVex.Core.Packages {
 				.Where("SysPackage", SysWorkspaceIdParameterName).IsEqual(Column.Parameter(WorkspaceId))
 					.And("SysPackage", "Id").IsEqual(packageElementTableName, SysPackageIdParameterName)
 					.And(packageElementTableName, "IsChanged").IsEqual(Column.Parameter(true))
-					.And("SysPackage", "Name").IsEqual(new QueryParameter(SysPackageNameParameterName))
-					.And(packageElementTableName, "Name").IsEqual(new QueryParameter(PackageElementNameParameterName));
+					.And("SysPackage", "Name").IsEqual(new QueryParameter(SysPackageNameParameterName, null))
+					.And(packageElementTableName, "Name").IsEqual(new QueryParameter(PackageElementNameParameterName, null));
 			var update = new Update(SystemUserConnection, packageElementTableName)
 				.Set("IsChanged", Column.Parameter(false))
 				.Where().Exists(subSelect) as Update;
@@ -1097,8 +1097,8 @@ namespace DorraVex.Core.Packages {
 		private Update CreatePackageElementIsLockedUpdate(string tableName, string packageElementIsLockedParameterName,
 				string packageElementIdParameterName) {
 			var update = new Update(SystemUserConnection, tableName)
-				.Set(IsLockedParameterName, new QueryParameter(packageElementIsLockedParameterName))
-				.Where("Id").IsEqual(new QueryParameter(packageElementIdParameterName)) as Update;
+				.Set(IsLockedParameterName, new QueryParameter(packageElementIsLockedParameterName, null))
+				.Where("Id").IsEqual(new QueryParameter(packageElementIdParameterName, null)) as Update;
 			return update;
 		}
 
@@ -1485,13 +1485,13 @@ namespace DorraVex.Core.Packages {
 				.From("SysPackage")
 				.Where("SysPackage", SysWorkspaceIdParameterName).IsEqual(Column.Parameter(WorkspaceId))
 					.And("SysPackage", "Id").IsEqual(packageElementTableName, SysPackageIdParameterName)
-					.And("SysPackage", "Name").IsEqual(new QueryParameter(SysPackageNameParameterName))
-					.And(packageElementTableName, "Name").IsEqual(new QueryParameter(PackageElementNameParameterName));
+					.And("SysPackage", "Name").IsEqual(new QueryParameter(SysPackageNameParameterName, null))
+					.And(packageElementTableName, "Name").IsEqual(new QueryParameter(PackageElementNameParameterName, null));
 			if (isChangedOnly) {
 				subSelect.And(packageElementTableName, "IsChanged").IsEqual(Column.Parameter(true));
 			}
 			var update = new Update(SystemUserConnection, packageElementTableName)
-				.Set(IsLockedParameterName, new QueryParameter(IsLockedParameterName))
+				.Set(IsLockedParameterName, new QueryParameter(IsLockedParameterName, null))
 				.Where().Exists(subSelect) as Update;
 			return update;
 		}
@@ -1680,10 +1680,10 @@ namespace DorraVex.Core.Packages {
 		/// as short text.
 		/// </summary>
 		private Update BuildSchemasChecksumsUpdate(UserConnection userConnection, Guid workspaceId) {
-			var checksumParameter = new QueryParameter(SysSchemaChecksumParameterName) {
+			var checksumParameter = new QueryParameter(SysSchemaChecksumParameterName, null) {
 				ValueType = userConnection.DataValueTypeManager.GetDataValueTypeByType(typeof(ShortTextDataValueType))
 			};
-			var schemaUIdParameter = new QueryParameter(SysSchemaUIdParameterName);
+			var schemaUIdParameter = new QueryParameter(SysSchemaUIdParameterName, null);
 			var update = new Update(userConnection, "SysSchema")
 						.Set(ChecksumParameterName, checksumParameter)
 						.Where("UId").IsEqual(schemaUIdParameter)
@@ -1763,29 +1763,29 @@ namespace DorraVex.Core.Packages {
 			Select schemaIdSelect = new Select(SystemUserConnection).Column("SysSchema", "Id").From("SysSchema")
 				.InnerJoin("SysPackage")
 				.On("SysPackage", "Id").IsEqual("SysSchema", SysPackageIdParameterName)
-				.Where("SysSchema", "Name").IsEqual(new QueryParameter(SysSchemaNameParameterName))
-				.And("SysSchema", SchemaManagerNameParameterName).IsEqual(new QueryParameter(SchemaManagerNameParameterName))
+				.Where("SysSchema", "Name").IsEqual(new QueryParameter(SysSchemaNameParameterName, null))
+				.And("SysSchema", SchemaManagerNameParameterName).IsEqual(new QueryParameter(SchemaManagerNameParameterName, null))
 				.And("SysSchema", "ExtendParent").IsEqual(Column.Parameter(false))
-				.And("SysPackage", SysWorkspaceIdParameterName).IsEqual(new QueryParameter(SysWorkspaceIdParameterName)) as Select;
+				.And("SysPackage", SysWorkspaceIdParameterName).IsEqual(new QueryParameter(SysWorkspaceIdParameterName, null)) as Select;
 			return schemaIdSelect;
 		}
 
 		private Select GetPackageIdSelect() {
 			Select select = new Select(SystemUserConnection).Column("Id").From("SysPackage")
-				.Where("UId").IsEqual(new QueryParameter(SysPackageUIdParameterName))
-					.And(SysWorkspaceIdParameterName).IsEqual(new QueryParameter(SysWorkspaceIdParameterName)) as Select;
+				.Where("UId").IsEqual(new QueryParameter(SysPackageUIdParameterName, null))
+					.And(SysWorkspaceIdParameterName).IsEqual(new QueryParameter(SysWorkspaceIdParameterName, null)) as Select;
 			return select;
 		}
 
 		private void InitializeCoreResourceChecksumUpdate() {
 			Select packageIdSelect = GetPackageIdSelect();
 			_coreResourceChecksumUpdate = new Update(SystemUserConnection, "SysPackageResourceChecksum")
-				.Set(ModifiedOnParameterName, new QueryParameter(ModifiedOnParameterName))
-				.Set(ModifiedByIdParameterName, new QueryParameter(ModifiedByIdParameterName))				
-				.Set(ChecksumParameterName, new QueryParameter(ChecksumParameterName))
+				.Set(ModifiedOnParameterName, new QueryParameter(ModifiedOnParameterName, null))
+				.Set(ModifiedByIdParameterName, new QueryParameter(ModifiedByIdParameterName, null))				
+				.Set(ChecksumParameterName, new QueryParameter(ChecksumParameterName, null))
 				.Where(SysPackageIdParameterName).IsEqual(packageIdSelect)
-				.And("SysCultureId").IsEqual(new QueryParameter(CultureIdParameterName))
-				.And(ResourceManagerNameParameterName).IsEqual(new QueryParameter(ResourceManagerNameParameterName)) as Update;
+				.And("SysCultureId").IsEqual(new QueryParameter(CultureIdParameterName, null))
+				.And(ResourceManagerNameParameterName).IsEqual(new QueryParameter(ResourceManagerNameParameterName, null)) as Update;
 			_coreResourceChecksumUpdate.InitializeParameters();
 		}
 
@@ -1793,11 +1793,11 @@ namespace DorraVex.Core.Packages {
 			Select packageIdSelect = GetPackageIdSelect();
 			Select schemaIdSelect = GetSchemaIdSelect();
 			_schemaResourceChecksumUpdate = new Update(SystemUserConnection, "SysPackageResourceChecksum")
-				.Set(ModifiedOnParameterName, new QueryParameter(ModifiedOnParameterName))
-				.Set(ModifiedByIdParameterName, new QueryParameter(ModifiedByIdParameterName))
-				.Set(ChecksumParameterName, new QueryParameter(ChecksumParameterName))
+				.Set(ModifiedOnParameterName, new QueryParameter(ModifiedOnParameterName, null))
+				.Set(ModifiedByIdParameterName, new QueryParameter(ModifiedByIdParameterName, null))
+				.Set(ChecksumParameterName, new QueryParameter(ChecksumParameterName, null))
 				.Where(SysPackageIdParameterName).IsEqual(packageIdSelect)
-				.And("SysCultureId").IsEqual(new QueryParameter(CultureIdParameterName))
+				.And("SysCultureId").IsEqual(new QueryParameter(CultureIdParameterName, null))
 				.And(SysSchemaIdParameterName).IsEqual(schemaIdSelect) as Update;
 			_schemaResourceChecksumUpdate.InitializeParameters();
 		}
@@ -1806,13 +1806,13 @@ namespace DorraVex.Core.Packages {
 			Select packageIdSelect = GetPackageIdSelect();
 			_coreResourceChecksumInsert = new Insert(SystemUserConnection)
 				.Into("SysPackageResourceChecksum")
-				.Set("CreatedOn", new QueryParameter(ModifiedOnParameterName))
-				.Set("CreatedById", new QueryParameter(ModifiedByIdParameterName))
-				.Set(ModifiedOnParameterName, new QueryParameter(ModifiedOnParameterName))
-				.Set(ModifiedByIdParameterName, new QueryParameter(ModifiedByIdParameterName))		
-				.Set(ChecksumParameterName, new QueryParameter(ChecksumParameterName))				
-				.Set("SysCultureId", new QueryParameter(CultureIdParameterName))										
-				.Set(ResourceManagerNameParameterName, new QueryParameter(ResourceManagerNameParameterName))																
+				.Set("CreatedOn", new QueryParameter(ModifiedOnParameterName, null))
+				.Set("CreatedById", new QueryParameter(ModifiedByIdParameterName, null))
+				.Set(ModifiedOnParameterName, new QueryParameter(ModifiedOnParameterName, null))
+				.Set(ModifiedByIdParameterName, new QueryParameter(ModifiedByIdParameterName, null))		
+				.Set(ChecksumParameterName, new QueryParameter(ChecksumParameterName, null))				
+				.Set("SysCultureId", new QueryParameter(CultureIdParameterName, null))										
+				.Set(ResourceManagerNameParameterName, new QueryParameter(ResourceManagerNameParameterName, null))																
 				.Set(SysPackageIdParameterName, packageIdSelect);
 			_coreResourceChecksumInsert.InitializeParameters();
 		}
@@ -1822,12 +1822,12 @@ namespace DorraVex.Core.Packages {
 			Select schemaIdSelect = GetSchemaIdSelect();
 			_schemaResourceChecksumInsert = new Insert(SystemUserConnection)
 				.Into("SysPackageResourceChecksum")
-				.Set("CreatedOn", new QueryParameter(ModifiedOnParameterName))
-				.Set("CreatedById", new QueryParameter(ModifiedByIdParameterName))				
-				.Set(ModifiedOnParameterName, new QueryParameter(ModifiedOnParameterName))
-				.Set(ModifiedByIdParameterName, new QueryParameter(ModifiedByIdParameterName))		
-				.Set(ChecksumParameterName, new QueryParameter(ChecksumParameterName))				
-				.Set("SysCultureId", new QueryParameter(CultureIdParameterName))								
+				.Set("CreatedOn", new QueryParameter(ModifiedOnParameterName, null))
+				.Set("CreatedById", new QueryParameter(ModifiedByIdParameterName, null))				
+				.Set(ModifiedOnParameterName, new QueryParameter(ModifiedOnParameterName, null))
+				.Set(ModifiedByIdParameterName, new QueryParameter(ModifiedByIdParameterName, null))		
+				.Set(ChecksumParameterName, new QueryParameter(ChecksumParameterName, null))				
+				.Set("SysCultureId", new QueryParameter(CultureIdParameterName, null))								
 				.Set(SysSchemaIdParameterName, schemaIdSelect)
 				.Set(SysPackageIdParameterName, packageIdSelect);
 			_schemaResourceChecksumInsert.InitializeParameters();
