@@ -224,7 +224,7 @@ CREATE TABLE "SysSchema" (
 	"LockedById" uuid,
 	"ClientContentModifiedOn" timestamp,
 	"StructureModifiedOn" timestamp,
-	"LastError" text NOT NULL DEFAULT '',
+	"LastError" text,
 	"UId" uuid NOT NULL,
 	"Name" varchar(250) NOT NULL,
 	"Caption" varchar(250) NOT NULL DEFAULT '',
@@ -533,7 +533,8 @@ CREATE TABLE "SysPackageReferenceAssembly" (
 	"Data" bytea,
 	"IsNetStandard" boolean NOT NULL DEFAULT false
 );
--- Body: the script's text, which the package storage writes and the installer runs.
+-- Body: the script's text, which the package storage writes and the installer runs; the installer marks scripts and
+-- data that failed with NeedInstall and LastError.
 CREATE TABLE "SysPackageSqlScript" (
 	"Id" uuid PRIMARY KEY,
 	"CreatedOn" timestamp DEFAULT now(),
@@ -548,7 +549,7 @@ CREATE TABLE "SysPackageSqlScript" (
 	"DBEngineType" integer NOT NULL DEFAULT 0,
 	"InstallType" integer NOT NULL DEFAULT 0,
 	"NeedInstall" boolean NOT NULL DEFAULT false,
-	"LastError" text NOT NULL DEFAULT '',
+	"LastError" text,
 	"Body" text NOT NULL DEFAULT ''
 );
 CREATE TABLE "SysSqlScriptDependency" (
@@ -573,7 +574,9 @@ CREATE TABLE "SysPackageSchemaData" (
 	"IsChanged" boolean NOT NULL DEFAULT false,
 	"SysSchemaId" uuid REFERENCES "SysSchema"("Id"),
 	"InstallType" integer NOT NULL DEFAULT 0,
-	"Data" bytea
+	"Data" bytea,
+	"NeedInstall" boolean NOT NULL DEFAULT false,
+	"LastError" text
 );
 CREATE TABLE "SysPackageSchemaDataColumn" (
 	"Id" uuid PRIMARY KEY DEFAULT gen_random_uuid(),
@@ -587,6 +590,16 @@ CREATE TABLE "SysPackageSchemaDataColumn" (
 	"DataValueTypeUId" uuid,
 	"IsKey" boolean NOT NULL DEFAULT false,
 	"IsForceUpdate" boolean NOT NULL DEFAULT false
+);
+CREATE TABLE "SysPackageDataLcz" (
+	"Id" uuid PRIMARY KEY DEFAULT gen_random_uuid(),
+	"CreatedOn" timestamp DEFAULT now(),
+	"CreatedById" uuid,
+	"ModifiedOn" timestamp DEFAULT now(),
+	"ModifiedById" uuid,
+	"SysPackageSchemaDataId" uuid NOT NULL REFERENCES "SysPackageSchemaData"("Id") ON DELETE CASCADE,
+	"SysCultureId" uuid REFERENCES "SysCulture"("Id"),
+	"Data" bytea
 );
 CREATE TABLE "SysPackageHierarchy" (
 	"Id" uuid PRIMARY KEY DEFAULT gen_random_uuid(),
@@ -664,3 +677,13 @@ BEGIN
 		"tsp_ActualizePackageHierarchy"."SysWorkspaceId"
 	FROM "Hierarchy" AS h GROUP BY h."PackageId", h."DependOnPackageId";
 END $$;
+-- The primary culture, whose rows package data writes (without it the start falls back to ru-RU, which is absent).
+INSERT INTO "SysSettings"("Id", "Name", "Code", "ValueTypeName", "ReferenceSchemaUId") VALUES
+	('3d5f0a42-7c1b-4e8a-9f26-1b7e4c9d2a31', 'Primary culture', 'PrimaryCulture', 'Lookup',
+		'ffc193e1-04bc-472b-bdc0-3333d1df84e4')
+	ON CONFLICT ("Code") DO NOTHING;
+INSERT INTO "SysSettingsValue"("Id", "SysSettingsId", "SysAdminUnitId", "GuidValue")
+	SELECT '3d5f0a42-7c1b-4e8a-9f26-1b7e4c9d2a32', "Id", 'a29a3ba5-4b0d-de11-9a51-005056c00008',
+		'a5420246-0a8e-e111-84a3-00155d054c03'
+	FROM "SysSettings" WHERE "Code" = 'PrimaryCulture'
+		AND NOT EXISTS (SELECT 1 FROM "SysSettingsValue" AS v WHERE v."SysSettingsId" = "SysSettings"."Id");

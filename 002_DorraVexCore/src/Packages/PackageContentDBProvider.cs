@@ -14,6 +14,7 @@ namespace DorraVex.Core.Packages
 	using System.Data;
 	using System.IO;
 	using System.Linq;
+	using System.Text;
 
 	internal class PackageContentDBProvider : IPackageContentProvider, IPackageDataProvider,
 		IPackageResourceProvider, IFileContentProvider
@@ -666,7 +667,8 @@ namespace DorraVex.Core.Packages
 				using (DBExecutor dbExecutor = UserConnection.EnsureDBConnection()) {
 					using (IDataReader reader = SqlScriptBodySelect.ExecuteReader(dbExecutor)) {
 						if (reader.Read()) {
-							return reader.GetStreamValue(PackageSqlScriptBodyColumnName);
+							return new MemoryStream(Encoding.UTF8.GetBytes(
+								reader.GetColumnValue<string>(PackageSqlScriptBodyColumnName)));
 						}
 					}
 				}
