@@ -677,13 +677,3 @@ BEGIN
 		"tsp_ActualizePackageHierarchy"."SysWorkspaceId"
 	FROM "Hierarchy" AS h GROUP BY h."PackageId", h."DependOnPackageId";
 END $$;
--- The primary culture, whose rows package data writes (without it the start falls back to ru-RU, which is absent).
-INSERT INTO "SysSettings"("Id", "Name", "Code", "ValueTypeName", "ReferenceSchemaUId") VALUES
-	('3d5f0a42-7c1b-4e8a-9f26-1b7e4c9d2a31', 'Primary culture', 'PrimaryCulture', 'Lookup',
-		'ffc193e1-04bc-472b-bdc0-3333d1df84e4')
-	ON CONFLICT ("Code") DO NOTHING;
-INSERT INTO "SysSettingsValue"("Id", "SysSettingsId", "SysAdminUnitId", "GuidValue")
-	SELECT '3d5f0a42-7c1b-4e8a-9f26-1b7e4c9d2a32', "Id", 'a29a3ba5-4b0d-de11-9a51-005056c00008',
-		'a5420246-0a8e-e111-84a3-00155d054c03'
-	FROM "SysSettings" WHERE "Code" = 'PrimaryCulture'
-		AND NOT EXISTS (SELECT 1 FROM "SysSettingsValue" AS v WHERE v."SysSettingsId" = "SysSettings"."Id");

@@ -117,6 +117,14 @@ namespace DorraVex.Core.Entities
 				return _entitySchemaReferencesDelete;
 			}
 		}
+
+		/// <summary>
+		/// The manager of the core schemas, which serves the schemas that the database does not hold yet; none for that
+		/// manager itself.
+		/// </summary>
+		private EntitySchemaManager CoreSchemaManager => this is SystemEntitySchemaManager
+			? null
+			: SchemaManagerProvider?.GetManager("SystemEntitySchemaManager") as EntitySchemaManager;
 		#endregion
 
 		#region Properties: Private
@@ -982,6 +990,50 @@ namespace DorraVex.Core.Entities
 		#endregion
 
 		#region Methods: Public
+
+		/// <inheritdoc />
+		public override ISchemaManagerItem<EntitySchema> FindItemByUId(Guid uid) {
+			return base.FindItemByUId(uid) ?? CoreSchemaManager?.FindItemByUId(uid);
+		}
+
+		/// <inheritdoc />
+		public override ISchemaManagerItem<EntitySchema> GetItemByUId(Guid uid) {
+			return FindItemByUId(uid) ?? base.GetItemByUId(uid);
+		}
+
+		/// <inheritdoc />
+		public override ISchemaManagerItem<EntitySchema> FindItemByName(string name) {
+			return base.FindItemByName(name) ?? CoreSchemaManager?.FindItemByName(name);
+		}
+
+		/// <inheritdoc />
+		public override ISchemaManagerItem<EntitySchema> GetItemByName(string name) {
+			return FindItemByName(name) ?? base.GetItemByName(name);
+		}
+
+		/// <inheritdoc />
+		public override EntitySchema FindInstanceByUId(Guid uid) {
+			return base.FindInstanceByUId(uid) ?? CoreSchemaManager?.FindInstanceByUId(uid);
+		}
+
+		/// <inheritdoc />
+		public override EntitySchema GetInstanceByUId(Guid uid) {
+			return base.FindItemByUId(uid) == null && CoreSchemaManager?.FindItemByUId(uid) != null
+				? CoreSchemaManager.GetInstanceByUId(uid)
+				: base.GetInstanceByUId(uid);
+		}
+
+		/// <inheritdoc />
+		public override EntitySchema FindInstanceByName(string name) {
+			return base.FindInstanceByName(name) ?? CoreSchemaManager?.FindInstanceByName(name);
+		}
+
+		/// <inheritdoc />
+		public override EntitySchema GetInstanceByName(string name) {
+			return base.FindItemByName(name) == null && CoreSchemaManager?.FindItemByName(name) != null
+				? CoreSchemaManager.GetInstanceByName(name)
+				: base.GetInstanceByName(name);
+		}
 
 		/// <inheritdoc />
 		public override SchemaCodeGenerator<EntitySchema> GetGenerator(UserConnection userConnection) {

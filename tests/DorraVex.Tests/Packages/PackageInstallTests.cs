@@ -3,6 +3,7 @@ namespace DorraVex.Tests.Packages
 	using System;
 	using System.IO;
 	using System.Linq;
+	using DorraVex.Common;
 	using DorraVex.Core;
 	using DorraVex.Core.DB;
 	using DorraVex.Core.Entities;
@@ -17,6 +18,7 @@ namespace DorraVex.Tests.Packages
 	public class PackageInstallTests : IDisposable
 	{
 
+		private static readonly Guid EnglishCultureId = new Guid("a5420246-0a8e-e111-84a3-00155d054c03");
 		private readonly UserConnection _userConnection;
 		private readonly string _rootPath = Path.Combine(Path.GetTempPath(), "dv-install-" + Guid.NewGuid().ToString("N"));
 		private readonly string _suffix = Guid.NewGuid().ToString("N").Substring(0, 8);
@@ -97,7 +99,15 @@ namespace DorraVex.Tests.Packages
 			var install = new PackageInstallUtilities(_userConnection);
 			Assert.True(install.SaveSchemaDBStructure(new[] { _schemaUId }, false));
 			Assert.True(install.InstallSqlScripts(new[] { _scriptUId }, false));
-			Assert.True(install.InstallData(new[] { _dataUId }, false));
+			// Package data is written in the primary culture, which the database names in the PrimaryCulture setting.
+			System.Globalization.CultureInfo primaryCulture = GeneralResourceStorage.DefCulture;
+			Guid primaryCultureId = GeneralResourceStorage.DefCultureId;
+			GeneralResourceStorage.SetDefCulture(EnglishCultureId, new System.Globalization.CultureInfo("en-US"));
+			try {
+				Assert.True(install.InstallData(new[] { _dataUId }, false));
+			} finally {
+				GeneralResourceStorage.SetDefCulture(primaryCultureId, primaryCulture);
+			}
 			return target;
 		}
 
