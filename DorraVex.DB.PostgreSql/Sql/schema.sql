@@ -677,3 +677,9 @@ BEGIN
 		"tsp_ActualizePackageHierarchy"."SysWorkspaceId"
 	FROM "Hierarchy" AS h GROUP BY h."PackageId", h."DependOnPackageId";
 END $$;
+-- The maintainer of this installation: schemas may be saved only into its own packages installed for development.
+INSERT INTO "SysSettings"("Id", "Name", "Code", "ValueTypeName") VALUES
+	('3d5f0a42-7c1b-4e8a-9f26-1b7e4c9d2a33', 'Maintainer', 'Maintainer', 'ShortText');
+INSERT INTO "SysSettingsValue"("Id", "SysSettingsId", "SysAdminUnitId", "TextValue") VALUES
+	('3d5f0a42-7c1b-4e8a-9f26-1b7e4c9d2a34', '3d5f0a42-7c1b-4e8a-9f26-1b7e4c9d2a33',
+		'a29a3ba5-4b0d-de11-9a51-005056c00008', 'Customer');

@@ -1,0 +1,61 @@
+namespace DorraVex.Tests.Core
+{
+	using System;
+	using DorraVex.Common;
+	using DorraVex.Core;
+	using DorraVex.Core.DB;
+	using DorraVex.Core.Entities;
+	using DorraVex.Tests.PostgreSql;
+	using Xunit;
+
+	/// <summary>
+	/// Designs an entity schema in a package of the workspace, saves it and reads it back from the database.
+	/// </summary>
+	[Collection("AppConnection")]
+	public class SchemaDesignTests
+	{
+
+		private readonly UserConnection _userConnection;
+
+		public SchemaDesignTests(PostgreSqlApp app) {
+			app.AppConnection.InitializeWorkspace("Default");
+			_userConnection = app.UserConnection;
+		}
+
+		internal static Guid CreatePackage(UserConnection userConnection, string name) {
+			Guid packageUId = Guid.NewGuid();
+			new Insert(userConnection).Into("SysPackage")
+				.Set("Id", Column.Parameter(Guid.NewGuid()))
+				.Set("UId", Column.Parameter(packageUId))
+				.Set("Name", Column.Parameter(name + packageUId.ToString("N").Substring(0, 8)))
+				.Set("SysWorkspaceId", Column.Parameter(userConnection.Workspace.Id))
+				.Set("Maintainer", Column.Parameter(userConnection.Maintainer))
+				.Set("InstallType", Column.Parameter((int)SysPackageInstallType.Development))
+				.Execute();
+			return packageUId;
+		}
+
+		[Fact(Skip = "Needs the resource texts of DorraVex.Core (issue 25: the new schema's caption, the primary culture) "
+			+ "and a process engine (issue 27: the source of the schema's events process)")]
+		public void SaveSchema_DesignedSchemaLoadsBackByUIdInNewStart() {
+			var manager = (EntitySchemaManager)_userConnection.GetSchemaManager("EntitySchemaManager");
+			Guid packageUId = CreatePackage(_userConnection, "UsrDesign");
+			ISchemaManagerItem<EntitySchema> item = manager.CreateDesignSchema(_userConnection, Guid.Empty, packageUId,
+				false);
+			EntitySchema schema = item.Instance;
+			schema.Name = "UsrDesigned" + item.UId.ToString("N").Substring(0, 8);
+			schema.Columns.Add(new EntitySchemaColumn(schema, schema.DataValueTypeManager.GetInstanceByName("MediumText")) {
+				Name = "UsrTitle", UId = Guid.NewGuid()
+			});
+			Assert.True(manager.SaveSchema(item, _userConnection));
+			using (var app = new PostgreSqlApp()) {
+				app.AppConnection.InitializeWorkspace("Default");
+				var loaded = ((EntitySchemaManager)app.UserConnection.GetSchemaManager("EntitySchemaManager"))
+					.GetItemFromMetaData(item.UId, app.UserConnection).Instance;
+				Assert.Equal(schema.Name, loaded.Name);
+				Assert.NotNull(loaded.Columns.FindByName("UsrTitle"));
+			}
+		}
+
+	}
+}
