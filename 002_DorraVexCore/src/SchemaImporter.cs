@@ -869,7 +869,7 @@ namespace DorraVex.Core
 			SchemaDataDescriptor schemaDescriptor = GetSchemaDataDescriptor(schemaData, userConnection);
 			SysSchema sysSchema = schemaDescriptor.SysSchema;
 			// Whatever package the JSON named, the schema always ends up in the target package.
-			sysSchema.SysPackageId = sysSchema.SysPackageId == packageId ? sysSchema.SysPackageId : packageId;
+			sysSchema.SysPackageId = packageId;
 			sysSchema.SysPackageName = packageName;
 			// An absent MetaData field gives an empty string here, so the stored metadata is never
 			// null.

@@ -263,7 +263,8 @@ CREATE TABLE "SysLocalizableValue" (
 	"Value" text NOT NULL DEFAULT '',
 	"ResourceType" integer NOT NULL DEFAULT 0,
 	"ImageData" bytea,
-	"ResourceManager" varchar(250) NOT NULL DEFAULT ''
+	"ResourceManager" varchar(250) NOT NULL DEFAULT '',
+	"IsChanged" boolean NOT NULL DEFAULT false
 );
 
 CREATE TABLE "SysSchemaUserProperty" (
@@ -533,7 +534,7 @@ CREATE TABLE "SysPackageReferenceAssembly" (
 	"Data" bytea,
 	"IsNetStandard" boolean NOT NULL DEFAULT false
 );
--- Body: the script's text, which the package storage writes and the installer runs; the installer marks scripts and
+-- Body: the script's text in UTF-8, which the package storage writes and the installer runs; the installer marks scripts and
 -- data that failed with NeedInstall and LastError.
 CREATE TABLE "SysPackageSqlScript" (
 	"Id" uuid PRIMARY KEY,
@@ -550,7 +551,7 @@ CREATE TABLE "SysPackageSqlScript" (
 	"InstallType" integer NOT NULL DEFAULT 0,
 	"NeedInstall" boolean NOT NULL DEFAULT false,
 	"LastError" text,
-	"Body" text NOT NULL DEFAULT ''
+	"Body" bytea
 );
 CREATE TABLE "SysSqlScriptDependency" (
 	"Id" uuid PRIMARY KEY DEFAULT gen_random_uuid(),

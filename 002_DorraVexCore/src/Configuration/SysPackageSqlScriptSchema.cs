@@ -40,6 +40,7 @@ namespace DorraVex.Core.Configuration
 			Columns.Add(CreateInstallTypeColumn());
 			Columns.Add(CreateNeedInstallColumn());
 			Columns.Add(CreateLastErrorColumn());
+			Columns.Add(CreateBodyColumn());
 		}
 
 		protected virtual EntitySchemaColumn CreateDBEngineTypeColumn() {
@@ -76,6 +77,16 @@ namespace DorraVex.Core.Configuration
 			return new EntitySchemaColumn(this, DataValueTypeManager.GetInstanceByName("MaxSizeText")) {
 				UId = new Guid("29f1d94a-49b7-5762-9b3f-a7106c0e721c"),
 				Name = "LastError",
+				CreatedInSchemaUId = new Guid("d06ec721-ade7-4d80-b187-059f61168f9d"),
+				ModifiedInSchemaUId = new Guid("d06ec721-ade7-4d80-b187-059f61168f9d"),
+				CreatedInPackageId = Constants.BasePackageId
+			};
+		}
+
+		protected virtual EntitySchemaColumn CreateBodyColumn() {
+			return new EntitySchemaColumn(this, DataValueTypeManager.GetInstanceByName("Binary")) {
+				UId = new Guid("2043c8ad-1ff6-4d9b-b595-3d61c7f39805"),
+				Name = "Body",
 				CreatedInSchemaUId = new Guid("d06ec721-ade7-4d80-b187-059f61168f9d"),
 				ModifiedInSchemaUId = new Guid("d06ec721-ade7-4d80-b187-059f61168f9d"),
 				CreatedInPackageId = Constants.BasePackageId

@@ -14,7 +14,6 @@ namespace DorraVex.Core.Packages
 	using System.Data;
 	using System.IO;
 	using System.Linq;
-	using System.Text;
 
 	internal class PackageContentDBProvider : IPackageContentProvider, IPackageDataProvider,
 		IPackageResourceProvider, IFileContentProvider
@@ -667,8 +666,7 @@ namespace DorraVex.Core.Packages
 				using (DBExecutor dbExecutor = UserConnection.EnsureDBConnection()) {
 					using (IDataReader reader = SqlScriptBodySelect.ExecuteReader(dbExecutor)) {
 						if (reader.Read()) {
-							return new MemoryStream(Encoding.UTF8.GetBytes(
-								reader.GetColumnValue<string>(PackageSqlScriptBodyColumnName)));
+							return reader.GetStreamValue(PackageSqlScriptBodyColumnName);
 						}
 					}
 				}

@@ -476,7 +476,7 @@ namespace DorraVex.Core.Packages
 					};
 					if (sqlScript.State != PackageStorageObjectState.Deleted) {
 						using (Stream body = contentProvider.GetSqlScript(package, sqlScript)) {
-							values["Body"] = body == null ? string.Empty : new StreamReader(body).ReadToEnd();
+							values["Body"] = body == null ? Array.Empty<byte>() : body.ReadAllBytes();
 						}
 					}
 					SaveElement(dbExecutor, "SysPackageSqlScript", packageId, sqlScript, values);

@@ -1,12 +1,14 @@
 namespace DorraVex.Tests.Packages
 {
 	using System;
+	using System.Collections.Generic;
 	using System.IO;
 	using System.Linq;
 	using DorraVex.Common;
 	using DorraVex.Core;
 	using DorraVex.Core.DB;
 	using DorraVex.Core.Entities;
+	using DorraVex.Core.PackageHierarchy;
 	using DorraVex.Core.Packages;
 	using DorraVex.Tests.PostgreSql;
 	using Xunit;
@@ -23,6 +25,7 @@ namespace DorraVex.Tests.Packages
 		private readonly string _rootPath = Path.Combine(Path.GetTempPath(), "dv-install-" + Guid.NewGuid().ToString("N"));
 		private readonly string _suffix = Guid.NewGuid().ToString("N").Substring(0, 8);
 		private readonly Guid _packageUId = Guid.NewGuid();
+		private readonly Guid _basePackageUId = Guid.NewGuid();
 		private readonly Guid _schemaUId = Guid.NewGuid();
 		private readonly Guid _scriptUId = Guid.NewGuid();
 		private readonly Guid _dataUId = Guid.NewGuid();
@@ -35,6 +38,8 @@ namespace DorraVex.Tests.Packages
 		}
 
 		private string PackageName => "UsrInstall" + _suffix;
+
+		private string BasePackageName => "UsrInstallBase" + _suffix;
 
 		private string SchemaName => "UsrInstalled" + _suffix;
 
@@ -59,16 +64,21 @@ namespace DorraVex.Tests.Packages
 			}
 		}
 
-		private void Write(string relativePath, string text) {
-			string path = Path.Combine(_rootPath, "source", PackageName, relativePath);
+		private void Write(string relativePath, string text, string packageName = null) {
+			string path = Path.Combine(_rootPath, "source", packageName ?? PackageName, relativePath);
 			Directory.CreateDirectory(Path.GetDirectoryName(path));
 			File.WriteAllText(path, text);
 		}
 
+		private static string PackageDescriptor(Guid uid, string name, string dependsOn) {
+			return "{\"Descriptor\": {" + $"\"UId\": \"{uid}\", \"PackageVersion\": \"7.8\", \"Name\": \"{name}\","
+				+ $"\"Type\": 0, \"ModifiedOnUtc\": \"2024-05-06T07:08:09\", \"Maintainer\": \"Customer\", \"DependsOn\": [{dependsOn}]}}}}";
+		}
+
 		private string WritePackageFolder() {
-			Write("descriptor.json", "{\"Descriptor\": {" + $"\"UId\": \"{_packageUId}\", \"PackageVersion\": \"7.8\","
-				+ $"\"Name\": \"{PackageName}\", \"Type\": 0, \"ModifiedOnUtc\": \"2024-05-06T07:08:09\","
-				+ "\"Maintainer\": \"Customer\", \"DependsOn\": []}}");
+			Write("descriptor.json", PackageDescriptor(_basePackageUId, BasePackageName, string.Empty), BasePackageName);
+			Write("descriptor.json", PackageDescriptor(_packageUId, PackageName,
+				$"{{\"UId\": \"{_basePackageUId}\", \"PackageVersion\": \"7.8\", \"Name\": \"{BasePackageName}\"}}"));
 			Write(Path.Combine("Schemas", SchemaName, "descriptor.json"), "{\"Descriptor\": {"
 				+ $"\"UId\": \"{_schemaUId}\", \"Name\": \"{SchemaName}\", \"ManagerName\": \"EntitySchemaManager\","
 				+ "\"Caption\": \"Installed\", \"ExtendParent\": false, \"DependsOn\": []}}");
@@ -115,9 +125,102 @@ namespace DorraVex.Tests.Packages
 		public void Install_PackageFolderAppliesStructureScriptAndData() {
 			Install();
 			var titles = new Select(_userConnection).Column("UsrTitle").From(SchemaName).OrderByAsc("UsrTitle") as Select;
-			var read = new System.Collections.Generic.List<string>();
-			titles.ExecuteReader(reader => read.Add(reader.GetString(0)));
-			Assert.Equal(new[] { "By data", "By script" }, read);
+			Assert.Equal(new[] { "By data", "By script" }, Read<string>(titles));
+		}
+
+		private static List<T> Read<T>(Select select) {
+			var values = new List<T>();
+			select.ExecuteReader(reader => values.Add(reader.GetColumnValue<T>(reader.GetName(0))));
+			return values;
+		}
+
+		[Fact]
+		public void Export_InstalledPackageToFolderAndZip() {
+			Install();
+			var storage = new PackageDBStorage(_userConnection.AppConnection);
+			storage.Load();
+			Package package = storage.Packages.Single(item => item.Name == PackageName);
+			foreach (Descriptor item in new Descriptor[] { package }.Concat(package.Schemas).Concat(package.SqlScripts)
+					.Concat(package.PackageData)) {
+				item.State = PackageStorageObjectState.New;
+			}
+			string folderPath = Path.Combine(_rootPath, "folder");
+			string zipPath = Path.Combine(_rootPath, "zip");
+			var folder = new PackageFileStorage(folderPath);
+			var zip = new PackageZipFileStorage(zipPath, new Uri(zipPath));
+			foreach (PackageStorage target in new PackageStorage[] { folder, zip }) {
+				Directory.CreateDirectory(target == folder ? folderPath : zipPath);
+				target.Add(package);
+				Assert.True(target.Save(storage.GetPackageContentProvider()));
+			}
+			Assert.Contains("By script", File.ReadAllText(Path.Combine(folderPath, PackageName, "SqlScripts",
+				"UsrFill" + _suffix, "UsrFill" + _suffix + ".sql")));
+			Assert.Contains("By data", File.ReadAllText(Path.Combine(folderPath, PackageName, "Data", "UsrData" + _suffix,
+				"data.json")));
+			Assert.True(File.Exists(Path.Combine(folderPath, PackageName, "Schemas", SchemaName, "metadata.json")));
+			Assert.True(File.Exists(Path.Combine(zipPath, PackageName + ".gz")));
+		}
+
+		[Fact]
+		public void UpdatePackageHierarchy_PackageDependsOnItsBasePackage() {
+			Install();
+			new PackageHierarchyManager(_userConnection, _userConnection.Workspace.Id).UpdatePackageHierarchy();
+			var level = new Select(_userConnection).Column("Level").From("SysPackageHierarchy")
+				.Where("BaseSysPackageId").IsEqual(Column.Parameter(PackageId(_packageUId)))
+				.And("DependOnPackageId").IsEqual(Column.Parameter(PackageId(_basePackageUId))) as Select;
+			Assert.Equal(new[] { 1 }, Read<int>(level));
+		}
+
+		private Guid PackageId(Guid packageUId) {
+			return WorkspaceUtilities.GetPackageIdByUId(packageUId, _userConnection);
+		}
+
+		[Fact]
+		public void PackageElementUtilities_EditsScriptAndDataBinding() {
+			PackageDBStorage storage = Install();
+			Package package = storage.Packages.Single(item => item.Name == PackageName);
+			var utilities = new PackageElementUtilities(_userConnection);
+			SqlScriptDescriptor script = package.SqlScripts.Single();
+			utilities.SaveSqlScript(script, "SELECT 'Edited';");
+			var body = new Select(_userConnection).Column("Body").From("SysPackageSqlScript")
+				.Where("UId").IsEqual(Column.Parameter(_scriptUId)) as Select;
+			Assert.Equal("SELECT 'Edited';", System.Text.Encoding.UTF8.GetString(Read<byte[]>(body).Single()));
+			EntitySchema schema = _userConnection.EntitySchemaManager.FindInstanceFromMetaDataByPackageUId(_schemaUId,
+				_packageUId, _userConnection);
+			var query = new EntitySchemaQuery(schema);
+			query.AddColumn("UsrTitle");
+			Guid dataId = utilities.SavePackageSchemaData("UsrData" + _suffix, PackageId(_packageUId), query);
+			var data = new Select(_userConnection).Column("Data").From("SysPackageSchemaData")
+				.Where("Id").IsEqual(Column.Parameter(dataId)) as Select;
+			string text = System.Text.Encoding.UTF8.GetString(Read<byte[]>(data).Single());
+			Assert.Contains("By script", text);
+			Assert.Contains("By data", text);
+		}
+
+		[Fact]
+		public void SchemaImporter_ExportsSchemaAndImportsItIntoAnotherPackage() {
+			Install();
+			var schemaIds = new Select(_userConnection).Column("Id").From("SysSchema")
+				.Where("UId").IsEqual(Column.Parameter(_schemaUId)) as Select;
+			string exported = SchemaImporter.ExportSchema(Read<Guid>(schemaIds).Single(),
+				(SystemUserConnection)_userConnection.AppConnection.SystemUserConnection);
+			SchemaImporter.ImportSchemaToWorkspace(exported, _basePackageUId, _userConnection);
+			var packages = new Select(_userConnection).Column("SysPackageId").From("SysSchema")
+				.Where("UId").IsEqual(Column.Parameter(_schemaUId)) as Select;
+			Assert.Contains(PackageId(_basePackageUId), Read<Guid>(packages));
+		}
+
+		[Fact]
+		public void CopyWorkspace_CopiesPackagesIntoAnotherWorkspace() {
+			Install();
+			Guid targetId = Guid.NewGuid();
+			new Insert(_userConnection).Into("SysWorkspace").Set("Id", Column.Parameter(targetId))
+				.Set("Name", Column.Parameter("UsrCopy" + _suffix)).Execute();
+			new WorkspaceUtilities(_userConnection.AppConnection).CopyWorkspace(_userConnection.Workspace.Id, targetId,
+				_userConnection.CurrentUser.Id);
+			var names = new Select(_userConnection).Column("Name").From("SysPackage")
+				.Where("SysWorkspaceId").IsEqual(Column.Parameter(targetId)) as Select;
+			Assert.Contains(PackageName, Read<string>(names));
 		}
 
 	}
