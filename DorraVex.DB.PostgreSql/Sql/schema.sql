@@ -576,6 +576,7 @@ CREATE TABLE "SysPackageSchemaData" (
 	"SysSchemaId" uuid REFERENCES "SysSchema"("Id"),
 	"InstallType" integer NOT NULL DEFAULT 0,
 	"Data" bytea,
+	"FilterData" bytea,
 	"NeedInstall" boolean NOT NULL DEFAULT false,
 	"LastError" text
 );

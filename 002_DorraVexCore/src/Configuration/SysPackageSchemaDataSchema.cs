@@ -39,6 +39,9 @@ namespace DorraVex.Core.Configuration
 			Columns.Add(CreateSysSchemaColumn());
 			Columns.Add(CreateInstallTypeColumn());
 			Columns.Add(CreateDataColumn());
+			Columns.Add(CreateFilterDataColumn());
+			Columns.Add(CreateNeedInstallColumn());
+			Columns.Add(CreateLastErrorColumn());
 		}
 
 		protected virtual EntitySchemaColumn CreateSysSchemaColumn() {
@@ -68,6 +71,36 @@ namespace DorraVex.Core.Configuration
 			return new EntitySchemaColumn(this, DataValueTypeManager.GetInstanceByName("Binary")) {
 				UId = new Guid("55b20b89-2c5f-5845-95db-23eeb40549e5"),
 				Name = "Data",
+				CreatedInSchemaUId = new Guid("4cec7385-4a1c-47df-89f4-97cde394e167"),
+				ModifiedInSchemaUId = new Guid("4cec7385-4a1c-47df-89f4-97cde394e167"),
+				CreatedInPackageId = Constants.BasePackageId
+			};
+		}
+
+		protected virtual EntitySchemaColumn CreateFilterDataColumn() {
+			return new EntitySchemaColumn(this, DataValueTypeManager.GetInstanceByName("Binary")) {
+				UId = new Guid("fb4a6e54-9933-4bdf-9f89-bc5fea9073e8"),
+				Name = "FilterData",
+				CreatedInSchemaUId = new Guid("4cec7385-4a1c-47df-89f4-97cde394e167"),
+				ModifiedInSchemaUId = new Guid("4cec7385-4a1c-47df-89f4-97cde394e167"),
+				CreatedInPackageId = Constants.BasePackageId
+			};
+		}
+
+		protected virtual EntitySchemaColumn CreateNeedInstallColumn() {
+			return new EntitySchemaColumn(this, DataValueTypeManager.GetInstanceByName("Boolean")) {
+				UId = new Guid("541a20c2-8a0e-43e8-9fc9-c0bec7475b73"),
+				Name = "NeedInstall",
+				CreatedInSchemaUId = new Guid("4cec7385-4a1c-47df-89f4-97cde394e167"),
+				ModifiedInSchemaUId = new Guid("4cec7385-4a1c-47df-89f4-97cde394e167"),
+				CreatedInPackageId = Constants.BasePackageId
+			};
+		}
+
+		protected virtual EntitySchemaColumn CreateLastErrorColumn() {
+			return new EntitySchemaColumn(this, DataValueTypeManager.GetInstanceByName("MaxSizeText")) {
+				UId = new Guid("a9f8ac44-6322-4346-9cc3-94786c7c353d"),
+				Name = "LastError",
 				CreatedInSchemaUId = new Guid("4cec7385-4a1c-47df-89f4-97cde394e167"),
 				ModifiedInSchemaUId = new Guid("4cec7385-4a1c-47df-89f4-97cde394e167"),
 				CreatedInPackageId = Constants.BasePackageId

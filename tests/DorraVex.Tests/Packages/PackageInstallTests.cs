@@ -4,12 +4,15 @@ namespace DorraVex.Tests.Packages
 	using System.Collections.Generic;
 	using System.IO;
 	using System.Linq;
+	using System.Reflection;
 	using DorraVex.Common;
 	using DorraVex.Core;
 	using DorraVex.Core.DB;
 	using DorraVex.Core.Entities;
 	using DorraVex.Core.PackageHierarchy;
 	using DorraVex.Core.Packages;
+	using DorraVex.Core.Process;
+	using Microsoft.Extensions.DependencyInjection;
 	using DorraVex.Tests.PostgreSql;
 	using Xunit;
 
@@ -58,6 +61,10 @@ namespace DorraVex.Tests.Packages
 			schema.PrimaryColumn = schema.AddColumn("Guid", "Id");
 			schema.PrimaryColumn.UId = new Guid("ae0e45ca-c495-4fe7-a39d-3ab7278e1617");
 			schema.AddColumn("MediumText", "UsrTitle").UId = new Guid("a5c1e1d4-0c3c-4b33-9ad0-6e0f0d6f4c21");
+			EmbeddedProcessSchema defProcessSchema = _userConnection.ProcessSchemaManager.DefEmbeddedProcessSchema;
+			schema.EventsProcessSchema = new EmbeddedProcessSchema(defProcessSchema) {
+				UId = Guid.NewGuid(), OwnerSchema = schema, Name = SchemaName + "EventsProcess", ParentSchema = defProcessSchema
+			};
 			using (var writer = new StringWriter()) {
 				manager.GetMetaDataSerializer(_userConnection).Serialize(schema, writer);
 				return writer.ToString();
@@ -204,10 +211,26 @@ namespace DorraVex.Tests.Packages
 				.Where("UId").IsEqual(Column.Parameter(_schemaUId)) as Select;
 			string exported = SchemaImporter.ExportSchema(Read<Guid>(schemaIds).Single(),
 				(SystemUserConnection)_userConnection.AppConnection.SystemUserConnection);
-			SchemaImporter.ImportSchemaToWorkspace(exported, _basePackageUId, _userConnection);
+			// The copy gets its own UId and name: a schema of the workspace is updated in its own package.
+			Guid copyUId = Guid.NewGuid();
+			Guid packageUId = DorraVex.Tests.Core.SchemaDesignTests.CreatePackage(_userConnection, "UsrImport");
+			// The import generates the schema's source, whose events process reads the process engine; the host's thread
+			// works in the primary culture.
+			IServiceProvider services = _userConnection.RequestServices;
+			System.Globalization.CultureInfo culture = GeneralResourceStorage.CurrentCulture;
+			_userConnection.RequestServices = new ServiceCollection().AddSingleton(DispatchProxy.Create<IProcessEngine,
+				DorraVex.Tests.CodeGeneration.EntitySchemaGeneratorTests.ProcessEngineStandIn>()).BuildServiceProvider();
+			GeneralResourceStorage.CurrentCulture = GeneralResourceStorage.DefCulture;
+			try {
+				SchemaImporter.ImportSchemaToWorkspace(exported.Replace(_schemaUId.ToString(), copyUId.ToString())
+					.Replace(SchemaName, "UsrCopy" + _suffix), packageUId, _userConnection);
+			} finally {
+				_userConnection.RequestServices = services;
+				GeneralResourceStorage.CurrentCulture = culture;
+			}
 			var packages = new Select(_userConnection).Column("SysPackageId").From("SysSchema")
-				.Where("UId").IsEqual(Column.Parameter(_schemaUId)) as Select;
-			Assert.Contains(PackageId(_basePackageUId), Read<Guid>(packages));
+				.Where("UId").IsEqual(Column.Parameter(copyUId)) as Select;
+			Assert.Equal(new[] { PackageId(packageUId) }, Read<Guid>(packages));
 		}
 
 		[Fact]
