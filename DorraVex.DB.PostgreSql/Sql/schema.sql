@@ -234,7 +234,7 @@ CREATE TABLE "SysSchema" (
 	"IsNetStandard" boolean NOT NULL DEFAULT false,
 	"Checksum" varchar(250) NOT NULL DEFAULT '',
 	"MetaDataModifiedOn" timestamp,
-	"Descriptor" text,
+	"Descriptor" bytea,
 	"ParentId" uuid,
 	"SysPackageId" uuid REFERENCES "SysPackage"("Id")
 );

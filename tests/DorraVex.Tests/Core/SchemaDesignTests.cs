@@ -5,7 +5,9 @@ namespace DorraVex.Tests.Core
 	using DorraVex.Core;
 	using DorraVex.Core.DB;
 	using DorraVex.Core.Entities;
+	using DorraVex.Core.Process;
 	using DorraVex.Tests.PostgreSql;
+	using Microsoft.Extensions.DependencyInjection;
 	using Xunit;
 
 	/// <summary>
@@ -35,8 +37,7 @@ namespace DorraVex.Tests.Core
 			return packageUId;
 		}
 
-		[Fact(Skip = "Needs the resource texts of DorraVex.Core (issue 25: the new schema's caption, the primary culture) "
-			+ "and a process engine (issue 27: the source of the schema's events process)")]
+		[Fact(Skip = "A new schema takes its caption from the resource texts of DorraVex.Core (issue 25)")]
 		public void SaveSchema_DesignedSchemaLoadsBackByUIdInNewStart() {
 			var manager = (EntitySchemaManager)_userConnection.GetSchemaManager("EntitySchemaManager");
 			Guid packageUId = CreatePackage(_userConnection, "UsrDesign");
@@ -47,7 +48,23 @@ namespace DorraVex.Tests.Core
 			schema.Columns.Add(new EntitySchemaColumn(schema, schema.DataValueTypeManager.GetInstanceByName("MediumText")) {
 				Name = "UsrTitle", UId = Guid.NewGuid()
 			});
-			Assert.True(manager.SaveSchema(item, _userConnection));
+			EmbeddedProcessSchema defProcessSchema = _userConnection.ProcessSchemaManager.DefEmbeddedProcessSchema;
+			schema.EventsProcessSchema = new EmbeddedProcessSchema(defProcessSchema) {
+				UId = Guid.NewGuid(), OwnerSchema = schema, Name = schema.Name + "EventsProcess", ParentSchema = defProcessSchema
+			};
+			// Saving generates the schema's source, whose events process reads the process engine; the host's thread works
+			// in the primary culture.
+			IServiceProvider services = _userConnection.RequestServices;
+			System.Globalization.CultureInfo culture = GeneralResourceStorage.CurrentCulture;
+			_userConnection.RequestServices = new ServiceCollection().AddSingleton(System.Reflection.DispatchProxy.Create<IProcessEngine,
+				DorraVex.Tests.CodeGeneration.EntitySchemaGeneratorTests.ProcessEngineStandIn>()).BuildServiceProvider();
+			GeneralResourceStorage.CurrentCulture = GeneralResourceStorage.DefCulture;
+			try {
+				Assert.True(manager.SaveSchema(item, _userConnection));
+			} finally {
+				_userConnection.RequestServices = services;
+				GeneralResourceStorage.CurrentCulture = culture;
+			}
 			using (var app = new PostgreSqlApp()) {
 				app.AppConnection.InitializeWorkspace("Default");
 				var loaded = ((EntitySchemaManager)app.UserConnection.GetSchemaManager("EntitySchemaManager"))
