@@ -484,8 +484,9 @@ CREATE TABLE "SysSchemaContent" (
 CREATE VIEW "VwSysSchemaInWorkspace" AS
 	SELECT "SysSchema"."Id", "SysSchema"."UId", "SysSchema"."Name", "SysPackage"."SysWorkspaceId",
 		"SysPackage"."UId" AS "PackageUId", "SysSchema"."SysPackageId", "SysSchema"."ManagerName",
-		"SysSchema"."MetaData", "SysSchema"."ExtendParent", "SysSchema"."ParentId", "SysSchema"."Caption",
-		"SysSchema"."IsChanged", "SysSchema"."ModifiedOn"
+		"SysSchema"."MetaData", "SysSchema"."ExtendParent", "SysSchema"."ParentId", "SysSchema"."IsChanged",
+		false AS "NeedUpdateSourceCode", "SysSchema"."CreatedOn", "SysSchema"."CreatedById", "SysSchema"."ModifiedOn",
+		"SysSchema"."ModifiedById"
 	FROM "SysSchema" INNER JOIN "SysPackage" ON "SysPackage"."Id" = "SysSchema"."SysPackageId";
 
 -- Process schemas job: the processes excluded from execution, read when a process schema writes its metadata.
@@ -685,3 +686,53 @@ INSERT INTO "SysSettings"("Id", "Name", "Code", "ValueTypeName") VALUES
 INSERT INTO "SysSettingsValue"("Id", "SysSettingsId", "SysAdminUnitId", "TextValue") VALUES
 	('3d5f0a42-7c1b-4e8a-9f26-1b7e4c9d2a34', '3d5f0a42-7c1b-4e8a-9f26-1b7e4c9d2a33',
 		'a29a3ba5-4b0d-de11-9a51-005056c00008', 'Customer');
+
+-- System entity schema classes: the tables above that a system schema class describes get its columns (an entity
+-- save writes them all; the disabled processes are inserted without Id).
+ALTER TABLE "SysUserInRole"
+	ADD COLUMN IF NOT EXISTS "CreatedOn" timestamp DEFAULT now(),
+	ADD COLUMN IF NOT EXISTS "CreatedById" uuid,
+	ADD COLUMN IF NOT EXISTS "ModifiedOn" timestamp DEFAULT now(),
+	ADD COLUMN IF NOT EXISTS "ModifiedById" uuid;
+ALTER TABLE "SysAdminUnitGrantedRight"
+	ADD COLUMN IF NOT EXISTS "CreatedOn" timestamp DEFAULT now(),
+	ADD COLUMN IF NOT EXISTS "CreatedById" uuid,
+	ADD COLUMN IF NOT EXISTS "ModifiedOn" timestamp DEFAULT now(),
+	ADD COLUMN IF NOT EXISTS "ModifiedById" uuid;
+ALTER TABLE "SysFuncRoleInOrgRole"
+	ADD COLUMN IF NOT EXISTS "CreatedOn" timestamp DEFAULT now(),
+	ADD COLUMN IF NOT EXISTS "CreatedById" uuid,
+	ADD COLUMN IF NOT EXISTS "ModifiedOn" timestamp DEFAULT now(),
+	ADD COLUMN IF NOT EXISTS "ModifiedById" uuid;
+ALTER TABLE "SysEntitySchemaOperationRight"
+	ADD COLUMN IF NOT EXISTS "CreatedOn" timestamp DEFAULT now(),
+	ADD COLUMN IF NOT EXISTS "CreatedById" uuid,
+	ADD COLUMN IF NOT EXISTS "ModifiedById" uuid;
+ALTER TABLE "SysSSPEntitySchemaAccessList"
+	ADD COLUMN IF NOT EXISTS "CreatedOn" timestamp DEFAULT now(),
+	ADD COLUMN IF NOT EXISTS "CreatedById" uuid,
+	ADD COLUMN IF NOT EXISTS "ModifiedOn" timestamp DEFAULT now(),
+	ADD COLUMN IF NOT EXISTS "ModifiedById" uuid,
+	ADD COLUMN IF NOT EXISTS "IsPreset" boolean NOT NULL DEFAULT false;
+ALTER TABLE "VwSysEntitySchemaInWorkspace"
+	ADD COLUMN IF NOT EXISTS "Id" uuid,
+	ADD COLUMN IF NOT EXISTS "CreatedOn" timestamp DEFAULT now(),
+	ADD COLUMN IF NOT EXISTS "CreatedById" uuid,
+	ADD COLUMN IF NOT EXISTS "ModifiedOn" timestamp DEFAULT now(),
+	ADD COLUMN IF NOT EXISTS "ModifiedById" uuid,
+	ADD COLUMN IF NOT EXISTS "ManagerName" varchar(250) NOT NULL DEFAULT '',
+	ADD COLUMN IF NOT EXISTS "ParentId" uuid,
+	ADD COLUMN IF NOT EXISTS "ExtendParent" boolean NOT NULL DEFAULT false,
+	ADD COLUMN IF NOT EXISTS "IsChanged" boolean NOT NULL DEFAULT false,
+	ADD COLUMN IF NOT EXISTS "NeedUpdateSourceCode" boolean NOT NULL DEFAULT false,
+	ADD COLUMN IF NOT EXISTS "SysPackageId" uuid,
+	ADD COLUMN IF NOT EXISTS "PackageUId" uuid,
+	ADD COLUMN IF NOT EXISTS "NeedUpdateStructure" boolean NOT NULL DEFAULT false;
+ALTER TABLE "SysProcessDisabled"
+	ALTER COLUMN "Id" SET DEFAULT gen_random_uuid(),
+	ADD COLUMN IF NOT EXISTS "CreatedOn" timestamp DEFAULT now(),
+	ADD COLUMN IF NOT EXISTS "CreatedById" uuid,
+	ADD COLUMN IF NOT EXISTS "ModifiedOn" timestamp DEFAULT now(),
+	ADD COLUMN IF NOT EXISTS "ModifiedById" uuid,
+	ADD COLUMN IF NOT EXISTS "Name" varchar(250) NOT NULL DEFAULT '',
+	ADD COLUMN IF NOT EXISTS "Description" varchar(250) NOT NULL DEFAULT '';
