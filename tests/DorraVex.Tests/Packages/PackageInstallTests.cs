@@ -12,8 +12,8 @@ namespace DorraVex.Tests.Packages
 	using DorraVex.Core.PackageHierarchy;
 	using DorraVex.Core.Packages;
 	using DorraVex.Core.Process;
-	using Microsoft.Extensions.DependencyInjection;
 	using DorraVex.Tests.PostgreSql;
+	using Microsoft.Extensions.DependencyInjection;
 	using Xunit;
 
 	/// <summary>
@@ -116,7 +116,8 @@ namespace DorraVex.Tests.Packages
 			var install = new PackageInstallUtilities(_userConnection);
 			Assert.True(install.SaveSchemaDBStructure(new[] { _schemaUId }, false));
 			Assert.True(install.InstallSqlScripts(new[] { _scriptUId }, false));
-			// Package data is written in the primary culture, which the database names in the PrimaryCulture setting.
+			// Package data is written in the primary culture; the database names none yet (no PrimaryCulture setting
+			// before the resource texts ship), so the start falls back to a culture that it does not hold.
 			System.Globalization.CultureInfo primaryCulture = GeneralResourceStorage.DefCulture;
 			Guid primaryCultureId = GeneralResourceStorage.DefCultureId;
 			GeneralResourceStorage.SetDefCulture(EnglishCultureId, new System.Globalization.CultureInfo("en-US"));
