@@ -1,0 +1,78 @@
+namespace DorraVex.Tests.Core
+{
+	using System;
+	using DorraVex.Common;
+	using DorraVex.Core;
+	using DorraVex.Core.DB;
+	using DorraVex.Core.Entities;
+	using DorraVex.Core.Process;
+	using DorraVex.Tests.PostgreSql;
+	using Microsoft.Extensions.DependencyInjection;
+	using Xunit;
+
+	/// <summary>
+	/// Designs an entity schema in a package of the workspace, saves it and reads it back from the database.
+	/// </summary>
+	[Collection("AppConnection")]
+	public class SchemaDesignTests
+	{
+
+		private readonly UserConnection _userConnection;
+
+		public SchemaDesignTests(PostgreSqlApp app) {
+			app.AppConnection.InitializeWorkspace("Default");
+			_userConnection = app.UserConnection;
+		}
+
+		internal static Guid CreatePackage(UserConnection userConnection, string name) {
+			Guid packageUId = Guid.NewGuid();
+			new Insert(userConnection).Into("SysPackage")
+				.Set("Id", Column.Parameter(Guid.NewGuid()))
+				.Set("UId", Column.Parameter(packageUId))
+				.Set("Name", Column.Parameter(name + packageUId.ToString("N").Substring(0, 8)))
+				.Set("SysWorkspaceId", Column.Parameter(userConnection.Workspace.Id))
+				.Set("Maintainer", Column.Parameter(userConnection.Maintainer))
+				.Set("InstallType", Column.Parameter((int)SysPackageInstallType.Development))
+				.Execute();
+			return packageUId;
+		}
+
+		[Fact(Skip = "A new schema takes its caption from the resource texts of DorraVex.Core (issue 25)")]
+		public void SaveSchema_DesignedSchemaLoadsBackByUIdInNewStart() {
+			var manager = (EntitySchemaManager)_userConnection.GetSchemaManager("EntitySchemaManager");
+			Guid packageUId = CreatePackage(_userConnection, "UsrDesign");
+			ISchemaManagerItem<EntitySchema> item = manager.CreateDesignSchema(_userConnection, Guid.Empty, packageUId,
+				false);
+			EntitySchema schema = item.Instance;
+			schema.Name = "UsrDesigned" + item.UId.ToString("N").Substring(0, 8);
+			schema.Columns.Add(new EntitySchemaColumn(schema, schema.DataValueTypeManager.GetInstanceByName("MediumText")) {
+				Name = "UsrTitle", UId = Guid.NewGuid()
+			});
+			EmbeddedProcessSchema defProcessSchema = _userConnection.ProcessSchemaManager.DefEmbeddedProcessSchema;
+			schema.EventsProcessSchema = new EmbeddedProcessSchema(defProcessSchema) {
+				UId = Guid.NewGuid(), OwnerSchema = schema, Name = schema.Name + "EventsProcess", ParentSchema = defProcessSchema
+			};
+			// Saving generates the schema's source, whose events process reads the process engine; the host's thread works
+			// in the primary culture.
+			IServiceProvider services = _userConnection.RequestServices;
+			System.Globalization.CultureInfo culture = GeneralResourceStorage.CurrentCulture;
+			_userConnection.RequestServices = new ServiceCollection().AddSingleton(System.Reflection.DispatchProxy.Create<IProcessEngine,
+				DorraVex.Tests.CodeGeneration.EntitySchemaGeneratorTests.ProcessEngineStandIn>()).BuildServiceProvider();
+			GeneralResourceStorage.CurrentCulture = GeneralResourceStorage.DefCulture;
+			try {
+				Assert.True(manager.SaveSchema(item, _userConnection));
+			} finally {
+				_userConnection.RequestServices = services;
+				GeneralResourceStorage.CurrentCulture = culture;
+			}
+			using (var app = new PostgreSqlApp()) {
+				app.AppConnection.InitializeWorkspace("Default");
+				var loaded = ((EntitySchemaManager)app.UserConnection.GetSchemaManager("EntitySchemaManager"))
+					.GetItemFromMetaData(item.UId, app.UserConnection).Instance;
+				Assert.Equal(schema.Name, loaded.Name);
+				Assert.NotNull(loaded.Columns.FindByName("UsrTitle"));
+			}
+		}
+
+	}
+}
