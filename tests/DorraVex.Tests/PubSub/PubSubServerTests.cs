@@ -1,7 +1,6 @@
 namespace DorraVex.Tests.PubSub
 {
 	using System;
-	using System.Collections.Concurrent;
 	using System.Threading.Tasks;
 	using DorraVex.Core;
 	using DorraVex.Core.DI;
@@ -23,16 +22,15 @@ namespace DorraVex.Tests.PubSub
 			string otherChannel = "Test_" + Guid.NewGuid();
 			var first = new TaskCompletionSource<string>(TaskCreationOptions.RunContinuationsAsynchronously);
 			var second = new TaskCompletionSource<string>(TaskCreationOptions.RunContinuationsAsynchronously);
-			var other = new ConcurrentBag<string>();
+			var other = new TaskCompletionSource<string>(TaskCreationOptions.RunContinuationsAsynchronously);
 			server.Subscribe(channel, (name, message) => first.TrySetResult(name + ":" + message));
 			server.Subscribe(channel, (name, message) => second.TrySetResult(message));
-			server.Subscribe(otherChannel, (name, message) => other.Add(message));
+			server.Subscribe(otherChannel, (name, message) => other.TrySetResult(message));
 			server.Publish(channel, "node1");
 			Assert.Equal(channel + ":node1", await first.Task.WaitAsync(TimeSpan.FromSeconds(5)));
 			Assert.Equal("node1", await second.Task.WaitAsync(TimeSpan.FromSeconds(5)));
 			server.Publish(otherChannel, "end");
-			await Task.Delay(200);
-			Assert.Equal(new[] { "end" }, other.ToArray());
+			Assert.Equal("end", await other.Task.WaitAsync(TimeSpan.FromSeconds(5)));
 
 			var bridge = CoreApiContainer.Resolve<IProcessEventBridge>();
 			var cancelRequested = new TaskCompletionSource<ProcessCancelRequestedEvent>(
