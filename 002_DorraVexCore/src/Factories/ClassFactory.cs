@@ -413,16 +413,26 @@ namespace DorraVex.Core.Factories
 		#region Methods: private
 
 		/// <summary>
-		/// Creates the kernel and binds the classes of this assembly marked with <see cref="DefaultBindingAttribute"/>.
+		/// Creates the kernel and binds the classes marked with <see cref="DefaultBindingAttribute"/> of this assembly
+		/// and of the application's DorraVex assemblies marked for dependency injection bindings.
 		/// </summary>
 		private static IKernel CreateKernel() {
 			lock (_lockObject) {
 				if (_kernel == null) {
 					_kernel = new DorraVexKernel(new InitializeModule());
 					DefaultBinder.BindDefaultImplementationsToServices(typeof(ClassFactory).Assembly);
+					DefaultBinder.BindDefaultImplementationsToServices(GetApplicationAssemblies().GetDIBoundOnly());
 				}
 				return _kernel;
 			}
+		}
+
+		/// <summary>
+		/// Loads the DorraVex assemblies of the application's folder.
+		/// </summary>
+		private static IEnumerable<Assembly> GetApplicationAssemblies() {
+			return System.IO.Directory.GetFiles(AppContext.BaseDirectory, "DorraVex.*.dll")
+				.Select(file => Assembly.Load(AssemblyName.GetAssemblyName(file)));
 		}
 
 		/// <summary>
