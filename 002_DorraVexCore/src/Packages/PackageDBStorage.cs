@@ -187,7 +187,10 @@ namespace DorraVex.Core.Packages
 		private Package CreatePackage(IDataReader dataReader) {
 			var package = new Package(dataReader.GetColumnValue<Guid>("UId"), dataReader.GetColumnValue<string>("Name")) {
 				Maintainer = dataReader.GetColumnValue<string>("Maintainer"),
-				InstallType = dataReader.GetColumnValue<SysPackageInstallType>("InstallType")
+				InstallType = dataReader.GetColumnValue<SysPackageInstallType>("InstallType"),
+				PackageVersion = dataReader.GetColumnValue<string>("Version"),
+				RepositoryId = dataReader.GetColumnValue<Guid>("SysRepositoryId"),
+				RepositoryRevisionNumber = dataReader.GetColumnValue<int>("RepositoryRevisionNumber")
 			};
 			_packageUIdToIdMap[package.UId] = dataReader.GetColumnValue<Guid>("Id");
 			return package;
@@ -196,6 +199,7 @@ namespace DorraVex.Core.Packages
 		private Select CreatePackagesSelect() {
 			return (Select)new Select(UserConnection)
 				.Column("Id").Column("UId").Column("Name").Column("Maintainer").Column("InstallType")
+				.Column("Version").Column("SysRepositoryId").Column("RepositoryRevisionNumber")
 				.From("SysPackage")
 				.Where("SysWorkspaceId").IsEqual(Column.Parameter(WorkspaceId));
 		}
@@ -395,6 +399,9 @@ namespace DorraVex.Core.Packages
 					.Set("Name", Column.Parameter(package.Name))
 					.Set("Maintainer", Column.Parameter(package.Maintainer ?? string.Empty))
 					.Set("InstallType", Column.Parameter((int)package.InstallType))
+					.Set("Version", Column.Parameter(package.PackageVersion ?? string.Empty))
+					.Set("SysRepositoryId", Column.Parameter(package.RepositoryId))
+					.Set("RepositoryRevisionNumber", Column.Parameter(package.RepositoryRevisionNumber))
 					.Set("SysWorkspaceId", Column.Parameter(WorkspaceId))
 					.Execute(dbExecutor);
 				_packageUIdToIdMap[package.UId] = packageId;
@@ -403,6 +410,9 @@ namespace DorraVex.Core.Packages
 					.Set("Name", Column.Parameter(package.Name))
 					.Set("Maintainer", Column.Parameter(package.Maintainer ?? string.Empty))
 					.Set("InstallType", Column.Parameter((int)package.InstallType))
+					.Set("Version", Column.Parameter(package.PackageVersion ?? string.Empty))
+					.Set("SysRepositoryId", Column.Parameter(package.RepositoryId))
+					.Set("RepositoryRevisionNumber", Column.Parameter(package.RepositoryRevisionNumber))
 					.Where("Id").IsEqual(Column.Parameter(packageId))
 					.Execute(dbExecutor);
 			}
@@ -964,6 +974,9 @@ namespace DorraVex.Core.Packages
 				.Column("SysPackage", "Name").As("Name")
 				.Column("SysPackage", "Maintainer").As("Maintainer")
 				.Column("SysPackage", "InstallType").As("InstallType")
+				.Column("SysPackage", "Version").As("Version")
+				.Column("SysPackage", "SysRepositoryId").As("SysRepositoryId")
+				.Column("SysPackage", "RepositoryRevisionNumber").As("RepositoryRevisionNumber")
 				.From("SysPackage")
 				.InnerJoin("SysSchema").On("SysSchema", "SysPackageId").IsEqual("SysPackage", "Id")
 				.Where("SysPackage", "SysWorkspaceId").IsEqual(Column.Parameter(WorkspaceId))

@@ -1810,8 +1810,8 @@ namespace DorraVex.Core.Packages
 		}
 
         /// <summary>
-        /// Repository content is not loaded. Packages left in Merged state are reset to Normal
-        /// before saving.
+        /// Repository content is not loaded, and the workspace's other packages are kept. Packages
+        /// left in Merged state are reset to Normal before saving.
         /// </summary>
         internal SynchronizationResult InternalInstallPackage(string rootPackageName, string packageVersion, Guid repositoryId,
 				ref ResultMessageCollection resultMessages) {
@@ -1832,7 +1832,10 @@ namespace DorraVex.Core.Packages
 			try {
 				IDescriptorComparer descriptorComparer = SourceControlUtilities.CreateDescriptorComparer(appConnection);
 				CreatePackageStorageComposer(descriptorComparer)
-					.Compose(versionControlStorage, dbStorage, false);
+					.Compose(versionControlStorage, dbStorage, new ComposeOptions {
+						LoadBeforeCompose = false,
+						MarkMissingPackagesAsDeleted = false
+					});
 				foreach (Package package in dbStorage.Packages) {
 					if (package.State == PackageStorageObjectState.Merged) {
 						package.State = PackageStorageObjectState.Normal;
@@ -1962,13 +1965,15 @@ namespace DorraVex.Core.Packages
 					CreatePackageStorageComposer(descriptorComparer);
 				dbStorage.Load();
 				sourceControlStorage.Load();
-				// Changes in the database storage are not overwritten, and conflicts are not
-				// marked. Conflict paths from the manager are passed on to Save.
+				// Changes in the database storage are not overwritten, conflicts are not marked, and
+				// the workspace's other packages are kept. Conflict paths from the manager are passed
+				// on to Save.
 				packageStorageComposer.Compose(sourceControlStorage, dbStorage,
 					new ComposeOptions() {
 						LoadBeforeCompose = false,
 						OverwriteTargetStorageChanges = false,
-						MarkConflicts = false
+						MarkConflicts = false,
+						MarkMissingPackagesAsDeleted = false
 					});
 				PackageUtilities.SetPackageStateByCondition(dbStorage, PackageStorageObjectState.Normal,
 					delegate(Package package) { return package.State == PackageStorageObjectState.Merged; });

@@ -289,6 +289,13 @@ namespace DorraVex.Core.Packages {
 			return new PackageContentFileProvider(StorageDirectoryPath);
 		}
 
+		/// <summary>
+		/// Packages of a repository are built from sources.
+		/// </summary>
+		protected internal override SysPackageInstallType GetPackageInstallType() {
+			return SysPackageInstallType.Source;
+		}
+
 		#endregion
 
 		#region Methods: Public

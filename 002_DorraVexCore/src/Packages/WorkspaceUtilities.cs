@@ -1647,7 +1647,7 @@ namespace DorraVex.Core.Packages {
 		private void ComposeStorages(PackageSourceControlStorage sourceControlStorage, PackageDBStorage dbStorage) {
 			PackageUtilities.SetPackagesNotModifiedAndUnlocked(dbStorage);
 			PackageUtilities.SetPackagesNotModifiedAndUnlocked(sourceControlStorage);
-			PackageStorageComposer.Compose(sourceControlStorage, dbStorage);
+			PackageStorageComposer.Compose(sourceControlStorage, dbStorage, false);
 			PackageUtilities.SetPackageStateByCondition(dbStorage, PackageStorageObjectState.NotChanged, GetIsPackageUnreverteable);
 		}
 
