@@ -10,7 +10,6 @@ namespace DorraVex.Core.Packages
 	using System.Collections.Generic;
 	using System.IO;
 	using System.Linq;
-	using DorraVex.Core;
 	using DorraVex.Core.Factories;
 
 	#region Class: FolderSourceControlClient
@@ -148,7 +147,8 @@ namespace DorraVex.Core.Packages
 			if (root == null) {
 				throw new SourceControlOperationException($"'{path}' is not a working copy.");
 			}
-			string relativePath = Path.GetRelativePath(root, Path.GetFullPath(path)).Replace(Path.DirectorySeparatorChar, '/');
+			string relativePath = Path.GetRelativePath(root, Path.GetFullPath(path))
+				.Replace(Path.DirectorySeparatorChar, '/');
 			return new WorkingCopy(root, relativePath == "." ? string.Empty : relativePath);
 		}
 
@@ -189,8 +189,7 @@ namespace DorraVex.Core.Packages
 				.ToList();
 		}
 
-		private int CreateDirectories(IEnumerable<Uri> directoryUris, string logMessage) {
-			int revision = 0;
+		private void CreateDirectories(IEnumerable<Uri> directoryUris, string logMessage) {
 			foreach (IGrouping<string, (Repository repository, string path)> group in directoryUris
 					.Select(uri => (repository: GetRepository(uri, out string path), path))
 					.GroupBy(item => item.repository.RootPath)) {
@@ -199,11 +198,10 @@ namespace DorraVex.Core.Packages
 				List<string> missingPaths = group.Select(item => item.path)
 					.Where(path => !repository.Exists(headRevision, path)).ToList();
 				if (missingPaths.Count > 0) {
-					revision = repository.CreateRevision(tree => missingPaths.ForEach(path =>
+					repository.CreateRevision(tree => missingPaths.ForEach(path =>
 						Directory.CreateDirectory(Combine(tree, path))), logMessage, _userName);
 				}
 			}
-			return revision;
 		}
 
 		#endregion
@@ -212,7 +210,7 @@ namespace DorraVex.Core.Packages
 
 		/// <inheritdoc />
 		public bool CheckAuthentication(Uri sourceControlUri) {
-			return Repository.Find(sourceControlUri, out string path) != null;
+			return Repository.Find(sourceControlUri, out _) != null;
 		}
 
 		/// <inheritdoc />
@@ -233,7 +231,7 @@ namespace DorraVex.Core.Packages
 		/// commits and locks are made under.
 		/// </summary>
 		public void SaveAuthData(Uri sourceUri, string login, string password) {
-			GetRepository(sourceUri, out string path);
+			GetRepository(sourceUri, out _);
 			_userName = login;
 		}
 
@@ -442,10 +440,11 @@ namespace DorraVex.Core.Packages
 
 		/// <summary>
 		/// Removes the current user's locks under the working copy paths; false when another user holds one there.
+		/// A path that is not a working copy holds no locks.
 		/// </summary>
 		public bool UnlockContent(ICollection<string> workingCopyPaths) {
 			bool result = true;
-			foreach (string workingCopyPath in workingCopyPaths) {
+			foreach (string workingCopyPath in workingCopyPaths.Where(path => FindWorkingCopyRoot(path) != null)) {
 				Repository repository = GetRepository(GetWorkingCopy(workingCopyPath), out string path);
 				foreach (string lockedPath in repository.GetLockedPaths(path)) {
 					if (repository.GetLockOwner(lockedPath) == _userName) {
@@ -532,7 +531,7 @@ namespace DorraVex.Core.Packages
 
 		/// <inheritdoc />
 		public int GetHeadRevisionNumber(Uri sourceControlUri) {
-			return GetRepository(sourceControlUri, out string path).HeadRevision;
+			return GetRepository(sourceControlUri, out _).HeadRevision;
 		}
 
 		/// <summary>
