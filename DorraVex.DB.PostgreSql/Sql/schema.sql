@@ -455,3 +455,47 @@ CREATE TABLE "SysProcessDisabled" (
 	"Id" uuid PRIMARY KEY,
 	"SysSchemaId" uuid NOT NULL
 );
+
+-- Users, sessions, rights, audit and licences
+-- Login job: UserConnection registers each session of a user (SysUserSession) and records its end; the password
+-- change keeps the user's previous password hashes (SysLastUserPassword) for the history rule; the password-policy
+-- settings (0: the rule is off).
+CREATE TABLE "SysUserSession" (
+	"Id" uuid PRIMARY KEY DEFAULT gen_random_uuid(),
+	"CreatedOn" timestamp DEFAULT now(),
+	"CreatedById" uuid,
+	"ModifiedOn" timestamp DEFAULT now(),
+	"ModifiedById" uuid,
+	"SysUserId" uuid REFERENCES "SysAdminUnit"("Id") ON DELETE CASCADE,
+	"SessionId" varchar(250) NOT NULL DEFAULT '',
+	"SessionStartDate" timestamp,
+	"SessionEndDate" timestamp,
+	"SessionEndMethod" integer,
+	"ClientIP" varchar(250) NOT NULL DEFAULT '',
+	"Agent" text NOT NULL DEFAULT '',
+	"ExternalAccessId" uuid
+);
+CREATE TABLE "SysLastUserPassword" (
+	"Id" uuid PRIMARY KEY DEFAULT gen_random_uuid(),
+	"CreatedOn" timestamp DEFAULT clock_timestamp(),
+	"CreatedById" uuid,
+	"ModifiedOn" timestamp DEFAULT now(),
+	"ModifiedById" uuid,
+	"SysAdminUnitId" uuid REFERENCES "SysAdminUnit"("Id") ON DELETE CASCADE,
+	"Password" varchar(250) NOT NULL DEFAULT ''
+);
+INSERT INTO "SysSettings"("Id", "Name", "Code", "ValueTypeName")
+	SELECT gen_random_uuid(), "Name", "Code", 'Integer' FROM (VALUES
+		('Minimum password length', 'MinPasswordLength'),
+		('Minimum number of lowercase characters in password', 'MinPasswordLowercaseCharCount'),
+		('Minimum number of uppercase characters in password', 'MinPasswordUppercaseCharCount'),
+		('Minimum number of numeric characters in password', 'MinPasswordNumericCharCount'),
+		('Minimum number of special characters in password', 'MinPasswordSpecialCharCount'),
+		('Number of previous passwords that may not be reused', 'PasswordHistoryRecordCount'),
+		('Password validity term, days', 'MaxPasswordAge'),
+		('Days before password expiry to remind of it', 'PasswordChangeReminding')) AS s("Name", "Code");
+INSERT INTO "SysSettingsValue"("Id", "SysSettingsId", "SysAdminUnitId", "IntegerValue")
+	SELECT gen_random_uuid(), "Id", 'a29a3ba5-4b0d-de11-9a51-005056c00008', 0 FROM "SysSettings"
+	WHERE "Code" IN ('MinPasswordLength', 'MinPasswordLowercaseCharCount', 'MinPasswordUppercaseCharCount',
+		'MinPasswordNumericCharCount', 'MinPasswordSpecialCharCount', 'PasswordHistoryRecordCount', 'MaxPasswordAge',
+		'PasswordChangeReminding');

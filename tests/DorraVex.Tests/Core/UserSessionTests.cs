@@ -1,0 +1,68 @@
+namespace DorraVex.Tests.Core
+{
+	using System;
+	using DorraVex.Core;
+	using DorraVex.Core.Configuration;
+	using DorraVex.Core.DB;
+	using DorraVex.Core.Entities;
+	using DorraVex.Tests.PostgreSql;
+	using Xunit;
+
+	/// <summary>
+	/// A host logs a user in through UserConnectionFactory: the session is registered in SysUserSession with its
+	/// client, the user is marked logged in, and closing the connection records the session's end.
+	/// </summary>
+	[Collection("AppConnection")]
+	public class UserSessionTests
+	{
+
+		private readonly PostgreSqlApp _app;
+
+		public UserSessionTests(PostgreSqlApp app) {
+			_app = app;
+			app.AppConnection.InitializeWorkspace("Default");
+		}
+
+		private string CreateUser() {
+			UserConnection system = _app.UserConnection;
+			Entity user = system.EntitySchemaManager.GetInstanceByName("SysAdminUnit").CreateEntity(system);
+			user.SetDefColumnValues();
+			user.SetColumnValue("Name", PostgreSqlApp.NamePrefix + "Session " + user.PrimaryColumnValue);
+			user.SetColumnValue("SysAdminUnitTypeValue", (int)SysAdminUnitType.User);
+			user.SetColumnValue("ContactId", system.CurrentUser.ContactId);
+			user.SetColumnValue("SysCultureId", new Guid("a5420246-0a8e-e111-84a3-00155d054c03"));
+			user.SetColumnValue("Active", true);
+			user.SetColumnValue("TimeZoneId", "UTC");
+			user.SetColumnValue("UserPassword", "Secret-1");
+			Assert.True(user.Save());
+			return user.GetTypedColumnValue<string>("Name");
+		}
+
+		private Select SelectSession(string sessionId) {
+			return new Select(_app.UserConnection).Column("SysUserId").Column("ClientIP").Column("SessionEndMethod")
+				.From("SysUserSession").Where("SessionId").IsEqual(Column.Parameter(sessionId)) as Select;
+		}
+
+		[Fact]
+		public void CreateUserConnection_RegistersSession_CloseEndsIt() {
+			foreach (string name in new[] { CreateUser(), CreateUser() }) {
+				string sessionId = Guid.NewGuid().ToString();
+				UserConnection userConnection = UserConnectionFactory.CreateUserConnection(_app.AppConnection,
+					new AuthData { UserName = name, UserPassword = "Secret-1", ProviderName = "InternalUserPassword" },
+					sessionId, "10.0.0.1", "Agent");
+				Guid userId = userConnection.CurrentUser.Id;
+				Assert.Equal(name, userConnection.CurrentUser.Name);
+				var started = SelectSession(sessionId).ExecuteScalar<Guid>();
+				Assert.Equal(userId, started);
+				Assert.True(new Select(_app.UserConnection).Column("LoggedIn").From("SysAdminUnit")
+					.Where("Id").IsEqual(Column.Parameter(userId)).ExecuteScalar<bool>());
+				userConnection.Close(SessionEndMethod.SystemCloseSession);
+				var endMethod = new Select(_app.UserConnection).Column("SessionEndMethod").From("SysUserSession")
+					.Where("SessionId").IsEqual(Column.Parameter(sessionId))
+					.And("SessionEndDate").Not().IsNull().ExecuteScalar<int>();
+				Assert.Equal((int)SessionEndMethod.SystemCloseSession, endMethod);
+			}
+		}
+
+	}
+}
