@@ -499,3 +499,135 @@ INSERT INTO "SysSettingsValue"("Id", "SysSettingsId", "SysAdminUnitId", "Integer
 	WHERE "Code" IN ('MinPasswordLength', 'MinPasswordLowercaseCharCount', 'MinPasswordUppercaseCharCount',
 		'MinPasswordNumericCharCount', 'MinPasswordSpecialCharCount', 'PasswordHistoryRecordCount', 'MaxPasswordAge',
 		'PasswordChangeReminding');
+-- Role actualization (the default, UseOrgStructureManagerForActualizeUsersRoles off): tsp_ActualizeUserRoles writes
+-- a user's roles to SysAdminUnitInRole as OrgStructureManager computes them (sources: 1 self, 2 manual, 4 inherited,
+-- 8 manager inherited, 16 user delegated, 32 functional role of an organizational role; the unit through which the
+-- role comes is the first found), rewriting them only when they differ; tsp_ActualizeAdminUnitInRole does it for
+-- every user. VwSysAdminUnitRoleParent: the parent links that the manager keeps (an organizational or manager role
+-- under an organizational role, a functional role under a functional role, either under a root role).
+CREATE VIEW "VwSysAdminUnitRoleParent" AS
+	SELECT r."Id" AS "RoleId", p."Id" AS "ParentRoleId"
+	FROM "SysAdminUnit" AS r INNER JOIN "SysAdminUnit" AS p ON p."Id" = r."ParentRoleId"
+	WHERE r."Id" NOT IN ('a29a3ba5-4b0d-de11-9a51-005056c00008', '720b771c-e7a7-4f31-9cfb-52cd21c3739f')
+		AND (p."Id" IN ('a29a3ba5-4b0d-de11-9a51-005056c00008', '720b771c-e7a7-4f31-9cfb-52cd21c3739f')
+			OR r."SysAdminUnitTypeValue" IN (0, 1, 2, 3) AND p."SysAdminUnitTypeValue" IN (0, 1, 3)
+			OR r."SysAdminUnitTypeValue" = 6 AND p."SysAdminUnitTypeValue" = 6);
+CREATE FUNCTION "tsp_GetUserRoles"("UserId" uuid, "InheritedSource" integer, "SourceUnitId" uuid,
+	"IsDelegated" boolean, "Visited" uuid[])
+RETURNS TABLE("RoleId" uuid, "Source" integer, "SourceAdminUnitId" uuid)
+LANGUAGE plpgsql AS $$
+#variable_conflict use_column
+DECLARE
+	roots uuid[] := ARRAY['a29a3ba5-4b0d-de11-9a51-005056c00008', '720b771c-e7a7-4f31-9cfb-52cd21c3739f']::uuid[];
+	org_roles uuid[];
+	func_roles uuid[];
+	manager_roles uuid[];
+	delegated_roles uuid[];
+	delegated_manager_roles uuid[];
+	upper_org_roles uuid[];
+	func_from_org_roles uuid[];
+	unit record;
+	visited uuid[] := "Visited" || "UserId";
+BEGIN
+	-- A role a user is put in is looked up as an organizational role (or a root), a manager role, a functional role.
+	SELECT array_agg(r."Id") FILTER (WHERE r."Id" = ANY(roots) OR r."SysAdminUnitTypeValue" IN (0, 1, 3)),
+			array_agg(r."Id") FILTER (WHERE NOT r."Id" = ANY(roots) AND r."SysAdminUnitTypeValue" = 6),
+			array_agg(r."Id") FILTER (WHERE NOT r."Id" = ANY(roots) AND r."SysAdminUnitTypeValue" = 2)
+		INTO org_roles, func_roles, manager_roles
+		FROM "SysUserInRole" AS m INNER JOIN "SysAdminUnit" AS r ON r."Id" = m."SysRoleId"
+		WHERE m."SysUserId" = "UserId";
+	SELECT array_agg(r."Id") FILTER (WHERE r."Id" = ANY(roots) OR r."SysAdminUnitTypeValue" IN (0, 1, 3, 6)),
+			array_agg(r."Id") FILTER (WHERE NOT r."Id" = ANY(roots) AND r."SysAdminUnitTypeValue" = 2)
+		INTO delegated_roles, delegated_manager_roles
+		FROM "SysAdminUnitGrantedRight" AS g INNER JOIN "SysAdminUnit" AS r ON r."Id" = g."GrantorSysAdminUnitId"
+		WHERE g."GranteeSysAdminUnitId" = "UserId";
+	org_roles := COALESCE(org_roles, '{}'); func_roles := COALESCE(func_roles, '{}');
+	manager_roles := COALESCE(manager_roles, '{}'); delegated_roles := COALESCE(delegated_roles, '{}');
+	delegated_manager_roles := COALESCE(delegated_manager_roles, '{}');
+	IF NOT "IsDelegated" AND "InheritedSource" <> 8 THEN
+		RETURN QUERY SELECT "UserId", COALESCE(NULLIF("InheritedSource", 0), 1), NULL::uuid;
+	END IF;
+	RETURN QUERY SELECT CASE WHEN u."SysAdminUnitTypeValue" = 4 AND u."ConnectionType" = 0 THEN roots[1] ELSE roots[2] END,
+		COALESCE(NULLIF("InheritedSource", 0), 4), NULL::uuid FROM "SysAdminUnit" AS u WHERE u."Id" = "UserId";
+	RETURN QUERY SELECT r, COALESCE(NULLIF("InheritedSource", 0), 2), "SourceUnitId"
+		FROM unnest(org_roles || func_roles || manager_roles) AS r;
+	RETURN QUERY SELECT r, COALESCE(NULLIF("InheritedSource", 0), 16), "SourceUnitId"
+		FROM unnest(delegated_roles || delegated_manager_roles) AS r;
+	-- The roles above the organizational, delegated and manager roles, each with the role it is reached from.
+	CREATE TEMP TABLE IF NOT EXISTS "tsp_UpperRoles"("RoleId" uuid, "ChildId" uuid);
+	TRUNCATE "tsp_UpperRoles";
+	INSERT INTO "tsp_UpperRoles" WITH RECURSIVE up("RoleId", "ChildId") AS (
+			SELECT p."ParentRoleId", p."RoleId" FROM "VwSysAdminUnitRoleParent" AS p
+			WHERE p."RoleId" = ANY(org_roles || delegated_roles || manager_roles)
+			UNION SELECT p."ParentRoleId", up."RoleId" FROM up INNER JOIN "VwSysAdminUnitRoleParent" AS p ON p."RoleId" = up."RoleId")
+		SELECT * FROM up;
+	RETURN QUERY SELECT u."RoleId", COALESCE(NULLIF("InheritedSource", 0), 4), u."ChildId" FROM "tsp_UpperRoles" AS u;
+	SELECT array_agg(DISTINCT "RoleId") INTO upper_org_roles FROM "tsp_UpperRoles";
+	-- The functional roles of those organizational roles and the roles above the functional roles.
+	RETURN QUERY SELECT f."FuncRoleId", COALESCE(NULLIF("InheritedSource", 0), 32), f."OrgRoleId"
+		FROM "SysFuncRoleInOrgRole" AS f INNER JOIN "SysAdminUnit" AS r ON r."Id" = f."FuncRoleId"
+			AND (r."SysAdminUnitTypeValue" = 6 OR r."Id" = ANY(roots))
+		WHERE f."OrgRoleId" = ANY(org_roles || delegated_roles || COALESCE(upper_org_roles, '{}') || manager_roles);
+	SELECT array_agg(DISTINCT f."FuncRoleId") INTO func_from_org_roles
+		FROM "SysFuncRoleInOrgRole" AS f INNER JOIN "SysAdminUnit" AS r ON r."Id" = f."FuncRoleId"
+			AND (r."SysAdminUnitTypeValue" = 6 OR r."Id" = ANY(roots))
+		WHERE f."OrgRoleId" = ANY(org_roles || delegated_roles || COALESCE(upper_org_roles, '{}') || manager_roles);
+	RETURN QUERY WITH RECURSIVE up("RoleId", "ChildId") AS (
+			SELECT p."ParentRoleId", p."RoleId" FROM "VwSysAdminUnitRoleParent" AS p
+			WHERE p."RoleId" = ANY(func_roles || COALESCE(func_from_org_roles, '{}'))
+			UNION SELECT p."ParentRoleId", up."RoleId" FROM up INNER JOIN "VwSysAdminUnitRoleParent" AS p ON p."RoleId" = up."RoleId")
+		SELECT up."RoleId", COALESCE(NULLIF("InheritedSource", 0), 4), up."ChildId" FROM up;
+	-- Users who delegated their rights: the user with all its roles.
+	FOR unit IN SELECT g."GrantorSysAdminUnitId" AS "Id" FROM "SysAdminUnitGrantedRight" AS g
+			INNER JOIN "SysAdminUnit" AS u ON u."Id" = g."GrantorSysAdminUnitId" AND u."SysAdminUnitTypeValue" IN (4, 5)
+			WHERE g."GranteeSysAdminUnitId" = "UserId" AND NOT g."GrantorSysAdminUnitId" = ANY(visited) LOOP
+		RETURN QUERY SELECT unit."Id", 16, NULL::uuid;
+		RETURN QUERY SELECT r."RoleId", r."Source", r."SourceAdminUnitId"
+			FROM "tsp_GetUserRoles"(unit."Id", 0, unit."Id", true, visited) AS r;
+	END LOOP;
+	-- A manager gets the roles under its manager role's parent (the parent too) and their users with all their roles.
+	FOR unit IN WITH RECURSIVE down("RoleId", "ParentId") AS (
+			SELECT p."ParentRoleId", p."RoleId" FROM "VwSysAdminUnitRoleParent" AS p
+			WHERE p."RoleId" = ANY(manager_roles || delegated_manager_roles)
+			UNION SELECT c."RoleId", down."RoleId" FROM down INNER JOIN "VwSysAdminUnitRoleParent" AS c
+				ON c."ParentRoleId" = down."RoleId")
+			SELECT down."RoleId", down."ParentId" FROM down
+			WHERE NOT down."RoleId" = ANY(manager_roles || delegated_manager_roles) LOOP
+		RETURN QUERY SELECT unit."RoleId", 8, unit."ParentId";
+		RETURN QUERY SELECT m."SysUserId", 8, unit."RoleId" FROM "SysUserInRole" AS m
+			WHERE m."SysRoleId" = unit."RoleId" AND NOT m."SysUserId" = ANY(visited);
+		RETURN QUERY SELECT r."RoleId", r."Source", r."SourceAdminUnitId" FROM "SysUserInRole" AS m,
+			LATERAL "tsp_GetUserRoles"(m."SysUserId", 8, m."SysUserId", false, visited) AS r
+			WHERE m."SysRoleId" = unit."RoleId" AND NOT m."SysUserId" = ANY(visited);
+	END LOOP;
+END $$;
+CREATE OR REPLACE PROCEDURE "tsp_ActualizeUserRoles"("UserId" uuid)
+LANGUAGE plpgsql AS $$
+BEGIN
+	CREATE TEMP TABLE IF NOT EXISTS "tsp_UserRoles"("RoleId" uuid, "Source" integer, "SourceAdminUnitId" uuid);
+	TRUNCATE "tsp_UserRoles";
+	INSERT INTO "tsp_UserRoles"
+		SELECT r."RoleId", bit_or(r."Source"), (array_agg(r."SourceAdminUnitId" ORDER BY r."Number"))[1]
+		FROM "tsp_GetUserRoles"("UserId", 0, NULL, false, '{}') WITH ORDINALITY AS r("RoleId", "Source",
+			"SourceAdminUnitId", "Number")
+		GROUP BY r."RoleId";
+	IF EXISTS (SELECT "RoleId", "Source", "SourceAdminUnitId" FROM "tsp_UserRoles"
+			EXCEPT SELECT "SysAdminUnitRoleId", "Source", "SourceAdminUnitId" FROM "SysAdminUnitInRole"
+				WHERE "SysAdminUnitId" = "UserId")
+		OR EXISTS (SELECT "SysAdminUnitRoleId", "Source", "SourceAdminUnitId" FROM "SysAdminUnitInRole"
+				WHERE "SysAdminUnitId" = "UserId"
+			EXCEPT SELECT "RoleId", "Source", "SourceAdminUnitId" FROM "tsp_UserRoles") THEN
+		DELETE FROM "SysAdminUnitInRole" WHERE "SysAdminUnitId" = "UserId";
+		INSERT INTO "SysAdminUnitInRole"("SysAdminUnitId", "SysAdminUnitRoleId", "Source", "SourceAdminUnitId")
+			SELECT "UserId", "RoleId", "Source", "SourceAdminUnitId" FROM "tsp_UserRoles";
+	END IF;
+END $$;
+CREATE OR REPLACE PROCEDURE "tsp_ActualizeAdminUnitInRole"()
+LANGUAGE plpgsql AS $$
+DECLARE
+	user_id uuid;
+BEGIN
+	FOR user_id IN SELECT "Id" FROM "SysAdminUnit" WHERE "SysAdminUnitTypeValue" IN (4, 5) LOOP
+		CALL "tsp_ActualizeUserRoles"(user_id);
+	END LOOP;
+END $$;
