@@ -147,10 +147,13 @@ namespace DorraVex.DB.PostgreSql
 
 		private NpgsqlParameter CreateDbParameter(QueryParameter queryParameter) {
 			object value = queryParameter.Value;
-			Type declaredType = queryParameter.ValueType?.ValueType;
-			if (queryParameter.ValueType != null) {
-				// A typed value is stored as its data value type saves it (a HashText value as its hash).
-				value = queryParameter.ValueType.GetValueForSave(UserConnection, value);
+			DataValueType dataValueType = queryParameter.ValueType ?? (string.IsNullOrEmpty(queryParameter.ValueTypeName)
+				? null : UserConnection.DataValueTypeManager.GetInstanceByName(queryParameter.ValueTypeName));
+			Type declaredType = dataValueType?.ValueType;
+			if (dataValueType != null) {
+				// A typed value (its type given or named) is stored as its data value type saves it (a HashText value
+				// as its hash).
+				value = dataValueType.GetValueForSave(UserConnection, value);
 			}
 			if (declaredType == typeof(Guid) && value is string text && Guid.TryParse(text, out Guid guid)) {
 				value = guid;

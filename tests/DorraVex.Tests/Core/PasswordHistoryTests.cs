@@ -1,0 +1,68 @@
+namespace DorraVex.Tests.Core
+{
+	using System;
+	using System.Security;
+	using DorraVex.Core;
+	using DorraVex.Core.Configuration;
+	using DorraVex.Core.DB;
+	using DorraVex.Core.Entities;
+	using DorraVex.Core.OrgStructure;
+	using DorraVex.Tests.PostgreSql;
+	using Xunit;
+
+	/// <summary>
+	/// A logged-in user (its roles actualized, so that it reads the default settings) changes its password through
+	/// PasswordUtilities.UpdatePassword; with the history rule on (PasswordHistoryRecordCount) a password that the user
+	/// had before is refused.
+	/// </summary>
+	[Collection("AppConnection")]
+	public class PasswordHistoryTests
+	{
+
+		private readonly PostgreSqlApp _app;
+
+		public PasswordHistoryTests(PostgreSqlApp app) {
+			_app = app;
+		}
+
+		private UserConnection LogInNewUser() {
+			UserConnection system = _app.UserConnection;
+			Entity user = system.EntitySchemaManager.GetInstanceByName("SysAdminUnit").CreateEntity(system);
+			user.SetDefColumnValues();
+			user.SetColumnValue("Name", PostgreSqlApp.NamePrefix + "Password " + user.PrimaryColumnValue);
+			user.SetColumnValue("SysAdminUnitTypeValue", (int)SysAdminUnitType.User);
+			user.SetColumnValue("ContactId", system.CurrentUser.ContactId);
+			user.SetColumnValue("SysCultureId", new Guid("a5420246-0a8e-e111-84a3-00155d054c03"));
+			user.SetColumnValue("Active", true);
+			user.SetColumnValue("TimeZoneId", "UTC");
+			user.SetColumnValue("UserPassword", "Secret-1");
+			Assert.True(user.Save());
+			new OrgStructureManager(system).ActualizeSysAdminUnitInRoleByUserId(user.PrimaryColumnValue);
+			var userConnection = new UserConnection(_app.AppConnection);
+			userConnection.Initialize();
+			userConnection.Login(user.GetTypedColumnValue<string>("Name"), "Secret-1", null, TimeZoneInfo.Utc, false);
+			return userConnection;
+		}
+
+		[Fact]
+		public void UpdatePassword_ChangesIt_ReusedPasswordIsRefused() {
+			SysSettings.SetDefValue(_app.UserConnection, "PasswordHistoryRecordCount", 2);
+			try {
+				foreach (UserConnection userConnection in new[] { LogInNewUser(), LogInNewUser() }) {
+					string name = userConnection.CurrentUser.Name;
+					Assert.True(PasswordUtilities.UpdatePassword(userConnection,
+						new AuthData { UserName = name, UserPassword = "Secret-2" }));
+					Assert.Equal(UserValidateResult.Success,
+						SysAdminUnit.ValidateAdminUnitNamePassword(_app.UserConnection, ref name, "Secret-2"));
+					Assert.Throws<SecurityException>(() => PasswordUtilities.UpdatePassword(userConnection,
+						new AuthData { UserName = name, UserPassword = "Secret-1" }));
+					Assert.Equal(UserValidateResult.Success,
+						SysAdminUnit.ValidateAdminUnitNamePassword(_app.UserConnection, ref name, "Secret-2"));
+				}
+			} finally {
+				SysSettings.SetDefValue(_app.UserConnection, "PasswordHistoryRecordCount", 0);
+			}
+		}
+
+	}
+}
