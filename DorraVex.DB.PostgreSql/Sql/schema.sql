@@ -8,6 +8,10 @@ END $$;
 -- System settings: the start reads the settings DefaultTimeZone (may be absent) and ConfigurationVersion.
 CREATE TABLE "SysSettings" (
 	"Id" uuid PRIMARY KEY,
+	"CreatedOn" timestamp DEFAULT now(),
+	"CreatedById" uuid,
+	"ModifiedOn" timestamp DEFAULT now(),
+	"ModifiedById" uuid,
 	"Name" varchar(250) NOT NULL DEFAULT '',
 	"Code" varchar(250) NOT NULL UNIQUE,
 	"Description" text NOT NULL DEFAULT '',
@@ -48,6 +52,10 @@ CREATE TABLE "SysCulture" (
 -- Contacts: joined as CreatedBy and ModifiedBy by entity fetches.
 CREATE TABLE "Contact" (
 	"Id" uuid PRIMARY KEY,
+	"CreatedOn" timestamp DEFAULT now(),
+	"CreatedById" uuid,
+	"ModifiedOn" timestamp DEFAULT now(),
+	"ModifiedById" uuid,
 	"Name" varchar(250) NOT NULL DEFAULT ''
 );
 
@@ -176,6 +184,10 @@ CREATE TABLE "SysLic" (
 -- Entities job: lookups of SysAdminUnit that an entity fetch joins for their display values.
 CREATE TABLE "Account" (
 	"Id" uuid PRIMARY KEY,
+	"CreatedOn" timestamp DEFAULT now(),
+	"CreatedById" uuid,
+	"ModifiedOn" timestamp DEFAULT now(),
+	"ModifiedById" uuid,
 	"Name" varchar(250) NOT NULL DEFAULT ''
 );
 CREATE TABLE "SysLanguage" (
@@ -371,6 +383,10 @@ CREATE TABLE "SysUserInRole" (
 );
 CREATE TABLE "SysAdminUnitGrantedRight" (
 	"Id" uuid PRIMARY KEY DEFAULT gen_random_uuid(),
+	"CreatedOn" timestamp DEFAULT now(),
+	"CreatedById" uuid,
+	"ModifiedOn" timestamp DEFAULT now(),
+	"ModifiedById" uuid,
 	"GrantorSysAdminUnitId" uuid NOT NULL,
 	"GranteeSysAdminUnitId" uuid NOT NULL
 );
@@ -405,6 +421,10 @@ CREATE TABLE "SysAdminOperation" (
 );
 CREATE TABLE "SysAdminOperationGrantee" (
 	"Id" uuid PRIMARY KEY,
+	"CreatedOn" timestamp DEFAULT now(),
+	"CreatedById" uuid,
+	"ModifiedOn" timestamp DEFAULT now(),
+	"ModifiedById" uuid,
 	"SysAdminOperationId" uuid NOT NULL REFERENCES "SysAdminOperation"("Id"),
 	"SysAdminUnitId" uuid NOT NULL REFERENCES "SysAdminUnit"("Id") ON DELETE CASCADE,
 	"CanExecute" boolean NOT NULL,
@@ -413,7 +433,10 @@ CREATE TABLE "SysAdminOperationGrantee" (
 INSERT INTO "SysAdminOperation"("Id", "Code") VALUES ('5b0d6f2e-8c1a-4a43-9e7d-2f6c3b1a9d01', 'CanSelectEverything');
 CREATE TABLE "SysEntitySchemaOperationRight" (
 	"Id" uuid PRIMARY KEY,
+	"CreatedOn" timestamp DEFAULT now(),
+	"CreatedById" uuid,
 	"ModifiedOn" timestamp DEFAULT now(),
+	"ModifiedById" uuid,
 	"SysAdminUnitId" uuid NOT NULL REFERENCES "SysAdminUnit"("Id") ON DELETE CASCADE,
 	"SubjectSchemaUId" uuid NOT NULL,
 	"CanRead" boolean NOT NULL DEFAULT false,
