@@ -654,3 +654,113 @@ BEGIN
 		CALL "tsp_ActualizeUserRoles"(user_id);
 	END LOOP;
 END $$;
+-- Entity saves of Contact, Account and SysSettings: the columns of their schemas; LicManager reads the type of the
+-- customer's account (Account.TypeId).
+ALTER TABLE "Contact"
+	ADD COLUMN IF NOT EXISTS "Description" varchar(250) NOT NULL DEFAULT '',
+	ADD COLUMN IF NOT EXISTS "Email" varchar(250) NOT NULL DEFAULT '';
+ALTER TABLE "Account"
+	ADD COLUMN IF NOT EXISTS "Description" varchar(250) NOT NULL DEFAULT '',
+	ADD COLUMN IF NOT EXISTS "TypeId" uuid;
+ALTER TABLE "SysSettings"
+	ADD COLUMN IF NOT EXISTS "SysFolderId" uuid;
+-- Rights job: the columns of SysAdminOperation's schema and the administration operations that the library checks
+-- (none is granted here: the system user's engine does not ask); the column rights, the default record rights and
+-- their sources (Author, Default, Manual, Owner), the one-row table of the record rights rebuild, and the record
+-- rights table of Contact (administered by records when the workspace says so).
+ALTER TABLE "SysAdminOperation"
+	ADD COLUMN IF NOT EXISTS "CreatedOn" timestamp DEFAULT now(),
+	ADD COLUMN IF NOT EXISTS "CreatedById" uuid,
+	ADD COLUMN IF NOT EXISTS "ModifiedOn" timestamp DEFAULT now(),
+	ADD COLUMN IF NOT EXISTS "ModifiedById" uuid,
+	ADD COLUMN IF NOT EXISTS "Name" varchar(250) NOT NULL DEFAULT '',
+	ADD COLUMN IF NOT EXISTS "Description" varchar(250) NOT NULL DEFAULT '',
+	ADD COLUMN IF NOT EXISTS "SysFolderId" uuid,
+	ADD COLUMN IF NOT EXISTS "UseSystemOperationRestrictions" boolean NOT NULL DEFAULT false;
+UPDATE "SysAdminOperation" SET "Name" = "Code";
+INSERT INTO "SysAdminOperation"("Id", "Code", "Name")
+	SELECT gen_random_uuid(), "Code", "Code" FROM (VALUES ('CanInsertEverything'), ('CanUpdateEverything'),
+		('CanDeleteEverything'), ('CanChangeEntitySchemaRecordRight'), ('CanChangeEntitySchemaRecordDefRight'),
+		('CanChangeEntitySchemaOperationRightLevel'), ('CanChangeEntitySchemaColumnRightLevel'),
+		('CanChangeEntitySchemaReadRightLevel'), ('CanChangeEntitySchemaAppendRightLevel'),
+		('CanChangeEntitySchemaEditRightLevel'), ('CanChangeEntitySchemaDeleteRightLevel'),
+		('CanChangeEntitySchemaColumnAdministraited'), ('CanChangeEntitySchemaAdministraitedByRecords'),
+		('CanChangeEntitySchemaAdministraitedByOperations'), ('CanChangeEntitySchemaAdministraitedByColumns'),
+		('CanChangeAdminUnitGrantedRight'), ('CanChangeAdminOperationGrantee'), ('CanChangeEntityOperationGrantee'),
+		('CanManageAdministration'), ('CanManageSolution'), ('CanViewConfiguration'), ('CanManageSysSettings'),
+		('CanManageSysOperationAudit'), ('CanManageLicUsers'), ('CanManageProcessDesign'),
+		('CanManageCampaignDesign'), ('CanManageDcm'), ('CanClearChangeLog'), ('CanUseLocalization'),
+		('SuppressIPRestriction')) AS o("Code");
+CREATE TABLE "SysEntitySchemaColumnRight" (
+	"Id" uuid PRIMARY KEY,
+	"CreatedOn" timestamp DEFAULT now(),
+	"CreatedById" uuid,
+	"ModifiedOn" timestamp DEFAULT now(),
+	"ModifiedById" uuid,
+	"SubjectSchemaUId" uuid NOT NULL,
+	"SubjectColumnUId" uuid NOT NULL,
+	"SysAdminUnitId" uuid NOT NULL REFERENCES "SysAdminUnit"("Id") ON DELETE CASCADE,
+	"RightLevel" integer NOT NULL DEFAULT 0,
+	"Position" integer NOT NULL DEFAULT 0
+);
+CREATE TABLE "SysEntitySchemaRecordDefRight" (
+	"Id" uuid PRIMARY KEY,
+	"CreatedOn" timestamp DEFAULT now(),
+	"CreatedById" uuid,
+	"ModifiedOn" timestamp DEFAULT now(),
+	"ModifiedById" uuid,
+	"SubjectSchemaUId" uuid NOT NULL,
+	"AuthorSysAdminUnitId" uuid NOT NULL REFERENCES "SysAdminUnit"("Id") ON DELETE CASCADE,
+	"GranteeSysAdminUnitId" uuid NOT NULL REFERENCES "SysAdminUnit"("Id") ON DELETE CASCADE,
+	"Operation" integer NOT NULL DEFAULT 0,
+	"RightLevel" integer NOT NULL DEFAULT 0,
+	"Position" integer NOT NULL DEFAULT 0
+);
+CREATE TABLE "SysEntitySchemaRecRightSource" (
+	"Id" uuid PRIMARY KEY,
+	"CreatedOn" timestamp DEFAULT now(),
+	"CreatedById" uuid,
+	"ModifiedOn" timestamp DEFAULT now(),
+	"ModifiedById" uuid,
+	"Name" varchar(250) NOT NULL DEFAULT '',
+	"Description" varchar(250) NOT NULL DEFAULT '',
+	"Code" varchar(250) NOT NULL DEFAULT ''
+);
+INSERT INTO "SysEntitySchemaRecRightSource"("Id", "Name", "Code") VALUES
+	('b2a6b2b6-1d7c-4e4f-8f5e-3a6c1e2d4f01', 'Author', 'Author'),
+	('b2a6b2b6-1d7c-4e4f-8f5e-3a6c1e2d4f02', 'Default', 'Default'),
+	('b2a6b2b6-1d7c-4e4f-8f5e-3a6c1e2d4f03', 'Manual', 'Manual'),
+	('b2a6b2b6-1d7c-4e4f-8f5e-3a6c1e2d4f04', 'Owner', 'Owner');
+CREATE TABLE "SysOneRecord" (
+	"Id" uuid PRIMARY KEY
+);
+INSERT INTO "SysOneRecord"("Id") VALUES ('b2a6b2b6-1d7c-4e4f-8f5e-3a6c1e2d4f05');
+CREATE TABLE "SysContactRight" (
+	"Id" uuid PRIMARY KEY DEFAULT gen_random_uuid(),
+	"CreatedOn" timestamp DEFAULT now(),
+	"CreatedById" uuid,
+	"ModifiedOn" timestamp DEFAULT now(),
+	"ModifiedById" uuid,
+	"RecordId" uuid NOT NULL REFERENCES "Contact"("Id") ON DELETE CASCADE,
+	"SysAdminUnitId" uuid NOT NULL REFERENCES "SysAdminUnit"("Id") ON DELETE CASCADE,
+	"Operation" integer NOT NULL,
+	"RightLevel" integer NOT NULL,
+	"Position" integer NOT NULL DEFAULT 0,
+	"SourceId" uuid REFERENCES "SysEntitySchemaRecRightSource"("Id")
+);
+-- Change log job: the change types that a tracked schema's log rows name (their Code is the name of EntityChangeType).
+CREATE TABLE "SysEntityChangeType" (
+	"Id" uuid PRIMARY KEY,
+	"CreatedOn" timestamp DEFAULT now(),
+	"CreatedById" uuid,
+	"ModifiedOn" timestamp DEFAULT now(),
+	"ModifiedById" uuid,
+	"Name" varchar(250) NOT NULL DEFAULT '',
+	"Description" varchar(250) NOT NULL DEFAULT '',
+	"Code" varchar(250) NOT NULL DEFAULT '',
+	"EnumCode" integer NOT NULL DEFAULT 0
+);
+INSERT INTO "SysEntityChangeType"("Id", "Name", "Code", "EnumCode") VALUES
+	('b2a6b2b6-1d7c-4e4f-8f5e-3a6c1e2d4f11', 'Inserted', 'Inserted', 1),
+	('b2a6b2b6-1d7c-4e4f-8f5e-3a6c1e2d4f12', 'Updated', 'Updated', 2),
+	('b2a6b2b6-1d7c-4e4f-8f5e-3a6c1e2d4f13', 'Deleted', 'Deleted', 3);
