@@ -764,3 +764,52 @@ INSERT INTO "SysEntityChangeType"("Id", "Name", "Code", "EnumCode") VALUES
 	('b2a6b2b6-1d7c-4e4f-8f5e-3a6c1e2d4f11', 'Inserted', 'Inserted', 1),
 	('b2a6b2b6-1d7c-4e4f-8f5e-3a6c1e2d4f12', 'Updated', 'Updated', 2),
 	('b2a6b2b6-1d7c-4e4f-8f5e-3a6c1e2d4f13', 'Deleted', 'Deleted', 3);
+-- Data isolation job: an external access (its grantor a contact) through which users log in; with isolation on
+-- they read, of the schemas of modules (SysModuleEntity, SysModule) and details (SysDetail), only the records
+-- registered as isolated (SysIsolatedRecord), as the records they save are.
+CREATE TABLE "ExternalAccess" (
+	"Id" uuid PRIMARY KEY,
+	"CreatedOn" timestamp DEFAULT now(),
+	"CreatedById" uuid,
+	"ModifiedOn" timestamp DEFAULT now(),
+	"ModifiedById" uuid,
+	"GrantorId" uuid REFERENCES "Contact"("Id"),
+	"IsDataIsolationEnabled" boolean NOT NULL DEFAULT false,
+	"IsSystemOperationsRestricted" boolean NOT NULL DEFAULT false
+);
+CREATE TABLE "SysModuleEntity" (
+	"Id" uuid PRIMARY KEY,
+	"CreatedOn" timestamp DEFAULT now(),
+	"CreatedById" uuid,
+	"ModifiedOn" timestamp DEFAULT now(),
+	"ModifiedById" uuid,
+	"SysEntitySchemaUId" uuid NOT NULL
+);
+CREATE TABLE "SysModule" (
+	"Id" uuid PRIMARY KEY,
+	"CreatedOn" timestamp DEFAULT now(),
+	"CreatedById" uuid,
+	"ModifiedOn" timestamp DEFAULT now(),
+	"ModifiedById" uuid,
+	"Code" varchar(250) NOT NULL DEFAULT '',
+	"SysModuleEntityId" uuid REFERENCES "SysModuleEntity"("Id") ON DELETE CASCADE
+);
+CREATE TABLE "SysDetail" (
+	"Id" uuid PRIMARY KEY,
+	"CreatedOn" timestamp DEFAULT now(),
+	"CreatedById" uuid,
+	"ModifiedOn" timestamp DEFAULT now(),
+	"ModifiedById" uuid,
+	"Caption" varchar(250) NOT NULL DEFAULT '',
+	"EntitySchemaUId" uuid NOT NULL
+);
+CREATE TABLE "SysIsolatedRecord" (
+	"Id" uuid PRIMARY KEY,
+	"CreatedOn" timestamp DEFAULT now(),
+	"CreatedById" uuid,
+	"ModifiedOn" timestamp DEFAULT now(),
+	"ModifiedById" uuid,
+	"EntitySchemaName" varchar(250) NOT NULL DEFAULT '',
+	"RecordId" uuid NOT NULL,
+	"ExternalAccessId" uuid REFERENCES "ExternalAccess"("Id") ON DELETE CASCADE
+);
