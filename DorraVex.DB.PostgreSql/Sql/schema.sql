@@ -813,3 +813,10 @@ CREATE TABLE "SysIsolatedRecord" (
 	"RecordId" uuid NOT NULL,
 	"ExternalAccessId" uuid REFERENCES "ExternalAccess"("Id") ON DELETE CASCADE
 );
+-- Licences: the columns of SysLicUser's schema; the library's inserts of a user's licence give no Id.
+ALTER TABLE "SysLicUser"
+	ALTER COLUMN "Id" SET DEFAULT gen_random_uuid(),
+	ADD COLUMN IF NOT EXISTS "CreatedOn" timestamp DEFAULT now(),
+	ADD COLUMN IF NOT EXISTS "CreatedById" uuid,
+	ADD COLUMN IF NOT EXISTS "ModifiedOn" timestamp DEFAULT now(),
+	ADD COLUMN IF NOT EXISTS "ModifiedById" uuid;
