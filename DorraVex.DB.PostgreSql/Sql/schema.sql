@@ -701,7 +701,7 @@ CREATE TABLE "SysEntitySchemaColumnRight" (
 	"SubjectColumnUId" uuid NOT NULL,
 	"SysAdminUnitId" uuid NOT NULL REFERENCES "SysAdminUnit"("Id") ON DELETE CASCADE,
 	"RightLevel" integer NOT NULL DEFAULT 0,
-	"Position" integer NOT NULL DEFAULT 0
+	"Position" integer DEFAULT 0
 );
 CREATE TABLE "SysEntitySchemaRecordDefRight" (
 	"Id" uuid PRIMARY KEY,
@@ -714,7 +714,7 @@ CREATE TABLE "SysEntitySchemaRecordDefRight" (
 	"GranteeSysAdminUnitId" uuid NOT NULL REFERENCES "SysAdminUnit"("Id") ON DELETE CASCADE,
 	"Operation" integer NOT NULL DEFAULT 0,
 	"RightLevel" integer NOT NULL DEFAULT 0,
-	"Position" integer NOT NULL DEFAULT 0
+	"Position" integer DEFAULT 0
 );
 CREATE TABLE "SysEntitySchemaRecRightSource" (
 	"Id" uuid PRIMARY KEY,
