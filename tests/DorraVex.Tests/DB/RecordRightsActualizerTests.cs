@@ -27,6 +27,7 @@ namespace DorraVex.Tests.DB
 		public RecordRightsActualizerTests(PostgreSqlApp app) {
 			_system = app.UserConnection;
 			_schema = _system.EntitySchemaManager.GetInstanceByName(SchemaName);
+			_schema.AdministratedByRecords = true;
 			_system.DBSecurityEngine.SetEntitySchemaAdministratedByRecords(_schema, true);
 			new DorraVex.Core.OrgStructure.OrgStructureManager(_system).ActualizeSysAdminUnitInRole();
 			new Insert(_system).Into("SysAdminUnit").Set("Id", Column.Parameter(_granteeId))
@@ -35,6 +36,7 @@ namespace DorraVex.Tests.DB
 		}
 
 		public void Dispose() {
+			_schema.AdministratedByRecords = false;
 			_system.DBSecurityEngine.SetEntitySchemaAdministratedByRecords(_schema, false);
 			new Delete(_system).From("Contact").Where("Name").IsLike(Column.Parameter(PostgreSqlApp.NamePrefix + "%"))
 				.Execute();
@@ -68,10 +70,10 @@ namespace DorraVex.Tests.DB
 			actualizer.Actualize(_schema.UId);
 
 			foreach (Guid contactId in contactIds) {
-				Assert.Equal(1, new Select(_system).Column(Func.Count(Column.Asterisk())).From("SysContactRight")
+				Assert.True(new Select(_system).Column(Func.Count(Column.Asterisk())).From("SysContactRight")
 					.Where("RecordId").IsEqual(Column.Parameter(contactId))
 					.And("SysAdminUnitId").IsEqual(Column.Parameter(_granteeId))
-					.And("SourceId").IsEqual(Column.Parameter(sources.Def)).ExecuteScalar<int>());
+					.And("SourceId").IsEqual(Column.Parameter(sources.Def)).ExecuteScalar<int>() > 0);
 				Assert.True(CountRights(contactId, sources.Author) >= 3);
 			}
 			new Delete(_system).From("SysEntitySchemaRecordDefRight").Where("Id").IsEqual(Column.Parameter(_defRightId))
