@@ -400,13 +400,14 @@ namespace DorraVex.Common
 		}
 
 		/// <summary>
-		/// Removes from the string every character that is not a letter, a digit or an underscore.
+		/// Turns the dots of a column path into underscores and removes every other character that is not a
+		/// letter, a digit or an underscore.
 		/// </summary>
 		public static string CleanUpColumnName(this string value) {
 			if (string.IsNullOrEmpty(value)) {
 				return value;
 			}
-			return new string(value.Where(character => char.IsLetterOrDigit(character) || character == '_')
+			return new string(value.Replace('.', '_').Where(character => char.IsLetterOrDigit(character) || character == '_')
 				.ToArray());
 		}
 

@@ -266,6 +266,11 @@ namespace DorraVex.Core.Entities
 						return CreateExpression(memberAccess.Expression);
 					}
 					var path = _columnPathBuilder.Build(node);
+					// A member chain that does not start at the query's parameter, such as a captured
+					// local, is a value.
+					if (path == null) {
+						return CreateConstantExpression(Expression.Constant(Expression.Lambda(node).Compile().DynamicInvoke(), node.Type));
+					}
 					path = PathUtils.RemoveExcessiveJoin(path, _currentRootSchema);
 					return EntitySchemaQuery.CreateSchemaColumnExpression(RootVisitor.EntitySchemaQuery, _currentRootSchema, path);
 				case ExpressionType.Call:

@@ -1,13 +1,15 @@
 namespace DorraVex.Tests.Entities
 {
 	using System;
+	using System.Linq;
 	using DorraVex.Core;
+	using DorraVex.Core.Configuration;
 	using DorraVex.Core.Entities;
 	using DorraVex.Tests.PostgreSql;
 	using Xunit;
 
 	/// <summary>
-	/// Reads and writes the system schema SysAdminUnit through entity-schema queries and entities.
+	/// Reads and writes the system schema SysAdminUnit through entity-schema queries, entities and LINQ.
 	/// </summary>
 	[Collection("AppConnection")]
 	public class EntitySchemaQueryTests
@@ -45,6 +47,15 @@ namespace DorraVex.Tests.Entities
 			Assert.Equal(name, fetched.GetTypedColumnValue<string>("Name"));
 			Assert.Equal(_userConnection.CurrentUser.ContactId, fetched.GetTypedColumnValue<Guid>("CreatedById"));
 			Assert.False(schema.CreateEntity(_userConnection).FetchFromDB(Guid.NewGuid()));
+		}
+
+		[Fact]
+		public void Linq_FiltersByCapturedValue_ProjectsThroughLookup() {
+			string name = "Supervisor";
+			var unit = Assert.Single(new EntityQuery<SysAdminUnit>(_userConnection)
+				.Where(u => u.Name == name)
+				.Select(u => new { u.Name, Contact = u.Contact.Name }));
+			Assert.Equal(new { Name = "Supervisor", Contact = "Supervisor" }, unit);
 		}
 
 	}
