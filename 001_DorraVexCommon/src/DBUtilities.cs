@@ -160,6 +160,10 @@ namespace DorraVex.Common
 		public static DataTable ReadToDataTable(this IDataReader dataReader, string tableName) {
 			var dataTable = new DataTable(tableName);
 			dataTable.Load(dataReader);
+			// The reader's schema may mark every column read-only; the rows read are the caller's to change.
+			foreach (DataColumn column in dataTable.Columns) {
+				column.ReadOnly = false;
+			}
 			return dataTable;
 		}
 

@@ -11,8 +11,9 @@ namespace DorraVex.Tests.Core
 
 	/// <summary>
 	/// A host logs a user in by name and password on a new user connection (without web sessions). The
-	/// password is stored hashed by the entity save; with no licence row the licence check sees demo mode,
-	/// and an installed licence that holds no valid package for the user refuses the login.
+	/// password is stored hashed by the entity save; an empty stored time zone gives the default one; with no
+	/// licence row the licence check sees demo mode, and an installed licence that holds no valid package for the
+	/// user refuses the login.
 	/// </summary>
 	[Collection("AppConnection")]
 	public class UserLoginTests
@@ -24,7 +25,7 @@ namespace DorraVex.Tests.Core
 			_app = app;
 		}
 
-		private Entity CreateUser(string password) {
+		private Entity CreateUser(string password, string timeZoneId = "UTC") {
 			EntitySchema schema = _app.UserConnection.EntitySchemaManager.GetInstanceByName("SysAdminUnit");
 			Entity user = schema.CreateEntity(_app.UserConnection);
 			user.SetDefColumnValues();
@@ -33,7 +34,7 @@ namespace DorraVex.Tests.Core
 			user.SetColumnValue("ContactId", _app.UserConnection.CurrentUser.ContactId);
 			user.SetColumnValue("SysCultureId", new Guid("a5420246-0a8e-e111-84a3-00155d054c03"));
 			user.SetColumnValue("Active", true);
-			user.SetColumnValue("TimeZoneId", "UTC");
+			user.SetColumnValue("TimeZoneId", timeZoneId);
 			user.SetColumnValue("UserPassword", password);
 			Assert.True(user.Save());
 			return user;
@@ -57,6 +58,15 @@ namespace DorraVex.Tests.Core
 			Assert.Throws<SecurityException>(() => refused.Login(name, "Secret-2", null, TimeZoneInfo.Utc, false));
 			Assert.Equal(UserValidateResult.InvalidPassword,
 				SysAdminUnit.ValidateAdminUnitNamePassword(_app.UserConnection, ref name, "Secret-2"));
+		}
+
+		[Fact]
+		public void Login_EmptyStoredTimeZone_TakesDefaultZone() {
+			string name = CreateUser("Secret-1", string.Empty).GetTypedColumnValue<string>("Name");
+			var userConnection = new UserConnection(_app.AppConnection);
+			userConnection.Initialize();
+			userConnection.Login(name, "Secret-1", null, TimeZoneInfo.Utc, false);
+			Assert.Equal("UTC", userConnection.CurrentUser.TimeZoneId);
 		}
 
 		[Fact]
