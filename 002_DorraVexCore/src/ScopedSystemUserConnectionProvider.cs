@@ -32,11 +32,6 @@ namespace DorraVex.Core
 		{
 			var systemUserConnection = _getScopedSystemUserConnection.Invoke(_appConnection);
 			systemUserConnection.Initialize();
-
-			if (_doLogin) {
-				systemUserConnection.Login(null, null);
-			}
-
 			return systemUserConnection;
 		}
 
@@ -63,6 +58,10 @@ namespace DorraVex.Core
 			} else {
 				var systemUserConnectionWeakReference = new WeakReference<SystemUserConnection>(systemUserConnection);
 				_instance.Value = systemUserConnectionWeakReference;
+			}
+			// The login runs after the connection is stored, since it asks for the system user connection.
+			if (_doLogin) {
+				systemUserConnection.Login(null, null);
 			}
 
 			return systemUserConnection;

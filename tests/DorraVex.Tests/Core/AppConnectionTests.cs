@@ -7,6 +7,7 @@ namespace DorraVex.Tests.Core
 	using DorraVex.Core;
 	using DorraVex.Core.DI;
 	using DorraVex.Core.Store;
+	using DorraVex.Tests.PostgreSql;
 	using Xunit;
 
 	[Collection("AppConnection")]
@@ -43,6 +44,16 @@ namespace DorraVex.Tests.Core
 				(rule.Key, rule.Value, rule.ValueType, rule.Operation));
 			Assert.True(appConnection.AutoUpdateDBStructure);
 			Assert.Equal(500, appConnection.MaxEntityRowCount);
+		}
+
+		[Fact]
+		public void Initialize_ScopedSystemUserConnection_LogsSystemUserIn() {
+			GlobalAppSettings.UseScopedSystemUserConnection = true;
+			try {
+				Assert.Equal("Supervisor", new PostgreSqlApp().UserConnection.CurrentUser.Name);
+			} finally {
+				GlobalAppSettings.UseScopedSystemUserConnection = false;
+			}
 		}
 
 	}
