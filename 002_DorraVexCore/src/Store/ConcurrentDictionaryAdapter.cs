@@ -12,6 +12,8 @@ namespace DorraVex.Core.Store {
 		#region Fields: Private
 
 		private readonly ConcurrentDictionary<string, object> _store = new ConcurrentDictionary<string, object>();
+		private readonly ConcurrentDictionary<string, ConcurrentDictionary<string, object>> _buckets =
+			new ConcurrentDictionary<string, ConcurrentDictionary<string, object>>();
 
 		#endregion
 
@@ -41,6 +43,14 @@ namespace DorraVex.Core.Store {
 
 		#endregion
 
+		#region Methods: Private
+
+		private ConcurrentDictionary<string, object> GetBucket(string bucketId) {
+			return _buckets.GetOrAdd(bucketId ?? string.Empty, id => new ConcurrentDictionary<string, object>());
+		}
+
+		#endregion
+
 		#region Methods: Public
 
 		public IDictionary<string, object> GetValues(IEnumerable<string> keys) {
@@ -57,37 +67,37 @@ namespace DorraVex.Core.Store {
 
 		public void Clear() {
 			_store.Clear();
+			_buckets.Clear();
 		}
 
 		/// <summary>
-		/// Bucket ids are ignored: all buckets share one dictionary, and clearing any bucket clears
-		/// everything.
+		/// Each bucket keeps its own items apart from the other buckets and from the items stored without a bucket.
 		/// </summary>
 		object IBucketedStore.Get(string bucketId, string key) {
-			return this[key];
+			return GetBucket(bucketId).TryGetValue(key, out object value) ? value : null;
 		}
 
 		void IBucketedStore.Set(string bucketId, string key, object value) {
-			this[key] = value;
+			GetBucket(bucketId)[key] = value;
 		}
 
 		void IBucketedStore.Clear(string bucketId) {
-			Clear();
+			_buckets.TryRemove(bucketId ?? string.Empty, out _);
 		}
 
 		void IBucketedStore.Remove(string bucketId, string key) {
-			Remove(key);
+			GetBucket(bucketId).TryRemove(key, out _);
 		}
 
 		/// <summary>
-		/// Returns every key regardless of bucket.
+		/// Returns the keys of the bucket.
 		/// </summary>
 		IEnumerable<string> IBucketedDataStore.GetKeys(string bucketId) {
-			return Keys;
+			return GetBucket(bucketId).Keys;
 		}
 
 		IDictionary<string, object> IBucketedCacheStore.GetValues(string bucketId, IEnumerable<string> keys) {
-			return GetValues(keys);
+			return keys.ToDictionary(key => key, key => ((IBucketedStore)this).Get(bucketId, key));
 		}
 		#endregion
 	}

@@ -22,9 +22,7 @@ namespace DorraVex.Tests.Store
 			_app = app;
 		}
 
-		[Fact]
-		public void Caches_ReadBackAtTheirLevel_WorkspaceKeysPrefixed_SessionCacheClearedOnClose() {
-			string key = "CacheTest:" + Guid.NewGuid();
+		private UserConnection LogIn(string key) {
 			string userName = PostgreSqlApp.NamePrefix + "Cache " + key;
 			new Insert(_app.UserConnection).Into("SysAdminUnit")
 				.Set("Id", Column.Parameter(Guid.NewGuid()))
@@ -39,6 +37,13 @@ namespace DorraVex.Tests.Store
 			};
 			userConnection.Initialize();
 			userConnection.Login(userName, TimeZoneInfo.Utc, false);
+			return userConnection;
+		}
+
+		[Fact]
+		public void Caches_ReadBackAtTheirLevel_WorkspaceKeysPrefixed_SessionCacheClearedOnClose() {
+			string key = "CacheTest:" + Guid.NewGuid();
+			UserConnection userConnection = LogIn(key);
 			ICacheStore sessionCache = userConnection.SessionCache;
 			sessionCache[key] = "session";
 			userConnection.WorkspaceCache[key] = "workspace";
@@ -58,6 +63,19 @@ namespace DorraVex.Tests.Store
 			Assert.Equal("application", _app.UserConnection.ApplicationCache[key]);
 			_app.UserConnection.ApplicationCache.Remove(key);
 			Assert.Null(userConnection.ApplicationCache[key]);
+		}
+
+		[Fact]
+		public void SessionStores_KeepEachSessionApart() {
+			UserConnection[] sessions = { LogIn("Session " + Guid.NewGuid()), LogIn("Session " + Guid.NewGuid()) };
+			for (int i = 0; i < sessions.Length; i++) {
+				sessions[i].SessionData["Item"] = sessions[i].SessionCache["Item"] = i;
+			}
+			Assert.Equal(0, sessions[0].SessionData["Item"]);
+			Assert.Equal(0, sessions[0].SessionCache["Item"]);
+			sessions[0].Close(SessionEndMethod.SystemCloseSession, false);
+			Assert.Equal(1, sessions[1].SessionData["Item"]);
+			Assert.Equal(1, sessions[1].SessionCache["Item"]);
 		}
 
 		[Fact]
