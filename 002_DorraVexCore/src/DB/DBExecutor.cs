@@ -376,7 +376,7 @@ namespace DorraVex.Core.DB
 			}
 			PerfLogger.Log(new {
 					Time = DateTime.UtcNow.ToString("yyyy-MM-dd HH:mm:ss.fff"),
-					PrincipalHashCode = Thread.CurrentPrincipal.GetHashCode(),
+					PrincipalHashCode = Thread.CurrentPrincipal?.GetHashCode() ?? 0,
 					ElapsedMilliseconds = elapsedMilliseconds,
 					SqlText = sqlText,
 					Parameters = ToLoggingParameters(parameters),

@@ -82,5 +82,28 @@ namespace DorraVex.Tests.PostgreSql
 			Assert.Equal(new[] { NamePrefix + prefix + "B", NamePrefix + prefix + "C" }, names);
 		}
 
+		[Fact]
+		public void PerfSqlLog_WritesQueryOverThreshold() {
+			string directory = System.IO.Path.Combine(System.IO.Path.GetTempPath(), "PerfSqlLog " + Guid.NewGuid());
+			string marker = "Perf " + Guid.NewGuid();
+			GlobalAppSettings.PerfSqlLogsDirectory = directory;
+			GlobalAppSettings.FeatureEnablePerfSqlLog = true;
+			try {
+				Assert.Equal(marker, new Select(_userConnection).Column(Column.Const(marker)).From("SysAdminUnit")
+					.Where("Name").IsEqual(Column.Parameter("Supervisor")).ExecuteScalar<string>());
+			} finally {
+				GlobalAppSettings.FeatureEnablePerfSqlLog = false;
+			}
+			string logText = string.Empty;
+			for (int i = 0; i < 50 && !logText.Contains(marker); i++) {
+				System.Threading.Thread.Sleep(100);
+				foreach (string file in System.IO.Directory.GetFiles(directory, "*.log", System.IO.SearchOption.AllDirectories)) {
+					logText += System.IO.File.ReadAllText(file);
+				}
+			}
+			Assert.Contains(marker, logText);
+			System.IO.Directory.Delete(directory, true);
+		}
+
 	}
 }
