@@ -439,6 +439,7 @@ namespace DorraVex.DB.PostgreSql
 				EntitySchemaColumn column = entitySchema?.Columns.FindByColumnValueName(columnName)
 					?? CreateColumn(entitySchemaName, columnName, entitySchema);
 				currentIndex.Columns.Add(new EntitySchemaIndexColumn {
+					UId = Guid.NewGuid(),
 					Column = column,
 					OrderDirection = Convert.ToInt32(row[DBEngine.IsDescendingIndexAlias]) == 1
 						? OrderDirectionStrict.Desc

@@ -39,6 +39,10 @@ namespace DorraVex.Tests.DB
 			schema.PrimaryColumn = schema.AddColumn("Guid", "Id");
 			schema.AddColumn("MediumText", "Name").IsIndexed = true;
 			schema.AddColumn("Integer", "Amount");
+			var index = new EntitySchemaIndex { UId = Guid.NewGuid(), Name = "IUsrTestStructureNameAmount" };
+			index.Columns.Add(EntitySchemaIndexUtilities.CreateEntitySchemaIndexColumn(schema.Columns.GetByName("Name")));
+			index.Columns.Add(EntitySchemaIndexUtilities.CreateEntitySchemaIndexColumn(schema.Columns.GetByName("Amount")));
+			schema.Indexes.Add(index);
 			return schema;
 		}
 
@@ -77,7 +81,7 @@ namespace DorraVex.Tests.DB
 			Assert.Equal("integer", types["Amount"]);
 			Dictionary<string, string> indexes = ReadCatalog("SELECT indexname, indexdef FROM pg_indexes"
 				+ " WHERE schemaname = current_schema() AND tablename = @TableName");
-			Assert.Equal(2, indexes.Count);
+			Assert.Equal(3, indexes.Count);
 			Assert.Contains(indexes.Values, definition => definition.Contains("(\"Name\""));
 			schema.AddColumn("Boolean", "IsActive");
 			CreateSavingActions(schema).Execute();
