@@ -78,7 +78,7 @@ namespace DorraVex.DB.PostgreSql
 			}
 		}
 
-		// A column without direction is built descending (DBEngine.BuildOrderDirectionSqlText).
+		// A column without direction is built ascending (DBEngine.BuildOrderDirectionSqlText).
 		private static bool GetIsIndexStructureEqual(EntitySchemaIndex dbIndex, EntitySchemaIndex schemaIndex) {
 			if (dbIndex.IsUnique != schemaIndex.IsUnique || dbIndex.Columns.Count != schemaIndex.Columns.Count) {
 				return false;
@@ -88,7 +88,7 @@ namespace DorraVex.DB.PostgreSql
 				EntitySchemaIndexColumn schemaColumn = schemaIndex.Columns[i];
 				if (!string.Equals(dbColumn.Column?.ColumnValueName, schemaColumn.Column?.ColumnValueName,
 						StringComparison.Ordinal)
-						|| (dbColumn.OrderDirection == OrderDirectionStrict.Desc) != (schemaColumn.OrderDirection != OrderDirectionStrict.Asc)) {
+						|| (dbColumn.OrderDirection == OrderDirectionStrict.Desc) != (schemaColumn.OrderDirection == OrderDirectionStrict.Desc)) {
 					return false;
 				}
 			}

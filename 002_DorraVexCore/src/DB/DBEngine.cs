@@ -2945,7 +2945,7 @@ namespace DorraVex.Core.DB
 		/// <param name="orderDirection">order direction.</param>
 		public static void BuildOrderDirectionSqlText(StringBuilder sb,
 					OrderDirectionStrict orderDirection) {
-			sb.Append(orderDirection == OrderDirectionStrict.Asc ? " ASC" : " DESC");
+			sb.Append(orderDirection == OrderDirectionStrict.Desc ? " DESC" : " ASC");
 		}
 
 		/// <summary>

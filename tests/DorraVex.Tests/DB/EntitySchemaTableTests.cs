@@ -39,6 +39,7 @@ namespace DorraVex.Tests.DB
 			schema.PrimaryColumn = schema.AddColumn("Guid", "Id");
 			schema.AddColumn("MediumText", "Name").IsIndexed = true;
 			schema.AddColumn("Integer", "Amount");
+			schema.AddColumn("Lookup", "Owner").ReferenceSchema = _userConnection.EntitySchemaManager.GetInstanceByName("Contact");
 			var index = new EntitySchemaIndex { UId = Guid.NewGuid(), Name = "IUsrTestStructureNameAmount" };
 			index.Columns.Add(EntitySchemaIndexUtilities.CreateEntitySchemaIndexColumn(schema.Columns.GetByName("Name")));
 			index.Columns.Add(EntitySchemaIndexUtilities.CreateEntitySchemaIndexColumn(schema.Columns.GetByName("Amount")));
@@ -93,6 +94,18 @@ namespace DorraVex.Tests.DB
 			EntitySchema schema = CreateSchema();
 			CreateSavingActions(schema).Execute();
 			Assert.Empty(CreateSavingActions(schema));
+		}
+
+		[Fact]
+		public void Comparer_TableJustMade_EqualsSchema() {
+			EntitySchema schema = CreateSchema();
+			CreateSavingActions(schema).Execute();
+			GlobalAppSettings.UseDbStructureReaderInComparer = true;
+			try {
+				Assert.True(new EntitySchemaComparer().IsEqualToDbStructure(schema));
+			} finally {
+				GlobalAppSettings.UseDbStructureReaderInComparer = false;
+			}
 		}
 
 		public void Dispose() {

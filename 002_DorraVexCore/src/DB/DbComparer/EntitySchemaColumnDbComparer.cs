@@ -127,7 +127,7 @@ namespace DorraVex.Core.DB.DbComparer
 			// names are unique.
 			foreach (EntitySchemaColumn schemaColumn in schema.Columns) {
 				//Ищем колонку в структуре БД с таким же именем как и в схеме.
-				DbColumnDto columnDto = columnDtos.FindColumnByName(schemaColumn.Name);
+				DbColumnDto columnDto = columnDtos.FindColumnByName(schemaColumn.ColumnValueName);
 				if (columnDto == null || !GetAreDataValueTypesEqual(schemaColumn, columnDto) ||
 				 !GetAreDefValuesEqual(schemaColumn, columnDto)) {
 					//Если данные о колонке из схемы и из нашей структуры не совпали - структура БД изменилась.
