@@ -69,6 +69,7 @@ namespace DorraVex.Nui.ServiceModel.Extensions
 			}
 			var sspSecurityEngine = new SSPSecurityEngine();
 			sspSecurityEngine.Initialize(userConnection);
+			sspSecurityEngine.SetCurrentUserInfo(userConnection.CurrentUser);
 			userConnection.DBSecurityEngine = sspSecurityEngine;
 			return new Disposable(() => userConnection.DBSecurityEngine = securityEngine);
 		}

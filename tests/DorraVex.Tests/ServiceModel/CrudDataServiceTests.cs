@@ -3,6 +3,7 @@ namespace DorraVex.Tests.ServiceModel
 	using System;
 	using System.Collections.Generic;
 	using DorraVex.Core;
+	using DorraVex.Core.Configuration;
 	using DorraVex.Core.DB;
 	using DorraVex.Nui.ServiceModel;
 	using DorraVex.Nui.ServiceModel.DataContract;
@@ -59,6 +60,29 @@ namespace DorraVex.Tests.ServiceModel
 			SelectQueryResponse cultures = service.Post(CreateQuery("SysCulture", "en-US"));
 			Assert.Equal("en-US", Assert.Single(cultures.Rows)["Name"]);
 			Assert.Same(securityEngine, userConnection.DBSecurityEngine);
+		}
+
+		[Fact]
+		public void SspPost_ReadsSchemaGrantedToPortalUnderUserRights() {
+			_app.AppConnection.InitializeWorkspace("Default");
+			UserConnection userConnection = _app.UserConnection;
+			Guid schemaUId = userConnection.EntitySchemaManager.GetInstanceByName("Contact").UId;
+			Guid accessId = Guid.NewGuid();
+			new Insert(userConnection).Into("SysSSPEntitySchemaAccessList").Set("Id", Column.Parameter(accessId))
+				.Set("EntitySchemaUId", Column.Parameter(schemaUId)).Execute();
+			new Insert(userConnection).Into("VwSysEntitySchemaInWorkspace").Set("UId", Column.Parameter(schemaUId))
+				.Set("Name", Column.Parameter("Contact")).Set("SysWorkspaceId", Column.Parameter(userConnection.Workspace.Id))
+				.Execute();
+			Guid rightId = userConnection.DBSecurityEngine.SetEntitySchemaOperationsRightLevel(
+				new Guid("a29a3ba5-4b0d-de11-9a51-005056c00008"), schemaUId, SchemaOperationRightLevels.CanRead);
+			try {
+				SelectQueryResponse contacts = new BaseSspCrudDataService(userConnection).Post(CreateQuery("Contact", "Supervisor"));
+				Assert.Equal("Supervisor", Assert.Single(contacts.Rows)["Name"]);
+			} finally {
+				userConnection.DBSecurityEngine.DeleteEntitySchemaOperationRightLevel(rightId);
+				new Delete(userConnection).From("SysSSPEntitySchemaAccessList").Where("Id").IsEqual(Column.Parameter(accessId)).Execute();
+				new Delete(userConnection).From("VwSysEntitySchemaInWorkspace").Where("UId").IsEqual(Column.Parameter(schemaUId)).Execute();
+			}
 		}
 
 	}
