@@ -49,6 +49,7 @@ namespace DorraVex.Core.DB
 			}
 			// The Id must be known before the insert, because the position procedure looks up the
 			// row by this same value.
+			recordRightsInsert.InitializeParameters();
 			recordRightsInsert.Parameters.GetByName("Id").Value = dynamicId;
 			recordRightsInsert.Parameters.GetByName("Operation").Value = operation;
 			recordRightsInsert.Parameters.GetByName("RightLevel").Value = rightLevel;

@@ -637,6 +637,7 @@ namespace DorraVex.Core.DB
 				}
 			}
                 
+            var readRightKeys = new HashSet<string>();
             // As with operation rights, only rows at the lowest Position among the user's roles
             // count. The minimum is taken per schema and column pair, not per schema.
             Select select = new Select(UserConnection)
@@ -674,7 +675,9 @@ namespace DorraVex.Core.DB
 						stringBuilder.Append(".");
 						stringBuilder.Append(GetEntitySchemaColumnValueName(subjectSchemaUId, defIdsReader.GetColumnValue<Guid>("SubjectColumnUId")));
 						var rightKey = stringBuilder.ToString();
-						if (loadedRightLevels.ContainsKey(rightKey)) {
+						// A row overrides the CanEdit default; of several rows for one key, the first
+						// read is kept.
+						if (!readRightKeys.Add(rightKey)) {
 							continue;
 						}
 						var defaultRightLevel = (EntitySchemaColumnRightLevel)defIdsReader.GetColumnValue<int>("RightLevel");

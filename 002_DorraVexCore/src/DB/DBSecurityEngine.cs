@@ -293,6 +293,7 @@ namespace DorraVex.Core.DB
 			// Starts with CanEdit for every used column of each schema administered by columns;
 			// the query results are then added to it.
 			Dictionary<string, EntitySchemaColumnRightLevel> result = GetCachedColumnRights();
+			var readIndexNames = new HashSet<string>();
 			// Per schema and column, this keeps only the rows at the smallest Position among the
 			// roles the user belongs to, so the highest-priority right wins.
 			Select select = new Select(UserConnection).Column("SubjectSchemaUId").Column("SubjectColumnUId").Column("RightLevel")
@@ -326,10 +327,9 @@ namespace DorraVex.Core.DB
 						}
 						Guid columnUId = reader.GetColumnValue<Guid>("SubjectColumnUId");
 						string indexName = GetEntitySchemaColumnRightIndexName(schemaName, columnUId);
-						// An entry already present, including a default from
-						// GetCachedColumnRights, is kept, and the database row for that key is
-						// skipped.
-						if (result.ContainsKey(indexName)) {
+						// A row overrides the default from GetCachedColumnRights; of several rows
+						// for one key, the first read is kept.
+						if (!readIndexNames.Add(indexName)) {
 							continue;
 						}
 						var rightLevel = reader.GetColumnValue<EntitySchemaColumnRightLevel>("RightLevel");

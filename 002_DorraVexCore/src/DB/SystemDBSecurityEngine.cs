@@ -13,20 +13,6 @@ namespace DorraVex.Core.DB {
 
 
 		/// <summary>
-		/// No schema lookup is done here; callers always get Guid.Empty.
-		/// </summary>
-		protected override Guid GetEntitySchemaUId(string schemaName) {
-			return Guid.Empty;
-		}
-
-		/// <summary>
-		/// Column identifiers are not resolved; Guid.Empty is always returned.
-		/// </summary>
-		protected override Guid GetEntitySchemaColumnUId(string schemaName, string columnName) {
-			return Guid.Empty;
-		}
-
-		/// <summary>
 		/// Never reached from GetRecordsByRightCondition, because no schema reports record
 		/// administration.
 		/// </summary>

@@ -1,0 +1,70 @@
+namespace DorraVex.Tests.DB
+{
+	using System;
+	using DorraVex.Core;
+	using DorraVex.Core.Configuration;
+	using DorraVex.Core.DB;
+	using DorraVex.Core.Entities;
+	using DorraVex.Tests.PostgreSql;
+	using Xunit;
+
+	/// <summary>
+	/// Column rights granted by schema and column name from the system connection: a schema administered by
+	/// columns gives every column CanEdit by default, and a user's own right row overrides that default, for the
+	/// user's connection and when another user asks.
+	/// </summary>
+	[Collection("AppConnection")]
+	public class SchemaRightsTests
+	{
+
+		private readonly PostgreSqlApp _app;
+
+		public SchemaRightsTests(PostgreSqlApp app) {
+			_app = app;
+		}
+
+		private (Guid Id, UserConnection Connection) LogIn() {
+			UserConnection system = _app.UserConnection;
+			Entity user = system.EntitySchemaManager.GetInstanceByName("SysAdminUnit").CreateEntity(system);
+			user.SetDefColumnValues();
+			string name = PostgreSqlApp.NamePrefix + "Column rights " + user.PrimaryColumnValue;
+			user.SetColumnValue("Name", name);
+			user.SetColumnValue("SysAdminUnitTypeValue", (int)SysAdminUnitType.User);
+			user.SetColumnValue("ContactId", system.CurrentUser.ContactId);
+			user.SetColumnValue("SysCultureId", new Guid("a5420246-0a8e-e111-84a3-00155d054c03"));
+			user.SetColumnValue("Active", true);
+			user.SetColumnValue("TimeZoneId", "UTC");
+			user.SetColumnValue("UserPassword", "Secret-1");
+			Assert.True(user.Save());
+			new Insert(system).Into("SysAdminUnitInRole").Set("Id", Column.Parameter(Guid.NewGuid()))
+				.Set("SysAdminUnitId", Column.Parameter(user.PrimaryColumnValue))
+				.Set("SysAdminUnitRoleId", Column.Parameter(user.PrimaryColumnValue)).Execute();
+			var userConnection = new UserConnection(_app.AppConnection);
+			userConnection.Initialize();
+			userConnection.Login(name, "Secret-1", null, TimeZoneInfo.Utc, false);
+			return (user.PrimaryColumnValue, userConnection);
+		}
+
+		[Fact]
+		public void ColumnRight_GrantedByName_OverridesDefault() {
+			DBSecurityEngine system = _app.UserConnection.DBSecurityEngine;
+			EntitySchema schema = _app.UserConnection.EntitySchemaManager.GetInstanceByName("Contact");
+			var (deniedId, denied) = LogIn();
+			var (readerId, reader) = LogIn();
+			system.SetEntitySchemaColumnRightLevel(deniedId, "Contact", "Name", EntitySchemaColumnRightLevel.Deny);
+			system.SetEntitySchemaColumnRightLevel(readerId, "Contact", "Name", EntitySchemaColumnRightLevel.CanRead);
+			system.SetEntitySchemaAdministratedByColumns(schema, true);
+			try {
+				Assert.Equal(EntitySchemaColumnRightLevel.Deny, denied.DBSecurityEngine.GetEntitySchemaColumnRightLevel(
+					"Contact", "Name", SchemaOperationRightLevels.CanRead));
+				Assert.Equal(EntitySchemaColumnRightLevel.CanRead, denied.DBSecurityEngine.GetEntitySchemaColumnRightLevel(
+					readerId, "Contact", "Name", SchemaOperationRightLevels.CanRead));
+				Assert.Equal(EntitySchemaColumnRightLevel.CanEdit, reader.DBSecurityEngine.GetEntitySchemaColumnRightLevel(
+					"Contact", "Email", SchemaOperationRightLevels.CanRead));
+			} finally {
+				system.SetEntitySchemaAdministratedByColumns(schema, false);
+			}
+		}
+
+	}
+}
