@@ -1,6 +1,7 @@
 namespace DorraVex.Tests.Entities
 {
 	using System;
+	using System.Linq;
 	using DorraVex.Core;
 	using DorraVex.Core.DB;
 	using DorraVex.Core.Entities;
@@ -8,8 +9,8 @@ namespace DorraVex.Tests.Entities
 	using Xunit;
 
 	/// <summary>
-	/// Contact tracked in the database (its Email column, in both schema managers that hold Contact: the entity's and
-	/// the connection's): saving contacts writes their change log rows (the log table made by the meta script), and
+	/// Contact tracked in the database (its Email column, in both schema managers of the workspace that hold Contact:
+	/// the entity's and the connection's): saving contacts writes their change log rows (the log table made by the meta script), and
 	/// ChangeLogCleaner clears them.
 	/// </summary>
 	[Collection("AppConnection")]
@@ -22,8 +23,10 @@ namespace DorraVex.Tests.Entities
 
 		public ChangeLogTests(PostgreSqlApp app) {
 			_userConnection = app.UserConnection;
-			_schema = _userConnection.SystemEntitySchemaManager.GetInstanceByName("Contact");
-			_schemas = new[] { _schema, _userConnection.EntitySchemaManager.GetInstanceByName("Contact") };
+			_schemas = new[] { "SystemEntitySchemaManager", "EntitySchemaManager" }
+				.Select(name => ((EntitySchemaManager)_userConnection.GetSchemaManager(name)).GetInstanceByName("Contact"))
+				.ToArray();
+			_schema = _schemas[0];
 			SetTracking(true);
 			var actions = new DBMetaActionCollection(_userConnection);
 			_userConnection.DBMetaScript.AddEntitySchemaSavingActions(actions, _schema.GetTrackChangesInDBSchema(), false);
