@@ -38,11 +38,6 @@ namespace DorraVex.Tests.Core
 			return user.GetTypedColumnValue<string>("Name");
 		}
 
-		private Select SelectSession(string sessionId) {
-			return new Select(_app.UserConnection).Column("SysUserId").Column("ClientIP").Column("SessionEndMethod")
-				.From("SysUserSession").Where("SessionId").IsEqual(Column.Parameter(sessionId)) as Select;
-		}
-
 		[Fact]
 		public void CreateUserConnection_RegistersSession_CloseEndsIt() {
 			foreach (string name in new[] { CreateUser(), CreateUser() }) {
@@ -52,15 +47,16 @@ namespace DorraVex.Tests.Core
 					sessionId, "10.0.0.1", "Agent");
 				Guid userId = userConnection.CurrentUser.Id;
 				Assert.Equal(name, userConnection.CurrentUser.Name);
-				var started = SelectSession(sessionId).ExecuteScalar<Guid>();
-				Assert.Equal(userId, started);
+				Assert.Equal(userId, new Select(_app.UserConnection).Column("SysUserId").From("SysUserSession")
+					.Where("SessionId").IsEqual(Column.Parameter(sessionId))
+					.And("ClientIP").IsEqual(Column.Parameter("10.0.0.1")).ExecuteScalar<Guid>());
 				Assert.True(new Select(_app.UserConnection).Column("LoggedIn").From("SysAdminUnit")
 					.Where("Id").IsEqual(Column.Parameter(userId)).ExecuteScalar<bool>());
 				userConnection.Close(SessionEndMethod.SystemCloseSession);
-				var endMethod = new Select(_app.UserConnection).Column("SessionEndMethod").From("SysUserSession")
-					.Where("SessionId").IsEqual(Column.Parameter(sessionId))
-					.And("SessionEndDate").Not().IsNull().ExecuteScalar<int>();
-				Assert.Equal((int)SessionEndMethod.SystemCloseSession, endMethod);
+				Assert.Equal(1, new Select(_app.UserConnection).Column(Func.Count(Column.Asterisk())).From("SysUserSession")
+					.Where("SessionId").IsEqual(Column.Parameter(sessionId)).And("SessionEndDate").Not().IsNull()
+					.And("SessionEndMethod").IsEqual(Column.Parameter((int)SessionEndMethod.SystemCloseSession))
+					.ExecuteScalar<int>());
 			}
 		}
 
