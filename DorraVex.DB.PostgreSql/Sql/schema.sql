@@ -8,6 +8,10 @@ END $$;
 -- System settings: the start reads the settings DefaultTimeZone (may be absent) and ConfigurationVersion.
 CREATE TABLE "SysSettings" (
 	"Id" uuid PRIMARY KEY,
+	"CreatedOn" timestamp DEFAULT now(),
+	"CreatedById" uuid,
+	"ModifiedOn" timestamp DEFAULT now(),
+	"ModifiedById" uuid,
 	"Name" varchar(250) NOT NULL DEFAULT '',
 	"Code" varchar(250) NOT NULL UNIQUE,
 	"Description" text NOT NULL DEFAULT '',
@@ -48,6 +52,10 @@ CREATE TABLE "SysCulture" (
 -- Contacts: joined as CreatedBy and ModifiedBy by entity fetches.
 CREATE TABLE "Contact" (
 	"Id" uuid PRIMARY KEY,
+	"CreatedOn" timestamp DEFAULT now(),
+	"CreatedById" uuid,
+	"ModifiedOn" timestamp DEFAULT now(),
+	"ModifiedById" uuid,
 	"Name" varchar(250) NOT NULL DEFAULT ''
 );
 
@@ -176,6 +184,10 @@ CREATE TABLE "SysLic" (
 -- Entities job: lookups of SysAdminUnit that an entity fetch joins for their display values.
 CREATE TABLE "Account" (
 	"Id" uuid PRIMARY KEY,
+	"CreatedOn" timestamp DEFAULT now(),
+	"CreatedById" uuid,
+	"ModifiedOn" timestamp DEFAULT now(),
+	"ModifiedById" uuid,
 	"Name" varchar(250) NOT NULL DEFAULT ''
 );
 CREATE TABLE "SysLanguage" (
@@ -406,6 +418,10 @@ CREATE TABLE "SysUserInRole" (
 );
 CREATE TABLE "SysAdminUnitGrantedRight" (
 	"Id" uuid PRIMARY KEY DEFAULT gen_random_uuid(),
+	"CreatedOn" timestamp DEFAULT now(),
+	"CreatedById" uuid,
+	"ModifiedOn" timestamp DEFAULT now(),
+	"ModifiedById" uuid,
 	"GrantorSysAdminUnitId" uuid NOT NULL,
 	"GranteeSysAdminUnitId" uuid NOT NULL
 );
@@ -440,6 +456,10 @@ CREATE TABLE "SysAdminOperation" (
 );
 CREATE TABLE "SysAdminOperationGrantee" (
 	"Id" uuid PRIMARY KEY,
+	"CreatedOn" timestamp DEFAULT now(),
+	"CreatedById" uuid,
+	"ModifiedOn" timestamp DEFAULT now(),
+	"ModifiedById" uuid,
 	"SysAdminOperationId" uuid NOT NULL REFERENCES "SysAdminOperation"("Id"),
 	"SysAdminUnitId" uuid NOT NULL REFERENCES "SysAdminUnit"("Id") ON DELETE CASCADE,
 	"CanExecute" boolean NOT NULL,
@@ -448,7 +468,10 @@ CREATE TABLE "SysAdminOperationGrantee" (
 INSERT INTO "SysAdminOperation"("Id", "Code") VALUES ('5b0d6f2e-8c1a-4a43-9e7d-2f6c3b1a9d01', 'CanSelectEverything');
 CREATE TABLE "SysEntitySchemaOperationRight" (
 	"Id" uuid PRIMARY KEY,
+	"CreatedOn" timestamp DEFAULT now(),
+	"CreatedById" uuid,
 	"ModifiedOn" timestamp DEFAULT now(),
+	"ModifiedById" uuid,
 	"SysAdminUnitId" uuid NOT NULL REFERENCES "SysAdminUnit"("Id") ON DELETE CASCADE,
 	"SubjectSchemaUId" uuid NOT NULL,
 	"CanRead" boolean NOT NULL DEFAULT false,
@@ -744,3 +767,345 @@ INSERT INTO "SysSettings"("Id", "Name", "Code", "ValueTypeName") VALUES
 INSERT INTO "SysSettingsValue"("Id", "SysSettingsId", "SysAdminUnitId", "GuidValue") VALUES
 	('c2f0e4a8-5d1b-4e7c-9a36-1f8b7d2e5a02', 'c2f0e4a8-5d1b-4e7c-9a36-1f8b7d2e5a01',
 		'a29a3ba5-4b0d-de11-9a51-005056c00008', 'a5420246-0a8e-e111-84a3-00155d054c03');
+
+-- Users, sessions, rights, audit and licences
+-- Login job: UserConnection registers each session of a user (SysUserSession) and records its end; the password
+-- change keeps the user's previous password hashes (SysLastUserPassword) for the history rule; the password-policy
+-- settings (0: the rule is off).
+CREATE TABLE "SysUserSession" (
+	"Id" uuid PRIMARY KEY DEFAULT gen_random_uuid(),
+	"CreatedOn" timestamp DEFAULT now(),
+	"CreatedById" uuid,
+	"ModifiedOn" timestamp DEFAULT now(),
+	"ModifiedById" uuid,
+	"SysUserId" uuid REFERENCES "SysAdminUnit"("Id") ON DELETE CASCADE,
+	"SessionId" varchar(250) NOT NULL DEFAULT '',
+	"SessionStartDate" timestamp,
+	"SessionEndDate" timestamp,
+	"SessionEndMethod" integer,
+	"ClientIP" varchar(250) NOT NULL DEFAULT '',
+	"Agent" text NOT NULL DEFAULT '',
+	"ExternalAccessId" uuid
+);
+CREATE TABLE "SysLastUserPassword" (
+	"Id" uuid PRIMARY KEY DEFAULT gen_random_uuid(),
+	"CreatedOn" timestamp DEFAULT clock_timestamp(),
+	"CreatedById" uuid,
+	"ModifiedOn" timestamp DEFAULT now(),
+	"ModifiedById" uuid,
+	"SysAdminUnitId" uuid REFERENCES "SysAdminUnit"("Id") ON DELETE CASCADE,
+	"Password" varchar(250) NOT NULL DEFAULT ''
+);
+INSERT INTO "SysSettings"("Id", "Name", "Code", "ValueTypeName")
+	SELECT gen_random_uuid(), "Name", "Code", 'Integer' FROM (VALUES
+		('Minimum password length', 'MinPasswordLength'),
+		('Minimum number of lowercase characters in password', 'MinPasswordLowercaseCharCount'),
+		('Minimum number of uppercase characters in password', 'MinPasswordUppercaseCharCount'),
+		('Minimum number of numeric characters in password', 'MinPasswordNumericCharCount'),
+		('Minimum number of special characters in password', 'MinPasswordSpecialCharCount'),
+		('Number of previous passwords that may not be reused', 'PasswordHistoryRecordCount'),
+		('Password validity term, days', 'MaxPasswordAge'),
+		('Days before password expiry to remind of it', 'PasswordChangeReminding')) AS s("Name", "Code");
+INSERT INTO "SysSettingsValue"("Id", "SysSettingsId", "SysAdminUnitId", "IntegerValue")
+	SELECT gen_random_uuid(), "Id", 'a29a3ba5-4b0d-de11-9a51-005056c00008', 0 FROM "SysSettings"
+	WHERE "Code" IN ('MinPasswordLength', 'MinPasswordLowercaseCharCount', 'MinPasswordUppercaseCharCount',
+		'MinPasswordNumericCharCount', 'MinPasswordSpecialCharCount', 'PasswordHistoryRecordCount', 'MaxPasswordAge',
+		'PasswordChangeReminding');
+-- Role actualization (the default, UseOrgStructureManagerForActualizeUsersRoles off): tsp_ActualizeUserRoles writes
+-- a user's roles to SysAdminUnitInRole as OrgStructureManager computes them (sources: 1 self, 2 manual, 4 inherited,
+-- 8 manager inherited, 16 user delegated, 32 functional role of an organizational role; the unit through which the
+-- role comes is the first found), rewriting them only when they differ; tsp_ActualizeAdminUnitInRole does it for
+-- every user. VwSysAdminUnitRoleParent: the parent links that the manager keeps (an organizational or manager role
+-- under an organizational role, a functional role under a functional role, either under a root role).
+CREATE VIEW "VwSysAdminUnitRoleParent" AS
+	SELECT r."Id" AS "RoleId", p."Id" AS "ParentRoleId"
+	FROM "SysAdminUnit" AS r INNER JOIN "SysAdminUnit" AS p ON p."Id" = r."ParentRoleId"
+	WHERE r."Id" NOT IN ('a29a3ba5-4b0d-de11-9a51-005056c00008', '720b771c-e7a7-4f31-9cfb-52cd21c3739f')
+		AND (p."Id" IN ('a29a3ba5-4b0d-de11-9a51-005056c00008', '720b771c-e7a7-4f31-9cfb-52cd21c3739f')
+			OR r."SysAdminUnitTypeValue" IN (0, 1, 2, 3) AND p."SysAdminUnitTypeValue" IN (0, 1, 3)
+			OR r."SysAdminUnitTypeValue" = 6 AND p."SysAdminUnitTypeValue" = 6);
+CREATE FUNCTION "tsp_GetUserRoles"("UserId" uuid, "InheritedSource" integer, "SourceUnitId" uuid,
+	"IsDelegated" boolean, "Visited" uuid[])
+RETURNS TABLE("RoleId" uuid, "Source" integer, "SourceAdminUnitId" uuid)
+LANGUAGE plpgsql AS $$
+#variable_conflict use_column
+DECLARE
+	roots uuid[] := ARRAY['a29a3ba5-4b0d-de11-9a51-005056c00008', '720b771c-e7a7-4f31-9cfb-52cd21c3739f']::uuid[];
+	org_roles uuid[];
+	func_roles uuid[];
+	manager_roles uuid[];
+	delegated_roles uuid[];
+	delegated_manager_roles uuid[];
+	upper_org_roles uuid[];
+	func_from_org_roles uuid[];
+	unit record;
+	visited uuid[] := "Visited" || "UserId";
+BEGIN
+	-- A role a user is put in is looked up as an organizational role (or a root), a manager role, a functional role.
+	SELECT array_agg(r."Id") FILTER (WHERE r."Id" = ANY(roots) OR r."SysAdminUnitTypeValue" IN (0, 1, 3)),
+			array_agg(r."Id") FILTER (WHERE NOT r."Id" = ANY(roots) AND r."SysAdminUnitTypeValue" = 6),
+			array_agg(r."Id") FILTER (WHERE NOT r."Id" = ANY(roots) AND r."SysAdminUnitTypeValue" = 2)
+		INTO org_roles, func_roles, manager_roles
+		FROM "SysUserInRole" AS m INNER JOIN "SysAdminUnit" AS r ON r."Id" = m."SysRoleId"
+		WHERE m."SysUserId" = "UserId";
+	SELECT array_agg(r."Id") FILTER (WHERE r."Id" = ANY(roots) OR r."SysAdminUnitTypeValue" IN (0, 1, 3, 6)),
+			array_agg(r."Id") FILTER (WHERE NOT r."Id" = ANY(roots) AND r."SysAdminUnitTypeValue" = 2)
+		INTO delegated_roles, delegated_manager_roles
+		FROM "SysAdminUnitGrantedRight" AS g INNER JOIN "SysAdminUnit" AS r ON r."Id" = g."GrantorSysAdminUnitId"
+		WHERE g."GranteeSysAdminUnitId" = "UserId";
+	org_roles := COALESCE(org_roles, '{}'); func_roles := COALESCE(func_roles, '{}');
+	manager_roles := COALESCE(manager_roles, '{}'); delegated_roles := COALESCE(delegated_roles, '{}');
+	delegated_manager_roles := COALESCE(delegated_manager_roles, '{}');
+	IF NOT "IsDelegated" AND "InheritedSource" <> 8 THEN
+		RETURN QUERY SELECT "UserId", COALESCE(NULLIF("InheritedSource", 0), 1), NULL::uuid;
+	END IF;
+	RETURN QUERY SELECT CASE WHEN u."SysAdminUnitTypeValue" = 4 AND u."ConnectionType" = 0 THEN roots[1] ELSE roots[2] END,
+		COALESCE(NULLIF("InheritedSource", 0), 4), NULL::uuid FROM "SysAdminUnit" AS u WHERE u."Id" = "UserId";
+	RETURN QUERY SELECT r, COALESCE(NULLIF("InheritedSource", 0), 2), "SourceUnitId"
+		FROM unnest(org_roles || func_roles || manager_roles) AS r;
+	RETURN QUERY SELECT r, COALESCE(NULLIF("InheritedSource", 0), 16), "SourceUnitId"
+		FROM unnest(delegated_roles || delegated_manager_roles) AS r;
+	-- The roles above the organizational, delegated and manager roles, each with the role it is reached from.
+	CREATE TEMP TABLE IF NOT EXISTS "tsp_UpperRoles"("RoleId" uuid, "ChildId" uuid);
+	TRUNCATE "tsp_UpperRoles";
+	INSERT INTO "tsp_UpperRoles" WITH RECURSIVE up("RoleId", "ChildId") AS (
+			SELECT p."ParentRoleId", p."RoleId" FROM "VwSysAdminUnitRoleParent" AS p
+			WHERE p."RoleId" = ANY(org_roles || delegated_roles || manager_roles)
+			UNION SELECT p."ParentRoleId", up."RoleId" FROM up INNER JOIN "VwSysAdminUnitRoleParent" AS p ON p."RoleId" = up."RoleId")
+		SELECT * FROM up;
+	RETURN QUERY SELECT u."RoleId", COALESCE(NULLIF("InheritedSource", 0), 4), u."ChildId" FROM "tsp_UpperRoles" AS u;
+	SELECT array_agg(DISTINCT "RoleId") INTO upper_org_roles FROM "tsp_UpperRoles";
+	-- The functional roles of those organizational roles and the roles above the functional roles.
+	RETURN QUERY SELECT f."FuncRoleId", COALESCE(NULLIF("InheritedSource", 0), 32), f."OrgRoleId"
+		FROM "SysFuncRoleInOrgRole" AS f INNER JOIN "SysAdminUnit" AS r ON r."Id" = f."FuncRoleId"
+			AND (r."SysAdminUnitTypeValue" = 6 OR r."Id" = ANY(roots))
+		WHERE f."OrgRoleId" = ANY(org_roles || delegated_roles || COALESCE(upper_org_roles, '{}') || manager_roles);
+	SELECT array_agg(DISTINCT f."FuncRoleId") INTO func_from_org_roles
+		FROM "SysFuncRoleInOrgRole" AS f INNER JOIN "SysAdminUnit" AS r ON r."Id" = f."FuncRoleId"
+			AND (r."SysAdminUnitTypeValue" = 6 OR r."Id" = ANY(roots))
+		WHERE f."OrgRoleId" = ANY(org_roles || delegated_roles || COALESCE(upper_org_roles, '{}') || manager_roles);
+	RETURN QUERY WITH RECURSIVE up("RoleId", "ChildId") AS (
+			SELECT p."ParentRoleId", p."RoleId" FROM "VwSysAdminUnitRoleParent" AS p
+			WHERE p."RoleId" = ANY(func_roles || COALESCE(func_from_org_roles, '{}'))
+			UNION SELECT p."ParentRoleId", up."RoleId" FROM up INNER JOIN "VwSysAdminUnitRoleParent" AS p ON p."RoleId" = up."RoleId")
+		SELECT up."RoleId", COALESCE(NULLIF("InheritedSource", 0), 4), up."ChildId" FROM up;
+	-- Users who delegated their rights: the user with all its roles.
+	FOR unit IN SELECT g."GrantorSysAdminUnitId" AS "Id" FROM "SysAdminUnitGrantedRight" AS g
+			INNER JOIN "SysAdminUnit" AS u ON u."Id" = g."GrantorSysAdminUnitId" AND u."SysAdminUnitTypeValue" IN (4, 5)
+			WHERE g."GranteeSysAdminUnitId" = "UserId" AND NOT g."GrantorSysAdminUnitId" = ANY(visited) LOOP
+		RETURN QUERY SELECT unit."Id", 16, NULL::uuid;
+		RETURN QUERY SELECT r."RoleId", r."Source", r."SourceAdminUnitId"
+			FROM "tsp_GetUserRoles"(unit."Id", 0, unit."Id", true, visited) AS r;
+	END LOOP;
+	-- A manager gets the roles under its manager role's parent (the parent too) and their users with all their roles.
+	FOR unit IN WITH RECURSIVE down("RoleId", "ParentId") AS (
+			SELECT p."ParentRoleId", p."RoleId" FROM "VwSysAdminUnitRoleParent" AS p
+			WHERE p."RoleId" = ANY(manager_roles || delegated_manager_roles)
+			UNION SELECT c."RoleId", down."RoleId" FROM down INNER JOIN "VwSysAdminUnitRoleParent" AS c
+				ON c."ParentRoleId" = down."RoleId")
+			SELECT down."RoleId", down."ParentId" FROM down
+			WHERE NOT down."RoleId" = ANY(manager_roles || delegated_manager_roles) LOOP
+		RETURN QUERY SELECT unit."RoleId", 8, unit."ParentId";
+		RETURN QUERY SELECT m."SysUserId", 8, unit."RoleId" FROM "SysUserInRole" AS m
+			WHERE m."SysRoleId" = unit."RoleId" AND NOT m."SysUserId" = ANY(visited);
+		RETURN QUERY SELECT r."RoleId", r."Source", r."SourceAdminUnitId" FROM "SysUserInRole" AS m,
+			LATERAL "tsp_GetUserRoles"(m."SysUserId", 8, m."SysUserId", false, visited) AS r
+			WHERE m."SysRoleId" = unit."RoleId" AND NOT m."SysUserId" = ANY(visited);
+	END LOOP;
+END $$;
+CREATE OR REPLACE PROCEDURE "tsp_ActualizeUserRoles"("UserId" uuid)
+LANGUAGE plpgsql AS $$
+BEGIN
+	CREATE TEMP TABLE IF NOT EXISTS "tsp_UserRoles"("RoleId" uuid, "Source" integer, "SourceAdminUnitId" uuid);
+	TRUNCATE "tsp_UserRoles";
+	INSERT INTO "tsp_UserRoles"
+		SELECT r."RoleId", bit_or(r."Source"), (array_agg(r."SourceAdminUnitId" ORDER BY r."Number"))[1]
+		FROM "tsp_GetUserRoles"("UserId", 0, NULL, false, '{}') WITH ORDINALITY AS r("RoleId", "Source",
+			"SourceAdminUnitId", "Number")
+		GROUP BY r."RoleId";
+	IF EXISTS (SELECT "RoleId", "Source", "SourceAdminUnitId" FROM "tsp_UserRoles"
+			EXCEPT SELECT "SysAdminUnitRoleId", "Source", "SourceAdminUnitId" FROM "SysAdminUnitInRole"
+				WHERE "SysAdminUnitId" = "UserId")
+		OR EXISTS (SELECT "SysAdminUnitRoleId", "Source", "SourceAdminUnitId" FROM "SysAdminUnitInRole"
+				WHERE "SysAdminUnitId" = "UserId"
+			EXCEPT SELECT "RoleId", "Source", "SourceAdminUnitId" FROM "tsp_UserRoles") THEN
+		DELETE FROM "SysAdminUnitInRole" WHERE "SysAdminUnitId" = "UserId";
+		INSERT INTO "SysAdminUnitInRole"("SysAdminUnitId", "SysAdminUnitRoleId", "Source", "SourceAdminUnitId")
+			SELECT "UserId", "RoleId", "Source", "SourceAdminUnitId" FROM "tsp_UserRoles";
+	END IF;
+END $$;
+CREATE OR REPLACE PROCEDURE "tsp_ActualizeAdminUnitInRole"()
+LANGUAGE plpgsql AS $$
+DECLARE
+	user_id uuid;
+BEGIN
+	FOR user_id IN SELECT "Id" FROM "SysAdminUnit" WHERE "SysAdminUnitTypeValue" IN (4, 5) LOOP
+		CALL "tsp_ActualizeUserRoles"(user_id);
+	END LOOP;
+END $$;
+-- Entity saves of Contact, Account and SysSettings: the columns of their schemas; LicManager reads the type of the
+-- customer's account (Account.TypeId).
+ALTER TABLE "Contact"
+	ADD COLUMN IF NOT EXISTS "Description" varchar(250) NOT NULL DEFAULT '',
+	ADD COLUMN IF NOT EXISTS "Email" varchar(250) NOT NULL DEFAULT '';
+ALTER TABLE "Account"
+	ADD COLUMN IF NOT EXISTS "Description" varchar(250) NOT NULL DEFAULT '',
+	ADD COLUMN IF NOT EXISTS "TypeId" uuid;
+ALTER TABLE "SysSettings"
+	ADD COLUMN IF NOT EXISTS "SysFolderId" uuid;
+-- Rights job: the columns of SysAdminOperation's schema and the administration operations that the library checks
+-- (none is granted here: the system user's engine does not ask); the column rights, the default record rights and
+-- their sources (Author, Default, Manual, Owner), the one-row table of the record rights rebuild, and the record
+-- rights table of Contact (administered by records when the workspace says so).
+ALTER TABLE "SysAdminOperation"
+	ADD COLUMN IF NOT EXISTS "CreatedOn" timestamp DEFAULT now(),
+	ADD COLUMN IF NOT EXISTS "CreatedById" uuid,
+	ADD COLUMN IF NOT EXISTS "ModifiedOn" timestamp DEFAULT now(),
+	ADD COLUMN IF NOT EXISTS "ModifiedById" uuid,
+	ADD COLUMN IF NOT EXISTS "Name" varchar(250) NOT NULL DEFAULT '',
+	ADD COLUMN IF NOT EXISTS "Description" varchar(250) NOT NULL DEFAULT '',
+	ADD COLUMN IF NOT EXISTS "SysFolderId" uuid,
+	ADD COLUMN IF NOT EXISTS "UseSystemOperationRestrictions" boolean NOT NULL DEFAULT false;
+UPDATE "SysAdminOperation" SET "Name" = "Code";
+INSERT INTO "SysAdminOperation"("Id", "Code", "Name")
+	SELECT gen_random_uuid(), "Code", "Code" FROM (VALUES ('CanInsertEverything'), ('CanUpdateEverything'),
+		('CanDeleteEverything'), ('CanChangeEntitySchemaRecordRight'), ('CanChangeEntitySchemaRecordDefRight'),
+		('CanChangeEntitySchemaOperationRightLevel'), ('CanChangeEntitySchemaColumnRightLevel'),
+		('CanChangeEntitySchemaReadRightLevel'), ('CanChangeEntitySchemaAppendRightLevel'),
+		('CanChangeEntitySchemaEditRightLevel'), ('CanChangeEntitySchemaDeleteRightLevel'),
+		('CanChangeEntitySchemaColumnAdministraited'), ('CanChangeEntitySchemaAdministraitedByRecords'),
+		('CanChangeEntitySchemaAdministraitedByOperations'), ('CanChangeEntitySchemaAdministraitedByColumns'),
+		('CanChangeAdminUnitGrantedRight'), ('CanChangeAdminOperationGrantee'), ('CanChangeEntityOperationGrantee'),
+		('CanManageAdministration'), ('CanManageSolution'), ('CanViewConfiguration'), ('CanManageSysSettings'),
+		('CanManageSysOperationAudit'), ('CanManageLicUsers'), ('CanManageProcessDesign'),
+		('CanManageCampaignDesign'), ('CanManageDcm'), ('CanClearChangeLog'), ('CanUseLocalization'),
+		('SuppressIPRestriction')) AS o("Code");
+CREATE TABLE "SysEntitySchemaColumnRight" (
+	"Id" uuid PRIMARY KEY,
+	"CreatedOn" timestamp DEFAULT now(),
+	"CreatedById" uuid,
+	"ModifiedOn" timestamp DEFAULT now(),
+	"ModifiedById" uuid,
+	"SubjectSchemaUId" uuid NOT NULL,
+	"SubjectColumnUId" uuid NOT NULL,
+	"SysAdminUnitId" uuid NOT NULL REFERENCES "SysAdminUnit"("Id") ON DELETE CASCADE,
+	"RightLevel" integer NOT NULL DEFAULT 0,
+	"Position" integer DEFAULT 0
+);
+CREATE TABLE "SysEntitySchemaRecordDefRight" (
+	"Id" uuid PRIMARY KEY,
+	"CreatedOn" timestamp DEFAULT now(),
+	"CreatedById" uuid,
+	"ModifiedOn" timestamp DEFAULT now(),
+	"ModifiedById" uuid,
+	"SubjectSchemaUId" uuid NOT NULL,
+	"AuthorSysAdminUnitId" uuid NOT NULL REFERENCES "SysAdminUnit"("Id") ON DELETE CASCADE,
+	"GranteeSysAdminUnitId" uuid NOT NULL REFERENCES "SysAdminUnit"("Id") ON DELETE CASCADE,
+	"Operation" integer NOT NULL DEFAULT 0,
+	"RightLevel" integer NOT NULL DEFAULT 0,
+	"Position" integer DEFAULT 0
+);
+CREATE TABLE "SysEntitySchemaRecRightSource" (
+	"Id" uuid PRIMARY KEY,
+	"CreatedOn" timestamp DEFAULT now(),
+	"CreatedById" uuid,
+	"ModifiedOn" timestamp DEFAULT now(),
+	"ModifiedById" uuid,
+	"Name" varchar(250) NOT NULL DEFAULT '',
+	"Description" varchar(250) NOT NULL DEFAULT '',
+	"Code" varchar(250) NOT NULL DEFAULT ''
+);
+INSERT INTO "SysEntitySchemaRecRightSource"("Id", "Name", "Code") VALUES
+	('b2a6b2b6-1d7c-4e4f-8f5e-3a6c1e2d4f01', 'Author', 'Author'),
+	('b2a6b2b6-1d7c-4e4f-8f5e-3a6c1e2d4f02', 'Default', 'Default'),
+	('b2a6b2b6-1d7c-4e4f-8f5e-3a6c1e2d4f03', 'Manual', 'Manual'),
+	('b2a6b2b6-1d7c-4e4f-8f5e-3a6c1e2d4f04', 'Owner', 'Owner');
+CREATE TABLE "SysOneRecord" (
+	"Id" uuid PRIMARY KEY
+);
+INSERT INTO "SysOneRecord"("Id") VALUES ('b2a6b2b6-1d7c-4e4f-8f5e-3a6c1e2d4f05');
+CREATE TABLE "SysContactRight" (
+	"Id" uuid PRIMARY KEY DEFAULT gen_random_uuid(),
+	"CreatedOn" timestamp DEFAULT now(),
+	"CreatedById" uuid,
+	"ModifiedOn" timestamp DEFAULT now(),
+	"ModifiedById" uuid,
+	"RecordId" uuid NOT NULL REFERENCES "Contact"("Id") ON DELETE CASCADE,
+	"SysAdminUnitId" uuid NOT NULL REFERENCES "SysAdminUnit"("Id") ON DELETE CASCADE,
+	"Operation" integer NOT NULL,
+	"RightLevel" integer NOT NULL,
+	"Position" integer NOT NULL DEFAULT 0,
+	"SourceId" uuid REFERENCES "SysEntitySchemaRecRightSource"("Id")
+);
+-- Change log job: the change types that a tracked schema's log rows name (their Code is the name of EntityChangeType).
+CREATE TABLE "SysEntityChangeType" (
+	"Id" uuid PRIMARY KEY,
+	"CreatedOn" timestamp DEFAULT now(),
+	"CreatedById" uuid,
+	"ModifiedOn" timestamp DEFAULT now(),
+	"ModifiedById" uuid,
+	"Name" varchar(250) NOT NULL DEFAULT '',
+	"Description" varchar(250) NOT NULL DEFAULT '',
+	"Code" varchar(250) NOT NULL DEFAULT '',
+	"EnumCode" integer NOT NULL DEFAULT 0
+);
+INSERT INTO "SysEntityChangeType"("Id", "Name", "Code", "EnumCode") VALUES
+	('b2a6b2b6-1d7c-4e4f-8f5e-3a6c1e2d4f11', 'Inserted', 'Inserted', 1),
+	('b2a6b2b6-1d7c-4e4f-8f5e-3a6c1e2d4f12', 'Updated', 'Updated', 2),
+	('b2a6b2b6-1d7c-4e4f-8f5e-3a6c1e2d4f13', 'Deleted', 'Deleted', 3);
+-- Data isolation job: an external access (its grantor a contact) through which users log in; with isolation on
+-- they read, of the schemas of modules (SysModuleEntity, SysModule) and details (SysDetail), only the records
+-- registered as isolated (SysIsolatedRecord), as the records they save are.
+CREATE TABLE "ExternalAccess" (
+	"Id" uuid PRIMARY KEY,
+	"CreatedOn" timestamp DEFAULT now(),
+	"CreatedById" uuid,
+	"ModifiedOn" timestamp DEFAULT now(),
+	"ModifiedById" uuid,
+	"GrantorId" uuid REFERENCES "Contact"("Id"),
+	"IsDataIsolationEnabled" boolean NOT NULL DEFAULT false,
+	"IsSystemOperationsRestricted" boolean NOT NULL DEFAULT false
+);
+CREATE TABLE "SysModuleEntity" (
+	"Id" uuid PRIMARY KEY,
+	"CreatedOn" timestamp DEFAULT now(),
+	"CreatedById" uuid,
+	"ModifiedOn" timestamp DEFAULT now(),
+	"ModifiedById" uuid,
+	"SysEntitySchemaUId" uuid NOT NULL
+);
+CREATE TABLE "SysModule" (
+	"Id" uuid PRIMARY KEY,
+	"CreatedOn" timestamp DEFAULT now(),
+	"CreatedById" uuid,
+	"ModifiedOn" timestamp DEFAULT now(),
+	"ModifiedById" uuid,
+	"Code" varchar(250) NOT NULL DEFAULT '',
+	"SysModuleEntityId" uuid REFERENCES "SysModuleEntity"("Id") ON DELETE CASCADE
+);
+CREATE TABLE "SysDetail" (
+	"Id" uuid PRIMARY KEY,
+	"CreatedOn" timestamp DEFAULT now(),
+	"CreatedById" uuid,
+	"ModifiedOn" timestamp DEFAULT now(),
+	"ModifiedById" uuid,
+	"Caption" varchar(250) NOT NULL DEFAULT '',
+	"EntitySchemaUId" uuid NOT NULL
+);
+CREATE TABLE "SysIsolatedRecord" (
+	"Id" uuid PRIMARY KEY,
+	"CreatedOn" timestamp DEFAULT now(),
+	"CreatedById" uuid,
+	"ModifiedOn" timestamp DEFAULT now(),
+	"ModifiedById" uuid,
+	"EntitySchemaName" varchar(250) NOT NULL DEFAULT '',
+	"RecordId" uuid NOT NULL,
+	"ExternalAccessId" uuid REFERENCES "ExternalAccess"("Id") ON DELETE CASCADE
+);
+-- Licences: the columns of SysLicUser's schema; the library's inserts of a user's licence give no Id.
+ALTER TABLE "SysLicUser"
+	ALTER COLUMN "Id" SET DEFAULT gen_random_uuid(),
+	ADD COLUMN IF NOT EXISTS "CreatedOn" timestamp DEFAULT now(),
+	ADD COLUMN IF NOT EXISTS "CreatedById" uuid,
+	ADD COLUMN IF NOT EXISTS "ModifiedOn" timestamp DEFAULT now(),
+	ADD COLUMN IF NOT EXISTS "ModifiedById" uuid;
