@@ -138,6 +138,20 @@ namespace DorraVex.Core.DI
 			services.AddTransient<DcmSchemaManager>();
 		}
 
+		/// <summary>
+		/// The process engine of a user connection and the executor, runner and state manager that it uses.
+		/// </summary>
+		private static void RegisterProcessEngine(IServiceCollection services) {
+			services.AddTransient<IProcessEngine, ProcessEngineImplementation>();
+			services.AddTransient<IProcessInstanceStateManager, ProcessInstanceStateManager>();
+			services.AddSingleton<ProcessExecutorFactory>(serviceProvider =>
+				(userConnection, options) => new ProcessExecutor(userConnection, options));
+			services.AddSingleton<ProcessRunnerFactory>(serviceProvider =>
+				(userConnection, useDistributedLockAcquireTimeout) => new ProcessRunner(userConnection));
+			services.AddSingleton<ParameterValueReceiverFactory>(serviceProvider =>
+				parameterNames => new ProcessParameterValueReceiver(parameterNames));
+		}
+
 		#endregion
 
 		#region Methods: Internal
@@ -244,6 +258,7 @@ namespace DorraVex.Core.DI
 				serviceProvider.GetRequiredService<AdminUnitRepository>());
 			services.AddSingleton<INotificationHandler<AdminUnitChangedEvent>>(serviceProvider =>
 				serviceProvider.GetRequiredService<AdminUnitRepository>());
+			RegisterProcessEngine(services);
 			services.AddSingleton<ProcessEventBridge>();
 			services.AddSingleton<IProcessEventBridge>(serviceProvider =>
 				serviceProvider.GetRequiredService<ProcessEventBridge>());
