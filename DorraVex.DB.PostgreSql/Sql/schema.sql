@@ -452,6 +452,333 @@ CREATE VIEW "VwSysSchemaInWorkspace" AS
 
 -- Process schemas job: the processes excluded from execution, read when a process schema writes its metadata.
 CREATE TABLE "SysProcessDisabled" (
-	"Id" uuid PRIMARY KEY,
+	"Id" uuid PRIMARY KEY DEFAULT gen_random_uuid(),
+	"CreatedOn" timestamp DEFAULT now(),
+	"CreatedById" uuid,
+	"ModifiedOn" timestamp DEFAULT now(),
+	"ModifiedById" uuid,
 	"SysSchemaId" uuid NOT NULL
 );
+
+-- Process tables: the process instances, their element data, parameter values, collections and flow schemas that
+-- the process storages write and read, the process and element log with the process statuses, the listeners,
+-- intermediate events, timers and sub-processes of the process schemas, and the persistent stores of the process
+-- engine (tsp_AddPersistentStoreItem replaces an item of the store that StorageName names).
+CREATE TABLE "SysProcessStatus" (
+	"Id" uuid PRIMARY KEY DEFAULT gen_random_uuid(),
+	"CreatedOn" timestamp DEFAULT now(),
+	"CreatedById" uuid,
+	"ModifiedOn" timestamp DEFAULT now(),
+	"ModifiedById" uuid,
+	"Name" varchar(250) NOT NULL DEFAULT '',
+	"Description" varchar(250) NOT NULL DEFAULT ''
+);
+INSERT INTO "SysProcessStatus"("Id", "Name") VALUES
+	('2d4c58e0-01a2-4e20-927d-fadd215db8af', 'Inactive'),
+	('a9df929e-18a6-4915-986b-e62c7fa048ab', 'Running'),
+	('085e752e-2e00-4bf6-8135-fdee118418ff', 'Done'),
+	('d3e28560-32ba-4548-acf8-f54c149fc379', 'Error'),
+	('2c7bd3e5-dff0-4563-a0ee-87672c928fef', 'Cancelled'),
+	('7cf78a08-3c7f-40e7-ba56-d54b63926915', 'Cancelling'),
+	('8ca69f2c-706a-4d7e-b743-eec93c7b045e', 'Idle'),
+	('6808fa77-03a9-4112-b628-5e147fa00c8f', 'Registered'),
+	('83fd2781-29d3-42d7-86f8-3e7d4b9614e3', 'Wait'),
+	('64876dde-d96b-4227-a07a-8a5198b2d6b1', 'Executing');
+CREATE TABLE "SysStartTimerType" (
+	"Id" uuid PRIMARY KEY DEFAULT gen_random_uuid(),
+	"CreatedOn" timestamp DEFAULT now(),
+	"CreatedById" uuid,
+	"ModifiedOn" timestamp DEFAULT now(),
+	"ModifiedById" uuid,
+	"Name" varchar(250) NOT NULL DEFAULT '',
+	"Description" varchar(250) NOT NULL DEFAULT '',
+	"Code" varchar(250) NOT NULL DEFAULT ''
+);
+CREATE TABLE "SysCronTriggerState" (
+	"Id" uuid PRIMARY KEY DEFAULT gen_random_uuid(),
+	"CreatedOn" timestamp DEFAULT now(),
+	"CreatedById" uuid,
+	"ModifiedOn" timestamp DEFAULT now(),
+	"ModifiedById" uuid,
+	"Name" varchar(250) NOT NULL DEFAULT '',
+	"Description" varchar(250) NOT NULL DEFAULT '',
+	"Code" varchar(250) NOT NULL DEFAULT ''
+);
+CREATE TABLE "SysProcessData" (
+	"Id" uuid PRIMARY KEY DEFAULT gen_random_uuid(),
+	"CreatedOn" timestamp DEFAULT now(),
+	"CreatedById" uuid,
+	"ModifiedOn" timestamp DEFAULT now(),
+	"ModifiedById" uuid,
+	"ParentId" uuid,
+	"SysSchemaId" uuid,
+	"SchemaElementUId" uuid,
+	"StatusId" uuid,
+	"OwnerId" uuid,
+	"PropertiesData" bytea,
+	"ManagerName" varchar(250) NOT NULL DEFAULT '',
+	"FlowVisitor" bytea,
+	"StorageModes" integer NOT NULL DEFAULT 0
+);
+CREATE INDEX ON "SysProcessData"("ParentId");
+CREATE TABLE "SysProcessElementData" (
+	"Id" uuid PRIMARY KEY DEFAULT gen_random_uuid(),
+	"CreatedOn" timestamp DEFAULT now(),
+	"CreatedById" uuid,
+	"ModifiedOn" timestamp DEFAULT now(),
+	"ModifiedById" uuid,
+	"SysProcessId" uuid,
+	"PropertiesData" bytea,
+	"SchemaElementUId" uuid,
+	"SchemaUId" uuid,
+	"StatusId" uuid,
+	"OwnerId" uuid
+);
+CREATE INDEX ON "SysProcessElementData"("SysProcessId");
+CREATE TABLE "SysProcessIntermediateEvent" (
+	"Id" uuid PRIMARY KEY DEFAULT gen_random_uuid(),
+	"CreatedOn" timestamp DEFAULT now(),
+	"CreatedById" uuid,
+	"ModifiedOn" timestamp DEFAULT now(),
+	"ModifiedById" uuid,
+	"SysProcessElementId" uuid,
+	"Message" varchar(250) NOT NULL DEFAULT ''
+);
+CREATE TABLE "SysEntityPrcStartEvent" (
+	"Id" uuid PRIMARY KEY DEFAULT gen_random_uuid(),
+	"CreatedOn" timestamp DEFAULT now(),
+	"CreatedById" uuid,
+	"ModifiedOn" timestamp DEFAULT now(),
+	"ModifiedById" uuid,
+	"ProcessSchemaId" uuid,
+	"ProcessSchemaElementUId" uuid,
+	"EntitySchemaUId" uuid,
+	"RecordChangeType" integer NOT NULL DEFAULT 0,
+	"WaitingRandomSignal" boolean NOT NULL DEFAULT false,
+	"Signal" varchar(250) NOT NULL DEFAULT '',
+	"ConditionData" text NOT NULL DEFAULT '',
+	"ChangedColumns" text NOT NULL DEFAULT ''
+);
+CREATE TABLE "SysPersistentStore" (
+	"Id" uuid PRIMARY KEY DEFAULT gen_random_uuid(),
+	"CreatedOn" timestamp DEFAULT now(),
+	"CreatedById" uuid,
+	"ModifiedOn" timestamp DEFAULT now(),
+	"ModifiedById" uuid,
+	"GroupKey" varchar(250),
+	"Key" varchar(250),
+	"Value" bytea
+);
+CREATE TABLE "SysPrcPersistentStore" (
+	"Id" uuid PRIMARY KEY DEFAULT gen_random_uuid(),
+	"CreatedOn" timestamp DEFAULT now(),
+	"CreatedById" uuid,
+	"ModifiedOn" timestamp DEFAULT now(),
+	"ModifiedById" uuid,
+	"GroupKey" varchar(250),
+	"Key" varchar(250),
+	"Value" bytea
+);
+CREATE TABLE "SysPrcCollectionStore" (
+	"Id" uuid PRIMARY KEY DEFAULT gen_random_uuid(),
+	"ProcessId" uuid NOT NULL,
+	"ParameterPath" text,
+	"ParameterId" uuid,
+	"ContextId" uuid,
+	"Index" integer NOT NULL DEFAULT 0,
+	"Value" bytea
+);
+CREATE INDEX ON "SysPrcCollectionStore"("ProcessId");
+CREATE TABLE "SysPrcFlowSchema" (
+	"Id" uuid PRIMARY KEY DEFAULT gen_random_uuid(),
+	"CreatedOn" timestamp DEFAULT now(),
+	"CreatedById" uuid,
+	"ModifiedOn" timestamp DEFAULT now(),
+	"ModifiedById" uuid,
+	"Data" bytea
+);
+CREATE TABLE "SysPrcParameterData" (
+	"Id" uuid PRIMARY KEY DEFAULT gen_random_uuid(),
+	"CreatedOn" timestamp DEFAULT now(),
+	"CreatedById" uuid,
+	"ModifiedOn" timestamp DEFAULT now(),
+	"ModifiedById" uuid,
+	"ProcessId" uuid NOT NULL,
+	"ParameterId" uuid NOT NULL,
+	"ValueType" integer NOT NULL DEFAULT 0,
+	"Value" bytea,
+	"MapInfo" bytea
+);
+CREATE UNIQUE INDEX ON "SysPrcParameterData"("ProcessId", "ParameterId");
+CREATE TABLE "SysPrcParameterPath" (
+	"Id" uuid PRIMARY KEY DEFAULT gen_random_uuid(),
+	"CreatedOn" timestamp DEFAULT now(),
+	"CreatedById" uuid,
+	"ModifiedOn" timestamp DEFAULT now(),
+	"ModifiedById" uuid,
+	"SchemaId" uuid NOT NULL,
+	"Path" text NOT NULL DEFAULT ''
+);
+CREATE UNIQUE INDEX ON "SysPrcParameterPath"("SchemaId", "Id");
+CREATE TABLE "SysProcessLog" (
+	"Id" uuid PRIMARY KEY DEFAULT gen_random_uuid(),
+	"CreatedOn" timestamp DEFAULT now(),
+	"CreatedById" uuid,
+	"ModifiedOn" timestamp DEFAULT now(),
+	"ModifiedById" uuid,
+	"Name" varchar(250) NOT NULL DEFAULT '',
+	"SysSchemaId" uuid,
+	"ParentId" uuid,
+	"SysWorkspaceId" uuid,
+	"PackageUId" uuid,
+	"PackageName" varchar(250) NOT NULL DEFAULT '',
+	"Version" integer NOT NULL DEFAULT 0,
+	"StartDate" timestamp,
+	"CompleteDate" timestamp,
+	"StatusId" uuid,
+	"OwnerId" uuid,
+	"ErrorDescription" text NOT NULL DEFAULT '',
+	"ClientIP" varchar(250) NOT NULL DEFAULT ''
+);
+CREATE TABLE "SysProcessElementLog" (
+	"Id" uuid PRIMARY KEY DEFAULT gen_random_uuid(),
+	"CreatedOn" timestamp DEFAULT now(),
+	"CreatedById" uuid,
+	"ModifiedOn" timestamp DEFAULT now(),
+	"ModifiedById" uuid,
+	"Name" varchar(250) NOT NULL DEFAULT '',
+	"SysProcessId" uuid,
+	"Type" varchar(250) NOT NULL DEFAULT '',
+	"SchemaElementUId" uuid,
+	"IteratorElementUId" uuid,
+	"IterationNumber" integer NOT NULL DEFAULT 0,
+	"StartDate" timestamp,
+	"CompleteDate" timestamp,
+	"StatusId" uuid,
+	"OwnerId" uuid,
+	"ErrorDescription" text NOT NULL DEFAULT '',
+	"ClientIP" varchar(250) NOT NULL DEFAULT ''
+);
+CREATE INDEX ON "SysProcessElementLog"("SysProcessId");
+CREATE VIEW "VwSysProcessElementLog" AS SELECT * FROM "SysProcessElementLog";
+CREATE TABLE "SysPrcElMILog" (
+	"Id" uuid PRIMARY KEY DEFAULT gen_random_uuid(),
+	"CreatedOn" timestamp DEFAULT now(),
+	"CreatedById" uuid,
+	"ModifiedOn" timestamp DEFAULT now(),
+	"ModifiedById" uuid
+);
+CREATE TABLE "SysPrcElMIHistoryLog" (
+	"Id" uuid PRIMARY KEY DEFAULT gen_random_uuid(),
+	"CreatedOn" timestamp DEFAULT now(),
+	"CreatedById" uuid,
+	"ModifiedOn" timestamp DEFAULT now(),
+	"ModifiedById" uuid
+);
+CREATE TABLE "SysPrcElementTraceLog" (
+	"Id" uuid PRIMARY KEY DEFAULT gen_random_uuid(),
+	"CreatedOn" timestamp DEFAULT now(),
+	"CreatedById" uuid,
+	"ModifiedOn" timestamp DEFAULT now(),
+	"ModifiedById" uuid,
+	"SysProcessElementLogId" uuid,
+	"Data" text NOT NULL DEFAULT ''
+);
+CREATE TABLE "SysProcessUserTask" (
+	"Id" uuid PRIMARY KEY DEFAULT gen_random_uuid(),
+	"CreatedOn" timestamp DEFAULT now(),
+	"CreatedById" uuid,
+	"ModifiedOn" timestamp DEFAULT now(),
+	"ModifiedById" uuid,
+	"SysUserTaskSchemaUId" uuid,
+	"Position" integer NOT NULL DEFAULT 0
+);
+CREATE TABLE "SysStartTimerInProcess" (
+	"Id" uuid PRIMARY KEY DEFAULT gen_random_uuid(),
+	"CreatedOn" timestamp DEFAULT now(),
+	"CreatedById" uuid,
+	"ModifiedOn" timestamp DEFAULT now(),
+	"ModifiedById" uuid,
+	"ProcessUId" uuid,
+	"ExpressionType" integer NOT NULL DEFAULT 0,
+	"ProcessElementUId" uuid
+);
+CREATE TABLE "SysSubProcessInProcess" (
+	"Id" uuid PRIMARY KEY DEFAULT gen_random_uuid(),
+	"CreatedOn" timestamp DEFAULT now(),
+	"CreatedById" uuid,
+	"ModifiedOn" timestamp DEFAULT now(),
+	"ModifiedById" uuid,
+	"ProcessUId" uuid,
+	"ParentProcessUId" uuid,
+	"SubProcessUId" uuid,
+	"ParentSubProcessUId" uuid
+);
+CREATE TABLE "SysEntityCommonPrcEl" (
+	"Id" uuid PRIMARY KEY DEFAULT gen_random_uuid(),
+	"CreatedOn" timestamp DEFAULT now(),
+	"CreatedById" uuid,
+	"ModifiedOn" timestamp DEFAULT now(),
+	"ModifiedById" uuid,
+	"EntitySchemaUId" uuid,
+	"RecordId" uuid,
+	"RecordChangeType" integer NOT NULL DEFAULT 0,
+	"ProcessElementId" uuid
+);
+CREATE INDEX ON "SysEntityCommonPrcEl"("EntitySchemaUId", "RecordId");
+CREATE TABLE "SysPrcSchemaElement" (
+	"Id" uuid PRIMARY KEY DEFAULT gen_random_uuid(),
+	"CreatedOn" timestamp DEFAULT now(),
+	"CreatedById" uuid,
+	"ModifiedOn" timestamp DEFAULT now(),
+	"ModifiedById" uuid,
+	"UId" uuid,
+	"Name" varchar(250) NOT NULL DEFAULT '',
+	"ProcessUId" uuid,
+	"StartType" integer NOT NULL DEFAULT 0
+);
+CREATE TABLE "SysProcessElementToDo" (
+	"Id" uuid PRIMARY KEY DEFAULT gen_random_uuid(),
+	"CreatedOn" timestamp DEFAULT now(),
+	"CreatedById" uuid,
+	"ModifiedOn" timestamp DEFAULT now(),
+	"ModifiedById" uuid,
+	"ContactId" uuid,
+	"OldContactId" uuid,
+	"ElementSchemaUId" uuid,
+	"ProcessSchemaUId" uuid,
+	"SysProcessDataId" uuid,
+	"Title" varchar(500) NOT NULL DEFAULT '',
+	"Subject" text NOT NULL DEFAULT '',
+	"ManagerName" varchar(250) NOT NULL DEFAULT '',
+	"StartDate" timestamp,
+	"GroupId" uuid,
+	"OldGroupId" uuid,
+	"GroupType" integer NOT NULL DEFAULT 0,
+	"ExecutionData" bytea,
+	"ExtraData" bytea
+);
+CREATE TABLE "CampaignLog" (
+	"Id" uuid PRIMARY KEY DEFAULT gen_random_uuid(),
+	"CreatedOn" timestamp DEFAULT now(),
+	"CreatedById" uuid,
+	"ModifiedOn" timestamp DEFAULT now(),
+	"ModifiedById" uuid,
+	"CampaignId" uuid,
+	"CampaignItemId" uuid,
+	"SessionId" uuid,
+	"ScheduledDate" timestamp,
+	"ActionId" uuid,
+	"StatusId" uuid,
+	"ErrorText" text NOT NULL DEFAULT '',
+	"ProcessedCount" integer NOT NULL DEFAULT 0
+);
+CREATE OR REPLACE PROCEDURE "tsp_AddPersistentStoreItem"("Key" text, "Value" bytea, "StorageName" text,
+	"GroupKey" text DEFAULT NULL)
+LANGUAGE plpgsql AS $$
+BEGIN
+	EXECUTE format('DELETE FROM %I WHERE upper("Key") = upper($1) AND upper(coalesce("GroupKey", )) = upper(coalesce($2, ))',
+		"StorageName") USING "Key", "GroupKey";
+	EXECUTE format('INSERT INTO %I ("Key", "Value", "GroupKey") VALUES ($1, $2, $3)', "StorageName")
+		USING "Key", "Value", "GroupKey";
+END $$;

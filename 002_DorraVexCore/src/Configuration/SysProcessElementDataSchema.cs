@@ -38,6 +38,10 @@ namespace DorraVex.Core.Configuration
 			base.InitializeColumns();
 			Columns.Add(CreateSysProcessColumn());
 			Columns.Add(CreatePropertiesDataColumn());
+			Columns.Add(CreateSchemaElementUIdColumn());
+			Columns.Add(CreateSchemaUIdColumn());
+			Columns.Add(CreateStatusColumn());
+			Columns.Add(CreateOwnerColumn());
 		}
 
 		protected virtual EntitySchemaColumn CreateSysProcessColumn() {
@@ -57,6 +61,50 @@ namespace DorraVex.Core.Configuration
 			return new EntitySchemaColumn(this, DataValueTypeManager.GetInstanceByName("Binary")) {
 				UId = new Guid("6bc29719-baa4-543b-9804-5b2b717d1c4e"),
 				Name = "PropertiesData",
+				CreatedInSchemaUId = new Guid("a195aa99-8c5b-47e0-a9a6-9bac0ddd5bd0"),
+				ModifiedInSchemaUId = new Guid("a195aa99-8c5b-47e0-a9a6-9bac0ddd5bd0"),
+				CreatedInPackageId = Constants.BasePackageId
+			};
+		}
+
+		protected virtual EntitySchemaColumn CreateSchemaElementUIdColumn() {
+			return new EntitySchemaColumn(this, DataValueTypeManager.GetInstanceByName("Guid")) {
+				UId = new Guid("55621fe6-ab4b-41c8-a9a7-7f5da6d31214"),
+				Name = "SchemaElementUId",
+				CreatedInSchemaUId = new Guid("a195aa99-8c5b-47e0-a9a6-9bac0ddd5bd0"),
+				ModifiedInSchemaUId = new Guid("a195aa99-8c5b-47e0-a9a6-9bac0ddd5bd0"),
+				CreatedInPackageId = Constants.BasePackageId
+			};
+		}
+
+		protected virtual EntitySchemaColumn CreateSchemaUIdColumn() {
+			return new EntitySchemaColumn(this, DataValueTypeManager.GetInstanceByName("Guid")) {
+				UId = new Guid("488af845-b74c-49e3-99b7-bdbe104f6725"),
+				Name = "SchemaUId",
+				CreatedInSchemaUId = new Guid("a195aa99-8c5b-47e0-a9a6-9bac0ddd5bd0"),
+				ModifiedInSchemaUId = new Guid("a195aa99-8c5b-47e0-a9a6-9bac0ddd5bd0"),
+				CreatedInPackageId = Constants.BasePackageId
+			};
+		}
+
+		protected virtual EntitySchemaColumn CreateStatusColumn() {
+			return new EntitySchemaColumn(this, DataValueTypeManager.GetInstanceByName("Lookup")) {
+				ReferenceSchemaUId = new Guid("dc1e2217-9af0-4216-935b-ace805adc929"),
+				EntitySchemaManagerName = "SystemEntitySchemaManager",
+				UId = new Guid("7ef5fc3a-2d2d-420c-87ef-2d977084c81b"),
+				Name = "Status",
+				CreatedInSchemaUId = new Guid("a195aa99-8c5b-47e0-a9a6-9bac0ddd5bd0"),
+				ModifiedInSchemaUId = new Guid("a195aa99-8c5b-47e0-a9a6-9bac0ddd5bd0"),
+				CreatedInPackageId = Constants.BasePackageId
+			};
+		}
+
+		protected virtual EntitySchemaColumn CreateOwnerColumn() {
+			return new EntitySchemaColumn(this, DataValueTypeManager.GetInstanceByName("Lookup")) {
+				ReferenceSchemaUId = new Guid("16BE3651-8FE2-4159-8DD0-A803D4683DD3"),
+				EntitySchemaManagerName = "SystemEntitySchemaManager",
+				UId = new Guid("49279841-4cbf-4f03-8fa1-a51cb1d8ffff"),
+				Name = "Owner",
 				CreatedInSchemaUId = new Guid("a195aa99-8c5b-47e0-a9a6-9bac0ddd5bd0"),
 				ModifiedInSchemaUId = new Guid("a195aa99-8c5b-47e0-a9a6-9bac0ddd5bd0"),
 				CreatedInPackageId = Constants.BasePackageId

@@ -34,11 +34,11 @@ namespace DorraVex.Core.Configuration
 		}
 
 		/// <summary>
-		/// Signal.
+		/// Message that the element waits for.
 		/// </summary>
-		public string Signal {
-			get => GetTypedColumnValue<string>("Signal");
-			set => SetColumnValue("Signal", value);
+		public string Message {
+			get => GetTypedColumnValue<string>("Message");
+			set => SetColumnValue("Message", value);
 		}
 
 		#endregion

@@ -37,7 +37,7 @@ namespace DorraVex.Core.Configuration
 		protected override void InitializeColumns() {
 			base.InitializeColumns();
 			Columns.Add(CreateSysProcessElementIdColumn());
-			Columns.Add(CreateSignalColumn());
+			Columns.Add(CreateMessageColumn());
 		}
 
 		protected virtual EntitySchemaColumn CreateSysProcessElementIdColumn() {
@@ -51,10 +51,10 @@ namespace DorraVex.Core.Configuration
 			};
 		}
 
-		protected virtual EntitySchemaColumn CreateSignalColumn() {
+		protected virtual EntitySchemaColumn CreateMessageColumn() {
 			return new EntitySchemaColumn(this, DataValueTypeManager.GetInstanceByName("MediumText")) {
 				UId = new Guid("fbb0e032-0402-5236-9664-8df78bcbf5d3"),
-				Name = "Signal",
+				Name = "Message",
 				CreatedInSchemaUId = new Guid("0b8d365b-7348-4ef1-97d7-c5dbd6c86141"),
 				ModifiedInSchemaUId = new Guid("0b8d365b-7348-4ef1-97d7-c5dbd6c86141"),
 				CreatedInPackageId = Constants.BasePackageId

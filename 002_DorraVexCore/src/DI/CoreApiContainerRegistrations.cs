@@ -169,6 +169,13 @@ namespace DorraVex.Core.DI
 				return (processParameterStore, processUId) =>
 					new ObsoleteProcessCollectionStore(dbProvider, processParameterStore, processUId);
 			});
+			services.AddTransient<IScriptSession, ScriptSession>();
+			services.AddTransient<IProcessDataStorage>(serviceProvider => new ProcessDataStorage(
+				GetSystemUserConnection(serviceProvider), serviceProvider.GetRequiredService<DBExecutorFactory>()));
+			services.AddTransient<IProcessLogStorage>(serviceProvider => new ProcessLogStorage(
+				GetSystemUserConnection(serviceProvider), serviceProvider.GetRequiredService<DBExecutorFactory>()));
+			services.AddTransient<IFlowSchemaStorage>(serviceProvider => new FlowSchemaStorage(
+				GetSystemUserConnection(serviceProvider), serviceProvider.GetRequiredService<DBExecutorFactory>()));
 			services.AddSingleton<SystemFileStorageTransactionFactory>(serviceProvider =>
 				userConnection => new WorkspaceModuleStorageTransaction(userConnection));
 			services.AddSingleton<IEntityEventListenerRegistration,
