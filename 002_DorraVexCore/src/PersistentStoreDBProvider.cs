@@ -8,8 +8,7 @@ namespace DorraVex.Core
 	using System.Data;
 	using System.IO;
 	using System.Linq;
-	using System.Runtime.Serialization;
-	using System.Runtime.Serialization.Formatters.Binary;
+	using System.Text;
 	using DorraVex.Common;
 	using DorraVex.Core.DB;
 	using DorraVex.Core.DI;
@@ -31,7 +30,6 @@ namespace DorraVex.Core
 
 		#region Fields: Private
 
-		private readonly IFormatter _formatter = new BinaryFormatter();
 		private readonly UserConnection _userConnection;
 		private readonly string _storageName;
 		private readonly DBExecutorFactory _dbExecutorFactory;
@@ -170,12 +168,26 @@ namespace DorraVex.Core
 			return streamValue;
 		}
 
+		/// <summary>
+		/// Writes the value as its type name and its JSON text on the next line (BinaryFormatter, which stored the
+		/// values before, throws on this runtime).
+		/// </summary>
+		private static void SerializeValue(Stream stream, object value) {
+			string text = value.GetType().AssemblyQualifiedName + "\n" + Newtonsoft.Json.JsonConvert.SerializeObject(value);
+			byte[] bytes = Encoding.UTF8.GetBytes(text);
+			stream.Write(bytes, 0, bytes.Length);
+			stream.Seek(0, SeekOrigin.Begin);
+		}
+
 		private object DeserializeStream(Stream stream) {
 			if (stream == null || stream.Length == 0) {
 				return null;
 			}
 			stream.Seek(0, SeekOrigin.Begin);
-			return _formatter.Deserialize(stream);
+			using (var reader = new StreamReader(stream, Encoding.UTF8, false, 1024, true)) {
+				Type type = Type.GetType(reader.ReadLine(), true);
+				return Newtonsoft.Json.JsonConvert.DeserializeObject(reader.ReadToEnd(), type);
+			}
 		}
 
 		#endregion
@@ -193,7 +205,7 @@ namespace DorraVex.Core
 			try {
 				if (value != null) {
 					stream = new MemoryStream();
-					_formatter.Serialize(stream, value);
+					SerializeValue(stream, value);
 				}
 				var command = new StoredProcedure(_userConnection, "tsp_AddPersistentStoreItem")
 					.WithParameter("Key", key)

@@ -176,6 +176,16 @@ namespace DorraVex.Core.DI
 				GetSystemUserConnection(serviceProvider), serviceProvider.GetRequiredService<DBExecutorFactory>()));
 			services.AddTransient<IFlowSchemaStorage>(serviceProvider => new FlowSchemaStorage(
 				GetSystemUserConnection(serviceProvider), serviceProvider.GetRequiredService<DBExecutorFactory>()));
+			services.AddSingleton<IProcessFileStorage, ProcessFileStorage>();
+			services.AddSingleton<ISysEntityPrcStartEventsHelper>(serviceProvider =>
+				new SysEntityPrcStartEventsHelper(GetSystemUserConnection(serviceProvider)));
+			services.AddTransient<ISysPrcPersistentStoreHelper>(serviceProvider =>
+				new SysPrcPersistentStoreHelper(GetSystemUserConnection(serviceProvider)));
+			services.AddTransient<ISysProcessElementToDoHelper>(serviceProvider =>
+				new SysProcessElementToDoHelper(GetSystemUserConnection(serviceProvider)));
+			services.AddSingleton<Func<ProcessActivity, IAssignmentOptionsInitializer>>(serviceProvider =>
+				activity => new AssignmentOptionsInitializer(activity));
+			services.AddSingleton<IDistributedLock, InMemoryDistributedLock>();
 			services.AddSingleton<SystemFileStorageTransactionFactory>(serviceProvider =>
 				userConnection => new WorkspaceModuleStorageTransaction(userConnection));
 			services.AddSingleton<IEntityEventListenerRegistration,
