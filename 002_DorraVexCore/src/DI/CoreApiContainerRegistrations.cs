@@ -183,6 +183,23 @@ namespace DorraVex.Core.DI
 				return (processParameterStore, processUId) =>
 					new ObsoleteProcessCollectionStore(dbProvider, processParameterStore, processUId);
 			});
+			services.AddTransient<IScriptSession, ScriptSession>();
+			services.AddTransient<IProcessDataStorage>(serviceProvider => new ProcessDataStorage(
+				GetSystemUserConnection(serviceProvider), serviceProvider.GetRequiredService<DBExecutorFactory>()));
+			services.AddTransient<IProcessLogStorage>(serviceProvider => new ProcessLogStorage(
+				GetSystemUserConnection(serviceProvider), serviceProvider.GetRequiredService<DBExecutorFactory>()));
+			services.AddTransient<IFlowSchemaStorage>(serviceProvider => new FlowSchemaStorage(
+				GetSystemUserConnection(serviceProvider), serviceProvider.GetRequiredService<DBExecutorFactory>()));
+			services.AddSingleton<IProcessFileStorage, ProcessFileStorage>();
+			services.AddSingleton<ISysEntityPrcStartEventsHelper>(serviceProvider =>
+				new SysEntityPrcStartEventsHelper(GetSystemUserConnection(serviceProvider)));
+			services.AddTransient<ISysPrcPersistentStoreHelper>(serviceProvider =>
+				new SysPrcPersistentStoreHelper(GetSystemUserConnection(serviceProvider)));
+			services.AddTransient<ISysProcessElementToDoHelper>(serviceProvider =>
+				new SysProcessElementToDoHelper(GetSystemUserConnection(serviceProvider)));
+			services.AddSingleton<Func<ProcessActivity, IAssignmentOptionsInitializer>>(serviceProvider =>
+				activity => new AssignmentOptionsInitializer(activity));
+			services.AddSingleton<IDistributedLock, InMemoryDistributedLock>();
 			services.AddSingleton<SystemFileStorageTransactionFactory>(serviceProvider =>
 				userConnection => new WorkspaceModuleStorageTransaction(userConnection));
 			services.AddSingleton<IEntityEventListenerRegistration,
