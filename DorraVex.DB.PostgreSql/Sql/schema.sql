@@ -1063,11 +1063,3 @@ INSERT INTO "SysSettingsValue"("Id", "SysSettingsId", "SysAdminUnitId", "GuidVal
 		'a5420246-0a8e-e111-84a3-00155d054c03'
 	FROM "SysSettings" WHERE "Code" = 'PrimaryCulture'
 		AND NOT EXISTS (SELECT 1 FROM "SysSettingsValue" AS v WHERE v."SysSettingsId" = "SysSettings"."Id");
-
--- The resource texts of DorraVex.Core and DorraVex.Common ship with the library: the primary culture is the
--- culture of the shipped texts (en-US), so the texts are the fallback of every culture.
-INSERT INTO "SysSettings"("Id", "Name", "Code", "ValueTypeName") VALUES
-	('c2f0e4a8-5d1b-4e7c-9a36-1f8b7d2e5a01', 'Primary culture', 'PrimaryCulture', 'Lookup');
-INSERT INTO "SysSettingsValue"("Id", "SysSettingsId", "SysAdminUnitId", "GuidValue") VALUES
-	('c2f0e4a8-5d1b-4e7c-9a36-1f8b7d2e5a02', 'c2f0e4a8-5d1b-4e7c-9a36-1f8b7d2e5a01',
-		'a29a3ba5-4b0d-de11-9a51-005056c00008', 'a5420246-0a8e-e111-84a3-00155d054c03');
