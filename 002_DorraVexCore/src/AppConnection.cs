@@ -202,6 +202,7 @@ namespace DorraVex.Core
 				ClassFactory.Bind<AppConnection>(CoreApiContainer.Resolve<AppConnection>);
 				ClassFactory.Bind<IHttpWebRequestFactory>(CoreApiContainer.Resolve<IHttpWebRequestFactory>);
 				ClassFactory.Bind<IClientUnitSchemaDecorator>(CoreApiContainer.Resolve<IClientUnitSchemaDecorator>);
+				workspace.InitializeDefaultDIBindings();
 		}
 
 		private static void InitializePackageAssemblyEntityEvents(SysWorkspace workspace) {

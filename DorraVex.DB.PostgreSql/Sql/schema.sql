@@ -1063,3 +1063,25 @@ INSERT INTO "SysSettingsValue"("Id", "SysSettingsId", "SysAdminUnitId", "GuidVal
 		'a5420246-0a8e-e111-84a3-00155d054c03'
 	FROM "SysSettings" WHERE "Code" = 'PrimaryCulture'
 		AND NOT EXISTS (SELECT 1 FROM "SysSettingsValue" AS v WHERE v."SysSettingsId" = "SysSettings"."Id");
+
+-- The workspace builds: schemas are saved to packages whose maintainer is this setting's value (a package of
+-- another maintainer is foreign, and its schemas read-only).
+INSERT INTO "SysSettings"("Id", "Name", "Code", "ValueTypeName") VALUES
+	('8d2c4f6e-1a3b-4c5d-9e7f-0a1b2c3d4e51', 'Maintainer', 'Maintainer', 'ShortText')
+	ON CONFLICT ("Code") DO NOTHING;
+INSERT INTO "SysSettingsValue"("Id", "SysSettingsId", "SysAdminUnitId", "TextValue")
+	SELECT '8d2c4f6e-1a3b-4c5d-9e7f-0a1b2c3d4e52', "Id", 'a29a3ba5-4b0d-de11-9a51-005056c00008', 'Customer'
+	FROM "SysSettings" WHERE "Code" = 'Maintainer'
+		AND NOT EXISTS (SELECT 1 FROM "SysSettingsValue" AS v WHERE v."SysSettingsId" = "SysSettings"."Id");
+-- Saving a schema writes its resource texts marked as changed.
+ALTER TABLE "SysLocalizableValue" ADD COLUMN IF NOT EXISTS "IsChanged" boolean NOT NULL DEFAULT false;
+ALTER TABLE "SysSchemaContent"
+	ADD COLUMN IF NOT EXISTS "CreatedOn" timestamp DEFAULT now(),
+	ADD COLUMN IF NOT EXISTS "CreatedById" uuid,
+	ADD COLUMN IF NOT EXISTS "ModifiedOn" timestamp DEFAULT now(),
+	ADD COLUMN IF NOT EXISTS "ModifiedById" uuid;
+-- The generators write the schema sources, and the managers the schema descriptors, as UTF-8 bytes (Binary
+-- columns).
+ALTER TABLE "SysSchemaSource" ALTER COLUMN "Source" DROP DEFAULT, ALTER COLUMN "Source" DROP NOT NULL,
+	ALTER COLUMN "Source" TYPE bytea USING convert_to("Source", 'UTF8');
+ALTER TABLE "SysSchema" ALTER COLUMN "Descriptor" TYPE bytea USING convert_to("Descriptor", 'UTF8');

@@ -203,12 +203,12 @@ namespace DorraVex.Core.Configuration
 			}
 		}
 
-		public string Descriptor {
+		public Stream Descriptor {
 			get {
-				return this.GetTypedColumnValue<string>("Descriptor");
+				return GetStreamValue("Descriptor");
 			}
 			set {
-				SetColumnValue("Descriptor", value);
+				SetStreamValue("Descriptor", value);
 			}
 		}
 

@@ -170,7 +170,7 @@ namespace DorraVex.Core.Configuration
 		}
 
 		protected virtual EntitySchemaColumn CreateDescriptorColumn() {
-			return new EntitySchemaColumn(this, DataValueTypeManager.GetInstanceByName("MaxSizeText")) {
+			return new EntitySchemaColumn(this, DataValueTypeManager.GetInstanceByName("Binary")) {
 				UId = new Guid("9ae9d574-3c96-5e0b-ac54-ff349a943856"),
 				Name = "Descriptor",
 				CreatedInSchemaUId = new Guid("6C7394DB-06FF-4050-91EF-8278E21DCE15"),

@@ -1,6 +1,7 @@
 namespace DorraVex.Core.Configuration
 {
 	using System;
+	using System.IO;
 
 	#region Class: SysSchemaSource
 
@@ -60,9 +61,9 @@ namespace DorraVex.Core.Configuration
 		/// <summary>
 		/// Source code.
 		/// </summary>
-		public string Source {
-			get => GetTypedColumnValue<string>("Source");
-			set => SetColumnValue("Source", value);
+		public Stream Source {
+			get => GetStreamValue("Source");
+			set => SetStreamValue("Source", value);
 		}
 
 		#endregion

@@ -65,7 +65,7 @@ namespace DorraVex.Core.Configuration
 		}
 
 		protected virtual EntitySchemaColumn CreateSourceColumn() {
-			return new EntitySchemaColumn(this, DataValueTypeManager.GetInstanceByName("MaxSizeText")) {
+			return new EntitySchemaColumn(this, DataValueTypeManager.GetInstanceByName("Binary")) {
 				UId = new Guid("f3855b5a-0ba1-5cde-b7f6-aa6fd64582c3"),
 				Name = "Source",
 				CreatedInSchemaUId = new Guid("E527F0BA-2048-4f2d-A99D-C50D87B280C9"),

@@ -3,6 +3,7 @@ namespace DorraVex.Core.Packages
 	using System.IO;
 	using System.Text;
 	using System.Text.RegularExpressions;
+	using DorraVex.Core.CodeGeneration;
 
 	#region Class: SchemaCodeParser
 
@@ -17,7 +18,8 @@ namespace DorraVex.Core.Packages
 		/// <summary>
 		/// Reads the source <paramref name="source"/> of <paramref name="schema"/>. When the schema is
 		/// renamed by the hierarchy of its package (an extended schema), the whole-word names of its
-		/// original name become its hierarchy name.
+		/// original name become its hierarchy name; the schema-name and parent-schema-name macros of the
+		/// generators become the names of the schema and of its parent.
 		/// </summary>
 		public static string Parse(UserConnection userConnection, SchemaDescriptor schema, Stream source) {
 			if (source == null) {
@@ -27,10 +29,11 @@ namespace DorraVex.Core.Packages
 			using (var reader = new StreamReader(source, Encoding.UTF8, true, 1024, true)) {
 				code = reader.ReadToEnd();
 			}
-			if (string.IsNullOrEmpty(schema.OriginalName) || schema.Name == schema.OriginalName) {
-				return code;
+			if (!string.IsNullOrEmpty(schema.OriginalName) && schema.Name != schema.OriginalName) {
+				code = Regex.Replace(code, @"\b" + Regex.Escape(schema.OriginalName) + @"\b", schema.Name);
 			}
-			return Regex.Replace(code, @"\b" + Regex.Escape(schema.OriginalName) + @"\b", schema.Name);
+			code = code.Replace(CodeGenerator.SchemaNameMacros, schema.Name);
+			return schema.Parent == null ? code : code.Replace(CodeGenerator.ParentSchemaNameMacros, schema.Parent.Name);
 		}
 
 		#endregion
