@@ -1053,35 +1053,30 @@ BEGIN
 		"tsp_ActualizePackageHierarchy"."SysWorkspaceId"
 	FROM "Hierarchy" AS h GROUP BY h."PackageId", h."DependOnPackageId";
 END $$;
--- The primary culture, whose rows package data writes (without it the start falls back to ru-RU, which is absent).
-INSERT INTO "SysSettings"("Id", "Name", "Code", "ValueTypeName", "ReferenceSchemaUId") VALUES
-	('3d5f0a42-7c1b-4e8a-9f26-1b7e4c9d2a31', 'Primary culture', 'PrimaryCulture', 'Lookup',
-		'ffc193e1-04bc-472b-bdc0-3333d1df84e4')
-	ON CONFLICT ("Code") DO NOTHING;
-INSERT INTO "SysSettingsValue"("Id", "SysSettingsId", "SysAdminUnitId", "GuidValue")
-	SELECT '3d5f0a42-7c1b-4e8a-9f26-1b7e4c9d2a32', "Id", 'a29a3ba5-4b0d-de11-9a51-005056c00008',
-		'a5420246-0a8e-e111-84a3-00155d054c03'
-	FROM "SysSettings" WHERE "Code" = 'PrimaryCulture'
-		AND NOT EXISTS (SELECT 1 FROM "SysSettingsValue" AS v WHERE v."SysSettingsId" = "SysSettings"."Id");
-
--- The workspace builds: schemas are saved to packages whose maintainer is this setting's value (a package of
--- another maintainer is foreign, and its schemas read-only).
+-- The maintainer of this installation: schemas may be saved only into its own packages installed for development.
 INSERT INTO "SysSettings"("Id", "Name", "Code", "ValueTypeName") VALUES
-	('8d2c4f6e-1a3b-4c5d-9e7f-0a1b2c3d4e51', 'Maintainer', 'Maintainer', 'ShortText')
-	ON CONFLICT ("Code") DO NOTHING;
-INSERT INTO "SysSettingsValue"("Id", "SysSettingsId", "SysAdminUnitId", "TextValue")
-	SELECT '8d2c4f6e-1a3b-4c5d-9e7f-0a1b2c3d4e52', "Id", 'a29a3ba5-4b0d-de11-9a51-005056c00008', 'Customer'
-	FROM "SysSettings" WHERE "Code" = 'Maintainer'
-		AND NOT EXISTS (SELECT 1 FROM "SysSettingsValue" AS v WHERE v."SysSettingsId" = "SysSettings"."Id");
--- Saving a schema writes its resource texts marked as changed.
+	('3d5f0a42-7c1b-4e8a-9f26-1b7e4c9d2a33', 'Maintainer', 'Maintainer', 'ShortText');
+INSERT INTO "SysSettingsValue"("Id", "SysSettingsId", "SysAdminUnitId", "TextValue") VALUES
+	('3d5f0a42-7c1b-4e8a-9f26-1b7e4c9d2a34', '3d5f0a42-7c1b-4e8a-9f26-1b7e4c9d2a33',
+		'a29a3ba5-4b0d-de11-9a51-005056c00008', 'Customer');
+
+-- The resource texts of DorraVex.Core and DorraVex.Common ship with the library: the primary culture is the
+-- culture of the shipped texts (en-US), so the texts are the fallback of every culture.
+INSERT INTO "SysSettings"("Id", "Name", "Code", "ValueTypeName") VALUES
+	('c2f0e4a8-5d1b-4e7c-9a36-1f8b7d2e5a01', 'Primary culture', 'PrimaryCulture', 'Lookup');
+INSERT INTO "SysSettingsValue"("Id", "SysSettingsId", "SysAdminUnitId", "GuidValue") VALUES
+	('c2f0e4a8-5d1b-4e7c-9a36-1f8b7d2e5a02', 'c2f0e4a8-5d1b-4e7c-9a36-1f8b7d2e5a01',
+		'a29a3ba5-4b0d-de11-9a51-005056c00008', 'a5420246-0a8e-e111-84a3-00155d054c03');
+
+-- The workspace builds: saving a schema writes its resource texts marked as changed and the content with its audit
+-- columns; the generators write the schema sources, and the managers the schema descriptors, as UTF-8 bytes
+-- (Binary columns).
 ALTER TABLE "SysLocalizableValue" ADD COLUMN IF NOT EXISTS "IsChanged" boolean NOT NULL DEFAULT false;
 ALTER TABLE "SysSchemaContent"
 	ADD COLUMN IF NOT EXISTS "CreatedOn" timestamp DEFAULT now(),
 	ADD COLUMN IF NOT EXISTS "CreatedById" uuid,
 	ADD COLUMN IF NOT EXISTS "ModifiedOn" timestamp DEFAULT now(),
 	ADD COLUMN IF NOT EXISTS "ModifiedById" uuid;
--- The generators write the schema sources, and the managers the schema descriptors, as UTF-8 bytes (Binary
--- columns).
 ALTER TABLE "SysSchemaSource" ALTER COLUMN "Source" DROP DEFAULT, ALTER COLUMN "Source" DROP NOT NULL,
 	ALTER COLUMN "Source" TYPE bytea USING convert_to("Source", 'UTF8');
 ALTER TABLE "SysSchema" ALTER COLUMN "Descriptor" TYPE bytea USING convert_to("Descriptor", 'UTF8');
