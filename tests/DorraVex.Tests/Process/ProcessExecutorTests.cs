@@ -4,6 +4,7 @@ namespace DorraVex.Tests.Process
 	using System.Collections.Generic;
 	using DorraVex.Common;
 	using DorraVex.Core;
+	using DorraVex.Core.DB;
 	using DorraVex.Core.Process;
 	using DorraVex.Tests.PostgreSql;
 	using Xunit;
@@ -62,14 +63,14 @@ namespace DorraVex.Tests.Process
 		/// <summary>
 		/// Result = Input * 2; when Result &gt; 10 a second formula task adds 1.
 		/// </summary>
-		private void SaveSchema() {
-			if (_manager.FindItemByName(SchemaName) != null) {
-				return;
-			}
+		private void SaveSchema(Guid packageId) {
 			var item = (ISchemaManagerItem<ProcessSchema>)((ISchemaManager)_manager)
 				.CreateSchema(SchemaName, null, _userConnection, true);
 			ProcessSchema schema = item.Instance;
 			schema.IsInterpretable = true;
+			schema.CreatedInPackageId = packageId;
+			schema.PackageUId = packageId;
+			item.PackageUId = packageId;
 			string input = "[#" + AddParameter(schema, "Input").GetMetaPath() + "#]";
 			ProcessSchemaParameter result = AddParameter(schema, "Result");
 			string resultValue = "[#" + result.GetMetaPath() + "#]";
@@ -99,7 +100,17 @@ namespace DorraVex.Tests.Process
 
 		[Fact]
 		public void Execute_SavedProcess_ReturnsResultOfTheBranchTaken() {
-			SaveSchema();
+			// As on a request thread of a host, the schema resources are saved in the culture of the application.
+			GeneralResourceStorage.CurrentCulture = GeneralResourceStorage.DefCulture;
+			if (_manager.FindItemByName(SchemaName) == null) {
+				Guid packageId = Guid.NewGuid();
+				new Insert(_userConnection).Into("SysPackage")
+					.Set("Id", Column.Parameter(packageId)).Set("UId", Column.Parameter(packageId))
+					.Set("Name", Column.Parameter("UsrProcessTests"))
+					.Set("SysWorkspaceId", Column.Parameter(_userConnection.Workspace.Id))
+					.Execute();
+				SaveSchema(packageId);
+			}
 			IProcessExecutor executor = _userConnection.ProcessEngine.ProcessExecutor;
 			var results = new List<object>();
 			foreach (string input in new[] { "3", "10" }) {
