@@ -292,9 +292,10 @@ namespace DorraVex.Core
 		public static bool FeatureGenerateEmbeddedProcessSerializationCode { get; set; }
 
 		/// <summary>
-		/// Feature switch "generate entity schema classes".
+		/// Feature switch "generate entity schema classes" (on unless the runtime entity schema metadata serves
+		/// the schemas: the managers create the compiled schemas from these classes).
 		/// </summary>
-		public static bool FeatureGenerateEntitySchemaClasses { get; set; }
+		public static bool FeatureGenerateEntitySchemaClasses { get; set; } = true;
 
 		/// <summary>
 		/// Feature switch "get active process version using package order".
