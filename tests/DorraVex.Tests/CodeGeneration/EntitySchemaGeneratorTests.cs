@@ -69,12 +69,10 @@ namespace DorraVex.Tests.CodeGeneration
 			IServiceProvider services = _userConnection.RequestServices;
 			_userConnection.RequestServices = new ServiceCollection()
 				.AddSingleton(DispatchProxy.Create<IProcessEngine, ProcessEngineStandIn>()).BuildServiceProvider();
-			GlobalAppSettings.FeatureGenerateEntitySchemaClasses = true;
 			EntityCollection sources;
 			try {
 				sources = manager.GetGenerator(_userConnection).GenerateSources(resource);
 			} finally {
-				GlobalAppSettings.FeatureGenerateEntitySchemaClasses = false;
 				_userConnection.RequestServices = services;
 			}
 			CSharpCompilation compilation = GeneratedSources.Compile(sources, schema.Name, resource.ParentName);
