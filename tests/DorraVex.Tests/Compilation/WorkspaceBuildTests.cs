@@ -11,6 +11,7 @@ namespace DorraVex.Tests.Compilation
 	using DorraVex.Core.DesignMode;
 	using DorraVex.Core.DI;
 	using DorraVex.Core.Entities;
+	using DorraVex.Core.Factories;
 	using DorraVex.Core.Packages;
 	using DorraVex.Tests.PostgreSql;
 	using Xunit;
@@ -65,7 +66,10 @@ namespace DorraVex.Tests.Compilation
 			var sourceManager = (SourceCodeSchemaManager)userConnection.GetSchemaManager("SourceCodeSchemaManager");
 			var sourceItem = sourceManager.CreateDesignSchema(userConnection, Guid.Empty, packageUId, false);
 			sourceItem.Name = sourceItem.Instance.Name = className;
-			sourceItem.Instance.Body = "namespace DorraVex.Configuration\n{\n\tpublic class " + className + "\n\t{\n"
+			sourceItem.Instance.Body = "namespace DorraVex.Configuration\n{\n\tpublic interface I" + className + "\n\t{\n"
+				+ "\t\tstring Greet(string name);\n\t}\n\n"
+				+ "\t[DorraVex.Core.Factories.DefaultBinding(typeof(I" + className + "))]\n"
+				+ "\tpublic class " + className + " : I" + className + "\n\t{\n"
 				+ "\t\tpublic string Greet(string name) => \"Hello, \" + name;\n\t}\n}\n";
 			Assert.True(sourceManager.SaveSchema(sourceItem, userConnection));
 		}
@@ -89,7 +93,9 @@ namespace DorraVex.Tests.Compilation
 				UserConnection userConnection = started.UserConnection;
 				Entity entity = userConnection.EntitySchemaManager.GetInstanceByName(entityName).CreateEntity(userConnection);
 				Assert.Equal(entityName, entity.GetType().Name);
-				object greeter = Activator.CreateInstance(workspace.WorkspaceAssembly.GetType("DorraVex.Configuration." + className, true));
+				Type greeterType = workspace.WorkspaceAssembly.GetType("DorraVex.Configuration." + className, true);
+				Assert.True(ClassFactory.HasBinding(greeterType.GetInterfaces().Single()));
+				object greeter = Activator.CreateInstance(greeterType);
 				Assert.Equal("Hello, you", greeter.GetType().GetMethod("Greet").Invoke(greeter, new object[] { "you" }));
 			} finally {
 				CoreApiContainer.AppConnection = _app.AppConnection;
