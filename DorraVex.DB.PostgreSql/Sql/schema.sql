@@ -1098,8 +1098,7 @@ INSERT INTO "SysSettingsValue"("Id", "SysSettingsId", "SysAdminUnitId", "GuidVal
 		'a29a3ba5-4b0d-de11-9a51-005056c00008', 'a5420246-0a8e-e111-84a3-00155d054c03');
 
 -- The workspace builds: saving a schema writes its resource texts marked as changed and the content with its audit
--- columns; the generators write the schema sources, and the managers the schema descriptors, as UTF-8 bytes
--- (Binary columns).
+-- columns; the generators write the schema sources as UTF-8 bytes (a Binary column).
 ALTER TABLE "SysLocalizableValue" ADD COLUMN IF NOT EXISTS "IsChanged" boolean NOT NULL DEFAULT false;
 ALTER TABLE "SysSchemaContent"
 	ADD COLUMN IF NOT EXISTS "CreatedOn" timestamp DEFAULT now(),
@@ -1108,4 +1107,3 @@ ALTER TABLE "SysSchemaContent"
 	ADD COLUMN IF NOT EXISTS "ModifiedById" uuid;
 ALTER TABLE "SysSchemaSource" ALTER COLUMN "Source" DROP DEFAULT, ALTER COLUMN "Source" DROP NOT NULL,
 	ALTER COLUMN "Source" TYPE bytea USING convert_to("Source", 'UTF8');
-ALTER TABLE "SysSchema" ALTER COLUMN "Descriptor" TYPE bytea USING convert_to("Descriptor", 'UTF8');
