@@ -136,7 +136,6 @@ namespace DorraVex.Core
 				Collection<ProcessDescriptor> descriptors) {
 			IBaseProcessSchemaManagerItem item = UserConnection.GetBaseProcessSchemaItem(listener.ManagerName,
 				listener.ProcessSchemaId);
-			item.Verify(ProcessStartType.Signal);
 			Process.Process process = CreateRunner().Run(item,
 				new StartSignalOptions(listener.ProcessSchemaElementUId, entity.PrimaryColumnValue, false));
 			descriptors.Add(CreateDescriptor(process));
@@ -465,7 +464,6 @@ namespace DorraVex.Core
 		public void RunProcessByStartTimerEvent(Guid processSchemaId, Guid processSchemaElementUId) {
 			IBaseProcessSchemaManagerItem item = ((IBaseProcessSchemaManager)ProcessSchemaManager)
 				.GetItemById(processSchemaId);
-			item.Verify(ProcessStartType.Timer);
 			CreateRunner().RunSync(item, new StartSignalOptions(processSchemaElementUId, Guid.Empty, false));
 		}
 

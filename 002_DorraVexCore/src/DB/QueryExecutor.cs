@@ -44,6 +44,7 @@ namespace DorraVex.Core.DB
 
 		/// <inheritdoc cref="IQueryExecutor.Execute(BaseInsert)"/>
 		public int Execute(BaseInsert insert) {
+			insert.UserConnection = insert.UserConnection ?? _userConnection;
 			using (DBExecutor dbExecutor = _userConnection.EnsureDBConnection()) {
 				return insert.Execute(dbExecutor);
 			}

@@ -55,10 +55,9 @@ namespace DorraVex.Core.Process
 			if (!_options.UseSpecifiedVersion) {
 				item = ProcessSchemaManager.GetActiveVersionItem(item);
 			}
-			var schemaManagerItem = (IBaseProcessSchemaManagerItem)item;
-			schemaManagerItem.Verify(ProcessStartType.Manual);
 			var runner = (ProcessRunner)CoreApiContainer.Resolve<ProcessRunnerFactory>()(_userConnection, false);
-			Process process = runner.CreateProcess(schemaManagerItem.Instance);
+			Process process = runner.CreateProcess(runner.GetSchema((IBaseProcessSchemaManagerItem)item,
+				ProcessStartType.Manual));
 			string[] names = resultParameterNames?.ToArray() ?? Array.Empty<string>();
 			if (names.Length > 0) {
 				process.ParameterValueReceiver = CoreApiContainer.Resolve<ParameterValueReceiverFactory>()(names);

@@ -43,6 +43,23 @@ namespace DorraVex.Core.Process
 		}
 
 		/// <summary>
+		/// Returns the verified schema of the item: an interpreted process schema comes from its metadata, the
+		/// others from the item.
+		/// </summary>
+		/// <param name="schemaManagerItem">Schema manager item.</param>
+		/// <param name="startType">Start type of the process.</param>
+		internal BaseProcessSchema GetSchema(IBaseProcessSchemaManagerItem schemaManagerItem, ProcessStartType startType) {
+			if (schemaManagerItem is ProcessSchemaManagerItem processSchemaManagerItem &&
+					processSchemaManagerItem.UseInstanceFromMetaData) {
+				ProcessSchema schema = processSchemaManagerItem.Manager.GetInstanceFromMetaData(schemaManagerItem.UId);
+				schema.Verify(startType);
+				return schema;
+			}
+			schemaManagerItem.Verify(startType);
+			return schemaManagerItem.Instance;
+		}
+
+		/// <summary>
 		/// Runs the process with the start options.
 		/// </summary>
 		/// <param name="process">Process.</param>
@@ -69,7 +86,7 @@ namespace DorraVex.Core.Process
 
 		/// <inheritdoc />
 		public Process RunSync(IBaseProcessSchemaManagerItem schemaManagerItem, StartSignalOptions startOptions) {
-			Process process = CreateProcess(schemaManagerItem.Instance);
+			Process process = CreateProcess(GetSchema(schemaManagerItem, ProcessStartType.None));
 			Run(process, startOptions);
 			return process;
 		}

@@ -80,11 +80,11 @@ namespace DorraVex.Tests.Process
 			laneSet.Lanes.Add(lane);
 			var start = Add(schema, new ProcessSchemaStartEvent(schema), lane.UId);
 			var twice = Add(schema, new ProcessSchemaFormulaTask(schema) {
-				Body = input + " * 2", ResultParameterMetaPath = result.GetMetaPath()
+				Body = input + " * 2", ResultParameterMetaPath = result.UId.ToString()
 			}, lane.UId);
 			var gateway = Add(schema, new ProcessSchemaExclusiveGateway(schema), lane.UId);
 			var addOne = Add(schema, new ProcessSchemaFormulaTask(schema) {
-				Body = resultValue + " + 1", ResultParameterMetaPath = result.GetMetaPath()
+				Body = resultValue + " + 1", ResultParameterMetaPath = result.UId.ToString()
 			}, lane.UId);
 			var end = Add(schema, new ProcessSchemaTerminateEvent(schema), lane.UId);
 			AddFlow(schema, start, twice);
@@ -95,6 +95,8 @@ namespace DorraVex.Tests.Process
 			};
 			schema.FlowElements.Add(defaultFlow);
 			AddFlow(schema, addOne, end);
+			// As the designer does, the item takes the extra properties of the schema (it is interpreted).
+			item.Assign(schema);
 			_manager.Save(_userConnection, item, true);
 		}
 
