@@ -777,7 +777,7 @@ CREATE OR REPLACE PROCEDURE "tsp_AddPersistentStoreItem"("Key" text, "Value" byt
 	"GroupKey" text DEFAULT NULL)
 LANGUAGE plpgsql AS $$
 BEGIN
-	EXECUTE format('DELETE FROM %I WHERE upper("Key") = upper($1) AND upper(coalesce("GroupKey", )) = upper(coalesce($2, ))',
+	EXECUTE format('DELETE FROM %I WHERE upper("Key") = upper($1) AND upper("GroupKey") IS NOT DISTINCT FROM upper($2)',
 		"StorageName") USING "Key", "GroupKey";
 	EXECUTE format('INSERT INTO %I ("Key", "Value", "GroupKey") VALUES ($1, $2, $3)', "StorageName")
 		USING "Key", "Value", "GroupKey";

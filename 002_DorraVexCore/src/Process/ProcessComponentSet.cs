@@ -1350,6 +1350,8 @@ namespace DorraVex.Core.Process
 			if (startElementOptions != null) {
 				return false;
 			}
+			// The started process is registered in the storage and the log before its flow runs, as an element is.
+			RegisterInDB(UserConnection, ProcessStatus.Running);
 			Start();
 			return true;
 		}

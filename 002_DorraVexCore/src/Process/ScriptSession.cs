@@ -13,6 +13,21 @@ namespace DorraVex.Core.Process
 	using Microsoft.CodeAnalysis.CSharp.Syntax;
 	using Microsoft.CodeAnalysis.Scripting;
 
+	#region Class: ScriptSessionGlobals
+
+	/// <summary>
+	/// Globals of the scripts of <see cref="ScriptSession"/>: the values of the session variables.
+	/// </summary>
+	public class ScriptSessionGlobals
+	{
+		/// <summary>
+		/// Variable values by name.
+		/// </summary>
+		public IDictionary<string, object> Variables { get; set; }
+	}
+
+	#endregion
+
 	#region Class: ScriptSession
 
 	/// <summary>
@@ -20,21 +35,6 @@ namespace DorraVex.Core.Process
 	/// </summary>
 	internal class ScriptSession : IScriptSession
 	{
-
-		#region Class: ScriptGlobals
-
-		/// <summary>
-		/// Globals of the script: the values of the session variables.
-		/// </summary>
-		public class ScriptGlobals
-		{
-			/// <summary>
-			/// Variable values by name.
-			/// </summary>
-			public IDictionary<string, object> Variables { get; set; }
-		}
-
-		#endregion
 
 		#region Fields: Private
 
@@ -98,7 +98,7 @@ namespace DorraVex.Core.Process
 				ScriptOptions options = ScriptOptions.Default
 					.WithReferences(_references)
 					.WithImports(_imports);
-				Script<object> script = CSharpScript.Create<object>(code, options, typeof(ScriptGlobals));
+				Script<object> script = CSharpScript.Create<object>(code, options, typeof(ScriptSessionGlobals));
 				Diagnostic[] errors = script.Compile()
 					.Where(diagnostic => diagnostic.Severity == DiagnosticSeverity.Error).ToArray();
 				if (errors.Length > 0) {
@@ -125,7 +125,7 @@ namespace DorraVex.Core.Process
 
 		private object Run(string expression) {
 			Script<object> script = GetScript(expression);
-			var globals = new ScriptGlobals {
+			var globals = new ScriptSessionGlobals {
 				Variables = _variables.ToDictionary(variable => variable.Key, variable => variable.Value.Key)
 			};
 			return script.RunAsync(globals).GetAwaiter().GetResult().ReturnValue;

@@ -1,0 +1,161 @@
+namespace DorraVex.Tests.Process
+{
+	using System;
+	using System.Collections.Generic;
+	using System.Data;
+	using DorraVex.Common;
+	using DorraVex.Core;
+	using DorraVex.Core.DB;
+	using DorraVex.Core.Process;
+	using DorraVex.Tests.PostgreSql;
+	using Xunit;
+
+	/// <summary>
+	/// A process of its own (start, a formula task, an exclusive gateway whose condition leads to an intermediate
+	/// signal event, end) that waits at the event: its process data, element data and log rows are in the database,
+	/// and a new user connection finds the process through its UId.
+	/// </summary>
+	[Collection("AppConnection")]
+	public class ProcessStorageTests
+	{
+
+		private const string SchemaName = "UsrProcessStorageTest";
+
+		private readonly PostgreSqlApp _app;
+		private readonly UserConnection _userConnection;
+		private readonly ProcessSchemaManager _manager;
+
+		public ProcessStorageTests(PostgreSqlApp app) {
+			app.AppConnection.InitializeWorkspace("Default");
+			_app = app;
+			_userConnection = app.UserConnection;
+			_manager = _userConnection.ProcessSchemaManager;
+		}
+
+		private static T Add<T>(ProcessSchema schema, T element, Guid laneUId) where T : ProcessSchemaFlowElement {
+			element.UId = Guid.NewGuid();
+			element.Name = typeof(T).Name + schema.FlowElements.Count;
+			element.ContainerUId = laneUId;
+			if (element is ProcessSchemaFlowNode node) {
+				node.IsLogging = true;
+			}
+			schema.FlowElements.Add(element);
+			return element;
+		}
+
+		private static void AddFlow(ProcessSchema schema, ProcessSchemaFlowElement source,
+				ProcessSchemaFlowElement target, ProcessSchemaEditSequenceFlowType flowType, string condition = null) {
+			ProcessSchemaSequenceFlow flow = condition == null
+				? new ProcessSchemaSequenceFlow(schema, flowType)
+				: new ProcessSchemaConditionalFlow(schema) { FlowType = flowType };
+			flow.UId = Guid.NewGuid();
+			flow.Name = "Flow" + schema.FlowElements.Count;
+			flow.SourceRefUId = source.UId;
+			flow.TargetRefUId = target.UId;
+			flow.ConditionExpression = condition;
+			schema.FlowElements.Add(flow);
+		}
+
+		private ProcessSchemaParameter AddParameter(ProcessSchema schema, string name) {
+			var parameter = new ProcessSchemaParameter(schema) {
+				UId = Guid.NewGuid(),
+				Name = name,
+				DataValueType = _userConnection.DataValueTypeManager.GetInstanceByName("Integer")
+			};
+			schema.Parameters.Add(parameter);
+			return parameter;
+		}
+
+		/// <summary>
+		/// Result = Input * 2; when Result &gt; 10 the process waits for a signal, else it ends.
+		/// </summary>
+		private void SaveSchema() {
+			if (_manager.FindItemByName(SchemaName) != null) {
+				return;
+			}
+			// As on a request thread of a host, the schema resources are saved in the culture of the application.
+			GeneralResourceStorage.CurrentCulture = GeneralResourceStorage.DefCulture;
+			Guid packageId = Guid.NewGuid();
+			new Insert(_userConnection).Into("SysPackage")
+				.Set("Id", Column.Parameter(packageId)).Set("UId", Column.Parameter(packageId))
+				.Set("Name", Column.Parameter("UsrProcessStorageTests"))
+				.Set("SysWorkspaceId", Column.Parameter(_userConnection.Workspace.Id))
+				.Execute();
+			var item = (ISchemaManagerItem<ProcessSchema>)((ISchemaManager)_manager)
+				.CreateSchema(SchemaName, null, _userConnection, true);
+			ProcessSchema schema = item.Instance;
+			schema.CreatedInPackageId = packageId;
+			schema.PackageUId = packageId;
+			item.PackageUId = packageId;
+			schema.IsInterpretable = true;
+			schema.SerializeToDB = true;
+			string input = "[#" + AddParameter(schema, "Input").GetMetaPath() + "#]";
+			ProcessSchemaParameter result = AddParameter(schema, "Result");
+			var laneSet = new ProcessSchemaLaneSet(schema) { UId = Guid.NewGuid(), Name = "LaneSet1" };
+			schema.LaneSets.Add(laneSet);
+			var lane = new ProcessSchemaLane(schema) { UId = Guid.NewGuid(), Name = "Lane1", ContainerUId = laneSet.UId };
+			laneSet.Lanes.Add(lane);
+			var start = Add(schema, new ProcessSchemaStartEvent(schema), lane.UId);
+			var twice = Add(schema, new ProcessSchemaFormulaTask(schema) {
+				Body = input + " * 2", ResultParameterMetaPath = result.UId.ToString()
+			}, lane.UId);
+			var gateway = Add(schema, new ProcessSchemaExclusiveGateway(schema), lane.UId);
+			var wait = Add(schema, new ProcessSchemaIntermediateCatchSignalEvent(schema) {
+				Message = "UsrProcessStorageTestSignal", WaitingRandomSignal = true
+			}, lane.UId);
+			var end = Add(schema, new ProcessSchemaTerminateEvent(schema), lane.UId);
+			AddFlow(schema, start, twice, ProcessSchemaEditSequenceFlowType.Sequence);
+			AddFlow(schema, twice, gateway, ProcessSchemaEditSequenceFlowType.Sequence);
+			AddFlow(schema, gateway, wait, ProcessSchemaEditSequenceFlowType.Conditional,
+				"[#" + result.GetMetaPath() + "#] > 10");
+			AddFlow(schema, gateway, end, ProcessSchemaEditSequenceFlowType.Default);
+			AddFlow(schema, wait, end, ProcessSchemaEditSequenceFlowType.Sequence);
+			_manager.Save(_userConnection, item, true);
+		}
+
+		private List<string> ReadRows(string sql, Guid processId) {
+			var rows = new List<string>();
+			var query = new CustomQuery(_userConnection, sql.Replace("@Id", "'" + processId + "'"));
+			using (DBExecutor dbExecutor = _userConnection.EnsureDBConnection())
+			using (IDataReader reader = query.ExecuteReader(dbExecutor)) {
+				while (reader.Read()) {
+					rows.Add(string.Join("|", reader.GetValue(0), reader.GetValue(1)));
+				}
+			}
+			return rows;
+		}
+
+		[Fact]
+		public void Execute_ProcessWaitingAtSignal_StoresStateAndLogThatANewConnectionFinds() {
+			SaveSchema();
+			ProcessDescriptor descriptor = _userConnection.ProcessEngine.ProcessExecutor.Execute(SchemaName,
+				new Dictionary<string, string> { ["Input"] = "6" }, new[] { "Result" });
+			Guid processId = descriptor.UId;
+			Assert.Equal((ProcessStatus.Running, (object)12),
+				(descriptor.ProcessStatus, descriptor.ResultParameterValues["Result"]));
+			Assert.Equal(new[] { "Running|" + SchemaName }, ReadRows(
+				"SELECT s.\"Name\", c.\"Name\" FROM \"SysProcessData\" d " +
+				"JOIN \"SysProcessStatus\" s ON s.\"Id\" = d.\"StatusId\" JOIN \"SysSchema\" c ON c.\"Id\" = d.\"SysSchemaId\" " +
+				"WHERE d.\"Id\" = @Id", processId));
+			Assert.Equal(new[] { "Running|UsrProcessStorageTestSignal" }, ReadRows(
+				"SELECT s.\"Name\", i.\"Message\" FROM \"SysProcessElementData\" e " +
+				"JOIN \"SysProcessStatus\" s ON s.\"Id\" = e.\"StatusId\" " +
+				"JOIN \"SysProcessIntermediateEvent\" i ON i.\"SysProcessElementId\" = e.\"Id\" " +
+				"WHERE e.\"SysProcessId\" = @Id", processId));
+			Assert.Equal(new[] { "Running|" + SchemaName }, ReadRows(
+				"SELECT s.\"Name\", c.\"Name\" FROM \"SysProcessLog\" l " +
+				"JOIN \"SysProcessStatus\" s ON s.\"Id\" = l.\"StatusId\" JOIN \"SysSchema\" c ON c.\"Id\" = l.\"SysSchemaId\" " +
+				"WHERE l.\"Id\" = @Id", processId));
+			Assert.Equal(new[] { "Done|ProcessSchemaFormulaTask", "Running|ProcessSchemaIntermediateCatchSignalEvent" },
+				ReadRows("SELECT s.\"Name\", substring(l.\"Type\" from '[A-Za-z]+$') FROM \"SysProcessElementLog\" l " +
+					"JOIN \"SysProcessStatus\" s ON s.\"Id\" = l.\"StatusId\" WHERE l.\"SysProcessId\" = @Id " +
+					"ORDER BY l.\"Type\"", processId));
+			var newConnection = new UserConnection(_app.AppConnection) { SessionId = Guid.NewGuid().ToString() };
+			newConnection.Initialize();
+			newConnection.Login("Supervisor", TimeZoneInfo.Utc, false);
+			Process process = newConnection.ProcessEngine.FindProcessByUId(processId.ToString(), true);
+			Assert.Equal((SchemaName, ProcessStatus.Running), (process.Schema.Name, process.Status));
+		}
+
+	}
+}
