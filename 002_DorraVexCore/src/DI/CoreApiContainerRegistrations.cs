@@ -200,6 +200,9 @@ namespace DorraVex.Core.DI
 			services.AddSingleton<Func<ProcessActivity, IAssignmentOptionsInitializer>>(serviceProvider =>
 				activity => new AssignmentOptionsInitializer(activity));
 			services.AddSingleton<IDistributedLock, InMemoryDistributedLock>();
+			services.AddSingleton<ProcessParameterStoreFactory>(serviceProvider =>
+				(processUIdProvider, dataStorage, schema, flowSchema) =>
+					new ProcessParameterDataStore(processUIdProvider, dataStorage, schema, flowSchema));
 			services.AddSingleton<SystemFileStorageTransactionFactory>(serviceProvider =>
 				userConnection => new WorkspaceModuleStorageTransaction(userConnection));
 			services.AddSingleton<IEntityEventListenerRegistration,
