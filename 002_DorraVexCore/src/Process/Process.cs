@@ -766,7 +766,7 @@ namespace DorraVex.Core.Process
 			if (receiver == null || schema == null) {
 				return;
 			}
-			receiver.Receive(schema, GetParameterValue);
+			receiver.Receive(schema, parameter => GetParameterValue<object>(parameter.Name));
 		}
 
 		/// <summary>
