@@ -69,7 +69,13 @@ namespace DorraVex.Core.Process
 			IProcessEngine processEngine = _userConnection.ProcessEngine;
 			processEngine.SetProcess(process);
 			try {
-				return process.Run(options);
+				ProcessDescriptor descriptor = process.Run(options);
+				// A process that waits gives the values its parameters have so far.
+				if (process.ParameterValueReceiver != null && process.Status == ProcessStatus.Running) {
+					process.ProvideParameterValues();
+					descriptor.ResultParameterValues = process.ParameterValueReceiver.ReceivedValues;
+				}
+				return descriptor;
 			} finally {
 				processEngine.RemoveCurrentProcess(process.InstanceUId);
 			}
