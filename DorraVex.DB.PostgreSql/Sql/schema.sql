@@ -1097,9 +1097,11 @@ INSERT INTO "SysSettingsValue"("Id", "SysSettingsId", "SysAdminUnitId", "GuidVal
 	('c2f0e4a8-5d1b-4e7c-9a36-1f8b7d2e5a02', 'c2f0e4a8-5d1b-4e7c-9a36-1f8b7d2e5a01',
 		'a29a3ba5-4b0d-de11-9a51-005056c00008', 'a5420246-0a8e-e111-84a3-00155d054c03');
 
--- The workspace builds: saving a schema writes its resource texts marked as changed and the content with its audit
--- columns; the generators write the schema sources as UTF-8 bytes (a Binary column).
-ALTER TABLE "SysLocalizableValue" ADD COLUMN IF NOT EXISTS "IsChanged" boolean NOT NULL DEFAULT false;
+-- The workspace builds: saving a schema writes its resource texts marked as changed (a workspace copy inserts them
+-- without Id) and the content with its audit columns; the generators write the schema sources as UTF-8 bytes (a
+-- Binary column).
+ALTER TABLE "SysLocalizableValue" ADD COLUMN IF NOT EXISTS "IsChanged" boolean NOT NULL DEFAULT false,
+	ALTER COLUMN "Id" SET DEFAULT gen_random_uuid();
 ALTER TABLE "SysSchemaContent"
 	ADD COLUMN IF NOT EXISTS "CreatedOn" timestamp DEFAULT now(),
 	ADD COLUMN IF NOT EXISTS "CreatedById" uuid,
