@@ -3,6 +3,7 @@ namespace DorraVex.Common
 	using System;
 	using System.Globalization;
 	using System.IO;
+	using System.Linq;
 	using System.Text;
 	using Newtonsoft.Json;
 
@@ -125,6 +126,9 @@ namespace DorraVex.Common
 		private void WriteName(string name) {
 			StartRootObject();
 			if (JsonWriter.WriteState != WriteState.Array) {
+				// A name that the reader does not take unquoted (the Guid of a process element) is quoted.
+				((JsonTextWriter)JsonWriter).QuoteName = Settings.QuoteName || name.Length == 0 ||
+					!name.All(character => char.IsLetterOrDigit(character) || character == '_' || character == '$');
 				JsonWriter.WritePropertyName(name);
 			}
 		}

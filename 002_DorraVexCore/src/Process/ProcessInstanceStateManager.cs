@@ -56,7 +56,7 @@ namespace DorraVex.Core.Process
 			}
 			IBaseProcessSchemaManagerItem schemaItem = _userConnection.GetBaseProcessSchemaItem(data.ManagerName,
 				data.SchemaId);
-			Process process = schemaItem.Instance.CreateProcess(_userConnection);
+			Process process = ProcessRunner.GetInstance(schemaItem).CreateProcess(_userConnection);
 			process.SetProcessProperties(data);
 			if (process is ProcessComponentSet processComponentSet && data.FlowVisitor?.Length > 0) {
 				processComponentSet.InitFlowVisitor(data.FlowVisitor);

@@ -43,15 +43,26 @@ namespace DorraVex.Core.Process
 		}
 
 		/// <summary>
-		/// Returns the verified schema of the item: an interpreted process schema comes from its metadata, the
-		/// others from the item.
+		/// Returns the schema of the item: an interpreted process schema comes from its metadata, the others from
+		/// the item.
+		/// </summary>
+		/// <param name="schemaManagerItem">Schema manager item.</param>
+		internal static BaseProcessSchema GetInstance(IBaseProcessSchemaManagerItem schemaManagerItem) {
+			return schemaManagerItem is ProcessSchemaManagerItem processSchemaManagerItem &&
+					processSchemaManagerItem.UseInstanceFromMetaData
+				? processSchemaManagerItem.Manager.GetInstanceFromMetaData(schemaManagerItem.UId)
+				: schemaManagerItem.Instance;
+		}
+
+		/// <summary>
+		/// Returns the verified schema of the item.
 		/// </summary>
 		/// <param name="schemaManagerItem">Schema manager item.</param>
 		/// <param name="startType">Start type of the process.</param>
 		internal BaseProcessSchema GetSchema(IBaseProcessSchemaManagerItem schemaManagerItem, ProcessStartType startType) {
 			if (schemaManagerItem is ProcessSchemaManagerItem processSchemaManagerItem &&
 					processSchemaManagerItem.UseInstanceFromMetaData) {
-				ProcessSchema schema = processSchemaManagerItem.Manager.GetInstanceFromMetaData(schemaManagerItem.UId);
+				BaseProcessSchema schema = GetInstance(schemaManagerItem);
 				schema.Verify(startType);
 				return schema;
 			}
