@@ -773,6 +773,17 @@ CREATE TABLE "CampaignLog" (
 	"ErrorText" text NOT NULL DEFAULT '',
 	"ProcessedCount" integer NOT NULL DEFAULT 0
 );
+CREATE TABLE "SysProcessSchemaOperationRight" (
+	"Id" uuid PRIMARY KEY DEFAULT gen_random_uuid(),
+	"CreatedOn" timestamp DEFAULT now(),
+	"CreatedById" uuid,
+	"ModifiedOn" timestamp DEFAULT now(),
+	"ModifiedById" uuid,
+	"Position" integer NOT NULL DEFAULT 0,
+	"SysAdminUnitId" uuid NOT NULL,
+	"RootProcessSchemaUId" uuid NOT NULL,
+	"CanExecute" boolean NOT NULL DEFAULT false
+);
 CREATE OR REPLACE PROCEDURE "tsp_AddPersistentStoreItem"("Key" text, "Value" bytea, "StorageName" text,
 	"GroupKey" text DEFAULT NULL)
 LANGUAGE plpgsql AS $$

@@ -200,6 +200,10 @@ namespace DorraVex.Core.DI
 			services.AddSingleton<Func<ProcessActivity, IAssignmentOptionsInitializer>>(serviceProvider =>
 				activity => new AssignmentOptionsInitializer(activity));
 			services.AddSingleton<IDistributedLock, InMemoryDistributedLock>();
+			services.AddTransient<IProcessRightsStorage>(serviceProvider =>
+				new ProcessRightsStorage(GetSystemUserConnection(serviceProvider)));
+			services.AddSingleton<ProcessSecurityEngineFactory>(serviceProvider =>
+				userConnection => new ProcessSecurityEngine(userConnection, new ProcessRightsStorage(userConnection)));
 			services.AddSingleton<ProcessParameterStoreFactory>(serviceProvider =>
 				(processUIdProvider, dataStorage, schema, flowSchema) =>
 					new ProcessParameterDataStore(processUIdProvider, dataStorage, schema, flowSchema));
