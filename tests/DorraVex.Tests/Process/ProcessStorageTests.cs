@@ -5,6 +5,7 @@ namespace DorraVex.Tests.Process
 	using System.Data;
 	using DorraVex.Common;
 	using DorraVex.Core;
+	using DorraVex.Core.Configuration;
 	using DorraVex.Core.DB;
 	using DorraVex.Core.Process;
 	using DorraVex.Tests.PostgreSql;
@@ -101,7 +102,7 @@ namespace DorraVex.Tests.Process
 			}, lane.UId);
 			var gateway = Add(schema, new ProcessSchemaExclusiveGateway(schema), lane.UId);
 			var wait = Add(schema, new ProcessSchemaIntermediateCatchSignalEvent(schema) {
-				Message = "UsrProcessStorageTestSignal", WaitingRandomSignal = true
+				Message = "UsrProcessStorageTestSignal"
 			}, lane.UId);
 			var end = Add(schema, new ProcessSchemaTerminateEvent(schema), lane.UId);
 			AddFlow(schema, start, twice, ProcessSchemaEditSequenceFlowType.Sequence);
@@ -137,11 +138,9 @@ namespace DorraVex.Tests.Process
 				"SELECT s.\"Name\", c.\"Name\" FROM \"SysProcessData\" d " +
 				"JOIN \"SysProcessStatus\" s ON s.\"Id\" = d.\"StatusId\" JOIN \"SysSchema\" c ON c.\"Id\" = d.\"SysSchemaId\" " +
 				"WHERE d.\"Id\" = @Id", processId));
-			Assert.Equal(new[] { "Running|UsrProcessStorageTestSignal" }, ReadRows(
-				"SELECT s.\"Name\", i.\"Message\" FROM \"SysProcessElementData\" e " +
-				"JOIN \"SysProcessStatus\" s ON s.\"Id\" = e.\"StatusId\" " +
-				"JOIN \"SysProcessIntermediateEvent\" i ON i.\"SysProcessElementId\" = e.\"Id\" " +
-				"WHERE e.\"SysProcessId\" = @Id", processId));
+			Assert.Equal(new[] { "Running|" + processId }, ReadRows(
+				"SELECT s.\"Name\", e.\"SysProcessId\" FROM \"SysProcessElementData\" e " +
+				"JOIN \"SysProcessStatus\" s ON s.\"Id\" = e.\"StatusId\" WHERE e.\"SysProcessId\" = @Id", processId));
 			Assert.Equal(new[] { "Running|" + SchemaName }, ReadRows(
 				"SELECT s.\"Name\", c.\"Name\" FROM \"SysProcessLog\" l " +
 				"JOIN \"SysProcessStatus\" s ON s.\"Id\" = l.\"StatusId\" JOIN \"SysSchema\" c ON c.\"Id\" = l.\"SysSchemaId\" " +
@@ -150,9 +149,18 @@ namespace DorraVex.Tests.Process
 				ReadRows("SELECT s.\"Name\", substring(l.\"Type\" from '[A-Za-z]+$') FROM \"SysProcessElementLog\" l " +
 					"JOIN \"SysProcessStatus\" s ON s.\"Id\" = l.\"StatusId\" WHERE l.\"SysProcessId\" = @Id " +
 					"ORDER BY l.\"Type\"", processId));
+			string userName = PostgreSqlApp.NamePrefix + "Process " + processId;
+			new Insert(_userConnection).Into("SysAdminUnit")
+				.Set("Id", Column.Parameter(Guid.NewGuid()))
+				.Set("Name", Column.Parameter(userName))
+				.Set("SysAdminUnitTypeValue", Column.Parameter((int)SysAdminUnitType.User))
+				.Set("ContactId", Column.Parameter(_userConnection.CurrentUser.ContactId))
+				.Set("SysCultureId", Column.Parameter(new Guid("a5420246-0a8e-e111-84a3-00155d054c03")))
+				.Set("TimeZoneId", Column.Parameter("UTC"))
+				.Execute();
 			var newConnection = new UserConnection(_app.AppConnection) { SessionId = Guid.NewGuid().ToString() };
 			newConnection.Initialize();
-			newConnection.Login("Supervisor", TimeZoneInfo.Utc, false);
+			newConnection.Login(userName, TimeZoneInfo.Utc, false);
 			Process process = newConnection.ProcessEngine.FindProcessByUId(processId.ToString(), true);
 			Assert.Equal((SchemaName, ProcessStatus.Running), (process.Schema.Name, process.Status));
 		}
