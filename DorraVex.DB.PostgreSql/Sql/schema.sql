@@ -793,30 +793,3 @@ BEGIN
 	EXECUTE format('INSERT INTO %I ("Key", "Value", "GroupKey") VALUES ($1, $2, $3)', "StorageName")
 		USING "Key", "Value", "GroupKey";
 END $$;
-
--- The process engine and executor: a process schema saved through ProcessSchemaManager writes its SysSchema row,
--- its properties and its resources with the columns of their schema classes.
-ALTER TABLE "SysSchema" ADD COLUMN IF NOT EXISTS "CreatedOn" timestamp DEFAULT now(),
-	ADD COLUMN IF NOT EXISTS "CreatedById" uuid,
-	ADD COLUMN IF NOT EXISTS "ModifiedById" uuid,
-	ADD COLUMN IF NOT EXISTS "IsLocked" boolean NOT NULL DEFAULT false,
-	ADD COLUMN IF NOT EXISTS "IsChanged" boolean NOT NULL DEFAULT false,
-	ADD COLUMN IF NOT EXISTS "Description" text NOT NULL DEFAULT '',
-	ADD COLUMN IF NOT EXISTS "LockedById" uuid,
-	ADD COLUMN IF NOT EXISTS "ClientContentModifiedOn" timestamp,
-	ADD COLUMN IF NOT EXISTS "StructureModifiedOn" timestamp,
-	ADD COLUMN IF NOT EXISTS "LastError" text NOT NULL DEFAULT '';
-ALTER TABLE "SysSchemaProperty" ADD COLUMN IF NOT EXISTS "CreatedOn" timestamp DEFAULT now(),
-	ADD COLUMN IF NOT EXISTS "CreatedById" uuid,
-	ADD COLUMN IF NOT EXISTS "ModifiedOn" timestamp DEFAULT now(),
-	ADD COLUMN IF NOT EXISTS "ModifiedById" uuid,
-	ALTER COLUMN "Value" TYPE text;
-ALTER TABLE "SysLocalizableValue" ADD COLUMN IF NOT EXISTS "CreatedOn" timestamp DEFAULT now(),
-	ADD COLUMN IF NOT EXISTS "CreatedById" uuid,
-	ADD COLUMN IF NOT EXISTS "ModifiedById" uuid,
-	ADD COLUMN IF NOT EXISTS "SysCultureId" uuid REFERENCES "SysCulture"("Id"),
-	ADD COLUMN IF NOT EXISTS "Key" text NOT NULL DEFAULT '',
-	ADD COLUMN IF NOT EXISTS "Value" text NOT NULL DEFAULT '',
-	ADD COLUMN IF NOT EXISTS "ResourceType" integer NOT NULL DEFAULT 0,
-	ADD COLUMN IF NOT EXISTS "ImageData" bytea,
-	ADD COLUMN IF NOT EXISTS "ResourceManager" varchar(250) NOT NULL DEFAULT '';
