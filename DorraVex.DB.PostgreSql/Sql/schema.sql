@@ -811,6 +811,17 @@ CREATE TABLE "CampaignLog" (
 	"ErrorText" text NOT NULL DEFAULT '',
 	"ProcessedCount" integer NOT NULL DEFAULT 0
 );
+CREATE TABLE "SysProcessSchemaOperationRight" (
+	"Id" uuid PRIMARY KEY DEFAULT gen_random_uuid(),
+	"CreatedOn" timestamp DEFAULT now(),
+	"CreatedById" uuid,
+	"ModifiedOn" timestamp DEFAULT now(),
+	"ModifiedById" uuid,
+	"Position" integer NOT NULL DEFAULT 0,
+	"SysAdminUnitId" uuid NOT NULL,
+	"RootProcessSchemaUId" uuid NOT NULL,
+	"CanExecute" boolean NOT NULL DEFAULT false
+);
 CREATE OR REPLACE PROCEDURE "tsp_AddPersistentStoreItem"("Key" text, "Value" bytea, "StorageName" text,
 	"GroupKey" text DEFAULT NULL)
 LANGUAGE plpgsql AS $$
@@ -1062,32 +1073,6 @@ INSERT INTO "SysSettingsValue"("Id", "SysSettingsId", "SysAdminUnitId", "TextVal
 	('3d5f0a42-7c1b-4e8a-9f26-1b7e4c9d2a34', '3d5f0a42-7c1b-4e8a-9f26-1b7e4c9d2a33',
 		'a29a3ba5-4b0d-de11-9a51-005056c00008', 'Customer');
 
--- The process engine and executor: a process schema saved through ProcessSchemaManager writes its SysSchema row,
--- its properties and its resources with the columns of their schema classes.
-ALTER TABLE "SysSchema" ADD COLUMN IF NOT EXISTS "CreatedOn" timestamp DEFAULT now(),
-	ADD COLUMN IF NOT EXISTS "CreatedById" uuid,
-	ADD COLUMN IF NOT EXISTS "ModifiedById" uuid,
-	ADD COLUMN IF NOT EXISTS "IsLocked" boolean NOT NULL DEFAULT false,
-	ADD COLUMN IF NOT EXISTS "IsChanged" boolean NOT NULL DEFAULT false,
-	ADD COLUMN IF NOT EXISTS "Description" text NOT NULL DEFAULT '',
-	ADD COLUMN IF NOT EXISTS "LockedById" uuid,
-	ADD COLUMN IF NOT EXISTS "ClientContentModifiedOn" timestamp,
-	ADD COLUMN IF NOT EXISTS "StructureModifiedOn" timestamp,
-	ADD COLUMN IF NOT EXISTS "LastError" text NOT NULL DEFAULT '';
-ALTER TABLE "SysSchemaProperty" ADD COLUMN IF NOT EXISTS "CreatedOn" timestamp DEFAULT now(),
-	ADD COLUMN IF NOT EXISTS "CreatedById" uuid,
-	ADD COLUMN IF NOT EXISTS "ModifiedOn" timestamp DEFAULT now(),
-	ADD COLUMN IF NOT EXISTS "ModifiedById" uuid,
-	ALTER COLUMN "Value" TYPE text;
-ALTER TABLE "SysLocalizableValue" ADD COLUMN IF NOT EXISTS "CreatedOn" timestamp DEFAULT now(),
-	ADD COLUMN IF NOT EXISTS "CreatedById" uuid,
-	ADD COLUMN IF NOT EXISTS "ModifiedById" uuid,
-	ADD COLUMN IF NOT EXISTS "SysCultureId" uuid REFERENCES "SysCulture"("Id"),
-	ADD COLUMN IF NOT EXISTS "Key" text NOT NULL DEFAULT '',
-	ADD COLUMN IF NOT EXISTS "Value" text NOT NULL DEFAULT '',
-	ADD COLUMN IF NOT EXISTS "ResourceType" integer NOT NULL DEFAULT 0,
-	ADD COLUMN IF NOT EXISTS "ImageData" bytea,
-	ADD COLUMN IF NOT EXISTS "ResourceManager" varchar(250) NOT NULL DEFAULT '';
 
 -- The resource texts of DorraVex.Core and DorraVex.Common ship with the library: the primary culture is the
 -- culture of the shipped texts (en-US), so the texts are the fallback of every culture.
