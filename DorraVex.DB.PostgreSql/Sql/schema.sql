@@ -484,8 +484,9 @@ CREATE TABLE "SysSchemaContent" (
 CREATE VIEW "VwSysSchemaInWorkspace" AS
 	SELECT "SysSchema"."Id", "SysSchema"."UId", "SysSchema"."Name", "SysPackage"."SysWorkspaceId",
 		"SysPackage"."UId" AS "PackageUId", "SysSchema"."SysPackageId", "SysSchema"."ManagerName",
-		"SysSchema"."MetaData", "SysSchema"."ExtendParent", "SysSchema"."ParentId", "SysSchema"."Caption",
-		"SysSchema"."IsChanged", "SysSchema"."ModifiedOn"
+		"SysSchema"."MetaData", "SysSchema"."ExtendParent", "SysSchema"."ParentId", "SysSchema"."IsChanged",
+		false AS "NeedUpdateSourceCode", "SysSchema"."CreatedOn", "SysSchema"."CreatedById", "SysSchema"."ModifiedOn",
+		"SysSchema"."ModifiedById"
 	FROM "SysSchema" INNER JOIN "SysPackage" ON "SysPackage"."Id" = "SysSchema"."SysPackageId";
 
 -- Process schemas job: the processes excluded from execution, read when a process schema writes its metadata.
