@@ -2,6 +2,7 @@ namespace DorraVex.Tests.Compilation
 {
 	using System;
 	using System.CodeDom.Compiler;
+	using System.Collections.Generic;
 	using System.IO;
 	using System.Linq;
 	using DorraVex.Common;
@@ -43,7 +44,11 @@ namespace DorraVex.Tests.Compilation
 
 		private Guid GetPackageUId(UserConnection userConnection) {
 			var package = new SysPackage(userConnection);
-			if (!package.FetchFromDB("Name", PackageName)) {
+			var conditions = new Dictionary<string, object> {
+				["Name"] = PackageName,
+				["SysWorkspace"] = userConnection.Workspace.Id
+			};
+			if (!package.FetchFromDB(conditions)) {
 				package.SetDefColumnValues();
 				package.UId = Guid.NewGuid();
 				package.Name = PackageName;
