@@ -17,8 +17,8 @@ namespace DorraVex.Tests.CodeGeneration
 	{
 
 		/// <summary>
-		/// Compiles the sources with the schema-name macros replaced by the names (nothing in the library replaces
-		/// them yet).
+		/// Compiles the sources with the schema-name macros replaced by the names (as SchemaCodeParser does for a
+		/// workspace build).
 		/// </summary>
 		public static CSharpCompilation Compile(IEnumerable<Entity> sources, string schemaName, string parentSchemaName) {
 			var trees = sources.Select(source => CSharpSyntaxTree.ParseText(
