@@ -887,6 +887,8 @@ namespace DorraVex.Core
 			// The system user connection is set up only when a DB configuration group exists.
 			if (AppSettings.DBConfigurationSectionGroup != null) {
 				InitializeSystemUserConnection(AppSettings.SchemaManagerProviderConfigurationSection);
+				// The process services restore the interpreted processes with the connection of the system user.
+				Process.ProcessServiceProvider.GetInstance().StartServices(userInfo => SystemUserConnection);
 			}
 			// With WithoutConnectionToDB set, the version check and culture loading are both
 			// skipped.

@@ -150,9 +150,6 @@ namespace DorraVex.Core
 			UserConnection = userConnection;
 			_stateManager = CoreApiContainer.Resolve<IProcessInstanceStateManager>();
 			_stateManager.Initialize(userConnection);
-			// The services restore the interpreted processes with the connection of the system user.
-			AppConnection appConnection = userConnection.AppConnection;
-			ProcessServiceProvider.GetInstance().StartServices(userInfo => appConnection.SystemUserConnection);
 		}
 
 		/// <inheritdoc />

@@ -854,8 +854,9 @@ namespace DorraVex.Core
 			int nameIndex = dataReader.GetOrdinal(SysSchemaPropertyNameParameterName);
 			int valueIndex = dataReader.GetOrdinal(SysSchemaPropertyValueParameterName);
 			// Both columns come from a left join, so a schema without properties gives nulls here,
-			// and the row is ignored.
-			if (dataReader.IsDBNull(nameIndex) || dataReader.IsDBNull(valueIndex)) {
+			// and the row is ignored; so is an empty value, which is how a property without a value is stored.
+			if (dataReader.IsDBNull(nameIndex) || dataReader.IsDBNull(valueIndex) ||
+					dataReader.GetString(valueIndex).Length == 0) {
 				return;
 			}
 			ExtraProperty extraProperty = properties.FindByName(dataReader.GetString(nameIndex));

@@ -3,7 +3,6 @@ namespace DorraVex.Tests.CodeGeneration
 	using System;
 	using System.IO;
 	using System.Linq;
-	using System.Reflection;
 	using DorraVex.Core;
 	using DorraVex.Core.CodeGeneration;
 	using DorraVex.Core.Entities;
@@ -11,7 +10,6 @@ namespace DorraVex.Tests.CodeGeneration
 	using DorraVex.Tests.PostgreSql;
 	using Microsoft.CodeAnalysis;
 	using Microsoft.CodeAnalysis.CSharp;
-	using Microsoft.Extensions.DependencyInjection;
 	using Xunit;
 
 	/// <summary>
@@ -21,18 +19,6 @@ namespace DorraVex.Tests.CodeGeneration
 	[Collection("AppConnection")]
 	public class EntitySchemaGeneratorTests
 	{
-
-		/// <summary>
-		/// Stands in for the process engine, which the library does not hold: only the loop limit is read.
-		/// </summary>
-		public class ProcessEngineStandIn : DispatchProxy
-		{
-
-			protected override object Invoke(MethodInfo targetMethod, object[] args) {
-				return targetMethod.Name == "get_MaxLoopCount" ? ProcessEngineConstants.DefMaxLoopCount : (object)null;
-			}
-
-		}
 
 		private readonly UserConnection _userConnection;
 
@@ -66,16 +52,12 @@ namespace DorraVex.Tests.CodeGeneration
 			EntitySchemaManager manager = _userConnection.SystemEntitySchemaManager;
 			EntitySchema schema = CreateSchema();
 			var resource = manager.GetSchemaCodeGeneratorResource(schema, Guid.NewGuid());
-			IServiceProvider services = _userConnection.RequestServices;
-			_userConnection.RequestServices = new ServiceCollection()
-				.AddSingleton(DispatchProxy.Create<IProcessEngine, ProcessEngineStandIn>()).BuildServiceProvider();
 			GlobalAppSettings.FeatureGenerateEntitySchemaClasses = true;
 			EntityCollection sources;
 			try {
 				sources = manager.GetGenerator(_userConnection).GenerateSources(resource);
 			} finally {
 				GlobalAppSettings.FeatureGenerateEntitySchemaClasses = false;
-				_userConnection.RequestServices = services;
 			}
 			CSharpCompilation compilation = GeneratedSources.Compile(sources, schema.Name, resource.ParentName);
 			var errors = compilation.GetDiagnostics().Where(d => d.Severity == DiagnosticSeverity.Error);

@@ -4,7 +4,6 @@ namespace DorraVex.Tests.Process
 	using System.Collections.Generic;
 	using System.IO;
 	using System.Linq;
-	using System.Reflection;
 	using DorraVex.Core;
 	using DorraVex.Core.CodeGeneration;
 	using DorraVex.Core.Entities;
@@ -13,7 +12,6 @@ namespace DorraVex.Tests.Process
 	using DorraVex.Tests.PostgreSql;
 	using Microsoft.CodeAnalysis;
 	using Microsoft.CodeAnalysis.CSharp;
-	using Microsoft.Extensions.DependencyInjection;
 	using Xunit;
 
 	/// <summary>
@@ -110,15 +108,7 @@ namespace DorraVex.Tests.Process
 		public void GeneratedSource_Compiles() {
 			ProcessSchema schema = CreateSchema();
 			var resource = _manager.GetSchemaCodeGeneratorResource(schema, Guid.NewGuid());
-			IServiceProvider services = _userConnection.RequestServices;
-			_userConnection.RequestServices = new ServiceCollection().AddSingleton(DispatchProxy.Create<IProcessEngine,
-				EntitySchemaGeneratorTests.ProcessEngineStandIn>()).BuildServiceProvider();
-			EntityCollection sources;
-			try {
-				sources = _manager.GetGenerator(_userConnection).GenerateSources(resource);
-			} finally {
-				_userConnection.RequestServices = services;
-			}
+			EntityCollection sources = _manager.GetGenerator(_userConnection).GenerateSources(resource);
 			CSharpCompilation compilation = GeneratedSources.Compile(sources, schema.Name, resource.ParentName);
 			Assert.Empty(compilation.GetDiagnostics().Where(d => d.Severity == DiagnosticSeverity.Error));
 			Assert.NotNull(compilation.GetTypeByMetadataName(_manager.Namespace + ".UsrProcessTest"));
