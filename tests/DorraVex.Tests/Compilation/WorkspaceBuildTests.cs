@@ -2,7 +2,6 @@ namespace DorraVex.Tests.Compilation
 {
 	using System;
 	using System.CodeDom.Compiler;
-	using System.Collections.Generic;
 	using System.IO;
 	using System.Linq;
 	using DorraVex.Common;
@@ -25,8 +24,6 @@ namespace DorraVex.Tests.Compilation
 	public class WorkspaceBuildTests : IDisposable
 	{
 
-		private const string PackageName = "UsrWorkspaceBuild";
-
 		private readonly PostgreSqlApp _app;
 		private readonly string _suffix = Guid.NewGuid().ToString("N").Substring(0, 8);
 		private readonly string _rootPath = Path.Combine(Path.GetTempPath(), "dv-build-" + Guid.NewGuid().ToString("N"));
@@ -42,26 +39,8 @@ namespace DorraVex.Tests.Compilation
 			}
 		}
 
-		private Guid GetPackageUId(UserConnection userConnection) {
-			var package = new SysPackage(userConnection);
-			var conditions = new Dictionary<string, object> {
-				["Name"] = PackageName,
-				["SysWorkspace"] = userConnection.Workspace.Id
-			};
-			if (!package.FetchFromDB(conditions)) {
-				package.SetDefColumnValues();
-				package.UId = Guid.NewGuid();
-				package.Name = PackageName;
-				package.SysWorkspaceId = userConnection.Workspace.Id;
-				package.Maintainer = userConnection.Maintainer;
-				package.InstallType = (int)SysPackageInstallType.SourceControl;
-				package.Save();
-			}
-			return package.UId;
-		}
-
 		private void SaveSchemas(UserConnection userConnection, string entityName, string className) {
-			Guid packageUId = GetPackageUId(userConnection);
+			Guid packageUId = DorraVex.Tests.Core.SchemaDesignTests.CreatePackage(userConnection, "UsrWorkspaceBuild");
 			EntitySchemaManager entityManager = userConnection.EntitySchemaManager;
 			var entityItem = entityManager.CreateDesignSchema(userConnection, Guid.Empty, packageUId, false);
 			entityItem.Name = entityItem.Instance.Name = entityName;

@@ -54,15 +54,11 @@ namespace DorraVex.Tests.Core
 			};
 			// Saving generates the schema's source, whose events process reads the process engine; the host's thread works
 			// in the primary culture.
-			IServiceProvider services = _userConnection.RequestServices;
 			System.Globalization.CultureInfo culture = GeneralResourceStorage.CurrentCulture;
-			_userConnection.RequestServices = new ServiceCollection().AddSingleton(System.Reflection.DispatchProxy.Create<IProcessEngine,
-				DorraVex.Tests.CodeGeneration.EntitySchemaGeneratorTests.ProcessEngineStandIn>()).BuildServiceProvider();
 			GeneralResourceStorage.CurrentCulture = GeneralResourceStorage.DefCulture;
 			try {
 				Assert.True(manager.SaveSchema(item, _userConnection));
 			} finally {
-				_userConnection.RequestServices = services;
 				GeneralResourceStorage.CurrentCulture = culture;
 			}
 			using (var app = new PostgreSqlApp()) {

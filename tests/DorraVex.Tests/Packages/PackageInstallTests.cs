@@ -217,16 +217,12 @@ namespace DorraVex.Tests.Packages
 			Guid packageUId = DorraVex.Tests.Core.SchemaDesignTests.CreatePackage(_userConnection, "UsrImport");
 			// The import generates the schema's source, whose events process reads the process engine; the host's thread
 			// works in the primary culture.
-			IServiceProvider services = _userConnection.RequestServices;
 			System.Globalization.CultureInfo culture = GeneralResourceStorage.CurrentCulture;
-			_userConnection.RequestServices = new ServiceCollection().AddSingleton(DispatchProxy.Create<IProcessEngine,
-				DorraVex.Tests.CodeGeneration.EntitySchemaGeneratorTests.ProcessEngineStandIn>()).BuildServiceProvider();
 			GeneralResourceStorage.CurrentCulture = GeneralResourceStorage.DefCulture;
 			try {
 				SchemaImporter.ImportSchemaToWorkspace(exported.Replace(_schemaUId.ToString(), copyUId.ToString())
 					.Replace(SchemaName, "UsrCopy" + _suffix), packageUId, _userConnection);
 			} finally {
-				_userConnection.RequestServices = services;
 				GeneralResourceStorage.CurrentCulture = culture;
 			}
 			var packages = new Select(_userConnection).Column("SysPackageId").From("SysSchema")
