@@ -37,7 +37,7 @@ namespace DorraVex.Tests.Core
 			return packageUId;
 		}
 
-		[Fact(Skip = "A new schema takes its caption from the resource texts of DorraVex.Core (issue 25)")]
+		[Fact]
 		public void SaveSchema_DesignedSchemaLoadsBackByUIdInNewStart() {
 			var manager = (EntitySchemaManager)_userConnection.GetSchemaManager("EntitySchemaManager");
 			Guid packageUId = CreatePackage(_userConnection, "UsrDesign");
