@@ -992,6 +992,13 @@ namespace DorraVex.Core.Entities
 		#region Methods: Public
 
 		/// <inheritdoc />
+		public override IEnumerable<ISchemaManagerItem<EntitySchema>> GetItems() {
+			IEnumerable<ISchemaManagerItem<EntitySchema>> items = base.GetItems();
+			return CoreSchemaManager == null ? items
+				: items.Concat(CoreSchemaManager.GetItems().Where(item => base.FindItemByUId(item.UId) == null));
+		}
+
+		/// <inheritdoc />
 		public override ISchemaManagerItem<EntitySchema> FindItemByUId(Guid uid) {
 			return base.FindItemByUId(uid) ?? CoreSchemaManager?.FindItemByUId(uid);
 		}

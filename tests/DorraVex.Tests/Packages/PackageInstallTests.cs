@@ -50,6 +50,20 @@ namespace DorraVex.Tests.Packages
 			if (Directory.Exists(_rootPath)) {
 				Directory.Delete(_rootPath, true);
 			}
+			// The packages of this test (in every workspace), their schemas and the copied workspace are removed: a
+			// package without a repository would stop a later clean-up of the workspace from source control.
+			Select PackageIds() => new Select(_userConnection).Column("Id").From("SysPackage")
+				.Where("Name").IsLike(Column.Parameter("Usr%" + _suffix + "%")) as Select;
+			new Delete(_userConnection).From("SysPackageSchemaData").Where("SysPackageId").In(PackageIds()).Execute();
+			new Delete(_userConnection).From("SysSchemaProperty").Where("SysSchemaId").In(new Select(_userConnection)
+				.Column("Id").From("SysSchema").Where("SysPackageId").In(PackageIds())).Execute();
+			foreach (string table in new[] { "SysSchema", "SysPackageDependency", "SysPackage" }) {
+				new Delete(_userConnection).From(table).Where(table == "SysPackage" ? "Id" : "SysPackageId")
+					.In(PackageIds()).Execute();
+			}
+			new Delete(_userConnection).From("SysWorkspace").Where("Name").IsEqual(Column.Parameter("UsrCopy" + _suffix))
+				.Execute();
+			new CustomQuery(_userConnection, "DROP TABLE IF EXISTS \"" + SchemaName + "\"").Execute();
 		}
 
 		private string WriteSchemaMetaData() {
@@ -214,7 +228,7 @@ namespace DorraVex.Tests.Packages
 				(SystemUserConnection)_userConnection.AppConnection.SystemUserConnection);
 			// The copy gets its own UId and name: a schema of the workspace is updated in its own package.
 			Guid copyUId = Guid.NewGuid();
-			Guid packageUId = DorraVex.Tests.Core.SchemaDesignTests.CreatePackage(_userConnection, "UsrImport");
+			Guid packageUId = DorraVex.Tests.Core.SchemaDesignTests.CreatePackage(_userConnection, "UsrImport" + _suffix);
 			// The import generates the schema's source, whose events process reads the process engine; the host's thread
 			// works in the primary culture.
 			IServiceProvider services = _userConnection.RequestServices;
