@@ -57,7 +57,7 @@ namespace DorraVex.Core.Process
 		public void CheckCanExecute(Guid schemaUId, Guid adminUnitId) {
 			if (GetHasGrantees(schemaUId) && !_rightsStorage.HasSchemaOperationRights(schemaUId, adminUnitId)) {
 				throw new SecurityException(string.Format(
-					new LocalizableString("DorraVex.Core", "ProcessSecurityEngine.Exception.CannotExecuteProcess"),
+					new LocalizableString("DorraVex.Core", "DBSecurityEngine.Exception.UnitCannotExecuteEntityOperation"),
 					schemaUId));
 			}
 		}

@@ -111,6 +111,8 @@ namespace DorraVex.Tests.Process
 				"[#" + result.GetMetaPath() + "#] > 10");
 			AddFlow(schema, gateway, end, ProcessSchemaEditSequenceFlowType.Default);
 			AddFlow(schema, wait, end, ProcessSchemaEditSequenceFlowType.Sequence);
+			// As the designer does, the item takes the extra properties of the schema (it is interpreted).
+			item.Assign(schema);
 			_manager.Save(_userConnection, item, true);
 		}
 
@@ -126,10 +128,27 @@ namespace DorraVex.Tests.Process
 			return rows;
 		}
 
+		private UserConnection LogIn(string userName) {
+			var userConnection = new UserConnection(_app.AppConnection) { SessionId = Guid.NewGuid().ToString() };
+			userConnection.Initialize();
+			userConnection.Login(userName, TimeZoneInfo.Utc, false);
+			return userConnection;
+		}
+
 		[Fact]
 		public void Execute_ProcessWaitingAtSignal_StoresStateAndLogThatANewConnectionFinds() {
+			string userName = PostgreSqlApp.NamePrefix + "Process " + Guid.NewGuid();
+			new Insert(_userConnection).Into("SysAdminUnit")
+				.Set("Id", Column.Parameter(Guid.NewGuid()))
+				.Set("Name", Column.Parameter(userName))
+				.Set("SysAdminUnitTypeValue", Column.Parameter((int)SysAdminUnitType.User))
+				.Set("ContactId", Column.Parameter(_userConnection.CurrentUser.ContactId))
+				.Set("SysCultureId", Column.Parameter(new Guid("a5420246-0a8e-e111-84a3-00155d054c03")))
+				.Set("TimeZoneId", Column.Parameter("UTC"))
+				.Execute();
+			IProcessExecutor executor = LogIn(userName).ProcessEngine.ProcessExecutor;
 			SaveSchema();
-			ProcessDescriptor descriptor = _userConnection.ProcessEngine.ProcessExecutor.Execute(SchemaName,
+			ProcessDescriptor descriptor = executor.Execute(SchemaName,
 				new Dictionary<string, string> { ["Input"] = "6" }, new[] { "Result" });
 			Guid processId = descriptor.UId;
 			Assert.Equal((ProcessStatus.Running, (object)12),
@@ -149,19 +168,7 @@ namespace DorraVex.Tests.Process
 				ReadRows("SELECT s.\"Name\", substring(l.\"Type\" from '[A-Za-z]+$') FROM \"SysProcessElementLog\" l " +
 					"JOIN \"SysProcessStatus\" s ON s.\"Id\" = l.\"StatusId\" WHERE l.\"SysProcessId\" = @Id " +
 					"ORDER BY l.\"Type\"", processId));
-			string userName = PostgreSqlApp.NamePrefix + "Process " + processId;
-			new Insert(_userConnection).Into("SysAdminUnit")
-				.Set("Id", Column.Parameter(Guid.NewGuid()))
-				.Set("Name", Column.Parameter(userName))
-				.Set("SysAdminUnitTypeValue", Column.Parameter((int)SysAdminUnitType.User))
-				.Set("ContactId", Column.Parameter(_userConnection.CurrentUser.ContactId))
-				.Set("SysCultureId", Column.Parameter(new Guid("a5420246-0a8e-e111-84a3-00155d054c03")))
-				.Set("TimeZoneId", Column.Parameter("UTC"))
-				.Execute();
-			var newConnection = new UserConnection(_app.AppConnection) { SessionId = Guid.NewGuid().ToString() };
-			newConnection.Initialize();
-			newConnection.Login(userName, TimeZoneInfo.Utc, false);
-			Process process = newConnection.ProcessEngine.FindProcessByUId(processId.ToString(), true);
+			Process process = LogIn(userName).ProcessEngine.FindProcessByUId(processId.ToString(), true);
 			Assert.Equal((SchemaName, ProcessStatus.Running), (process.Schema.Name, process.Status));
 		}
 
