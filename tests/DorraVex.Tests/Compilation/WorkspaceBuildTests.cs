@@ -27,6 +27,7 @@ namespace DorraVex.Tests.Compilation
 		private readonly PostgreSqlApp _app;
 		private readonly string _suffix = Guid.NewGuid().ToString("N").Substring(0, 8);
 		private readonly string _rootPath = Path.Combine(Path.GetTempPath(), "dv-build-" + Guid.NewGuid().ToString("N"));
+		private Guid _packageUId;
 
 		public WorkspaceBuildTests(PostgreSqlApp app) {
 			app.AppConnection.InitializeWorkspace("Default");
@@ -37,10 +38,12 @@ namespace DorraVex.Tests.Compilation
 			if (Directory.Exists(_rootPath)) {
 				Directory.Delete(_rootPath, true);
 			}
+			DorraVex.Tests.Core.SchemaDesignTests.DeletePackage(_app.UserConnection, _packageUId);
 		}
 
 		private void SaveSchemas(UserConnection userConnection, string entityName, string className) {
-			Guid packageUId = DorraVex.Tests.Core.SchemaDesignTests.CreatePackage(userConnection, "UsrWorkspaceBuild");
+			Guid packageUId = _packageUId = DorraVex.Tests.Core.SchemaDesignTests.CreatePackage(userConnection,
+				"UsrWorkspaceBuild");
 			EntitySchemaManager entityManager = userConnection.EntitySchemaManager;
 			var entityItem = entityManager.CreateDesignSchema(userConnection, Guid.Empty, packageUId, false);
 			entityItem.Name = entityItem.Instance.Name = entityName;
@@ -82,7 +85,7 @@ namespace DorraVex.Tests.Compilation
 				object greeter = Activator.CreateInstance(greeterType);
 				Assert.Equal("Hello, you", greeter.GetType().GetMethod("Greet").Invoke(greeter, new object[] { "you" }));
 			} finally {
-				CoreApiContainer.AppConnection = _app.AppConnection;
+				_app.MakeCurrent();
 			}
 		}
 

@@ -14,14 +14,25 @@ namespace DorraVex.Tests.Core
 	/// Designs an entity schema in a package of the workspace, saves it and reads it back from the database.
 	/// </summary>
 	[Collection("AppConnection")]
-	public class SchemaDesignTests
+	public class SchemaDesignTests : IDisposable
 	{
 
+		private readonly PostgreSqlApp _app;
 		private readonly UserConnection _userConnection;
+		private Guid _packageUId;
 
 		public SchemaDesignTests(PostgreSqlApp app) {
 			app.AppConnection.InitializeWorkspace("Default");
+			_app = app;
 			_userConnection = app.UserConnection;
+		}
+
+		/// <summary>
+		/// The new start below makes its application the container's; the collection's comes back, and the package goes.
+		/// </summary>
+		public void Dispose() {
+			_app.MakeCurrent();
+			DeletePackage(_userConnection, _packageUId);
 		}
 
 		internal static Guid CreatePackage(UserConnection userConnection, string name) {
@@ -37,10 +48,15 @@ namespace DorraVex.Tests.Core
 			return packageUId;
 		}
 
+		internal static void DeletePackage(UserConnection userConnection, Guid packageUId) {
+			DorraVex.Tests.Packages.PackageInstallTests.DeletePackages(userConnection, () => new Select(userConnection)
+				.Column("Id").From("SysPackage").Where("UId").IsEqual(Column.Parameter(packageUId)) as Select);
+		}
+
 		[Fact]
 		public void SaveSchema_DesignedSchemaLoadsBackByUIdInNewStart() {
 			var manager = (EntitySchemaManager)_userConnection.GetSchemaManager("EntitySchemaManager");
-			Guid packageUId = CreatePackage(_userConnection, "UsrDesign");
+			Guid packageUId = _packageUId = CreatePackage(_userConnection, "UsrDesign");
 			ISchemaManagerItem<EntitySchema> item = manager.CreateDesignSchema(_userConnection, Guid.Empty, packageUId,
 				false);
 			EntitySchema schema = item.Instance;

@@ -50,20 +50,31 @@ namespace DorraVex.Tests.Packages
 			if (Directory.Exists(_rootPath)) {
 				Directory.Delete(_rootPath, true);
 			}
-			// The packages of this test (in every workspace), their schemas and the copied workspace are removed: a
-			// package without a repository would stop a later clean-up of the workspace from source control.
-			Select PackageIds() => new Select(_userConnection).Column("Id").From("SysPackage")
-				.Where("Name").IsLike(Column.Parameter("Usr%" + _suffix + "%")) as Select;
-			new Delete(_userConnection).From("SysPackageSchemaData").Where("SysPackageId").In(PackageIds()).Execute();
-			new Delete(_userConnection).From("SysSchemaProperty").Where("SysSchemaId").In(new Select(_userConnection)
-				.Column("Id").From("SysSchema").Where("SysPackageId").In(PackageIds())).Execute();
-			foreach (string table in new[] { "SysSchema", "SysPackageDependency", "SysPackage" }) {
-				new Delete(_userConnection).From(table).Where(table == "SysPackage" ? "Id" : "SysPackageId")
-					.In(PackageIds()).Execute();
-			}
-			new Delete(_userConnection).From("SysWorkspace").Where("Name").IsEqual(Column.Parameter("UsrCopy" + _suffix))
-				.Execute();
+			// The packages of this test (in every workspace) and of the copied workspace, their schemas and the copied
+			// workspace are removed: a package without a repository would stop a later clean-up of the workspace from
+			// source control.
+			Select CopyIds() => new Select(_userConnection).Column("Id").From("SysWorkspace")
+				.Where("Name").IsEqual(Column.Parameter("UsrCopy" + _suffix)) as Select;
+			DeletePackages(_userConnection, () => new Select(_userConnection).Column("Id").From("SysPackage")
+				.Where("Name").IsLike(Column.Parameter("Usr%" + _suffix + "%"))
+				.Or("SysWorkspaceId").In(CopyIds()) as Select);
+			new Delete(_userConnection).From("SysWorkspace").Where("Id").In(CopyIds()).Execute();
 			new CustomQuery(_userConnection, "DROP TABLE IF EXISTS \"" + SchemaName + "\"").Execute();
+		}
+
+		/// <summary>
+		/// Deletes the packages that <paramref name="packageIds"/> selects, with their schemas and the rows of both.
+		/// </summary>
+		internal static void DeletePackages(UserConnection userConnection, Func<Select> packageIds) {
+			new Delete(userConnection).From("SysPackageSchemaData").Where("SysPackageId").In(packageIds()).Execute();
+			foreach (string table in new[] { "SysSchemaProperty", "SysLocalizableValue" }) {
+				new Delete(userConnection).From(table).Where("SysSchemaId").In(new Select(userConnection)
+					.Column("Id").From("SysSchema").Where("SysPackageId").In(packageIds())).Execute();
+			}
+			foreach (string table in new[] { "SysLocalizableValue", "SysSchema", "SysPackageDependency" }) {
+				new Delete(userConnection).From(table).Where("SysPackageId").In(packageIds()).Execute();
+			}
+			new Delete(userConnection).From("SysPackage").Where("Id").In(packageIds()).Execute();
 		}
 
 		private string WriteSchemaMetaData() {

@@ -4,6 +4,8 @@ namespace DorraVex.Tests.PostgreSql
 	using System.Configuration;
 	using DorraVex.Core;
 	using DorraVex.Core.DB;
+	using DorraVex.Core.DI;
+	using DorraVex.Core.Store;
 	using Xunit;
 
 	/// <summary>
@@ -31,11 +33,22 @@ namespace DorraVex.Tests.PostgreSql
 			AppConnection = new AppConnection();
 			AppConnection.Initialize(group);
 			UserConnection = AppConnection.SystemUserConnection;
+			_sessionCache = Store.Cache[CacheLevel.Session];
 		}
+
+		private readonly ICacheStore _sessionCache;
 
 		public AppConnection AppConnection { get; }
 
 		public UserConnection UserConnection { get; }
+
+		/// <summary>
+		/// Makes this application the container's and its session cache the process's again, after another start.
+		/// </summary>
+		public void MakeCurrent() {
+			CoreApiContainer.AppConnection = AppConnection;
+			Store.Cache[CacheLevel.Session] = _sessionCache;
+		}
 
 		public void Dispose() {
 			new Delete(UserConnection).From("SysAdminUnit")
