@@ -15,7 +15,7 @@ namespace DorraVex.Tests.Process
 	/// user connection.
 	/// </summary>
 	[Collection("AppConnection")]
-	public class ProcessExecutorTests
+	public class ProcessExecutorTests : IDisposable
 	{
 
 		private const string SchemaName = "UsrProcessExecutorTest";
@@ -27,6 +27,15 @@ namespace DorraVex.Tests.Process
 			app.AppConnection.InitializeWorkspace("Default");
 			_userConnection = app.UserConnection;
 			_manager = _userConnection.ProcessSchemaManager;
+		}
+
+		/// <summary>
+		/// The package of the process goes: a package without a repository would stop a later clean-up of the workspace
+		/// from source control.
+		/// </summary>
+		public void Dispose() {
+			DorraVex.Tests.Packages.PackageInstallTests.DeletePackages(_userConnection, () => new Select(_userConnection)
+				.Column("Id").From("SysPackage").Where("Name").IsEqual(Column.Parameter("UsrProcessTests")) as Select);
 		}
 
 		private T Add<T>(ProcessSchema schema, T element, Guid laneUId) where T : ProcessSchemaFlowElement {

@@ -17,7 +17,7 @@ namespace DorraVex.Tests.Process
 	/// and a new user connection finds the process through its UId.
 	/// </summary>
 	[Collection("AppConnection")]
-	public class ProcessStorageTests
+	public class ProcessStorageTests : IDisposable
 	{
 
 		private const string SchemaName = "UsrProcessStorageTest";
@@ -31,6 +31,15 @@ namespace DorraVex.Tests.Process
 			_app = app;
 			_userConnection = app.UserConnection;
 			_manager = _userConnection.ProcessSchemaManager;
+		}
+
+		/// <summary>
+		/// The package of the process goes: a package without a repository would stop a later clean-up of the workspace
+		/// from source control.
+		/// </summary>
+		public void Dispose() {
+			DorraVex.Tests.Packages.PackageInstallTests.DeletePackages(_userConnection, () => new Select(_userConnection)
+				.Column("Id").From("SysPackage").Where("Name").IsEqual(Column.Parameter("UsrProcessStorageTests")) as Select);
 		}
 
 		private static T Add<T>(ProcessSchema schema, T element, Guid laneUId) where T : ProcessSchemaFlowElement {
