@@ -138,6 +138,20 @@ namespace DorraVex.Core.DI
 			services.AddTransient<DcmSchemaManager>();
 		}
 
+		/// <summary>
+		/// The process engine of a user connection and the executor, runner and state manager that it uses.
+		/// </summary>
+		private static void RegisterProcessEngine(IServiceCollection services) {
+			services.AddTransient<IProcessEngine, ProcessEngineImplementation>();
+			services.AddTransient<IProcessInstanceStateManager, ProcessInstanceStateManager>();
+			services.AddSingleton<ProcessExecutorFactory>(serviceProvider =>
+				(userConnection, options) => new ProcessExecutor(userConnection, options));
+			services.AddSingleton<ProcessRunnerFactory>(serviceProvider =>
+				(userConnection, useDistributedLockAcquireTimeout) => new ProcessRunner(userConnection));
+			services.AddSingleton<ParameterValueReceiverFactory>(serviceProvider =>
+				parameterNames => new ProcessParameterValueReceiver(parameterNames));
+		}
+
 		#endregion
 
 		#region Methods: Internal
@@ -169,6 +183,23 @@ namespace DorraVex.Core.DI
 				return (processParameterStore, processUId) =>
 					new ObsoleteProcessCollectionStore(dbProvider, processParameterStore, processUId);
 			});
+			services.AddTransient<IScriptSession, ScriptSession>();
+			services.AddTransient<IProcessDataStorage>(serviceProvider => new ProcessDataStorage(
+				GetSystemUserConnection(serviceProvider), serviceProvider.GetRequiredService<DBExecutorFactory>()));
+			services.AddTransient<IProcessLogStorage>(serviceProvider => new ProcessLogStorage(
+				GetSystemUserConnection(serviceProvider), serviceProvider.GetRequiredService<DBExecutorFactory>()));
+			services.AddTransient<IFlowSchemaStorage>(serviceProvider => new FlowSchemaStorage(
+				GetSystemUserConnection(serviceProvider), serviceProvider.GetRequiredService<DBExecutorFactory>()));
+			services.AddSingleton<IProcessFileStorage, ProcessFileStorage>();
+			services.AddSingleton<ISysEntityPrcStartEventsHelper>(serviceProvider =>
+				new SysEntityPrcStartEventsHelper(GetSystemUserConnection(serviceProvider)));
+			services.AddTransient<ISysPrcPersistentStoreHelper>(serviceProvider =>
+				new SysPrcPersistentStoreHelper(GetSystemUserConnection(serviceProvider)));
+			services.AddTransient<ISysProcessElementToDoHelper>(serviceProvider =>
+				new SysProcessElementToDoHelper(GetSystemUserConnection(serviceProvider)));
+			services.AddSingleton<Func<ProcessActivity, IAssignmentOptionsInitializer>>(serviceProvider =>
+				activity => new AssignmentOptionsInitializer(activity));
+			services.AddSingleton<IDistributedLock, InMemoryDistributedLock>();
 			services.AddSingleton<SystemFileStorageTransactionFactory>(serviceProvider =>
 				userConnection => new WorkspaceModuleStorageTransaction(userConnection));
 			services.AddSingleton<IEntityEventListenerRegistration,
@@ -244,6 +275,7 @@ namespace DorraVex.Core.DI
 				serviceProvider.GetRequiredService<AdminUnitRepository>());
 			services.AddSingleton<INotificationHandler<AdminUnitChangedEvent>>(serviceProvider =>
 				serviceProvider.GetRequiredService<AdminUnitRepository>());
+			RegisterProcessEngine(services);
 			services.AddSingleton<ProcessEventBridge>();
 			services.AddSingleton<IProcessEventBridge>(serviceProvider =>
 				serviceProvider.GetRequiredService<ProcessEventBridge>());
