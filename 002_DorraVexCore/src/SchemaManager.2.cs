@@ -399,7 +399,7 @@ namespace DorraVex.Core
 			};
 			QueryCondition condition = hierarchyOptions.StartingPrimaryColumnCondition;
 			condition.LeftExpression = new QueryColumnExpression(SysSchemaIdParameterName);
-			condition.IsEqual(new QueryParameter(SchemaIdParameterName));
+			condition.IsEqual(new QueryParameter(SchemaIdParameterName, null));
 			// Returns SQL text rather than a query object, so callers must supply SchemaId and the
 			// registered parameters when executing it.
 			return systemUserConnection.DBEngine.GetQuerySqlText(select, hierarchyOptions);

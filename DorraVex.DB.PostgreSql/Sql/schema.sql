@@ -867,3 +867,15 @@ ALTER TABLE "SysLocalizableValue" ADD COLUMN IF NOT EXISTS "CreatedOn" timestamp
 	ADD COLUMN IF NOT EXISTS "ResourceType" integer NOT NULL DEFAULT 0,
 	ADD COLUMN IF NOT EXISTS "ImageData" bytea,
 	ADD COLUMN IF NOT EXISTS "ResourceManager" varchar(250) NOT NULL DEFAULT '';
+
+-- Process jobs: the generated sources of a saved schema (SchemaManager.GenerateSchemaSources).
+CREATE TABLE IF NOT EXISTS "SysSchemaSource" (
+	"Id" uuid PRIMARY KEY DEFAULT gen_random_uuid(),
+	"CreatedOn" timestamp DEFAULT now(),
+	"CreatedById" uuid,
+	"ModifiedOn" timestamp DEFAULT now(),
+	"ModifiedById" uuid,
+	"SysSchemaId" uuid REFERENCES "SysSchema"("Id") ON DELETE CASCADE,
+	"Name" varchar(250) NOT NULL DEFAULT '',
+	"Source" text NOT NULL DEFAULT ''
+);

@@ -218,6 +218,8 @@ namespace DorraVex.Core.Entities
 				new Guid("{1bab9dcf-17d5-49f8-9536-8e0064f1dce0}"));
 			AddCoreSchema(new Guid("{e9e75b38-e75f-47a8-bf37-adc220014fb6}"), "SysStartTimerType",
 				new Guid("{28699730-9cf0-4702-87a9-c64d612e4b14}"));
+			AddCoreSchema(new Guid("{1395aebf-e742-4467-9ce6-bbf0b6a8951b}"), "SysProcessElementToDo",
+				new Guid("{1bab9dcf-17d5-49f8-9536-8e0064f1dce0}"));
 
 			AddCoreSchema(new Guid("{3F07DEE2-B2D5-4A28-9A59-1EF7D6FA85AB}"), "SysSSPEntitySchemaAccessList",
 				new Guid("{1BAB9DCF-17D5-49F8-9536-8E0064F1DCE0}"));
