@@ -1361,6 +1361,31 @@ namespace DorraVex.Core.Entities
 			return false;
 		}
 
+		/// <summary>
+		/// Reads, while the changed columns are still marked, the processes waiting for this change of the record and
+		/// the process schemas that start on it; the action returned continues and starts them once it is saved.
+		/// </summary>
+		private Action GetProcessListenersRunner() {
+			EntityChangeType changeType = ChangeType;
+			if (Schema.IsVirtual || (changeType != EntityChangeType.Inserted && changeType != EntityChangeType.Updated)) {
+				return null;
+			}
+			IProcessEngine processEngine = ProcessEngine;
+			Collection<ProcessListener> processListeners = changeType == EntityChangeType.Updated
+				? processEngine.GetProcessListeners(UserConnection, this, changeType)
+				: new Collection<ProcessListener>();
+			Collection<ProcessSchemaListener> processSchemaListeners =
+				processEngine.GetProcessSchemaListeners(this, changeType);
+			if (processListeners.Count == 0 && processSchemaListeners.Count == 0) {
+				return null;
+			}
+			return () => {
+				processEngine.ContinueExecuting(UserConnection, this, processListeners);
+				processEngine.ActualizeProcessSchemaListeners(this, processSchemaListeners);
+				processEngine.RunProcesses(UserConnection, this, processSchemaListeners);
+			};
+		}
+
 		private Process.Process InitializeAndExecuteEmbeddedProcess() {
 			var result = InitializeEmbeddedProcess();
 			if (result == null || result.IsExecuted) {
@@ -1589,10 +1614,12 @@ namespace DorraVex.Core.Entities
 					PrimaryColumnValue = PrimaryColumnValue,
 					ModifiedColumnValues = modifiedColumnValues
 				};
+				Action runProcessListeners = GetProcessListenersRunner();
 				ResetOldColumnValues();
 				StoringState = StoringObjectState.NotChanged;
 				_isLoadStateActualized = false;
 				OnSaved(afterEventArgs);
+				runProcessListeners?.Invoke();
 			}
 			return result;
 		}
