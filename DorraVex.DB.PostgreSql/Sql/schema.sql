@@ -890,3 +890,9 @@ CREATE TABLE IF NOT EXISTS "SysSchemaSource" (
 	"Name" varchar(250) NOT NULL DEFAULT '',
 	"Source" text NOT NULL DEFAULT ''
 );
+-- The schemas of a workspace as the process schema managers read them back from their metadata.
+CREATE OR REPLACE VIEW "VwSysSchemaInWorkspace" AS
+	SELECT "SysSchema"."Id", "SysSchema"."UId", "SysSchema"."Name", "SysPackage"."SysWorkspaceId",
+		"SysSchema"."ManagerName", "SysSchema"."MetaData", "SysSchema"."ParentId", "SysSchema"."ExtendParent",
+		"SysSchema"."IsChanged", "SysSchema"."SysPackageId", "SysPackage"."UId" AS "PackageUId"
+	FROM "SysSchema" INNER JOIN "SysPackage" ON "SysPackage"."Id" = "SysSchema"."SysPackageId";
