@@ -404,8 +404,12 @@ namespace DorraVex.Core.Process
 					}
 					AssignSysSchemaProperties(userConnection, sysSchema, managerItem);
 					sysSchema.Save(true, true);
-					SaveExtraProperties(managerItem, managerItem.Id);
 					ProcessSchema processSchema = managerItem.Instance;
+					// The extra properties are stored with the values of the schema being saved.
+					foreach (ExtraProperty extraProperty in managerItem.ExtraProperties) {
+						extraProperty.Value = ReflectionUtilities.GetPropertyValue(processSchema, extraProperty.Name);
+					}
+					SaveExtraProperties(managerItem, managerItem.Id);
 					SaveSysSchemaResources(sysUserConnection, processSchema, managerItem);
 					// Resources are re-read after saving, so the instance gets the fresh resource
 					// manager and its localizable values are rebuilt from it.

@@ -1,0 +1,91 @@
+namespace DorraVex.Tests.Process
+{
+	using System;
+	using DorraVex.Common;
+	using DorraVex.Core;
+	using DorraVex.Core.DB;
+	using DorraVex.Core.Process;
+
+	/// <summary>
+	/// Process schemas of the process jobs' tests, saved through <see cref="ProcessSchemaManager"/> in a package of
+	/// their own (start event → the elements that a test adds → end).
+	/// </summary>
+	internal static class ProcessJobSchemas
+	{
+
+		private const string PackageName = "UsrProcessJobsTests";
+
+		private static Guid EnsurePackage(UserConnection userConnection) {
+			Guid packageId = new Select(userConnection).Column("Id").From("SysPackage")
+				.Where("Name").IsEqual(Column.Parameter(PackageName)).ExecuteScalar<Guid>();
+			if (packageId.IsEmpty()) {
+				packageId = Guid.NewGuid();
+				new Insert(userConnection).Into("SysPackage")
+					.Set("Id", Column.Parameter(packageId)).Set("UId", Column.Parameter(packageId))
+					.Set("Name", Column.Parameter(PackageName))
+					.Set("SysWorkspaceId", Column.Parameter(userConnection.Workspace.Id))
+					.Execute();
+			}
+			return packageId;
+		}
+
+		/// <summary>
+		/// Creates the schema: <paramref name="start"/> (a plain start event when null), then the elements that
+		/// <paramref name="addElements"/> adds in a row, then a terminate event.
+		/// </summary>
+		public static ISchemaManagerItem<ProcessSchema> Create(UserConnection userConnection, string name,
+				ProcessSchemaStartEvent start, Func<ProcessSchema, ProcessSchemaFlowElement[]> addElements) {
+			GeneralResourceStorage.CurrentCulture = GeneralResourceStorage.DefCulture;
+			ProcessSchemaManager manager = userConnection.ProcessSchemaManager;
+			Guid packageId = EnsurePackage(userConnection);
+			var item = (ISchemaManagerItem<ProcessSchema>)((ISchemaManager)manager)
+				.CreateSchema(name, null, userConnection, true);
+			ProcessSchema schema = item.Instance;
+			schema.IsInterpretable = true;
+			schema.CreatedInPackageId = packageId;
+			schema.PackageUId = packageId;
+			item.PackageUId = packageId;
+			var laneSet = new ProcessSchemaLaneSet(schema) { UId = Guid.NewGuid(), Name = "LaneSet1" };
+			schema.LaneSets.Add(laneSet);
+			var lane = new ProcessSchemaLane(schema) { UId = Guid.NewGuid(), Name = "Lane1", ContainerUId = laneSet.UId };
+			laneSet.Lanes.Add(lane);
+			ProcessSchemaFlowElement previous = Add(schema, start ?? new ProcessSchemaStartEvent(schema), lane.UId);
+			foreach (ProcessSchemaFlowElement element in addElements(schema)) {
+				AddFlow(schema, previous, Add(schema, element, lane.UId));
+				previous = element;
+			}
+			AddFlow(schema, previous, Add(schema, new ProcessSchemaTerminateEvent(schema), lane.UId));
+			return item;
+		}
+
+		/// <summary>
+		/// Saves the schema that <see cref="Create"/> makes, unless a schema of that name is saved already.
+		/// </summary>
+		public static ProcessSchema Save(UserConnection userConnection, string name,
+				ProcessSchemaStartEvent start, Func<ProcessSchema, ProcessSchemaFlowElement[]> addElements) {
+			ProcessSchemaManager manager = userConnection.ProcessSchemaManager;
+			if (manager.FindItemByName(name) == null) {
+				manager.Save(userConnection, Create(userConnection, name, start, addElements), true);
+			}
+			return manager.GetInstanceFromMetaData(manager.GetItemByName(name).UId);
+		}
+
+		private static ProcessSchemaFlowElement Add(ProcessSchema schema, ProcessSchemaFlowElement element,
+				Guid laneUId) {
+			element.UId = Guid.NewGuid();
+			element.Name = element.GetType().Name + schema.FlowElements.Count;
+			element.ContainerUId = laneUId;
+			schema.FlowElements.Add(element);
+			return element;
+		}
+
+		private static void AddFlow(ProcessSchema schema, ProcessSchemaFlowElement source,
+				ProcessSchemaFlowElement target) {
+			schema.FlowElements.Add(new ProcessSchemaSequenceFlow(schema, ProcessSchemaEditSequenceFlowType.Sequence) {
+				UId = Guid.NewGuid(), Name = "Flow" + schema.FlowElements.Count, SourceRefUId = source.UId,
+				TargetRefUId = target.UId
+			});
+		}
+
+	}
+}
