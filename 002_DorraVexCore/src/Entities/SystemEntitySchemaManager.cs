@@ -220,6 +220,12 @@ namespace DorraVex.Core.Entities
 				new Guid("{28699730-9cf0-4702-87a9-c64d612e4b14}"));
 			AddCoreSchema(new Guid("{1395aebf-e742-4467-9ce6-bbf0b6a8951b}"), "SysProcessElementToDo",
 				new Guid("{1bab9dcf-17d5-49f8-9536-8e0064f1dce0}"));
+			AddCoreSchema(new Guid("{737dfdef-c0bb-47d2-90dc-90324cb16a27}"), "VwSysProcessElementLog",
+				new Guid("{ff6c1cb5-16bf-4f8c-adc8-64c0b7762151}"));
+			AddCoreSchema(new Guid("{8e4d4f27-4123-42f1-9afc-d19701ce153a}"), "SysPrcElMILog",
+				new Guid("{1bab9dcf-17d5-49f8-9536-8e0064f1dce0}"));
+			AddCoreSchema(new Guid("{fc2b2d79-b1bb-4c83-9fbb-ff9650b42e4a}"), "SysPrcElMIHistoryLog",
+				new Guid("{1bab9dcf-17d5-49f8-9536-8e0064f1dce0}"));
 
 			AddCoreSchema(new Guid("{3F07DEE2-B2D5-4A28-9A59-1EF7D6FA85AB}"), "SysSSPEntitySchemaAccessList",
 				new Guid("{1BAB9DCF-17D5-49F8-9536-8E0064F1DCE0}"));

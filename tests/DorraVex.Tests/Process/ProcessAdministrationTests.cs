@@ -1,6 +1,7 @@
 namespace DorraVex.Tests.Process
 {
 	using System;
+	using System.Linq;
 	using DorraVex.Core;
 	using DorraVex.Core.Process;
 	using DorraVex.Tests.PostgreSql;
@@ -25,7 +26,7 @@ namespace DorraVex.Tests.Process
 
 		private ProcessSchema SaveSchema() {
 			return ProcessJobSchemas.Save(_userConnection, "UsrProcessAdministrationTest", null,
-				schema => new ProcessSchemaFlowElement[] { new ProcessSchemaExclusiveGateway(schema) });
+				schema => new ProcessSchemaFlowElement[0]);
 		}
 
 		[Fact]
@@ -43,8 +44,8 @@ namespace DorraVex.Tests.Process
 			ProcessDescriptor descriptor = _userConnection.ProcessEngine.ProcessExecutor.Execute(schema.Name);
 			Assert.Equal(ProcessStatus.Done, descriptor.ProcessStatus);
 			var statistics = _manager.GetProcessStatisticInfo(descriptor.UId, _userConnection);
-			Guid gatewayUId = schema.FlowElements.GetByName("ProcessSchemaExclusiveGateway1").UId;
-			Assert.Equal(1, statistics[gatewayUId]);
+			Guid endUId = schema.FlowElements.First(element => element is ProcessSchemaTerminateEvent).UId;
+			Assert.Equal(1, statistics[endUId]);
 		}
 
 		[Fact]

@@ -75,6 +75,9 @@ namespace DorraVex.Tests.Process
 			element.UId = Guid.NewGuid();
 			element.Name = element.GetType().Name + schema.FlowElements.Count;
 			element.ContainerUId = laneUId;
+			if (element is ProcessSchemaFlowNode node) {
+				node.IsLogging = true;
+			}
 			schema.FlowElements.Add(element);
 			return element;
 		}
