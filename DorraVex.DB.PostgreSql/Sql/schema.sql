@@ -852,33 +852,6 @@ BEGIN
 		USING "Key", "Value", "GroupKey";
 END $$;
 
--- The process engine and executor: a process schema saved through ProcessSchemaManager writes its SysSchema row,
--- its properties and its resources with the columns of their schema classes.
-ALTER TABLE "SysSchema" ADD COLUMN IF NOT EXISTS "CreatedOn" timestamp DEFAULT now(),
-	ADD COLUMN IF NOT EXISTS "CreatedById" uuid,
-	ADD COLUMN IF NOT EXISTS "ModifiedById" uuid,
-	ADD COLUMN IF NOT EXISTS "IsLocked" boolean NOT NULL DEFAULT false,
-	ADD COLUMN IF NOT EXISTS "IsChanged" boolean NOT NULL DEFAULT false,
-	ADD COLUMN IF NOT EXISTS "Description" text NOT NULL DEFAULT '',
-	ADD COLUMN IF NOT EXISTS "LockedById" uuid,
-	ADD COLUMN IF NOT EXISTS "ClientContentModifiedOn" timestamp,
-	ADD COLUMN IF NOT EXISTS "StructureModifiedOn" timestamp,
-	ADD COLUMN IF NOT EXISTS "LastError" text NOT NULL DEFAULT '';
-ALTER TABLE "SysSchemaProperty" ADD COLUMN IF NOT EXISTS "CreatedOn" timestamp DEFAULT now(),
-	ADD COLUMN IF NOT EXISTS "CreatedById" uuid,
-	ADD COLUMN IF NOT EXISTS "ModifiedOn" timestamp DEFAULT now(),
-	ADD COLUMN IF NOT EXISTS "ModifiedById" uuid,
-	ALTER COLUMN "Value" TYPE text;
-ALTER TABLE "SysLocalizableValue" ADD COLUMN IF NOT EXISTS "CreatedOn" timestamp DEFAULT now(),
-	ADD COLUMN IF NOT EXISTS "CreatedById" uuid,
-	ADD COLUMN IF NOT EXISTS "ModifiedById" uuid,
-	ADD COLUMN IF NOT EXISTS "SysCultureId" uuid REFERENCES "SysCulture"("Id"),
-	ADD COLUMN IF NOT EXISTS "Key" text NOT NULL DEFAULT '',
-	ADD COLUMN IF NOT EXISTS "Value" text NOT NULL DEFAULT '',
-	ADD COLUMN IF NOT EXISTS "ResourceType" integer NOT NULL DEFAULT 0,
-	ADD COLUMN IF NOT EXISTS "ImageData" bytea,
-	ADD COLUMN IF NOT EXISTS "ResourceManager" varchar(250) NOT NULL DEFAULT '';
-
 -- Process jobs: the generated sources of a saved schema (SchemaManager.GenerateSchemaSources).
 CREATE TABLE IF NOT EXISTS "SysSchemaSource" (
 	"Id" uuid PRIMARY KEY DEFAULT gen_random_uuid(),
@@ -894,5 +867,5 @@ CREATE TABLE IF NOT EXISTS "SysSchemaSource" (
 CREATE OR REPLACE VIEW "VwSysSchemaInWorkspace" AS
 	SELECT "SysSchema"."Id", "SysSchema"."UId", "SysSchema"."Name", "SysPackage"."SysWorkspaceId",
 		"SysSchema"."ManagerName", "SysSchema"."MetaData", "SysSchema"."ParentId", "SysSchema"."ExtendParent",
-		"SysSchema"."IsChanged", "SysSchema"."SysPackageId", "SysPackage"."UId" AS "PackageUId"
+		"SysSchema"."SysPackageId", "SysPackage"."UId" AS "PackageUId"
 	FROM "SysSchema" INNER JOIN "SysPackage" ON "SysPackage"."Id" = "SysSchema"."SysPackageId";
