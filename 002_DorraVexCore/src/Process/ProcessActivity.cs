@@ -510,7 +510,8 @@ namespace DorraVex.Core.Process
 			var context = Owner.InternalContext;
 			ProcessActivityAfterEventArgs e = new ProcessActivityAfterEventArgs {
 				Result = true,
-				Context = context
+				Context = context,
+				FlowContextId = FlowContext?.Id ?? Guid.Empty
 			};
 			context.SenderName = Name;
 			context.Process = Owner;

@@ -255,7 +255,7 @@ namespace DorraVex.Core.Process
 			element.Name = schemaElement.Name;
 			element.Type = schemaElement.TypeName;
 			element.SchemaElementUId = schemaElement.UId;
-			element.CreatedInSchemaUId = UId;
+			element.CreatedInSchemaUId = SchemaUId;
 			// A terminate event is wired to complete the process instead of continuing the flow,
 			// so it must not also get the continue handler.
 			if (!(element is ProcessTerminateEvent)) {

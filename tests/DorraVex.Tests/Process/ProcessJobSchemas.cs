@@ -42,6 +42,7 @@ namespace DorraVex.Tests.Process
 				.CreateSchema(name, null, userConnection, true);
 			ProcessSchema schema = item.Instance;
 			schema.IsInterpretable = true;
+			schema.SerializeToDB = true;
 			schema.CreatedInPackageId = packageId;
 			schema.PackageUId = packageId;
 			item.PackageUId = packageId;
