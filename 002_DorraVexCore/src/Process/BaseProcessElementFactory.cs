@@ -61,6 +61,14 @@ namespace DorraVex.Core.Process
 			// comes from the schema.
 			instance.SerializeToDB = true;
 			instance.IsLogging = schemaIntermediateCatchSignalEvent.IsLogging;
+			// What the element waits for comes from the schema element.
+			instance.Message = schemaIntermediateCatchSignalEvent.Message;
+			instance.WaitingRandomSignal = schemaIntermediateCatchSignalEvent.WaitingRandomSignal;
+			instance.WaitingEntitySignal = schemaIntermediateCatchSignalEvent.WaitingEntitySignal;
+			instance.EntitySignal = schemaIntermediateCatchSignalEvent.EntitySignal;
+			instance.EntitySchemaUId = schemaIntermediateCatchSignalEvent.EntitySchemaUId;
+			instance.HasEntityFilters = schemaIntermediateCatchSignalEvent.HasEntityFilters;
+			instance.HasEntityColumnChange = schemaIntermediateCatchSignalEvent.HasEntityColumnChange;
 			return instance;
 		}
 

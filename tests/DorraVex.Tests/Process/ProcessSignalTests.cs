@@ -9,8 +9,8 @@ namespace DorraVex.Tests.Process
 	using Xunit;
 
 	/// <summary>
-	/// Processes of their own that wait at an intermediate signal event go on when the waiting element is
-	/// completed through the engine, with and without parameter values.
+	/// Processes of their own that wait at an intermediate signal event go on when the signal is thrown, or when
+	/// the waiting element is completed through the engine, with and without parameter values.
 	/// </summary>
 	[Collection("AppConnection")]
 	public class ProcessSignalTests
@@ -44,6 +44,15 @@ namespace DorraVex.Tests.Process
 
 		private ProcessSchemaFlowElement CreateSignalEvent(ProcessSchema schema, string signal) {
 			return new ProcessSchemaIntermediateCatchSignalEvent(schema) { Message = signal, WaitingRandomSignal = true };
+		}
+
+		[Fact]
+		public void ThrowSignal_TwoProcessesWaitingForIt_BothGoOn() {
+			const string signal = "UsrProcessSignalTestSignal";
+			Guid first = Start("UsrProcessSignalTest", schema => CreateSignalEvent(schema, signal));
+			Guid second = _userConnection.ProcessEngine.ProcessExecutor.Execute("UsrProcessSignalTest").UId;
+			_userConnection.ProcessEngine.ThrowSignal(null, signal);
+			Assert.Equal(new[] { "Done", "Done" }, new[] { ReadStatus(first), ReadStatus(second) });
 		}
 
 		[Fact]
