@@ -1365,8 +1365,7 @@ namespace DorraVex.Core.Entities
 		/// Reads, while the changed columns are still marked, the processes waiting for this change of the record and
 		/// the process schemas that start on it; the action returned continues and starts them once it is saved.
 		/// </summary>
-		private Action GetProcessListenersRunner() {
-			EntityChangeType changeType = ChangeType;
+		private Action GetProcessListenersRunner(EntityChangeType changeType) {
 			if (Schema.IsVirtual || (changeType != EntityChangeType.Inserted && changeType != EntityChangeType.Updated)) {
 				return null;
 			}
@@ -1568,6 +1567,7 @@ namespace DorraVex.Core.Entities
 				primaryColumnValue.SetDefValue();
 			}
 			bool result = true;
+			EntityChangeType changeType = ChangeType;
 			// Virtual schemas skip all database work but still reset old values, turn NotChanged
 			// and fire Saved, because result stays true.
 			if (!Schema.IsVirtual) {
@@ -1614,7 +1614,7 @@ namespace DorraVex.Core.Entities
 					PrimaryColumnValue = PrimaryColumnValue,
 					ModifiedColumnValues = modifiedColumnValues
 				};
-				Action runProcessListeners = GetProcessListenersRunner();
+				Action runProcessListeners = GetProcessListenersRunner(changeType);
 				ResetOldColumnValues();
 				StoringState = StoringObjectState.NotChanged;
 				_isLoadStateActualized = false;

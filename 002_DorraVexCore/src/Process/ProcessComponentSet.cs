@@ -567,6 +567,8 @@ namespace DorraVex.Core.Process
 			SynchronizeParametersMapInfo();
 			ProcessFlowElement processFlowElement =
 					ProcessComponentSetStrategy.ForceGetFlowElementInstance(schemaElement.Name);
+			// A process started at an element (a start signal or timer) is registered as a whole start registers it.
+			RegisterInDB(UserConnection, ProcessStatus.Running);
 			InitElementForStart(startElementOptions, processFlowElement);
 			ExecuteFlowElement(processFlowElement);
 			WritePropertiesData();

@@ -30,11 +30,13 @@ namespace DorraVex.Tests.Process
 		}
 
 		/// <summary>
-		/// Creates the schema: <paramref name="start"/> (a plain start event when null), then the elements that
+		/// Creates the schema: the start event that <paramref name="createStart"/> makes (a plain start event when
+		/// null), then the elements that
 		/// <paramref name="addElements"/> adds in a row, then a terminate event.
 		/// </summary>
 		public static ISchemaManagerItem<ProcessSchema> Create(UserConnection userConnection, string name,
-				ProcessSchemaStartEvent start, Func<ProcessSchema, ProcessSchemaFlowElement[]> addElements) {
+				Func<ProcessSchema, ProcessSchemaStartEvent> createStart,
+				Func<ProcessSchema, ProcessSchemaFlowElement[]> addElements) {
 			GeneralResourceStorage.CurrentCulture = GeneralResourceStorage.DefCulture;
 			ProcessSchemaManager manager = userConnection.ProcessSchemaManager;
 			Guid packageId = EnsurePackage(userConnection);
@@ -50,7 +52,8 @@ namespace DorraVex.Tests.Process
 			schema.LaneSets.Add(laneSet);
 			var lane = new ProcessSchemaLane(schema) { UId = Guid.NewGuid(), Name = "Lane1", ContainerUId = laneSet.UId };
 			laneSet.Lanes.Add(lane);
-			ProcessSchemaFlowElement previous = Add(schema, start ?? new ProcessSchemaStartEvent(schema), lane.UId);
+			ProcessSchemaFlowElement previous = Add(schema,
+				createStart?.Invoke(schema) ?? new ProcessSchemaStartEvent(schema), lane.UId);
 			foreach (ProcessSchemaFlowElement element in addElements(schema)) {
 				AddFlow(schema, previous, Add(schema, element, lane.UId));
 				previous = element;
@@ -63,10 +66,11 @@ namespace DorraVex.Tests.Process
 		/// Saves the schema that <see cref="Create"/> makes, unless a schema of that name is saved already.
 		/// </summary>
 		public static ProcessSchema Save(UserConnection userConnection, string name,
-				ProcessSchemaStartEvent start, Func<ProcessSchema, ProcessSchemaFlowElement[]> addElements) {
+				Func<ProcessSchema, ProcessSchemaStartEvent> createStart,
+				Func<ProcessSchema, ProcessSchemaFlowElement[]> addElements) {
 			ProcessSchemaManager manager = userConnection.ProcessSchemaManager;
 			if (manager.FindItemByName(name) == null) {
-				manager.Save(userConnection, Create(userConnection, name, start, addElements), true);
+				manager.Save(userConnection, Create(userConnection, name, createStart, addElements), true);
 			}
 			return manager.GetInstanceFromMetaData(manager.GetItemByName(name).UId);
 		}

@@ -1,0 +1,51 @@
+namespace DorraVex.Tests.Process
+{
+	using System;
+	using DorraVex.Core;
+	using DorraVex.Core.DB;
+	using DorraVex.Core.Entities;
+	using DorraVex.Core.Process;
+	using DorraVex.Tests.PostgreSql;
+	using Xunit;
+
+	/// <summary>
+	/// A process of its own whose start signal listens to the records added to an entity: saving such records
+	/// starts one process each.
+	/// </summary>
+	[Collection("AppConnection")]
+	public class ProcessRecordStartTests
+	{
+
+		private const string SchemaName = "UsrProcessRecordStartTest";
+
+		private readonly UserConnection _userConnection;
+
+		public ProcessRecordStartTests(PostgreSqlApp app) {
+			app.AppConnection.InitializeWorkspace("Default");
+			_userConnection = app.UserConnection;
+		}
+
+		private int CountStartedProcesses(Guid schemaId) {
+			return new Select(_userConnection).Column(Func.Count("Id")).From("SysProcessLog")
+				.Where("SysSchemaId").IsEqual(Column.Parameter(schemaId)).ExecuteScalar<int>();
+		}
+
+		[Fact]
+		public void SaveRecord_ProcessStartsOnItsInsert_OneProcessStartsPerRecord() {
+			EntitySchema entitySchema = _userConnection.EntitySchemaManager.GetInstanceByName("SysProcessElementToDo");
+			ProcessSchema schema = ProcessJobSchemas.Save(_userConnection, SchemaName,
+				s => new ProcessSchemaStartSignalEvent(s) {
+					WaitingEntitySignal = true, EntitySignal = EntityChangeType.Inserted, EntitySchemaUId = entitySchema.UId
+				}, s => new ProcessSchemaFlowElement[0]);
+			int startedBefore = CountStartedProcesses(schema.Id);
+			foreach (string title in new[] { "First record", "Second record" }) {
+				Entity record = entitySchema.CreateEntity(_userConnection);
+				record.SetDefColumnValues();
+				record.SetColumnValue("Title", title);
+				record.Save();
+			}
+			Assert.Equal(startedBefore + 2, CountStartedProcesses(schema.Id));
+		}
+
+	}
+}
