@@ -1,0 +1,55 @@
+namespace DorraVex.Tests.Process
+{
+	using System;
+	using System.Collections.Generic;
+	using System.Linq;
+	using DorraVex.Core;
+	using DorraVex.Core.DB;
+	using DorraVex.Core.DI;
+	using DorraVex.Core.Process;
+	using DorraVex.Tests.PostgreSql;
+	using Xunit;
+
+	/// <summary>
+	/// A process of its own with a start timer: saving it schedules the timer's job, and the job starts the
+	/// process through the engine.
+	/// </summary>
+	[Collection("AppConnection")]
+	public class ProcessTimerTests
+	{
+
+		private readonly UserConnection _userConnection;
+
+		public ProcessTimerTests(PostgreSqlApp app) {
+			app.AppConnection.InitializeWorkspace("Default");
+			_userConnection = app.UserConnection;
+		}
+
+		private int CountStartedProcesses(Guid schemaId) {
+			return new Select(_userConnection).Column(Func.Count("Id")).From("SysProcessLog")
+				.Where("SysSchemaId").IsEqual(Column.Parameter(schemaId)).ExecuteScalar<int>();
+		}
+
+		[Fact]
+		public void SaveSchemaWithStartTimer_SchedulesItsJobThatStartsTheProcess() {
+			ProcessSchema schema = ProcessJobSchemas.Save(_userConnection, "UsrProcessTimerTest",
+				s => new ProcessSchemaStartTimerEvent(s) {
+					ExpressionType = StartTimerEventExpresionType.Day, CronExpression = "0 0 3 * * ?",
+					StartDateTime = "2026-01-01T00:00:00Z"
+				}, s => new ProcessSchemaFlowElement[0]);
+			Guid timerUId = schema.FlowElements.OfType<ProcessSchemaStartTimerEvent>().Single().UId;
+			List<string> jobKeys = CoreApiContainer.Resolve<IAppSchedulerWraper>()
+				.GetJobKeysForJobGroup(schema.UId.ToString());
+			Assert.Contains(timerUId.ToString(), jobKeys);
+			int startedBefore = CountStartedProcesses(schema.Id);
+			var job = new StartTimerEventJob();
+			foreach (int run in new[] { 1, 2 }) {
+				job.Execute(_userConnection, new Dictionary<string, object> {
+					["ProcessUId"] = schema.UId.ToString(), ["ElementUId"] = timerUId.ToString()
+				});
+			}
+			Assert.Equal(startedBefore + 2, CountStartedProcesses(schema.Id));
+		}
+
+	}
+}
