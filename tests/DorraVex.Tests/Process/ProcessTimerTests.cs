@@ -11,8 +11,8 @@ namespace DorraVex.Tests.Process
 	using Xunit;
 
 	/// <summary>
-	/// A process of its own with a start timer: saving it schedules the timer's job, and the job starts the
-	/// process through the engine.
+	/// A process of its own with a start timer: saving or enabling it schedules the timer's job (disabling it
+	/// removes the job), and the job starts the process through the engine.
 	/// </summary>
 	[Collection("AppConnection")]
 	public class ProcessTimerTests
@@ -31,16 +31,19 @@ namespace DorraVex.Tests.Process
 		}
 
 		[Fact]
-		public void SaveSchemaWithStartTimer_SchedulesItsJobThatStartsTheProcess() {
+		public void StartTimerOfEnabledProcess_IsScheduledAndItsJobStartsTheProcess() {
 			ProcessSchema schema = ProcessJobSchemas.Save(_userConnection, "UsrProcessTimerTest",
 				s => new ProcessSchemaStartTimerEvent(s) {
 					ExpressionType = StartTimerEventExpresionType.Day, CronExpression = "0 0 3 * * ?",
 					StartDateTime = "2026-01-01T00:00:00Z"
 				}, s => new ProcessSchemaFlowElement[0]);
 			Guid timerUId = schema.FlowElements.OfType<ProcessSchemaStartTimerEvent>().Single().UId;
-			List<string> jobKeys = CoreApiContainer.Resolve<IAppSchedulerWraper>()
-				.GetJobKeysForJobGroup(schema.UId.ToString());
-			Assert.Contains(timerUId.ToString(), jobKeys);
+			IAppSchedulerWraper scheduler = CoreApiContainer.Resolve<IAppSchedulerWraper>();
+			ProcessSchemaManager manager = _userConnection.ProcessSchemaManager;
+			manager.DisableProcess(_userConnection, schema.Id);
+			Assert.Empty(scheduler.GetJobKeysForJobGroup(schema.UId.ToString()));
+			manager.EnableProcess(_userConnection, schema.Id);
+			Assert.Contains(timerUId.ToString(), scheduler.GetJobKeysForJobGroup(schema.UId.ToString()));
 			int startedBefore = CountStartedProcesses(schema.Id);
 			var job = new StartTimerEventJob();
 			foreach (int run in new[] { 1, 2 }) {
