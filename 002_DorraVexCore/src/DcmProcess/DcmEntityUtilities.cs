@@ -328,20 +328,13 @@ namespace DorraVex.Core.DcmProcess
 			IEnumerable<ProcessListener> dcmProcessListeners = GetDcmProcessListeners(processListeners);
 			HashSet<Guid> processesUIds = new HashSet<Guid>();
 			foreach (ProcessListener processListener in dcmProcessListeners) {
-				Process dcmProcess;
 				DcmSchema currentDcmSchema;
-				try {
-					// A listener whose process cannot be found, or whose lookup throws, is logged
-					// and skipped, so it never fails validation.
-					dcmProcess = ProcessEngine.FindDcmInstanceByElementUId(processListener.Id);
-					if (dcmProcess == null) {
-						Log.Error("Error validate dcm required element: " +
-							string.Format("process by element UId \"{0}\" not found", processListener.Id));
-						continue;
-					}
-				} catch (Exception e) {
+				// A listener whose process cannot be found is logged and skipped; an error of the engine's
+				// lookup fails the validation.
+				Process dcmProcess = ProcessEngine.FindDcmInstanceByElementUId(processListener.Id);
+				if (dcmProcess == null) {
 					Log.Error("Error validate dcm required element: " +
-						$"{processListener.Id}", e);
+						string.Format("process by element UId \"{0}\" not found", processListener.Id));
 					continue;
 				}
 				if (GlobalAppSettings.FeatureRemoveDcmFromActiveProcessDataStoreOnEntityValidate) {
