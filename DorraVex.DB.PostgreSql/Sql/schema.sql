@@ -869,3 +869,15 @@ CREATE OR REPLACE VIEW "VwSysSchemaInWorkspace" AS
 		"SysSchema"."ManagerName", "SysSchema"."MetaData", "SysSchema"."ParentId", "SysSchema"."ExtendParent",
 		"SysSchema"."SysPackageId", "SysPackage"."UId" AS "PackageUId"
 	FROM "SysSchema" INNER JOIN "SysPackage" ON "SysPackage"."Id" = "SysSchema"."SysPackageId";
+-- The participant operations of a campaign's fragments: a finished fragment marks those of its session ready to
+-- synchronize (FragmentTerminateFlowElement) and the campaign's synchronization step takes them off.
+CREATE TABLE IF NOT EXISTS "CampaignParticipantOp" (
+	"Id" uuid PRIMARY KEY DEFAULT gen_random_uuid(),
+	"CreatedOn" timestamp DEFAULT now(),
+	"CreatedById" uuid,
+	"ModifiedOn" timestamp DEFAULT now(),
+	"ModifiedById" uuid,
+	"CampaignId" uuid,
+	"SessionId" uuid,
+	"IsReadyToSync" boolean NOT NULL DEFAULT false
+);
