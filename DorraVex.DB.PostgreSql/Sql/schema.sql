@@ -1457,3 +1457,16 @@ ALTER TABLE "SysSchemaContent"
 	ADD COLUMN IF NOT EXISTS "ModifiedById" uuid;
 ALTER TABLE "SysSchemaSource" ALTER COLUMN "Source" DROP DEFAULT, ALTER COLUMN "Source" DROP NOT NULL,
 	ALTER COLUMN "Source" TYPE bytea USING convert_to("Source", 'UTF8');
+
+-- Process jobs: the participant operations of a campaign's fragments; a finished fragment marks those of its
+-- session ready to synchronize (FragmentTerminateFlowElement) and the campaign's synchronization step takes them off.
+CREATE TABLE IF NOT EXISTS "CampaignParticipantOp" (
+	"Id" uuid PRIMARY KEY DEFAULT gen_random_uuid(),
+	"CreatedOn" timestamp DEFAULT now(),
+	"CreatedById" uuid,
+	"ModifiedOn" timestamp DEFAULT now(),
+	"ModifiedById" uuid,
+	"CampaignId" uuid,
+	"SessionId" uuid,
+	"IsReadyToSync" boolean NOT NULL DEFAULT false
+);

@@ -255,7 +255,7 @@ namespace DorraVex.Core.Process
 			element.Name = schemaElement.Name;
 			element.Type = schemaElement.TypeName;
 			element.SchemaElementUId = schemaElement.UId;
-			element.CreatedInSchemaUId = UId;
+			element.CreatedInSchemaUId = SchemaUId;
 			// A terminate event is wired to complete the process instead of continuing the flow,
 			// so it must not also get the continue handler.
 			if (!(element is ProcessTerminateEvent)) {
@@ -567,6 +567,8 @@ namespace DorraVex.Core.Process
 			SynchronizeParametersMapInfo();
 			ProcessFlowElement processFlowElement =
 					ProcessComponentSetStrategy.ForceGetFlowElementInstance(schemaElement.Name);
+			// A process started at an element (a start signal or timer) is registered as a whole start registers it.
+			RegisterInDB(UserConnection, ProcessStatus.Running);
 			InitElementForStart(startElementOptions, processFlowElement);
 			ExecuteFlowElement(processFlowElement);
 			WritePropertiesData();
