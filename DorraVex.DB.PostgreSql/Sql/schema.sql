@@ -1,11 +1,13 @@
 -- The plainest tables (and rows) with which AppConnection.Initialize starts on PostgreSQL and the query jobs run.
 -- Load into a fresh database:  psql -h 127.0.0.1 -U dorravex -d dorravex -f schema.sql
 -- The tables belong to the database owner, whoever loads the file (a superuser as well).
+-- A table that a system entity schema class describes has all the class's columns (an entity save writes them all).
 DO $$ BEGIN
 	EXECUTE format('SET ROLE %I', (SELECT pg_get_userbyid(datdba) FROM pg_database WHERE datname = current_database()));
 END $$;
 
--- System settings: the start reads the settings DefaultTimeZone (may be absent) and ConfigurationVersion.
+-- System settings: the start reads the settings DefaultTimeZone (may be absent) and ConfigurationVersion; an entity
+-- save of SysSettings writes the columns of its schema.
 CREATE TABLE "SysSettings" (
 	"Id" uuid PRIMARY KEY,
 	"CreatedOn" timestamp DEFAULT now(),
@@ -19,10 +21,12 @@ CREATE TABLE "SysSettings" (
 	"IsPersonal" boolean NOT NULL DEFAULT false,
 	"IsCacheable" boolean NOT NULL DEFAULT true,
 	"IsSSPAvailable" boolean NOT NULL DEFAULT false,
-	"ReferenceSchemaUId" uuid
+	"ReferenceSchemaUId" uuid,
+	"SysFolderId" uuid
 );
 
--- Setting values; the value column is the base DB type name + "Value" (ShortText reads TextValue).
+-- Setting values, written with their audit columns; the value column is the base DB type name + "Value" (ShortText
+-- reads TextValue).
 CREATE TABLE "SysSettingsValue" (
 	"Id" uuid PRIMARY KEY,
 	"SysSettingsId" uuid NOT NULL REFERENCES "SysSettings"("Id"),
@@ -34,7 +38,11 @@ CREATE TABLE "SysSettingsValue" (
 	"BooleanValue" boolean NOT NULL DEFAULT false,
 	"DateTimeValue" timestamp,
 	"GuidValue" uuid,
-	"BinaryValue" bytea
+	"BinaryValue" bytea,
+	"CreatedOn" timestamp DEFAULT now(),
+	"CreatedById" uuid,
+	"ModifiedOn" timestamp DEFAULT now(),
+	"ModifiedById" uuid
 );
 
 -- Cultures; Name is a .NET culture name (an unknown name fails the start).
@@ -49,14 +57,19 @@ CREATE TABLE "SysCulture" (
 	"Active" boolean NOT NULL DEFAULT true
 );
 
--- Contacts: joined as CreatedBy and ModifiedBy by entity fetches.
+-- Contacts: joined as CreatedBy and ModifiedBy by entity fetches; the user's login reads the contact's account and
+-- photo; an entity save of Contact writes the columns of its schema.
 CREATE TABLE "Contact" (
 	"Id" uuid PRIMARY KEY,
 	"CreatedOn" timestamp DEFAULT now(),
 	"CreatedById" uuid,
 	"ModifiedOn" timestamp DEFAULT now(),
 	"ModifiedById" uuid,
-	"Name" varchar(250) NOT NULL DEFAULT ''
+	"Name" varchar(250) NOT NULL DEFAULT '',
+	"AccountId" uuid,
+	"PhotoId" uuid,
+	"Description" varchar(250) NOT NULL DEFAULT '',
+	"Email" varchar(250) NOT NULL DEFAULT ''
 );
 
 -- Administration units (users and groups): the example's and the tests' table.
@@ -126,19 +139,16 @@ INSERT INTO "SysSettingsValue"("Id", "SysSettingsId", "SysAdminUnitId", "TextVal
 	('6e1d0b7c-93a2-4f55-8c1e-5b7f2d4a9c02', '2c8ff6a4-4a3f-4c8b-9a0e-0d3b5c2f7a01',
 		'a29a3ba5-4b0d-de11-9a51-005056c00008', '1.0.0.0');
 
--- System settings job: values are written with their audit columns; a user's value is the first, by Position,
+-- System settings job: a user's value is the first, by Position,
 -- of the rows of the user and of the roles it holds (SysAdminUnitInRole: the Supervisor holds the root group,
 -- where default values are stored); Integer settings whose values the tests read and change (TestSettingsMaximum
 -- has a Max rule in the tests' configuration file).
-ALTER TABLE "SysSettingsValue"
-	ADD COLUMN IF NOT EXISTS "CreatedOn" timestamp DEFAULT now(),
-	ADD COLUMN IF NOT EXISTS "CreatedById" uuid,
-	ADD COLUMN IF NOT EXISTS "ModifiedOn" timestamp DEFAULT now(),
-	ADD COLUMN IF NOT EXISTS "ModifiedById" uuid;
 CREATE TABLE IF NOT EXISTS "SysAdminUnitInRole" (
-	"Id" uuid PRIMARY KEY,
-	"SysAdminUnitId" uuid NOT NULL REFERENCES "SysAdminUnit"("Id"),
-	"SysAdminUnitRoleId" uuid NOT NULL REFERENCES "SysAdminUnit"("Id")
+	"Id" uuid PRIMARY KEY DEFAULT gen_random_uuid(),
+	"SysAdminUnitId" uuid NOT NULL REFERENCES "SysAdminUnit"("Id") ON DELETE CASCADE,
+	"SysAdminUnitRoleId" uuid NOT NULL REFERENCES "SysAdminUnit"("Id") ON DELETE CASCADE,
+	"Source" integer,
+	"SourceAdminUnitId" uuid
 );
 -- tsp_SetRecordPosition puts a row at a position among the rows that share its grouping columns (a negative or
 -- too large position: last) and numbers the group's rows from 0 in their order.
@@ -178,21 +188,35 @@ INSERT INTO "SysSettingsValue"("Id", "SysSettingsId", "SysAdminUnitId", "Integer
 -- Entities job: an entity save reads the number of licences (none: demo mode, whose record limit leaves system
 -- schemas alone).
 CREATE TABLE "SysLic" (
-	"Id" uuid PRIMARY KEY
+	"Id" uuid PRIMARY KEY,
+	"SysLicPackageId" uuid,
+	"LicVersion" varchar(250) NOT NULL DEFAULT '',
+	"Count" integer NOT NULL DEFAULT 0,
+	"StartDate" date,
+	"DueDate" date,
+	"Key" text NOT NULL DEFAULT '',
+	"LicType" integer NOT NULL DEFAULT 0,
+	"SSPSchemaCount" integer NOT NULL DEFAULT 0,
+	"SSPAdministratedSchemaCount" integer NOT NULL DEFAULT 0
 );
 
--- Entities job: lookups of SysAdminUnit that an entity fetch joins for their display values.
+-- Entities job: lookups of SysAdminUnit that an entity fetch joins for their display values. An entity save of Account
+-- writes the columns of its schema; LicManager reads the type of the customer's account (Account.TypeId); the
+-- user's login reads the date format code of the user's language.
 CREATE TABLE "Account" (
 	"Id" uuid PRIMARY KEY,
 	"CreatedOn" timestamp DEFAULT now(),
 	"CreatedById" uuid,
 	"ModifiedOn" timestamp DEFAULT now(),
 	"ModifiedById" uuid,
-	"Name" varchar(250) NOT NULL DEFAULT ''
+	"Name" varchar(250) NOT NULL DEFAULT '',
+	"Description" varchar(250) NOT NULL DEFAULT '',
+	"TypeId" uuid
 );
 CREATE TABLE "SysLanguage" (
 	"Id" uuid PRIMARY KEY,
-	"Name" varchar(250) NOT NULL DEFAULT ''
+	"Name" varchar(250) NOT NULL DEFAULT '',
+	"Code" varchar(250) NOT NULL DEFAULT ''
 );
 
 -- Code generation job: packages and schema records that the process schema manager reads at its start (the entity
@@ -248,7 +272,8 @@ CREATE TABLE "SysSchema" (
 	"MetaDataModifiedOn" timestamp,
 	"Descriptor" bytea,
 	"ParentId" uuid,
-	"SysPackageId" uuid REFERENCES "SysPackage"("Id")
+	"SysPackageId" uuid REFERENCES "SysPackage"("Id"),
+	"MetaData" bytea
 );
 
 CREATE TABLE "SysSchemaProperty" (
@@ -262,8 +287,9 @@ CREATE TABLE "SysSchemaProperty" (
 	"Value" text NOT NULL DEFAULT ''
 );
 
+-- Resource texts: saving a schema writes them marked as changed (a workspace copy inserts them without Id).
 CREATE TABLE "SysLocalizableValue" (
-	"Id" uuid PRIMARY KEY,
+	"Id" uuid PRIMARY KEY DEFAULT gen_random_uuid(),
 	"CreatedOn" timestamp DEFAULT now(),
 	"CreatedById" uuid,
 	"ModifiedOn" timestamp DEFAULT now(),
@@ -294,37 +320,37 @@ CREATE TABLE "SysSchemaUserProperty" (
 -- query on a schema that may not be read selects from SysEmpty, which has no rows.
 CREATE TABLE "SysSSPEntitySchemaAccessList" (
 	"Id" uuid PRIMARY KEY,
-	"EntitySchemaUId" uuid NOT NULL
+	"EntitySchemaUId" uuid NOT NULL,
+	"CreatedOn" timestamp DEFAULT now(),
+	"CreatedById" uuid,
+	"ModifiedOn" timestamp DEFAULT now(),
+	"ModifiedById" uuid,
+	"IsPreset" boolean NOT NULL DEFAULT false
 );
 CREATE TABLE "VwSysEntitySchemaInWorkspace" (
 	"UId" uuid NOT NULL,
 	"Name" varchar(250) NOT NULL,
-	"SysWorkspaceId" uuid NOT NULL
+	"SysWorkspaceId" uuid NOT NULL,
+	"Id" uuid,
+	"CreatedOn" timestamp DEFAULT now(),
+	"CreatedById" uuid,
+	"ModifiedOn" timestamp DEFAULT now(),
+	"ModifiedById" uuid,
+	"ManagerName" varchar(250) NOT NULL DEFAULT '',
+	"ParentId" uuid,
+	"ExtendParent" boolean NOT NULL DEFAULT false,
+	"IsChanged" boolean NOT NULL DEFAULT false,
+	"NeedUpdateSourceCode" boolean NOT NULL DEFAULT false,
+	"SysPackageId" uuid,
+	"PackageUId" uuid,
+	"NeedUpdateStructure" boolean NOT NULL DEFAULT false
 );
 CREATE TABLE "SysEmpty" (
 	"Id" uuid PRIMARY KEY
 );
 
--- Login job: the user's login reads the contact's account and photo and the date format code of the user's
--- language.
-ALTER TABLE "Contact"
-	ADD COLUMN IF NOT EXISTS "AccountId" uuid,
-	ADD COLUMN IF NOT EXISTS "PhotoId" uuid;
-ALTER TABLE "SysLanguage"
-	ADD COLUMN IF NOT EXISTS "Code" varchar(250) NOT NULL DEFAULT '';
-
 -- Login job: the licence check of a login reads the user's licensed packages (SysLic, SysLicPackage, SysLicUser);
 -- the tables hold no licence, so the check sees demo mode (no SysLic row) as the program defines it.
-ALTER TABLE "SysLic"
-	ADD COLUMN IF NOT EXISTS "SysLicPackageId" uuid,
-	ADD COLUMN IF NOT EXISTS "LicVersion" varchar(250) NOT NULL DEFAULT '',
-	ADD COLUMN IF NOT EXISTS "Count" integer NOT NULL DEFAULT 0,
-	ADD COLUMN IF NOT EXISTS "StartDate" date,
-	ADD COLUMN IF NOT EXISTS "DueDate" date,
-	ADD COLUMN IF NOT EXISTS "Key" text NOT NULL DEFAULT '',
-	ADD COLUMN IF NOT EXISTS "LicType" integer NOT NULL DEFAULT 0,
-	ADD COLUMN IF NOT EXISTS "SSPSchemaCount" integer NOT NULL DEFAULT 0,
-	ADD COLUMN IF NOT EXISTS "SSPAdministratedSchemaCount" integer NOT NULL DEFAULT 0;
 CREATE TABLE IF NOT EXISTS "SysLicPackage" (
 	"Id" uuid PRIMARY KEY,
 	"CreatedOn" timestamp DEFAULT now(),
@@ -340,11 +366,16 @@ CREATE TABLE IF NOT EXISTS "SysLicPackage" (
 	"UseUserAssociation" boolean NOT NULL DEFAULT false,
 	"ServerConditionMaxCount" integer NOT NULL DEFAULT 0
 );
+-- SysLicUser has the columns of its schema; the library's inserts of a user's licence give no Id.
 CREATE TABLE IF NOT EXISTS "SysLicUser" (
-	"Id" uuid PRIMARY KEY,
+	"Id" uuid PRIMARY KEY DEFAULT gen_random_uuid(),
 	"SysLicPackageId" uuid,
 	"SysUserId" uuid,
-	"Active" boolean NOT NULL DEFAULT true
+	"Active" boolean NOT NULL DEFAULT true,
+	"CreatedOn" timestamp DEFAULT now(),
+	"CreatedById" uuid,
+	"ModifiedOn" timestamp DEFAULT now(),
+	"ModifiedById" uuid
 );
 
 -- Images job: the image store that ImageAPI writes and reads and EntityResource fetches images from.
@@ -403,18 +434,14 @@ CREATE TABLE "SysOperationAuditArch" (LIKE "SysOperationAudit" INCLUDING ALL);
 -- (SysFuncRoleInOrgRole), and writes each user's roles to SysAdminUnitInRole with their source (AdminUnitRoleSources)
 -- and the unit they come through (rows that go with their unit); the root role of portal users is the root of users
 -- of other connection types.
-ALTER TABLE "SysAdminUnitInRole"
-	ALTER COLUMN "Id" SET DEFAULT gen_random_uuid(),
-	DROP CONSTRAINT "SysAdminUnitInRole_SysAdminUnitId_fkey",
-	DROP CONSTRAINT "SysAdminUnitInRole_SysAdminUnitRoleId_fkey",
-	ADD FOREIGN KEY ("SysAdminUnitId") REFERENCES "SysAdminUnit"("Id") ON DELETE CASCADE,
-	ADD FOREIGN KEY ("SysAdminUnitRoleId") REFERENCES "SysAdminUnit"("Id") ON DELETE CASCADE,
-	ADD COLUMN IF NOT EXISTS "Source" integer,
-	ADD COLUMN IF NOT EXISTS "SourceAdminUnitId" uuid;
 CREATE TABLE "SysUserInRole" (
 	"Id" uuid PRIMARY KEY DEFAULT gen_random_uuid(),
 	"SysUserId" uuid NOT NULL REFERENCES "SysAdminUnit"("Id") ON DELETE CASCADE,
-	"SysRoleId" uuid NOT NULL REFERENCES "SysAdminUnit"("Id") ON DELETE CASCADE
+	"SysRoleId" uuid NOT NULL REFERENCES "SysAdminUnit"("Id") ON DELETE CASCADE,
+	"CreatedOn" timestamp DEFAULT now(),
+	"CreatedById" uuid,
+	"ModifiedOn" timestamp DEFAULT now(),
+	"ModifiedById" uuid
 );
 CREATE TABLE "SysAdminUnitGrantedRight" (
 	"Id" uuid PRIMARY KEY DEFAULT gen_random_uuid(),
@@ -428,7 +455,11 @@ CREATE TABLE "SysAdminUnitGrantedRight" (
 CREATE TABLE "SysFuncRoleInOrgRole" (
 	"Id" uuid PRIMARY KEY DEFAULT gen_random_uuid(),
 	"OrgRoleId" uuid NOT NULL,
-	"FuncRoleId" uuid NOT NULL
+	"FuncRoleId" uuid NOT NULL,
+	"CreatedOn" timestamp DEFAULT now(),
+	"CreatedById" uuid,
+	"ModifiedOn" timestamp DEFAULT now(),
+	"ModifiedById" uuid
 );
 INSERT INTO "SysAdminUnit"("Id", "Name", "SysAdminUnitTypeValue") VALUES
 	('720b771c-e7a7-4f31-9cfb-52cd21c3739f', 'All portal users', 1);
@@ -450,9 +481,18 @@ CREATE TABLE "SysUsrRightsRecordRight" (
 	"RightLevel" integer NOT NULL,
 	"Position" integer NOT NULL DEFAULT 0
 );
+-- SysAdminOperation has the columns of its schema (the Rights job below).
 CREATE TABLE "SysAdminOperation" (
 	"Id" uuid PRIMARY KEY,
-	"Code" varchar(250) NOT NULL
+	"Code" varchar(250) NOT NULL,
+	"CreatedOn" timestamp DEFAULT now(),
+	"CreatedById" uuid,
+	"ModifiedOn" timestamp DEFAULT now(),
+	"ModifiedById" uuid,
+	"Name" varchar(250) NOT NULL DEFAULT '',
+	"Description" varchar(250) NOT NULL DEFAULT '',
+	"SysFolderId" uuid,
+	"UseSystemOperationRestrictions" boolean NOT NULL DEFAULT false
 );
 CREATE TABLE "SysAdminOperationGrantee" (
 	"Id" uuid PRIMARY KEY,
@@ -497,12 +537,15 @@ CREATE TABLE "SysProfileData" (
 
 -- Client unit content job: the schema metadata, the content that the metadata processor extracts from it
 -- (SysSchemaContent) and the schemas of the workspace through which the content provider reads that content.
-ALTER TABLE "SysSchema" ADD COLUMN "MetaData" bytea;
 CREATE TABLE "SysSchemaContent" (
 	"Id" uuid PRIMARY KEY,
 	"SysSchemaId" uuid REFERENCES "SysSchema"("Id") ON DELETE CASCADE,
 	"ContentType" integer NOT NULL,
-	"Content" bytea
+	"Content" bytea,
+	"CreatedOn" timestamp DEFAULT now(),
+	"CreatedById" uuid,
+	"ModifiedOn" timestamp DEFAULT now(),
+	"ModifiedById" uuid
 );
 CREATE VIEW "VwSysSchemaInWorkspace" AS
 	SELECT "SysSchema"."Id", "SysSchema"."UId", "SysSchema"."Name", "SysPackage"."SysWorkspaceId",
@@ -512,10 +555,17 @@ CREATE VIEW "VwSysSchemaInWorkspace" AS
 		"SysSchema"."ModifiedById"
 	FROM "SysSchema" INNER JOIN "SysPackage" ON "SysPackage"."Id" = "SysSchema"."SysPackageId";
 
--- Process schemas job: the processes excluded from execution, read when a process schema writes its metadata.
+-- Process schemas job: the processes excluded from execution, read when a process schema writes its metadata (an
+-- entity save inserts them without Id).
 CREATE TABLE "SysProcessDisabled" (
-	"Id" uuid PRIMARY KEY,
-	"SysSchemaId" uuid NOT NULL
+	"Id" uuid PRIMARY KEY DEFAULT gen_random_uuid(),
+	"SysSchemaId" uuid NOT NULL,
+	"CreatedOn" timestamp DEFAULT now(),
+	"CreatedById" uuid,
+	"ModifiedOn" timestamp DEFAULT now(),
+	"ModifiedById" uuid,
+	"Name" varchar(250) NOT NULL DEFAULT '',
+	"Description" varchar(250) NOT NULL DEFAULT ''
 );
 
 -- Schemas, packages and workspaces: the package elements (assemblies, SQL scripts and their dependencies, schema
@@ -652,6 +702,7 @@ CREATE TABLE "SysEntitySchemaReference" (
 	"UsageType" integer NOT NULL DEFAULT 0,
 	"ReferenceSchemaId" uuid
 );
+-- The generators write the schema sources as UTF-8 bytes (a Binary column).
 CREATE TABLE "SysSchemaSource" (
 	"Id" uuid PRIMARY KEY DEFAULT gen_random_uuid(),
 	"CreatedOn" timestamp DEFAULT now(),
@@ -660,7 +711,7 @@ CREATE TABLE "SysSchemaSource" (
 	"ModifiedById" uuid,
 	"SysSchemaId" uuid REFERENCES "SysSchema"("Id") ON DELETE CASCADE,
 	"Name" varchar(250) NOT NULL DEFAULT '',
-	"Source" text NOT NULL DEFAULT ''
+	"Source" bytea
 );
 CREATE TABLE "SysPackageModule" (
 	"Id" uuid PRIMARY KEY,
@@ -709,56 +760,6 @@ INSERT INTO "SysSettings"("Id", "Name", "Code", "ValueTypeName") VALUES
 INSERT INTO "SysSettingsValue"("Id", "SysSettingsId", "SysAdminUnitId", "TextValue") VALUES
 	('3d5f0a42-7c1b-4e8a-9f26-1b7e4c9d2a34', '3d5f0a42-7c1b-4e8a-9f26-1b7e4c9d2a33',
 		'a29a3ba5-4b0d-de11-9a51-005056c00008', 'Customer');
-
--- System entity schema classes: the tables above that a system schema class describes get its columns (an entity
--- save writes them all; the disabled processes are inserted without Id).
-ALTER TABLE "SysUserInRole"
-	ADD COLUMN IF NOT EXISTS "CreatedOn" timestamp DEFAULT now(),
-	ADD COLUMN IF NOT EXISTS "CreatedById" uuid,
-	ADD COLUMN IF NOT EXISTS "ModifiedOn" timestamp DEFAULT now(),
-	ADD COLUMN IF NOT EXISTS "ModifiedById" uuid;
-ALTER TABLE "SysAdminUnitGrantedRight"
-	ADD COLUMN IF NOT EXISTS "CreatedOn" timestamp DEFAULT now(),
-	ADD COLUMN IF NOT EXISTS "CreatedById" uuid,
-	ADD COLUMN IF NOT EXISTS "ModifiedOn" timestamp DEFAULT now(),
-	ADD COLUMN IF NOT EXISTS "ModifiedById" uuid;
-ALTER TABLE "SysFuncRoleInOrgRole"
-	ADD COLUMN IF NOT EXISTS "CreatedOn" timestamp DEFAULT now(),
-	ADD COLUMN IF NOT EXISTS "CreatedById" uuid,
-	ADD COLUMN IF NOT EXISTS "ModifiedOn" timestamp DEFAULT now(),
-	ADD COLUMN IF NOT EXISTS "ModifiedById" uuid;
-ALTER TABLE "SysEntitySchemaOperationRight"
-	ADD COLUMN IF NOT EXISTS "CreatedOn" timestamp DEFAULT now(),
-	ADD COLUMN IF NOT EXISTS "CreatedById" uuid,
-	ADD COLUMN IF NOT EXISTS "ModifiedById" uuid;
-ALTER TABLE "SysSSPEntitySchemaAccessList"
-	ADD COLUMN IF NOT EXISTS "CreatedOn" timestamp DEFAULT now(),
-	ADD COLUMN IF NOT EXISTS "CreatedById" uuid,
-	ADD COLUMN IF NOT EXISTS "ModifiedOn" timestamp DEFAULT now(),
-	ADD COLUMN IF NOT EXISTS "ModifiedById" uuid,
-	ADD COLUMN IF NOT EXISTS "IsPreset" boolean NOT NULL DEFAULT false;
-ALTER TABLE "VwSysEntitySchemaInWorkspace"
-	ADD COLUMN IF NOT EXISTS "Id" uuid,
-	ADD COLUMN IF NOT EXISTS "CreatedOn" timestamp DEFAULT now(),
-	ADD COLUMN IF NOT EXISTS "CreatedById" uuid,
-	ADD COLUMN IF NOT EXISTS "ModifiedOn" timestamp DEFAULT now(),
-	ADD COLUMN IF NOT EXISTS "ModifiedById" uuid,
-	ADD COLUMN IF NOT EXISTS "ManagerName" varchar(250) NOT NULL DEFAULT '',
-	ADD COLUMN IF NOT EXISTS "ParentId" uuid,
-	ADD COLUMN IF NOT EXISTS "ExtendParent" boolean NOT NULL DEFAULT false,
-	ADD COLUMN IF NOT EXISTS "IsChanged" boolean NOT NULL DEFAULT false,
-	ADD COLUMN IF NOT EXISTS "NeedUpdateSourceCode" boolean NOT NULL DEFAULT false,
-	ADD COLUMN IF NOT EXISTS "SysPackageId" uuid,
-	ADD COLUMN IF NOT EXISTS "PackageUId" uuid,
-	ADD COLUMN IF NOT EXISTS "NeedUpdateStructure" boolean NOT NULL DEFAULT false;
-ALTER TABLE "SysProcessDisabled"
-	ALTER COLUMN "Id" SET DEFAULT gen_random_uuid(),
-	ADD COLUMN IF NOT EXISTS "CreatedOn" timestamp DEFAULT now(),
-	ADD COLUMN IF NOT EXISTS "CreatedById" uuid,
-	ADD COLUMN IF NOT EXISTS "ModifiedOn" timestamp DEFAULT now(),
-	ADD COLUMN IF NOT EXISTS "ModifiedById" uuid,
-	ADD COLUMN IF NOT EXISTS "Name" varchar(250) NOT NULL DEFAULT '',
-	ADD COLUMN IF NOT EXISTS "Description" varchar(250) NOT NULL DEFAULT '';
 
 -- The resource texts of DorraVex.Core and DorraVex.Common ship with the library: the primary culture is the
 -- culture of the shipped texts (en-US), so the texts are the fallback of every culture.
@@ -943,29 +944,10 @@ BEGIN
 		CALL "tsp_ActualizeUserRoles"(user_id);
 	END LOOP;
 END $$;
--- Entity saves of Contact, Account and SysSettings: the columns of their schemas; LicManager reads the type of the
--- customer's account (Account.TypeId).
-ALTER TABLE "Contact"
-	ADD COLUMN IF NOT EXISTS "Description" varchar(250) NOT NULL DEFAULT '',
-	ADD COLUMN IF NOT EXISTS "Email" varchar(250) NOT NULL DEFAULT '';
-ALTER TABLE "Account"
-	ADD COLUMN IF NOT EXISTS "Description" varchar(250) NOT NULL DEFAULT '',
-	ADD COLUMN IF NOT EXISTS "TypeId" uuid;
-ALTER TABLE "SysSettings"
-	ADD COLUMN IF NOT EXISTS "SysFolderId" uuid;
--- Rights job: the columns of SysAdminOperation's schema and the administration operations that the library checks
+-- Rights job: the administration operations that the library checks
 -- (none is granted here: the system user's engine does not ask); the column rights, the default record rights and
 -- their sources (Author, Default, Manual, Owner), the one-row table of the record rights rebuild, and the record
 -- rights table of Contact (administered by records when the workspace says so).
-ALTER TABLE "SysAdminOperation"
-	ADD COLUMN IF NOT EXISTS "CreatedOn" timestamp DEFAULT now(),
-	ADD COLUMN IF NOT EXISTS "CreatedById" uuid,
-	ADD COLUMN IF NOT EXISTS "ModifiedOn" timestamp DEFAULT now(),
-	ADD COLUMN IF NOT EXISTS "ModifiedById" uuid,
-	ADD COLUMN IF NOT EXISTS "Name" varchar(250) NOT NULL DEFAULT '',
-	ADD COLUMN IF NOT EXISTS "Description" varchar(250) NOT NULL DEFAULT '',
-	ADD COLUMN IF NOT EXISTS "SysFolderId" uuid,
-	ADD COLUMN IF NOT EXISTS "UseSystemOperationRestrictions" boolean NOT NULL DEFAULT false;
 UPDATE "SysAdminOperation" SET "Name" = "Code";
 INSERT INTO "SysAdminOperation"("Id", "Code", "Name")
 	SELECT gen_random_uuid(), "Code", "Code" FROM (VALUES ('CanInsertEverything'), ('CanUpdateEverything'),
@@ -1102,13 +1084,6 @@ CREATE TABLE "SysIsolatedRecord" (
 	"RecordId" uuid NOT NULL,
 	"ExternalAccessId" uuid REFERENCES "ExternalAccess"("Id") ON DELETE CASCADE
 );
--- Licences: the columns of SysLicUser's schema; the library's inserts of a user's licence give no Id.
-ALTER TABLE "SysLicUser"
-	ALTER COLUMN "Id" SET DEFAULT gen_random_uuid(),
-	ADD COLUMN IF NOT EXISTS "CreatedOn" timestamp DEFAULT now(),
-	ADD COLUMN IF NOT EXISTS "CreatedById" uuid,
-	ADD COLUMN IF NOT EXISTS "ModifiedOn" timestamp DEFAULT now(),
-	ADD COLUMN IF NOT EXISTS "ModifiedById" uuid;
 
 -- Process tables: the process instances, their element data, parameter values, collections and flow schemas that
 -- the process storages write and read, the process and element log with the process statuses, the listeners,
@@ -1443,17 +1418,3 @@ BEGIN
 	EXECUTE format('INSERT INTO %I ("Key", "Value", "GroupKey") VALUES ($1, $2, $3)', "StorageName")
 		USING "Key", "Value", "GroupKey";
 END $$;
-
-
--- The workspace builds: saving a schema writes its resource texts marked as changed (a workspace copy inserts them
--- without Id) and the content with its audit columns; the generators write the schema sources as UTF-8 bytes (a
--- Binary column).
-ALTER TABLE "SysLocalizableValue" ADD COLUMN IF NOT EXISTS "IsChanged" boolean NOT NULL DEFAULT false,
-	ALTER COLUMN "Id" SET DEFAULT gen_random_uuid();
-ALTER TABLE "SysSchemaContent"
-	ADD COLUMN IF NOT EXISTS "CreatedOn" timestamp DEFAULT now(),
-	ADD COLUMN IF NOT EXISTS "CreatedById" uuid,
-	ADD COLUMN IF NOT EXISTS "ModifiedOn" timestamp DEFAULT now(),
-	ADD COLUMN IF NOT EXISTS "ModifiedById" uuid;
-ALTER TABLE "SysSchemaSource" ALTER COLUMN "Source" DROP DEFAULT, ALTER COLUMN "Source" DROP NOT NULL,
-	ALTER COLUMN "Source" TYPE bytea USING convert_to("Source", 'UTF8');
