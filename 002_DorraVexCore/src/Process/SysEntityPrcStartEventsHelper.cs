@@ -9,8 +9,8 @@ namespace DorraVex.Core.Process
 	#region Class: SysEntityPrcStartEventsHelper
 
 	/// <summary>
-	/// Reads the start events of the process schemas (SysEntityPrcStartEvent) once and keeps them until the cache is
-	/// cleared.
+	/// Reads the start events of the process schemas of the workspace (SysEntityPrcStartEvent) once and keeps them
+	/// until the cache is cleared.
 	/// </summary>
 	internal class SysEntityPrcStartEventsHelper : ISysEntityPrcStartEventsHelper
 	{
@@ -66,7 +66,9 @@ namespace DorraVex.Core.Process
 				.Column("SysEntityPrcStartEvent", "WaitingRandomSignal")
 				.Column("SysEntityPrcStartEvent", "Signal")
 				.From("SysEntityPrcStartEvent")
-				.LeftOuterJoin("SysSchema").On("SysSchema", "Id").IsEqual("SysEntityPrcStartEvent", "ProcessSchemaId")
+				.InnerJoin("VwSysSchemaInWorkspace").As("SysSchema")
+					.On("SysSchema", "Id").IsEqual("SysEntityPrcStartEvent", "ProcessSchemaId")
+				.Where("SysSchema", "SysWorkspaceId").IsEqual(Column.Parameter(_userConnection.Workspace.Id))
 				as Select;
 			DBTypeConverter typeConverter = _userConnection.DBTypeConverter;
 			using (DBExecutor dbExecutor = _userConnection.EnsureDBConnection()) {

@@ -63,7 +63,8 @@ namespace DorraVex.Tests.Packages
 		}
 
 		/// <summary>
-		/// Deletes the packages that <paramref name="packageIds"/> selects, with their schemas and the rows of both.
+		/// Deletes the packages that <paramref name="packageIds"/> selects, with their schemas and the rows of both
+		/// (the start events of their processes too).
 		/// </summary>
 		internal static void DeletePackages(UserConnection userConnection, Func<Select> packageIds) {
 			new Delete(userConnection).From("SysPackageSchemaData").Where("SysPackageId").In(packageIds()).Execute();
@@ -71,6 +72,8 @@ namespace DorraVex.Tests.Packages
 				new Delete(userConnection).From(table).Where("SysSchemaId").In(new Select(userConnection)
 					.Column("Id").From("SysSchema").Where("SysPackageId").In(packageIds())).Execute();
 			}
+			new Delete(userConnection).From("SysEntityPrcStartEvent").Where("ProcessSchemaId").In(new Select(userConnection)
+				.Column("Id").From("SysSchema").Where("SysPackageId").In(packageIds())).Execute();
 			foreach (string table in new[] { "SysLocalizableValue", "SysSchema", "SysPackageDependency" }) {
 				new Delete(userConnection).From(table).Where("SysPackageId").In(packageIds()).Execute();
 			}

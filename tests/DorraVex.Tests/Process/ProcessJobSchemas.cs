@@ -63,16 +63,26 @@ namespace DorraVex.Tests.Process
 		}
 
 		/// <summary>
-		/// Saves the schema that <see cref="Create"/> makes, unless a schema of that name is saved already.
+		/// Saves the schema that <see cref="Create"/> makes, under <paramref name="name"/> with a suffix of its own.
 		/// </summary>
 		public static ProcessSchema Save(UserConnection userConnection, string name,
 				Func<ProcessSchema, ProcessSchemaStartEvent> createStart,
 				Func<ProcessSchema, ProcessSchemaFlowElement[]> addElements) {
 			ProcessSchemaManager manager = userConnection.ProcessSchemaManager;
-			if (manager.FindItemByName(name) == null) {
-				manager.Save(userConnection, Create(userConnection, name, createStart, addElements), true);
-			}
-			return manager.GetInstanceFromMetaData(manager.GetItemByName(name).UId);
+			ISchemaManagerItem<ProcessSchema> item = Create(userConnection,
+				name + Guid.NewGuid().ToString("N").Substring(0, 8), createStart, addElements);
+			manager.Save(userConnection, item, true);
+			return manager.GetInstanceFromMetaData(item.UId);
+		}
+
+		/// <summary>
+		/// Deletes the package with its schemas and their start events, and drops the start events that the engine
+		/// read: a package without a repository would stop a later clean-up of the workspace from source control.
+		/// </summary>
+		public static void DeletePackage(UserConnection userConnection) {
+			DorraVex.Tests.Packages.PackageInstallTests.DeletePackages(userConnection, () => new Select(userConnection)
+				.Column("Id").From("SysPackage").Where("Name").IsEqual(Column.Parameter(PackageName)) as Select);
+			DorraVex.Core.DI.CoreApiContainer.Resolve<ISysEntityPrcStartEventsHelper>().ClearCache();
 		}
 
 		private static ProcessSchemaFlowElement Add(ProcessSchema schema, ProcessSchemaFlowElement element,

@@ -13,7 +13,7 @@ namespace DorraVex.Tests.Process
 	/// the waiting element is completed through the engine, with and without parameter values.
 	/// </summary>
 	[Collection("AppConnection")]
-	public class ProcessSignalTests
+	public class ProcessSignalTests : IDisposable
 	{
 
 		private readonly UserConnection _userConnection;
@@ -23,12 +23,16 @@ namespace DorraVex.Tests.Process
 			_userConnection = app.UserConnection;
 		}
 
-		private Guid Start(string schemaName, Func<ProcessSchema, ProcessSchemaFlowElement> createWaiting) {
-			ProcessJobSchemas.Save(_userConnection, schemaName, null,
-				schema => new[] { createWaiting(schema) });
-			ProcessDescriptor descriptor = _userConnection.ProcessEngine.ProcessExecutor.Execute(schemaName);
+		public void Dispose() {
+			ProcessJobSchemas.DeletePackage(_userConnection);
+		}
+
+		private Guid[] StartTwo(string schemaName, Func<ProcessSchema, ProcessSchemaFlowElement> createWaiting) {
+			string name = ProcessJobSchemas.Save(_userConnection, schemaName, null,
+				schema => new[] { createWaiting(schema) }).Name;
+			ProcessDescriptor descriptor = _userConnection.ProcessEngine.ProcessExecutor.Execute(name);
 			Assert.Equal(ProcessStatus.Running, descriptor.ProcessStatus);
-			return descriptor.UId;
+			return new[] { descriptor.UId, _userConnection.ProcessEngine.ProcessExecutor.Execute(name).UId };
 		}
 
 		private string ReadStatus(Guid processId) {
@@ -49,16 +53,17 @@ namespace DorraVex.Tests.Process
 		[Fact]
 		public void ThrowSignal_TwoProcessesWaitingForIt_BothGoOn() {
 			const string signal = "UsrProcessSignalTestSignal";
-			Guid first = Start("UsrProcessSignalTest", schema => CreateSignalEvent(schema, signal));
-			Guid second = _userConnection.ProcessEngine.ProcessExecutor.Execute("UsrProcessSignalTest").UId;
+			Guid[] started = StartTwo("UsrProcessSignalTest", schema => CreateSignalEvent(schema, signal));
+			Guid first = started[0], second = started[1];
 			_userConnection.ProcessEngine.ThrowSignal(null, signal);
 			Assert.Equal(new[] { "Done", "Done" }, new[] { ReadStatus(first), ReadStatus(second) });
 		}
 
 		[Fact]
 		public void CompleteExecuting_WaitingElement_ProcessGoesOn() {
-			Guid first = Start("UsrProcessCompleteTest", schema => CreateSignalEvent(schema, "UsrProcessCompleteTestSignal"));
-			Guid second = _userConnection.ProcessEngine.ProcessExecutor.Execute("UsrProcessCompleteTest").UId;
+			Guid[] started = StartTwo("UsrProcessCompleteTest",
+				schema => CreateSignalEvent(schema, "UsrProcessCompleteTestSignal"));
+			Guid first = started[0], second = started[1];
 			Assert.True(_userConnection.ProcessEngine.CompleteExecuting(ReadWaitingElementId(first)));
 			ProcessDescriptor descriptor = _userConnection.ProcessEngine.CompleteExecuting(ReadWaitingElementId(second),
 				new Dictionary<string, object>());
