@@ -72,6 +72,16 @@ namespace DorraVex.Core.Process
 			return instance;
 		}
 
+		protected ProcessFlowElement CreateIntermediateCatchMessageInstance(
+				ProcessSchemaIntermediateCatchMessageEvent schemaIntermediateCatchMessageEvent) {
+			// Serialized to the database like the signal event, so the engine's ThrowMessage finds it waiting.
+			return new ProcessIntermediateCatchMessageEvent(UserConnection) {
+				SerializeToDB = true,
+				IsLogging = schemaIntermediateCatchMessageEvent.IsLogging,
+				Message = schemaIntermediateCatchMessageEvent.Message
+			};
+		}
+
 		protected ProcessUserTask CreateUserTaskInstance(ProcessSchemaUserTask schemaUserTask) {
 			var userTaskSchemaManager = UserConnection.ProcessUserTaskSchemaManager;
 			

@@ -185,6 +185,7 @@ namespace DorraVex.Core.Process
 			FormulaTaskName,
 			SubProcessName,
 			IntermediateCatchSignalName,
+			IntermediateCatchMessageName,
 			IntermediateThrowSignalName,
 			IntermediateCatchTimerEventName,
 			CoreUserTaskName,

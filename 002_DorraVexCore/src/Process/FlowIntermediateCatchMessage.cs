@@ -23,19 +23,17 @@ namespace DorraVex.Core.Process
         #region Methods: Public
 
         /// <summary>
-        /// Only a throw message element ("ITM") whose Message equals this catcher's Message passes;
-        /// any other predecessor is ignored without error.
+        /// Only a throw message element ("ITM") whose Message equals this catcher's Message passes, or no
+        /// predecessor (the catcher's waiting process element has completed); any other is ignored without error.
         /// </summary>
         public override void Accept(FlowVisitor visitor, FlowElement previousFlowElement)
         {
-            if (previousFlowElement.BpmnElementName != "ITM")
+            if (previousFlowElement != null && previousFlowElement.BpmnElementName != "ITM")
             {
                 return;
             }
-            // The cast relies on every "ITM" element being a FlowIntermediateThrowMessage; another
-            // type with that code would throw here.
-            FlowIntermediateThrowMessage throwMessage = (FlowIntermediateThrowMessage)previousFlowElement;
-            if (throwMessage.Message != Message)
+            var throwMessage = previousFlowElement as FlowIntermediateThrowMessage;
+            if (throwMessage != null && throwMessage.Message != Message)
             {
                 return;
             }

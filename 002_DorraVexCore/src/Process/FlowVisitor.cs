@@ -265,6 +265,10 @@ namespace DorraVex.Core.Process
 			}
 
 			FlowElement flowElement = queueItem.FlowElement.FlowSchema.GetFlowElementInstance(queueItem.FlowElement);
+			// A message thrown inside the process is caught at once; a catcher reached by its flow waits as an element.
+			if (queueItem.PreviousFlowElement is FlowIntermediateThrowMessage) {
+				return AcceptFlowElement(queueItem);
+			}
 			_flowService.ExecuteElement(flowElement, this);
 			// After a "TE" element the walk stops here; it continues when the task's response
 			// arrives.

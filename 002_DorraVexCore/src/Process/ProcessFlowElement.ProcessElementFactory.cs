@@ -59,6 +59,9 @@ namespace DorraVex.Core.Process
 					var intermediateCatchSignalEventSchema = (ProcessSchemaIntermediateCatchSignalEvent)schemaElement;
 					element = CreateIntermediateCatchSignalInstance(intermediateCatchSignalEventSchema);
 					break;
+				case "ICM":
+					element = CreateIntermediateCatchMessageInstance((ProcessSchemaIntermediateCatchMessageEvent)schemaElement);
+					break;
 				case "ITS":
 					var schemaIntermediateThrowSignalEvent = (ProcessSchemaIntermediateThrowSignalEvent)schemaElement;
 					element = CreateIntermediateThrowSignalInstance(schemaIntermediateThrowSignalEvent);

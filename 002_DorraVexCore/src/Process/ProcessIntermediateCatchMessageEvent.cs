@@ -6,5 +6,12 @@ namespace DorraVex.Core.Process {
 		public ProcessIntermediateCatchMessageEvent() { }
 		public ProcessIntermediateCatchMessageEvent(UserConnection userConnection) : base(userConnection) { }
 		public string Message { get; set; }
+
+		/// <summary>
+		/// Waits until the message is thrown to the process.
+		/// </summary>
+		protected override bool InternalExecute(ProcessExecutingContext context) {
+			return false;
+		}
 	}
 }

@@ -1,0 +1,44 @@
+namespace DorraVex.Tests.Process
+{
+	using System;
+	using DorraVex.Core;
+	using DorraVex.Core.DB;
+	using DorraVex.Core.Process;
+	using DorraVex.Tests.PostgreSql;
+	using Xunit;
+
+	/// <summary>
+	/// A process of its own that waits at an intermediate message event goes on when the message is thrown to it.
+	/// </summary>
+	[Collection("AppConnection")]
+	public class ProcessMessageTests : IDisposable
+	{
+
+		private readonly UserConnection _userConnection;
+
+		public ProcessMessageTests(PostgreSqlApp app) {
+			app.AppConnection.InitializeWorkspace("Default");
+			_userConnection = app.UserConnection;
+		}
+
+		public void Dispose() {
+			DorraVex.Tests.Packages.PackageInstallTests.DeletePackages(_userConnection, () => new Select(_userConnection)
+				.Column("Id").From("SysPackage").Where("Name").IsEqual(Column.Parameter("UsrProcessJobsTests")) as Select);
+		}
+
+		[Fact]
+		public void ThrowMessage_ProcessWaitingForIt_GoesOn() {
+			ProcessJobSchemas.Save(_userConnection, "UsrProcessMessageTest", null,
+				schema => new ProcessSchemaFlowElement[] {
+					new ProcessSchemaIntermediateCatchMessageEvent(schema) { Message = "UsrProcessMessageTestMessage" }
+				});
+			ProcessDescriptor descriptor = _userConnection.ProcessEngine.ProcessExecutor.Execute("UsrProcessMessageTest");
+			Assert.Equal(ProcessStatus.Running, descriptor.ProcessStatus);
+			_userConnection.ProcessEngine.ThrowMessage(descriptor.UId.ToString(), "UsrProcessMessageTestMessage");
+			Assert.Equal("Done", new Select(_userConnection).Column("SysProcessStatus", "Name").From("SysProcessLog")
+				.InnerJoin("SysProcessStatus").On("SysProcessStatus", "Id").IsEqual("SysProcessLog", "StatusId")
+				.Where("SysProcessLog", "Id").IsEqual(Column.Parameter(descriptor.UId)).ExecuteScalar<string>());
+		}
+
+	}
+}
