@@ -1431,3 +1431,17 @@ CREATE TABLE IF NOT EXISTS "CampaignParticipantOp" (
 	"SessionId" uuid,
 	"IsReadyToSync" boolean NOT NULL DEFAULT false
 );
+
+-- Processes waiting on records: the records a process is linked to (IProcessEntityDataStorage, ProcessDataStorage).
+CREATE TABLE IF NOT EXISTS "SysProcessEntity" (
+	"Id" uuid PRIMARY KEY DEFAULT gen_random_uuid(),
+	"CreatedOn" timestamp DEFAULT now(),
+	"CreatedById" uuid,
+	"ModifiedOn" timestamp DEFAULT now(),
+	"ModifiedById" uuid,
+	"SysProcessId" uuid NOT NULL,
+	"EntitySchemaUId" uuid NOT NULL,
+	"EntityId" uuid NOT NULL,
+	"EntityDisplayValue" varchar(250) NOT NULL DEFAULT ''
+);
+CREATE INDEX IF NOT EXISTS "IX_SysProcessEntity_Entity" ON "SysProcessEntity"("EntitySchemaUId", "EntityId");

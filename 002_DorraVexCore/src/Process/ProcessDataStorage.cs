@@ -21,7 +21,7 @@ namespace DorraVex.Core.Process
 	/// intermediate events of the process instances in SysProcessData, SysProcessElementData, SysPrcParameterData,
 	/// SysPrcCollectionStore, SysEntityCommonPrcEl and SysProcessIntermediateEvent.
 	/// </summary>
-	internal class ProcessDataStorage : IProcessDataStorage
+	internal class ProcessDataStorage : IProcessDataStorage, IProcessEntityDataStorage
 	{
 
 		#region Constants: Private
@@ -32,6 +32,7 @@ namespace DorraVex.Core.Process
 		private const string CollectionTableName = "SysPrcCollectionStore";
 		private const string ListenerTableName = "SysEntityCommonPrcEl";
 		private const string IntermediateEventTableName = "SysProcessIntermediateEvent";
+		private const string ProcessEntityTableName = "SysProcessEntity";
 
 		#endregion
 
@@ -658,6 +659,73 @@ namespace DorraVex.Core.Process
 			foreach (Guid processUId in processUIds) {
 				DeleteCollectionItems(processUId, null);
 			}
+		}
+
+		/// <inheritdoc />
+		public void SetProcessListener(EntityProcessListenerData listenerData, UserConnection userConnection) {
+			Register(new ProcessListenerData {
+				EntitySchemaUId = userConnection.EntitySchemaManager.GetInstanceByName(listenerData.SchemaName).UId,
+				RecordId = listenerData.PrimaryColumnValue,
+				RecordChangeType = listenerData.ChangeType,
+				ProcessElementUId = listenerData.ProcessElementUId,
+				UserId = userConnection.CurrentUser.Id
+			}, false);
+		}
+
+		/// <inheritdoc />
+		public IList<DashboardItem> GetDashboardItems(int rowCount, Guid entitySchemaUId, Guid entityId, Guid cultureId) {
+			var items = new List<DashboardItem>();
+			Select select = new Select(_userConnection).Top(rowCount)
+				.Column("SysProcessElementToDo", "Id")
+				.Column(ProcessEntityTableName, "EntityId")
+				.Column(ProcessEntityTableName, "EntitySchemaUId")
+				.Column("SysProcessElementToDo", "Title").As("ElementCaption")
+				.Column("SysProcessElementToDo", "StartDate").As("Date")
+				.Column("Contact", "Name").As("ContactName")
+				.Column("SysAdminUnit", "Name").As("RoleName")
+				.Column("SysProcessElementToDo", "ProcessSchemaUId")
+				.Column("SysProcessElementToDo", "ExtraData")
+				.From("SysProcessElementToDo")
+				.InnerJoin(ProcessEntityTableName).On(ProcessEntityTableName, "SysProcessId")
+					.IsEqual("SysProcessElementToDo", "SysProcessDataId")
+				.LeftOuterJoin("Contact").On("Contact", "Id").IsEqual("SysProcessElementToDo", "ContactId")
+				.LeftOuterJoin("SysAdminUnit").On("SysAdminUnit", "Id").IsEqual("SysProcessElementToDo", "GroupId")
+				.Where(ProcessEntityTableName, "EntitySchemaUId").IsEqual(Column.Parameter(entitySchemaUId))
+				.And(ProcessEntityTableName, "EntityId").IsEqual(Column.Parameter(entityId))
+				.OrderByDesc("SysProcessElementToDo", "StartDate") as Select;
+			Read(select, reader => items.Add(new DashboardItem(reader)));
+			return items;
+		}
+
+		/// <inheritdoc />
+		public bool GetIsProcessEntityExist(Guid processId, Guid entitySchemaUId, Guid entityId) {
+			bool exists = false;
+			Select select = new Select(_userConnection).Column("Id").From(ProcessEntityTableName)
+				.Where("SysProcessId").IsEqual(Column.Parameter(processId))
+				.And("EntitySchemaUId").IsEqual(Column.Parameter(entitySchemaUId))
+				.And("EntityId").IsEqual(Column.Parameter(entityId)) as Select;
+			Read(select, reader => exists = true);
+			return exists;
+		}
+
+		/// <inheritdoc />
+		public void RegisterProcessEntity(Guid processId, Guid entitySchemaUId, Guid entityId, Guid userId,
+				string primaryDisplayColumnValue) {
+			DateTime now = DateTime.UtcNow;
+			Execute(new Insert(_userConnection).Into(ProcessEntityTableName)
+				.Set("Id", Column.Parameter(Guid.NewGuid()))
+				.Set("CreatedOn", Column.Parameter(now)).Set("CreatedById", GuidParameter(userId))
+				.Set("ModifiedOn", Column.Parameter(now)).Set("ModifiedById", GuidParameter(userId))
+				.Set("SysProcessId", Column.Parameter(processId))
+				.Set("EntitySchemaUId", Column.Parameter(entitySchemaUId))
+				.Set("EntityId", Column.Parameter(entityId))
+				.Set("EntityDisplayValue", Column.Parameter(primaryDisplayColumnValue ?? string.Empty)));
+		}
+
+		/// <inheritdoc />
+		public void RemoveProcessEntities(Guid processUId) {
+			Execute(new Delete(_userConnection).From(ProcessEntityTableName)
+				.Where("SysProcessId").IsEqual(Column.Parameter(processUId)));
 		}
 
 		#endregion

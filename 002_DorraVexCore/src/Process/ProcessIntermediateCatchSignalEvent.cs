@@ -230,6 +230,11 @@ namespace DorraVex.Core.Process
 		public override bool CompleteExecuting(params object[] parameters) {
 			bool result = base.CompleteExecuting(parameters);
 			DeleteRandomSignal();
+			// A completed element no longer waits for its record.
+			if (WaitingEntitySignal) {
+				((ProcessEngine)UserConnection.ProcessEngine).RemoveProcessListener(RecordId, EntitySchemaUId, UId,
+					EntitySignal);
+			}
 			return result;
 		}
 

@@ -55,6 +55,7 @@ namespace DorraVex.Core.Process
 		private Collection<string> _entityChangedColumns;
 		private LocalizableString _localizableEntityFilters;
 		private string _entityFilters;
+		private readonly Guid _recordIdParameterUId = new Guid("{47564F35-AE5B-46BF-AC42-0FEEA35F0778}");
 
 		#endregion
 
@@ -179,6 +180,15 @@ namespace DorraVex.Core.Process
 		#endregion
 
 		#region Methods: Protected
+
+		/// <summary>
+		/// Adds the parameter that gives the record whose change the event waits for.
+		/// </summary>
+		protected override void InitializeSchemaParameters(ProcessSchemaParameterCollection parameters) {
+			base.InitializeSchemaParameters(parameters);
+			AddParameterIfNotExists(parameters, _recordIdParameterUId, RecordIdParameterName,
+				DataValueType.GuidDataValueTypeUId).Caption = GetCaptionRecordIdParameter();
+		}
 
 		/// <summary>
 		/// Applies value to metadata property.
