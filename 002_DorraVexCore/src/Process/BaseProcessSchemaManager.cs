@@ -629,9 +629,12 @@ namespace DorraVex.Core.Process
 			}
 			Guid processSchemaId = item.Id;
 			// Before a process is removed, its running instances are marked cancelled, and its
-			// to-dos, persistent store, runtime data, flow schema and rights are cleared under the
-			// system connection.
+			// to-dos, persistent store, runtime data, record start events, flow schema and rights are
+			// cleared under the system connection.
 			ProcessLogStorage.UpdateProcessStatusBySchemaId(processSchemaId, ProcessStatus.Cancelled);
+			new Delete(AppConnection.SystemUserConnection).From("SysEntityPrcStartEvent")
+				.Where("ProcessSchemaId").IsEqual(Column.Parameter(processSchemaId)).Execute();
+			GetSysEntityPrcStartEventsHelper().ClearCache();
 			ProcessElementToDoHelper.DeleteByProcessSchemaId(processSchemaId);
 			PersistentStoreHelper.DeleteByProcessSchemaId(processSchemaId);
 			RemoveRunningProcessData(AppConnection.SystemUserConnection, processSchemaId);

@@ -12,7 +12,7 @@ namespace DorraVex.Tests.Process
 	/// the validation of its design.
 	/// </summary>
 	[Collection("AppConnection")]
-	public class ProcessAdministrationTests
+	public class ProcessAdministrationTests : IDisposable
 	{
 
 		private readonly UserConnection _userConnection;
@@ -22,6 +22,10 @@ namespace DorraVex.Tests.Process
 			app.AppConnection.InitializeWorkspace("Default");
 			_userConnection = app.UserConnection;
 			_manager = _userConnection.ProcessSchemaManager;
+		}
+
+		public void Dispose() {
+			ProcessJobSchemas.DeletePackage(_userConnection);
 		}
 
 		private ProcessSchema SaveSchema() {

@@ -1,6 +1,7 @@
 namespace DorraVex.Tests.Process
 {
 	using System;
+	using System.Linq;
 	using DorraVex.Common;
 	using DorraVex.Core;
 	using DorraVex.Core.DB;
@@ -73,6 +74,25 @@ namespace DorraVex.Tests.Process
 				manager.Save(userConnection, Create(userConnection, name, createStart, addElements), true);
 			}
 			return manager.GetInstanceFromMetaData(manager.GetItemByName(name).UId);
+		}
+
+		/// <summary>
+		/// Removes the schemas of the tests' package through <see cref="ProcessSchemaManager"/> (with what they
+		/// listen and schedule), then the package, so a later workspace clean-up finds no package without a repository.
+		/// </summary>
+		public static void DeletePackage(UserConnection userConnection) {
+			Guid packageUId = new Select(userConnection).Column("UId").From("SysPackage")
+				.Where("Name").IsEqual(Column.Parameter(PackageName)).ExecuteScalar<Guid>();
+			if (packageUId.IsEmpty()) {
+				return;
+			}
+			ProcessSchemaManager manager = userConnection.ProcessSchemaManager;
+			foreach (ISchemaManagerItem<ProcessSchema> item in manager.GetItems()
+					.Where(item => item.PackageUId == packageUId).ToList()) {
+				manager.RemoveItemByUId(item.UId, userConnection);
+			}
+			DorraVex.Tests.Packages.PackageInstallTests.DeletePackages(userConnection, () => new Select(userConnection)
+				.Column("Id").From("SysPackage").Where("UId").IsEqual(Column.Parameter(packageUId)) as Select);
 		}
 
 		private static ProcessSchemaFlowElement Add(ProcessSchema schema, ProcessSchemaFlowElement element,

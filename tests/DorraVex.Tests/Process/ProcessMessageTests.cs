@@ -22,8 +22,7 @@ namespace DorraVex.Tests.Process
 		}
 
 		public void Dispose() {
-			DorraVex.Tests.Packages.PackageInstallTests.DeletePackages(_userConnection, () => new Select(_userConnection)
-				.Column("Id").From("SysPackage").Where("Name").IsEqual(Column.Parameter("UsrProcessJobsTests")) as Select);
+			ProcessJobSchemas.DeletePackage(_userConnection);
 		}
 
 		[Fact]

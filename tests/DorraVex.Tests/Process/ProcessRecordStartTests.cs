@@ -13,7 +13,7 @@ namespace DorraVex.Tests.Process
 	/// starts one process each.
 	/// </summary>
 	[Collection("AppConnection")]
-	public class ProcessRecordStartTests
+	public class ProcessRecordStartTests : IDisposable
 	{
 
 		private const string SchemaName = "UsrProcessRecordStartTest";
@@ -23,6 +23,10 @@ namespace DorraVex.Tests.Process
 		public ProcessRecordStartTests(PostgreSqlApp app) {
 			app.AppConnection.InitializeWorkspace("Default");
 			_userConnection = app.UserConnection;
+		}
+
+		public void Dispose() {
+			ProcessJobSchemas.DeletePackage(_userConnection);
 		}
 
 		private int CountStartedProcesses(Guid schemaId) {

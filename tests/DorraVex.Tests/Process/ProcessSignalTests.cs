@@ -13,7 +13,7 @@ namespace DorraVex.Tests.Process
 	/// the waiting element is completed through the engine, with and without parameter values.
 	/// </summary>
 	[Collection("AppConnection")]
-	public class ProcessSignalTests
+	public class ProcessSignalTests : IDisposable
 	{
 
 		private readonly UserConnection _userConnection;
@@ -21,6 +21,10 @@ namespace DorraVex.Tests.Process
 		public ProcessSignalTests(PostgreSqlApp app) {
 			app.AppConnection.InitializeWorkspace("Default");
 			_userConnection = app.UserConnection;
+		}
+
+		public void Dispose() {
+			ProcessJobSchemas.DeletePackage(_userConnection);
 		}
 
 		private Guid Start(string schemaName, Func<ProcessSchema, ProcessSchemaFlowElement> createWaiting) {

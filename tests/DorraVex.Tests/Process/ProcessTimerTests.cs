@@ -15,7 +15,7 @@ namespace DorraVex.Tests.Process
 	/// removes the job), and the job starts the process through the engine.
 	/// </summary>
 	[Collection("AppConnection")]
-	public class ProcessTimerTests
+	public class ProcessTimerTests : IDisposable
 	{
 
 		private readonly UserConnection _userConnection;
@@ -23,6 +23,10 @@ namespace DorraVex.Tests.Process
 		public ProcessTimerTests(PostgreSqlApp app) {
 			app.AppConnection.InitializeWorkspace("Default");
 			_userConnection = app.UserConnection;
+		}
+
+		public void Dispose() {
+			ProcessJobSchemas.DeletePackage(_userConnection);
 		}
 
 		private int CountStartedProcesses(Guid schemaId) {
