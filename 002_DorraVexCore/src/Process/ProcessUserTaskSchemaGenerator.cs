@@ -681,11 +681,10 @@ namespace DorraVex.Core.Process {
 			commonUsingCollection.Add("DorraVex.Core.DB");
 			commonUsingCollection.Add("DorraVex.Core.Entities");
 			commonUsingCollection.Add("DorraVex.Core.Process");
-			// Standalone assembly packages stop here, without the UI and Newtonsoft.Json usings.
+			// Standalone assembly packages stop here, without the Newtonsoft.Json usings.
 			if (GetIsStandaloneAssemblyPackage(schema.PackageUId)) {
 				return;
 			}
-			commonUsingCollection.Add("DorraVex.UI.WebControls.Controls");
 			commonUsingCollection.Add("Newtonsoft.Json");
 			commonUsingCollection.Add("Newtonsoft.Json.Linq");
 		}
