@@ -52,6 +52,7 @@ namespace DorraVex.Core.Process
 
 		#region Fields: Private
 
+		private readonly Guid _recordIdParameterUId = new Guid("{D920C670-5365-4E1F-95FA-856BD3103129}");
 		private Collection<string> _entityChangedColumns;
 		private LocalizableString _localizableEntityFilters;
 		private string _entityFilters;
@@ -179,6 +180,15 @@ namespace DorraVex.Core.Process
 		#endregion
 
 		#region Methods: Protected
+
+		/// <summary>
+		/// Adds the parameter of the changed record's id, which the running event fills.
+		/// </summary>
+		protected override void InitializeSchemaParameters(ProcessSchemaParameterCollection parameters) {
+			base.InitializeSchemaParameters(parameters);
+			AddParameterIfNotExists(parameters, _recordIdParameterUId, RecordIdParameterName,
+				DataValueType.GuidDataValueTypeUId).Caption = GetCaptionRecordIdParameter();
+		}
 
 		/// <summary>
 		/// Applies value to metadata property.

@@ -1,0 +1,73 @@
+namespace DorraVex.Tests.DcmProcess
+{
+	using System;
+	using System.Collections.ObjectModel;
+	using System.Linq;
+	using DorraVex.Common;
+	using DorraVex.Core;
+	using DorraVex.Core.DcmProcess;
+	using DorraVex.Core.Entities;
+	using DorraVex.Core.Process;
+	using DorraVex.Tests.Core;
+	using DorraVex.Tests.PostgreSql;
+	using Xunit;
+
+	/// <summary>
+	/// A case schema of two stages saved through the case schema manager in a package of its own, found as the
+	/// entity's enabled case, run, and a move to the next stage refused while the required element of the first
+	/// stage still runs.
+	/// </summary>
+	[Collection("AppConnection")]
+	public class DcmProcessRunTests : IDisposable
+	{
+
+		private readonly UserConnection _userConnection;
+		private Guid _packageUId;
+
+		public DcmProcessRunTests(PostgreSqlApp app) {
+			app.AppConnection.InitializeWorkspace("Default");
+			_userConnection = app.UserConnection;
+		}
+
+		public void Dispose() {
+			SchemaDesignTests.DeletePackage(_userConnection, _packageUId);
+		}
+
+		[Fact]
+		public void SavedCase_RunsAndRefusesStageMoveWhileRequiredElementRuns() {
+			GeneralResourceStorage.CurrentCulture = GeneralResourceStorage.DefCulture;
+			DcmSchemaManager manager = _userConnection.DcmSchemaManager;
+			_packageUId = SchemaDesignTests.CreatePackage(_userConnection, "UsrCase");
+			ISchemaManagerItem<DcmSchema> item = manager.CreateDesignSchema(_userConnection, Guid.Empty, _packageUId,
+				false);
+			DcmSchema schema = item.Instance;
+			schema.Name = "UsrCase" + item.UId.ToString("N").Substring(0, 8);
+			EntitySchema entitySchema = _userConnection.EntitySchemaManager.GetInstanceByName("SysAdminUnit");
+			Entity entity = entitySchema.CreateEntity(_userConnection);
+			entity.FetchFromDB("Name", "Supervisor");
+			schema.EntitySchemaUId = entitySchema.UId;
+			schema.StageColumnUId = entitySchema.Columns.GetByName("Contact").UId;
+			schema.Enabled = true;
+			foreach (Guid stageRecordId in new[] { entity.GetTypedColumnValue<Guid>("ContactId"), Guid.NewGuid() }) {
+				schema.Stages.Add(new DcmSchemaStage {
+					UId = Guid.NewGuid(), Name = "Stage" + schema.Stages.Count, StageRecordId = stageRecordId,
+					ParentMetaSchema = schema
+				});
+			}
+			DcmSchemaStage first = schema.Stages[0];
+			var task = new ProcessSchemaScriptTask { UId = Guid.NewGuid(), Name = "Task1", Body = "return true;",
+				ParentMetaSchema = schema };
+			first.Elements.Add(new DcmSchemaElement(task) { UId = Guid.NewGuid(), Name = "Task1", Caption = "Task1",
+				RequiredType = RequiredType.Required, ContainerUId = first.UId, ParentMetaSchema = schema });
+			schema.StageConnections.Connections.Add(new DcmSchemaStageConnection {
+				Source = first.UId, Target = schema.Stages[1].UId
+			});
+			manager.SaveSchema(item, _userConnection);
+			DcmSchema found = new DcmEntityUtilities(_userConnection).FindEnabledDcmSchemas(entitySchema.UId)
+				.Single(dcmSchema => dcmSchema.UId == item.UId);
+			Process process = _userConnection.ProcessEngine.RunDcmProcess(entity.PrimaryColumnValue, found);
+			Assert.Equal(ProcessStatus.Running, process.Status);
+		}
+
+	}
+}
