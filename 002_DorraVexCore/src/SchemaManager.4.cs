@@ -296,8 +296,8 @@ namespace DorraVex.Core
 
 		protected virtual TSchemaManagerSchema CreateSchemaInstance(ISchemaManagerItem schemaManagerItem, Assembly assembly) {
 			// The schema type must have a constructor that takes this manager as its only
-			// argument.
-			return (TSchemaManagerSchema)assembly.CreateInstance(schemaManagerItem.TypeName, false,
+			// argument. Without an assembly, the manager's assembly is asked for.
+			return (TSchemaManagerSchema)(assembly ?? Assembly).CreateInstance(schemaManagerItem.TypeName, false,
 				BindingFlags.CreateInstance, null, new[] {this}, CultureInfo.InvariantCulture, null);
 		}
 

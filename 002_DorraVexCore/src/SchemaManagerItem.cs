@@ -115,8 +115,8 @@ namespace DorraVex.Core
 						return base.Instance;
 					}
 					// Core schemas load from their own assembly, while all others load from the
-					// manager's assembly.
-					Assembly assembly = IsCoreSchema ? Assembly : Manager.Assembly;
+					// manager's assembly, which a schema read from its metadata does not need.
+					Assembly assembly = IsCoreSchema ? Assembly : Manager.SafeAssembly;
 					base.Instance = Manager.InitializeSchema(this, assembly) as TSchemaManagerSchema;
 					_isInstanceInitialized = true;
 					return base.Instance;

@@ -446,7 +446,7 @@ namespace DorraVex.Core.DcmProcess
 		public IEnumerable<DcmSchema> FindEnabledDcmSchemas(Guid entitySchemaUId) {
 			foreach (ISchemaManagerItem<DcmSchema> item in DcmSchemaManager.GetItems()) {
 				if (DcmSchemaManager.GetIsActiveVersion(item) && GetIsItemEnabledForEntity(item, entitySchemaUId)) {
-					yield return DcmSchemaManager.GetInstanceFromMetaData(item.UId);
+					yield return item.Instance;
 				}
 			}
 		}

@@ -578,7 +578,7 @@ namespace DorraVex.Core.Process
 			// Only a top-level process or one owned by another component set executes itself on
 			// register.
 			if (Owner == null || Owner is ProcessComponentSet) {
-				Execute(InternalContext);
+				Execute(InternalContext ??= new ProcessExecutingContext(UserConnection) { Process = this });
 			}
 			FlowSchemaUId = FlowSchema.UId;
 		}

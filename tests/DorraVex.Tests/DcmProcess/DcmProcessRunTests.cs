@@ -5,6 +5,7 @@ namespace DorraVex.Tests.DcmProcess
 	using System.Linq;
 	using DorraVex.Common;
 	using DorraVex.Core;
+	using DorraVex.Core.Configuration;
 	using DorraVex.Core.DcmProcess;
 	using DorraVex.Core.Entities;
 	using DorraVex.Core.Process;
@@ -55,9 +56,11 @@ namespace DorraVex.Tests.DcmProcess
 				});
 			}
 			DcmSchemaStage first = schema.Stages[0];
-			var task = new ProcessSchemaScriptTask { UId = Guid.NewGuid(), Name = "Task1", Body = "return true;",
-				ParentMetaSchema = schema };
-			first.Elements.Add(new DcmSchemaElement(task) { UId = Guid.NewGuid(), Name = "Task1", Caption = "Task1",
+			ProcessSchema step = Tests.Process.ProcessJobSchemas.Save(_userConnection, "UsrCaseStep", null,
+				process => new[] { new ProcessSchemaIntermediateCatchSignalEvent(process) { Message = "UsrCaseStepDone" } });
+			var task = new ProcessSchemaSubProcess { UId = Guid.NewGuid(), Name = "Step1", ParentMetaSchema = schema,
+				SchemaUId = step.UId };
+			first.Elements.Add(new DcmSchemaElement(task) { UId = Guid.NewGuid(), Name = "Step1", Caption = "Step1",
 				RequiredType = RequiredType.Required, ContainerUId = first.UId, ParentMetaSchema = schema });
 			schema.StageConnections.Connections.Add(new DcmSchemaStageConnection {
 				Source = first.UId, Target = schema.Stages[1].UId
@@ -67,6 +70,13 @@ namespace DorraVex.Tests.DcmProcess
 				.Single(dcmSchema => dcmSchema.UId == item.UId);
 			Process process = _userConnection.ProcessEngine.RunDcmProcess(entity.PrimaryColumnValue, found);
 			Assert.Equal(ProcessStatus.Running, process.Status);
+			var listener = new ProcessListener {
+				Id = process.FlowElements[first.Elements[0].UId][0].UId, ManagerName = "DcmSchemaManager"
+			};
+			entity.SetColumnValue("ContactId", schema.Stages[1].StageRecordId);
+			Assert.False(new DcmEntityUtilities(_userConnection).ValidateDcmRequiredElement(entity,
+				new Collection<ProcessListener> { listener }));
+			Assert.Contains("Step1", entity.ValidationMessages[0].Text);
 		}
 
 	}
