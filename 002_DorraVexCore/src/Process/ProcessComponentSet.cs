@@ -1430,16 +1430,13 @@ namespace DorraVex.Core.Process
 			// Guid.Empty is passed as the default value for the flow schema id.
 			writer.WriteValue(FlowSchemaUIdPropertyName, FlowSchemaUId, Guid.Empty);
 			base.WritePropertiesData(writer, shouldWriteElements);
-			// With no background tokens the method returns before WriteFinishObject, so the object
-			// opened by WriteStartObject is closed only when tokens are written.
-			if (BackgroundTokens.IsNullOrEmpty()) {
-				return;
+			if (!BackgroundTokens.IsNullOrEmpty()) {
+				writer.WriteStartCollection(ProcessBackgroundTokensPropertyName);
+				foreach (ProcessBackgroundToken token in BackgroundTokens.Values) {
+					token.WritePropertiesData(writer);
+				}
+				writer.WriteFinishCollection();
 			}
-			writer.WriteStartCollection(ProcessBackgroundTokensPropertyName);
-			foreach (ProcessBackgroundToken token in BackgroundTokens.Values) {
-				token.WritePropertiesData(writer);
-			}
-			writer.WriteFinishCollection();
 			writer.WriteFinishObject();
 		}
 		
