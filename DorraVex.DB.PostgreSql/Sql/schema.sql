@@ -1431,3 +1431,16 @@ CREATE TABLE IF NOT EXISTS "CampaignParticipantOp" (
 	"SessionId" uuid,
 	"IsReadyToSync" boolean NOT NULL DEFAULT false
 );
+
+-- Process jobs: cases and campaigns
+-- The records a process is linked to (a case is linked to its record while it waits for the record's stage).
+CREATE TABLE "SysProcessEntity" (
+	"Id" uuid PRIMARY KEY DEFAULT gen_random_uuid(),
+	"CreatedOn" timestamp DEFAULT now(),
+	"CreatedById" uuid,
+	"SysProcessId" uuid NOT NULL,
+	"EntitySchemaUId" uuid NOT NULL,
+	"EntityId" uuid NOT NULL,
+	"EntityDisplayValue" varchar(250) NOT NULL DEFAULT ''
+);
+CREATE INDEX ON "SysProcessEntity"("EntitySchemaUId", "EntityId");

@@ -186,6 +186,8 @@ namespace DorraVex.Core.DI
 			services.AddTransient<IScriptSession, ScriptSession>();
 			services.AddTransient<IProcessDataStorage>(serviceProvider => new ProcessDataStorage(
 				GetSystemUserConnection(serviceProvider), serviceProvider.GetRequiredService<DBExecutorFactory>()));
+			services.AddTransient<IProcessEntityDataStorage>(serviceProvider => new ProcessDataStorage(
+				GetSystemUserConnection(serviceProvider), serviceProvider.GetRequiredService<DBExecutorFactory>()));
 			services.AddTransient<IProcessLogStorage>(serviceProvider => new ProcessLogStorage(
 				GetSystemUserConnection(serviceProvider), serviceProvider.GetRequiredService<DBExecutorFactory>()));
 			services.AddTransient<IFlowSchemaStorage>(serviceProvider => new FlowSchemaStorage(

@@ -21,7 +21,7 @@ namespace DorraVex.Core.Process
 	/// intermediate events of the process instances in SysProcessData, SysProcessElementData, SysPrcParameterData,
 	/// SysPrcCollectionStore, SysEntityCommonPrcEl and SysProcessIntermediateEvent.
 	/// </summary>
-	internal class ProcessDataStorage : IProcessDataStorage
+	internal class ProcessDataStorage : IProcessDataStorage, IProcessEntityDataStorage
 	{
 
 		#region Constants: Private
@@ -32,6 +32,7 @@ namespace DorraVex.Core.Process
 		private const string CollectionTableName = "SysPrcCollectionStore";
 		private const string ListenerTableName = "SysEntityCommonPrcEl";
 		private const string IntermediateEventTableName = "SysProcessIntermediateEvent";
+		private const string ProcessEntityTableName = "SysProcessEntity";
 
 		#endregion
 
@@ -250,6 +251,61 @@ namespace DorraVex.Core.Process
 		#endregion
 
 		#region Methods: Public
+
+		/// <inheritdoc />
+		public void SetProcessListener(EntityProcessListenerData listenerData, UserConnection userConnection) {
+			Register(new ProcessListenerData {
+				EntitySchemaUId = userConnection.EntitySchemaManager.GetInstanceByName(listenerData.SchemaName).UId,
+				RecordId = listenerData.PrimaryColumnValue, RecordChangeType = listenerData.ChangeType,
+				ProcessElementUId = listenerData.ProcessElementUId, UserId = userConnection.CurrentUser.ContactId
+			}, false);
+		}
+
+		/// <inheritdoc />
+		public IList<DashboardItem> GetDashboardItems(int rowCount, Guid entitySchemaUId, Guid entityId,
+				Guid cultureId) {
+			var items = new List<DashboardItem>();
+			Select select = new Select(_userConnection).Top(rowCount)
+				.Column("ToDo", "Id").Column(ProcessEntityTableName, "EntityId")
+				.Column(ProcessEntityTableName, "EntitySchemaUId").Column("ToDo", "Title").As("ElementCaption")
+				.Column("ToDo", "StartDate").As("Date").Column("Contact", "Name").As("ContactName")
+				.Column("Role", "Name").As("RoleName").Column("ToDo", "ProcessSchemaUId").Column("ToDo", "ExtraData")
+				.From(ProcessEntityTableName)
+				.InnerJoin("SysProcessElementToDo").As("ToDo")
+					.On("ToDo", "SysProcessDataId").IsEqual(ProcessEntityTableName, "SysProcessId")
+				.LeftOuterJoin("Contact").On("Contact", "Id").IsEqual("ToDo", "ContactId")
+				.LeftOuterJoin("SysAdminUnit").As("Role").On("Role", "Id").IsEqual("ToDo", "GroupId")
+				.Where(ProcessEntityTableName, "EntitySchemaUId").IsEqual(Column.Parameter(entitySchemaUId))
+				.And(ProcessEntityTableName, "EntityId").IsEqual(Column.Parameter(entityId))
+				.OrderByDesc("ToDo", "StartDate") as Select;
+			Read(select, reader => items.Add(new DashboardItem(reader)));
+			return items;
+		}
+
+		/// <inheritdoc />
+		public bool GetIsProcessEntityExist(Guid processId, Guid entitySchemaUId, Guid entityId) {
+			bool exists = false;
+			Read(new Select(_userConnection).Column("Id").From(ProcessEntityTableName)
+				.Where("SysProcessId").IsEqual(Column.Parameter(processId))
+				.And("EntitySchemaUId").IsEqual(Column.Parameter(entitySchemaUId))
+				.And("EntityId").IsEqual(Column.Parameter(entityId)) as Select, reader => exists = true);
+			return exists;
+		}
+
+		/// <inheritdoc />
+		public void RegisterProcessEntity(Guid processId, Guid entitySchemaUId, Guid entityId, Guid userId,
+				string primaryDisplayColumnValue) {
+			Execute(new Insert(_userConnection).Into(ProcessEntityTableName)
+				.Set("CreatedById", GuidParameter(userId)).Set("SysProcessId", Column.Parameter(processId))
+				.Set("EntitySchemaUId", Column.Parameter(entitySchemaUId)).Set("EntityId", Column.Parameter(entityId))
+				.Set("EntityDisplayValue", Column.Parameter(primaryDisplayColumnValue ?? string.Empty)));
+		}
+
+		/// <inheritdoc />
+		public void RemoveProcessEntities(Guid processUId) {
+			Execute(new Delete(_userConnection).From(ProcessEntityTableName)
+				.Where("SysProcessId").IsEqual(Column.Parameter(processUId)));
+		}
 
 		/// <inheritdoc />
 		public void Register(ProcessElementData data) {
