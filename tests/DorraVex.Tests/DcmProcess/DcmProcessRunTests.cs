@@ -24,6 +24,7 @@ namespace DorraVex.Tests.DcmProcess
 
 		private readonly UserConnection _userConnection;
 		private Guid _packageUId;
+		private Process _process;
 
 		public DcmProcessRunTests(PostgreSqlApp app) {
 			app.AppConnection.InitializeWorkspace("Default");
@@ -31,6 +32,7 @@ namespace DorraVex.Tests.DcmProcess
 		}
 
 		public void Dispose() {
+			_process?.CancelExecution();
 			SchemaDesignTests.DeletePackage(_userConnection, _packageUId);
 		}
 
@@ -68,15 +70,14 @@ namespace DorraVex.Tests.DcmProcess
 			manager.SaveSchema(item, _userConnection);
 			DcmSchema found = new DcmEntityUtilities(_userConnection).FindEnabledDcmSchemas(entitySchema.UId)
 				.Single(dcmSchema => dcmSchema.UId == item.UId);
-			Process process = _userConnection.ProcessEngine.RunDcmProcess(entity.PrimaryColumnValue, found);
+			Process process = _process = _userConnection.ProcessEngine.RunDcmProcess(entity.PrimaryColumnValue, found);
 			Assert.Equal(ProcessStatus.Running, process.Status);
-			var listener = new ProcessListener {
-				Id = process.FlowElements[first.Elements[0].UId][0].UId, ManagerName = "DcmSchemaManager"
-			};
 			entity.SetColumnValue("ContactId", schema.Stages[1].StageRecordId);
-			Assert.False(new DcmEntityUtilities(_userConnection).ValidateDcmRequiredElement(entity,
-				new Collection<ProcessListener> { listener }));
-			Assert.Contains("Step1", entity.ValidationMessages[0].Text);
+			Collection<ProcessListener> listeners = _userConnection.ProcessEngine.GetProcessListeners(_userConnection,
+				entity, EntityChangeType.Updated);
+			Assert.Contains(listeners, listener => listener.ManagerName == "DcmSchemaManager");
+			Assert.False(new DcmEntityUtilities(_userConnection).ValidateDcmRequiredElement(entity, listeners));
+			Assert.IsType<EntityDcmRequiredElementValidationMessage>(Assert.Single(entity.ValidationMessages));
 		}
 
 	}
