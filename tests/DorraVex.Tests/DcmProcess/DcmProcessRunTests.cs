@@ -6,6 +6,8 @@ namespace DorraVex.Tests.DcmProcess
 	using DorraVex.Common;
 	using DorraVex.Core;
 	using DorraVex.Core.Configuration;
+	using DorraVex.Core.DB;
+	using DorraVex.Core.DI;
 	using DorraVex.Core.DcmProcess;
 	using DorraVex.Core.Entities;
 	using DorraVex.Core.Process;
@@ -33,6 +35,10 @@ namespace DorraVex.Tests.DcmProcess
 
 		public void Dispose() {
 			_process?.CancelExecution();
+			new Delete(_userConnection).From("SysEntityPrcStartEvent").Where("ProcessSchemaId").In(new Select(_userConnection)
+				.Column("Id").From("SysSchema").Where("SysPackageId").In(new Select(_userConnection).Column("Id")
+					.From("SysPackage").Where("UId").IsEqual(Column.Parameter(_packageUId)))).Execute();
+			CoreApiContainer.Resolve<ISysEntityPrcStartEventsHelper>().ClearCache();
 			SchemaDesignTests.DeletePackage(_userConnection, _packageUId);
 		}
 
@@ -58,10 +64,14 @@ namespace DorraVex.Tests.DcmProcess
 				});
 			}
 			DcmSchemaStage first = schema.Stages[0];
-			ProcessSchema step = Tests.Process.ProcessJobSchemas.Save(_userConnection, "UsrCaseStep", null,
-				process => new[] { new ProcessSchemaIntermediateCatchSignalEvent(process) { Message = "UsrCaseStepDone" } });
+			ISchemaManagerItem<ProcessSchema> step = Tests.Process.ProcessJobSchemas.Create(_userConnection,
+				"UsrCaseStep" + item.UId.ToString("N").Substring(0, 8), null, process => new[] {
+					new ProcessSchemaIntermediateCatchSignalEvent(process) { Message = "UsrCaseStepDone" } }, _packageUId);
+			step.Instance.CreatedInPackageId = new Select(_userConnection).Column("Id").From("SysPackage")
+				.Where("UId").IsEqual(Column.Parameter(_packageUId)).ExecuteScalar<Guid>();
+			_userConnection.ProcessSchemaManager.Save(_userConnection, step, true);
 			var task = new ProcessSchemaSubProcess { UId = Guid.NewGuid(), Name = "Step1", ParentMetaSchema = schema,
-				SchemaUId = step.UId };
+				SchemaUId = step.Instance.UId };
 			first.Elements.Add(new DcmSchemaElement(task) { UId = Guid.NewGuid(), Name = "Step1", Caption = "Step1",
 				RequiredType = RequiredType.Required, ContainerUId = first.UId, ParentMetaSchema = schema });
 			schema.StageConnections.Connections.Add(new DcmSchemaStageConnection {

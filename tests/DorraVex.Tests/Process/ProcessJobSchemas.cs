@@ -32,14 +32,15 @@ namespace DorraVex.Tests.Process
 		/// <summary>
 		/// Creates the schema: the start event that <paramref name="createStart"/> makes (a plain start event when
 		/// null), then the elements that
-		/// <paramref name="addElements"/> adds in a row, then a terminate event.
+		/// <paramref name="addElements"/> adds in a row, then a terminate event; in the tests' package unless
+		/// <paramref name="packageUId"/> names another.
 		/// </summary>
 		public static ISchemaManagerItem<ProcessSchema> Create(UserConnection userConnection, string name,
 				Func<ProcessSchema, ProcessSchemaStartEvent> createStart,
-				Func<ProcessSchema, ProcessSchemaFlowElement[]> addElements) {
+				Func<ProcessSchema, ProcessSchemaFlowElement[]> addElements, Guid? packageUId = null) {
 			GeneralResourceStorage.CurrentCulture = GeneralResourceStorage.DefCulture;
 			ProcessSchemaManager manager = userConnection.ProcessSchemaManager;
-			Guid packageId = EnsurePackage(userConnection);
+			Guid packageId = packageUId ?? EnsurePackage(userConnection);
 			var item = (ISchemaManagerItem<ProcessSchema>)((ISchemaManager)manager)
 				.CreateSchema(name, null, userConnection, true);
 			ProcessSchema schema = item.Instance;
