@@ -4,6 +4,7 @@ namespace DorraVex.Core.Process
 	using System.Collections.Generic;
 	using System.Linq;
 	using DorraVex.Common;
+	using DorraVex.Core.Campaign;
 	using DorraVex.Core.DI;
 	using DorraVex.Core.PubSub;
 
@@ -55,9 +56,13 @@ namespace DorraVex.Core.Process
 			if (!_options.UseSpecifiedVersion) {
 				item = ProcessSchemaManager.GetActiveVersionItem(item);
 			}
+			return Execute((IBaseProcessSchemaManagerItem)item, parameterValues, resultParameterNames);
+		}
+
+		private ProcessDescriptor Execute(IBaseProcessSchemaManagerItem item,
+				IReadOnlyDictionary<string, string> parameterValues, IEnumerable<string> resultParameterNames) {
 			var runner = (ProcessRunner)CoreApiContainer.Resolve<ProcessRunnerFactory>()(_userConnection, false);
-			Process process = runner.CreateProcess(runner.GetSchema((IBaseProcessSchemaManagerItem)item,
-				ProcessStartType.Manual));
+			Process process = runner.CreateProcess(runner.GetSchema(item, ProcessStartType.Manual));
 			string[] names = resultParameterNames?.ToArray() ?? Array.Empty<string>();
 			if (names.Length > 0) {
 				process.ParameterValueReceiver = CoreApiContainer.Resolve<ParameterValueReceiverFactory>()(names);
@@ -79,11 +84,6 @@ namespace DorraVex.Core.Process
 		private ISchemaManagerItem<ProcessSchema> GetItemByCaption(string processSchemaCaption) {
 			return ProcessSchemaManager.FindItemByCaption(processSchemaCaption)
 				?? throw CreateSchemaNotFoundException(processSchemaCaption);
-		}
-
-		private ISchemaManagerItem<ProcessSchema> GetItemByUId(Guid processSchemaUId) {
-			return ProcessSchemaManager.FindItemByUId(processSchemaUId)
-				?? throw CreateSchemaNotFoundException(processSchemaUId);
 		}
 
 		#endregion
@@ -160,7 +160,12 @@ namespace DorraVex.Core.Process
 		/// <inheritdoc />
 		public ProcessDescriptor Execute(Guid processSchemaUId, IReadOnlyDictionary<string, string> parameterValues,
 				IEnumerable<string> resultParameterNames) {
-			return Execute(GetItemByUId(processSchemaUId), parameterValues, resultParameterNames);
+			// A campaign runs as the process of its own schema.
+			ISchemaManagerItem<ProcessSchema> item = ProcessSchemaManager.FindItemByUId(processSchemaUId);
+			return item != null ? Execute(item, parameterValues, resultParameterNames)
+				: Execute((IBaseProcessSchemaManagerItem)(((CampaignSchemaManager)_userConnection
+					.GetSchemaManager(nameof(CampaignSchemaManager))).FindItemByUId(processSchemaUId)
+					?? throw CreateSchemaNotFoundException(processSchemaUId)), parameterValues, resultParameterNames);
 		}
 
 		/// <inheritdoc />

@@ -18,7 +18,7 @@ namespace DorraVex.Tests.Campaign
 
 		#region Class: Elements of the designer
 
-		private class AudienceElement : CampaignSchemaElement, IScheduledExecutionCondition
+		internal class AudienceElement : CampaignSchemaElement, IScheduledExecutionCondition
 		{
 			public AudienceElement() {
 				ElementType = CampaignSchemaElementType.AsyncTask | CampaignSchemaElementType.AddAudience;
@@ -28,7 +28,7 @@ namespace DorraVex.Tests.Campaign
 			public override object Clone() => new AudienceElement(this);
 		}
 
-		private class ActionElement : CampaignSchemaElement
+		internal class ActionElement : CampaignSchemaElement
 		{
 			public ActionElement() {
 				ElementType = CampaignSchemaElementType.AsyncTask | CampaignSchemaElementType.Sessioned;
@@ -37,7 +37,7 @@ namespace DorraVex.Tests.Campaign
 			public override object Clone() => new ActionElement(this);
 		}
 
-		private class ExitElement : CampaignSchemaElement
+		internal class ExitElement : CampaignSchemaElement
 		{
 			public ExitElement() {
 				ElementType = CampaignSchemaElementType.FinalizeAudience;
@@ -46,7 +46,7 @@ namespace DorraVex.Tests.Campaign
 			public override object Clone() => new ExitElement(this);
 		}
 
-		private class TransitionElement : CampaignSchemaElement, ITransitionPriority
+		internal class TransitionElement : CampaignSchemaElement, ITransitionPriority
 		{
 			public TransitionElement() {
 				ElementType = CampaignSchemaElementType.Transition;
@@ -58,14 +58,14 @@ namespace DorraVex.Tests.Campaign
 
 		#endregion
 
-		private static T Add<T>(CampaignSchema schema, T element, string name) where T : CampaignSchemaElement {
+		internal static T Add<T>(CampaignSchema schema, T element, string name) where T : CampaignSchemaElement {
 			element.UId = Guid.NewGuid();
 			element.Name = name;
 			schema.FlowElements.Add(element);
 			return element;
 		}
 
-		private static void Connect(CampaignSchemaElement source, CampaignSchemaElement target) {
+		internal static void Connect(CampaignSchemaElement source, CampaignSchemaElement target) {
 			source.Outgoings.Add(target);
 			target.Incomings.Add(source);
 		}
