@@ -913,9 +913,9 @@ namespace DorraVex.Core.Process
 				ProcessParameterInfo parameterInfo = item.Value.Clone();
 				result.Add(item.Key, parameterInfo);
 			});
-			var processParametersMapInfo =
-				(GlobalAppSettings.FeatureUseForceGenerateFlowSchema ? ForceGetFlowSchema(schema) : GetFlowSchema(schema.Id))
-				.ParametersMapInfo;
+			// A schema that does not save its flow schema (a campaign) generates it, as its process does.
+			var processParametersMapInfo = (GlobalAppSettings.FeatureUseForceGenerateFlowSchema
+				? ForceGetFlowSchema(schema) : schema.ForceGetFlowSchema(Guid.Empty, false)).ParametersMapInfo;
 			if (processParametersMapInfo == null) {
 				return result;
 			}
