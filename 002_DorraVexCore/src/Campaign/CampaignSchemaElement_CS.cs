@@ -84,6 +84,8 @@ namespace DorraVex.Core.Campaign
 		private const string PositionMetaIndex = "Position";
 		private const string IsExpandedPropertyName = "IsExpanded";
 		private const string SizePropertyName = "Size";
+		private const string IncomingsPropertyName = "Incomings";
+		private const string OutgoingsPropertyName = "Outgoings";
 		private string _typeName;
 		private FlowElementCollection _incomings;
 		private FlowElementCollection _outgoings;
@@ -216,6 +218,14 @@ namespace DorraVex.Core.Campaign
 					Size = reader.GetValue<Size>();
 					break;
 				}
+				case IncomingsPropertyName:
+				case OutgoingsPropertyName: {
+					Collection<Guid> uIds = reader.CurrentName == IncomingsPropertyName ? _incomingUIds : _outgoingUIds;
+					foreach (string uId in (Collection<string>)reader.GetSerializableObjectValue()) {
+						uIds.Add(new Guid(uId));
+					}
+					break;
+				}
 			}
 		}
 		
@@ -244,6 +254,11 @@ namespace DorraVex.Core.Campaign
 			writer.WriteValue(PositionMetaIndex, typeof(Point), Position, Point.Empty);
 			writer.WriteValue(IsExpandedPropertyName, IsExpanded, false);
 			writer.WriteValue(SizePropertyName, typeof(Size), Size, Size.Empty);
+			// The links are kept by the UIds of the linked elements.
+			writer.WriteSerializableObjectValue(IncomingsPropertyName,
+				new Collection<string>(Incomings.Select(element => element.UId.ToString()).ToList()));
+			writer.WriteSerializableObjectValue(OutgoingsPropertyName,
+				new Collection<string>(Outgoings.Select(element => element.UId.ToString()).ToList()));
 		}
 
 		public override object Clone() {

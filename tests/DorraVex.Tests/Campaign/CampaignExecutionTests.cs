@@ -53,7 +53,10 @@ namespace DorraVex.Tests.Campaign
 			};
 			schema.ExecutionConfig = config;
 			manager.SaveSchema(item, _userConnection);
-			manager.GetInstanceByUId(item.UId).ExecutionConfig = config;
+			var saved = (SchemaManagerItem<CampaignSchema>)manager.GetItemByUId(item.UId);
+			saved.DropInstance();
+			saved.Instance.ExecutionConfig = config;
+			Assert.Equal(toAction.UId, Assert.Single(saved.Instance.FlowElements.GetByUId(audience.UId).Outgoings).UId);
 			ProcessDescriptor descriptor = _userConnection.ProcessEngine.ProcessExecutor.Execute(item.UId);
 			Assert.Equal(ProcessStatus.Done, descriptor.ProcessStatus);
 		}
