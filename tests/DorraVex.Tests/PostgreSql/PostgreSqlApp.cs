@@ -1,6 +1,7 @@
 namespace DorraVex.Tests.PostgreSql
 {
 	using System;
+	using System.Collections.Generic;
 	using System.Configuration;
 	using DorraVex.Core;
 	using DorraVex.Core.DB;
@@ -33,21 +34,26 @@ namespace DorraVex.Tests.PostgreSql
 			AppConnection = new AppConnection();
 			AppConnection.Initialize(group);
 			UserConnection = AppConnection.SystemUserConnection;
-			_sessionCache = Store.Cache[CacheLevel.Session];
+			foreach (CacheLevel level in Enum.GetValues(typeof(CacheLevel))) {
+				_caches[level] = Store.Cache[level];
+			}
 		}
 
-		private readonly ICacheStore _sessionCache;
+		private readonly Dictionary<CacheLevel, ICacheStore> _caches = new Dictionary<CacheLevel, ICacheStore>();
 
 		public AppConnection AppConnection { get; }
 
 		public UserConnection UserConnection { get; }
 
 		/// <summary>
-		/// Makes this application the container's and its session cache the process's again, after another start.
+		/// Makes this application the container's and its caches (with the workspace's schema managers) the
+		/// process's again, after another start.
 		/// </summary>
 		public void MakeCurrent() {
 			CoreApiContainer.AppConnection = AppConnection;
-			Store.Cache[CacheLevel.Session] = _sessionCache;
+			foreach (KeyValuePair<CacheLevel, ICacheStore> cache in _caches) {
+				Store.Cache[cache.Key] = cache.Value;
+			}
 		}
 
 		public void Dispose() {
