@@ -5,6 +5,7 @@ namespace DorraVex.Tests.Campaign
 	using DorraVex.Core;
 	using DorraVex.Core.Campaign;
 	using DorraVex.Core.Campaign.Enums;
+	using DorraVex.Core.Packages;
 	using DorraVex.Core.Process;
 	using DorraVex.Tests.Core;
 	using DorraVex.Tests.PostgreSql;
@@ -19,11 +20,13 @@ namespace DorraVex.Tests.Campaign
 	public class CampaignExecutionTests : IDisposable
 	{
 
+		private readonly PostgreSqlApp _app;
 		private readonly UserConnection _userConnection;
 		private Guid _packageUId;
 
 		public CampaignExecutionTests(PostgreSqlApp app) {
 			app.AppConnection.InitializeWorkspace("Default");
+			_app = app;
 			_userConnection = app.UserConnection;
 		}
 
@@ -55,10 +58,22 @@ namespace DorraVex.Tests.Campaign
 			manager.SaveSchema(item, _userConnection);
 			var saved = (SchemaManagerItem<CampaignSchema>)manager.GetItemByUId(item.UId);
 			saved.DropInstance();
-			saved.Instance.ExecutionConfig = config;
 			Assert.Equal(toAction.UId, Assert.Single(saved.Instance.FlowElements.GetByUId(audience.UId).Outgoings).UId);
-			ProcessDescriptor descriptor = _userConnection.ProcessEngine.ProcessExecutor.Execute(item.UId);
-			Assert.Equal(ProcessStatus.Done, descriptor.ProcessStatus);
+			// The campaign's end calls the event handlers of the workspace assembly, which a new start loads.
+			WorkspaceBuilderUtility.CreateWorkspaceBuilder(_app.AppConnection)
+				.Build(_app.AppConnection.Workspace, out BuildResultType resultType);
+			Assert.Equal(BuildResultType.Success, resultType);
+			var started = new PostgreSqlApp();
+			try {
+				started.AppConnection.InitializeWorkspace("Default");
+				UserConnection userConnection = started.UserConnection;
+				((CampaignSchemaManager)userConnection.GetSchemaManager(nameof(CampaignSchemaManager)))
+					.GetInstanceByUId(item.UId).ExecutionConfig = config;
+				ProcessDescriptor descriptor = userConnection.ProcessEngine.ProcessExecutor.Execute(item.UId);
+				Assert.Equal(ProcessStatus.Done, descriptor.ProcessStatus);
+			} finally {
+				_app.MakeCurrent();
+			}
 		}
 
 	}
