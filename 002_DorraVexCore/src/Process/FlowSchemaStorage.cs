@@ -2,8 +2,6 @@ namespace DorraVex.Core.Process
 {
 	using System;
 	using System.Collections.Generic;
-	using System.Data;
-	using System.IO;
 	using System.Linq;
 	using DorraVex.Common;
 	using DorraVex.Core.Configuration;
@@ -15,15 +13,8 @@ namespace DorraVex.Core.Process
 	/// Stores the flow schemas of the process schemas (SysPrcFlowSchema) and the paths of their parameters
 	/// (SysPrcParameterPath).
 	/// </summary>
-	internal class FlowSchemaStorage : IFlowSchemaStorage
+	internal class FlowSchemaStorage : ProcessDBStorage, IFlowSchemaStorage
 	{
-
-		#region Fields: Private
-
-		private readonly UserConnection _userConnection;
-		private readonly DBExecutorFactory _dbExecutorFactory;
-
-		#endregion
 
 		#region Constructors: Public
 
@@ -31,25 +22,8 @@ namespace DorraVex.Core.Process
 		/// Creates the storage that builds its queries with the connection and runs them on the executors of the
 		/// factory.
 		/// </summary>
-		public FlowSchemaStorage(UserConnection userConnection, DBExecutorFactory dbExecutorFactory) {
-			_userConnection = userConnection;
-			_dbExecutorFactory = dbExecutorFactory;
-		}
-
-		#endregion
-
-		#region Methods: Private
-
-		private void Execute(Query query) {
-			using (DBExecutor dbExecutor = _dbExecutorFactory()) {
-				query.Execute(dbExecutor);
-			}
-		}
-
-		private void Execute(Insert insert) {
-			using (DBExecutor dbExecutor = _dbExecutorFactory()) {
-				insert.Execute(dbExecutor);
-			}
+		public FlowSchemaStorage(UserConnection userConnection, DBExecutorFactory dbExecutorFactory)
+			: base(userConnection, dbExecutorFactory) {
 		}
 
 		#endregion
@@ -60,7 +34,7 @@ namespace DorraVex.Core.Process
 		public void SaveFlowSchema(Guid schemaId, Guid contactId, byte[] bytes) {
 			RemoveFlowSchema(schemaId);
 			DateTime now = DateTime.UtcNow;
-			Execute(new Insert(_userConnection).Into(SysPrcFlowSchemaSchema.SchemaName)
+			Execute(new Insert(UserConnection).Into(SysPrcFlowSchemaSchema.SchemaName)
 				.Set("Id", Column.Parameter(schemaId))
 				.Set("CreatedOn", Column.Parameter(now)).Set("CreatedById", Column.Parameter(contactId))
 				.Set("ModifiedOn", Column.Parameter(now)).Set("ModifiedById", Column.Parameter(contactId))
@@ -69,29 +43,16 @@ namespace DorraVex.Core.Process
 
 		/// <inheritdoc />
 		public byte[] FindFlowSchema(Guid schemaId) {
-			Select select = new Select(_userConnection).Column("Data").From(SysPrcFlowSchemaSchema.SchemaName)
+			Select select = new Select(UserConnection).Column("Data").From(SysPrcFlowSchemaSchema.SchemaName)
 				.Where("Id").IsEqual(Column.Parameter(schemaId)) as Select;
-			using (DBExecutor dbExecutor = _dbExecutorFactory()) {
-				using (IDataReader reader = select.ExecuteReader(dbExecutor)) {
-					if (!reader.Read()) {
-						return null;
-					}
-					using (Stream stream = reader.GetStreamValue("Data")) {
-						if (stream == null) {
-							return null;
-						}
-						using (var memoryStream = new MemoryStream()) {
-							stream.CopyTo(memoryStream);
-							return memoryStream.ToArray();
-						}
-					}
-				}
-			}
+			byte[] data = null;
+			Read(select, reader => data = ReadBytes(reader, "Data"));
+			return data;
 		}
 
 		/// <inheritdoc />
 		public void RemoveFlowSchema(Guid schemaId) {
-			Execute(new Delete(_userConnection).From(SysPrcFlowSchemaSchema.SchemaName)
+			Execute(new Delete(UserConnection).From(SysPrcFlowSchemaSchema.SchemaName)
 				.Where("Id").IsEqual(Column.Parameter(schemaId)));
 		}
 
@@ -101,12 +62,12 @@ namespace DorraVex.Core.Process
 			List<Guid> removedIds = savedPaths.Where(item => !parameterPaths.Contains(item.Value))
 				.Select(item => item.Key).ToList();
 			if (removedIds.Count > 0) {
-				Execute(new Delete(_userConnection).From(SysPrcParameterPathSchema.SchemaName)
+				Execute(new Delete(UserConnection).From(SysPrcParameterPathSchema.SchemaName)
 					.Where("Id").In(Column.Parameters(removedIds)));
 			}
 			var saved = new HashSet<string>(savedPaths.Values);
 			foreach (string path in parameterPaths.Where(path => !saved.Contains(path))) {
-				Execute(new Insert(_userConnection).Into(SysPrcParameterPathSchema.SchemaName)
+				Execute(new Insert(UserConnection).Into(SysPrcParameterPathSchema.SchemaName)
 					.Set("Id", Column.Parameter(Guid.NewGuid()))
 					.Set("SchemaId", Column.Parameter(schemaId))
 					.Set("Path", Column.Parameter(path)));
@@ -116,16 +77,10 @@ namespace DorraVex.Core.Process
 		/// <inheritdoc />
 		public IDictionary<Guid, string> GetParameterPaths(Guid schemaId) {
 			var paths = new Dictionary<Guid, string>();
-			Select select = new Select(_userConnection).Column("Id").Column("Path")
+			Select select = new Select(UserConnection).Column("Id").Column("Path")
 				.From(SysPrcParameterPathSchema.SchemaName)
 				.Where("SchemaId").IsEqual(Column.Parameter(schemaId)) as Select;
-			using (DBExecutor dbExecutor = _dbExecutorFactory()) {
-				using (IDataReader reader = select.ExecuteReader(dbExecutor)) {
-					while (reader.Read()) {
-						paths[reader.GetColumnValue<Guid>("Id")] = reader.GetColumnValue<string>("Path");
-					}
-				}
-			}
+			Read(select, reader => paths[reader.GetColumnValue<Guid>("Id")] = reader.GetColumnValue<string>("Path"));
 			return paths;
 		}
 

@@ -3,7 +3,6 @@ namespace DorraVex.Core.Process
 	using System;
 	using System.Collections.Generic;
 	using System.Data;
-	using System.IO;
 	using System.Linq;
 	using System.Text;
 	using DorraVex.Common;
@@ -21,7 +20,7 @@ namespace DorraVex.Core.Process
 	/// intermediate events of the process instances in SysProcessData, SysProcessElementData, SysPrcParameterData,
 	/// SysPrcCollectionStore, SysEntityCommonPrcEl and SysProcessIntermediateEvent.
 	/// </summary>
-	internal class ProcessDataStorage : IProcessDataStorage, IProcessEntityDataStorage
+	internal class ProcessDataStorage : ProcessDBStorage, IProcessDataStorage, IProcessEntityDataStorage
 	{
 
 		#region Constants: Private
@@ -36,74 +35,21 @@ namespace DorraVex.Core.Process
 
 		#endregion
 
-		#region Fields: Private
-
-		private readonly UserConnection _userConnection;
-		private readonly DBExecutorFactory _dbExecutorFactory;
-
-		#endregion
-
 		#region Constructors: Public
 
 		/// <summary>
 		/// Creates the storage that builds its queries with the connection and runs them on the executors of the
 		/// factory.
 		/// </summary>
-		public ProcessDataStorage(UserConnection userConnection, DBExecutorFactory dbExecutorFactory) {
-			_userConnection = userConnection;
-			_dbExecutorFactory = dbExecutorFactory;
+		public ProcessDataStorage(UserConnection userConnection, DBExecutorFactory dbExecutorFactory)
+			: base(userConnection, dbExecutorFactory) {
 		}
 
 		#endregion
 
 		#region Methods: Private
 
-		private static QueryColumnExpression GuidParameter(Guid value) =>
-			Column.Parameter(value == Guid.Empty ? (object)null : value, "Guid");
-
 		private static QueryColumnExpression BinaryParameter(byte[] value) => Column.Parameter(value, "Binary");
-
-		private int Execute(Query query, DBExecutor dbExecutor = null) {
-			if (dbExecutor != null) {
-				return query.Execute(dbExecutor);
-			}
-			using (DBExecutor executor = _dbExecutorFactory()) {
-				return query.Execute(executor);
-			}
-		}
-
-		private int Execute(Insert insert) {
-			using (DBExecutor executor = _dbExecutorFactory()) {
-				return insert.Execute(executor);
-			}
-		}
-
-		private void Read(Select select, Action<IDataReader> readAction, DBExecutor dbExecutor = null) {
-			DBExecutor executor = dbExecutor ?? _dbExecutorFactory();
-			try {
-				using (IDataReader reader = select.ExecuteReader(executor)) {
-					while (reader.Read()) {
-						readAction(reader);
-					}
-				}
-			} finally {
-				if (dbExecutor == null) {
-					executor.Dispose();
-				}
-			}
-		}
-
-		private static byte[] ReadBytes(IDataReader reader, string columnName) {
-			using (Stream stream = reader.GetStreamValue(columnName)) {
-				if (stream == null) {
-					return null;
-				}
-				using (var memoryStream = new MemoryStream()) {
-					stream.CopyTo(memoryStream);
-					return memoryStream.ToArray();
-				}
-			}
-		}
 
 		private static void ReadBaseData(IDataReader reader, BaseProcessData data) {
 			data.Id = reader.GetColumnValue<Guid>("Id");
@@ -118,7 +64,7 @@ namespace DorraVex.Core.Process
 		}
 
 		private Select CreateProcessDataSelect() {
-			return new Select(_userConnection)
+			return new Select(UserConnection)
 				.Column("Id").Column("CreatedById").Column("CreatedOn").Column("ModifiedById").Column("ModifiedOn")
 				.Column("SchemaElementUId").Column("StatusId").Column("OwnerId").Column("PropertiesData")
 				.Column("SysSchemaId").Column("ParentId").Column("ManagerName").Column("FlowVisitor")
@@ -140,7 +86,7 @@ namespace DorraVex.Core.Process
 
 		private IList<Guid> GetSubProcessIds(Guid processId) {
 			var ids = new List<Guid>();
-			Select select = new Select(_userConnection).Column("Id").From(ProcessDataTableName)
+			Select select = new Select(UserConnection).Column("Id").From(ProcessDataTableName)
 				.Where("ParentId").IsEqual(Column.Parameter(processId)) as Select;
 			Read(select, reader => ids.Add(reader.GetColumnValue<Guid>("Id")));
 			return ids;
@@ -148,14 +94,14 @@ namespace DorraVex.Core.Process
 
 		private Guid GetParentProcessId(Guid processId) {
 			Guid parentId = Guid.Empty;
-			Select select = new Select(_userConnection).Column("ParentId").From(ProcessDataTableName)
+			Select select = new Select(UserConnection).Column("ParentId").From(ProcessDataTableName)
 				.Where("Id").IsEqual(Column.Parameter(processId)) as Select;
 			Read(select, reader => parentId = reader.GetColumnValue<Guid>("ParentId"));
 			return parentId;
 		}
 
 		private Select CreateProcessElementIdsSelect(Guid processId) {
-			return new Select(_userConnection).Column("Id").From(ElementDataTableName)
+			return new Select(UserConnection).Column("Id").From(ElementDataTableName)
 				.Where("SysProcessId").IsEqual(Column.Parameter(processId)) as Select;
 		}
 
@@ -228,18 +174,18 @@ namespace DorraVex.Core.Process
 		}
 
 		private void DeleteParameterData(Guid processUId, DBExecutor dbExecutor) {
-			Execute(new Delete(_userConnection).From(ParameterDataTableName)
+			Execute(new Delete(UserConnection).From(ParameterDataTableName)
 				.Where("ProcessId").IsEqual(Column.Parameter(processUId)), dbExecutor);
 		}
 
 		private void DeleteCollectionItems(Guid processUId, DBExecutor dbExecutor) {
-			Execute(new Delete(_userConnection).From(CollectionTableName)
+			Execute(new Delete(UserConnection).From(CollectionTableName)
 				.Where("ProcessId").IsEqual(Column.Parameter(processUId)), dbExecutor);
 		}
 
 		private void InsertCollectionItem(Guid processUId, Guid parameterId, Guid contextId, int index,
 				ISerializableObject item) {
-			Execute(new Insert(_userConnection).Into(CollectionTableName)
+			Execute(new Insert(UserConnection).Into(CollectionTableName)
 				.Set("Id", Column.Parameter(Guid.NewGuid()))
 				.Set("ProcessId", Column.Parameter(processUId))
 				.Set("ParameterId", Column.Parameter(parameterId))
@@ -255,7 +201,7 @@ namespace DorraVex.Core.Process
 		/// <inheritdoc />
 		public void Register(ProcessElementData data) {
 			DateTime now = DateTime.UtcNow;
-			Execute(new Insert(_userConnection).Into(ElementDataTableName)
+			Execute(new Insert(UserConnection).Into(ElementDataTableName)
 				.Set("Id", Column.Parameter(data.Id))
 				.Set("CreatedOn", Column.Parameter(now)).Set("CreatedById", GuidParameter(data.CreatedById))
 				.Set("ModifiedOn", Column.Parameter(now)).Set("ModifiedById", GuidParameter(data.ModifiedById))
@@ -269,7 +215,7 @@ namespace DorraVex.Core.Process
 
 		/// <inheritdoc />
 		public void Update(ProcessElementData data) {
-			var update = new Update(_userConnection, ElementDataTableName)
+			var update = new Update(UserConnection, ElementDataTableName)
 				.Set("ModifiedOn", Column.Parameter(DateTime.UtcNow))
 				.Set("ModifiedById", GuidParameter(data.ModifiedById))
 				.Set("StatusId", Column.Parameter(ProcessStatusIds.GetId(data.Status)));
@@ -282,7 +228,7 @@ namespace DorraVex.Core.Process
 		/// <inheritdoc />
 		public ProcessElementsData GetProcessElementsData(Guid processUId) {
 			var result = new ProcessElementsData();
-			Select elementSelect = new Select(_userConnection)
+			Select elementSelect = new Select(UserConnection)
 				.Column("Id").Column("CreatedById").Column("CreatedOn").Column("ModifiedById").Column("ModifiedOn")
 				.Column("SchemaElementUId").Column("StatusId").Column("OwnerId").Column("PropertiesData")
 				.Column("SysProcessId").Column("SchemaUId")
@@ -305,7 +251,7 @@ namespace DorraVex.Core.Process
 		/// <inheritdoc />
 		public void Register(ProcessData data) {
 			DateTime now = DateTime.UtcNow;
-			Execute(new Insert(_userConnection).Into(ProcessDataTableName)
+			Execute(new Insert(UserConnection).Into(ProcessDataTableName)
 				.Set("Id", Column.Parameter(data.Id))
 				.Set("CreatedOn", Column.Parameter(now)).Set("CreatedById", GuidParameter(data.CreatedById))
 				.Set("ModifiedOn", Column.Parameter(now)).Set("ModifiedById", GuidParameter(data.ModifiedById))
@@ -324,7 +270,7 @@ namespace DorraVex.Core.Process
 		public bool Register(ProcessListenerData listenerData, bool checkElementExist) {
 			if (checkElementExist) {
 				bool exists = false;
-				Select select = new Select(_userConnection).Column("Id").From(ElementDataTableName)
+				Select select = new Select(UserConnection).Column("Id").From(ElementDataTableName)
 					.Where("Id").IsEqual(Column.Parameter(listenerData.ProcessElementUId)) as Select;
 				Read(select, reader => exists = true);
 				if (!exists) {
@@ -332,7 +278,7 @@ namespace DorraVex.Core.Process
 				}
 			}
 			DateTime now = DateTime.UtcNow;
-			Execute(new Insert(_userConnection).Into(ListenerTableName)
+			Execute(new Insert(UserConnection).Into(ListenerTableName)
 				.Set("Id", Column.Parameter(Guid.NewGuid()))
 				.Set("CreatedOn", Column.Parameter(now)).Set("CreatedById", GuidParameter(listenerData.UserId))
 				.Set("ModifiedOn", Column.Parameter(now)).Set("ModifiedById", GuidParameter(listenerData.UserId))
@@ -381,7 +327,7 @@ namespace DorraVex.Core.Process
 		/// <inheritdoc />
 		public Guid GetProcessId(Guid elementUId) {
 			Guid processId = Guid.Empty;
-			Select select = new Select(_userConnection).Column("SysProcessId").From(ElementDataTableName)
+			Select select = new Select(UserConnection).Column("SysProcessId").From(ElementDataTableName)
 				.Where("Id").IsEqual(Column.Parameter(elementUId)) as Select;
 			Read(select, reader => processId = reader.GetColumnValue<Guid>("SysProcessId"));
 			return processId;
@@ -408,7 +354,7 @@ namespace DorraVex.Core.Process
 		/// <inheritdoc />
 		public IList<ProcessIntermediateEventData> GetProcessIntermediateEvents(string signal) {
 			var events = new Dictionary<Guid, ProcessIntermediateEventData>();
-			Select select = new Select(_userConnection)
+			Select select = new Select(UserConnection)
 				.Column(ElementDataTableName, "SysProcessId")
 				.Column(IntermediateEventTableName, "SysProcessElementId")
 				.From(IntermediateEventTableName)
@@ -432,7 +378,7 @@ namespace DorraVex.Core.Process
 			if (elementIds.IsNullOrEmpty()) {
 				return result;
 			}
-			Select select = new Select(_userConnection)
+			Select select = new Select(UserConnection)
 				.Column(ElementDataTableName, "Id")
 				.Column("SysSchema", "UId").As("ProcessSchemaUId")
 				.Column("SysSchema", "ManagerName")
@@ -456,8 +402,8 @@ namespace DorraVex.Core.Process
 		/// <inheritdoc />
 		public void RemoveProcessListener(string entitySchemaName, string entitySchemaPrimaryColumnName, Guid entityId,
 				Guid processElementUId, EntityChangeType entityChangeType, DBExecutor dbExecutor) {
-			EntitySchema entitySchema = _userConnection.EntitySchemaManager.GetInstanceByName(entitySchemaName);
-			Execute(new Delete(_userConnection).From(ListenerTableName)
+			EntitySchema entitySchema = UserConnection.EntitySchemaManager.GetInstanceByName(entitySchemaName);
+			Execute(new Delete(UserConnection).From(ListenerTableName)
 				.Where("EntitySchemaUId").IsEqual(Column.Parameter(entitySchema.UId))
 				.And("RecordId").IsEqual(Column.Parameter(entityId))
 				.And("ProcessElementId").IsEqual(Column.Parameter(processElementUId))
@@ -466,15 +412,15 @@ namespace DorraVex.Core.Process
 
 		/// <inheritdoc />
 		public void DeleteProcessData(Guid processId, DBExecutor dbExecutor) {
-			Execute(new Delete(_userConnection).From(ListenerTableName)
+			Execute(new Delete(UserConnection).From(ListenerTableName)
 				.Where("ProcessElementId").In(CreateProcessElementIdsSelect(processId)), dbExecutor);
-			Execute(new Delete(_userConnection).From(IntermediateEventTableName)
+			Execute(new Delete(UserConnection).From(IntermediateEventTableName)
 				.Where("SysProcessElementId").In(CreateProcessElementIdsSelect(processId)), dbExecutor);
-			Execute(new Delete(_userConnection).From(ElementDataTableName)
+			Execute(new Delete(UserConnection).From(ElementDataTableName)
 				.Where("SysProcessId").IsEqual(Column.Parameter(processId)), dbExecutor);
 			DeleteParameterData(processId, dbExecutor);
 			DeleteCollectionItems(processId, dbExecutor);
-			Execute(new Delete(_userConnection).From(ProcessDataTableName)
+			Execute(new Delete(UserConnection).From(ProcessDataTableName)
 				.Where("Id").IsEqual(Column.Parameter(processId)), dbExecutor);
 		}
 
@@ -484,7 +430,7 @@ namespace DorraVex.Core.Process
 			foreach (Guid subProcessId in GetSubProcessIds(processId)) {
 				deletedIds.AddRange(ForceDeleteProcessData(subProcessId));
 			}
-			using (DBExecutor dbExecutor = _dbExecutorFactory()) {
+			using (DBExecutor dbExecutor = ExecutorFactory()) {
 				DeleteProcessData(processId, dbExecutor);
 			}
 			deletedIds.Add(processId);
@@ -494,7 +440,7 @@ namespace DorraVex.Core.Process
 		/// <inheritdoc />
 		public IList<Guid> GetProcessIds(Guid entitySchemaUId, Guid recordId, string managerName) {
 			var ids = new List<Guid>();
-			Select select = new Select(_userConnection).Distinct()
+			Select select = new Select(UserConnection).Distinct()
 				.Column(ProcessDataTableName, "Id")
 				.From(ListenerTableName)
 				.InnerJoin(ElementDataTableName).On(ElementDataTableName, "Id").IsEqual(ListenerTableName, "ProcessElementId")
@@ -510,7 +456,7 @@ namespace DorraVex.Core.Process
 		public IList<ProcessListener> GetProcessListeners(Guid entitySchemaUId, Guid recordId,
 				EntityChangeType changeType, DBExecutor dbExecutor) {
 			var listeners = new List<ProcessListener>();
-			Select select = new Select(_userConnection)
+			Select select = new Select(UserConnection)
 				.Column(ListenerTableName, "ProcessElementId")
 				.Column(ListenerTableName, "RecordChangeType")
 				.Column(ProcessDataTableName, "Id").As("SysProcessDataId")
@@ -538,7 +484,7 @@ namespace DorraVex.Core.Process
 				BaseProcessSchema baseProcessSchema) {
 			var result = new Dictionary<string, ProcessParameterInfo>();
 			IDictionary<Guid, string> paths = baseProcessSchema.ParameterIdPaths;
-			Select select = new Select(_userConnection).Column("ParameterId").Column("MapInfo")
+			Select select = new Select(UserConnection).Column("ParameterId").Column("MapInfo")
 				.From(ParameterDataTableName)
 				.Where("ProcessId").IsEqual(Column.Parameter(processUId)) as Select;
 			Read(select, reader => {
@@ -559,10 +505,10 @@ namespace DorraVex.Core.Process
 				object value = parameterData.Value.Value;
 				ParameterValueType valueType = GetParameterValueType(value);
 				ProcessParameterInfo mapInfo = parameterData.MapInfo.Value;
-				Execute(new Delete(_userConnection).From(ParameterDataTableName)
+				Execute(new Delete(UserConnection).From(ParameterDataTableName)
 					.Where("ProcessId").IsEqual(Column.Parameter(processUId))
 					.And("ParameterId").IsEqual(Column.Parameter(parameterId)));
-				Execute(new Insert(_userConnection).Into(ParameterDataTableName)
+				Execute(new Insert(UserConnection).Into(ParameterDataTableName)
 					.Set("Id", Column.Parameter(Guid.NewGuid()))
 					.Set("ProcessId", Column.Parameter(processUId))
 					.Set("ParameterId", Column.Parameter(parameterId))
@@ -584,7 +530,7 @@ namespace DorraVex.Core.Process
 				return Option<object>.None;
 			}
 			Option<object> result = Option<object>.None;
-			Select select = new Select(_userConnection).Column("ValueType").Column("Value")
+			Select select = new Select(UserConnection).Column("ValueType").Column("Value")
 				.From(ParameterDataTableName)
 				.Where("ProcessId").IsEqual(Column.Parameter(processUId))
 				.And("ParameterId").IsEqual(Column.Parameter(parameterId)) as Select;
@@ -599,7 +545,7 @@ namespace DorraVex.Core.Process
 		public ICompositeObject ReadCollectionItem(Guid processUId, Guid parameterId,
 				CollectionMetadata collectionMetadata, int index) {
 			ICompositeObject item = null;
-			Select select = new Select(_userConnection).Column("Value").From(CollectionTableName)
+			Select select = new Select(UserConnection).Column("Value").From(CollectionTableName)
 				.Where("ProcessId").IsEqual(Column.Parameter(processUId))
 				.And("ParameterId").IsEqual(Column.Parameter(parameterId))
 				.And("ContextId").IsEqual(Column.Parameter(collectionMetadata.Header.ContextId))
@@ -613,7 +559,7 @@ namespace DorraVex.Core.Process
 		public ICompositeObjectList<ICompositeObject> ReadCollectionItems(Guid processUId, Guid parameterId,
 				CollectionMetadata collectionHeader) {
 			var items = new CompositeObjectList<ICompositeObject>();
-			Select select = new Select(_userConnection).Column("Value").From(CollectionTableName)
+			Select select = new Select(UserConnection).Column("Value").From(CollectionTableName)
 				.Where("ProcessId").IsEqual(Column.Parameter(processUId))
 				.And("ParameterId").IsEqual(Column.Parameter(parameterId))
 				.And("ContextId").IsEqual(Column.Parameter(collectionHeader.Header.ContextId))
@@ -627,7 +573,7 @@ namespace DorraVex.Core.Process
 		public void WriteCollectionItem<TItem>(Guid processUId, Guid parameterId, CollectionMetadata collectionHeader,
 				Guid contextId, TItem item) where TItem : ISerializableObject, ICompositeObject {
 			int index = 0;
-			Select select = new Select(_userConnection).Column(Func.Count("Id")).As("Count").From(CollectionTableName)
+			Select select = new Select(UserConnection).Column(Func.Count("Id")).As("Count").From(CollectionTableName)
 				.Where("ProcessId").IsEqual(Column.Parameter(processUId))
 				.And("ParameterId").IsEqual(Column.Parameter(parameterId))
 				.And("ContextId").IsEqual(Column.Parameter(contextId)) as Select;
@@ -638,7 +584,7 @@ namespace DorraVex.Core.Process
 		/// <inheritdoc />
 		public void WriteCollectionItems(Guid processUId, Guid parameterId, CollectionMetadata collectionHeader,
 				IReadOnlyCollection<ICompositeObject> collection) {
-			Execute(new Delete(_userConnection).From(CollectionTableName)
+			Execute(new Delete(UserConnection).From(CollectionTableName)
 				.Where("ProcessId").IsEqual(Column.Parameter(processUId))
 				.And("ParameterId").IsEqual(Column.Parameter(parameterId))
 				.And("ContextId").IsEqual(Column.Parameter(collectionHeader.Header.ContextId)));
@@ -675,7 +621,7 @@ namespace DorraVex.Core.Process
 		/// <inheritdoc />
 		public IList<DashboardItem> GetDashboardItems(int rowCount, Guid entitySchemaUId, Guid entityId, Guid cultureId) {
 			var items = new List<DashboardItem>();
-			Select select = new Select(_userConnection).Top(rowCount)
+			Select select = new Select(UserConnection).Top(rowCount)
 				.Column("SysProcessElementToDo", "Id")
 				.Column(ProcessEntityTableName, "EntityId")
 				.Column(ProcessEntityTableName, "EntitySchemaUId")
@@ -700,7 +646,7 @@ namespace DorraVex.Core.Process
 		/// <inheritdoc />
 		public bool GetIsProcessEntityExist(Guid processId, Guid entitySchemaUId, Guid entityId) {
 			bool exists = false;
-			Select select = new Select(_userConnection).Column("Id").From(ProcessEntityTableName)
+			Select select = new Select(UserConnection).Column("Id").From(ProcessEntityTableName)
 				.Where("SysProcessId").IsEqual(Column.Parameter(processId))
 				.And("EntitySchemaUId").IsEqual(Column.Parameter(entitySchemaUId))
 				.And("EntityId").IsEqual(Column.Parameter(entityId)) as Select;
@@ -712,7 +658,7 @@ namespace DorraVex.Core.Process
 		public void RegisterProcessEntity(Guid processId, Guid entitySchemaUId, Guid entityId, Guid userId,
 				string primaryDisplayColumnValue) {
 			DateTime now = DateTime.UtcNow;
-			Execute(new Insert(_userConnection).Into(ProcessEntityTableName)
+			Execute(new Insert(UserConnection).Into(ProcessEntityTableName)
 				.Set("Id", Column.Parameter(Guid.NewGuid()))
 				.Set("CreatedOn", Column.Parameter(now)).Set("CreatedById", GuidParameter(userId))
 				.Set("ModifiedOn", Column.Parameter(now)).Set("ModifiedById", GuidParameter(userId))
@@ -724,7 +670,7 @@ namespace DorraVex.Core.Process
 
 		/// <inheritdoc />
 		public void RemoveProcessEntities(Guid processUId) {
-			Execute(new Delete(_userConnection).From(ProcessEntityTableName)
+			Execute(new Delete(UserConnection).From(ProcessEntityTableName)
 				.Where("SysProcessId").IsEqual(Column.Parameter(processUId)));
 		}
 

@@ -2,7 +2,6 @@ namespace DorraVex.Core.Process
 {
 	using System;
 	using System.Collections.Generic;
-	using System.Data;
 	using System.Linq;
 	using DorraVex.Common;
 	using DorraVex.Core.DB;
@@ -12,7 +11,7 @@ namespace DorraVex.Core.Process
 	/// <summary>
 	/// Writes the process log (SysProcessLog) and the log of the process elements (SysProcessElementLog).
 	/// </summary>
-	internal class ProcessLogStorage : IProcessLogStorage
+	internal class ProcessLogStorage : ProcessDBStorage, IProcessLogStorage
 	{
 
 		#region Constants: Private
@@ -27,8 +26,6 @@ namespace DorraVex.Core.Process
 		private static readonly ProcessStatus[] _finalStatuses = {
 			ProcessStatus.Done, ProcessStatus.Error, ProcessStatus.Cancelled
 		};
-		private readonly UserConnection _userConnection;
-		private readonly DBExecutorFactory _dbExecutorFactory;
 
 		#endregion
 
@@ -38,17 +35,13 @@ namespace DorraVex.Core.Process
 		/// Creates the storage that builds its queries with the connection and runs them on the executors of the
 		/// factory.
 		/// </summary>
-		public ProcessLogStorage(UserConnection userConnection, DBExecutorFactory dbExecutorFactory) {
-			_userConnection = userConnection;
-			_dbExecutorFactory = dbExecutorFactory;
+		public ProcessLogStorage(UserConnection userConnection, DBExecutorFactory dbExecutorFactory)
+			: base(userConnection, dbExecutorFactory) {
 		}
 
 		#endregion
 
 		#region Methods: Private
-
-		private static QueryColumnExpression GuidParameter(Guid value) =>
-			Column.Parameter(value == Guid.Empty ? (object)null : value, "Guid");
 
 		private static QueryColumnExpression StatusParameter(ProcessStatus status) =>
 			Column.Parameter(ProcessStatusIds.GetId(status));
@@ -56,33 +49,15 @@ namespace DorraVex.Core.Process
 		private static IEnumerable<object> FinalStatusIds =>
 			_finalStatuses.Select(status => (object)ProcessStatusIds.GetId(status));
 
-		private int Execute(Query query) {
-			using (DBExecutor dbExecutor = _dbExecutorFactory()) {
-				return query.Execute(dbExecutor);
-			}
-		}
-
-		private int Execute(Insert insert) {
-			using (DBExecutor dbExecutor = _dbExecutorFactory()) {
-				return insert.Execute(dbExecutor);
-			}
-		}
-
 		private IList<Guid> ReadIds(Select select, string columnName) {
 			var ids = new List<Guid>();
-			using (DBExecutor dbExecutor = _dbExecutorFactory()) {
-				using (IDataReader reader = select.ExecuteReader(dbExecutor)) {
-					while (reader.Read()) {
-						ids.Add(reader.GetColumnValue<Guid>(columnName));
-					}
-				}
-			}
+			Read(select, reader => ids.Add(reader.GetColumnValue<Guid>(columnName)));
 			return ids;
 		}
 
 		private Update CreateStatusUpdate(string tableName, ProcessStatus status, Guid modifiedById) {
 			DateTime now = DateTime.UtcNow;
-			var update = new Update(_userConnection, tableName)
+			var update = new Update(UserConnection, tableName)
 				.Set("StatusId", StatusParameter(status))
 				.Set("ModifiedOn", Column.Parameter(now));
 			if (modifiedById != Guid.Empty) {
@@ -103,13 +78,13 @@ namespace DorraVex.Core.Process
 		}
 
 		private IList<Guid> GetChildProcessLogIds(Guid processLogId) {
-			Select select = new Select(_userConnection).Column("Id").From(ProcessLogTableName)
+			Select select = new Select(UserConnection).Column("Id").From(ProcessLogTableName)
 				.Where("ParentId").IsEqual(Column.Parameter(processLogId)) as Select;
 			return ReadIds(select, "Id");
 		}
 
 		private Guid GetParentProcessLogId(Guid processLogId) {
-			Select select = new Select(_userConnection).Column("ParentId").From(ProcessLogTableName)
+			Select select = new Select(UserConnection).Column("ParentId").From(ProcessLogTableName)
 				.Where("Id").IsEqual(Column.Parameter(processLogId)) as Select;
 			return ReadIds(select, "ParentId").FirstOrDefault();
 		}
@@ -148,7 +123,7 @@ namespace DorraVex.Core.Process
 		/// <inheritdoc />
 		public DateTime Register(ProcessElementLog elementLog) {
 			DateTime now = DateTime.UtcNow;
-			Execute(new Insert(_userConnection).Into(ElementLogTableName)
+			Execute(new Insert(UserConnection).Into(ElementLogTableName)
 				.Set("Id", Column.Parameter(elementLog.Id))
 				.Set("CreatedOn", Column.Parameter(now)).Set("CreatedById", GuidParameter(elementLog.CreatedById))
 				.Set("ModifiedOn", Column.Parameter(now)).Set("ModifiedById", GuidParameter(elementLog.ModifiedById))
@@ -170,8 +145,8 @@ namespace DorraVex.Core.Process
 		public DateTime Register(ProcessLog logItem) {
 			DateTime now = DateTime.UtcNow;
 			Guid workspaceId = logItem.SysWorkspaceId != Guid.Empty ? logItem.SysWorkspaceId
-				: _userConnection.Workspace.Id;
-			Execute(new Insert(_userConnection).Into(ProcessLogTableName)
+				: UserConnection.Workspace.Id;
+			Execute(new Insert(UserConnection).Into(ProcessLogTableName)
 				.Set("Id", Column.Parameter(logItem.Id))
 				.Set("CreatedOn", Column.Parameter(now)).Set("CreatedById", GuidParameter(logItem.CreatedById))
 				.Set("ModifiedOn", Column.Parameter(now)).Set("ModifiedById", GuidParameter(logItem.ModifiedById))
@@ -237,23 +212,19 @@ namespace DorraVex.Core.Process
 			var result = new Dictionary<Guid, MultiInstanceProcessLogStatistics>();
 			Guid doneId = ProcessStatusIds.GetId(ProcessStatus.Done);
 			Guid errorId = ProcessStatusIds.GetId(ProcessStatus.Error);
-			Select select = new Select(_userConnection).Column("IteratorElementUId").Column("StatusId")
+			Select select = new Select(UserConnection).Column("IteratorElementUId").Column("StatusId")
 				.From(ElementLogTableName)
 				.Where("SysProcessId").IsEqual(Column.Parameter(sysProcessLogId))
 				.And("IteratorElementUId").Not().IsNull() as Select;
-			using (DBExecutor dbExecutor = _dbExecutorFactory()) {
-				using (IDataReader reader = select.ExecuteReader(dbExecutor)) {
-					while (reader.Read()) {
-						Guid iteratorId = reader.GetColumnValue<Guid>("IteratorElementUId");
-						Guid statusId = reader.GetColumnValue<Guid>("StatusId");
-						if (!result.TryGetValue(iteratorId, out MultiInstanceProcessLogStatistics statistics)) {
-							result[iteratorId] = statistics = new MultiInstanceProcessLogStatistics();
-						}
-						statistics.CompletedCount += statusId == doneId ? 1 : 0;
-						statistics.FailedCount += statusId == errorId ? 1 : 0;
-					}
+			Read(select, reader => {
+				Guid iteratorId = reader.GetColumnValue<Guid>("IteratorElementUId");
+				Guid statusId = reader.GetColumnValue<Guid>("StatusId");
+				if (!result.TryGetValue(iteratorId, out MultiInstanceProcessLogStatistics statistics)) {
+					result[iteratorId] = statistics = new MultiInstanceProcessLogStatistics();
 				}
-			}
+				statistics.CompletedCount += statusId == doneId ? 1 : 0;
+				statistics.FailedCount += statusId == errorId ? 1 : 0;
+			});
 			return result;
 		}
 
