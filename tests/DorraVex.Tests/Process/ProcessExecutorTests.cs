@@ -38,37 +38,6 @@ namespace DorraVex.Tests.Process
 				.Column("Id").From("SysPackage").Where("Name").IsEqual(Column.Parameter("UsrProcessTests")) as Select);
 		}
 
-		private T Add<T>(ProcessSchema schema, T element, Guid laneUId) where T : ProcessSchemaFlowElement {
-			element.UId = Guid.NewGuid();
-			element.Name = typeof(T).Name + schema.FlowElements.Count;
-			element.ContainerUId = laneUId;
-			schema.FlowElements.Add(element);
-			return element;
-		}
-
-		private void AddFlow(ProcessSchema schema, ProcessSchemaFlowElement source, ProcessSchemaFlowElement target,
-				string condition = null) {
-			ProcessSchemaSequenceFlow flow = condition == null
-				? new ProcessSchemaSequenceFlow(schema, ProcessSchemaEditSequenceFlowType.Sequence)
-				: new ProcessSchemaConditionalFlow(schema) { FlowType = ProcessSchemaEditSequenceFlowType.Conditional };
-			flow.UId = Guid.NewGuid();
-			flow.Name = "Flow" + schema.FlowElements.Count;
-			flow.SourceRefUId = source.UId;
-			flow.TargetRefUId = target.UId;
-			flow.ConditionExpression = condition;
-			schema.FlowElements.Add(flow);
-		}
-
-		private ProcessSchemaParameter AddParameter(ProcessSchema schema, string name) {
-			var parameter = new ProcessSchemaParameter(schema) {
-				UId = Guid.NewGuid(),
-				Name = name,
-				DataValueType = _userConnection.DataValueTypeManager.GetInstanceByName("Integer")
-			};
-			schema.Parameters.Add(parameter);
-			return parameter;
-		}
-
 		/// <summary>
 		/// Result = Input * 2; when Result &gt; 10 a second formula task adds 1.
 		/// </summary>
@@ -80,30 +49,26 @@ namespace DorraVex.Tests.Process
 			schema.CreatedInPackageId = packageId;
 			schema.PackageUId = packageId;
 			item.PackageUId = packageId;
-			string input = "[#" + AddParameter(schema, "Input").GetMetaPath() + "#]";
-			ProcessSchemaParameter result = AddParameter(schema, "Result");
+			ProcessSchemaParameter inputParameter = ProcessJobSchemas.AddParameter(_userConnection, schema, "Input");
+			string input = "[#" + inputParameter.GetMetaPath() + "#]";
+			ProcessSchemaParameter result = ProcessJobSchemas.AddParameter(_userConnection, schema, "Result");
 			string resultValue = "[#" + result.GetMetaPath() + "#]";
-			var laneSet = new ProcessSchemaLaneSet(schema) { UId = Guid.NewGuid(), Name = "LaneSet1" };
-			schema.LaneSets.Add(laneSet);
-			var lane = new ProcessSchemaLane(schema) { UId = Guid.NewGuid(), Name = "Lane1", ContainerUId = laneSet.UId };
-			laneSet.Lanes.Add(lane);
-			var start = Add(schema, new ProcessSchemaStartEvent(schema), lane.UId);
-			var twice = Add(schema, new ProcessSchemaFormulaTask(schema) {
+			Guid laneUId = ProcessJobSchemas.AddLane(schema);
+			var start = ProcessJobSchemas.Add(schema, new ProcessSchemaStartEvent(schema), laneUId);
+			var twice = ProcessJobSchemas.Add(schema, new ProcessSchemaFormulaTask(schema) {
 				Body = input + " * 2", ResultParameterMetaPath = result.UId.ToString()
-			}, lane.UId);
-			var gateway = Add(schema, new ProcessSchemaExclusiveGateway(schema), lane.UId);
-			var addOne = Add(schema, new ProcessSchemaFormulaTask(schema) {
+			}, laneUId);
+			var gateway = ProcessJobSchemas.Add(schema, new ProcessSchemaExclusiveGateway(schema), laneUId);
+			var addOne = ProcessJobSchemas.Add(schema, new ProcessSchemaFormulaTask(schema) {
 				Body = resultValue + " + 1", ResultParameterMetaPath = result.UId.ToString()
-			}, lane.UId);
-			var end = Add(schema, new ProcessSchemaTerminateEvent(schema), lane.UId);
-			AddFlow(schema, start, twice);
-			AddFlow(schema, twice, gateway);
-			AddFlow(schema, gateway, addOne, resultValue + " > 10");
-			var defaultFlow = new ProcessSchemaSequenceFlow(schema, ProcessSchemaEditSequenceFlowType.Default) {
-				UId = Guid.NewGuid(), Name = "DefaultFlow", SourceRefUId = gateway.UId, TargetRefUId = end.UId
-			};
-			schema.FlowElements.Add(defaultFlow);
-			AddFlow(schema, addOne, end);
+			}, laneUId);
+			var end = ProcessJobSchemas.Add(schema, new ProcessSchemaTerminateEvent(schema), laneUId);
+			ProcessJobSchemas.AddFlow(schema, start, twice);
+			ProcessJobSchemas.AddFlow(schema, twice, gateway);
+			ProcessJobSchemas.AddFlow(schema, gateway, addOne, ProcessSchemaEditSequenceFlowType.Conditional,
+				resultValue + " > 10");
+			ProcessJobSchemas.AddFlow(schema, gateway, end, ProcessSchemaEditSequenceFlowType.Default);
+			ProcessJobSchemas.AddFlow(schema, addOne, end);
 			// As the designer does, the item takes the extra properties of the schema (it is interpreted).
 			item.Assign(schema);
 			_manager.Save(_userConnection, item, true);

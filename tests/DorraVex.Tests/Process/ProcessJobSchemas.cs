@@ -50,17 +50,14 @@ namespace DorraVex.Tests.Process
 			schema.CreatedInPackageId = packageId;
 			schema.PackageUId = packageId;
 			item.PackageUId = packageId;
-			var laneSet = new ProcessSchemaLaneSet(schema) { UId = Guid.NewGuid(), Name = "LaneSet1" };
-			schema.LaneSets.Add(laneSet);
-			var lane = new ProcessSchemaLane(schema) { UId = Guid.NewGuid(), Name = "Lane1", ContainerUId = laneSet.UId };
-			laneSet.Lanes.Add(lane);
+			Guid laneUId = AddLane(schema);
 			ProcessSchemaFlowElement previous = Add(schema,
-				createStart?.Invoke(schema) ?? new ProcessSchemaStartEvent(schema), lane.UId);
+				createStart?.Invoke(schema) ?? new ProcessSchemaStartEvent(schema), laneUId);
 			foreach (ProcessSchemaFlowElement element in addElements(schema)) {
-				AddFlow(schema, previous, Add(schema, element, lane.UId));
+				AddFlow(schema, previous, Add(schema, element, laneUId));
 				previous = element;
 			}
-			AddFlow(schema, previous, Add(schema, new ProcessSchemaTerminateEvent(schema), lane.UId));
+			AddFlow(schema, previous, Add(schema, new ProcessSchemaTerminateEvent(schema), laneUId));
 			return item;
 		}
 
@@ -97,8 +94,21 @@ namespace DorraVex.Tests.Process
 			DorraVex.Core.DI.CoreApiContainer.Resolve<ISysEntityPrcStartEventsHelper>().ClearCache();
 		}
 
-		private static ProcessSchemaFlowElement Add(ProcessSchema schema, ProcessSchemaFlowElement element,
-				Guid laneUId) {
+		/// <summary>
+		/// Adds a lane set with one lane to the schema and gives the lane's UId.
+		/// </summary>
+		internal static Guid AddLane(ProcessSchema schema) {
+			var laneSet = new ProcessSchemaLaneSet(schema) { UId = Guid.NewGuid(), Name = "LaneSet1" };
+			schema.LaneSets.Add(laneSet);
+			var lane = new ProcessSchemaLane(schema) { UId = Guid.NewGuid(), Name = "Lane1", ContainerUId = laneSet.UId };
+			laneSet.Lanes.Add(lane);
+			return lane.UId;
+		}
+
+		/// <summary>
+		/// Adds the element to the lane, named after its type; a node is logged.
+		/// </summary>
+		internal static T Add<T>(ProcessSchema schema, T element, Guid laneUId) where T : ProcessSchemaFlowElement {
 			element.UId = Guid.NewGuid();
 			element.Name = element.GetType().Name + schema.FlowElements.Count;
 			element.ContainerUId = laneUId;
@@ -109,12 +119,36 @@ namespace DorraVex.Tests.Process
 			return element;
 		}
 
-		private static void AddFlow(ProcessSchema schema, ProcessSchemaFlowElement source,
-				ProcessSchemaFlowElement target) {
-			schema.FlowElements.Add(new ProcessSchemaSequenceFlow(schema, ProcessSchemaEditSequenceFlowType.Sequence) {
-				UId = Guid.NewGuid(), Name = "Flow" + schema.FlowElements.Count, SourceRefUId = source.UId,
-				TargetRefUId = target.UId
-			});
+		/// <summary>
+		/// Adds a flow of the type from the source to the target; one with a condition is a conditional flow.
+		/// </summary>
+		internal static void AddFlow(ProcessSchema schema, ProcessSchemaFlowElement source,
+				ProcessSchemaFlowElement target,
+				ProcessSchemaEditSequenceFlowType flowType = ProcessSchemaEditSequenceFlowType.Sequence,
+				string condition = null) {
+			ProcessSchemaSequenceFlow flow = condition == null
+				? new ProcessSchemaSequenceFlow(schema, flowType)
+				: new ProcessSchemaConditionalFlow(schema) { FlowType = flowType };
+			flow.UId = Guid.NewGuid();
+			flow.Name = "Flow" + schema.FlowElements.Count;
+			flow.SourceRefUId = source.UId;
+			flow.TargetRefUId = target.UId;
+			flow.ConditionExpression = condition;
+			schema.FlowElements.Add(flow);
+		}
+
+		/// <summary>
+		/// Adds an Integer parameter of the name to the schema.
+		/// </summary>
+		internal static ProcessSchemaParameter AddParameter(UserConnection userConnection, ProcessSchema schema,
+				string name) {
+			var parameter = new ProcessSchemaParameter(schema) {
+				UId = Guid.NewGuid(),
+				Name = name,
+				DataValueType = userConnection.DataValueTypeManager.GetInstanceByName("Integer")
+			};
+			schema.Parameters.Add(parameter);
+			return parameter;
 		}
 
 	}

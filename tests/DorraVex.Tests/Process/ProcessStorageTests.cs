@@ -42,40 +42,6 @@ namespace DorraVex.Tests.Process
 				.Column("Id").From("SysPackage").Where("Name").IsEqual(Column.Parameter("UsrProcessStorageTests")) as Select);
 		}
 
-		private static T Add<T>(ProcessSchema schema, T element, Guid laneUId) where T : ProcessSchemaFlowElement {
-			element.UId = Guid.NewGuid();
-			element.Name = typeof(T).Name + schema.FlowElements.Count;
-			element.ContainerUId = laneUId;
-			if (element is ProcessSchemaFlowNode node) {
-				node.IsLogging = true;
-			}
-			schema.FlowElements.Add(element);
-			return element;
-		}
-
-		private static void AddFlow(ProcessSchema schema, ProcessSchemaFlowElement source,
-				ProcessSchemaFlowElement target, ProcessSchemaEditSequenceFlowType flowType, string condition = null) {
-			ProcessSchemaSequenceFlow flow = condition == null
-				? new ProcessSchemaSequenceFlow(schema, flowType)
-				: new ProcessSchemaConditionalFlow(schema) { FlowType = flowType };
-			flow.UId = Guid.NewGuid();
-			flow.Name = "Flow" + schema.FlowElements.Count;
-			flow.SourceRefUId = source.UId;
-			flow.TargetRefUId = target.UId;
-			flow.ConditionExpression = condition;
-			schema.FlowElements.Add(flow);
-		}
-
-		private ProcessSchemaParameter AddParameter(ProcessSchema schema, string name) {
-			var parameter = new ProcessSchemaParameter(schema) {
-				UId = Guid.NewGuid(),
-				Name = name,
-				DataValueType = _userConnection.DataValueTypeManager.GetInstanceByName("Integer")
-			};
-			schema.Parameters.Add(parameter);
-			return parameter;
-		}
-
 		/// <summary>
 		/// Result = Input * 2; when Result &gt; 10 the process waits for a signal, else it ends.
 		/// </summary>
@@ -99,27 +65,25 @@ namespace DorraVex.Tests.Process
 			item.PackageUId = packageId;
 			schema.IsInterpretable = true;
 			schema.SerializeToDB = true;
-			string input = "[#" + AddParameter(schema, "Input").GetMetaPath() + "#]";
-			ProcessSchemaParameter result = AddParameter(schema, "Result");
-			var laneSet = new ProcessSchemaLaneSet(schema) { UId = Guid.NewGuid(), Name = "LaneSet1" };
-			schema.LaneSets.Add(laneSet);
-			var lane = new ProcessSchemaLane(schema) { UId = Guid.NewGuid(), Name = "Lane1", ContainerUId = laneSet.UId };
-			laneSet.Lanes.Add(lane);
-			var start = Add(schema, new ProcessSchemaStartEvent(schema), lane.UId);
-			var twice = Add(schema, new ProcessSchemaFormulaTask(schema) {
+			ProcessSchemaParameter inputParameter = ProcessJobSchemas.AddParameter(_userConnection, schema, "Input");
+			string input = "[#" + inputParameter.GetMetaPath() + "#]";
+			ProcessSchemaParameter result = ProcessJobSchemas.AddParameter(_userConnection, schema, "Result");
+			Guid laneUId = ProcessJobSchemas.AddLane(schema);
+			var start = ProcessJobSchemas.Add(schema, new ProcessSchemaStartEvent(schema), laneUId);
+			var twice = ProcessJobSchemas.Add(schema, new ProcessSchemaFormulaTask(schema) {
 				Body = input + " * 2", ResultParameterMetaPath = result.UId.ToString()
-			}, lane.UId);
-			var gateway = Add(schema, new ProcessSchemaExclusiveGateway(schema), lane.UId);
-			var wait = Add(schema, new ProcessSchemaIntermediateCatchSignalEvent(schema) {
+			}, laneUId);
+			var gateway = ProcessJobSchemas.Add(schema, new ProcessSchemaExclusiveGateway(schema), laneUId);
+			var wait = ProcessJobSchemas.Add(schema, new ProcessSchemaIntermediateCatchSignalEvent(schema) {
 				Message = "UsrProcessStorageTestSignal"
-			}, lane.UId);
-			var end = Add(schema, new ProcessSchemaTerminateEvent(schema), lane.UId);
-			AddFlow(schema, start, twice, ProcessSchemaEditSequenceFlowType.Sequence);
-			AddFlow(schema, twice, gateway, ProcessSchemaEditSequenceFlowType.Sequence);
-			AddFlow(schema, gateway, wait, ProcessSchemaEditSequenceFlowType.Conditional,
+			}, laneUId);
+			var end = ProcessJobSchemas.Add(schema, new ProcessSchemaTerminateEvent(schema), laneUId);
+			ProcessJobSchemas.AddFlow(schema, start, twice, ProcessSchemaEditSequenceFlowType.Sequence);
+			ProcessJobSchemas.AddFlow(schema, twice, gateway, ProcessSchemaEditSequenceFlowType.Sequence);
+			ProcessJobSchemas.AddFlow(schema, gateway, wait, ProcessSchemaEditSequenceFlowType.Conditional,
 				"[#" + result.GetMetaPath() + "#] > 10");
-			AddFlow(schema, gateway, end, ProcessSchemaEditSequenceFlowType.Default);
-			AddFlow(schema, wait, end, ProcessSchemaEditSequenceFlowType.Sequence);
+			ProcessJobSchemas.AddFlow(schema, gateway, end, ProcessSchemaEditSequenceFlowType.Default);
+			ProcessJobSchemas.AddFlow(schema, wait, end, ProcessSchemaEditSequenceFlowType.Sequence);
 			// As the designer does, the item takes the extra properties of the schema (it is interpreted).
 			item.Assign(schema);
 			_manager.Save(_userConnection, item, true);
