@@ -57,15 +57,7 @@ namespace DorraVex.Tests.Core
 		}
 
 		private UserConnection LogIn(Guid externalAccessId) {
-			Entity user = _system.EntitySchemaManager.GetInstanceByName("SysAdminUnit").CreateEntity(_system);
-			user.SetDefColumnValues();
-			user.SetColumnValue("Name", PostgreSqlApp.NamePrefix + "External " + user.PrimaryColumnValue);
-			user.SetColumnValue("SysAdminUnitTypeValue", (int)SysAdminUnitType.User);
-			user.SetColumnValue("ContactId", _system.CurrentUser.ContactId);
-			user.SetColumnValue("SysCultureId", new Guid("a5420246-0a8e-e111-84a3-00155d054c03"));
-			user.SetColumnValue("Active", true);
-			user.SetColumnValue("TimeZoneId", "UTC");
-			Assert.True(user.Save());
+			Entity user = _app.CreateUser("External");
 			return UserConnectionFactory.CreateUserConnection(_app.AppConnection, new AuthData {
 				UserName = user.GetTypedColumnValue<string>("Name"), ExternalAccessId = externalAccessId
 			}, Guid.NewGuid().ToString(), "10.0.0.2", "Agent");

@@ -27,16 +27,7 @@ namespace DorraVex.Tests.Core
 
 		private UserConnection LogInNewUser() {
 			UserConnection system = _app.UserConnection;
-			Entity user = system.EntitySchemaManager.GetInstanceByName("SysAdminUnit").CreateEntity(system);
-			user.SetDefColumnValues();
-			user.SetColumnValue("Name", PostgreSqlApp.NamePrefix + "Password " + user.PrimaryColumnValue);
-			user.SetColumnValue("SysAdminUnitTypeValue", (int)SysAdminUnitType.User);
-			user.SetColumnValue("ContactId", system.CurrentUser.ContactId);
-			user.SetColumnValue("SysCultureId", new Guid("a5420246-0a8e-e111-84a3-00155d054c03"));
-			user.SetColumnValue("Active", true);
-			user.SetColumnValue("TimeZoneId", "UTC");
-			user.SetColumnValue("UserPassword", "Secret-1");
-			Assert.True(user.Save());
+			Entity user = _app.CreateUser("Password");
 			new OrgStructureManager(system).ActualizeSysAdminUnitInRoleByUserId(user.PrimaryColumnValue);
 			var userConnection = new UserConnection(_app.AppConnection);
 			userConnection.Initialize();

@@ -26,18 +26,7 @@ namespace DorraVex.Tests.Core
 		}
 
 		private Entity CreateUser(string password, string timeZoneId = "UTC") {
-			EntitySchema schema = _app.UserConnection.EntitySchemaManager.GetInstanceByName("SysAdminUnit");
-			Entity user = schema.CreateEntity(_app.UserConnection);
-			user.SetDefColumnValues();
-			user.SetColumnValue("Name", PostgreSqlApp.NamePrefix + "Login " + user.PrimaryColumnValue);
-			user.SetColumnValue("SysAdminUnitTypeValue", (int)SysAdminUnitType.User);
-			user.SetColumnValue("ContactId", _app.UserConnection.CurrentUser.ContactId);
-			user.SetColumnValue("SysCultureId", new Guid("a5420246-0a8e-e111-84a3-00155d054c03"));
-			user.SetColumnValue("Active", true);
-			user.SetColumnValue("TimeZoneId", timeZoneId);
-			user.SetColumnValue("UserPassword", password);
-			Assert.True(user.Save());
-			return user;
+			return _app.CreateUser("Login", password, timeZoneId);
 		}
 
 		[Fact]

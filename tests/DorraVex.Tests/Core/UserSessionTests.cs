@@ -24,18 +24,7 @@ namespace DorraVex.Tests.Core
 		}
 
 		private string CreateUser() {
-			UserConnection system = _app.UserConnection;
-			Entity user = system.EntitySchemaManager.GetInstanceByName("SysAdminUnit").CreateEntity(system);
-			user.SetDefColumnValues();
-			user.SetColumnValue("Name", PostgreSqlApp.NamePrefix + "Session " + user.PrimaryColumnValue);
-			user.SetColumnValue("SysAdminUnitTypeValue", (int)SysAdminUnitType.User);
-			user.SetColumnValue("ContactId", system.CurrentUser.ContactId);
-			user.SetColumnValue("SysCultureId", new Guid("a5420246-0a8e-e111-84a3-00155d054c03"));
-			user.SetColumnValue("Active", true);
-			user.SetColumnValue("TimeZoneId", "UTC");
-			user.SetColumnValue("UserPassword", "Secret-1");
-			Assert.True(user.Save());
-			return user.GetTypedColumnValue<string>("Name");
+			return _app.CreateUser("Session").GetTypedColumnValue<string>("Name");
 		}
 
 		[Fact]

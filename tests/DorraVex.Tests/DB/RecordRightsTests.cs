@@ -40,18 +40,9 @@ namespace DorraVex.Tests.DB
 			};
 			_schema.PrimaryColumn = _schema.AddColumn("Guid", "Id");
 			_schema.AddColumn("MediumText", "Name");
-			Entity user = _system.EntitySchemaManager.GetInstanceByName("SysAdminUnit").CreateEntity(_system);
-			user.SetDefColumnValues();
+			Entity user = app.CreateUser("Rights");
 			_userId = user.PrimaryColumnValue;
-			_userName = PostgreSqlApp.NamePrefix + "Rights " + _userId;
-			user.SetColumnValue("Name", _userName);
-			user.SetColumnValue("SysAdminUnitTypeValue", (int)SysAdminUnitType.User);
-			user.SetColumnValue("ContactId", _system.CurrentUser.ContactId);
-			user.SetColumnValue("SysCultureId", new Guid("a5420246-0a8e-e111-84a3-00155d054c03"));
-			user.SetColumnValue("Active", true);
-			user.SetColumnValue("TimeZoneId", "UTC");
-			user.SetColumnValue("UserPassword", "Secret-1");
-			Assert.True(user.Save());
+			_userName = user.GetTypedColumnValue<string>("Name");
 			foreach (Guid unitId in new[] { _roleId, _otherId }) {
 				new Insert(_system).Into("SysAdminUnit").Set("Id", Column.Parameter(unitId))
 					.Set("Name", Column.Parameter(PostgreSqlApp.NamePrefix + "Rights role " + unitId))

@@ -25,17 +25,8 @@ namespace DorraVex.Tests.DB
 
 		private (Guid Id, UserConnection Connection) LogIn() {
 			UserConnection system = _app.UserConnection;
-			Entity user = system.EntitySchemaManager.GetInstanceByName("SysAdminUnit").CreateEntity(system);
-			user.SetDefColumnValues();
-			string name = PostgreSqlApp.NamePrefix + "Column rights " + user.PrimaryColumnValue;
-			user.SetColumnValue("Name", name);
-			user.SetColumnValue("SysAdminUnitTypeValue", (int)SysAdminUnitType.User);
-			user.SetColumnValue("ContactId", system.CurrentUser.ContactId);
-			user.SetColumnValue("SysCultureId", new Guid("a5420246-0a8e-e111-84a3-00155d054c03"));
-			user.SetColumnValue("Active", true);
-			user.SetColumnValue("TimeZoneId", "UTC");
-			user.SetColumnValue("UserPassword", "Secret-1");
-			Assert.True(user.Save());
+			Entity user = _app.CreateUser("Column rights");
+			string name = user.GetTypedColumnValue<string>("Name");
 			new Insert(system).Into("SysAdminUnitInRole").Set("Id", Column.Parameter(Guid.NewGuid()))
 				.Set("SysAdminUnitId", Column.Parameter(user.PrimaryColumnValue))
 				.Set("SysAdminUnitRoleId", Column.Parameter(user.PrimaryColumnValue)).Execute();

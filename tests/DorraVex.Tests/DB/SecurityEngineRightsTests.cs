@@ -41,15 +41,7 @@ namespace DorraVex.Tests.DB
 		}
 
 		private string CreateUser() {
-			Entity user = _system.EntitySchemaManager.GetInstanceByName("SysAdminUnit").CreateEntity(_system);
-			user.SetDefColumnValues();
-			user.SetColumnValue("Name", PostgreSqlApp.NamePrefix + "Grantee " + user.PrimaryColumnValue);
-			user.SetColumnValue("SysAdminUnitTypeValue", (int)SysAdminUnitType.User);
-			user.SetColumnValue("ContactId", _system.CurrentUser.ContactId);
-			user.SetColumnValue("SysCultureId", new Guid("a5420246-0a8e-e111-84a3-00155d054c03"));
-			user.SetColumnValue("Active", true);
-			user.SetColumnValue("TimeZoneId", "UTC");
-			Assert.True(user.Save());
+			Entity user = _app.CreateUser("Grantee");
 			new OrgStructureManager(_system).ActualizeSysAdminUnitInRoleByUserId(user.PrimaryColumnValue);
 			return user.GetTypedColumnValue<string>("Name");
 		}

@@ -6,6 +6,7 @@ namespace DorraVex.Tests.PostgreSql
 	using DorraVex.Core;
 	using DorraVex.Core.DB;
 	using DorraVex.Core.DI;
+	using DorraVex.Core.Entities;
 	using DorraVex.Core.Store;
 	using Xunit;
 
@@ -44,6 +45,25 @@ namespace DorraVex.Tests.PostgreSql
 		public AppConnection AppConnection { get; }
 
 		public UserConnection UserConnection { get; }
+
+		/// <summary>
+		/// Saves an active en-US user named <see cref="NamePrefix"/>, <paramref name="name"/> and its Id, of the
+		/// contact (the system user's when empty).
+		/// </summary>
+		public Entity CreateUser(string name, string password = "Secret-1", string timeZoneId = "UTC",
+				Guid contactId = default) {
+			Entity user = UserConnection.EntitySchemaManager.GetInstanceByName("SysAdminUnit").CreateEntity(UserConnection);
+			user.SetDefColumnValues();
+			user.SetColumnValue("Name", NamePrefix + name + " " + user.PrimaryColumnValue);
+			user.SetColumnValue("SysAdminUnitTypeValue", (int)SysAdminUnitType.User);
+			user.SetColumnValue("ContactId", contactId == Guid.Empty ? UserConnection.CurrentUser.ContactId : contactId);
+			user.SetColumnValue("SysCultureId", new Guid("a5420246-0a8e-e111-84a3-00155d054c03"));
+			user.SetColumnValue("Active", true);
+			user.SetColumnValue("TimeZoneId", timeZoneId);
+			user.SetColumnValue("UserPassword", password);
+			Assert.True(user.Save());
+			return user;
+		}
 
 		/// <summary>
 		/// Makes this application the container's and its caches (with the workspace's schema managers) the

@@ -50,17 +50,8 @@ namespace DorraVex.Tests.Profiles
 		private UserConnection LoginUserOfNewContact(Guid contactId) {
 			new Insert(_userConnection).Into("Contact").Set("Id", Column.Parameter(contactId))
 				.Set("Name", Column.Parameter(PostgreSqlApp.NamePrefix + "Profile")).Execute();
-			Entity user = _userConnection.EntitySchemaManager.GetInstanceByName("SysAdminUnit").CreateEntity(_userConnection);
-			user.SetDefColumnValues();
-			string name = PostgreSqlApp.NamePrefix + "Profile " + user.PrimaryColumnValue;
-			user.SetColumnValue("Name", name);
-			user.SetColumnValue("SysAdminUnitTypeValue", (int)SysAdminUnitType.User);
-			user.SetColumnValue("ContactId", contactId);
-			user.SetColumnValue("SysCultureId", new Guid("a5420246-0a8e-e111-84a3-00155d054c03"));
-			user.SetColumnValue("Active", true);
-			user.SetColumnValue("TimeZoneId", "UTC");
-			user.SetColumnValue("UserPassword", "Secret-1");
-			Assert.True(user.Save());
+			Entity user = _app.CreateUser("Profile", contactId: contactId);
+			string name = user.GetTypedColumnValue<string>("Name");
 			var userConnection = new UserConnection(_app.AppConnection);
 			userConnection.Initialize();
 			userConnection.Login(name, "Secret-1", null, TimeZoneInfo.Utc, false);
