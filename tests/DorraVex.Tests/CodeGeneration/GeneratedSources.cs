@@ -5,8 +5,8 @@ namespace DorraVex.Tests.CodeGeneration
 	using System.IO;
 	using System.Linq;
 	using DorraVex.Common;
-	using DorraVex.Core.CodeGeneration;
 	using DorraVex.Core.Entities;
+	using DorraVex.Core.Packages;
 	using Microsoft.CodeAnalysis;
 	using Microsoft.CodeAnalysis.CSharp;
 
@@ -17,14 +17,15 @@ namespace DorraVex.Tests.CodeGeneration
 	{
 
 		/// <summary>
-		/// Compiles the sources with the schema-name macros replaced by the names (as SchemaCodeParser does for a
-		/// workspace build).
+		/// Compiles the sources read as a workspace build reads them (SchemaCodeParser), for the schema and its
+		/// parent of the names.
 		/// </summary>
 		public static CSharpCompilation Compile(IEnumerable<Entity> sources, string schemaName, string parentSchemaName) {
+			var schema = new SchemaDescriptor(schemaName) {
+				Parent = parentSchemaName == null ? null : new SchemaDescriptor(parentSchemaName)
+			};
 			var trees = sources.Select(source => CSharpSyntaxTree.ParseText(
-				new StreamReader(source.GetStreamValue("Source")).ReadToEnd()
-					.Replace(CodeGenerator.SchemaNameMacros, schemaName)
-					.Replace(CodeGenerator.ParentSchemaNameMacros, parentSchemaName)));
+				SchemaCodeParser.Parse(null, schema, source.GetStreamValue("Source"))));
 			var references = ((string)AppContext.GetData("TRUSTED_PLATFORM_ASSEMBLIES")).Split(Path.PathSeparator)
 				.Select(path => MetadataReference.CreateFromFile(path));
 			return CSharpCompilation.Create("Generated", trees, references,
