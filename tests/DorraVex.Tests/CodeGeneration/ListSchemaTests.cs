@@ -1,9 +1,7 @@
 namespace DorraVex.Tests.CodeGeneration
 {
 	using System;
-	using System.IO;
 	using System.Linq;
-	using System.Text;
 	using DorraVex.Core;
 	using DorraVex.Core.CodeGeneration;
 	using DorraVex.Tests.PostgreSql;
@@ -58,17 +56,8 @@ namespace DorraVex.Tests.CodeGeneration
 			schema.Items[0].Name = schema.GenerateItemUniqueName("Image");
 			schema.AddImage(Guid.NewGuid());
 			schema.Items[1].Name = schema.GenerateItemUniqueName("Image");
-			string metaData;
-			using (IMetaDataSerializer serializer = manager.GetMetaDataSerializer(_userConnection))
-			using (var writer = new StringWriter()) {
-				serializer.Serialize(schema, writer);
-				metaData = writer.ToString();
-			}
-			ImageListSchema read;
-			using (IMetaDataSerializer serializer = manager.GetMetaDataSerializer(_userConnection)) {
-				read = (ImageListSchema)serializer.Deserialize(new MemoryStream(Encoding.UTF8.GetBytes(metaData)))
-					.First().Instance;
-			}
+			ImageListSchema read =
+				DorraVex.Tests.Core.SchemaMetaDataTests.SerializeThenDeserialize(manager, _userConnection, schema);
 			Assert.Equal(new[] { "Image1", "Image2" }, read.Items.Select(item => item.Name));
 			Assert.Equal(schema.Items.Select(item => (item.UId, item.Name)), read.Items.Select(item => (item.UId, item.Name)));
 			// Images are resources of the schema, one per item UId, and come back under the item's UId.

@@ -4,7 +4,6 @@ namespace DorraVex.Tests.CodeGeneration
 	using System.IO;
 	using System.Linq;
 	using System.Reflection;
-	using System.Text;
 	using DorraVex.Core;
 	using DorraVex.Core.CodeGeneration;
 	using DorraVex.Tests.PostgreSql;
@@ -37,17 +36,8 @@ namespace DorraVex.Tests.CodeGeneration
 				.Instance;
 			schema.Body = Body;
 			schema.ParentSchemaUId = Guid.NewGuid();
-			string metaData;
-			using (IMetaDataSerializer serializer = manager.GetMetaDataSerializer(_userConnection))
-			using (var writer = new StringWriter()) {
-				serializer.Serialize(schema, writer);
-				metaData = writer.ToString();
-			}
-			SourceCodeSchema read;
-			using (IMetaDataSerializer serializer = manager.GetMetaDataSerializer(_userConnection)) {
-				read = (SourceCodeSchema)serializer.Deserialize(new MemoryStream(Encoding.UTF8.GetBytes(metaData)))
-					.First().Instance;
-			}
+			SourceCodeSchema read =
+				DorraVex.Tests.Core.SchemaMetaDataTests.SerializeThenDeserialize(manager, _userConnection, schema);
 			Assert.Equal((schema.UId, "UsrGreeter", schema.ParentSchemaUId, Body),
 				(read.UId, read.Name, read.ParentSchemaUId, read.Body));
 			var resource = manager.GetSchemaCodeGeneratorResource(schema, Guid.NewGuid());

@@ -47,6 +47,22 @@ namespace DorraVex.Tests.Core
 			return column;
 		}
 
+		/// <summary>
+		/// Writes the schema's metadata through the serializer of its manager and reads it back.
+		/// </summary>
+		internal static T SerializeThenDeserialize<T>(SchemaManager<T> manager, UserConnection userConnection, T schema)
+				where T : Schema, ISchemaManagerSchema<T>, IManagerItemInstance, ICloneable {
+			string metaData;
+			using (IMetaDataSerializer serializer = manager.GetMetaDataSerializer(userConnection))
+			using (var writer = new StringWriter()) {
+				serializer.Serialize(schema, writer);
+				metaData = writer.ToString();
+			}
+			using (IMetaDataSerializer serializer = manager.GetMetaDataSerializer(userConnection)) {
+				return (T)serializer.Deserialize(new StringReader(metaData)).First().Instance;
+			}
+		}
+
 		private string Serialize(EntitySchema schema) {
 			using (IMetaDataSerializer serializer = _manager.GetMetaDataSerializer(_userConnection))
 			using (var writer = new StringWriter()) {

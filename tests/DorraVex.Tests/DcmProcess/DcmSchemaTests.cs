@@ -3,7 +3,6 @@ namespace DorraVex.Tests.DcmProcess
 	using System;
 	using System.Collections.Generic;
 	using System.Collections.ObjectModel;
-	using System.IO;
 	using System.Linq;
 	using DorraVex.Core;
 	using DorraVex.Core.DcmProcess;
@@ -88,16 +87,8 @@ namespace DorraVex.Tests.DcmProcess
 		[Fact]
 		public void DcmSchema_SerializeThenDeserialize_ReadsSameSchema() {
 			DcmSchema schema = CreateSchema();
-			string metaData;
-			using (IMetaDataSerializer serializer = _manager.GetMetaDataSerializer(_userConnection))
-			using (var writer = new StringWriter()) {
-				serializer.Serialize(schema, writer);
-				metaData = writer.ToString();
-			}
-			DcmSchema result;
-			using (IMetaDataSerializer serializer = _manager.GetMetaDataSerializer(_userConnection)) {
-				result = (DcmSchema)serializer.Deserialize(new StringReader(metaData)).First().Instance;
-			}
+			DcmSchema result =
+				DorraVex.Tests.Core.SchemaMetaDataTests.SerializeThenDeserialize(_manager, _userConnection, schema);
 			Assert.Equal(Describe(schema), Describe(result));
 			Assert.True(result.Transitions.All(transition => transition.Validate()));
 			Assert.Equal(result.Stages[0].UId, result.Transitions[0].SourceElement.UId);

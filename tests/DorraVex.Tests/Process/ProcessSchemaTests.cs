@@ -2,7 +2,6 @@ namespace DorraVex.Tests.Process
 {
 	using System;
 	using System.Collections.Generic;
-	using System.IO;
 	using System.Linq;
 	using DorraVex.Core;
 	using DorraVex.Core.CodeGeneration;
@@ -91,16 +90,8 @@ namespace DorraVex.Tests.Process
 		[Fact]
 		public void ProcessSchema_SerializeThenDeserialize_ReadsSameSchema() {
 			ProcessSchema schema = CreateSchema();
-			string metaData;
-			using (IMetaDataSerializer serializer = _manager.GetMetaDataSerializer(_userConnection))
-			using (var writer = new StringWriter()) {
-				serializer.Serialize(schema, writer);
-				metaData = writer.ToString();
-			}
-			ProcessSchema result;
-			using (IMetaDataSerializer serializer = _manager.GetMetaDataSerializer(_userConnection)) {
-				result = (ProcessSchema)serializer.Deserialize(new StringReader(metaData)).First().Instance;
-			}
+			ProcessSchema result =
+				DorraVex.Tests.Core.SchemaMetaDataTests.SerializeThenDeserialize(_manager, _userConnection, schema);
 			Assert.Equal(Describe(schema), Describe(result));
 		}
 
