@@ -285,6 +285,9 @@ namespace DorraVex.Core.Process
 			sysSchema.SetColumnValue("Caption", managerItem.Caption);
 			sysSchema.Description = managerItem.Description;
 			sysSchema.SysPackageId = packageId;
+			if (!IsRootSchema(managerItem)) {
+				sysSchema.ParentId = GetSchemaIdBySchemaUId(managerItem.ParentUId, SystemUserConnectionInject.Workspace.Id);
+			}
 			sysSchema.IsLocked = true;
 			sysSchema.IsChanged = true;
 		}
@@ -629,12 +632,14 @@ namespace DorraVex.Core.Process
 			}
 			Guid processSchemaId = item.Id;
 			// Before a process is removed, its running instances are marked cancelled, and its
-			// to-dos, persistent store, runtime data, record start events, flow schema and rights are
-			// cleared under the system connection.
+			// record start events, user properties, to-dos, persistent store, runtime data, flow
+			// schema and rights are cleared under the system connection.
 			ProcessLogStorage.UpdateProcessStatusBySchemaId(processSchemaId, ProcessStatus.Cancelled);
 			new Delete(AppConnection.SystemUserConnection).From("SysEntityPrcStartEvent")
 				.Where("ProcessSchemaId").IsEqual(Column.Parameter(processSchemaId)).Execute();
 			GetSysEntityPrcStartEventsHelper().ClearCache();
+			new Delete(AppConnection.SystemUserConnection).From("SysSchemaUserProperty")
+				.Where("SysSchemaId").IsEqual(Column.Parameter(processSchemaId)).Execute();
 			ProcessElementToDoHelper.DeleteByProcessSchemaId(processSchemaId);
 			PersistentStoreHelper.DeleteByProcessSchemaId(processSchemaId);
 			RemoveRunningProcessData(AppConnection.SystemUserConnection, processSchemaId);
@@ -1030,12 +1035,14 @@ namespace DorraVex.Core.Process
 					});
 				}
 				foreach (QueryParameterCollection ids in sysProcessDataIdSet) {
-					// Parameter data goes before the process data rows it is tied to through
-					// ProcessId.
+					// Parameter data and element data go before the process data rows they are tied
+					// to through ProcessId and SysProcessId.
 					var deletePrcParameterData = (Delete)HintsHelper.WithHints(new Delete(userConnection)
 						.From("SysPrcParameterData"), Hints.RowLock)
 						.Where("ProcessId").In(ids);
 					queryExecutor.Execute(deletePrcParameterData);
+					queryExecutor.Execute(new Delete(userConnection).From("SysProcessElementData")
+						.Where("SysProcessId").In(ids));
 					var deleteProcessData = (Delete)HintsHelper.WithHints(new Delete(userConnection)
 						.From("SysProcessData"), Hints.RowLock)
 						.Where(IdParameterName).In(ids);
