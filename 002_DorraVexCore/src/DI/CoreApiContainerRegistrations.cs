@@ -39,6 +39,7 @@ namespace DorraVex.Core.DI
 	using DorraVex.Core.PubSub;
 	using DorraVex.Core.Reminding;
 	using DorraVex.Core.SchemaResource;
+	using DorraVex.Core.Services;
 	using DorraVex.Core.SystemSettings.Notification;
 	using DorraVex.Core.Tasks;
 	using DorraVex.Core.Users;
@@ -136,6 +137,7 @@ namespace DorraVex.Core.DI
 			services.AddTransient<ProcessUserTaskSchemaManager>();
 			services.AddTransient<CampaignSchemaManager>();
 			services.AddTransient<DcmSchemaManager>();
+			services.AddTransient<ServiceSchemaManager>();
 		}
 
 		/// <summary>
@@ -150,6 +152,8 @@ namespace DorraVex.Core.DI
 				(userConnection, useDistributedLockAcquireTimeout) => new ProcessRunner(userConnection));
 			services.AddSingleton<ParameterValueReceiverFactory>(serviceProvider =>
 				parameterNames => new ProcessParameterValueReceiver(parameterNames));
+			services.AddTransient<IWebServiceUserTask, WebServiceUserTask>();
+			services.AddTransient<IProcessSchemaElementParametersProvider, WebServiceParametersProvider>();
 		}
 
 		#endregion
@@ -170,6 +174,7 @@ namespace DorraVex.Core.DI
 			services.AddSingleton<IPubSubServer, InMemoryPubSubServer>();
 			services.AddSingleton<ITaskRunner, TaskRunner>();
 			services.AddSingleton<IAppSchedulerWraper, AppSchedulerWraper>();
+			services.AddSingleton<IHttpWebRequestFactory, HttpWebRequestFactory>();
 			RegisterFormulaItemFactories(services);
 			RegisterConfigurationAssembly(services);
 			RegisterSchemaManagers(services);
