@@ -32,6 +32,7 @@ namespace DorraVex.Core.Process
 				parameters.Add(new ProcessSchemaParameter(serviceParameter.DataValueTypeUId) {
 					UId = Guid.NewGuid(),
 					Name = serviceParameter.Name,
+					Caption = new LocalizableString(serviceParameter.Name),
 					Direction = direction,
 					Tag = ParameterTag,
 					ContainerUId = element.UId,
