@@ -41,9 +41,10 @@ namespace DorraVex.Tests.Process
 		}
 
 		/// <summary>
-		/// Listens on a free port of 127.0.0.1 and answers one call of "/Double" with twice its number.
+		/// Listens on a free port of 127.0.0.1 and answers one call of "/Double" with twice its number, or leaves the
+		/// call unanswered.
 		/// </summary>
-		private string StartService() {
+		private string StartService(bool answers = true) {
 			var portListener = new TcpListener(IPAddress.Loopback, 0);
 			portListener.Start();
 			string uri = "http://127.0.0.1:" + ((IPEndPoint)portListener.LocalEndpoint).Port + "/";
@@ -52,6 +53,9 @@ namespace DorraVex.Tests.Process
 			_listener.Start();
 			Task.Run(() => {
 				HttpListenerContext context = _listener.GetContext();
+				if (!answers) {
+					return;
+				}
 				using var reader = new StreamReader(context.Request.InputStream);
 				var answer = new JObject { ["Doubled"] = (int)JObject.Parse(reader.ReadToEnd())["Number"] * 2 };
 				byte[] body = Encoding.UTF8.GetBytes(answer.ToString());
@@ -86,15 +90,22 @@ namespace DorraVex.Tests.Process
 			parameter.SourceValue.Value = "[#[IsOwnerSchema:false].[IsSchema:false]." + elementMetaPath + "#]";
 		}
 
-		[Fact]
-		public void Execute_WebServiceElement_CallsServiceMethodAndGivesAnswerToProcess() {
-			Guid serviceSchemaUId = SaveServiceSchema(StartService());
-			ProcessSchemaWebService webService = null;
+		private ISchemaManagerItem<ProcessSchema> CreateProcessSchema(Guid serviceSchemaUId,
+				out ProcessSchemaWebService webService) {
+			ProcessSchemaWebService element = null;
 			ISchemaManagerItem<ProcessSchema> item = ProcessJobSchemas.Create(_userConnection,
 				"UsrProcessWebServiceTest" + Guid.NewGuid().ToString("N").Substring(0, 8), null,
 				schema => new ProcessSchemaFlowElement[] {
-					webService = new ProcessSchemaWebService { ServiceSchemaUId = serviceSchemaUId, MethodName = "Double" }
+					element = new ProcessSchemaWebService { ServiceSchemaUId = serviceSchemaUId, MethodName = "Double" }
 				});
+			webService = element;
+			return item;
+		}
+
+		[Fact]
+		public void Execute_WebServiceElement_CallsServiceMethodAndGivesAnswerToProcess() {
+			ISchemaManagerItem<ProcessSchema> item = CreateProcessSchema(SaveServiceSchema(StartService()),
+				out ProcessSchemaWebService webService);
 			ProcessSchemaParameter number = ProcessJobSchemas.AddParameter(_userConnection, item.Instance, "Number");
 			ProcessSchemaParameter result = ProcessJobSchemas.AddParameter(_userConnection, item.Instance, "Result");
 			webService.SynchronizeParameters();
@@ -105,6 +116,20 @@ namespace DorraVex.Tests.Process
 			_userConnection.ProcessSchemaManager.Save(_userConnection, item, true);
 			Assert.Equal(42, _userConnection.ProcessEngine.ProcessExecutor.Execute<int>(item.Instance.Name, "Result",
 				new Dictionary<string, string> { ["Number"] = "21" }));
+		}
+
+
+		[Fact]
+		public void Execute_ServiceDoesNotAnswerWithinTimeout_CallFails() {
+			ISchemaManagerItem<ProcessSchema> item = CreateProcessSchema(SaveServiceSchema(StartService(false)),
+				out ProcessSchemaWebService webService);
+			webService.Timeout = 1;
+			webService.SynchronizeParameters();
+			_userConnection.ProcessSchemaManager.Save(_userConnection, item, true);
+			var watch = System.Diagnostics.Stopwatch.StartNew();
+			ProcessDescriptor descriptor = _userConnection.ProcessEngine.ProcessExecutor.Execute(item.Instance.Name);
+			Assert.True(watch.Elapsed < TimeSpan.FromSeconds(30));
+			Assert.Equal(ProcessStatus.Error, descriptor.ProcessStatus);
 		}
 
 	}
