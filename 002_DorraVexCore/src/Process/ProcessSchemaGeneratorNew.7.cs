@@ -77,7 +77,8 @@ namespace DorraVex.Core.Process
 			string methodNameConstructorArgument = "MethodName = \"" + flowNode.MethodName + "\"";
 			var constructorArguments = new Collection<string> {
 				serviceSchemaUIdConstructorArgument,
-				methodNameConstructorArgument
+				methodNameConstructorArgument,
+				"Timeout = " + flowNode.Timeout
 			};
 
 			GenerateProcessActivityParameterInitializer(flowNode.ProcessSchema, flowNode.Parameters, constructorArguments);
