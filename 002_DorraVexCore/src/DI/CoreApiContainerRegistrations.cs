@@ -150,6 +150,7 @@ namespace DorraVex.Core.DI
 				(userConnection, useDistributedLockAcquireTimeout) => new ProcessRunner(userConnection));
 			services.AddSingleton<ParameterValueReceiverFactory>(serviceProvider =>
 				parameterNames => new ProcessParameterValueReceiver(parameterNames));
+			services.AddSingleton<IUserTaskActivityHandler, UserTaskActivityHandler>();
 		}
 
 		#endregion
