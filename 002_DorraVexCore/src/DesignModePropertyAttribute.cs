@@ -101,6 +101,16 @@ namespace DorraVex.Core
 		public string CaptionResourceItem { get; set; }
 
 		/// <summary>
+		/// The name of the resource item of the description.
+		/// </summary>
+		public string DescriptionResourceItem { get; set; }
+
+		/// <summary>
+		/// Whether the resources are read from the solution's storage.
+		/// </summary>
+		public bool UseSolutionStorage { get; set; }
+
+		/// <summary>
 		/// Признак замены ресурсов родительского класса своими.
 		/// </summary>
 		public bool OverrideResources { get; set; }
