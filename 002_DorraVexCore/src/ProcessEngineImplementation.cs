@@ -12,6 +12,7 @@ namespace DorraVex.Core
 	using DorraVex.Core.DcmProcess;
 	using DorraVex.Core.DI;
 	using DorraVex.Core.Entities;
+	using DorraVex.Core.Factories;
 	using DorraVex.Core.Process;
 
 	#region Class: ProcessEngineImplementation
@@ -117,6 +118,23 @@ namespace DorraVex.Core
 			}
 			return entity.GetChangedColumnValues().Any(columnValue => columnValue.Column != null &&
 				columnUIds.Contains(columnValue.Column.UId.ToString(), StringComparer.OrdinalIgnoreCase));
+		}
+
+		/// <summary>
+		/// Whether the record passes the listener's condition (filters of
+		/// <see cref="IProcessDataContractFilterConverter"/>); a listener without one passes.
+		/// </summary>
+		internal static bool GetIsConditionMet(UserConnection userConnection, Entity entity, Guid entityId,
+				string conditionData) {
+			if (conditionData.IsNullOrEmpty()) {
+				return true;
+			}
+			var esq = new EntitySchemaQuery(entity.Schema);
+			esq.PrimaryQueryColumn.IsAlwaysSelect = true;
+			esq.Filters.Add(ClassFactory.Get<IProcessDataContractFilterConverter>(
+					new ConstructorArgument("userConnection", userConnection))
+				.ConvertToEntitySchemaQueryFilterItem(esq, conditionData));
+			return esq.GetEntity(userConnection, entityId) != null;
 		}
 
 		private ProcessDescriptor Complete(ProcessFlowElement element, params object[] parameters) {
@@ -408,8 +426,9 @@ namespace DorraVex.Core
 			using (DBExecutor dbExecutor = userConnection.EnsureDBConnection()) {
 				listeners = DataStorage.GetProcessListeners(entity.Schema.UId, entityId, changeType, dbExecutor);
 			}
-			return new Collection<ProcessListener>(listeners.Where(listener => !checkIsColumnChanged ||
-				GetIsColumnChanged(entity, listener.ChangedColumns)).ToList());
+			return new Collection<ProcessListener>(listeners.Where(listener => (!checkIsColumnChanged ||
+				GetIsColumnChanged(entity, listener.ChangedColumns)) &&
+				GetIsConditionMet(userConnection, entity, entityId, listener.ConditionData)).ToList());
 		}
 
 		/// <inheritdoc />

@@ -1348,7 +1348,8 @@ CREATE TABLE "SysEntityCommonPrcEl" (
 	"EntitySchemaUId" uuid,
 	"RecordId" uuid,
 	"RecordChangeType" integer NOT NULL DEFAULT 0,
-	"ProcessElementId" uuid
+	"ProcessElementId" uuid,
+	"ConditionData" text NOT NULL DEFAULT ''
 );
 CREATE INDEX ON "SysEntityCommonPrcEl"("EntitySchemaUId", "RecordId");
 CREATE TABLE "SysPrcSchemaElement" (

@@ -42,6 +42,7 @@ namespace DorraVex.Core.Configuration
 			Columns.Add(CreateRecordIdColumn());
 			Columns.Add(CreateRecordChangeTypeColumn());
 			Columns.Add(CreateProcessElementIdColumn());
+			Columns.Add(CreateConditionDataColumn());
 		}
 
 		protected virtual EntitySchemaColumn CreateEntitySchemaUIdColumn() {
@@ -79,6 +80,16 @@ namespace DorraVex.Core.Configuration
 				UId = new Guid("3eca057c-5cd8-5039-b4ee-76a6d51eba8c"),
 				Name = "ProcessElementId",
 				IsIndexed = true,
+				CreatedInSchemaUId = new Guid("6522ab5b-d5b7-4f10-9f18-6ad2af4bd0aa"),
+				ModifiedInSchemaUId = new Guid("6522ab5b-d5b7-4f10-9f18-6ad2af4bd0aa"),
+				CreatedInPackageId = Constants.BasePackageId
+			};
+		}
+
+		protected virtual EntitySchemaColumn CreateConditionDataColumn() {
+			return new EntitySchemaColumn(this, DataValueTypeManager.GetInstanceByName("MaxSizeText")) {
+				UId = new Guid("1a7b9be0-5013-4126-8194-ddd9771c34cb"),
+				Name = "ConditionData",
 				CreatedInSchemaUId = new Guid("6522ab5b-d5b7-4f10-9f18-6ad2af4bd0aa"),
 				ModifiedInSchemaUId = new Guid("6522ab5b-d5b7-4f10-9f18-6ad2af4bd0aa"),
 				CreatedInPackageId = Constants.BasePackageId

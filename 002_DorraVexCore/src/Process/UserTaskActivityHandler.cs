@@ -11,8 +11,8 @@ namespace DorraVex.Core.Process
 	/// <summary>
 	/// Creates the activity of a user task in the "Activity" schema of the configuration, listens for its completion
 	/// and reads its result back into the task. The activity's element is kept in "ProcessElementId", its dates in
-	/// "StartDate", "DueDate" and "RemindToOwnerDate", its state in the "Status" lookup (whose "Finish" marks a final
-	/// status) and its result in "ResultId".
+	/// "StartDate", "DueDate" and "RemindToOwnerDate", its status in "StatusId" (final when it passes the final status
+	/// filter of <see cref="IProcessDataContractFilterConverter"/>) and its result in "ResultId".
 	/// </summary>
 	internal class UserTaskActivityHandler : IUserTaskActivityHandler
 	{
@@ -28,19 +28,17 @@ namespace DorraVex.Core.Process
 			return activity;
 		}
 
-		private static bool GetIsFinalStatus(UserConnection userConnection, Entity activity) {
-			Entity status = activity.Schema.Columns.GetByName("Status").ReferenceSchema.CreateEntity(userConnection);
-			return status.FetchFromDB(activity.GetTypedColumnValue<Guid>("StatusId"))
-				&& status.GetTypedColumnValue<bool>("Finish");
+		private static string GetFinalStatusFilter(UserConnection userConnection, Entity activity) {
+			return ClassFactory.Get<IProcessDataContractFilterConverter>(
+					new ConstructorArgument("userConnection", userConnection))
+				.GetActivityFinalStatusFilter(activity.Schema.Columns.GetByColumnValueName("StatusId").UId, activity);
 		}
 
 		private static void AddListener(ProcessUserTask userTask, Entity activity, Option<string> completionFilter) {
 			UserConnection userConnection = userTask.UserConnection;
 			string conditionData = completionFilter.HasValue
 				? completionFilter.Value
-				: ClassFactory.Get<IProcessDataContractFilterConverter>(
-						new ConstructorArgument("userConnection", userConnection))
-					.GetActivityFinalStatusFilter(activity.Schema.Columns.GetByName("Status").UId, activity);
+				: GetFinalStatusFilter(userConnection, activity);
 			userConnection.ProcessEngine.AddProcessListener(activity, userTask.UId, conditionData);
 		}
 
@@ -113,7 +111,8 @@ namespace DorraVex.Core.Process
 			UserConnection userConnection = userTask.UserConnection;
 			Entity activity = options.Activity ?? FetchActivity(userConnection, userTask.CurrentActivityId);
 			userTask.ActivityResult = activity.GetTypedColumnValue<Guid>("ResultId");
-			userTask.IsActivityCompleted = GetIsFinalStatus(userConnection, activity);
+			userTask.IsActivityCompleted = ProcessEngineImplementation.GetIsConditionMet(userConnection, activity,
+				activity.PrimaryColumnValue, GetFinalStatusFilter(userConnection, activity));
 			if (options.RemoveListener) {
 				userConnection.ProcessEngine.RemoveActivityProcessListener(activity.PrimaryColumnValue, userTask.UId,
 					activity.GetTypedColumnValue<Guid>("StatusId"));

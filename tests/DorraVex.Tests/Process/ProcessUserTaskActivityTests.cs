@@ -25,15 +25,14 @@ namespace DorraVex.Tests.Process
 			+ "\tpublic partial class TaskName : IUserTaskActivityInfo\n\t{\n"
 			+ "\t\tprotected override bool InternalExecute(ProcessExecutingContext context) {\n"
 			+ "\t\t\tCurrentActivityId = this.CreateUserTaskActivity(new UserTaskActivityInfo {\n"
-			+ "\t\t\t\tTitle = \"Call\", CompletionFilter = DorraVex.Common.Option<string>.Some(string.Empty)\n"
+			+ "\t\t\t\tTitle = \"Call\"\n"
 			+ "\t\t\t}).PrimaryColumnValue;\n\t\t\treturn false;\n\t\t}\n\n"
 			+ "\t\tpublic override bool CompleteExecuting(params object[] parameters) {\n"
 			+ "\t\t\tthis.SynchronizeCompletedUserTaskActivity(new UserTaskActivitySyncOptions {\n"
 			+ "\t\t\t\tActivity = (Entity)parameters[0], RemoveListener = true\n\t\t\t});\n"
-			+ "\t\t\treturn IsActivityCompleted && base.CompleteExecuting(parameters);\n\t\t}\n\t}\n}\n";
+			+ "\t\t\treturn base.CompleteExecuting(parameters);\n\t\t}\n\t}\n}\n";
 
 		private readonly PostgreSqlApp _app;
-		private readonly Guid _finalStatusId = Guid.NewGuid();
 		private Guid _packageUId;
 
 		public ProcessUserTaskActivityTests(PostgreSqlApp app) {
@@ -42,42 +41,30 @@ namespace DorraVex.Tests.Process
 		}
 
 		public void Dispose() {
-			foreach (string table in new[] { "Activity", "ActivityStatus" }) {
-				new CustomQuery(_app.UserConnection, "DROP TABLE IF EXISTS \"" + table + "\"").Execute();
-			}
+			new CustomQuery(_app.UserConnection, "DROP TABLE IF EXISTS \"Activity\"").Execute();
 			DorraVex.Tests.Core.SchemaDesignTests.DeletePackage(_app.UserConnection, _packageUId);
 		}
 
-		private EntitySchema SaveEntitySchema(UserConnection userConnection, string name,
-				Action<EntitySchema> addColumns) {
+		private void SaveActivitySchema(UserConnection userConnection) {
 			EntitySchemaManager manager = userConnection.EntitySchemaManager;
 			var item = manager.CreateDesignSchema(userConnection, Guid.Empty, _packageUId, false);
-			item.Name = item.Instance.Name = name;
+			item.Name = item.Instance.Name = "Activity";
 			item.Instance.PrimaryColumn = item.Instance.AddColumn("Guid", "Id");
 			item.Instance.PrimaryColumn.DefValue = new EntitySchemaColumnDef {
 				Source = EntitySchemaColumnDefSource.SystemValue,
 				ValueSource = userConnection.SystemValueManager.GetInstanceByName("AutoGuid")
 			};
-			addColumns(item.Instance);
+			foreach ((string type, string name) in new[] { ("MediumText", "Title"), ("DateTime", "StartDate"),
+					("DateTime", "DueDate"), ("Guid", "StatusId"), ("Guid", "ResultId"), ("Guid", "ProcessElementId") }) {
+				item.Instance.AddColumn(type, name);
+			}
 			Assert.True(manager.SaveSchema(item, userConnection));
 			Assert.True(new PackageInstallUtilities(userConnection).SaveSchemaDBStructure(new[] { item.UId }, false));
-			return item.Instance;
 		}
 
 		private Guid SaveSchemas(UserConnection userConnection, string taskName) {
 			_packageUId = DorraVex.Tests.Core.SchemaDesignTests.CreatePackage(userConnection, "UsrUserTaskActivity");
-			EntitySchema statusSchema = SaveEntitySchema(userConnection, "ActivityStatus",
-				schema => schema.AddColumn("Boolean", "Finish"));
-			new Insert(userConnection).Into("ActivityStatus").Set("Id", Column.Parameter(_finalStatusId))
-				.Set("Finish", Column.Parameter(true)).Execute();
-			SaveEntitySchema(userConnection, "Activity", schema => {
-				schema.AddColumn("MediumText", "Title");
-				schema.AddColumn("DateTime", "StartDate");
-				schema.AddColumn("DateTime", "DueDate");
-				schema.AddColumn("Lookup", "Status").ReferenceSchema = statusSchema;
-				schema.AddColumn("Guid", "ResultId");
-				schema.AddColumn("Guid", "ProcessElementId");
-			});
+			SaveActivitySchema(userConnection);
 			ProcessUserTaskSchemaManager taskManager = userConnection.ProcessUserTaskSchemaManager;
 			var taskItem = taskManager.CreateDesignSchema(userConnection, Guid.Empty, _packageUId, false);
 			taskItem.Name = taskItem.Instance.Name = taskName;
@@ -94,6 +81,10 @@ namespace DorraVex.Tests.Process
 			sourceItem.Instance.Body = TaskCode.Replace("TaskName", taskName);
 			Assert.True(sourceManager.SaveSchema(sourceItem, userConnection));
 			return taskItem.UId;
+		}
+
+		private static int CountActivities(UserConnection userConnection) {
+			return new Select(userConnection).Column(Func.Count("Id")).From("Activity").ExecuteScalar<int>();
 		}
 
 		[Fact]
@@ -114,28 +105,27 @@ namespace DorraVex.Tests.Process
 					schema => new ProcessSchemaFlowElement[] {
 						new ProcessSchemaUserTask(schema, userTaskUId), new ProcessSchemaUserTask(schema, userTaskUId)
 					});
-				var d = userConnection.ProcessEngine.ProcessExecutor.Execute(processSchema.Name);
-				Guid processId = d.UId;
-				var dbg = new System.Text.StringBuilder(d.ProcessStatus + ";");
-				new Select(userConnection).Column("Id").Column("ProcessElementId").From("Activity").ExecuteReader(r => dbg.Append("A " + r.GetValue(0) + " " + r.GetValue(1) + ";"));
-				new Select(userConnection).Column("Id").Column("SysProcessId").From("SysProcessElementData").ExecuteReader(r => dbg.Append("E " + r.GetValue(0) + " " + r.GetValue(1) + ";"));
-				System.IO.File.WriteAllText("/tmp/i29c_dbg.txt", dbg.ToString() + " pid " + processId);
+				ProcessDescriptor descriptor = userConnection.ProcessEngine.ProcessExecutor.Execute(processSchema.Name);
+				Assert.Equal(ProcessStatus.Running, descriptor.ProcessStatus);
+				Guid processId = descriptor.UId;
+				Guid doneStatusId = userConnection.ProcessEngine.ProcessActivityStatus[ProcessStatus.Done] = Guid.NewGuid();
 				Guid resultId = Guid.NewGuid();
 				Entity activity = userConnection.EntitySchemaManager.GetInstanceByName("Activity")
 					.CreateEntity(userConnection);
 				Assert.True(activity.FetchFromDB(new Select(userConnection).Column("Id").From("Activity")
 					.Where("ProcessElementId").In(new Select(userConnection).Column("Id").From("SysProcessElementData")
 						.Where("SysProcessId").IsEqual(Column.Parameter(processId))).ExecuteScalar<Guid>()));
-				activity.SetColumnValue("StatusId", _finalStatusId);
 				activity.SetColumnValue("ResultId", resultId);
+				activity.Save();
+				Assert.Equal(1, CountActivities(userConnection));
+				activity.SetColumnValue("StatusId", doneStatusId);
 				activity.Save();
 				var firstTask = (IUserTaskActivityInfo)userConnection.ProcessEngine
 					.GetProcessByUId(processId.ToString(), true).FlowElements.Values.SelectMany(elements => elements)
 					.Single(element => element.SchemaElementUId == processSchema.FlowElements
 						.OfType<ProcessSchemaUserTask>().First().UId);
 				Assert.Equal((resultId, true), (firstTask.ActivityResult, firstTask.IsActivityCompleted));
-				Assert.Equal(2, new Select(userConnection).Column(Func.Count("Id")).From("Activity")
-					.ExecuteScalar<int>());
+				Assert.Equal(2, CountActivities(userConnection));
 			} finally {
 				ProcessJobSchemas.DeletePackage(started.UserConnection);
 				_app.MakeCurrent();
