@@ -120,23 +120,6 @@ namespace DorraVex.Core
 				columnUIds.Contains(columnValue.Column.UId.ToString(), StringComparer.OrdinalIgnoreCase));
 		}
 
-		/// <summary>
-		/// Whether the record passes the listener's condition (filters of
-		/// <see cref="IProcessDataContractFilterConverter"/>); a listener without one passes.
-		/// </summary>
-		internal static bool GetIsConditionMet(UserConnection userConnection, Entity entity, Guid entityId,
-				string conditionData) {
-			if (conditionData.IsNullOrEmpty()) {
-				return true;
-			}
-			var esq = new EntitySchemaQuery(entity.Schema);
-			esq.PrimaryQueryColumn.IsAlwaysSelect = true;
-			esq.Filters.Add(ClassFactory.Get<IProcessDataContractFilterConverter>(
-					new ConstructorArgument("userConnection", userConnection))
-				.ConvertToEntitySchemaQueryFilterItem(esq, conditionData));
-			return esq.GetEntity(userConnection, entityId) != null;
-		}
-
 		private ProcessDescriptor Complete(ProcessFlowElement element, params object[] parameters) {
 			Process.Process process = element.Owner;
 			process.InternalContext ??= new ProcessExecutingContext(UserConnection) { Process = process };
@@ -157,6 +140,27 @@ namespace DorraVex.Core
 			Process.Process process = CreateRunner().Run(item,
 				new StartSignalOptions(listener.ProcessSchemaElementUId, entity.PrimaryColumnValue, false));
 			descriptors.Add(CreateDescriptor(process));
+		}
+
+		#endregion
+
+		#region Methods: Internal
+
+		/// <summary>
+		/// Whether the record passes the listener's condition (filters of
+		/// <see cref="IProcessDataContractFilterConverter"/>); a listener without one passes.
+		/// </summary>
+		internal static bool GetIsConditionMet(UserConnection userConnection, Entity entity, Guid entityId,
+				string conditionData) {
+			if (conditionData.IsNullOrEmpty()) {
+				return true;
+			}
+			var esq = new EntitySchemaQuery(entity.Schema);
+			esq.PrimaryQueryColumn.IsAlwaysSelect = true;
+			esq.Filters.Add(ClassFactory.Get<IProcessDataContractFilterConverter>(
+					new ConstructorArgument("userConnection", userConnection))
+				.ConvertToEntitySchemaQueryFilterItem(esq, conditionData));
+			return esq.GetEntity(userConnection, entityId) != null;
 		}
 
 		#endregion

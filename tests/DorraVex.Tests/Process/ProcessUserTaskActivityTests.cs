@@ -14,13 +14,14 @@ namespace DorraVex.Tests.Process
 
 	/// <summary>
 	/// A process with a user task of its own that creates its activity (in the "Activity" schema that a configuration
-	/// package of its own designs) waits; saving the activity as completed goes on through the engine.
+	/// package of its own designs) waits: saving the activity in no final status leaves it waiting, saving it completed
+	/// goes on through the engine, and the task holds the activity's result.
 	/// </summary>
 	[Collection("AppConnection")]
 	public class ProcessUserTaskActivityTests : IDisposable
 	{
 
-		private const string TaskCode = "namespace DorraVex.Core.Process.Configuration\n{\n\tusing System;\n"
+		private const string TaskCode = "namespace DorraVex.Core.Process.Configuration\n{\n"
 			+ "\tusing DorraVex.Core.Entities;\n\tusing DorraVex.Core.Process;\n\n"
 			+ "\tpublic partial class TaskName : IUserTaskActivityInfo\n\t{\n"
 			+ "\t\tprotected override bool InternalExecute(ProcessExecutingContext context) {\n"
