@@ -154,6 +154,7 @@ namespace DorraVex.Core.DI
 				parameterNames => new ProcessParameterValueReceiver(parameterNames));
 			services.AddTransient<IWebServiceUserTask, WebServiceUserTask>();
 			services.AddTransient<IProcessSchemaElementParametersProvider, WebServiceParametersProvider>();
+			services.AddSingleton<IUserTaskActivityHandler, UserTaskActivityHandler>();
 		}
 
 		#endregion
