@@ -12,6 +12,7 @@ namespace DorraVex.Core
 	using DorraVex.Core.DcmProcess;
 	using DorraVex.Core.DI;
 	using DorraVex.Core.Entities;
+	using DorraVex.Core.Factories;
 	using DorraVex.Core.Process;
 
 	#region Class: ProcessEngineImplementation
@@ -117,6 +118,21 @@ namespace DorraVex.Core
 			}
 			return entity.GetChangedColumnValues().Any(columnValue => columnValue.Column != null &&
 				columnUIds.Contains(columnValue.Column.UId.ToString(), StringComparer.OrdinalIgnoreCase));
+		}
+
+		/// <summary>
+		/// Tells whether the saved record meets the filter of the listener; a listener without one takes every record.
+		/// </summary>
+		private bool GetIsConditionMatched(Entity entity, string conditionData) {
+			if (conditionData.IsNullOrEmpty()) {
+				return true;
+			}
+			var esq = new EntitySchemaQuery(entity.Schema);
+			esq.AddColumn(entity.Schema.PrimaryColumn.Name);
+			esq.Filters.Add(ClassFactory.Get<IProcessDataContractFilterConverter>(
+					new ConstructorArgument("userConnection", UserConnection))
+				.ConvertToEntitySchemaQueryFilterItem(esq, conditionData));
+			return esq.GetEntity(UserConnection, entity.PrimaryColumnValue) != null;
 		}
 
 		private ProcessDescriptor Complete(ProcessFlowElement element, params object[] parameters) {
@@ -409,7 +425,8 @@ namespace DorraVex.Core
 				listeners = DataStorage.GetProcessListeners(entity.Schema.UId, entityId, changeType, dbExecutor);
 			}
 			return new Collection<ProcessListener>(listeners.Where(listener => !checkIsColumnChanged ||
-				GetIsColumnChanged(entity, listener.ChangedColumns)).ToList());
+				GetIsColumnChanged(entity, listener.ChangedColumns) &&
+				GetIsConditionMatched(entity, listener.ConditionData)).ToList());
 		}
 
 		/// <inheritdoc />
@@ -420,7 +437,8 @@ namespace DorraVex.Core
 			}
 			foreach (ProcessSchemaListener listener in listeners) {
 				if (listener.RecordChangetype == changeType &&
-						(changeType != EntityChangeType.Updated || GetIsColumnChanged(entity, listener.ChangedColumns))) {
+						(changeType != EntityChangeType.Updated || GetIsColumnChanged(entity, listener.ChangedColumns)) &&
+						GetIsConditionMatched(entity, listener.ConditionData)) {
 					result.Add(listener);
 				}
 			}

@@ -1445,3 +1445,6 @@ CREATE TABLE IF NOT EXISTS "SysProcessEntity" (
 	"EntityDisplayValue" varchar(250) NOT NULL DEFAULT ''
 );
 CREATE INDEX IF NOT EXISTS "IX_SysProcessEntity_Entity" ON "SysProcessEntity"("EntitySchemaUId", "EntityId");
+
+-- Filters in process elements: the filter of a process waiting on a record (ProcessDataStorage).
+ALTER TABLE "SysEntityCommonPrcEl" ADD COLUMN IF NOT EXISTS "ConditionData" text NOT NULL DEFAULT '';

@@ -68,6 +68,7 @@ namespace DorraVex.Core.Process
 			instance.EntitySignal = schemaIntermediateCatchSignalEvent.EntitySignal;
 			instance.EntitySchemaUId = schemaIntermediateCatchSignalEvent.EntitySchemaUId;
 			instance.HasEntityFilters = schemaIntermediateCatchSignalEvent.HasEntityFilters;
+			instance.EntityFilters = schemaIntermediateCatchSignalEvent.EntityFilters;
 			instance.HasEntityColumnChange = schemaIntermediateCatchSignalEvent.HasEntityColumnChange;
 			return instance;
 		}

@@ -285,7 +285,8 @@ namespace DorraVex.Core.Process
 				.Set("EntitySchemaUId", Column.Parameter(listenerData.EntitySchemaUId))
 				.Set("RecordId", Column.Parameter(listenerData.RecordId))
 				.Set("RecordChangeType", Column.Parameter((int)listenerData.RecordChangeType))
-				.Set("ProcessElementId", Column.Parameter(listenerData.ProcessElementUId)));
+				.Set("ProcessElementId", Column.Parameter(listenerData.ProcessElementUId))
+				.Set("ConditionData", Column.Parameter(listenerData.ConditionData ?? string.Empty)));
 			return true;
 		}
 
@@ -459,6 +460,7 @@ namespace DorraVex.Core.Process
 			Select select = new Select(UserConnection)
 				.Column(ListenerTableName, "ProcessElementId")
 				.Column(ListenerTableName, "RecordChangeType")
+				.Column(ListenerTableName, "ConditionData")
 				.Column(ProcessDataTableName, "Id").As("SysProcessDataId")
 				.Column(ProcessDataTableName, "ManagerName")
 				.Column("SysSchema", "UId").As("ProcessSchemaUId")
@@ -472,6 +474,7 @@ namespace DorraVex.Core.Process
 			Read(select, reader => listeners.Add(new ProcessListener {
 				Id = reader.GetColumnValue<Guid>("ProcessElementId"),
 				RecordChangetype = (EntityChangeType)reader.GetColumnValue<int>("RecordChangeType"),
+				ConditionData = reader.GetColumnValue<string>("ConditionData"),
 				ManagerName = reader.GetColumnValue<string>("ManagerName"),
 				SysProcessDataId = reader.GetColumnValue<Guid>("SysProcessDataId"),
 				ProcessSchemaUId = reader.GetColumnValue<Guid>("ProcessSchemaUId")
