@@ -443,7 +443,8 @@ namespace DorraVex.Core
 			}
 			foreach (ProcessSchemaListener listener in listeners) {
 				if (listener.RecordChangetype == changeType &&
-						(changeType != EntityChangeType.Updated || GetIsColumnChanged(entity, listener.ChangedColumns))) {
+						(changeType != EntityChangeType.Updated || GetIsColumnChanged(entity, listener.ChangedColumns)) &&
+						GetIsConditionMet(UserConnection, entity, entity.PrimaryColumnValue, listener.ConditionData)) {
 					result.Add(listener);
 				}
 			}
