@@ -1349,7 +1349,8 @@ CREATE TABLE "SysEntityCommonPrcEl" (
 	"RecordId" uuid,
 	"RecordChangeType" integer NOT NULL DEFAULT 0,
 	"ProcessElementId" uuid,
-	"ConditionData" text NOT NULL DEFAULT ''
+	"ConditionData" text NOT NULL DEFAULT '',
+	"ChangedColumns" text NOT NULL DEFAULT ''
 );
 CREATE INDEX ON "SysEntityCommonPrcEl"("EntitySchemaUId", "RecordId");
 CREATE TABLE "SysPrcSchemaElement" (

@@ -43,6 +43,7 @@ namespace DorraVex.Core.Configuration
 			Columns.Add(CreateRecordChangeTypeColumn());
 			Columns.Add(CreateProcessElementIdColumn());
 			Columns.Add(CreateConditionDataColumn());
+			Columns.Add(CreateChangedColumnsColumn());
 		}
 
 		protected virtual EntitySchemaColumn CreateEntitySchemaUIdColumn() {
@@ -90,6 +91,16 @@ namespace DorraVex.Core.Configuration
 			return new EntitySchemaColumn(this, DataValueTypeManager.GetInstanceByName("MaxSizeText")) {
 				UId = new Guid("1a7b9be0-5013-4126-8194-ddd9771c34cb"),
 				Name = "ConditionData",
+				CreatedInSchemaUId = new Guid("6522ab5b-d5b7-4f10-9f18-6ad2af4bd0aa"),
+				ModifiedInSchemaUId = new Guid("6522ab5b-d5b7-4f10-9f18-6ad2af4bd0aa"),
+				CreatedInPackageId = Constants.BasePackageId
+			};
+		}
+
+		protected virtual EntitySchemaColumn CreateChangedColumnsColumn() {
+			return new EntitySchemaColumn(this, DataValueTypeManager.GetInstanceByName("MaxSizeText")) {
+				UId = new Guid("879571ce-d3a0-466e-9340-712c2acacee6"),
+				Name = "ChangedColumns",
 				CreatedInSchemaUId = new Guid("6522ab5b-d5b7-4f10-9f18-6ad2af4bd0aa"),
 				ModifiedInSchemaUId = new Guid("6522ab5b-d5b7-4f10-9f18-6ad2af4bd0aa"),
 				CreatedInPackageId = Constants.BasePackageId

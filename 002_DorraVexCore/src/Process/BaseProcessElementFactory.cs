@@ -1,5 +1,6 @@
 using System.Linq.Expressions;
 using DorraVex.Common;
+using DorraVex.Common.Json;
 using DorraVex.Core.Factories;
 
 namespace DorraVex.Core.Process
@@ -70,6 +71,8 @@ namespace DorraVex.Core.Process
 			instance.HasEntityFilters = schemaIntermediateCatchSignalEvent.HasEntityFilters;
 			instance.EntityFilters = schemaIntermediateCatchSignalEvent.EntityFilters;
 			instance.HasEntityColumnChange = schemaIntermediateCatchSignalEvent.HasEntityColumnChange;
+			instance.EntityChangedColumns = Json.SerializeObject(schemaIntermediateCatchSignalEvent.EntityChangedColumns,
+				CommonProcessUtilities.JsonSerializerSettings);
 			return instance;
 		}
 

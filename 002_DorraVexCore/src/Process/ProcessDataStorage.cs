@@ -286,7 +286,8 @@ namespace DorraVex.Core.Process
 				.Set("RecordId", Column.Parameter(listenerData.RecordId))
 				.Set("RecordChangeType", Column.Parameter((int)listenerData.RecordChangeType))
 				.Set("ProcessElementId", Column.Parameter(listenerData.ProcessElementUId))
-				.Set("ConditionData", Column.Parameter(listenerData.ConditionData ?? string.Empty)));
+				.Set("ConditionData", Column.Parameter(listenerData.ConditionData ?? string.Empty))
+				.Set("ChangedColumns", Column.Parameter(listenerData.ChangedColumns ?? string.Empty)));
 			return true;
 		}
 
@@ -461,6 +462,7 @@ namespace DorraVex.Core.Process
 				.Column(ListenerTableName, "ProcessElementId")
 				.Column(ListenerTableName, "RecordChangeType")
 				.Column(ListenerTableName, "ConditionData")
+				.Column(ListenerTableName, "ChangedColumns")
 				.Column(ProcessDataTableName, "Id").As("SysProcessDataId")
 				.Column(ProcessDataTableName, "ManagerName")
 				.Column("SysSchema", "UId").As("ProcessSchemaUId")
@@ -475,6 +477,7 @@ namespace DorraVex.Core.Process
 				Id = reader.GetColumnValue<Guid>("ProcessElementId"),
 				RecordChangetype = (EntityChangeType)reader.GetColumnValue<int>("RecordChangeType"),
 				ConditionData = reader.GetColumnValue<string>("ConditionData"),
+				ChangedColumns = reader.GetColumnValue<string>("ChangedColumns"),
 				ManagerName = reader.GetColumnValue<string>("ManagerName"),
 				SysProcessDataId = reader.GetColumnValue<Guid>("SysProcessDataId"),
 				ProcessSchemaUId = reader.GetColumnValue<Guid>("ProcessSchemaUId")
