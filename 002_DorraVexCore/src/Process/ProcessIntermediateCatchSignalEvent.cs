@@ -219,7 +219,7 @@ namespace DorraVex.Core.Process
 				.Set(CreatedOnParameterName, currentTime).Set(CreatedByIdParameterName, userContactId)
 				.Set(ModifiedOnParameterName, currentTime).Set(ModifiedByIdParameterName, userContactId)
 				.Set("SysProcessElementId", new QueryParameter(UId))
-				.Set("Message", new QueryParameter(Message))
+				.Set("Message", new QueryParameter(Message ?? string.Empty))
 				.Execute();
 		}
 
