@@ -908,7 +908,9 @@ namespace DorraVex.Core.Process
 			if (nameValueMap.IsNullOrEmpty()) {
 				return;
 			}
-			using (var writer = CreateParametersDataWriter()) {
+			// The values given are written even for parameters that no element maps, so they are read back as given.
+			using (var writer = new ProcessInstanceParametersDataWriter(new ProcessParametersDataWriterSettings {
+					WriteDefValues = true, ForceWrite = true }, BaseProcessSchema.ForceGetParameters(), InstanceParameterStore)) {
 				ProcessParameterDataUtils.InitializeParameterValues(nameValueMap,
 					BaseProcessSchema, writer, useSerializableObjectJson);
 			}

@@ -36,6 +36,7 @@ namespace DorraVex.Tests.Process
 		public void Dispose() {
 			DorraVex.Tests.Packages.PackageInstallTests.DeletePackages(_userConnection, () => new Select(_userConnection)
 				.Column("Id").From("SysPackage").Where("Name").IsEqual(Column.Parameter("UsrProcessTests")) as Select);
+			ProcessJobSchemas.DeletePackage(_userConnection);
 		}
 
 		/// <summary>
@@ -97,6 +98,20 @@ namespace DorraVex.Tests.Process
 			}
 			Assert.Equal(new object[] { 6, 21 }, results);
 			Assert.Throws<ItemNotFoundException>(() => executor.Execute("UsrNoSuchProcess"));
+		}
+
+		/// <summary>
+		/// A value given for a parameter that no element reads is kept (the writer used to drop it as unmapped).
+		/// </summary>
+		[Fact]
+		public void Execute_ParameterThatNoElementReads_ReturnsTheValueGiven() {
+			string name = ProcessJobSchemas.Save(_userConnection, "UsrProcessExecutorInputTest", null, schema => {
+				ProcessJobSchemas.AddParameter(_userConnection, schema, "Input");
+				return new ProcessSchemaFlowElement[0];
+			}).Name;
+			ProcessDescriptor descriptor = _userConnection.ProcessEngine.ProcessExecutor.Execute(name,
+				new Dictionary<string, string> { ["Input"] = "5" }, new[] { "Input" });
+			Assert.Equal(5, descriptor.ResultParameterValues["Input"]);
 		}
 
 	}
