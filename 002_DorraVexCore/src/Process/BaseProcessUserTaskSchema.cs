@@ -1,6 +1,7 @@
 namespace DorraVex.Core.Process
 {
 	using System.Collections.Generic;
+	using System.Globalization;
 	using DorraVex.Common;
 	using DorraVex.Core.Entities;
 
@@ -169,6 +170,20 @@ namespace DorraVex.Core.Process
 			base.LoadLocalizableValues();
 			foreach (ProcessSchemaParameter parameter in Parameters) {
 				parameter.LoadLocalizableValues();
+			}
+		}
+
+		/// <summary>
+		/// The values of the parameters and elements were read with the metadata, before the resources of the
+		/// schema were; they are read again from the resources.
+		/// </summary>
+		internal override void LoadLocalizableValues(IEnumerable<CultureInfo> culturesInfo) {
+			base.LoadLocalizableValues(culturesInfo);
+			var values = new List<LocalizableValue>();
+			GetLocalizableValues(values, true);
+			foreach (LocalizableValue value in values) {
+				value.ClearCultureValues();
+				value.LoadCultureValues(culturesInfo);
 			}
 		}
 

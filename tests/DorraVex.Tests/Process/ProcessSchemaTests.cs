@@ -95,6 +95,28 @@ namespace DorraVex.Tests.Process
 			Assert.Equal(Describe(schema), Describe(result));
 		}
 
+		/// <summary>
+		/// A Text constant is kept in the schema's resources, which are read after the metadata.
+		/// </summary>
+		[Fact]
+		public void Save_TextParameterWithConstant_ReadsTheConstantBack() {
+			try {
+				ProcessSchema schema = ProcessJobSchemas.Save(_userConnection, "UsrProcessTextConstantTest", null, processSchema => {
+					var parameter = new ProcessSchemaParameter(processSchema) {
+						UId = Guid.NewGuid(), Name = "UsrText",
+						DataValueType = _userConnection.DataValueTypeManager.GetInstanceByName("Text")
+					};
+					parameter.SourceValue.Source = ProcessSchemaParameterValueSource.ConstValue;
+					parameter.SourceValue.Value = "Constant";
+					processSchema.Parameters.Add(parameter);
+					return new ProcessSchemaFlowElement[0];
+				});
+				Assert.Equal("Constant", schema.Parameters.GetByName("UsrText").SourceValue.Value);
+			} finally {
+				ProcessJobSchemas.DeletePackage(_userConnection);
+			}
+		}
+
 		[Fact]
 		public void GeneratedSource_Compiles() {
 			ProcessSchema schema = CreateSchema();
