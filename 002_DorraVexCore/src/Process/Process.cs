@@ -204,6 +204,11 @@ namespace DorraVex.Core.Process
 		public override bool IsProcess => true;
 
 		/// <summary>
+		/// Manager of the process schema; a compiled process reads its schema from it in its constructor.
+		/// </summary>
+		public override ISchemaManager SchemaManager => UserConnection.ProcessSchemaManager;
+
+		/// <summary>
 		/// Process caption.
 		/// </summary>
 		public virtual string Caption { get; set; }

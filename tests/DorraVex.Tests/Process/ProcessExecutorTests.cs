@@ -1,10 +1,13 @@
 namespace DorraVex.Tests.Process
 {
 	using System;
+	using System.CodeDom.Compiler;
 	using System.Collections.Generic;
+	using System.Linq;
 	using DorraVex.Common;
 	using DorraVex.Core;
 	using DorraVex.Core.DB;
+	using DorraVex.Core.Packages;
 	using DorraVex.Core.Process;
 	using DorraVex.Tests.PostgreSql;
 	using Xunit;
@@ -20,11 +23,13 @@ namespace DorraVex.Tests.Process
 
 		private const string SchemaName = "UsrProcessExecutorTest";
 
+		private readonly PostgreSqlApp _app;
 		private readonly UserConnection _userConnection;
 		private readonly ProcessSchemaManager _manager;
 
 		public ProcessExecutorTests(PostgreSqlApp app) {
 			app.AppConnection.InitializeWorkspace("Default");
+			_app = app;
 			_userConnection = app.UserConnection;
 			_manager = _userConnection.ProcessSchemaManager;
 		}
@@ -112,6 +117,37 @@ namespace DorraVex.Tests.Process
 			ProcessDescriptor descriptor = _userConnection.ProcessEngine.ProcessExecutor.Execute(name,
 				new Dictionary<string, string> { ["Input"] = "5" }, new[] { "Input" });
 			Assert.Equal(5, descriptor.ResultParameterValues["Input"]);
+		}
+
+		/// <summary>
+		/// A compiled process (forced to compile, built into the workspace assembly) takes the values given as strings.
+		/// </summary>
+		[Fact]
+		public void Execute_CompiledProcess_TakesTheValuesGiven() {
+			ISchemaManagerItem<ProcessSchema> item = ProcessJobSchemas.Create(_userConnection,
+				"UsrProcessCompiledTest" + Guid.NewGuid().ToString("N").Substring(0, 8), null, schema => {
+					ProcessSchemaParameter input = ProcessJobSchemas.AddParameter(_userConnection, schema, "Input");
+					ProcessSchemaParameter result = ProcessJobSchemas.AddParameter(_userConnection, schema, "Result");
+					return new ProcessSchemaFlowElement[] { new ProcessSchemaFormulaTask(schema) {
+						Body = "[#" + input.GetMetaPath() + "#]", ResultParameterMetaPath = result.UId.ToString()
+					} };
+				});
+			item.Instance.UseForceCompile = true;
+			item.Assign(item.Instance);
+			_manager.Save(_userConnection, item, true);
+			CompilerErrorCollection errors = WorkspaceBuilderUtility.CreateWorkspaceBuilder(_app.AppConnection)
+				.Build(_app.AppConnection.Workspace, out BuildResultType resultType);
+			Assert.True(resultType == BuildResultType.Success,
+				string.Join(Environment.NewLine, errors.Cast<CompilerError>().Where(e => !e.IsWarning)));
+			var started = new PostgreSqlApp();
+			try {
+				started.AppConnection.InitializeWorkspace("Default");
+				Assert.Equal(5, started.UserConnection.ProcessEngine.ProcessExecutor.Execute<int>(item.Name, "Result",
+					new Dictionary<string, string> { ["Input"] = "5" }));
+			} finally {
+				ProcessJobSchemas.DeletePackage(started.UserConnection);
+				_app.MakeCurrent();
+			}
 		}
 
 	}
