@@ -413,6 +413,11 @@ namespace DorraVex.Core.Process
 
 		/// <inheritdoc />
 		private protected override void InternalRun(StartProcessOptions options) {
+			// A compiled process takes the values given in its properties, converted as an interpreted one does.
+			if (!options.ParameterValues.IsNullOrEmpty()) {
+				ProcessParameterDataUtils.InitializeParameterValues(options.ParameterValues, BaseProcessSchema,
+					options.UseSerializableObjectJson, (parameter, value) => SetParameterValue(parameter.Name, value));
+			}
 			if (options is StartElementOptions startElementOptions) {
 				BaseProcessSchemaElement schemaElement =
 					BaseProcessSchema.BaseElements.GetByUId(startElementOptions.SchemaElementUId);

@@ -48,66 +48,46 @@ namespace DorraVex.Core.Process
 		#region Methods: Private
 
 		/// <summary>
-		/// Converts text to the parameter's value type and writes it; a parameter of any other type
-		/// is never written. A malformed value throws from the parse calls used here.
+		/// Converts text to the parameter's value type; a parameter of any other type gives null and is never
+		/// written. A malformed value throws from the parse calls used here.
 		/// </summary>
-		private static void WriteValue(ProcessSchemaParameter parameter, string sourceValue, IDataWriter dataWriter, bool useSerializableObjectJson)
+		private static object GetValue(ProcessSchemaParameter parameter, string sourceValue, bool useSerializableObjectJson)
 		{
-			string parameterName = parameter.Name;
 			Type dataValueType = parameter.DataValueType.ValueType;
 			if (dataValueType == typeof(string)) {
 				// Surrounding double quotes are stripped, so the JSON text "abc" is stored as abc.
-				string value = sourceValue.Trim('\"');
-				dataWriter.WriteValue(parameterName, value, string.Empty);
-				return;
+				return sourceValue.Trim('\"');
 			}
 			if (dataValueType == typeof(Guid)) {
-				var value = new Guid(sourceValue);
-				dataWriter.WriteValue(parameterName, value, Guid.Empty);
-				return;
+				return new Guid(sourceValue);
 			}
 			if (dataValueType == typeof(int)) {
-				int value = int.Parse(sourceValue);
-				dataWriter.WriteValue(parameterName, value, default(int));
-				return;
+				return int.Parse(sourceValue);
 			}
 			if (dataValueType == typeof(decimal)) {
-				decimal value = sourceValue.ValueAsType<decimal>();
-				dataWriter.WriteValue(parameterName, value, decimal.Zero);
-				return;
+				return sourceValue.ValueAsType<decimal>();
 			}
 			if (dataValueType == typeof(double)) {
 				// This branch parses with the current culture, unlike ParseDouble, which uses the
 				// invariant culture.
-				double value = double.Parse(sourceValue);
-				dataWriter.WriteValue(parameterName, value, default(double));
-				return;
+				return double.Parse(sourceValue);
 			}
 			if (dataValueType == typeof(DateTime)) {
-				DateTime value = ParseDateTimeValue(sourceValue);
-				dataWriter.WriteValue(parameterName, value, DateTime.MinValue);
-				return;
+				return ParseDateTimeValue(sourceValue);
 			}
 			if (dataValueType == typeof(bool)) {
-				var value = bool.Parse(sourceValue);
-				dataWriter.WriteValue(parameterName, value, default(bool));
-				return;
+				return bool.Parse(sourceValue);
 			}
 			if (dataValueType == typeof(LocalizableString)) {
-				var value = new LocalizableString(sourceValue);
-				dataWriter.WriteValue(parameterName, value, new LocalizableString());
-				return;
+				return new LocalizableString(sourceValue);
 			}
 			if (typeof(ISerializableObject).IsAssignableFrom(dataValueType)) {
 				// The flag picks the reader: the JSON list readers in this class, or the generic
 				// serializable-object deserializer.
-				if (useSerializableObjectJson) {
-					ISerializableObject value = GetSerializableObject(parameter, sourceValue);
-					dataWriter.WriteValue(parameterName, dataValueType, value, defaultValue: null);
-				} else {
-					WriteValue(dataWriter, dataValueType, parameterName, sourceValue);
-				}
+				return useSerializableObjectJson ? GetSerializableObject(parameter, sourceValue)
+					: BaseSerializableObjectUtilities.DeserializeFromJson(sourceValue);
 			}
+			return null;
 		}
 
 		private static CompositeObjectList<CompositeObject> GetCompositeObjectList(ProcessSchemaParameter parameter, string sourceValue)
@@ -199,18 +179,6 @@ namespace DorraVex.Core.Process
 			return compositeObject;
 		}
 		
-		/// <summary>
-		/// Записывает десериализованный объект в виде исходного класса, оборачивая рефлексией, а не в SerializeableObject.
-		/// </summary>
-		/// <param name="dataWriter">Объект записывателя.</param>
-		/// <param name="type">Тип объекта.</param>
-		/// <param name="name">Имя объекта, с которым он будет записан в <paramref name="dataWriter"/>.</param>
-		/// <param name="sourceValue">Сериализованное значение в виде строки.></param>
-		private static void WriteValue(IDataWriter dataWriter, Type type, string name, string sourceValue) {
-			ISerializableObject serializableObject = BaseSerializableObjectUtilities.DeserializeFromJson(sourceValue);
-			dataWriter.WriteValue(name, type, serializableObject, defaultValue: null);
-		}
-
 		private static bool TryParseDateValue(string sourceValue, out string result) 
 		{
 			result = string.Empty;
@@ -378,6 +346,18 @@ namespace DorraVex.Core.Process
 		#region Methods: Public
 
 		public static void InitializeParameterValues(IReadOnlyDictionary<string, string> parameterValues, BaseProcessSchema processSchema, IDataWriter parametersDataWriter, bool useSerializableObjectJson) {
+			InitializeParameterValues(parameterValues, processSchema, useSerializableObjectJson, (parameter, value) => {
+				Type dataValueType = parameter.DataValueType.ValueType;
+				parametersDataWriter.WriteValue(parameter.Name, dataValueType, value,
+					ReflectionUtilities.GetDefValue(dataValueType));
+			});
+		}
+
+		/// <summary>
+		/// Gives each value, converted to its parameter's type, to <paramref name="setValue"/>; a compiled process
+		/// sets its properties with it.
+		/// </summary>
+		public static void InitializeParameterValues(IReadOnlyDictionary<string, string> parameterValues, BaseProcessSchema processSchema, bool useSerializableObjectJson, Action<ProcessSchemaParameter, object> setValue) {
 			ProcessSchemaParameterCollection processSchemaParameterCollection = processSchema.ForceGetParameters();
 			// Empty values are skipped, and a name the schema does not define is logged as a
 			// warning instead of failing.
@@ -394,7 +374,10 @@ namespace DorraVex.Core.Process
 							"ProcessEngine.Exception.ParameterNotFoundBy.Name"), parameterName, processSchema.Name);
 					continue;
 				}
-				WriteValue(processSchemaParameter, parameterValue, parametersDataWriter, useSerializableObjectJson);
+				object value = GetValue(processSchemaParameter, parameterValue, useSerializableObjectJson);
+				if (value != null) {
+					setValue(processSchemaParameter, value);
+				}
 			}
 		}
 

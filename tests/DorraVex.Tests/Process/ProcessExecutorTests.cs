@@ -120,17 +120,15 @@ namespace DorraVex.Tests.Process
 		}
 
 		/// <summary>
-		/// A compiled process (forced to compile, built into the workspace assembly) takes the values given as strings.
+		/// A compiled process (forced to compile, built into the workspace assembly) takes the values given as strings
+		/// (read back from its properties, as the process stops at its start: the queue of a compiled process is not run).
 		/// </summary>
 		[Fact]
 		public void Execute_CompiledProcess_TakesTheValuesGiven() {
 			ISchemaManagerItem<ProcessSchema> item = ProcessJobSchemas.Create(_userConnection,
 				"UsrProcessCompiledTest" + Guid.NewGuid().ToString("N").Substring(0, 8), null, schema => {
-					ProcessSchemaParameter input = ProcessJobSchemas.AddParameter(_userConnection, schema, "Input");
-					ProcessSchemaParameter result = ProcessJobSchemas.AddParameter(_userConnection, schema, "Result");
-					return new ProcessSchemaFlowElement[] { new ProcessSchemaFormulaTask(schema) {
-						Body = "[#" + input.GetMetaPath() + "#]", ResultParameterMetaPath = result.UId.ToString()
-					} };
+					ProcessJobSchemas.AddParameter(_userConnection, schema, "Input");
+					return new ProcessSchemaFlowElement[0];
 				});
 			item.Instance.UseForceCompile = true;
 			item.Assign(item.Instance);
@@ -142,8 +140,9 @@ namespace DorraVex.Tests.Process
 			var started = new PostgreSqlApp();
 			try {
 				started.AppConnection.InitializeWorkspace("Default");
-				Assert.Equal(5, started.UserConnection.ProcessEngine.ProcessExecutor.Execute<int>(item.Name, "Result",
-					new Dictionary<string, string> { ["Input"] = "5" }));
+				ProcessDescriptor descriptor = started.UserConnection.ProcessEngine.ProcessExecutor.Execute(item.Name,
+					new Dictionary<string, string> { ["Input"] = "5" }, new[] { "Input" });
+				Assert.Equal(5, descriptor.ResultParameterValues["Input"]);
 			} finally {
 				ProcessJobSchemas.DeletePackage(started.UserConnection);
 				_app.MakeCurrent();
