@@ -575,16 +575,23 @@ namespace DorraVex.Core.Process
 		/// <param name="context">Process execution context.</param>
 		/// <returns>True if the queue is empty.</returns>
 		protected internal virtual bool ProcessQueue(ProcessExecutingContext context) {
-			if (context.QueueTasks.Count == 0 && context.QueueTasksV2.Count > 0) {
-				ProcessQueueElement queueElement = context.QueueTasksV2.Dequeue();
-				context.QueueElement = queueElement;
-				context.QueueTasks.Enqueue(queueElement.SenderName);
+			while (true) {
+				if (context.QueueTasks.Count == 0 && context.QueueTasksV2.Count > 0) {
+					ProcessQueueElement queueElement = context.QueueTasksV2.Dequeue();
+					context.QueueElement = queueElement;
+					context.QueueTasks.Enqueue(queueElement.SenderName);
+				}
+				if (!GetContinueExecutingAllowed()) {
+					context.QueueTasks.Clear();
+					context.QueueTasksV2.Clear();
+				}
+				if (context.QueueTasks.Count == 0) {
+					return true;
+				}
+				// The element executed queues the elements that follow it (the generated handler of the process).
+				context.SenderName = context.QueueTasks.Dequeue();
+				ForceGetProcessFlowElement(context.SenderName).Execute(context);
 			}
-			if (!GetContinueExecutingAllowed()) {
-				context.QueueTasks.Clear();
-				context.QueueTasksV2.Clear();
-			}
-			return context.QueueTasks.Count == 0;
 		}
 
 		/// <summary>
@@ -837,9 +844,10 @@ namespace DorraVex.Core.Process
 		}
 
 		/// <summary>
-		/// Removes the stored data of the process.
+		/// Removes the stored data of the process; the values of its parameters are handed on before.
 		/// </summary>
 		internal virtual void ClearProcessData() {
+			ProvideParameterValues();
 			_waitingUserTasks.Clear();
 			if (SerializeToMemory && UserConnection != null && !SerializeToDB) {
 				UserConnection.ProcessEngine.RemoveProcessPropertiesData(InstanceUId);

@@ -712,8 +712,7 @@ namespace DorraVex.Core.Process
 		}
 		
 		internal override void ClearProcessData() {
-			// Values are handed on before the stored data is cleared.
-			ProvideParameterValues();
+			// The base hands the values on before the stored data is cleared.
 			base.ClearProcessData();
 			// Данные, которые хранил интерпретированный процесс (DorraVex.Core.ProcessEngine.ProcessInstanceParameterMemoryStore),
 			// не переносятся. Удаляются сохранённые в БД. Данные потока, которые хранил интерпретатор (DorraVex.Core.ProcessEngine.ProcessFlowElementInstanceParameterStore) для интерпретированного процесса,

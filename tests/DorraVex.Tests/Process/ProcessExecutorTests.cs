@@ -120,15 +120,18 @@ namespace DorraVex.Tests.Process
 		}
 
 		/// <summary>
-		/// A compiled process (forced to compile, built into the workspace assembly) takes the values given as strings
-		/// (read back from its properties, as the process stops at its start: the queue of a compiled process is not run).
+		/// A compiled process (forced to compile, built into the workspace assembly) takes the values given as strings,
+		/// runs its elements and gives its result.
 		/// </summary>
 		[Fact]
 		public void Execute_CompiledProcess_TakesTheValuesGiven() {
 			ISchemaManagerItem<ProcessSchema> item = ProcessJobSchemas.Create(_userConnection,
 				"UsrProcessCompiledTest" + Guid.NewGuid().ToString("N").Substring(0, 8), null, schema => {
-					ProcessJobSchemas.AddParameter(_userConnection, schema, "Input");
-					return new ProcessSchemaFlowElement[0];
+					ProcessSchemaParameter input = ProcessJobSchemas.AddParameter(_userConnection, schema, "Input");
+					ProcessSchemaParameter result = ProcessJobSchemas.AddParameter(_userConnection, schema, "Result");
+					return new ProcessSchemaFlowElement[] { new ProcessSchemaFormulaTask(schema) {
+						Body = "[#" + input.GetMetaPath() + "#]", ResultParameterMetaPath = result.UId.ToString()
+					} };
 				});
 			item.Instance.UseForceCompile = true;
 			item.Assign(item.Instance);
@@ -140,9 +143,8 @@ namespace DorraVex.Tests.Process
 			var started = new PostgreSqlApp();
 			try {
 				started.AppConnection.InitializeWorkspace("Default");
-				ProcessDescriptor descriptor = started.UserConnection.ProcessEngine.ProcessExecutor.Execute(item.Name,
-					new Dictionary<string, string> { ["Input"] = "5" }, new[] { "Input" });
-				Assert.Equal(5, descriptor.ResultParameterValues["Input"]);
+				Assert.Equal(5, started.UserConnection.ProcessEngine.ProcessExecutor.Execute<int>(item.Name, "Result",
+					new Dictionary<string, string> { ["Input"] = "5" }));
 			} finally {
 				ProcessJobSchemas.DeletePackage(started.UserConnection);
 				_app.MakeCurrent();
