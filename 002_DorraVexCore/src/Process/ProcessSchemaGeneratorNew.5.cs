@@ -62,7 +62,9 @@ namespace DorraVex.Core.Process {
 			if (parameters.Count == 0) {
 				return;
 			}
-			var initializeFlowElementParametersMethodsBody = new Collection<string>();
+			// The saved parameters replace those that the element adds itself (an event's RecordId), as reading the
+			// metadata does.
+			var initializeFlowElementParametersMethodsBody = new Collection<string> { "parametrizedElement.Parameters.Clear();" };
 			foreach (var parameter in parameters) {
 				var parameterValue = parameter.SourceValue;
 				var parameterName = StringUtilities.ToLowerCamelCase(parameter.Name) + "Parameter";

@@ -7,6 +7,7 @@ namespace DorraVex.Tests.Process
 	using DorraVex.Common;
 	using DorraVex.Core;
 	using DorraVex.Core.DB;
+	using DorraVex.Core.Entities;
 	using DorraVex.Core.Packages;
 	using DorraVex.Core.Process;
 	using DorraVex.Tests.PostgreSql;
@@ -80,6 +81,20 @@ namespace DorraVex.Tests.Process
 			_manager.Save(_userConnection, item, true);
 		}
 
+		/// <summary>
+		/// Saves the schema forced to compile, builds the workspace and starts the library anew, which loads the build.
+		/// </summary>
+		private PostgreSqlApp StartCompiled(ISchemaManagerItem<ProcessSchema> item) {
+			item.Instance.UseForceCompile = true;
+			item.Assign(item.Instance);
+			_manager.Save(_userConnection, item, true);
+			CompilerErrorCollection errors = WorkspaceBuilderUtility.CreateWorkspaceBuilder(_app.AppConnection)
+				.Build(_app.AppConnection.Workspace, out BuildResultType resultType);
+			Assert.True(resultType == BuildResultType.Success,
+				string.Join(Environment.NewLine, errors.Cast<CompilerError>().Where(e => !e.IsWarning)));
+			return new PostgreSqlApp();
+		}
+
 		[Fact]
 		public void Execute_SavedProcess_ReturnsResultOfTheBranchTaken() {
 			// As on a request thread of a host, the schema resources are saved in the culture of the application.
@@ -133,18 +148,47 @@ namespace DorraVex.Tests.Process
 						Body = "[#" + input.GetMetaPath() + "#]", ResultParameterMetaPath = result.UId.ToString()
 					} };
 				});
-			item.Instance.UseForceCompile = true;
-			item.Assign(item.Instance);
-			_manager.Save(_userConnection, item, true);
-			CompilerErrorCollection errors = WorkspaceBuilderUtility.CreateWorkspaceBuilder(_app.AppConnection)
-				.Build(_app.AppConnection.Workspace, out BuildResultType resultType);
-			Assert.True(resultType == BuildResultType.Success,
-				string.Join(Environment.NewLine, errors.Cast<CompilerError>().Where(e => !e.IsWarning)));
-			var started = new PostgreSqlApp();
+			PostgreSqlApp started = StartCompiled(item);
 			try {
 				started.AppConnection.InitializeWorkspace("Default");
 				Assert.Equal(5, started.UserConnection.ProcessEngine.ProcessExecutor.Execute<int>(item.Name, "Result",
 					new Dictionary<string, string> { ["Input"] = "5" }));
+			} finally {
+				ProcessJobSchemas.DeletePackage(started.UserConnection);
+				_app.MakeCurrent();
+			}
+		}
+
+		/// <summary>
+		/// A compiled process waiting at a signal is read back from the database in another session, keeps the value
+		/// given at its start, goes on when the signal is thrown there, and logs its elements.
+		/// </summary>
+		[Fact]
+		public void ThrowSignal_WaitingCompiledProcess_GoesOnInAnotherSessionWithTheValueGiven() {
+			string signal = "UsrProcessCompiledSignal" + Guid.NewGuid().ToString("N");
+			ISchemaManagerItem<ProcessSchema> item = ProcessJobSchemas.Create(_userConnection,
+				"UsrProcessCompiledWaitTest" + Guid.NewGuid().ToString("N").Substring(0, 8), null, schema => {
+					ProcessJobSchemas.AddParameter(_userConnection, schema, "Input");
+					return new ProcessSchemaFlowElement[] {
+						new ProcessSchemaIntermediateCatchSignalEvent(schema) { Message = signal, WaitingRandomSignal = true }
+					};
+				});
+			PostgreSqlApp started = StartCompiled(item);
+			try {
+				started.AppConnection.InitializeWorkspace("Default");
+				Guid processId = started.UserConnection.ProcessEngine.ProcessExecutor.Execute(
+					item.Name, new Dictionary<string, string> { ["Input"] = "5" }).UId;
+				Entity user = started.CreateUser("CompiledSignal");
+				var session = new UserConnection(started.AppConnection) { SessionId = Guid.NewGuid().ToString() };
+				session.Initialize();
+				session.Login(user.GetTypedColumnValue<string>("Name"), TimeZoneInfo.Utc, false);
+				Assert.Equal(5, session.ProcessEngine.GetProcessByUId(processId.ToString(), true).GetPropertyValue("Input"));
+				session.ProcessEngine.ThrowSignal(null, signal);
+				Assert.Equal("Done", new Select(session).Column("SysProcessStatus", "Name").From("SysProcessLog")
+					.InnerJoin("SysProcessStatus").On("SysProcessStatus", "Id").IsEqual("SysProcessLog", "StatusId")
+					.Where("SysProcessLog", "Id").IsEqual(Column.Parameter(processId)).ExecuteScalar<string>());
+				Assert.Equal(3, new Select(session).Column(Func.Count("Id")).From("SysProcessElementLog")
+					.Where("SysProcessId").IsEqual(Column.Parameter(processId)).ExecuteScalar<int>());
 			} finally {
 				ProcessJobSchemas.DeletePackage(started.UserConnection);
 				_app.MakeCurrent();
