@@ -679,6 +679,10 @@ namespace DorraVex.Core.Process
 		/// <param name="parameterName">Имя параметра элемента.</param>
 		protected virtual bool HasMapping(string parameterName)
 		{
+			// A process run by no other process is no element of a schema whose parameters it could map.
+			if (Owner == null) {
+				return false;
+			}
 			IProcessParametersMetaInfo element = (IProcessParametersMetaInfo)GetBaseProcessSchema()
 				.BaseElements.GetByUId(SchemaElementUId);
 			ProcessSchemaParameter parameter = element.ForceGetParameters().FindByName(parameterName);

@@ -748,19 +748,17 @@ namespace DorraVex.Core.Process {
 				Collection<string> applyMetaDataMethodBody, Collection<string> writePropertyValuesMethodBody,
 				ProcessSchemaParameterCollection schemaParameters) {
 			var parametersFromDB = new Collection<ProcessSchemaParameter>();
-			// Only Const, ConstValue, Script and Mapping sources produce read and write code.
-			// Parameters with any other source are skipped.
+			// Script and Mapping parameters are written after the others, which are always written (a value given at the
+			// start of a parameter without a source is kept while the process waits).
 			foreach (ProcessSchemaParameter schemaParameter in schemaParameters) {
 				ProcessSchemaParameterValue sourceValue = schemaParameter.SourceValue;
 				var valueSource = sourceValue.Source;
-				if (valueSource == ProcessSchemaParameterValueSource.Const ||
-					valueSource == ProcessSchemaParameterValueSource.ConstValue) {
-					FillApplyMetaDataAndWritePropertyValuesMethodBody(applyMetaDataMethodBody,
-						writePropertyValuesMethodBody, schemaParameter);
-				}
 				if (valueSource == ProcessSchemaParameterValueSource.Script ||
 					valueSource == ProcessSchemaParameterValueSource.Mapping) {
 					parametersFromDB.Add(schemaParameter);
+				} else {
+					FillApplyMetaDataAndWritePropertyValuesMethodBody(applyMetaDataMethodBody,
+						writePropertyValuesMethodBody, schemaParameter);
 				}
 			}
 			// If no parameter takes its value from a script or mapping, no early-return guard is
@@ -768,7 +766,7 @@ namespace DorraVex.Core.Process {
 			if (parametersFromDB.Count == 0) {
 				return;
 			}
-			// Schema-level Const parameters were written above this point, so they are always
+			// The other schema-level parameters were written above this point, so they are always
 			// saved. When compiled parameter serialization is on, the generated
 			// WritePropertyValues returns here unless useAllValueSources is true, which leaves
 			// Script and Mapping parameters unwritten. Keep these two loops in this order.
