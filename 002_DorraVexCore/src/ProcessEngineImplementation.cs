@@ -108,6 +108,15 @@ namespace DorraVex.Core
 			return process.FlowElements.Values.SelectMany(elements => elements);
 		}
 
+		/// <summary>
+		/// Finds the flow element in the process or in its sub-processes.
+		/// </summary>
+		private static ProcessFlowElement FindFlowElement(Process.Process process, Guid elementUId) {
+			return process == null ? null : process.FindFlowElementByUId(elementUId) ?? GetFlowElements(process)
+				.OfType<Process.Process>().Select(subProcess => FindFlowElement(subProcess, elementUId))
+				.FirstOrDefault(element => element != null);
+		}
+
 		private static bool GetIsColumnChanged(Entity entity, string changedColumns) {
 			if (changedColumns.IsNullOrEmpty()) {
 				return true;
@@ -380,7 +389,9 @@ namespace DorraVex.Core
 			if (runningActivity.Activity.HasValue) {
 				return runningActivity.Activity.Value;
 			}
-			return FindProcessByProcessElementUId(processElementUId)?.FindFlowElementByUId(processElementUId);
+			ProcessElementCompletionInfo info = DataStorage.GetElementCompletionInfo(processElementUId);
+			return info == null ? null
+				: FindFlowElement(FindProcessByUId(info.RootProcessUId.ToString(), true), processElementUId);
 		}
 
 		/// <inheritdoc />

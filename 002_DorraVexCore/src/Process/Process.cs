@@ -462,7 +462,7 @@ namespace DorraVex.Core.Process
 				WriteProcessParameters();
 			}
 			ClearProcessData();
-			ProcessExecutingContext context = owner.InternalContext ?? new ProcessExecutingContext(UserConnection);
+			ProcessExecutingContext context = owner.InternalContext ??= new ProcessExecutingContext(UserConnection);
 			context.SenderName = Name;
 			context.Process = owner;
 			OnExecuted(new ProcessActivityAfterEventArgs {
