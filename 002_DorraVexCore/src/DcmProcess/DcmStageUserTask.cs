@@ -178,7 +178,10 @@ namespace DorraVex.Core.DcmProcess
 			IList<DcmStageUserTask> stages = ElementDispatcher.GetRunningElements<DcmStageUserTask>().ToList();
 			IList<Guid> taskProcessUIds = stages.Select(userTask => userTask.UId)
 				.Where(elementUId => elementUId != UId).ToList(); // Without self.
+			string senderName = context.SenderName;
 			ElementDispatcher.CompleteActivityExecution(taskProcessUIds);
+			// The completed stages name themselves in the shared context; the flow goes on from this stage.
+			context.SenderName = senderName;
 			// A final stage with no inner elements finishes at once.
 			return IsFinalStage && !HasStageElements;
 		}

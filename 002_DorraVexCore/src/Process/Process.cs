@@ -473,6 +473,9 @@ namespace DorraVex.Core.Process
 			if (!owner.UseFlowEngineMode) {
 				owner.ProcessQueue(context);
 			}
+			if (!owner.IsSaved) {
+				owner.WritePropertiesData();
+			}
 			return true;
 		}
 
