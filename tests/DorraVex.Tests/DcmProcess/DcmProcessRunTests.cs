@@ -27,6 +27,7 @@ namespace DorraVex.Tests.DcmProcess
 		private readonly UserConnection _userConnection;
 		private Guid _packageUId;
 		private Process _process;
+		private Guid _contactId;
 
 		public DcmProcessRunTests(PostgreSqlApp app) {
 			app.AppConnection.InitializeWorkspace("Default");
@@ -35,6 +36,7 @@ namespace DorraVex.Tests.DcmProcess
 
 		public void Dispose() {
 			_process?.CancelExecution();
+			new Delete(_userConnection).From("Contact").Where("Id").IsEqual(Column.Parameter(_contactId)).Execute();
 			new Delete(_userConnection).From("SysEntityPrcStartEvent").Where("ProcessSchemaId").In(new Select(_userConnection)
 				.Column("Id").From("SysSchema").Where("SysPackageId").In(new Select(_userConnection).Column("Id")
 					.From("SysPackage").Where("UId").IsEqual(Column.Parameter(_packageUId)))).Execute();
@@ -42,42 +44,65 @@ namespace DorraVex.Tests.DcmProcess
 			SchemaDesignTests.DeletePackage(_userConnection, _packageUId);
 		}
 
-		[Fact]
-		public void SavedCase_RunsAndRefusesStageMoveWhileRequiredElementRuns() {
+		/// <summary>
+		/// Adds to the stage an element that runs a process of its own waiting for the signal.
+		/// </summary>
+		private DcmSchemaElement AddStep(DcmSchema schema, DcmSchemaStage stage, string signal,
+				RequiredType requiredType) {
+			string name = "Step" + schema.Stages.IndexOf(stage);
+			ISchemaManagerItem<ProcessSchema> step = Tests.Process.ProcessJobSchemas.Create(_userConnection,
+				"UsrCase" + name + Guid.NewGuid().ToString("N").Substring(0, 8), null, process => new[] {
+					new ProcessSchemaIntermediateCatchSignalEvent(process) { Message = signal } }, _packageUId);
+			step.Instance.CreatedInPackageId = new Select(_userConnection).Column("Id").From("SysPackage")
+				.Where("UId").IsEqual(Column.Parameter(_packageUId)).ExecuteScalar<Guid>();
+			_userConnection.ProcessSchemaManager.Save(_userConnection, step, true);
+			var task = new ProcessSchemaSubProcess { UId = Guid.NewGuid(), Name = name, ParentMetaSchema = schema,
+				SchemaUId = step.Instance.UId };
+			var element = new DcmSchemaElement(task) { UId = Guid.NewGuid(), Name = name, Caption = name,
+				RequiredType = requiredType, ContainerUId = stage.UId, ParentMetaSchema = schema };
+			stage.Elements.Add(element);
+			return element;
+		}
+
+		/// <summary>
+		/// Creates an enabled case schema of the entity in a package of its own: one stage a record, each connected
+		/// to the next.
+		/// </summary>
+		private ISchemaManagerItem<DcmSchema> CreateCase(EntitySchema entitySchema, string stageColumnName,
+				params Guid[] stageRecordIds) {
 			GeneralResourceStorage.CurrentCulture = GeneralResourceStorage.DefCulture;
-			DcmSchemaManager manager = _userConnection.DcmSchemaManager;
 			_packageUId = SchemaDesignTests.CreatePackage(_userConnection, "UsrCase");
-			ISchemaManagerItem<DcmSchema> item = manager.CreateDesignSchema(_userConnection, Guid.Empty, _packageUId,
-				false);
+			ISchemaManagerItem<DcmSchema> item = _userConnection.DcmSchemaManager.CreateDesignSchema(_userConnection,
+				Guid.Empty, _packageUId, false);
 			DcmSchema schema = item.Instance;
 			schema.Name = "UsrCase" + item.UId.ToString("N").Substring(0, 8);
-			EntitySchema entitySchema = _userConnection.EntitySchemaManager.GetInstanceByName("SysAdminUnit");
-			Entity entity = entitySchema.CreateEntity(_userConnection);
-			entity.FetchFromDB("Name", "Supervisor");
 			schema.EntitySchemaUId = entitySchema.UId;
-			schema.StageColumnUId = entitySchema.Columns.GetByName("Contact").UId;
+			schema.StageColumnUId = entitySchema.Columns.GetByName(stageColumnName).UId;
 			schema.Enabled = true;
-			foreach (Guid stageRecordId in new[] { entity.GetTypedColumnValue<Guid>("ContactId"), Guid.NewGuid() }) {
+			foreach (Guid stageRecordId in stageRecordIds) {
 				schema.Stages.Add(new DcmSchemaStage {
 					UId = Guid.NewGuid(), Name = "Stage" + schema.Stages.Count, StageRecordId = stageRecordId,
 					ParentMetaSchema = schema
 				});
+				if (schema.Stages.Count > 1) {
+					schema.StageConnections.Connections.Add(new DcmSchemaStageConnection {
+						Source = schema.Stages[schema.Stages.Count - 2].UId, Target = schema.Stages.Last().UId
+					});
+				}
 			}
-			DcmSchemaStage first = schema.Stages[0];
-			ISchemaManagerItem<ProcessSchema> step = Tests.Process.ProcessJobSchemas.Create(_userConnection,
-				"UsrCaseStep" + item.UId.ToString("N").Substring(0, 8), null, process => new[] {
-					new ProcessSchemaIntermediateCatchSignalEvent(process) { Message = "UsrCaseStepDone" } }, _packageUId);
-			step.Instance.CreatedInPackageId = new Select(_userConnection).Column("Id").From("SysPackage")
-				.Where("UId").IsEqual(Column.Parameter(_packageUId)).ExecuteScalar<Guid>();
-			_userConnection.ProcessSchemaManager.Save(_userConnection, step, true);
-			var task = new ProcessSchemaSubProcess { UId = Guid.NewGuid(), Name = "Step1", ParentMetaSchema = schema,
-				SchemaUId = step.Instance.UId };
-			first.Elements.Add(new DcmSchemaElement(task) { UId = Guid.NewGuid(), Name = "Step1", Caption = "Step1",
-				RequiredType = RequiredType.Required, ContainerUId = first.UId, ParentMetaSchema = schema });
-			schema.StageConnections.Connections.Add(new DcmSchemaStageConnection {
-				Source = first.UId, Target = schema.Stages[1].UId
-			});
-			manager.SaveSchema(item, _userConnection);
+			return item;
+		}
+
+		[Fact]
+		public void SavedCase_RunsAndRefusesStageMoveWhileRequiredElementRuns() {
+			EntitySchema entitySchema = _userConnection.EntitySchemaManager.GetInstanceByName("SysAdminUnit");
+			Entity entity = entitySchema.CreateEntity(_userConnection);
+			entity.FetchFromDB("Name", "Supervisor");
+			ISchemaManagerItem<DcmSchema> item = CreateCase(entitySchema, "Contact",
+				entity.GetTypedColumnValue<Guid>("ContactId"), Guid.NewGuid());
+			DcmSchema schema = item.Instance;
+			AddStep(schema, schema.Stages[0], "UsrCaseStepDone", RequiredType.Required);
+			_userConnection.DcmSchemaManager.SaveSchema(item, _userConnection);
 			DcmSchema found = new DcmEntityUtilities(_userConnection).FindEnabledDcmSchemas(entitySchema.UId)
 				.Single(dcmSchema => dcmSchema.UId == item.UId);
 			Process process = _process = _userConnection.ProcessEngine.RunDcmProcess(entity.PrimaryColumnValue, found);
@@ -88,6 +113,35 @@ namespace DorraVex.Tests.DcmProcess
 			Assert.Contains(listeners, listener => listener.ManagerName == "DcmSchemaManager");
 			Assert.False(new DcmEntityUtilities(_userConnection).ValidateDcmRequiredElement(entity, listeners));
 			Assert.IsType<EntityDcmRequiredElementValidationMessage>(Assert.Single(entity.ValidationMessages));
+		}
+
+		[Fact]
+		public void SavedCase_RequiredElementDoneBySignal_RecordSavedInNextStageStartsItsElement() {
+			EntitySchema contactSchema = _userConnection.EntitySchemaManager.GetInstanceByName("Contact");
+			Guid[] stageRecordIds = { Guid.NewGuid(), Guid.NewGuid() };
+			ISchemaManagerItem<DcmSchema> item = CreateCase(contactSchema, "Account", stageRecordIds);
+			string signal = "UsrCaseStepDone" + Guid.NewGuid().ToString("N");
+			AddStep(item.Instance, item.Instance.Stages[0], signal, RequiredType.Required);
+			DcmSchemaElement next = AddStep(item.Instance, item.Instance.Stages[1], signal + "Next",
+				RequiredType.Optional);
+			_userConnection.DcmSchemaManager.SaveSchema(item, _userConnection);
+			Entity contact = contactSchema.CreateEntity(_userConnection);
+			contact.SetDefColumnValues();
+			contact.SetColumnValue("Name", item.Instance.Name);
+			contact.SetColumnValue("AccountId", stageRecordIds[0]);
+			contact.Save();
+			_contactId = contact.PrimaryColumnValue;
+			_userConnection.ProcessEngine.ThrowSignal(null, signal);
+			contact = contactSchema.CreateEntity(_userConnection);
+			contact.FetchFromDB(_contactId);
+			contact.SetColumnValue("AccountId", stageRecordIds[1]);
+			Collection<ProcessListener> listeners = _userConnection.ProcessEngine.GetProcessListeners(_userConnection,
+				contact, EntityChangeType.Updated);
+			Assert.True(new DcmEntityUtilities(_userConnection).ValidateDcmRequiredElement(contact, listeners));
+			contact.Save();
+			_process = _userConnection.ProcessEngine.FindProcessByProcessElementUId(
+				listeners.Single(listener => listener.ManagerName == "DcmSchemaManager").Id);
+			Assert.Equal(ProcessStatus.Running, _process.FindFlowElementBySchemaElementUId(next.UId)?.Status);
 		}
 
 	}
