@@ -93,6 +93,25 @@ namespace DorraVex.Tests.DcmProcess
 			return item;
 		}
 
+		/// <summary>
+		/// Saves the case schema, then a contact in its first stage, which starts the case, and throws the signal.
+		/// Gives the contact as read after the signal.
+		/// </summary>
+		private Entity SaveAndStartCase(ISchemaManagerItem<DcmSchema> item, string signal) {
+			_userConnection.DcmSchemaManager.SaveSchema(item, _userConnection);
+			Entity contact = _userConnection.EntitySchemaManager.GetInstanceByName("Contact")
+				.CreateEntity(_userConnection);
+			contact.SetDefColumnValues();
+			contact.SetColumnValue("Name", item.Instance.Name);
+			contact.SetColumnValue("AccountId", item.Instance.Stages[0].StageRecordId);
+			contact.Save();
+			_contactId = contact.PrimaryColumnValue;
+			_userConnection.ProcessEngine.ThrowSignal(null, signal);
+			contact = contact.Schema.CreateEntity(_userConnection);
+			contact.FetchFromDB(_contactId);
+			return contact;
+		}
+
 		[Fact]
 		public void SavedCase_RunsAndRefusesStageMoveWhileRequiredElementRuns() {
 			EntitySchema entitySchema = _userConnection.EntitySchemaManager.GetInstanceByName("SysAdminUnit");
@@ -124,16 +143,7 @@ namespace DorraVex.Tests.DcmProcess
 			AddStep(item.Instance, item.Instance.Stages[0], signal, RequiredType.Required);
 			DcmSchemaElement next = AddStep(item.Instance, item.Instance.Stages[1], signal + "Next",
 				RequiredType.Optional);
-			_userConnection.DcmSchemaManager.SaveSchema(item, _userConnection);
-			Entity contact = contactSchema.CreateEntity(_userConnection);
-			contact.SetDefColumnValues();
-			contact.SetColumnValue("Name", item.Instance.Name);
-			contact.SetColumnValue("AccountId", stageRecordIds[0]);
-			contact.Save();
-			_contactId = contact.PrimaryColumnValue;
-			_userConnection.ProcessEngine.ThrowSignal(null, signal);
-			contact = contactSchema.CreateEntity(_userConnection);
-			contact.FetchFromDB(_contactId);
+			Entity contact = SaveAndStartCase(item, signal);
 			contact.SetColumnValue("AccountId", stageRecordIds[1]);
 			Collection<ProcessListener> listeners = _userConnection.ProcessEngine.GetProcessListeners(_userConnection,
 				contact, EntityChangeType.Updated);
@@ -142,6 +152,17 @@ namespace DorraVex.Tests.DcmProcess
 			_process = _userConnection.ProcessEngine.FindProcessByProcessElementUId(
 				listeners.Single(listener => listener.ManagerName == "DcmSchemaManager").Id);
 			Assert.Equal(ProcessStatus.Running, _process.FindFlowElementBySchemaElementUId(next.UId)?.Status);
+		}
+
+		[Fact]
+		public void SavedCase_StageLeftAfterRequired_RequiredElementDoneBySignal_MovesRecordToNextStage() {
+			EntitySchema contactSchema = _userConnection.EntitySchemaManager.GetInstanceByName("Contact");
+			Guid nextStageRecordId = Guid.NewGuid();
+			ISchemaManagerItem<DcmSchema> item = CreateCase(contactSchema, "Account", Guid.NewGuid(), nextStageRecordId);
+			item.Instance.Stages[0].TransitionType = TransitionType.AfterRequired;
+			string signal = "UsrCaseStepDone" + Guid.NewGuid().ToString("N");
+			AddStep(item.Instance, item.Instance.Stages[0], signal, RequiredType.Required);
+			Assert.Equal(nextStageRecordId, SaveAndStartCase(item, signal).GetTypedColumnValue<Guid>("AccountId"));
 		}
 
 	}
