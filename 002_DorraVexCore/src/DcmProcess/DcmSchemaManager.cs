@@ -140,6 +140,13 @@ namespace DorraVex.Core.DcmProcess
 			throw new NotSupportedException();
 		}
 
+		/// <summary>
+		/// A case is enabled by its own <see cref="DcmSchema.Enabled"/>.
+		/// </summary>
+		public override bool GetIsProcessEnabled(Guid schemaId) {
+			return GetIsEnabled(GetItemById(schemaId).UId);
+		}
+
 		#endregion
 	}
 

@@ -165,5 +165,15 @@ namespace DorraVex.Tests.DcmProcess
 			Assert.Equal(nextStageRecordId, SaveAndStartCase(item, signal).GetTypedColumnValue<Guid>("AccountId"));
 		}
 
+		[Fact]
+		public void DisabledCase_RecordInsertedInItsStage_IsSavedWithoutStartingIt() {
+			ISchemaManagerItem<DcmSchema> item = CreateCase(
+				_userConnection.EntitySchemaManager.GetInstanceByName("Contact"), "Account", Guid.NewGuid());
+			item.Instance.Enabled = false;
+			SaveAndStartCase(item, "UsrCaseNotThrown");
+			Assert.Equal(0, new Select(_userConnection).Column(Func.Count("Id")).From("SysProcessData")
+				.Where("SysSchemaId").IsEqual(Column.Parameter(item.Id)).ExecuteScalar<int>());
+		}
+
 	}
 }
