@@ -1363,10 +1363,11 @@ namespace DorraVex.Core.Entities
 
 		/// <summary>
 		/// Reads, while the changed columns are still marked, the processes waiting for this change of the record and
-		/// the process schemas that start on it; the action returned continues and starts them once it is saved.
+		/// the process schemas that start on it; the action returned continues and starts them once it is saved (or deleted).
 		/// </summary>
 		private Action GetProcessListenersRunner(EntityChangeType changeType) {
-			if (Schema.IsVirtual || (changeType != EntityChangeType.Inserted && changeType != EntityChangeType.Updated)) {
+			if (Schema.IsVirtual || (changeType != EntityChangeType.Inserted && changeType != EntityChangeType.Updated
+					&& changeType != EntityChangeType.Deleted)) {
 				return null;
 			}
 			IProcessEngine processEngine = ProcessEngine;
@@ -1427,6 +1428,7 @@ namespace DorraVex.Core.Entities
 			_deleteProcessListeners = ((ProcessEngine)ProcessEngine).GetProcessListeners(UserConnection, this, primaryColumnValue, 
 				EntityChangeType.Updated, false);
 			ProcessEngineUtilities.CheckEntityUsedByProcess(this, primaryColumnValue, _deleteProcessListeners);
+			Action runProcessListeners = GetProcessListenersRunner(EntityChangeType.Deleted);
 			InitEventDispatcher();
 			EntityBeforeEventArgs beforeEventArgs = new EntityBeforeEventArgs {
 				KeyValue = keyValue
@@ -1517,6 +1519,9 @@ namespace DorraVex.Core.Entities
 			}
 			EntityAfterEventArgs afterEventArgs = new EntityAfterEventArgs();
 			OnDeleted(afterEventArgs);
+			if (result) {
+				runProcessListeners?.Invoke();
+			}
 			return result;
 		}
 

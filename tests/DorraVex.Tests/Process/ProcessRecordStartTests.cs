@@ -51,5 +51,23 @@ namespace DorraVex.Tests.Process
 			Assert.Equal(startedBefore + 2, CountStartedProcesses(schema.Id));
 		}
 
+		/// <summary>
+		/// A process whose start signal listens to deleted records starts when such a record is deleted.
+		/// </summary>
+		[Fact]
+		public void DeleteRecord_ProcessStartsOnItsDelete_ProcessStarts() {
+			EntitySchema entitySchema = _userConnection.EntitySchemaManager.GetInstanceByName("SysProcessElementToDo");
+			ProcessSchema schema = ProcessJobSchemas.Save(_userConnection, SchemaName,
+				s => new ProcessSchemaStartSignalEvent(s) {
+					WaitingEntitySignal = true, EntitySignal = EntityChangeType.Deleted, EntitySchemaUId = entitySchema.UId
+				}, s => new ProcessSchemaFlowElement[0]);
+			Entity record = entitySchema.CreateEntity(_userConnection);
+			record.SetDefColumnValues();
+			record.Save();
+			Assert.Equal(0, CountStartedProcesses(schema.Id));
+			record.Delete();
+			Assert.Equal(1, CountStartedProcesses(schema.Id));
+		}
+
 	}
 }
