@@ -211,6 +211,13 @@ namespace DorraVex.Core
 		/// <inheritdoc />
 		public void ThrowMessage(string processUId, string message) {
 			Process.Process process = GetProcessByUId(processUId, true);
+			// A compiled process waits at the message as an activated event element of its own: the message starts the element, which then waits as
+			// an interpreted one does.
+			if (!(process is ProcessComponentSet)) {
+				process.InternalContext ??= new ProcessExecutingContext(UserConnection) { Process = process };
+				process.ThrowEvent(process.InternalContext, message);
+				process.ProcessQueue(process.InternalContext);
+			}
 			List<ProcessIntermediateCatchMessageEvent> waitingElements = GetFlowElements(process)
 				.OfType<ProcessIntermediateCatchMessageEvent>()
 				.Where(element => element.Message == message && element.Status == ProcessStatus.Running)
@@ -333,6 +340,11 @@ namespace DorraVex.Core
 			if (parameterValues.IsNotEmpty() && element is ProcessActivity activity) {
 				var parameters = ((IProcessParametersMetaInfo)activity.GetSchemaElement()).ForceGetParameters()
 					.Where(parameter => parameterValues.ContainsKey(parameter.Name)).ToList();
+				// A compiled process holds the values of its elements' parameters in their properties.
+				if (!(activity.Owner is ProcessComponentSet)) {
+					parameters.ForEach(parameter => activity.SetPropertyValue(parameter.Name, parameterValues[parameter.Name]));
+					return Complete(element, arguments);
+				}
 				using (IDataWriter writer = activity.Owner.CreateParametersDataWriter(activity.SchemaElementUId,
 						parameters)) {
 					foreach (ProcessSchemaParameter parameter in parameters) {

@@ -424,7 +424,10 @@ namespace DorraVex.Core.Process
 				InternalContext = InternalContext ?? new ProcessExecutingContext(UserConnection) { Process = this };
 				ProcessFlowElement flowElement = ForceGetProcessFlowElement(schemaElement.Name);
 				InitElementForStart(startElementOptions, flowElement);
-				Execute(flowElement);
+				// The process runs as a whole start runs it (and is registered so), from the element instead of its start.
+				IsProcessExecutedBySignal = true;
+				InternalContext.QueueTasks.Enqueue(flowElement.Name);
+				Register();
 				return;
 			}
 			Register();

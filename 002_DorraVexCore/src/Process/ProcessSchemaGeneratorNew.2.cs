@@ -572,7 +572,8 @@ namespace DorraVex.Core.Process
 			string propertyName = catchEvent.Name;
 			string fieldName = "_" + StringUtilities.ToLowerCamelCase(propertyName);
 			var initializerBody = new Collection<string> {
-				"\tMessage = \"" + catchEvent.Message + "\""
+				"\tMessage = \"" + catchEvent.Message + "\"",
+				"UserConnection = UserConnection"
 			};
 			eventSchemaName = WriteFlowElementPropertyType(context, catchEvent, eventSchemaName);
 			publicProperties.Add(new CodeGenerator.PropertyCollectionItem(propertyName, eventSchemaName,

@@ -290,7 +290,7 @@ namespace DorraVex.Core.Process {
 			foreach (var parameter in parameters) {
 				string propertyValuePath = parameter.GetMetaPath();
 				initializeMetaPathParameterValuesMethodBody.Add(string.Format(
-					@"MetaPathParameterValues.Add(""{0}"", () => {1});", parameter.UId,
+					@"MetaPathParameterValues.Add(""{0}"", () => {1});", propertyValuePath,
 					GetPropertyPathByMetaPath(parameter, propertyValuePath, false, false)));
 			}
 		}

@@ -1,14 +1,12 @@
 namespace DorraVex.Tests.Process
 {
 	using System;
-	using System.CodeDom.Compiler;
 	using System.Collections.Generic;
 	using System.Linq;
 	using DorraVex.Common;
 	using DorraVex.Core;
 	using DorraVex.Core.DB;
 	using DorraVex.Core.Entities;
-	using DorraVex.Core.Packages;
 	using DorraVex.Core.Process;
 	using DorraVex.Tests.PostgreSql;
 	using Xunit;
@@ -81,20 +79,6 @@ namespace DorraVex.Tests.Process
 			_manager.Save(_userConnection, item, true);
 		}
 
-		/// <summary>
-		/// Saves the schema forced to compile, builds the workspace and starts the library anew, which loads the build.
-		/// </summary>
-		private PostgreSqlApp StartCompiled(ISchemaManagerItem<ProcessSchema> item) {
-			item.Instance.UseForceCompile = true;
-			item.Assign(item.Instance);
-			_manager.Save(_userConnection, item, true);
-			CompilerErrorCollection errors = WorkspaceBuilderUtility.CreateWorkspaceBuilder(_app.AppConnection)
-				.Build(_app.AppConnection.Workspace, out BuildResultType resultType);
-			Assert.True(resultType == BuildResultType.Success,
-				string.Join(Environment.NewLine, errors.Cast<CompilerError>().Where(e => !e.IsWarning)));
-			return new PostgreSqlApp();
-		}
-
 		[Fact]
 		public void Execute_SavedProcess_ReturnsResultOfTheBranchTaken() {
 			// As on a request thread of a host, the schema resources are saved in the culture of the application.
@@ -148,7 +132,7 @@ namespace DorraVex.Tests.Process
 						Body = "[#" + input.GetMetaPath() + "#]", ResultParameterMetaPath = result.UId.ToString()
 					} };
 				});
-			PostgreSqlApp started = StartCompiled(item);
+			PostgreSqlApp started = ProcessJobSchemas.StartCompiled(_app, item);
 			try {
 				started.AppConnection.InitializeWorkspace("Default");
 				Assert.Equal(5, started.UserConnection.ProcessEngine.ProcessExecutor.Execute<int>(item.Name, "Result",
@@ -173,7 +157,7 @@ namespace DorraVex.Tests.Process
 						new ProcessSchemaIntermediateCatchSignalEvent(schema) { Message = signal, WaitingRandomSignal = true }
 					};
 				});
-			PostgreSqlApp started = StartCompiled(item);
+			PostgreSqlApp started = ProcessJobSchemas.StartCompiled(_app, item);
 			try {
 				started.AppConnection.InitializeWorkspace("Default");
 				Guid processId = started.UserConnection.ProcessEngine.ProcessExecutor.Execute(

@@ -1,11 +1,15 @@
 namespace DorraVex.Tests.Process
 {
 	using System;
+	using System.CodeDom.Compiler;
 	using System.Linq;
 	using DorraVex.Common;
 	using DorraVex.Core;
 	using DorraVex.Core.DB;
+	using DorraVex.Core.Packages;
 	using DorraVex.Core.Process;
+	using DorraVex.Tests.PostgreSql;
+	using Xunit;
 
 	/// <summary>
 	/// Process schemas of the process jobs' tests, saved through <see cref="ProcessSchemaManager"/> in a package of
@@ -72,6 +76,20 @@ namespace DorraVex.Tests.Process
 				name + Guid.NewGuid().ToString("N").Substring(0, 8), createStart, addElements);
 			manager.Save(userConnection, item, true);
 			return manager.GetInstanceFromMetaData(item.UId);
+		}
+
+		/// <summary>
+		/// Saves the schema forced to compile, builds the workspace and starts the library anew, which loads the build.
+		/// </summary>
+		internal static PostgreSqlApp StartCompiled(PostgreSqlApp app, ISchemaManagerItem<ProcessSchema> item) {
+			item.Instance.UseForceCompile = true;
+			item.Assign(item.Instance);
+			app.UserConnection.ProcessSchemaManager.Save(app.UserConnection, item, true);
+			CompilerErrorCollection errors = WorkspaceBuilderUtility.CreateWorkspaceBuilder(app.AppConnection)
+				.Build(app.AppConnection.Workspace, out BuildResultType resultType);
+			Assert.True(resultType == BuildResultType.Success,
+				string.Join(Environment.NewLine, errors.Cast<CompilerError>().Where(e => !e.IsWarning)));
+			return new PostgreSqlApp();
 		}
 
 		/// <summary>

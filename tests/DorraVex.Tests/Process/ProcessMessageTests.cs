@@ -14,10 +14,12 @@ namespace DorraVex.Tests.Process
 	public class ProcessMessageTests : IDisposable
 	{
 
+		private readonly PostgreSqlApp _app;
 		private readonly UserConnection _userConnection;
 
 		public ProcessMessageTests(PostgreSqlApp app) {
 			app.AppConnection.InitializeWorkspace("Default");
+			_app = app;
 			_userConnection = app.UserConnection;
 		}
 
@@ -34,9 +36,36 @@ namespace DorraVex.Tests.Process
 			ProcessDescriptor descriptor = _userConnection.ProcessEngine.ProcessExecutor.Execute(name);
 			Assert.Equal(ProcessStatus.Running, descriptor.ProcessStatus);
 			_userConnection.ProcessEngine.ThrowMessage(descriptor.UId.ToString(), "UsrProcessMessageTestMessage");
-			Assert.Equal("Done", new Select(_userConnection).Column("SysProcessStatus", "Name").From("SysProcessLog")
+			Assert.Equal("Done", ReadStatus(descriptor.UId));
+		}
+
+		private string ReadStatus(Guid processId) {
+			return new Select(_userConnection).Column("SysProcessStatus", "Name").From("SysProcessLog")
 				.InnerJoin("SysProcessStatus").On("SysProcessStatus", "Id").IsEqual("SysProcessLog", "StatusId")
-				.Where("SysProcessLog", "Id").IsEqual(Column.Parameter(descriptor.UId)).ExecuteScalar<string>());
+				.Where("SysProcessLog", "Id").IsEqual(Column.Parameter(processId)).ExecuteScalar<string>();
+		}
+
+		/// <summary>
+		/// A compiled process waiting at a message event goes on when the message is thrown to it.
+		/// </summary>
+		[Fact]
+		public void ThrowMessage_WaitingCompiledProcess_GoesOn() {
+			ISchemaManagerItem<ProcessSchema> item = ProcessJobSchemas.Create(_userConnection,
+				"UsrProcessCompiledMessageTest" + Guid.NewGuid().ToString("N").Substring(0, 8), null,
+				schema => new ProcessSchemaFlowElement[] {
+					new ProcessSchemaIntermediateCatchMessageEvent(schema) { Message = "UsrProcessMessageTestMessage" }
+				});
+			PostgreSqlApp started = ProcessJobSchemas.StartCompiled(_app, item);
+			try {
+				started.AppConnection.InitializeWorkspace("Default");
+				IProcessEngine engine = started.UserConnection.ProcessEngine;
+				Guid processId = engine.ProcessExecutor.Execute(item.Name).UId;
+				engine.ThrowMessage(processId.ToString(), "UsrProcessMessageTestMessage");
+				Assert.Equal("Done", ReadStatus(processId));
+			} finally {
+				ProcessJobSchemas.DeletePackage(started.UserConnection);
+				_app.MakeCurrent();
+			}
 		}
 
 	}

@@ -18,10 +18,12 @@ namespace DorraVex.Tests.Process
 
 		private const string SchemaName = "UsrProcessRecordStartTest";
 
+		private readonly PostgreSqlApp _app;
 		private readonly UserConnection _userConnection;
 
 		public ProcessRecordStartTests(PostgreSqlApp app) {
 			app.AppConnection.InitializeWorkspace("Default");
+			_app = app;
 			_userConnection = app.UserConnection;
 		}
 
@@ -67,6 +69,30 @@ namespace DorraVex.Tests.Process
 			Assert.Equal(0, CountStartedProcesses(schema.Id));
 			record.Delete();
 			Assert.Equal(1, CountStartedProcesses(schema.Id));
+		}
+
+		/// <summary>
+		/// A compiled process starts on an insert as an interpreted one does, and is logged.
+		/// </summary>
+		[Fact]
+		public void SaveRecord_CompiledProcessStartsOnItsInsert_ProcessStarts() {
+			EntitySchema entitySchema = _userConnection.EntitySchemaManager.GetInstanceByName("SysProcessElementToDo");
+			ISchemaManagerItem<ProcessSchema> item = ProcessJobSchemas.Create(_userConnection,
+				SchemaName + Guid.NewGuid().ToString("N").Substring(0, 8), s => new ProcessSchemaStartSignalEvent(s) {
+					WaitingEntitySignal = true, EntitySignal = EntityChangeType.Inserted, EntitySchemaUId = entitySchema.UId
+				}, s => new ProcessSchemaFlowElement[0]);
+			PostgreSqlApp started = ProcessJobSchemas.StartCompiled(_app, item);
+			try {
+				started.AppConnection.InitializeWorkspace("Default");
+				Entity record = entitySchema.CreateEntity(started.UserConnection);
+				record.SetDefColumnValues();
+				record.Save();
+				record.Delete();
+				Assert.Equal(1, CountStartedProcesses(item.Id));
+			} finally {
+				ProcessJobSchemas.DeletePackage(started.UserConnection);
+				_app.MakeCurrent();
+			}
 		}
 
 	}

@@ -2,6 +2,7 @@ namespace DorraVex.Tests.Process
 {
 	using System;
 	using System.Collections.Generic;
+	using DorraVex.Common;
 	using DorraVex.Core;
 	using DorraVex.Core.DB;
 	using DorraVex.Core.Process;
@@ -16,10 +17,12 @@ namespace DorraVex.Tests.Process
 	public class ProcessSignalTests : IDisposable
 	{
 
+		private readonly PostgreSqlApp _app;
 		private readonly UserConnection _userConnection;
 
 		public ProcessSignalTests(PostgreSqlApp app) {
 			app.AppConnection.InitializeWorkspace("Default");
+			_app = app;
 			_userConnection = app.UserConnection;
 		}
 
@@ -69,6 +72,43 @@ namespace DorraVex.Tests.Process
 				new Dictionary<string, object>());
 			Assert.Equal(new[] { "Done", "Done" }, new[] { ReadStatus(first), ReadStatus(second) });
 			Assert.Equal(ProcessStatus.Done, descriptor.ProcessStatus);
+		}
+
+		/// <summary>
+		/// A compiled process waiting at the first of two signal events takes the value given for the event's parameter
+		/// when the event is completed through the engine.
+		/// </summary>
+		[Fact]
+		public void CompleteExecuting_WaitingCompiledProcessWithValue_TakesTheValue() {
+			ProcessSchemaFlowElement waiting = null;
+			ProcessSchemaFormulaTask formula = null;
+			ISchemaManagerItem<ProcessSchema> item = ProcessJobSchemas.Create(_userConnection,
+				"UsrProcessCompiledCompleteTest" + Guid.NewGuid().ToString("N").Substring(0, 8), null, schema => {
+					var record = new ProcessSchemaParameter(schema) { UId = Guid.NewGuid(), Name = "Record",
+						DataValueType = _userConnection.DataValueTypeManager.GetInstanceByName("Guid") };
+					schema.Parameters.Add(record);
+					waiting = CreateSignalEvent(schema, "UsrProcessCompiledCompleteTestSignal");
+					formula = new ProcessSchemaFormulaTask(schema) { ResultParameterMetaPath = record.UId.ToString() };
+					return new[] { waiting, formula, CreateSignalEvent(schema, "UsrProcessCompiledCompleteTestSignal") };
+				});
+			ProcessSchemaParameter recordId = ((ProcessSchemaIntermediateCatchSignalEvent)waiting).Parameters
+				.GetByName("RecordId");
+			recordId.ContainerUId = waiting.UId;
+			formula.Body = "[#" + recordId.GetMetaPath() + "#]";
+			PostgreSqlApp started = ProcessJobSchemas.StartCompiled(_app, item);
+			try {
+				started.AppConnection.InitializeWorkspace("Default");
+				IProcessEngine engine = started.UserConnection.ProcessEngine;
+				Guid processId = engine.ProcessExecutor.Execute(item.Name).UId;
+				Guid value = Guid.NewGuid();
+				engine.CompleteExecuting(ReadWaitingElementId(processId), new Dictionary<string, object> {
+					["RecordId"] = value
+				});
+				Assert.Equal(value, engine.GetProcessByUId(processId.ToString(), true).GetPropertyValue("Record"));
+			} finally {
+				ProcessJobSchemas.DeletePackage(started.UserConnection);
+				_app.MakeCurrent();
+			}
 		}
 
 	}
