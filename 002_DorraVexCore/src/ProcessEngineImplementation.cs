@@ -338,21 +338,9 @@ namespace DorraVex.Core
 				throw new ItemNotFoundException(processElementId.ToString());
 			}
 			if (parameterValues.IsNotEmpty() && element is ProcessActivity activity) {
-				var parameters = ((IProcessParametersMetaInfo)activity.GetSchemaElement()).ForceGetParameters()
-					.Where(parameter => parameterValues.ContainsKey(parameter.Name)).ToList();
-				// A compiled process holds the values of its elements' parameters in their properties.
-				if (!(activity.Owner is ProcessComponentSet)) {
-					parameters.ForEach(parameter => activity.SetPropertyValue(parameter.Name, parameterValues[parameter.Name]));
-					return Complete(element, arguments);
-				}
-				using (IDataWriter writer = activity.Owner.CreateParametersDataWriter(activity.SchemaElementUId,
-						parameters)) {
-					foreach (ProcessSchemaParameter parameter in parameters) {
-						Type valueType = parameter.DataValueType.ValueType;
-						writer.WriteValue(parameter.Name, valueType, parameterValues[parameter.Name],
-							valueType.GetDefValue());
-					}
-				}
+				activity.ApplyParameterValues(((IProcessParametersMetaInfo)activity.GetSchemaElement()).ForceGetParameters()
+					.Where(parameter => parameterValues.ContainsKey(parameter.Name))
+					.ToDictionary(parameter => parameter.Name, parameter => parameterValues[parameter.Name]));
 			}
 			return Complete(element, arguments);
 		}

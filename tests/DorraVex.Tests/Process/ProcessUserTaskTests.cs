@@ -2,6 +2,7 @@ namespace DorraVex.Tests.Process
 {
 	using System;
 	using System.CodeDom.Compiler;
+	using System.Collections.Generic;
 	using System.Linq;
 	using DorraVex.Common;
 	using DorraVex.Core;
@@ -38,13 +39,19 @@ namespace DorraVex.Tests.Process
 			item.Name = item.Instance.Name = name;
 			item.Instance.ExecuteBody = "return false;";
 			item.Instance.IsUserTask = item.Instance.SerializeToDB = true;
+			item.Instance.Parameters.Add(new ProcessSchemaParameter {
+				UId = Guid.NewGuid(), Name = "Amount", Direction = ProcessSchemaParameterDirection.Variable,
+				DataValueType = userConnection.DataValueTypeManager.GetInstanceByName("Integer")
+			});
 			Assert.True(manager.SaveSchema(item, userConnection));
 			return item.UId;
 		}
 
-		[Fact]
-		public void CompleteExecuting_WaitingUserTask_ProcessGoesOn() {
-			Guid userTaskUId;
+		/// <summary>
+		/// Saves a user task of its own (with an Integer parameter Amount), builds the workspace and starts the library
+		/// anew, which loads the build.
+		/// </summary>
+		private PostgreSqlApp StartWithUserTask(out Guid userTaskUId) {
 			using (GeneralResourceStorage.CreateCultureScope(_app.UserConnection.CurrentUser.Culture)) {
 				userTaskUId = SaveUserTaskSchema(_app.UserConnection,
 					"UsrWaitingTask" + Guid.NewGuid().ToString("N").Substring(0, 8));
@@ -54,19 +61,65 @@ namespace DorraVex.Tests.Process
 			Assert.True(resultType == BuildResultType.Success,
 				string.Join(Environment.NewLine, errors.Cast<CompilerError>().Where(e => !e.IsWarning)));
 			var started = new PostgreSqlApp();
+			started.AppConnection.InitializeWorkspace("Default");
+			return started;
+		}
+
+		private static Guid ReadElementId(UserConnection userConnection, Guid processId) {
+			return new Select(userConnection).Column("Id").From("SysProcessElementData")
+				.Where("SysProcessId").IsEqual(Column.Parameter(processId)).ExecuteScalar<Guid>();
+		}
+
+		[Fact]
+		public void CompleteExecuting_WaitingUserTask_ProcessGoesOn() {
+			PostgreSqlApp started = StartWithUserTask(out Guid userTaskUId);
 			try {
-				started.AppConnection.InitializeWorkspace("Default");
 				UserConnection userConnection = started.UserConnection;
 				ProcessSchema processSchema = ProcessJobSchemas.Save(userConnection, "UsrProcessUserTaskTest", null,
 					schema => new ProcessSchemaFlowElement[] { new ProcessSchemaUserTask(schema, userTaskUId) });
 				ProcessDescriptor descriptor = userConnection.ProcessEngine.ProcessExecutor.Execute(processSchema.Name);
 				Assert.Equal(ProcessStatus.Running, descriptor.ProcessStatus);
-				Guid elementId = new Select(userConnection).Column("Id").From("SysProcessElementData")
-					.Where("SysProcessId").IsEqual(Column.Parameter(descriptor.UId)).ExecuteScalar<Guid>();
-				Assert.True(userConnection.ProcessEngine.CompleteExecuting(elementId));
+				Assert.True(userConnection.ProcessEngine.CompleteExecuting(ReadElementId(userConnection, descriptor.UId)));
 				Assert.Equal("Done", new Select(userConnection).Column("SysProcessStatus", "Name").From("SysProcessLog")
 					.InnerJoin("SysProcessStatus").On("SysProcessStatus", "Id").IsEqual("SysProcessLog", "StatusId")
 					.Where("SysProcessLog", "Id").IsEqual(Column.Parameter(descriptor.UId)).ExecuteScalar<string>());
+			} finally {
+				ProcessJobSchemas.DeletePackage(started.UserConnection);
+				_app.MakeCurrent();
+			}
+		}
+
+		/// <summary>
+		/// A value given for the user task's parameter when it is completed through the engine reaches the element after
+		/// it (the task used to write its own value over it).
+		/// </summary>
+		[Fact]
+		public void CompleteExecuting_WaitingUserTaskWithValue_NextElementTakesIt() {
+			PostgreSqlApp started = StartWithUserTask(out Guid userTaskUId);
+			try {
+				UserConnection userConnection = started.UserConnection;
+				ProcessSchemaUserTask task = null;
+				ProcessSchemaFormulaTask formula = null;
+				ISchemaManagerItem<ProcessSchema> item = ProcessJobSchemas.Create(userConnection,
+					"UsrProcessUserTaskValueTest" + Guid.NewGuid().ToString("N").Substring(0, 8), null, schema => {
+						ProcessSchemaParameter result = ProcessJobSchemas.AddParameter(userConnection, schema, "Result");
+						task = new ProcessSchemaUserTask(schema, userTaskUId);
+						formula = new ProcessSchemaFormulaTask(schema) { ResultParameterMetaPath = result.UId.ToString() };
+						return new ProcessSchemaFlowElement[] { task, formula, new ProcessSchemaIntermediateCatchSignalEvent(schema) {
+							Message = "UsrProcessUserTaskValueTest", WaitingRandomSignal = true
+						} };
+					});
+				// As the designer does once the element has its UId, the task takes the parameters of its schema.
+				task.SynchronizeParameters();
+				formula.Body = "[#" + task.Parameters.GetByName("Amount").GetMetaPath() + "#] + 1";
+				userConnection.ProcessSchemaManager.Save(userConnection, item, true);
+				IProcessEngine engine = userConnection.ProcessEngine;
+				Guid processId = engine.ProcessExecutor.Execute(item.Name).UId;
+				engine.CompleteExecuting(ReadElementId(userConnection, processId), new Dictionary<string, object> {
+					["Amount"] = 7
+				});
+				Assert.Equal(8, engine.GetProcessByUId(processId.ToString(), true)
+					.GetParameterValueByMetaPath(item.Instance.Parameters.GetByName("Result").GetMetaPath()));
 			} finally {
 				ProcessJobSchemas.DeletePackage(started.UserConnection);
 				_app.MakeCurrent();
