@@ -211,8 +211,8 @@ namespace DorraVex.Core
 		/// <inheritdoc />
 		public void ThrowMessage(string processUId, string message) {
 			Process.Process process = GetProcessByUId(processUId, true);
-			// A compiled process waits at the message as an activated event element of its own: the message starts the element, which then waits as
-			// an interpreted one does.
+			// A compiled process waits at the message as an activated event element of its own: the message starts the
+			// element, which then waits as an interpreted one does.
 			if (!(process is ProcessComponentSet)) {
 				process.InternalContext ??= new ProcessExecutingContext(UserConnection) { Process = process };
 				process.ThrowEvent(process.InternalContext, message);
@@ -338,7 +338,8 @@ namespace DorraVex.Core
 				throw new ItemNotFoundException(processElementId.ToString());
 			}
 			if (parameterValues.IsNotEmpty() && element is ProcessActivity activity) {
-				activity.ApplyParameterValues(((IProcessParametersMetaInfo)activity.GetSchemaElement()).ForceGetParameters()
+				var schemaElement = (IProcessParametersMetaInfo)activity.GetSchemaElement();
+				activity.ApplyParameterValues(schemaElement.ForceGetParameters()
 					.Where(parameter => parameterValues.ContainsKey(parameter.Name))
 					.ToDictionary(parameter => parameter.Name, parameter => parameterValues[parameter.Name]));
 			}

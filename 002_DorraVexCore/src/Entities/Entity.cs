@@ -1363,7 +1363,8 @@ namespace DorraVex.Core.Entities
 
 		/// <summary>
 		/// Reads, while the changed columns are still marked, the processes waiting for this change of the record and
-		/// the process schemas that start on it; the action returned continues and starts them once it is saved (or deleted).
+		/// the process schemas that start on it; the action returned continues and starts them once it is saved or
+		/// deleted.
 		/// </summary>
 		private Action GetProcessListenersRunner(EntityChangeType changeType) {
 			if (Schema.IsVirtual || (changeType != EntityChangeType.Inserted && changeType != EntityChangeType.Updated

@@ -424,7 +424,7 @@ namespace DorraVex.Core.Process
 				InternalContext = InternalContext ?? new ProcessExecutingContext(UserConnection) { Process = this };
 				ProcessFlowElement flowElement = ForceGetProcessFlowElement(schemaElement.Name);
 				InitElementForStart(startElementOptions, flowElement);
-				// The process runs as a whole start runs it (and is registered so), from the element instead of its start.
+				// The process runs (and is logged) as on a whole start, from the element instead of its start event.
 				IsProcessExecutedBySignal = true;
 				InternalContext.QueueTasks.Enqueue(flowElement.Name);
 				Register();

@@ -573,7 +573,7 @@ namespace DorraVex.Core.Process
 			string fieldName = "_" + StringUtilities.ToLowerCamelCase(propertyName);
 			var initializerBody = new Collection<string> {
 				"\tMessage = \"" + catchEvent.Message + "\"",
-				"UserConnection = UserConnection"
+				"\tUserConnection = UserConnection"
 			};
 			eventSchemaName = WriteFlowElementPropertyType(context, catchEvent, eventSchemaName);
 			publicProperties.Add(new CodeGenerator.PropertyCollectionItem(propertyName, eventSchemaName,

@@ -79,7 +79,8 @@ namespace DorraVex.Tests.Process
 					schema => new ProcessSchemaFlowElement[] { new ProcessSchemaUserTask(schema, userTaskUId) });
 				ProcessDescriptor descriptor = userConnection.ProcessEngine.ProcessExecutor.Execute(processSchema.Name);
 				Assert.Equal(ProcessStatus.Running, descriptor.ProcessStatus);
-				Assert.True(userConnection.ProcessEngine.CompleteExecuting(ReadElementId(userConnection, descriptor.UId)));
+				Guid elementId = ReadElementId(userConnection, descriptor.UId);
+				Assert.True(userConnection.ProcessEngine.CompleteExecuting(elementId));
 				Assert.Equal("Done", new Select(userConnection).Column("SysProcessStatus", "Name").From("SysProcessLog")
 					.InnerJoin("SysProcessStatus").On("SysProcessStatus", "Id").IsEqual("SysProcessLog", "StatusId")
 					.Where("SysProcessLog", "Id").IsEqual(Column.Parameter(descriptor.UId)).ExecuteScalar<string>());
@@ -105,9 +106,10 @@ namespace DorraVex.Tests.Process
 						ProcessSchemaParameter result = ProcessJobSchemas.AddParameter(userConnection, schema, "Result");
 						task = new ProcessSchemaUserTask(schema, userTaskUId);
 						formula = new ProcessSchemaFormulaTask(schema) { ResultParameterMetaPath = result.UId.ToString() };
-						return new ProcessSchemaFlowElement[] { task, formula, new ProcessSchemaIntermediateCatchSignalEvent(schema) {
+						var waiting = new ProcessSchemaIntermediateCatchSignalEvent(schema) {
 							Message = "UsrProcessUserTaskValueTest", WaitingRandomSignal = true
-						} };
+						};
+						return new ProcessSchemaFlowElement[] { task, formula, waiting };
 					});
 				// As the designer does once the element has its UId, the task takes the parameters of its schema.
 				task.SynchronizeParameters();
