@@ -220,6 +220,13 @@ namespace DorraVex.Core
 		/// <inheritdoc />
 		public void ThrowMessage(string processUId, string message) {
 			Process.Process process = GetProcessByUId(processUId, true);
+			// A compiled process waits at the message as an activated event element of its own: the message starts the
+			// element, which then waits as an interpreted one does.
+			if (!(process is ProcessComponentSet)) {
+				process.InternalContext ??= new ProcessExecutingContext(UserConnection) { Process = process };
+				process.ThrowEvent(process.InternalContext, message);
+				process.ProcessQueue(process.InternalContext);
+			}
 			List<ProcessIntermediateCatchMessageEvent> waitingElements = GetFlowElements(process)
 				.OfType<ProcessIntermediateCatchMessageEvent>()
 				.Where(element => element.Message == message && element.Status == ProcessStatus.Running)
@@ -340,16 +347,10 @@ namespace DorraVex.Core
 				throw new ItemNotFoundException(processElementId.ToString());
 			}
 			if (parameterValues.IsNotEmpty() && element is ProcessActivity activity) {
-				var parameters = ((IProcessParametersMetaInfo)activity.GetSchemaElement()).ForceGetParameters()
-					.Where(parameter => parameterValues.ContainsKey(parameter.Name)).ToList();
-				using (IDataWriter writer = activity.Owner.CreateParametersDataWriter(activity.SchemaElementUId,
-						parameters)) {
-					foreach (ProcessSchemaParameter parameter in parameters) {
-						Type valueType = parameter.DataValueType.ValueType;
-						writer.WriteValue(parameter.Name, valueType, parameterValues[parameter.Name],
-							valueType.GetDefValue());
-					}
-				}
+				var schemaElement = (IProcessParametersMetaInfo)activity.GetSchemaElement();
+				activity.ApplyParameterValues(schemaElement.ForceGetParameters()
+					.Where(parameter => parameterValues.ContainsKey(parameter.Name))
+					.ToDictionary(parameter => parameter.Name, parameter => parameterValues[parameter.Name]));
 			}
 			return Complete(element, arguments);
 		}
