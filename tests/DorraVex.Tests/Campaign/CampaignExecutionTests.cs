@@ -5,7 +5,6 @@ namespace DorraVex.Tests.Campaign
 	using DorraVex.Core;
 	using DorraVex.Core.Campaign;
 	using DorraVex.Core.Campaign.Enums;
-	using DorraVex.Core.Packages;
 	using DorraVex.Core.Process;
 	using DorraVex.Tests.Core;
 	using DorraVex.Tests.PostgreSql;
@@ -60,10 +59,7 @@ namespace DorraVex.Tests.Campaign
 			saved.DropInstance();
 			Assert.Equal(toAction.UId, Assert.Single(saved.Instance.FlowElements.GetByUId(audience.UId).Outgoings).UId);
 			// The campaign's end calls the event handlers of the workspace assembly, which a new start loads.
-			WorkspaceBuilderUtility.CreateWorkspaceBuilder(_app.AppConnection)
-				.Build(_app.AppConnection.Workspace, out BuildResultType resultType);
-			Assert.Equal(BuildResultType.Success, resultType);
-			var started = new PostgreSqlApp();
+			var started = _app.BuildWorkspaceAndStart();
 			try {
 				started.AppConnection.InitializeWorkspace("Default");
 				UserConnection userConnection = started.UserConnection;

@@ -12,7 +12,6 @@ namespace DorraVex.Tests.Compilation
 	using DorraVex.Core.DI;
 	using DorraVex.Core.Entities;
 	using DorraVex.Core.Factories;
-	using DorraVex.Core.Packages;
 	using DorraVex.Tests.PostgreSql;
 	using Xunit;
 
@@ -68,11 +67,7 @@ namespace DorraVex.Tests.Compilation
 			using (GeneralResourceStorage.CreateCultureScope(_app.UserConnection.CurrentUser.Culture)) {
 				SaveSchemas(_app.UserConnection, entityName, className);
 			}
-			CompilerErrorCollection errors = WorkspaceBuilderUtility.CreateWorkspaceBuilder(_app.AppConnection)
-				.Build(_app.AppConnection.Workspace, out BuildResultType resultType);
-			Assert.True(resultType == BuildResultType.Success,
-				string.Join(Environment.NewLine, errors.Cast<CompilerError>().Where(e => !e.IsWarning)));
-			var started = new PostgreSqlApp();
+			var started = _app.BuildWorkspaceAndStart();
 			try {
 				started.AppConnection.InitializeWorkspace("Default");
 				SysWorkspace workspace = started.AppConnection.Workspace;

@@ -1,12 +1,15 @@
 namespace DorraVex.Tests.PostgreSql
 {
 	using System;
+	using System.CodeDom.Compiler;
 	using System.Collections.Generic;
 	using System.Configuration;
+	using System.Linq;
 	using DorraVex.Core;
 	using DorraVex.Core.DB;
 	using DorraVex.Core.DI;
 	using DorraVex.Core.Entities;
+	using DorraVex.Core.Packages;
 	using DorraVex.Core.Store;
 	using Xunit;
 
@@ -63,6 +66,17 @@ namespace DorraVex.Tests.PostgreSql
 			user.SetColumnValue("UserPassword", password);
 			Assert.True(user.Save());
 			return user;
+		}
+
+		/// <summary>
+		/// Builds the workspace of this application and starts the library anew, which loads the build.
+		/// </summary>
+		public PostgreSqlApp BuildWorkspaceAndStart() {
+			CompilerErrorCollection errors = WorkspaceBuilderUtility.CreateWorkspaceBuilder(AppConnection)
+				.Build(AppConnection.Workspace, out BuildResultType resultType);
+			Assert.True(resultType == BuildResultType.Success,
+				string.Join(Environment.NewLine, errors.Cast<CompilerError>().Where(e => !e.IsWarning)));
+			return new PostgreSqlApp();
 		}
 
 		/// <summary>

@@ -1,12 +1,10 @@
 namespace DorraVex.Tests.Process
 {
 	using System;
-	using System.CodeDom.Compiler;
 	using System.Linq;
 	using DorraVex.Common;
 	using DorraVex.Core;
 	using DorraVex.Core.DB;
-	using DorraVex.Core.Packages;
 	using DorraVex.Core.Process;
 	using DorraVex.Tests.PostgreSql;
 	using Xunit;
@@ -85,11 +83,7 @@ namespace DorraVex.Tests.Process
 			item.Instance.UseForceCompile = true;
 			item.Assign(item.Instance);
 			app.UserConnection.ProcessSchemaManager.Save(app.UserConnection, item, true);
-			CompilerErrorCollection errors = WorkspaceBuilderUtility.CreateWorkspaceBuilder(app.AppConnection)
-				.Build(app.AppConnection.Workspace, out BuildResultType resultType);
-			Assert.True(resultType == BuildResultType.Success,
-				string.Join(Environment.NewLine, errors.Cast<CompilerError>().Where(e => !e.IsWarning)));
-			return new PostgreSqlApp();
+			return app.BuildWorkspaceAndStart();
 		}
 
 		/// <summary>

@@ -1,7 +1,6 @@
 namespace DorraVex.Tests.Process
 {
 	using System;
-	using System.CodeDom.Compiler;
 	using System.Linq;
 	using DorraVex.Common;
 	using DorraVex.Core;
@@ -94,11 +93,7 @@ namespace DorraVex.Tests.Process
 			using (GeneralResourceStorage.CreateCultureScope(_app.UserConnection.CurrentUser.Culture)) {
 				userTaskUId = SaveSchemas(_app.UserConnection, "UsrActivityTask" + Guid.NewGuid().ToString("N")[..8]);
 			}
-			CompilerErrorCollection errors = WorkspaceBuilderUtility.CreateWorkspaceBuilder(_app.AppConnection)
-				.Build(_app.AppConnection.Workspace, out BuildResultType resultType);
-			Assert.True(resultType == BuildResultType.Success,
-				string.Join(Environment.NewLine, errors.Cast<CompilerError>().Where(e => !e.IsWarning)));
-			var started = new PostgreSqlApp();
+			var started = _app.BuildWorkspaceAndStart();
 			try {
 				started.AppConnection.InitializeWorkspace("Default");
 				UserConnection userConnection = started.UserConnection;

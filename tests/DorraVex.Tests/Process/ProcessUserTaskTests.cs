@@ -1,13 +1,10 @@
 namespace DorraVex.Tests.Process
 {
 	using System;
-	using System.CodeDom.Compiler;
 	using System.Collections.Generic;
-	using System.Linq;
 	using DorraVex.Common;
 	using DorraVex.Core;
 	using DorraVex.Core.DB;
-	using DorraVex.Core.Packages;
 	using DorraVex.Core.Process;
 	using DorraVex.Tests.PostgreSql;
 	using Xunit;
@@ -56,11 +53,7 @@ namespace DorraVex.Tests.Process
 				userTaskUId = SaveUserTaskSchema(_app.UserConnection,
 					"UsrWaitingTask" + Guid.NewGuid().ToString("N").Substring(0, 8));
 			}
-			CompilerErrorCollection errors = WorkspaceBuilderUtility.CreateWorkspaceBuilder(_app.AppConnection)
-				.Build(_app.AppConnection.Workspace, out BuildResultType resultType);
-			Assert.True(resultType == BuildResultType.Success,
-				string.Join(Environment.NewLine, errors.Cast<CompilerError>().Where(e => !e.IsWarning)));
-			var started = new PostgreSqlApp();
+			var started = _app.BuildWorkspaceAndStart();
 			started.AppConnection.InitializeWorkspace("Default");
 			return started;
 		}
