@@ -19,9 +19,13 @@ namespace DorraVex.Core.Process
 
 		#region Methods: Private
 
+		private static Entity CreateActivity(UserConnection userConnection) {
+			return userConnection.EntitySchemaManager.GetInstanceByName(ProcessEngineConstants.ActivitySchemaName)
+				.CreateEntity(userConnection);
+		}
+
 		private static Entity FetchActivity(UserConnection userConnection, Guid activityId) {
-			Entity activity = userConnection.EntitySchemaManager
-				.GetInstanceByName(ProcessEngineConstants.ActivitySchemaName).CreateEntity(userConnection);
+			Entity activity = CreateActivity(userConnection);
 			if (!activity.FetchFromDB(activityId)) {
 				throw new ItemNotFoundException(activityId.ToString());
 			}
@@ -61,8 +65,7 @@ namespace DorraVex.Core.Process
 		/// <inheritdoc />
 		public Entity Create(ProcessUserTask userTask, UserTaskActivityInfo activityInfo) {
 			UserConnection userConnection = userTask.UserConnection;
-			Entity activity = userConnection.EntitySchemaManager
-				.GetInstanceByName(ProcessEngineConstants.ActivitySchemaName).CreateEntity(userConnection);
+			Entity activity = CreateActivity(userConnection);
 			activity.SetDefColumnValues();
 			DateTime startDate = userConnection.CurrentUser.GetCurrentDateTime() + activityInfo.StartOffset;
 			activity.SetColumnValue("Title", activityInfo.Title);
