@@ -8,7 +8,8 @@ namespace DorraVex.Example
 	using DorraVex.Core.DB;
 
 	/// <summary>
-	/// Starts the library on PostgreSQL from DorraVex.Example.config and prints the administration units.
+	/// Starts the library on PostgreSQL from DorraVex.Example.config, loads its workspace and prints the
+	/// administration units.
 	/// </summary>
 	public static class Program
 	{
@@ -38,6 +39,7 @@ namespace DorraVex.Example
 			group.RootConfiguration = configuration;
 			var appConnection = new AppConnection();
 			appConnection.Initialize(group);
+			appConnection.InitializeWorkspace("Default");
 			UserConnection userConnection = appConnection.SystemUserConnection;
 			Select select = new Select(userConnection)
 					.Column("Id")

@@ -24,7 +24,6 @@ namespace DorraVex.Tests.Campaign
 		private Guid _packageUId;
 
 		public CampaignExecutionTests(PostgreSqlApp app) {
-			app.AppConnection.InitializeWorkspace("Default");
 			_app = app;
 			_userConnection = app.UserConnection;
 		}
@@ -61,7 +60,6 @@ namespace DorraVex.Tests.Campaign
 			// The campaign's end calls the event handlers of the workspace assembly, which a new start loads.
 			var started = _app.BuildWorkspaceAndStart();
 			try {
-				started.AppConnection.InitializeWorkspace("Default");
 				UserConnection userConnection = started.UserConnection;
 				((CampaignSchemaManager)userConnection.GetSchemaManager(nameof(CampaignSchemaManager)))
 					.GetInstanceByUId(item.UId).ExecutionConfig = config;

@@ -20,7 +20,6 @@ namespace DorraVex.Tests.Campaign
 		private readonly UserConnection _userConnection;
 
 		public CampaignFragmentSynchronizerTests(PostgreSqlApp app) {
-			app.AppConnection.InitializeWorkspace("Default");
 			_userConnection = app.UserConnection;
 		}
 

@@ -23,7 +23,6 @@ namespace DorraVex.Tests.CodeGeneration
 		private readonly UserConnection _userConnection;
 
 		public EntitySchemaGeneratorTests(PostgreSqlApp app) {
-			app.AppConnection.InitializeWorkspace("Default");
 			_userConnection = app.UserConnection;
 		}
 

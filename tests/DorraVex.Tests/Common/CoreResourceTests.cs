@@ -28,7 +28,6 @@ namespace DorraVex.Tests.Common
 		private readonly UserConnection _userConnection;
 
 		public CoreResourceTests(PostgreSqlApp app) {
-			app.AppConnection.InitializeWorkspace("Default");
 			_userConnection = app.UserConnection;
 		}
 

@@ -29,7 +29,6 @@ namespace DorraVex.Tests.Compilation
 		private Guid _packageUId;
 
 		public WorkspaceBuildTests(PostgreSqlApp app) {
-			app.AppConnection.InitializeWorkspace("Default");
 			_app = app;
 		}
 
@@ -69,7 +68,6 @@ namespace DorraVex.Tests.Compilation
 			}
 			var started = _app.BuildWorkspaceAndStart();
 			try {
-				started.AppConnection.InitializeWorkspace("Default");
 				SysWorkspace workspace = started.AppConnection.Workspace;
 				Assert.True(workspace.IsWorkspaceAssemblyInitialized);
 				UserConnection userConnection = started.UserConnection;

@@ -25,7 +25,6 @@ namespace DorraVex.Tests.Core
 		private readonly AppSchedulerWraper _scheduler = new AppSchedulerWraper();
 
 		public AppSchedulerTests(PostgreSqlApp app) {
-			app.AppConnection.InitializeWorkspace("Default");
 			_app = app;
 		}
 

@@ -22,7 +22,6 @@ namespace DorraVex.Tests.Core
 		private Guid _packageUId;
 
 		public SchemaDesignTests(PostgreSqlApp app) {
-			app.AppConnection.InitializeWorkspace("Default");
 			_app = app;
 			_userConnection = app.UserConnection;
 		}
@@ -78,7 +77,6 @@ namespace DorraVex.Tests.Core
 				GeneralResourceStorage.CurrentCulture = culture;
 			}
 			using (var app = new PostgreSqlApp()) {
-				app.AppConnection.InitializeWorkspace("Default");
 				var loaded = ((EntitySchemaManager)app.UserConnection.GetSchemaManager("EntitySchemaManager"))
 					.GetItemFromMetaData(item.UId, app.UserConnection).Instance;
 				Assert.Equal(schema.Name, loaded.Name);

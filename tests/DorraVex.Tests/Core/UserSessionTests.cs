@@ -20,7 +20,6 @@ namespace DorraVex.Tests.Core
 
 		public UserSessionTests(PostgreSqlApp app) {
 			_app = app;
-			app.AppConnection.InitializeWorkspace("Default");
 		}
 
 		private string CreateUser() {

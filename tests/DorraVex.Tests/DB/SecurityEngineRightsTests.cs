@@ -26,7 +26,6 @@ namespace DorraVex.Tests.DB
 		public SecurityEngineRightsTests(PostgreSqlApp app) {
 			_app = app;
 			_system = app.UserConnection;
-			app.AppConnection.InitializeWorkspace("Default");
 			_system.DBSecurityEngine.SetEntitySchemaAdministratedByOperations(SchemaName, true);
 			_system.DBSecurityEngine.SetEntitySchemaAdministratedByColumns(SchemaName, true);
 			_system.DBSecurityEngine.SetEntitySchemaAdministratedByRecords(SchemaName, true);

@@ -30,7 +30,6 @@ namespace DorraVex.Tests.DcmProcess
 		private Guid _contactId;
 
 		public DcmProcessRunTests(PostgreSqlApp app) {
-			app.AppConnection.InitializeWorkspace("Default");
 			_userConnection = app.UserConnection;
 		}
 

@@ -25,7 +25,6 @@ namespace DorraVex.Tests.DcmProcess
 		private readonly DcmSchemaManager _manager;
 
 		public DcmSchemaTests(PostgreSqlApp app) {
-			app.AppConnection.InitializeWorkspace("Default");
 			_userConnection = app.UserConnection;
 			_manager = _userConnection.DcmSchemaManager;
 		}

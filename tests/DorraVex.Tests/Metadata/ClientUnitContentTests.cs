@@ -28,7 +28,6 @@ namespace DorraVex.Tests.Metadata
 		private readonly ClientUnitSchemaManager _manager;
 
 		public ClientUnitContentTests(PostgreSqlApp app) {
-			app.AppConnection.InitializeWorkspace("Default");
 			_userConnection = app.UserConnection;
 			_manager = _userConnection.ClientUnitSchemaManager;
 		}

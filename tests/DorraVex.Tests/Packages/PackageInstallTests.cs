@@ -36,7 +36,6 @@ namespace DorraVex.Tests.Packages
 		private readonly Guid _dataRowId = Guid.NewGuid();
 
 		public PackageInstallTests(PostgreSqlApp app) {
-			app.AppConnection.InitializeWorkspace("Default");
 			_userConnection = app.UserConnection;
 		}
 

@@ -20,7 +20,6 @@ namespace DorraVex.Tests.Packages
 		private Guid _repositoryId;
 
 		public SourceControlPackageTests(PostgreSqlApp app) {
-			app.AppConnection.InitializeWorkspace("Default");
 			_userConnection = app.UserConnection;
 		}
 

@@ -14,8 +14,8 @@ namespace DorraVex.Tests.PostgreSql
 	using Xunit;
 
 	/// <summary>
-	/// Starts the library once on PostgreSQL (DORRAVEX_CONNECTION_STRING, else the configuration file) for the
-	/// tests of the collection; the administration units that the tests add are named with <see cref="NamePrefix"/>
+	/// Starts the library once on PostgreSQL (DORRAVEX_CONNECTION_STRING, else the configuration file) and loads
+	/// its workspace, as a host does, for the tests of the collection; the administration units that the tests add are named with <see cref="NamePrefix"/>
 	/// and deleted at the end.
 	/// </summary>
 	public class PostgreSqlApp : IDisposable
@@ -37,6 +37,7 @@ namespace DorraVex.Tests.PostgreSql
 			group.RootConfiguration = configuration;
 			AppConnection = new AppConnection();
 			AppConnection.Initialize(group);
+			AppConnection.InitializeWorkspace("Default");
 			UserConnection = AppConnection.SystemUserConnection;
 			foreach (CacheLevel level in Enum.GetValues(typeof(CacheLevel))) {
 				_caches[level] = Store.Cache[level];

@@ -21,7 +21,6 @@ namespace DorraVex.Tests.Process
 		private readonly ProcessSchemaManager _manager;
 
 		public ProcessAdministrationTests(PostgreSqlApp app) {
-			app.AppConnection.InitializeWorkspace("Default");
 			_userConnection = app.UserConnection;
 			_manager = _userConnection.ProcessSchemaManager;
 		}

@@ -27,7 +27,6 @@ namespace DorraVex.Tests.Process
 		private readonly ProcessSchemaManager _manager;
 
 		public ProcessExecutorTests(PostgreSqlApp app) {
-			app.AppConnection.InitializeWorkspace("Default");
 			_app = app;
 			_userConnection = app.UserConnection;
 			_manager = _userConnection.ProcessSchemaManager;
@@ -134,7 +133,6 @@ namespace DorraVex.Tests.Process
 				});
 			PostgreSqlApp started = ProcessJobSchemas.StartCompiled(_app, item);
 			try {
-				started.AppConnection.InitializeWorkspace("Default");
 				Assert.Equal(5, started.UserConnection.ProcessEngine.ProcessExecutor.Execute<int>(item.Name, "Result",
 					new Dictionary<string, string> { ["Input"] = "5" }));
 			} finally {
@@ -159,7 +157,6 @@ namespace DorraVex.Tests.Process
 				});
 			PostgreSqlApp started = ProcessJobSchemas.StartCompiled(_app, item);
 			try {
-				started.AppConnection.InitializeWorkspace("Default");
 				Guid processId = started.UserConnection.ProcessEngine.ProcessExecutor.Execute(
 					item.Name, new Dictionary<string, string> { ["Input"] = "5" }).UId;
 				Entity user = started.CreateUser("CompiledSignal");

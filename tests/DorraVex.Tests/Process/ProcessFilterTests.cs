@@ -24,7 +24,6 @@ namespace DorraVex.Tests.Process
 		private readonly List<Guid> _contactIds = new List<Guid>();
 
 		public ProcessFilterTests(PostgreSqlApp app) {
-			app.AppConnection.InitializeWorkspace("Default");
 			_userConnection = app.UserConnection;
 			_contactSchema = _userConnection.EntitySchemaManager.GetInstanceByName("Contact");
 		}

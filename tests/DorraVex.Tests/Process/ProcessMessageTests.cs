@@ -18,7 +18,6 @@ namespace DorraVex.Tests.Process
 		private readonly UserConnection _userConnection;
 
 		public ProcessMessageTests(PostgreSqlApp app) {
-			app.AppConnection.InitializeWorkspace("Default");
 			_app = app;
 			_userConnection = app.UserConnection;
 		}
@@ -57,7 +56,6 @@ namespace DorraVex.Tests.Process
 				});
 			PostgreSqlApp started = ProcessJobSchemas.StartCompiled(_app, item);
 			try {
-				started.AppConnection.InitializeWorkspace("Default");
 				IProcessEngine engine = started.UserConnection.ProcessEngine;
 				Guid processId = engine.ProcessExecutor.Execute(item.Name).UId;
 				engine.ThrowMessage(processId.ToString(), "UsrProcessMessageTestMessage");

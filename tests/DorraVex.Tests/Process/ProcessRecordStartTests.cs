@@ -22,7 +22,6 @@ namespace DorraVex.Tests.Process
 		private readonly UserConnection _userConnection;
 
 		public ProcessRecordStartTests(PostgreSqlApp app) {
-			app.AppConnection.InitializeWorkspace("Default");
 			_app = app;
 			_userConnection = app.UserConnection;
 		}
@@ -83,7 +82,6 @@ namespace DorraVex.Tests.Process
 				}, s => new ProcessSchemaFlowElement[0]);
 			PostgreSqlApp started = ProcessJobSchemas.StartCompiled(_app, item);
 			try {
-				started.AppConnection.InitializeWorkspace("Default");
 				Entity record = entitySchema.CreateEntity(started.UserConnection);
 				record.SetDefColumnValues();
 				record.Save();

@@ -21,7 +21,6 @@ namespace DorraVex.Tests.Process
 		private Entity _record;
 
 		public ProcessRecordWaitTests(PostgreSqlApp app) {
-			app.AppConnection.InitializeWorkspace("Default");
 			_userConnection = app.UserConnection;
 		}
 

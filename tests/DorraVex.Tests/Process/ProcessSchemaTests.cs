@@ -26,7 +26,6 @@ namespace DorraVex.Tests.Process
 		private readonly ProcessSchemaManager _manager;
 
 		public ProcessSchemaTests(PostgreSqlApp app) {
-			app.AppConnection.InitializeWorkspace("Default");
 			_userConnection = app.UserConnection;
 			_manager = _userConnection.ProcessSchemaManager;
 		}

@@ -21,7 +21,6 @@ namespace DorraVex.Tests.Process
 		private readonly UserConnection _userConnection;
 
 		public ProcessSignalTests(PostgreSqlApp app) {
-			app.AppConnection.InitializeWorkspace("Default");
 			_app = app;
 			_userConnection = app.UserConnection;
 		}
@@ -97,7 +96,6 @@ namespace DorraVex.Tests.Process
 			formula.Body = "[#" + recordId.GetMetaPath() + "#]";
 			PostgreSqlApp started = ProcessJobSchemas.StartCompiled(_app, item);
 			try {
-				started.AppConnection.InitializeWorkspace("Default");
 				IProcessEngine engine = started.UserConnection.ProcessEngine;
 				Guid processId = engine.ProcessExecutor.Execute(item.Name).UId;
 				Guid value = Guid.NewGuid();

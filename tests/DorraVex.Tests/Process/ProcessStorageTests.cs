@@ -27,7 +27,6 @@ namespace DorraVex.Tests.Process
 		private readonly ProcessSchemaManager _manager;
 
 		public ProcessStorageTests(PostgreSqlApp app) {
-			app.AppConnection.InitializeWorkspace("Default");
 			_app = app;
 			_userConnection = app.UserConnection;
 			_manager = _userConnection.ProcessSchemaManager;

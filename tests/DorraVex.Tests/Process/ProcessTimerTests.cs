@@ -21,7 +21,6 @@ namespace DorraVex.Tests.Process
 		private readonly UserConnection _userConnection;
 
 		public ProcessTimerTests(PostgreSqlApp app) {
-			app.AppConnection.InitializeWorkspace("Default");
 			_userConnection = app.UserConnection;
 		}
 

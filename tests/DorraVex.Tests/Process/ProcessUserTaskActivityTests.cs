@@ -36,7 +36,6 @@ namespace DorraVex.Tests.Process
 		private Guid _packageUId;
 
 		public ProcessUserTaskActivityTests(PostgreSqlApp app) {
-			app.AppConnection.InitializeWorkspace("Default");
 			_app = app;
 		}
 
@@ -95,7 +94,6 @@ namespace DorraVex.Tests.Process
 			}
 			var started = _app.BuildWorkspaceAndStart();
 			try {
-				started.AppConnection.InitializeWorkspace("Default");
 				UserConnection userConnection = started.UserConnection;
 				ProcessSchema processSchema = ProcessJobSchemas.Save(userConnection, "UsrProcessUserTaskActivity", null,
 					schema => new ProcessSchemaFlowElement[] {

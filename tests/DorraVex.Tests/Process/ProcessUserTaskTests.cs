@@ -21,7 +21,6 @@ namespace DorraVex.Tests.Process
 		private Guid _packageUId;
 
 		public ProcessUserTaskTests(PostgreSqlApp app) {
-			app.AppConnection.InitializeWorkspace("Default");
 			_app = app;
 		}
 
@@ -54,7 +53,6 @@ namespace DorraVex.Tests.Process
 					"UsrWaitingTask" + Guid.NewGuid().ToString("N").Substring(0, 8));
 			}
 			var started = _app.BuildWorkspaceAndStart();
-			started.AppConnection.InitializeWorkspace("Default");
 			return started;
 		}
 

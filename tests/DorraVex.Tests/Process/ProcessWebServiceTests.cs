@@ -30,7 +30,6 @@ namespace DorraVex.Tests.Process
 		private Guid _packageUId;
 
 		public ProcessWebServiceTests(PostgreSqlApp app) {
-			app.AppConnection.InitializeWorkspace("Default");
 			_userConnection = app.UserConnection;
 		}
 

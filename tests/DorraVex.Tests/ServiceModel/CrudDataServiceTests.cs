@@ -50,7 +50,6 @@ namespace DorraVex.Tests.ServiceModel
 
 		[Fact]
 		public void SspPost_ReadsSystemSchemasOpenToPortalOnly() {
-			_app.AppConnection.InitializeWorkspace("Default");
 			UserConnection userConnection = _app.UserConnection;
 			DBSecurityEngine securityEngine = userConnection.DBSecurityEngine;
 			var service = new BaseSspCrudDataService(userConnection);
@@ -64,7 +63,6 @@ namespace DorraVex.Tests.ServiceModel
 
 		[Fact]
 		public void SspPost_ReadsSchemaGrantedToPortalUnderUserRights() {
-			_app.AppConnection.InitializeWorkspace("Default");
 			UserConnection userConnection = _app.UserConnection;
 			Guid schemaUId = userConnection.EntitySchemaManager.GetInstanceByName("Contact").UId;
 			Guid accessId = Guid.NewGuid();
