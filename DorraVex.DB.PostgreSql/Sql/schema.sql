@@ -126,9 +126,10 @@ CREATE TABLE "SysWorkspace" (
 
 INSERT INTO "SysCulture"("Id", "Name") VALUES ('a5420246-0a8e-e111-84a3-00155d054c03', 'en-US');
 INSERT INTO "Contact"("Id", "Name") VALUES ('410006e1-ca4e-4502-a9ec-e54d922d2c00', 'Supervisor');
-INSERT INTO "SysAdminUnit"("Id", "Name", "SysAdminUnitTypeValue", "ContactId") VALUES
-	('a29a3ba5-4b0d-de11-9a51-005056c00008', 'All employees', 1, NULL),
-	('7f3b869f-34f3-4f20-ab4d-7480a5fdf647', 'Supervisor', 4, '410006e1-ca4e-4502-a9ec-e54d922d2c00');
+INSERT INTO "SysAdminUnit"("Id", "Name", "SysAdminUnitTypeValue", "ContactId", "SysCultureId") VALUES
+	('a29a3ba5-4b0d-de11-9a51-005056c00008', 'All employees', 1, NULL, NULL),
+	('7f3b869f-34f3-4f20-ab4d-7480a5fdf647', 'Supervisor', 4, '410006e1-ca4e-4502-a9ec-e54d922d2c00',
+		'a5420246-0a8e-e111-84a3-00155d054c03');
 INSERT INTO "SysWorkspace"("Id", "Name", "IsDefault") VALUES ('a00051f4-cde3-4f3f-b08e-c5ad1a5c735a', 'Default', true);
 
 -- The start compares major.minor.build of this value with DorraVex.Core's version; default values are stored
@@ -244,8 +245,8 @@ CREATE TABLE "SysPackage" (
 
 CREATE TABLE "SysPackageDependency" (
 	"Id" uuid PRIMARY KEY,
-	"SysPackageId" uuid REFERENCES "SysPackage"("Id"),
-	"DependOnPackageId" uuid REFERENCES "SysPackage"("Id")
+	"SysPackageId" uuid REFERENCES "SysPackage"("Id") ON DELETE CASCADE,
+	"DependOnPackageId" uuid REFERENCES "SysPackage"("Id") ON DELETE CASCADE
 );
 
 CREATE TABLE "SysSchema" (
@@ -272,7 +273,7 @@ CREATE TABLE "SysSchema" (
 	"MetaDataModifiedOn" timestamp,
 	"Descriptor" bytea,
 	"ParentId" uuid,
-	"SysPackageId" uuid REFERENCES "SysPackage"("Id"),
+	"SysPackageId" uuid REFERENCES "SysPackage"("Id") ON DELETE CASCADE,
 	"MetaData" bytea
 );
 
@@ -295,7 +296,7 @@ CREATE TABLE "SysLocalizableValue" (
 	"ModifiedOn" timestamp DEFAULT now(),
 	"ModifiedById" uuid,
 	"SysSchemaId" uuid REFERENCES "SysSchema"("Id"),
-	"SysPackageId" uuid REFERENCES "SysPackage"("Id"),
+	"SysPackageId" uuid REFERENCES "SysPackage"("Id") ON DELETE CASCADE,
 	"SysCultureId" uuid REFERENCES "SysCulture"("Id"),
 	"Key" text NOT NULL DEFAULT '',
 	"Value" text NOT NULL DEFAULT '',
@@ -546,6 +547,21 @@ CREATE TABLE "SysSchemaContent" (
 	"CreatedById" uuid,
 	"ModifiedOn" timestamp DEFAULT now(),
 	"ModifiedById" uuid
+);
+-- The dependencies of a client unit on other client units, which its manager saves with the schema.
+CREATE TABLE "SysClientUnitSchemaDependency" (
+	"Id" uuid PRIMARY KEY,
+	"CreatedOn" timestamp DEFAULT now(),
+	"CreatedById" uuid,
+	"ModifiedOn" timestamp DEFAULT now(),
+	"ModifiedById" uuid,
+	"SysSchemaId" uuid REFERENCES "SysSchema"("Id") ON DELETE CASCADE,
+	"UId" uuid,
+	"Name" varchar(250) NOT NULL DEFAULT '',
+	"CreatedInSchemaUId" uuid,
+	"ModifiedInSchemaUId" uuid,
+	"SchemaUId" uuid,
+	"ManagerName" varchar(250) NOT NULL DEFAULT ''
 );
 CREATE VIEW "VwSysSchemaInWorkspace" AS
 	SELECT "SysSchema"."Id", "SysSchema"."UId", "SysSchema"."Name", "SysPackage"."SysWorkspaceId",

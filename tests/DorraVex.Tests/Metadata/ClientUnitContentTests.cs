@@ -112,5 +112,37 @@ namespace DorraVex.Tests.Metadata
 			}
 		}
 
+		[Fact]
+		public void DesignedSchemaWithOneDependency_IsSavedAndItsDependencyReadBack() {
+			Guid packageUId = DorraVex.Tests.Core.SchemaDesignTests.CreatePackage(_userConnection, "UsrClientUnitDependency");
+			// The host's thread works in the user's culture, whose texts the save writes.
+			try {
+				using (GeneralResourceStorage.CreateCultureScope(_userConnection.CurrentUser.Culture)) {
+					ISchemaManagerItem<ClientUnitSchema> item = _manager.CreateDesignSchema(_userConnection, Guid.Empty,
+						packageUId, false);
+					ClientUnitSchema schema = item.Instance;
+					item.Name = schema.Name = "UsrDependent" + item.UId.ToString("N").Substring(0, 8);
+					schema.Body = "define(\"" + schema.Name + "\", [\"UsrHelper\"], function() { return {}; });";
+					Guid helperUId = Guid.NewGuid();
+					schema.Dependencies.Add(new ClientUnitSchemaDependency {
+						UId = Guid.NewGuid(), Name = "UsrHelper", SchemaUId = helperUId, ManagerName = _manager.Name,
+						CreatedInSchemaUId = schema.UId, ModifiedInSchemaUId = schema.UId
+					});
+					Assert.True(_manager.SaveSchema(item, _userConnection));
+					// A schema whose metadata holds no dependencies reads them from the rows that the save wrote.
+					var stored = new ClientUnitSchema(_manager) { Id = item.Id };
+					ClientUnitSchemaDependency dependency = Assert.Single(stored.Dependencies);
+					Assert.Equal("UsrHelper", dependency.Name);
+					Assert.Equal(helperUId, dependency.SchemaUId);
+					Assert.Equal(_manager.Name, dependency.ManagerName);
+					Assert.Equal(schema.UId, dependency.CreatedInSchemaUId);
+					Assert.Equal(helperUId, Assert.Single(_manager.GetItemFromMetaData(item.UId, _userConnection).Instance
+						.Dependencies).SchemaUId);
+				}
+			} finally {
+				DorraVex.Tests.Core.SchemaDesignTests.DeletePackage(_userConnection, packageUId);
+			}
+		}
+
 	}
 }

@@ -258,6 +258,26 @@ namespace DorraVex.Tests.Packages
 		}
 
 		[Fact]
+		public void DeletePackage_WithDependencyAndSchema_ThroughStorage_BasePackageIsRefused() {
+			Install();
+			Guid packageId = PackageId(_packageUId);
+			var basePackage = new DorraVex.Core.Configuration.SysPackage(_userConnection);
+			Assert.True(basePackage.FetchFromDB(PackageId(_basePackageUId)));
+			Assert.False(new PackageManager(_userConnection).CanDeletePackages(new[] { basePackage }, out string message));
+			Assert.Contains(PackageName, message);
+			var storage = new PackageDBStorage(_userConnection.AppConnection);
+			storage.Load();
+			storage.Packages.Single(item => item.Name == PackageName).State = PackageStorageObjectState.Deleted;
+			Assert.True(storage.Save(storage.GetPackageContentProvider()));
+			Assert.Empty(Read<Guid>(new Select(_userConnection).Column("Id").From("SysPackage")
+				.Where("Id").IsEqual(Column.Parameter(packageId)) as Select));
+			Assert.Empty(Read<Guid>(new Select(_userConnection).Column("Id").From("SysSchema")
+				.Where("UId").IsEqual(Column.Parameter(_schemaUId)) as Select));
+			Assert.Empty(Read<Guid>(new Select(_userConnection).Column("Id").From("SysPackageDependency")
+				.Where("SysPackageId").IsEqual(Column.Parameter(packageId)) as Select));
+		}
+
+		[Fact]
 		public void CopyWorkspace_CopiesPackagesIntoAnotherWorkspace() {
 			Install();
 			Guid targetId = Guid.NewGuid();

@@ -57,5 +57,32 @@ namespace DorraVex.Tests.Process
 			Assert.Equal(startedBefore + 2, CountStartedProcesses(schema.Id));
 		}
 
+		private string ReadStatus(Guid processId) {
+			return new Select(_userConnection).Column("SysProcessStatus", "Name").From("SysProcessLog")
+				.InnerJoin("SysProcessStatus").On("SysProcessStatus", "Id").IsEqual("SysProcessLog", "StatusId")
+				.Where("SysProcessLog", "Id").IsEqual(Column.Parameter(processId)).ExecuteScalar<string>();
+		}
+
+		[Fact]
+		public void IntermediateTimerOfProcessStartedBySystemUser_FiresAndTheProcessEnds() {
+			ProcessSchema schema = ProcessJobSchemas.Save(_userConnection, "UsrProcessIntermediateTimerTest", null,
+				s => {
+					var timer = new ProcessSchemaIntermediateCatchTimerEvent(s);
+					timer.Parameters.Add(new ProcessSchemaParameter {
+						UId = Guid.NewGuid(), Name = "StartOffset", ContainerUId = timer.UId,
+						DataValueType = _userConnection.DataValueTypeManager.GetInstanceByName("Integer"),
+						SourceValue = { Source = ProcessSchemaParameterValueSource.ConstValue, Value = "2" }
+					});
+					return new ProcessSchemaFlowElement[] { timer };
+				});
+			ProcessDescriptor descriptor = _userConnection.ProcessEngine.ProcessExecutor.Execute(schema.Name);
+			Assert.Equal(ProcessStatus.Running, descriptor.ProcessStatus);
+			DateTime deadline = DateTime.UtcNow.AddSeconds(30);
+			while (ReadStatus(descriptor.UId) != "Done" && DateTime.UtcNow < deadline) {
+				System.Threading.Thread.Sleep(250);
+			}
+			Assert.Equal("Done", ReadStatus(descriptor.UId));
+		}
+
 	}
 }
