@@ -10,24 +10,25 @@ namespace DorraVex.Common
 	{
 
 		/// <summary>
-		/// Insert new records and update existing ones.
+		/// Insert new records; existing records get only their force-update columns.
 		/// </summary>
-		Default = 0,
+		InstallWithoutUpdate = 0,
 
 		/// <summary>
-		/// Insert new records and update existing ones.
+		/// Insert new records; existing records get only their force-update columns (stored value 0, which the
+		/// package files omit).
 		/// </summary>
-		Update = Default,
+		Default = InstallWithoutUpdate,
 
 		/// <summary>
-		/// Install only on the first install of the package.
+		/// Only when the package is new: new records are inserted and existing ones get every column.
 		/// </summary>
 		FirstInstall = 1,
 
 		/// <summary>
-		/// Insert new records, leave existing ones.
+		/// Only existing records are updated, their force-update columns; new records are skipped.
 		/// </summary>
-		InstallWithoutUpdate = 2
+		Update = 2
 
 	}
 

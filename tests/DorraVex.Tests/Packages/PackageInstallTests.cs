@@ -34,6 +34,7 @@ namespace DorraVex.Tests.Packages
 		private readonly Guid _dataUId = Guid.NewGuid();
 		private readonly Guid _scriptRowId = Guid.NewGuid();
 		private readonly Guid _dataRowId = Guid.NewGuid();
+		private readonly Guid _secondDataRowId = Guid.NewGuid();
 
 		public PackageInstallTests(PostgreSqlApp app) {
 			_userConnection = app.UserConnection;
@@ -123,26 +124,39 @@ namespace DorraVex.Tests.Packages
 			Write(Path.Combine("SqlScripts", "UsrFill" + _suffix, "UsrFill" + _suffix + ".sql"),
 				$"INSERT INTO \"{SchemaName}\"(\"Id\", \"UsrTitle\") VALUES ('{_scriptRowId}', 'By script');");
 			Write(Path.Combine("Data", "UsrData" + _suffix, "descriptor.json"), "{\"Descriptor\": {"
-				+ $"\"UId\": \"{_dataUId}\", \"Name\": \"UsrData{_suffix}\", \"InstallType\": 2,"
+				+ $"\"UId\": \"{_dataUId}\", \"Name\": \"UsrData{_suffix}\","
 				+ $"\"Schema\": {{\"UId\": \"{_schemaUId}\", \"Name\": \"{SchemaName}\"}},"
 				+ "\"Columns\": [{\"ColumnUId\": \"ae0e45ca-c495-4fe7-a39d-3ab7278e1617\", \"IsKey\": true, \"ColumnName\": \"Id\"},"
-				+ "{\"ColumnUId\": \"a5c1e1d4-0c3c-4b33-9ad0-6e0f0d6f4c21\", \"IsKey\": false, \"ColumnName\": \"UsrTitle\"}]}}");
+				+ "{\"ColumnUId\": \"a5c1e1d4-0c3c-4b33-9ad0-6e0f0d6f4c21\", \"IsKey\": false, \"IsForceUpdate\": true,"
+				+ "\"ColumnName\": \"UsrTitle\"}]}}");
 			Write(Path.Combine("Data", "UsrData" + _suffix, "data.json"), "{\"PackageData\": [{\"Row\": ["
 				+ $"{{\"SchemaColumnUId\": \"ae0e45ca-c495-4fe7-a39d-3ab7278e1617\", \"Value\": \"{_dataRowId}\"}},"
-				+ "{\"SchemaColumnUId\": \"a5c1e1d4-0c3c-4b33-9ad0-6e0f0d6f4c21\", \"Value\": \"By data\"}]}]}");
+				+ "{\"SchemaColumnUId\": \"a5c1e1d4-0c3c-4b33-9ad0-6e0f0d6f4c21\", \"Value\": \"By data\"}]}, {\"Row\": ["
+				+ $"{{\"SchemaColumnUId\": \"ae0e45ca-c495-4fe7-a39d-3ab7278e1617\", \"Value\": \"{_secondDataRowId}\"}},"
+				+ "{\"SchemaColumnUId\": \"a5c1e1d4-0c3c-4b33-9ad0-6e0f0d6f4c21\", \"Value\": \"Also by data\"}]}]}");
 			return Path.Combine(_rootPath, "source");
 		}
 
-		private PackageDBStorage Install() {
+		private PackageDBStorage SavePackage() {
 			var source = new PackageFileStorage(WritePackageFolder());
 			var target = new PackageDBStorage(_userConnection.AppConnection);
 			new PackageStorageComposer(SourceControlUtilities.CreateDescriptorComparer(_userConnection.AppConnection))
 				.Compose(source, target, new ComposeOptions { LoadBeforeCompose = true, MarkMissingPackagesAsDeleted = false });
 			Assert.True(target.Save(source.GetPackageContentProvider()));
 			_userConnection.Workspace.SchemaManagerProvider.RefreshManager("EntitySchemaManager");
+			return target;
+		}
+
+		private PackageDBStorage Install() {
+			PackageDBStorage target = SavePackage();
 			var install = new PackageInstallUtilities(_userConnection);
 			Assert.True(install.SaveSchemaDBStructure(new[] { _schemaUId }, false));
 			Assert.True(install.InstallSqlScripts(new[] { _scriptUId }, false));
+			InstallData(install);
+			return target;
+		}
+
+		private void InstallData(PackageInstallUtilities install) {
 			// Package data is written in the primary culture; the database names none yet (no PrimaryCulture setting
 			// before the resource texts ship), so the start falls back to a culture that it does not hold.
 			System.Globalization.CultureInfo primaryCulture = GeneralResourceStorage.DefCulture;
@@ -153,14 +167,27 @@ namespace DorraVex.Tests.Packages
 			} finally {
 				GeneralResourceStorage.SetDefCulture(primaryCultureId, primaryCulture);
 			}
-			return target;
 		}
 
 		[Fact]
 		public void Install_PackageFolderAppliesStructureScriptAndData() {
 			Install();
 			var titles = new Select(_userConnection).Column("UsrTitle").From(SchemaName).OrderByAsc("UsrTitle") as Select;
-			Assert.Equal(new[] { "By data", "By script" }, Read<string>(titles));
+			Assert.Equal(new[] { "Also by data", "By data", "By script" }, Read<string>(titles));
+		}
+
+		[Fact]
+		public void InstallData_DefaultInstallTypeInsertsRowsAndRestoresForceUpdateColumns() {
+			Install();
+			var titles = new Select(_userConnection).Column("UsrTitle").From(SchemaName).OrderByAsc("UsrTitle") as Select;
+			Assert.Equal(new[] { "Also by data", "By data", "By script" }, Read<string>(titles));
+			new Update(_userConnection, SchemaName).Set("UsrTitle", Column.Parameter("Changed"))
+				.Where("Id").IsEqual(Column.Parameter(_dataRowId)).Execute();
+			// The package is saved from its folder again and its data installed again; its table and the script's row
+			// are there already.
+			SavePackage();
+			InstallData(new PackageInstallUtilities(_userConnection));
+			Assert.Equal(new[] { "Also by data", "By data", "By script" }, Read<string>(titles));
 		}
 
 		private static List<T> Read<T>(Select select) {
