@@ -836,9 +836,10 @@ namespace DorraVex.Core.Process
 			var parameters = ((IProcessParametersMetaInfo)GetSchemaElement()).ForceGetParameters();
 			foreach (KeyValuePair<string, object> parameterValue in parameterValues) {
 				ProcessSchemaParameter parameter = parameters.GetByName(parameterValue.Key);
-				// In flow-engine mode, only parameters created in the owner's own schema go
-				// through the parameter store. Inherited ones are set as properties.
-				if (useFlowEngineMode && parameter.CreatedInSchemaUId == schema.UId) {
+				// In flow-engine mode, parameters created in the owner's own schema or by the element
+				// itself go through the parameter store. Inherited ones are set as properties.
+				if (useFlowEngineMode && (parameter.CreatedInSchemaUId == schema.UId
+						|| parameter.CreatedInSchemaUId == SchemaElementUId)) {
 					flowEngineParameterValues[parameter] = parameterValue.Value;
 				} else {
 					this.SetPropertyValue(parameterValue.Key, parameterValue.Value);

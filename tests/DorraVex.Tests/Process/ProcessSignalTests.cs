@@ -5,6 +5,7 @@ namespace DorraVex.Tests.Process
 	using DorraVex.Common;
 	using DorraVex.Core;
 	using DorraVex.Core.DB;
+	using DorraVex.Core.Entities;
 	using DorraVex.Core.Process;
 	using DorraVex.Tests.PostgreSql;
 	using Xunit;
@@ -106,6 +107,50 @@ namespace DorraVex.Tests.Process
 			} finally {
 				ProcessJobSchemas.DeletePackage(started.UserConnection);
 				_app.MakeCurrent();
+			}
+		}
+
+		/// <summary>
+		/// An interpreted process waiting at a signal event on a record takes the value given for the event's RecordId
+		/// when the event is completed through the engine: the process parameter mapped from it reads the value, and
+		/// the event stops listening to the record it waited on.
+		/// </summary>
+		[Fact]
+		public void CompleteExecuting_WaitingInterpretedProcessWithValue_TakesTheValue() {
+			EntitySchema entitySchema = _userConnection.EntitySchemaManager.GetInstanceByName("SysProcessElementToDo");
+			Entity waitedRecord = entitySchema.CreateEntity(_userConnection);
+			waitedRecord.SetDefColumnValues();
+			waitedRecord.SetColumnValue("Title", "Waited record");
+			waitedRecord.Save();
+			try {
+				ProcessSchemaIntermediateCatchSignalEvent waiting = null;
+				ProcessSchemaParameter record = null;
+				ISchemaManagerItem<ProcessSchema> item = ProcessJobSchemas.Create(_userConnection,
+					"UsrProcessInterpretedCompleteTest" + Guid.NewGuid().ToString("N").Substring(0, 8), null, schema => {
+						record = new ProcessSchemaParameter(schema) { UId = Guid.NewGuid(), Name = "Record",
+							DataValueType = _userConnection.DataValueTypeManager.GetInstanceByName("Guid") };
+						schema.Parameters.Add(record);
+						waiting = new ProcessSchemaIntermediateCatchSignalEvent(schema) { WaitingEntitySignal = true,
+							EntitySignal = EntityChangeType.Updated, EntitySchemaUId = entitySchema.UId };
+						return new[] { waiting, CreateSignalEvent(schema, "UsrProcessInterpretedCompleteTestSignal") };
+					});
+				ProcessSchemaParameter recordId = waiting.Parameters.GetByName("RecordId");
+				recordId.SourceValue.Source = ProcessSchemaParameterValueSource.ConstValue;
+				recordId.SourceValue.Value = waitedRecord.PrimaryColumnValue.ToString();
+				record.SourceValue.Source = ProcessSchemaParameterValueSource.Script;
+				record.SourceValue.Value = "[#" + recordId.GetMetaPath() + "#]";
+				_userConnection.ProcessSchemaManager.Save(_userConnection, item, true);
+				IProcessEngine engine = _userConnection.ProcessEngine;
+				Guid processId = engine.ProcessExecutor.Execute(item.Name).UId;
+				Guid elementId = ReadWaitingElementId(processId);
+				Guid value = Guid.NewGuid();
+				engine.CompleteExecuting(elementId, new Dictionary<string, object> { ["RecordId"] = value });
+				Assert.Equal(value, engine.GetProcessByUId(processId.ToString(), true)
+					.GetParameterValueByMetaPath(record.GetMetaPath()));
+				Assert.Equal(0, new Select(_userConnection).Column(Func.Count("Id")).From("SysEntityCommonPrcEl")
+					.Where("ProcessElementId").IsEqual(Column.Parameter(elementId)).ExecuteScalar<int>());
+			} finally {
+				waitedRecord.Delete();
 			}
 		}
 
