@@ -975,6 +975,26 @@ namespace DorraVex.Core.Entities
 			var item = GetItemByName(designItem.Name);
 			SetItemNameAdministratedInRightCaches(item, userConnection);
 		}
+
+		/// <inheritdoc />
+		internal override ISchemaManagerItem<EntitySchema> FindItemByRealUId(Guid itemUId) {
+			return base.FindItemByRealUId(itemUId) ?? CoreSchemaManager?.FindItemByRealUId(itemUId);
+		}
+
+		/// <inheritdoc />
+		internal override ISchemaManagerItem<EntitySchema> GetItemByRealUId(Guid itemUId) {
+			return FindItemByRealUId(itemUId) ?? base.GetItemByRealUId(itemUId);
+		}
+
+		/// <inheritdoc />
+		internal override ISchemaManagerItem<EntitySchema> GetItemFromMetaData(Guid schemaUId, UserConnection userConnection,
+				bool usePackageHierarchy, Guid sysPackageId, Guid? workspaceId, Guid? excludeSchemaUId, bool ignoreUserProperties,
+				bool reinitializeLocalizableValues = true) {
+			// A schema designed from a core parent is the parent's clone and keeps the core manager, which finds the core
+			// schemas among its own.
+			return base.GetItemFromMetaData(schemaUId, userConnection, usePackageHierarchy, sysPackageId, workspaceId,
+				excludeSchemaUId, ignoreUserProperties, reinitializeLocalizableValues) ?? (CoreSchemaManager ?? this).FindItemByUId(schemaUId);
+		}
 		#endregion
 		
 		#region Methods: Protected Internal

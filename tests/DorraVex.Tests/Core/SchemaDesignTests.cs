@@ -3,6 +3,7 @@ namespace DorraVex.Tests.Core
 	using System;
 	using DorraVex.Common;
 	using DorraVex.Core;
+	using DorraVex.Core.Configuration;
 	using DorraVex.Core.DB;
 	using DorraVex.Core.Entities;
 	using DorraVex.Core.Process;
@@ -63,6 +64,7 @@ namespace DorraVex.Tests.Core
 			schema.Columns.Add(new EntitySchemaColumn(schema, schema.DataValueTypeManager.GetInstanceByName("MediumText")) {
 				Name = "UsrTitle", UId = Guid.NewGuid()
 			});
+			schema.AddLookupColumn("Contact", "UsrAuthor");
 			EmbeddedProcessSchema defProcessSchema = _userConnection.ProcessSchemaManager.DefEmbeddedProcessSchema;
 			schema.EventsProcessSchema = new EmbeddedProcessSchema(defProcessSchema) {
 				UId = Guid.NewGuid(), OwnerSchema = schema, Name = schema.Name + "EventsProcess", ParentSchema = defProcessSchema
@@ -81,7 +83,31 @@ namespace DorraVex.Tests.Core
 					.GetItemFromMetaData(item.UId, app.UserConnection).Instance;
 				Assert.Equal(schema.Name, loaded.Name);
 				Assert.NotNull(loaded.Columns.FindByName("UsrTitle"));
+				Assert.Equal("Contact", loaded.Columns.GetByName("UsrAuthor").ReferenceSchema.Name);
 			}
+		}
+
+		[Fact]
+		public void SaveSchema_SchemaOfCoreParentLoadsBackWithItsContactLookup() {
+			var manager = (EntitySchemaManager)_userConnection.GetSchemaManager("EntitySchemaManager");
+			Assert.True(manager.IsInheritedFrom(Constants.SysAdminUnitSchemaUId, Constants.SysBaseLookupSchemaUId));
+			Guid packageUId = _packageUId = CreatePackage(_userConnection, "UsrCoreParent");
+			ISchemaManagerItem<EntitySchema> item = manager.CreateDesignSchema(_userConnection,
+				Constants.SysBaseEntitySchemaUId, packageUId, false);
+			EntitySchema schema = item.Instance;
+			schema.Name = "UsrOrder" + item.UId.ToString("N").Substring(0, 8);
+			schema.AddLookupColumn("Contact", "UsrCustomer");
+			System.Globalization.CultureInfo culture = GeneralResourceStorage.CurrentCulture;
+			GeneralResourceStorage.CurrentCulture = GeneralResourceStorage.DefCulture;
+			try {
+				Assert.True(manager.SaveSchema(item, _userConnection));
+			} finally {
+				GeneralResourceStorage.CurrentCulture = culture;
+			}
+			EntitySchema loaded = manager.GetItemFromMetaData(item.UId, _userConnection).Instance;
+			Assert.Equal(schema.Name, loaded.Name);
+			Assert.Equal(Constants.SysBaseEntitySchemaUId, loaded.ParentSchemaUId);
+			Assert.Equal("Contact", loaded.Columns.GetByName("UsrCustomer").ReferenceSchema.Name);
 		}
 
 	}
