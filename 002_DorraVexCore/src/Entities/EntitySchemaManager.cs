@@ -993,7 +993,8 @@ namespace DorraVex.Core.Entities
 			// A schema designed from a core parent is the parent's clone and keeps the core manager, which finds the core
 			// schemas among its own.
 			return base.GetItemFromMetaData(schemaUId, userConnection, usePackageHierarchy, sysPackageId, workspaceId,
-				excludeSchemaUId, ignoreUserProperties, reinitializeLocalizableValues) ?? (CoreSchemaManager ?? this).FindItemByUId(schemaUId);
+				excludeSchemaUId, ignoreUserProperties, reinitializeLocalizableValues)
+				?? (CoreSchemaManager ?? this).FindItemByUId(schemaUId);
 		}
 		#endregion
 		
