@@ -38,6 +38,7 @@ namespace DorraVex.Core.DI
 	using DorraVex.Core.Process;
 	using DorraVex.Core.PubSub;
 	using DorraVex.Core.Reminding;
+	using DorraVex.Core.RuntimeEntitySchema;
 	using DorraVex.Core.SchemaResource;
 	using DorraVex.Core.Services;
 	using DorraVex.Core.SystemSettings.Notification;
@@ -219,6 +220,9 @@ namespace DorraVex.Core.DI
 				userConnection => new WorkspaceModuleStorageTransaction(userConnection));
 			services.AddSingleton<IEntityEventListenerRegistration,
 				EntityEventListenerRegistration<SysAdminUnitListener>>();
+			services.AddTransient<IEntitySchemaRuntimeContentReader>(serviceProvider =>
+				new EntitySchemaRuntimeContentReader(GetSystemUserConnection(serviceProvider)));
+			services.AddSingleton<IRuntimeEntitySchemaCreator, RuntimeEntitySchemaCreator>();
 			services.AddTransient<ISchemaResourceInvalidator>(serviceProvider => {
 				AppConnection appConnection = serviceProvider.GetRequiredService<AppConnection>();
 				return new ConfigurationResourceInvalidator(appConnection.Workspace.ResourceStorage,
