@@ -58,12 +58,12 @@ namespace DorraVex.Core.Process
 		#region Methods: Protected
 
 		/// <summary>
-		/// Returns the schema with the specified identifier.
+		/// Returns the schema with the specified identifier: the entity schema that the embedded process belongs to.
 		/// </summary>
-		/// <param name="schemaUId">Process schema identifier.</param>
-		/// <returns>Process schema.</returns>
+		/// <param name="schemaUId">Entity schema identifier.</param>
+		/// <returns>Entity schema.</returns>
 		protected override Schema GetSchema(Guid schemaUId) {
-			return (Schema)SchemaManager.GetInstanceByUId(schemaUId);
+			return UserConnection.EntitySchemaManager.GetInstanceByUId(schemaUId);
 		}
 
 		/// <summary>
