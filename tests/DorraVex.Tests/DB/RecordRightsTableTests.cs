@@ -1,0 +1,66 @@
+namespace DorraVex.Tests.DB
+{
+	using System;
+	using DorraVex.Core;
+	using DorraVex.Core.DB;
+	using DorraVex.Core.Entities;
+	using DorraVex.Tests.PostgreSql;
+	using Xunit;
+
+	/// <summary>
+	/// Two schemas administered by records: a user (whose security engine is the PostgreSQL one that names the rights
+	/// tables' indexes) saves the structure of each one's rights schema, and each gets its rights table with the two
+	/// indexes of a rights table.
+	/// </summary>
+	[Collection("AppConnection")]
+	public class RecordRightsTableTests : IDisposable
+	{
+
+		private static readonly string[] SchemaNames = { "SysImage", "SysCulture" };
+
+		private readonly PostgreSqlApp _app;
+		private readonly UserConnection _userConnection;
+
+		public RecordRightsTableTests(PostgreSqlApp app) {
+			_app = app;
+			_userConnection = app.UserConnection;
+		}
+
+		private UserConnection LogIn() {
+			var userConnection = new UserConnection(_app.AppConnection) { SessionId = Guid.NewGuid().ToString() };
+			userConnection.Initialize();
+			userConnection.Login(_app.CreateUser("Rights tables").GetTypedColumnValue<string>("Name"), TimeZoneInfo.Utc,
+				false);
+			return userConnection;
+		}
+
+		private long CountIndexes(string tableName) {
+			var query = new CustomQuery(_userConnection, "SELECT COUNT(*) FROM pg_indexes"
+				+ " WHERE schemaname = current_schema() AND tablename = @TableName AND indexdef LIKE '%(\"RecordId\", %'");
+			query.Parameters.Add("TableName", tableName);
+			return query.ExecuteScalar<long>();
+		}
+
+		[Fact]
+		public void SavingActions_TwoSchemasAdministratedByRecords_CreateTheirRightsTables() {
+			UserConnection userConnection = LogIn();
+			foreach (string schemaName in SchemaNames) {
+				EntitySchema schema = userConnection.EntitySchemaManager.GetInstanceByName(schemaName);
+				_userConnection.DBSecurityEngine.SetEntitySchemaAdministratedByRecords(schema, true);
+				var actions = new DBMetaActionCollection(userConnection);
+				userConnection.DBMetaScript.AddEntitySchemaSavingActions(actions,
+					userConnection.DBSecurityEngine.GetRecordRightsSchema(schema), false);
+				actions.Execute();
+			}
+			Assert.All(SchemaNames, schemaName => Assert.Equal(2, CountIndexes(schemaName + "Right")));
+		}
+
+		public void Dispose() {
+			foreach (string schemaName in SchemaNames) {
+				_userConnection.DBSecurityEngine.SetEntitySchemaAdministratedByRecords(schemaName, false);
+				new CustomQuery(_userConnection, "DROP TABLE IF EXISTS \"" + schemaName + "Right\"").Execute();
+			}
+		}
+
+	}
+}
