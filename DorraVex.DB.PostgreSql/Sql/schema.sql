@@ -15,7 +15,7 @@ CREATE TABLE "SysSettings" (
 	"ModifiedOn" timestamp DEFAULT now(),
 	"ModifiedById" uuid,
 	"Name" varchar(250) NOT NULL DEFAULT '',
-	"Code" varchar(250) NOT NULL UNIQUE,
+	"Code" varchar(250) NOT NULL,
 	"Description" text NOT NULL DEFAULT '',
 	"ValueTypeName" varchar(250) NOT NULL,
 	"IsPersonal" boolean NOT NULL DEFAULT false,
@@ -397,12 +397,12 @@ CREATE TABLE "SysImage" (
 -- result looked up by Code (the names of OperationType and OperationResult) and its owner the operating contact.
 CREATE TABLE "SysOperationType" (
 	"Id" uuid PRIMARY KEY DEFAULT gen_random_uuid(),
-	"Code" varchar(250) NOT NULL UNIQUE,
+	"Code" varchar(250) NOT NULL,
 	"Name" varchar(250) NOT NULL DEFAULT ''
 );
 CREATE TABLE "SysOperationResult" (
 	"Id" uuid PRIMARY KEY DEFAULT gen_random_uuid(),
-	"Code" varchar(250) NOT NULL UNIQUE,
+	"Code" varchar(250) NOT NULL,
 	"Name" varchar(250) NOT NULL DEFAULT ''
 );
 CREATE TABLE "SysOperationAudit" (

@@ -134,6 +134,19 @@ namespace DorraVex.DB.PostgreSql
 			actions.Add(createAction);
 		}
 
+		// The column keeps its type, which a view reading the column would not let change, and its default, which
+		// AddDefValueEditingActions sets when it differs: only the nullability changes.
+		private void InitializeNotNullEditingQuery(ColumnAction columnAction) {
+			var sb = new StringBuilder("ALTER TABLE ");
+			DBEngine.BuildQualifySchemaNameSqlText(sb, columnAction.EntitySchema.Name);
+			sb.Append(" ALTER COLUMN ");
+			DBEngine.BuildQualifyNameSqlText(sb, columnAction.ColumnName);
+			sb.Append(GetIsNotNullColumn(columnAction.EntitySchema, columnAction.EntitySchemaColumn)
+				? " SET NOT NULL"
+				: " DROP NOT NULL");
+			columnAction.Query = new CustomQuery(UserConnection, sb.ToString());
+		}
+
 		private void AddAdditionalSchemaSavingActions(DBMetaActionCollection actions, EntitySchema additionalSchema) {
 			if (additionalSchema != null) {
 				AddEntitySchemaSavingActions(actions, additionalSchema, false);
@@ -464,7 +477,8 @@ namespace DorraVex.DB.PostgreSql
 				DataValueType dataValueType, string entitySchemaName) {
 			EntitySchema entitySchema = columnAction.EntitySchema;
 			EntitySchemaColumn column = columnAction.EntitySchemaColumn;
-			if (!GetIsDataValueTypeEquals(dbDataValueType, dataValueType)) {
+			bool isDataValueTypeEqual = GetIsDataValueTypeEquals(dbDataValueType, dataValueType);
+			if (!isDataValueTypeEqual) {
 				EntitySchemaColumn sourceColumn = CreateColumn(dbDataValueType, existingProperties, columnAction);
 				bool isSourceLookup = dbDataValueType is GuidDataValueType || dbDataValueType.IsLookup;
 				if (isSourceLookup && dataValueType is TextDataValueType && sourceColumn.IsLookupType) {
@@ -476,6 +490,9 @@ namespace DorraVex.DB.PostgreSql
 				}
 			}
 			AddNotNullConstraintEditingActions(actions, dataReader, columnAction);
+			if (isDataValueTypeEqual && columnAction.ActionModifyType == ActionModifyType.Edit) {
+				InitializeNotNullEditingQuery(columnAction);
+			}
 			AddDefValueEditingActions(actions, dataReader, columnAction);
 			AddForeignKeyEditingActions(actions, dataReader, columnAction);
 			AddColumnIndexEditingActions(actions, columnAction);
