@@ -12,24 +12,6 @@ namespace DorraVex.DB.PostgreSql
 	public class PostgreSqlSecurityEngine : DBSecurityEngine
 	{
 
-		#region Properties: Protected
-
-		/// <summary>
-		/// A new name each time a rights schema is built, so that the index it names is unique in the database
-		/// schema, as PostgreSQL wants, and not the same for every rights table.
-		/// </summary>
-		protected override string RecordSourceIndexName =>
-			DBUtilities.GetUniqueDBObjectName("IRecordSource", System.Guid.NewGuid());
-
-		/// <summary>
-		/// A new name each time a rights schema is built, so that the index it names is unique in the database
-		/// schema, as PostgreSQL wants, and not the same for every rights table.
-		/// </summary>
-		protected override string RecordSysAdminUnitOperationRightLevelIndexName =>
-			DBUtilities.GetUniqueDBObjectName("IRecordLevel", System.Guid.NewGuid());
-
-		#endregion
-
 		#region Methods: Private
 
 		private Select GetUserInRoleSelect(string rightSchemaAlias, System.Guid userId,

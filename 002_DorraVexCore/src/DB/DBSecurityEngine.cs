@@ -628,14 +628,18 @@ namespace DorraVex.Core.DB
 		}
 
 		/// <summary>
-		/// The name of the SQL index by which the record of the original source is searched.
+		/// The name of the SQL index by which the record of the original source is searched: a new one for each
+		/// rights schema built, since a database may want index names unique in its schema.
 		/// </summary>
-		protected virtual string RecordSourceIndexName => null;
+		protected virtual string RecordSourceIndexName =>
+			DBUtilities.GetUniqueDBObjectName("IRecordSource", Guid.NewGuid());
 
 		/// <summary>
-		/// The name of the SQL index by which the record of the original level of operation is chosen.
+		/// The name of the SQL index by which the record of the original level of operation is chosen: a new one for
+		/// each rights schema built.
 		/// </summary>
-		protected virtual string RecordSysAdminUnitOperationRightLevelIndexName => null;
+		protected virtual string RecordSysAdminUnitOperationRightLevelIndexName =>
+			DBUtilities.GetUniqueDBObjectName("IRecordLevel", Guid.NewGuid());
 
 		private IRightsStorage RightsStorage {
 			get {

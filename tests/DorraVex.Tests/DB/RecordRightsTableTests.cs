@@ -8,9 +8,8 @@ namespace DorraVex.Tests.DB
 	using Xunit;
 
 	/// <summary>
-	/// Two schemas administered by records: a user (whose security engine is the PostgreSQL one that names the rights
-	/// tables' indexes) saves the structure of each one's rights schema, and each gets its rights table with the two
-	/// indexes of a rights table.
+	/// Two schemas administered by records: the system user saves the structure of each one's rights schema, and each
+	/// gets its rights table with the two indexes of a rights table, named for that table.
 	/// </summary>
 	[Collection("AppConnection")]
 	public class RecordRightsTableTests : IDisposable
@@ -18,20 +17,10 @@ namespace DorraVex.Tests.DB
 
 		private static readonly string[] SchemaNames = { "SysImage", "SysCulture" };
 
-		private readonly PostgreSqlApp _app;
 		private readonly UserConnection _userConnection;
 
 		public RecordRightsTableTests(PostgreSqlApp app) {
-			_app = app;
 			_userConnection = app.UserConnection;
-		}
-
-		private UserConnection LogIn() {
-			var userConnection = new UserConnection(_app.AppConnection) { SessionId = Guid.NewGuid().ToString() };
-			userConnection.Initialize();
-			userConnection.Login(_app.CreateUser("Rights tables").GetTypedColumnValue<string>("Name"), TimeZoneInfo.Utc,
-				false);
-			return userConnection;
 		}
 
 		private long CountIndexes(string tableName) {
@@ -43,13 +32,12 @@ namespace DorraVex.Tests.DB
 
 		[Fact]
 		public void SavingActions_TwoSchemasAdministratedByRecords_CreateTheirRightsTables() {
-			UserConnection userConnection = LogIn();
 			foreach (string schemaName in SchemaNames) {
-				EntitySchema schema = userConnection.EntitySchemaManager.GetInstanceByName(schemaName);
+				EntitySchema schema = _userConnection.EntitySchemaManager.GetInstanceByName(schemaName);
 				_userConnection.DBSecurityEngine.SetEntitySchemaAdministratedByRecords(schema, true);
-				var actions = new DBMetaActionCollection(userConnection);
-				userConnection.DBMetaScript.AddEntitySchemaSavingActions(actions,
-					userConnection.DBSecurityEngine.GetRecordRightsSchema(schema), false);
+				var actions = new DBMetaActionCollection(_userConnection);
+				_userConnection.DBMetaScript.AddEntitySchemaSavingActions(actions,
+					_userConnection.DBSecurityEngine.GetRecordRightsSchema(schema), false);
 				actions.Execute();
 			}
 			Assert.All(SchemaNames, schemaName => Assert.Equal(2, CountIndexes(schemaName + "Right")));
