@@ -15,7 +15,7 @@ namespace DorraVex.Tests.Core
 	/// does.
 	/// </summary>
 	[Collection("AppConnection")]
-	public class AppSchedulerTests : IDisposable
+	public class AppSchedulerTests
 	{
 
 		private static TaskCompletionSource<(UserConnection userConnection, IDictionary<string, object> parameters)> _run;
@@ -26,10 +26,6 @@ namespace DorraVex.Tests.Core
 
 		public AppSchedulerTests(PostgreSqlApp app) {
 			_app = app;
-		}
-
-		public void Dispose() {
-			_scheduler.Instance.Shutdown(true).GetAwaiter().GetResult();
 		}
 
 		public class RecordingExecutor : IJobExecutor
