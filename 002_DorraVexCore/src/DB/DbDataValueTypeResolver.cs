@@ -73,11 +73,12 @@ namespace DorraVex.Core.DB
 					result = new Float8DataValueType(DataValueTypeManager);
 					break;
 			}
-			// Size keeps the raw scale even when the default branch was taken, so a scale of 6
-			// yields an 8-byte type with Size 6.
-			result.Size = size;
+			// Precision keeps the raw scale even when the default branch was taken, so a scale of 6
+			// yields an 8-byte type with Precision 6; Size is the column's count of digits, as the
+			// types give it (Size 18, Precision 2).
+			result.Precision = size;
 			// NumericPrecision must have a value for float columns, or reading Value throws.
-			result.Precision = (int)columnDto.NumericPrecision.Value;
+			result.Size = (int)columnDto.NumericPrecision.Value;
 			return result;
 		}
 

@@ -6,6 +6,7 @@ namespace DorraVex.Tests.Core
 	using DorraVex.Core.Configuration;
 	using DorraVex.Core.DB;
 	using DorraVex.Core.Entities;
+	using DorraVex.Core.Packages;
 	using DorraVex.Core.Process;
 	using DorraVex.Tests.PostgreSql;
 	using Microsoft.Extensions.DependencyInjection;
@@ -21,6 +22,7 @@ namespace DorraVex.Tests.Core
 		private readonly PostgreSqlApp _app;
 		private readonly UserConnection _userConnection;
 		private Guid _packageUId;
+		private string _tableName;
 
 		public SchemaDesignTests(PostgreSqlApp app) {
 			_app = app;
@@ -32,6 +34,9 @@ namespace DorraVex.Tests.Core
 		/// </summary>
 		public void Dispose() {
 			_app.MakeCurrent();
+			if (_tableName != null) {
+				new CustomQuery(_userConnection, "DROP TABLE IF EXISTS \"" + _tableName + "\" CASCADE").Execute();
+			}
 			DeletePackage(_userConnection, _packageUId);
 		}
 
@@ -108,6 +113,63 @@ namespace DorraVex.Tests.Core
 			Assert.Equal(schema.Name, loaded.Name);
 			Assert.Equal(Constants.SysBaseEntitySchemaUId, loaded.ParentSchemaUId);
 			Assert.Equal("Contact", loaded.Columns.GetByName("UsrCustomer").ReferenceSchema.Name);
+		}
+
+		/// <summary>
+		/// Saves the schema of the item and the structure of its table, in the primary culture of the host's thread.
+		/// </summary>
+		private void SaveStructure(ISchemaManagerItem<EntitySchema> item) {
+			System.Globalization.CultureInfo culture = GeneralResourceStorage.CurrentCulture;
+			GeneralResourceStorage.CurrentCulture = GeneralResourceStorage.DefCulture;
+			try {
+				Assert.True(_userConnection.EntitySchemaManager.SaveSchema(item, _userConnection));
+				Assert.True(new PackageInstallUtilities(_userConnection).SaveSchemaDBStructure(new[] { item.UId }, false));
+			} finally {
+				GeneralResourceStorage.CurrentCulture = culture;
+			}
+		}
+
+		/// <summary>
+		/// Designs a schema with a title and an amount in a package of the test's own, saves its table and a row.
+		/// </summary>
+		private ISchemaManagerItem<EntitySchema> DesignTable() {
+			_packageUId = CreatePackage(_userConnection, "UsrStructure");
+			ISchemaManagerItem<EntitySchema> item = _userConnection.EntitySchemaManager.CreateDesignSchema(_userConnection,
+				Guid.Empty, _packageUId, false);
+			EntitySchema schema = item.Instance;
+			item.Name = schema.Name = _tableName = "UsrStructured" + item.UId.ToString("N").Substring(0, 8);
+			schema.PrimaryColumn = schema.AddColumn("Guid", "Id");
+			schema.AddColumn("MediumText", "UsrTitle");
+			schema.AddColumn("Money", "UsrAmount");
+			SaveStructure(item);
+			new Insert(_userConnection).Into(_tableName).Set("Id", Column.Parameter(Guid.NewGuid()))
+				.Set("UsrTitle", Column.Parameter("Kept")).Set("UsrAmount", Column.Parameter(12.5m)).Execute();
+			return item;
+		}
+
+		[Fact]
+		public void SaveSchemaDBStructure_TableThatExistsTakesNewColumnAndKeepsItsRows() {
+			ISchemaManagerItem<EntitySchema> item = DesignTable();
+			// The table is there now: its structure is saved again unchanged, then with a new column.
+			SaveStructure(item);
+			item.Instance.AddColumn("Integer", "UsrCount");
+			SaveStructure(item);
+			var rows = new System.Collections.Generic.List<(string, decimal, int)>();
+			(new Select(_userConnection).Column("UsrTitle").Column("UsrAmount").Column("UsrCount").From(_tableName) as Select)
+				.ExecuteReader(reader => rows.Add((reader.GetColumnValue<string>("UsrTitle"),
+					reader.GetColumnValue<decimal>("UsrAmount"), reader.GetColumnValue<int>("UsrCount"))));
+			Assert.Equal(new[] { ("Kept", 12.5m, 0) }, rows);
+		}
+
+		[Fact]
+		public void SaveSchemaDBStructure_UnchangedSchemaLeavesTheDecimalColumnThatAViewReads() {
+			ISchemaManagerItem<EntitySchema> item = DesignTable();
+			// A view (as a package's SQL script makes one) reads the decimal column: its type may not change.
+			new CustomQuery(_userConnection, "CREATE VIEW \"V" + _tableName + "\" AS SELECT \"UsrAmount\" FROM \""
+				+ _tableName + "\"").Execute();
+			SaveStructure(item);
+			Assert.Equal(12.5m, (new Select(_userConnection).Column("UsrAmount").From("V" + _tableName) as Select)
+				.ExecuteScalar<decimal>());
 		}
 
 	}

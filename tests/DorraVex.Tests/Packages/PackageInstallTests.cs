@@ -183,10 +183,12 @@ namespace DorraVex.Tests.Packages
 			Assert.Equal(new[] { "Also by data", "By data", "By script" }, Read<string>(titles));
 			new Update(_userConnection, SchemaName).Set("UsrTitle", Column.Parameter("Changed"))
 				.Where("Id").IsEqual(Column.Parameter(_dataRowId)).Execute();
-			// The package is saved from its folder again and its data installed again; its table and the script's row
-			// are there already.
+			// The package is saved from its folder again, its structure saved and its data installed again; its table and
+			// the script's row are there already.
 			SavePackage();
-			InstallData(new PackageInstallUtilities(_userConnection));
+			var install = new PackageInstallUtilities(_userConnection);
+			Assert.True(install.SaveSchemaDBStructure(new[] { _schemaUId }, false));
+			InstallData(install);
 			Assert.Equal(new[] { "Also by data", "By data", "By script" }, Read<string>(titles));
 		}
 
