@@ -76,12 +76,8 @@ namespace DorraVex.Tests.Core
 			};
 			// Saving generates the schema's source, whose events process reads the process engine; the host's thread works
 			// in the primary culture.
-			System.Globalization.CultureInfo culture = GeneralResourceStorage.CurrentCulture;
-			GeneralResourceStorage.CurrentCulture = GeneralResourceStorage.DefCulture;
-			try {
+			using (GeneralResourceStorage.CreateCultureScope(GeneralResourceStorage.DefCulture)) {
 				Assert.True(manager.SaveSchema(item, _userConnection));
-			} finally {
-				GeneralResourceStorage.CurrentCulture = culture;
 			}
 			using (var app = new PostgreSqlApp()) {
 				var loaded = ((EntitySchemaManager)app.UserConnection.GetSchemaManager("EntitySchemaManager"))
@@ -102,12 +98,8 @@ namespace DorraVex.Tests.Core
 			EntitySchema schema = item.Instance;
 			schema.Name = "UsrOrder" + item.UId.ToString("N").Substring(0, 8);
 			schema.AddLookupColumn("Contact", "UsrCustomer");
-			System.Globalization.CultureInfo culture = GeneralResourceStorage.CurrentCulture;
-			GeneralResourceStorage.CurrentCulture = GeneralResourceStorage.DefCulture;
-			try {
+			using (GeneralResourceStorage.CreateCultureScope(GeneralResourceStorage.DefCulture)) {
 				Assert.True(manager.SaveSchema(item, _userConnection));
-			} finally {
-				GeneralResourceStorage.CurrentCulture = culture;
 			}
 			EntitySchema loaded = manager.GetItemFromMetaData(item.UId, _userConnection).Instance;
 			Assert.Equal(schema.Name, loaded.Name);
@@ -119,13 +111,9 @@ namespace DorraVex.Tests.Core
 		/// Saves the schema of the item and the structure of its table, in the primary culture of the host's thread.
 		/// </summary>
 		private void SaveStructure(ISchemaManagerItem<EntitySchema> item) {
-			System.Globalization.CultureInfo culture = GeneralResourceStorage.CurrentCulture;
-			GeneralResourceStorage.CurrentCulture = GeneralResourceStorage.DefCulture;
-			try {
+			using (GeneralResourceStorage.CreateCultureScope(GeneralResourceStorage.DefCulture)) {
 				Assert.True(_userConnection.EntitySchemaManager.SaveSchema(item, _userConnection));
 				Assert.True(new PackageInstallUtilities(_userConnection).SaveSchemaDBStructure(new[] { item.UId }, false));
-			} finally {
-				GeneralResourceStorage.CurrentCulture = culture;
 			}
 		}
 

@@ -273,13 +273,9 @@ namespace DorraVex.Tests.Packages
 			Guid packageUId = DorraVex.Tests.Core.SchemaDesignTests.CreatePackage(_userConnection, "UsrImport" + _suffix);
 			// The import generates the schema's source, whose events process reads the process engine; the host's thread
 			// works in the primary culture.
-			System.Globalization.CultureInfo culture = GeneralResourceStorage.CurrentCulture;
-			GeneralResourceStorage.CurrentCulture = GeneralResourceStorage.DefCulture;
-			try {
+			using (GeneralResourceStorage.CreateCultureScope(GeneralResourceStorage.DefCulture)) {
 				SchemaImporter.ImportSchemaToWorkspace(exported.Replace(_schemaUId.ToString(), copyUId.ToString())
 					.Replace(SchemaName, "UsrCopy" + _suffix), packageUId, _userConnection);
-			} finally {
-				GeneralResourceStorage.CurrentCulture = culture;
 			}
 			var packages = new Select(_userConnection).Column("SysPackageId").From("SysSchema")
 				.Where("UId").IsEqual(Column.Parameter(copyUId)) as Select;
