@@ -636,7 +636,8 @@ namespace DorraVex.Core
 			bool extendParent = result.ExtendParent = schema.ExtendParent;
 			if (schema.ParentSchemaUId != DefSchema.UId) {
 				Guid parentSchemaId = GetSchemaIdBySchemaUId(schema.ParentSchemaUId, SystemUserConnectionInject.Workspace.Id);
-				sysSchema.ParentId = parentSchemaId;
+				// A parent with no row of its own (a core schema) is saved as a null ParentId.
+				sysSchema.SetColumnValue("ParentId", parentSchemaId.IsEmpty() ? null : (object)parentSchemaId);
 				result.ParentSchemaId = parentSchemaId;
 				if (extendParent) {
 					// An extending schema takes its parent's name, so both the item and the schema

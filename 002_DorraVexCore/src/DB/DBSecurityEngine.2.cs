@@ -147,7 +147,7 @@ namespace DorraVex.Core.DB
 					.Set("CanDelete", Column.Parameter(canDelete))
 					.Where("Id").IsEqual(Column.Parameter(recordId)) as Update;
 				// Position is written only when one is given. On update the old position then
-				// stays; on insert the column default applies.
+				// stays; on insert it is 0.
 				if (position.HasValue) {
 					update.Set("Position", Column.Parameter((int)position));
 				}
@@ -169,10 +169,8 @@ namespace DorraVex.Core.DB
 				.Set("CanRead", Column.Parameter(canRead))
 				.Set("CanAppend", Column.Parameter(canAppend))
 				.Set("CanEdit", Column.Parameter(canEdit))
-				.Set("CanDelete", Column.Parameter(canDelete));
-			if (position.HasValue) {
-				insert.Set("Position", Column.Parameter((int)position));
-			}
+				.Set("CanDelete", Column.Parameter(canDelete))
+				.Set("Position", Column.Parameter(position ?? 0));
 			using var dbExecutor = UserConnection.EnsureDBConnection();
 			insert.Execute(dbExecutor);
 			return recordId;
@@ -242,7 +240,8 @@ namespace DorraVex.Core.DB
 				.Set("CanRead", Column.Parameter(canRead ? isAllowed : false))
 				.Set("CanAppend", Column.Parameter(canAppend ? isAllowed : false))
 				.Set("CanEdit", Column.Parameter(canEdit ? isAllowed : false))
-				.Set("CanDelete", Column.Parameter(canDelete ? isAllowed : false));
+				.Set("CanDelete", Column.Parameter(canDelete ? isAllowed : false))
+				.Set("Position", Column.Parameter(0));
 			using var dbExecutor = UserConnection.EnsureDBConnection();
 			insert.Execute(dbExecutor);
 			return recordId;

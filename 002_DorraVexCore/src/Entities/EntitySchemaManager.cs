@@ -287,9 +287,10 @@ namespace DorraVex.Core.Entities
 				SysSchemaId = sysSchemaId,
 				ColumnUId = column.UId,
 				ColumnName = column.Name,
-				UsageType = (SysEntitySchemaReferenceUsageType)column.UsageType,
-				ReferenceSchemaId = referenceSchemaId
+				UsageType = (SysEntitySchemaReferenceUsageType)column.UsageType
 			};
+			// A referenced schema with no row of its own (a core schema) is saved as a null ReferenceSchemaId.
+			reference.SetColumnValue("ReferenceSchemaId", referenceSchemaId.IsEmpty() ? null : (object)referenceSchemaId);
 			reference.SetColumnValue(ColumnCaptionColumnAlias, column.Caption);
 			reference.Save(true, true);
 		}

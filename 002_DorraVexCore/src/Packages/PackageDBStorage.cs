@@ -385,6 +385,8 @@ namespace DorraVex.Core.Packages
 			Guid packageId = GetPackageId(package);
 			if (package.State == PackageStorageObjectState.Deleted) {
 				if (packageId.IsNotEmpty()) {
+					// The hierarchy rows of the package refer to its row, so they go first.
+					new PackageHierarchyManager(UserConnection, WorkspaceId).ClearPackageHierarchy(packageId);
 					new Delete(UserConnection).From("SysPackage").Where("Id").IsEqual(Column.Parameter(packageId))
 						.Execute(dbExecutor);
 					_packageUIdToIdMap.Remove(package.UId);
@@ -400,7 +402,7 @@ namespace DorraVex.Core.Packages
 					.Set("Maintainer", Column.Parameter(package.Maintainer ?? string.Empty))
 					.Set("InstallType", Column.Parameter((int)package.InstallType))
 					.Set("Version", Column.Parameter(package.PackageVersion ?? string.Empty))
-					.Set("SysRepositoryId", Column.Parameter(package.RepositoryId))
+					.Set("SysRepositoryId", package.RepositoryId.IsEmpty() ? Column.Const(null) : Column.Parameter(package.RepositoryId))
 					.Set("RepositoryRevisionNumber", Column.Parameter(package.RepositoryRevisionNumber))
 					.Set("SysWorkspaceId", Column.Parameter(WorkspaceId))
 					.Execute(dbExecutor);
@@ -411,7 +413,7 @@ namespace DorraVex.Core.Packages
 					.Set("Maintainer", Column.Parameter(package.Maintainer ?? string.Empty))
 					.Set("InstallType", Column.Parameter((int)package.InstallType))
 					.Set("Version", Column.Parameter(package.PackageVersion ?? string.Empty))
-					.Set("SysRepositoryId", Column.Parameter(package.RepositoryId))
+					.Set("SysRepositoryId", package.RepositoryId.IsEmpty() ? Column.Const(null) : Column.Parameter(package.RepositoryId))
 					.Set("RepositoryRevisionNumber", Column.Parameter(package.RepositoryRevisionNumber))
 					.Where("Id").IsEqual(Column.Parameter(packageId))
 					.Execute(dbExecutor);

@@ -108,6 +108,13 @@ namespace DorraVex.Tests.Core
 			Assert.Equal(schema.Name, loaded.Name);
 			Assert.Equal(Constants.SysBaseEntitySchemaUId, loaded.ParentSchemaUId);
 			Assert.Equal("Contact", loaded.Columns.GetByName("UsrCustomer").ReferenceSchema.Name);
+			// The core parent and the core Contact have no rows of their own: the rows name them by null, not by an
+			// empty id that a key of SysSchema refuses.
+			Assert.Equal(1, new Select(_userConnection).Column(Func.Count("Id")).From("SysSchema")
+				.Where("Id").IsEqual(Column.Parameter(item.Id)).And("ParentId").IsNull().ExecuteScalar<int>());
+			Assert.Equal(1, new Select(_userConnection).Column(Func.Count("Id")).From("SysEntitySchemaReference")
+				.Where("SysSchemaId").IsEqual(Column.Parameter(item.Id)).And("ColumnName").IsEqual(Column.Parameter("UsrCustomer"))
+				.And("ReferenceSchemaId").IsNull().ExecuteScalar<int>());
 		}
 
 	}

@@ -63,7 +63,8 @@ namespace DorraVex.Tests.DB
 				.Set("SubjectSchemaUId", Column.Parameter(_schema.UId))
 				.Set("AuthorSysAdminUnitId", Column.Parameter(AllEmployeesId))
 				.Set("GranteeSysAdminUnitId", Column.Parameter(_granteeId))
-				.Set("Operation", Column.Parameter(0)).Set("RightLevel", Column.Parameter(1)).Execute();
+				.Set("Operation", Column.Parameter(0)).Set("RightLevel", Column.Parameter(1))
+				.Set("Position", Column.Parameter(0)).Execute();
 			EntitySchemaRecordRightSource sources = _system.DBSecurityEngine.RecordRightSource;
 			var actualizer = new ObjectRecordRightsActualizer(_system) { ChunkProcessingDelay = 0 };
 

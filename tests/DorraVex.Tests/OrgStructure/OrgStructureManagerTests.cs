@@ -30,7 +30,7 @@ namespace DorraVex.Tests.OrgStructure
 				.Set("Id", Column.Parameter(id))
 				.Set("Name", Column.Parameter(PostgreSqlApp.NamePrefix + name))
 				.Set("SysAdminUnitTypeValue", Column.Parameter((int)type))
-				.Set("ParentRoleId", Column.Parameter(parentRoleId))
+				.Set("ParentRoleId", parentRoleId == Guid.Empty ? Column.Const(null) : Column.Parameter(parentRoleId))
 				.Execute();
 			return id;
 		}

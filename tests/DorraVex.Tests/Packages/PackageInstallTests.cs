@@ -77,6 +77,7 @@ namespace DorraVex.Tests.Packages
 			foreach (string table in new[] { "SysLocalizableValue", "SysSchema", "SysPackageDependency" }) {
 				new Delete(userConnection).From(table).Where("SysPackageId").In(packageIds()).Execute();
 			}
+			new Delete(userConnection).From("SysPackageHierarchy").Where("BaseSysPackageId").In(packageIds()).Execute();
 			new Delete(userConnection).From("SysPackage").Where("Id").In(packageIds()).Execute();
 		}
 
@@ -174,6 +175,9 @@ namespace DorraVex.Tests.Packages
 			Install();
 			var titles = new Select(_userConnection).Column("UsrTitle").From(SchemaName).OrderByAsc("UsrTitle") as Select;
 			Assert.Equal(new[] { "Also by data", "By data", "By script" }, Read<string>(titles));
+			// A package of a folder has no repository: its row names none by null, which a key of SysRepository takes.
+			Assert.Equal(1, new Select(_userConnection).Column(Func.Count("Id")).From("SysPackage")
+				.Where("UId").IsEqual(Column.Parameter(_packageUId)).And("SysRepositoryId").IsNull().ExecuteScalar<int>());
 		}
 
 		[Fact]

@@ -25,6 +25,8 @@ namespace DorraVex.Tests.Packages
 
 		public void Dispose() {
 			new Delete(_userConnection).From("SysSchema").Where("UId").IsEqual(Column.Parameter(_schemaUId)).Execute();
+			new Delete(_userConnection).From("SysPackageHierarchy").Where("BaseSysPackageId").In(new Select(_userConnection)
+				.Column("Id").From("SysPackage").Where("Name").IsEqual(Column.Parameter(_packageName))).Execute();
 			new Delete(_userConnection).From("SysPackage").Where("Name").IsEqual(Column.Parameter(_packageName)).Execute();
 			new Delete(_userConnection).From("SysRepository").Where("Id").IsEqual(Column.Parameter(_repositoryId)).Execute();
 			foreach (string path in new[] { _rootPath, Path.Combine(_userConnection.Workspace.PackageCopyPath, _packageName) }) {

@@ -98,7 +98,7 @@ namespace DorraVex.Tests.Process
 			}
 			ProcessSchemaManager manager = userConnection.ProcessSchemaManager;
 			foreach (ISchemaManagerItem<ProcessSchema> item in manager.GetItems()
-					.Where(item => item.PackageUId == packageUId).ToList()) {
+					.Where(item => item.PackageUId == packageUId).OrderByDescending(item => item.Instance.Version).ToList()) {
 				manager.RemoveItemByUId(item.UId, userConnection);
 			}
 			DorraVex.Tests.Packages.PackageInstallTests.DeletePackages(userConnection, () => new Select(userConnection)

@@ -31,6 +31,7 @@ namespace DorraVex.Tests.Store
 				.Set("ContactId", Column.Parameter(_app.UserConnection.CurrentUser.ContactId))
 				.Set("SysCultureId", Column.Parameter(new Guid("a5420246-0a8e-e111-84a3-00155d054c03")))
 				.Set("TimeZoneId", Column.Parameter("UTC"))
+				.Set("Active", Column.Parameter(true))
 				.Execute();
 			var userConnection = new UserConnection(_app.AppConnection) {
 				SessionId = Guid.NewGuid().ToString()
