@@ -118,7 +118,11 @@ namespace DorraVex.Core.Configuration
 				Name = "Position",
 				CreatedInSchemaUId = new Guid("233347BA-8FD9-990B-3AB7-A60E182C8A0D"),
 				ModifiedInSchemaUId = new Guid("233347BA-8FD9-990B-3AB7-A60E182C8A0D"),
-				CreatedInPackageId = Constants.BasePackageId
+				CreatedInPackageId = Constants.BasePackageId,
+				DefValue = new EntitySchemaColumnDef {
+					Source = EntitySchemaColumnDefSource.Const,
+					ValueSource = 0
+				}
 			};
 		}
 

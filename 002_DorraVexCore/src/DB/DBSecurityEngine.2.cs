@@ -147,7 +147,7 @@ namespace DorraVex.Core.DB
 					.Set("CanDelete", Column.Parameter(canDelete))
 					.Where("Id").IsEqual(Column.Parameter(recordId)) as Update;
 				// Position is written only when one is given. On update the old position then
-				// stays; on insert it is 0.
+				// stays; on insert the column default applies.
 				if (position.HasValue) {
 					update.Set("Position", Column.Parameter((int)position));
 				}
@@ -169,8 +169,10 @@ namespace DorraVex.Core.DB
 				.Set("CanRead", Column.Parameter(canRead))
 				.Set("CanAppend", Column.Parameter(canAppend))
 				.Set("CanEdit", Column.Parameter(canEdit))
-				.Set("CanDelete", Column.Parameter(canDelete))
-				.Set("Position", Column.Parameter(position ?? 0));
+				.Set("CanDelete", Column.Parameter(canDelete));
+			if (position.HasValue) {
+				insert.Set("Position", Column.Parameter((int)position));
+			}
 			using var dbExecutor = UserConnection.EnsureDBConnection();
 			insert.Execute(dbExecutor);
 			return recordId;
@@ -240,8 +242,7 @@ namespace DorraVex.Core.DB
 				.Set("CanRead", Column.Parameter(canRead ? isAllowed : false))
 				.Set("CanAppend", Column.Parameter(canAppend ? isAllowed : false))
 				.Set("CanEdit", Column.Parameter(canEdit ? isAllowed : false))
-				.Set("CanDelete", Column.Parameter(canDelete ? isAllowed : false))
-				.Set("Position", Column.Parameter(0));
+				.Set("CanDelete", Column.Parameter(canDelete ? isAllowed : false));
 			using var dbExecutor = UserConnection.EnsureDBConnection();
 			insert.Execute(dbExecutor);
 			return recordId;
