@@ -385,14 +385,15 @@ namespace DorraVex.Core.Packages
 			Guid packageId = GetPackageId(package);
 			if (package.State == PackageStorageObjectState.Deleted) {
 				if (packageId.IsNotEmpty()) {
-					// The hierarchy rows of the package refer to its row, so they go first.
-					new PackageHierarchyManager(UserConnection, WorkspaceId).ClearPackageHierarchy(packageId);
 					new Delete(UserConnection).From("SysPackage").Where("Id").IsEqual(Column.Parameter(packageId))
 						.Execute(dbExecutor);
 					_packageUIdToIdMap.Remove(package.UId);
 				}
 				return packageId;
 			}
+			QueryColumnExpression repositoryId = package.RepositoryId.IsEmpty()
+				? Column.Const(null)
+				: Column.Parameter(package.RepositoryId);
 			if (packageId.IsEmpty()) {
 				packageId = Guid.NewGuid();
 				new Insert(UserConnection).Into("SysPackage")
@@ -402,7 +403,7 @@ namespace DorraVex.Core.Packages
 					.Set("Maintainer", Column.Parameter(package.Maintainer ?? string.Empty))
 					.Set("InstallType", Column.Parameter((int)package.InstallType))
 					.Set("Version", Column.Parameter(package.PackageVersion ?? string.Empty))
-					.Set("SysRepositoryId", package.RepositoryId.IsEmpty() ? Column.Const(null) : Column.Parameter(package.RepositoryId))
+					.Set("SysRepositoryId", repositoryId)
 					.Set("RepositoryRevisionNumber", Column.Parameter(package.RepositoryRevisionNumber))
 					.Set("SysWorkspaceId", Column.Parameter(WorkspaceId))
 					.Execute(dbExecutor);
@@ -413,7 +414,7 @@ namespace DorraVex.Core.Packages
 					.Set("Maintainer", Column.Parameter(package.Maintainer ?? string.Empty))
 					.Set("InstallType", Column.Parameter((int)package.InstallType))
 					.Set("Version", Column.Parameter(package.PackageVersion ?? string.Empty))
-					.Set("SysRepositoryId", package.RepositoryId.IsEmpty() ? Column.Const(null) : Column.Parameter(package.RepositoryId))
+					.Set("SysRepositoryId", repositoryId)
 					.Set("RepositoryRevisionNumber", Column.Parameter(package.RepositoryRevisionNumber))
 					.Where("Id").IsEqual(Column.Parameter(packageId))
 					.Execute(dbExecutor);
@@ -1004,6 +1005,12 @@ namespace DorraVex.Core.Packages
 				dbExecutor.StartTransaction();
 				try {
 					DeleteDependencies();
+					// The hierarchy rows refer to the packages' rows, so they go before a deleted package's row.
+					bool isHierarchyChanged = changedPackages.Any(package => package.IsNew || package.IsDeleted
+						|| package.IsPackageDescriptorChanged);
+					if (isHierarchyChanged) {
+						DeletePackageHierarchy();
+					}
 					foreach (Package package in changedPackages) {
 						SafeItemOperation(package, () => SavePackage(dbExecutor, package, packageContentProvider));
 					}
@@ -1012,8 +1019,7 @@ namespace DorraVex.Core.Packages
 						return false;
 					}
 					SaveDependencies();
-					if (changedPackages.Any(package => package.IsNew || package.IsDeleted || package.IsPackageDescriptorChanged)) {
-						DeletePackageHierarchy();
+					if (isHierarchyChanged) {
 						UpdatePackageHierarchy(dbExecutor);
 					}
 					dbExecutor.CommitTransaction();
