@@ -37,7 +37,7 @@ namespace DorraVex.Core
 		/// Captions are held as localizable strings. The setter merges a new value into the
 		/// existing one instead of replacing the resource.
 		/// </summary>
-		private string _trueCaption = new LocalizableString("DorraVex.Core", "BooleanDataValueType.TrueCaption");
+		private LocalizableString _trueCaption = new LocalizableString("DorraVex.Core", "BooleanDataValueType.TrueCaption");
 
 		/// <summary>
 		/// Алтернативное представление истинного значения.
@@ -52,7 +52,7 @@ namespace DorraVex.Core
 		}
 
 
-		private string _falseCaption = new LocalizableString("DorraVex.Core", "BooleanDataValueType.FalseCaption");
+		private LocalizableString _falseCaption = new LocalizableString("DorraVex.Core", "BooleanDataValueType.FalseCaption");
 
 		/// <summary>
 		/// Представление ложного значения.
@@ -67,7 +67,7 @@ namespace DorraVex.Core
 		}
 
 
-		private string _nullCaption = new LocalizableString("DorraVex.Core", "BooleanDataValueType.NullCaption");
+		private LocalizableString _nullCaption = new LocalizableString("DorraVex.Core", "BooleanDataValueType.NullCaption");
 
 		/// <summary>
 		/// Представление неопределенного значения.
