@@ -28,10 +28,10 @@ namespace DorraVex.Core.BusinessRules.Meta.Concrete.Cases
 		/// </summary>
 		/// <param name="source">Объект-образец</param>
 		protected BusinessRuleCase(BusinessRuleCase source) : base(source) {
-			// Unlike the other element types, this copy shares the same Condition and Executable
-			// instances with its source, so changes to one show in the other.
-			Condition = source.Condition;
-			Executable = source.Executable;
+			// Like the other element types, this copy gets its own copies of Condition and Executable,
+			// so changes to one do not show in the other.
+			Condition = source.Condition == null ? null : (BaseBusinessRuleCondition)source.Condition.Clone();
+			Executable = source.Executable == null ? null : (BaseBusinessRuleExecutable)source.Executable.Clone();
 		}
 
 		#endregion
