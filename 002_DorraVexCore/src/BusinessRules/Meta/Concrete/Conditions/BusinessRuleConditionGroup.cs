@@ -30,8 +30,9 @@ namespace DorraVex.Core.BusinessRules.Meta.Concrete.Conditions
 		/// <param name="source">Объект-образец</param>
 		protected BusinessRuleConditionGroup(BusinessRuleConditionGroup source)
 			: base(source) {
-			// Only the operation is copied; a clone starts with a null Items list.
+			// The operation is copied and each item of the group is cloned.
 			LogicalOperation = source.LogicalOperation;
+			Items = source.Items == null ? null : source.Items.ConvertAll(item => (BaseBusinessRuleCondition)item.Clone());
 		}
 
 		#endregion
