@@ -608,7 +608,7 @@ public class CampaignSchema : BaseProcessSchema, ISchemaManagerSchema<CampaignSc
         base.InitializeLocalizableValues(resourceManagerName, resourceGroupName);
         // Trimming the dot makes a null or empty group give "BaseElements"; a group "G" gives
         // "G.BaseElements", and each element gets "G.BaseElements.<name>".
-        string stagesGroupName = (resourceGroupName + ".").TrimEnd('.') + "BaseElements";
+        string stagesGroupName = (resourceGroupName + ".").TrimStart('.') + "BaseElements";
         FlowElements.ForEach(item => {
             item.InitializeLocalizableValues(Storage, resourceManagerName, stagesGroupName + "." + item.Name);
         });
