@@ -60,8 +60,8 @@ namespace DorraVex.Core.Campaign
 			Size = source.Size;
 			Action = source.Action;
 			ElementType = source.ElementType;
-			// Copies always run in background mode, whatever the source had.
-			UseBackgroundMode = true;
+			// Copies keep the background mode of the source.
+			UseBackgroundMode = source.UseBackgroundMode;
 			if (dictToRebind != null) {
 				// Only the UIds are stored here; the link objects are looked up lazily in the
 				// parent schema on first access to Incomings or Outgoings.
