@@ -91,15 +91,14 @@ namespace DorraVex.Core
         private Dictionary<string, LocalizableValueCollection> GetResourcesDifference(Schema parentSchema,
             Schema targetSchema)
         {
-            // The collection names are swapped: parentResources is filled from the target and
-            // targetResources from the parent. The difference is computed per culture on these
-            // filled collections.
+            // parentResources is filled from the parent and targetResources from the target. The
+            // difference is computed per culture on these filled collections.
             var parentResources = new LocalizableValueCollection();
-            targetSchema.InitializeLocalizableValues();
-            targetSchema.GetLocalizableValues(parentResources);
-            var targetResources = new LocalizableValueCollection();
             parentSchema.InitializeLocalizableValues();
-            parentSchema.GetLocalizableValues(targetResources);
+            parentSchema.GetLocalizableValues(parentResources);
+            var targetResources = new LocalizableValueCollection();
+            targetSchema.InitializeLocalizableValues();
+            targetSchema.GetLocalizableValues(targetResources);
             Dictionary<string, LocalizableValueCollection> result =
                 new Dictionary<string, LocalizableValueCollection>();
             // One entry per culture known to the resource storage; cultures not listed there are
