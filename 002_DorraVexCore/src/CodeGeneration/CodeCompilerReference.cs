@@ -77,7 +77,7 @@ namespace DorraVex.Core.CodeGeneration
 				}
 				if (value != null && value.GetType() != Type) {
 					var converter = TypeDescriptor.GetConverter(Type);
-					_value = converter.ConvertFrom(value);
+					_value = converter.ConvertTo(value, Type);
 				} else {
 					_value = value;
 				}
