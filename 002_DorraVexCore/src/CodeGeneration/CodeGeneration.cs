@@ -148,7 +148,7 @@ namespace DorraVex.Core.CodeGeneration
 				if (!OpenedTokens[0].IsContainerToken) {
 					CloseFirstOpenedToken();
 				}
-				if (OpenedTokens[0].TokenType == token.TokenType) {
+				if (OpenedTokens.Count > 0 && OpenedTokens[0].TokenType == token.TokenType) {
 					var regionToken = OpenedTokens[0] as RegionToken;
 					if (regionToken == null || regionToken.RegionTokenType != RegionTokenType.Custom) {
 						CloseFirstOpenedToken();
