@@ -72,16 +72,17 @@ namespace DorraVex.Core.CodeGeneration
 				// false as soon as any run finishes.
 				IsRunning = true;
 				_packageInstallUtilities.InstallAllSchemasAssociatedData(true);
-			} finally {
 				IsRunning = false;
 				MessageHub.Instance.Publish(CreateNotification(failedSchemaNames));
+			} finally {
+				IsRunning = false;
 				_packageInstallUtilities.InstallError -= onInstallError;
 			}
 		}
 
 		/// <summary>
 		/// The user connection must be set before Run, because the notification copies it and is
-		/// published at the end of every run.
+		/// published at the end of every run that completes.
 		/// </summary>
 		public void SetUserConnection(UserConnection userConnection) {
 			_userConnection = userConnection;
