@@ -32,7 +32,7 @@ namespace DorraVex.Core.CodeGeneration
 			ParentGenericConstraint = source.ParentGenericConstraint;
 			GenericTypeParameter = source.GenericTypeParameter;
 			IsGeneric = source.IsGeneric;
-			// IsPartial is not copied, so a clone always has IsPartial set to false.
+			IsPartial = source.IsPartial;
 			SourceName = source.SourceName;
 		}
 
