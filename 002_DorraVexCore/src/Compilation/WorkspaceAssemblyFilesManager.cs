@@ -249,7 +249,12 @@ namespace DorraVex.Core.Compilation
 		/// </summary>
 		/// <param name="package">Application package.</param>
 		private void DownloadPackageAssemblies(Package package) {
-			_downloadedAssembliesPaths.AddRange(_packageContentDownloader.DownloadAssemblies(package, _assembliesDir));
+			try {
+				_packageContentDownloader.BeforeItemDownload += OnBeforeItemDownload;
+				_downloadedAssembliesPaths.AddRange(_packageContentDownloader.DownloadAssemblies(package, _assembliesDir));
+			} finally {
+				_packageContentDownloader.BeforeItemDownload -= OnBeforeItemDownload;
+			}
 		}
 
 		/// <summary>
@@ -406,7 +411,8 @@ namespace DorraVex.Core.Compilation
 				var paths = new Collection<string>();
 				string settingsPath;
 				bool sourceCodeSchema = IsSourceCodeSchema(descriptor);
-				if (_editablePackageDeterminer.GetIsPackageEditable(package) && sourceCodeSchema) {
+				if (_editablePackageDeterminer.GetIsPackageEditable(package) && (sourceCodeSchema ||
+						(CanCancelDownloadItem(descriptor) && FileWrapper.Exists(GetSchemaWorkingCopyPath(descriptor, package))))) {
 					settingsPath = GetSchemaWorkingCopyPath(descriptor, package);
 				} else {
 					settingsPath = GetSchemaExternalFilePath(descriptor, package);
