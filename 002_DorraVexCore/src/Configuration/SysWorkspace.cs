@@ -500,16 +500,22 @@ namespace DorraVex.Core.Configuration
 			if (requestAssembly != null && requestAssembly.FullName.Equals(e.Name, StringComparison.InvariantCulture)) {
 				return requestAssembly;
 			}
-			if (ResolvedAssemblies.TryGetValue(e.Name, out Assembly assembly)) {
-				return assembly;
+			Assembly assembly;
+			Dictionary<string, Assembly> resolvedAssemblies = ResolvedAssemblies;
+			lock (resolvedAssemblies) {
+				if (resolvedAssemblies.TryGetValue(e.Name, out assembly)) {
+					return assembly;
+				}
 			}
 			// The lock object is static, so it is shared by all workspaces, while the cache is per
 			// instance. The cache is checked again inside the lock because another thread may have
 			// filled it while this one waited.
 			if (GlobalAppSettings.FeaturePerformAssemblyResolveInLock) {
 				lock (_assemblyResolveLockObject) {
-					if (ResolvedAssemblies.TryGetValue(e.Name, out assembly)) {
-						return assembly;
+					lock (resolvedAssemblies) {
+						if (resolvedAssemblies.TryGetValue(e.Name, out assembly)) {
+							return assembly;
+						}
 					}
 					return ResolveAndLoadAssembly(e.Name);
 				}
@@ -521,7 +527,10 @@ namespace DorraVex.Core.Configuration
 		private Assembly ResolveAndLoadAssembly(string assemblyName) {
 			Assembly result = LoadAssemblyByName(assemblyName);
 			// Stored even when null; see ResolvedAssemblies.
-			ResolvedAssemblies[assemblyName] = result;
+			Dictionary<string, Assembly> resolvedAssemblies = ResolvedAssemblies;
+			lock (resolvedAssemblies) {
+				resolvedAssemblies[assemblyName] = result;
+			}
 			return result;
 		}
 
