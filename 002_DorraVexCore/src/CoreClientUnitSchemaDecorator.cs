@@ -954,7 +954,7 @@ namespace DorraVex.Core {
 			if (item.Descriptor == null || !item.Descriptor.IsInitialized) {
 				ISchemaManager manager = _appConnection.Workspace.SchemaManagerProvider.GetManager(item.ManagerName);
 				var schema = GetSchemaInstance(manager, item);
-				return GetSchemaDescriptor(schema);
+				return GetSchemaDescriptor(schema, identifiersQuote);
 			}
 			string moduleCss = GetModuleCss(item, identifiersQuote);
 			string schemaMessages = GetSchemaMessagesContract(item);
