@@ -126,11 +126,10 @@ namespace DorraVex.Core.DB
 			return ExecuteAsync(dbExecutor, false);
 		}
 
-		internal Task<int> ExecuteAsync() {
-			// The returned task is not awaited here, so the executor is disposed as soon as the
-			// task is returned, not after the query finishes.
+		internal async Task<int> ExecuteAsync() {
+			// The returned task is awaited here, so the executor is disposed after the query finishes.
 			using (DBExecutor dbExecutor = UserConnection.EnsureDBConnection()) {
-				return ExecuteAsync(dbExecutor, false);
+				return await ExecuteAsync(dbExecutor, false).ConfigureAwait(false);
 			}
 		}
 		#endregion
