@@ -50,12 +50,12 @@ namespace DorraVex.Core.DB
 		#region Constructors: Public
 
 		/// <summary>
-		/// The expression collection is shared with the source, not copied, so adding to either one
-		/// changes both.
+		/// The expressions are copied into a new collection, so changing either one does not
+		/// change the other.
 		/// </summary>
 		public CustomQueryFunction(CustomQueryFunction source) {
 			FunctionName = source.FunctionName;
-			Expressions = source.Expressions;
+			Expressions = new QueryColumnExpressionCollection(source.Expressions);
 		}
 
 		#endregion
