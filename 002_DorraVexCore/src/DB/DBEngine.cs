@@ -3250,7 +3250,7 @@ namespace DorraVex.Core.DB
 			sb.Append(")");
 
 			if (entitySchemaColumn.IsCascade && (entitySchema.HierarchyColumn == null
-				|| (entitySchema.HierarchyColumn.Name == entitySchemaColumn.Name && CanDeleteHierarchyCascaded))) {
+				|| entitySchema.HierarchyColumn.Name != entitySchemaColumn.Name || CanDeleteHierarchyCascaded)) {
 				sb.Append(" ON DELETE CASCADE");
 			}
 		}
