@@ -622,7 +622,8 @@ namespace DorraVex.Core.DB
 		}
 
 		/// <summary>
-		/// Releases one level of use. Close passes true, which forces both depths to 1 so that a
+		/// Releases one level of use. Close passes true, which forces the connection depth to 1 and
+		/// the transaction depth to 1 if a transaction is open, or to 0 otherwise, so that a
 		/// single call rolls back any open transaction and closes the connection whatever the
 		/// nesting. Dispose passes false and undoes only one EnsureDBConnection.
 		/// </summary>
@@ -632,7 +633,7 @@ namespace DorraVex.Core.DB
 			{
 				if (disposing)
 				{
-					_transactionDepth = 1;
+					_transactionDepth = _dbTransaction != null ? 1 : 0;
 					_connetionDepth = 1;
 				}
 				// An open transaction is rolled back here only when the connection level being
@@ -939,11 +940,15 @@ namespace DorraVex.Core.DB
 			{
 				try
 				{
-					// Replaces the connection string of this executor's connection with one built
-					// from the given credentials before the state is read.
+					// Opens a separate connection built from the given credentials and reads its
+					// state.
 					string connString = dbexec.BuildConnectionString(userName, password);
-					dbexec.DBConnection.ConnectionString = connString;
-					return dbexec.DBConnection.State == ConnectionState.Open;
+					using (DbConnection connection = dbexec.NewConnection())
+					{
+						connection.ConnectionString = connString;
+						connection.Open();
+						return connection.State == ConnectionState.Open;
+					}
 				}
 				catch (Exception e)
 				{
