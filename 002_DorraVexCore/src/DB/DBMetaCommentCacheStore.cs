@@ -188,12 +188,11 @@ namespace DorraVex.Core.DB
 			InitializeTableCommentsByUIds(schemaUIds);
 			var tableNames = new List<string>();
 			foreach (Guid schemaUId in schemaUIds) {
-				// Matches the UId as an upper-case, hyphenated substring ("D" format, e.g.
-				// 1A2B...-...), so a description that writes the UId in lower case is not matched
-				// here, although the regex above accepted it case-insensitively. This scans the
+				// Matches the UId as a hyphenated substring ("D" format, e.g. 1A2B...-...),
+				// ignoring case, as the regex above does. This scans the
 				// whole cache, including tables loaded earlier.
 				tableNames.AddRange(_tableComments
-					.Where(tableComment => tableComment.Comment.Contains(schemaUId.ToString("D").ToUpper()))
+					.Where(tableComment => tableComment.Comment.ContainsIgnoreCase(schemaUId.ToString("D")))
 					.Select(tableComment => tableComment.SchemaName));
 			}
 			// Skips the column query when no table matched, so no query is built from an empty
