@@ -949,12 +949,12 @@ namespace DorraVex.Core.DB
 		}
 
 		/// <summary>
-		/// Returns the scalar of a constant select. With no rows the scalar reads as 0.
+		/// Returns the number of rows in the table.
 		/// </summary>
 		public virtual int GetDBRowsCount(string entitySchemaName) {
 			CheckIsArgumentNullOrEmpty(entitySchemaName, "entitySchemaName");
 			var select = new Select(UserConnection)
-				.Column(Column.Const(1)).As("RowsCount")
+				.Column(Func.Count(Column.Asterisk())).As("RowsCount")
 				.From(entitySchemaName);
 			int result = select.ExecuteScalar<int>();
 			return result;
