@@ -76,7 +76,7 @@ namespace DorraVex.Core.DB
 		/// </summary>
 		public bool GetSchemaUseOwnRecordRights(string schemaName) {
 			// The global force list is checked first and overrides the workspace; the Guid
-			// overload below does not consult it, so the two overloads can disagree for the same
+			// overload below consults it as well, so the two overloads agree for the same
 			// schema.
 			if (GlobalAppSettings.ForceAdministratedByRecordsSchemaNames.Contains(schemaName)) {
 				return true;
@@ -89,7 +89,12 @@ namespace DorraVex.Core.DB
 		/// Use admin unit owned record
 		/// </summary>
 		public bool GetSchemaUseOwnRecordRights(Guid schemaUId) {
-			return Workspace.AdministratedByRecordsSchemaUIds.Contains(schemaUId);
+			if (Workspace.AdministratedByRecordsSchemaUIds.Contains(schemaUId)) {
+				return true;
+			}
+			return GlobalAppSettings.ForceAdministratedByRecordsSchemaNames.Any() &&
+				GlobalAppSettings.ForceAdministratedByRecordsSchemaNames.Contains(
+					UserConnection.EntitySchemaManager.GetInstanceByUId(schemaUId).Name);
 		}
 
 		/// <summary>
