@@ -41,10 +41,12 @@ namespace DorraVex.Core.DB
 		#region Constructors: Public
 
 		/// <summary>
-		/// The UTC offset flags are not copied, so a clone starts with both set to false.
+		/// The UTC offset flags are copied from the source.
 		/// </summary>
 		public DateDiffQueryFunction(DateDiffQueryFunction source) {
 			Interval = source.Interval;
+			UseStartExpressionUtcOffset = source.UseStartExpressionUtcOffset;
+			UseEndExpressionUtcOffset = source.UseEndExpressionUtcOffset;
 			if (source.StartDateExpression != null) {
 				StartDateExpression = new QueryColumnExpression(source.StartDateExpression);
 			}
