@@ -44,6 +44,11 @@ namespace DorraVex.Core.DB {
 			if (sourceColumnValues != null) {
 				ColumnValues = new ModifyQueryColumnValueCollection(sourceColumnValues);
 			}
+			foreach (ModifyQueryColumnValueCollection rowValues in source.ColumnValuesCollection) {
+				ColumnValuesCollection.Add(ReferenceEquals(rowValues, sourceColumnValues)
+					? ColumnValues
+					: new ModifyQueryColumnValueCollection(rowValues));
+			}
 		}
 
 		#endregion
