@@ -25,6 +25,9 @@ namespace DorraVex.Core.DB {
 		}
 
 		public ModifyQuerySource(ModifyQuerySource source) : this(source.SchemaName, source.ModifyQuerySourceType) {
+			if (source.HasHints) {
+				_hints = new HintCollection(source._hints);
+			}
 		}
 
 		internal ModifyQuerySourceType ModifyQuerySourceType {
