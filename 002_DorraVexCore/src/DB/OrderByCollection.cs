@@ -34,6 +34,8 @@ namespace DorraVex.Core.DB {
 				Expression = new QueryColumnExpression(source.Expression);
 			}
 			Direction = source.Direction;
+			_useOrderNullsPosition = source._useOrderNullsPosition;
+			_isUseOrderNullsPositionChanged = source._isUseOrderNullsPositionChanged;
 		}
 
 		#region Properties: Internal
