@@ -1,5 +1,6 @@
 namespace DorraVex.Core.DB
 {
+	using System.Collections.Generic;
 	using System.Collections.ObjectModel;
 
 	#region Class: PageableSelectCondition
@@ -420,7 +421,8 @@ namespace DorraVex.Core.DB
 			// not cloned. An empty list is not copied, so the copy gets a fresh one when it is
 			// first read.
 			if (source.HasOrderByItemsConditions) {
-				_orderByItemsConditions = new Collection<PageableSelectCondition>(source._orderByItemsConditions);
+				_orderByItemsConditions = new Collection<PageableSelectCondition>(
+					new List<PageableSelectCondition>(source._orderByItemsConditions));
 			}
 		}
 
