@@ -244,20 +244,19 @@ namespace DorraVex.Core.DB
 				}
 				return dataReader;
 			}
-			// Without parameters, these branches call the overloads that take no behavior
-			// argument.
+			// Without parameters, these branches still pass the behavior argument.
 			if (_cancellationToken.CanBeCanceled) {
 				if (sync) {
-					dataReader = dbExecutor.InternalExecuteReader(sqlText, _cancellationToken);
+					dataReader = dbExecutor.InternalExecuteReader(sqlText, null, behavior, _cancellationToken);
 				} else {
-					dataReader = await dbExecutor.InternalExecuteReaderAsync(sqlText, _cancellationToken).ConfigureAwait(false);
+					dataReader = await dbExecutor.InternalExecuteReaderAsync(sqlText, null, behavior, _cancellationToken).ConfigureAwait(false);
 				}
 				return dataReader;
 			}
 			if (sync) {
-				dataReader = dbExecutor.InternalExecuteReader(sqlText);
+				dataReader = dbExecutor.InternalExecuteReader(sqlText, null, behavior);
 			} else {
-				dataReader = await dbExecutor.InternalExecuteReaderAsync(sqlText).ConfigureAwait(false);
+				dataReader = await dbExecutor.InternalExecuteReaderAsync(sqlText, null, behavior).ConfigureAwait(false);
 			}
 			return dataReader;
 		}
