@@ -159,9 +159,9 @@ namespace DorraVex.Core.DB
             if (function != null) {
                 Function = (QueryFunction)function.Clone();
             }
-            // ArithmeticOperation is copied but BitwiseOperation is not, so a copy of a bitwise
-            // expression gets the default BitwiseOperation.
+            // ArithmeticOperation and BitwiseOperation are both copied.
             ArithmeticOperation = source.ArithmeticOperation;
+            BitwiseOperation = source.BitwiseOperation;
             QueryColumnExpression leftArithmeticOperand = source.LeftArithmeticOperand;
             if (leftArithmeticOperand != null) {
                 LeftArithmeticOperand = new QueryColumnExpression(leftArithmeticOperand);
