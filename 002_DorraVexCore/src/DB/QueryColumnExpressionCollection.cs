@@ -36,12 +36,13 @@ namespace DorraVex.Core.DB {
 
 
 		/// <summary>
-		/// Compares against SourceColumnAlias, not Alias, so GetUniqueAlias avoids names used as
-		/// source columns. The comparison is ordinal and case-sensitive.
+		/// Compares against both Alias and SourceColumnAlias, so GetUniqueAlias avoids names used
+		/// as output aliases or source columns. The comparison is ordinal and case-sensitive.
 		/// </summary>
 		private bool IsNotUniqueQueryColumnAlias(string queryColumnAlias) {
 			foreach (QueryColumnExpression expression in this) {
-				if (String.CompareOrdinal(queryColumnAlias, expression.SourceColumnAlias) == 0) {
+				if (String.CompareOrdinal(queryColumnAlias, expression.Alias) == 0 ||
+						String.CompareOrdinal(queryColumnAlias, expression.SourceColumnAlias) == 0) {
 					return true;
 				}
 			}
