@@ -97,9 +97,8 @@ namespace DorraVex.Core.DB
 
         private void AddToStore(Sequence sequence)
         {
-            // Dictionary Add throws if the name is already present, so callers must add a name
-            // only once.
-            Sequences.Add(sequence.Name, sequence);
+            // The indexer replaces an entry already present for the name.
+            Sequences[sequence.Name] = sequence;
             // Written back so the store still holds the dictionary after a reset.
             CacheStore[KeyName] = Sequences;
         }
@@ -161,9 +160,8 @@ namespace DorraVex.Core.DB
         public Sequence GetByNameOrDefault(string sequenceName)
         {
             Sequence sequence;
-            // Locks on the string instance, so only callers passing the same string object are
-            // serialized; equal strings from different sources may not be.
-            lock (sequenceName)
+            // Locks on the interned string, so callers passing equal names are serialized.
+            lock (string.Intern(sequenceName))
             {
                 sequence = GetByName(sequenceName) ?? CreateDefault(sequenceName);
             }
@@ -172,13 +170,12 @@ namespace DorraVex.Core.DB
 
         public void CreateOrAlterSequence(string sequenceName, int startWith, int incrementBy = 1)
         {
-            lock (sequenceName)
+            lock (string.Intern(sequenceName))
             {
                 Sequence sequence = GetByName(sequenceName);
                 if (sequence is null)
                 {
-                    // Create adds to the cache, which throws if another thread already cached this
-                    // name.
+                    // Create adds to the cache, replacing any entry already cached for this name.
                     Create(sequenceName, startWith, incrementBy);
                 }
                 else
