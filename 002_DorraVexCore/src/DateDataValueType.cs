@@ -108,8 +108,8 @@ namespace DorraVex.Core
 		/// <param name="value">Значение объекта.</param>
 		/// <returns>Строка, которая должна отображаться для указанного значения объекта.</returns>
 		public override string GetDisplayValue(object value) {
-			// A non-DateTime value, including null, throws here.
-			return ((DateTime)value).ToShortDateString();
+			// A non-DateTime value other than null throws here.
+			return value != null ? ((DateTime)value).ToShortDateString() : string.Empty;
 			}
 		
 		#endregion
