@@ -64,7 +64,9 @@ namespace DorraVex.Core.DcmProcess
 			// Turning off admin rights makes the fetch and save obey the current user's access
 			// rights.
 			entity.UseAdminRights = false;
-			entity.FetchFromDB(RecordId, true);
+			if (!entity.FetchFromDB(RecordId, true)) {
+				return false;
+			}
 			Guid nextStageId = GetNextStageId(entity);
 			// An empty next stage means no move is needed, and the task still counts as done.
 			if (nextStageId.IsNotEmpty()) {
