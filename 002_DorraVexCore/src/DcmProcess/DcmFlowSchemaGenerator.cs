@@ -143,7 +143,7 @@ namespace DorraVex.Core.DcmProcess {
 
 		private IEnumerable<DcmSchemaElement> GetElementsWithConditions() {
 			return Schema.Stages.SelectMany(stage => stage.Elements
-				.Where(element => element.Conditions != null));
+				.Where(element => element.Conditions.IsNotNullOrEmpty()));
 		}
 
 		/// <summary>
