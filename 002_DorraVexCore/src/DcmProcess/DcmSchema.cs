@@ -565,10 +565,9 @@ namespace DorraVex.Core.DcmProcess
 		/// <param name="resourceGroupName">Имя группы ресурсов.</param>
 		public override void InitializeLocalizableValues(string resourceManagerName, string resourceGroupName) {
 			base.InitializeLocalizableValues(resourceManagerName, resourceGroupName);
-			// Appending "." and trimming trailing dots turns a null or empty group into an empty
-			// prefix; a non-empty group loses its trailing dots, so "Group" gives "GroupStages"
-			// with no separator.
-			var pathGroupName = (resourceGroupName + ".").TrimEnd('.');
+			// Appending "." and trimming leading dots turns a null or empty group into an empty
+			// prefix; a non-empty group keeps the separator, so "Group" gives "Group.Stages".
+			var pathGroupName = (resourceGroupName + ".").TrimStart('.');
 			string stagesGroupName = pathGroupName + StagesPropertyName;
 			string parametersGroupName = pathGroupName + "Parameters";
 			Stages.ForEach(stage =>
