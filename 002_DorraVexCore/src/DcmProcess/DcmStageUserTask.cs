@@ -24,9 +24,11 @@ namespace DorraVex.Core.DcmProcess
 		#region Fields: Private
 
 		/// Value signalizes that value of IsFinalStage property is initialized.
+		[NonSerialized]
 		private bool _isFinalStageInitialized;
 
 		/// Value signalizes that value of HasStageElements property is initialized.
+		[NonSerialized]
 		private bool _hasStageElementsInitialized;
 
 		/// Schema of process.
@@ -70,8 +72,8 @@ namespace DorraVex.Core.DcmProcess
 		/// Gets value - true if stage is final.
 		/// </summary>
 		private bool IsFinalStage {
-			// Computed once and then cached; the flag is NonSerialized, but the initialized marker
-			// is not.
+			// Computed once and then cached; the flag and the initialized marker are both
+			// NonSerialized.
 			get {
 				if (_isFinalStageInitialized) {
 					return _isFinalStage;
