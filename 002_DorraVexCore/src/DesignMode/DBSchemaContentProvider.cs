@@ -243,6 +243,7 @@ namespace DorraVex.Core.DesignMode
 					executor.CommitTransaction();
 				} catch {
 					executor.RollbackTransaction();
+					throw;
 				}
 			}
 		}
@@ -294,6 +295,7 @@ namespace DorraVex.Core.DesignMode
 					executor.CommitTransaction();
 				} catch {
 					executor.RollbackTransaction();
+					throw;
 				}
 			}
 		}
