@@ -36,14 +36,14 @@ namespace DorraVex.Core.DesignMode
 		public bool GetIsWorkspaceAssemblyInitialized(UserConnection userConnection, string workspaceName) {
 			ValidateUtilities.CheckArgumentNull(userConnection, "userConnection");
 			ValidateUtilities.CheckArgumentNullOrEmpty(workspaceName, "workspaceName");
-			// Returns true when a workspace with this name has AssemblyData that is not null or
-			// has zero length. No matching row gives the default bool, false.
+			// Returns true when a workspace with this name has AssemblyData that is not null and
+			// not of zero length. No matching row gives the default bool, false.
 			bool isInitialized = (new Select(userConnection)
 					.Column(Column.Const(1))
 					.From("SysWorkspace")
 					.Where("Name").IsEqual(Column.Parameter(workspaceName))
 					.And().OpenBlock("AssemblyData").Not().IsNull()
-					.Or(Func.DataLength("AssemblyData")).IsEqual(Column.Parameter(0)) as Select)
+					.And(Func.DataLength("AssemblyData")).IsGreater(Column.Parameter(0)).CloseBlock() as Select)
 				.ExecuteScalar<bool>();
 			return isInitialized;
 		}
