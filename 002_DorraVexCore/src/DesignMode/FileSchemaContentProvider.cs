@@ -126,6 +126,7 @@ namespace DorraVex.Core.DesignMode
 		private void SaveDescriptor(Configuration.SysSchema schema, string filepath) {
 			var descriptor = new SchemaDescriptor(schema.UId, schema.Name) {
 				ExtendParent = schema.ExtendParent,
+				DenyExtending = schema.DenyExtending,
 				ManagerName = schema.ManagerName,
 				Caption = schema.Caption,
 				ModifiedOnUtc = DateTime.UtcNow,
@@ -512,9 +513,10 @@ namespace DorraVex.Core.DesignMode
 
 		#endregion
 		public void Dispose() {
-			// Deletes the whole target folder; before StartTransaction that is the package copy
-			// path itself.
-			this.DeleteDirectory(this.TargetFolderPath);
+			// Deletes the whole target folder, unless it is still the package copy path itself.
+			if (this._appConnection == null || !string.Equals(this.TargetFolderPath, this.PackageCopyPath)) {
+				this.DeleteDirectory(this.TargetFolderPath);
+			}
 		}
 
 
