@@ -42,8 +42,8 @@ namespace DorraVex.Core.Entities
 		/// <param name="source">Исходный экземпляр значения заданного столбца сущности.</param>
 		public EntityColumnValue(EntityColumnValue source) {
 			// Column is still null in this constructor because CopyValues has not yet assigned it.
-			// The check therefore always yields true, and values are always copied.
-			bool copyValues = Column?.IsValueCloneable ?? true;
+			// The source column therefore decides whether values are copied.
+			bool copyValues = source.Column?.IsValueCloneable ?? true;
 			CopyValues(source, copyValues);
 		}
 		
