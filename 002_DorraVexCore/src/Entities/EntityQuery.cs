@@ -217,14 +217,14 @@ namespace DorraVex.Core.Entities
 		}
 		public static Delegate CreateSimpleProjector(Type sourceType, Type destinationType) {
 			// Decorator projectors are not cached and are compiled again on every call. The
-			// decorator must have a constructor taking its own type, fed with the entity cast to
+			// decorator must have a constructor taking its base type, fed with the entity cast to
 			// the decorator's base type.
 			if (IsBackReferencePropertiesDecorator(destinationType)) {
 				var baseType = destinationType.BaseType;
 				var parameterEntity = Expression.Parameter(sourceType, "entity");
 				var convert = Expression.Convert(parameterEntity, baseType);
 				return Expression.Lambda(
-					Expression.New(destinationType.GetConstructor(new[] { destinationType }), convert),
+					Expression.New(destinationType.GetConstructor(new[] { baseType }), convert),
 					parameterEntity).Compile();
 			}
 			var cacheKey = sourceType.FullName + destinationType.FullName;
