@@ -97,7 +97,7 @@ namespace DorraVex.Core.Entities
 				var baseType = parameterType.BaseType;
 				var parameterEntity = Expression.Parameter(typeof(Entity), "entity");
 				var convert = Expression.Convert(parameterEntity, baseType);
-				var newExpression = Expression.New(parameterType.GetConstructor(new[] { parameterType }), convert);
+				var newExpression = Expression.New(parameterType.GetConstructor(new[] { baseType }), convert);
 				// Visiting the body records the selected columns; the body itself is left
 				// unchanged.
 				lambdaExpression = Expression.Lambda(Visit(lambdaExpression.Body), lambdaExpression.Parameters);
