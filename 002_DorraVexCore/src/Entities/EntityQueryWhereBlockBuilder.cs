@@ -448,10 +448,12 @@ namespace DorraVex.Core.Entities
 			var conditionNode = node.Arguments[1];
 			_currentRootSchema = RootVisitor.EntitySchemaQuery.RootSchema;
 			var filter = CreateFilter(conditionNode);
-			// When the top level is a collection, its logical operation and negation are copied
-			// onto the root filter set and its items are moved in. The predicate therefore
+			// When the top level is a non-negated And collection, its logical operation and negation
+			// are copied onto the root filter set and its items are moved in. The predicate therefore
 			// occupies the root set itself instead of one nested group.
-			if (filter is EntitySchemaQueryFilterCollection) {
+			if (filter is EntitySchemaQueryFilterCollection &&
+					((EntitySchemaQueryFilterCollection)filter).LogicalOperation == LogicalOperationStrict.And &&
+					!((EntitySchemaQueryFilterCollection)filter).IsNot) {
 				var itemsCollection = (EntitySchemaQueryFilterCollection)filter;
 				RootVisitor.EntitySchemaQuery.Filters.LogicalOperation = itemsCollection.LogicalOperation;
 				RootVisitor.EntitySchemaQuery.Filters.IsNot = itemsCollection.IsNot;
