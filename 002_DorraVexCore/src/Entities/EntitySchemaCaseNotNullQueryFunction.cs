@@ -36,6 +36,7 @@ namespace DorraVex.Core.Entities
 		/// </summary>
 		public EntitySchemaCaseNotNullQueryFunction(EntitySchemaCaseNotNullQueryFunction source)
 			: base(source) {
+			_queryAlias = source._queryAlias;
 			if (source.HasWhenItems) {
 				_whenItems = new EntitySchemaCaseNotNullQueryFunctionWhenItems(source.WhenItems);
 			}
