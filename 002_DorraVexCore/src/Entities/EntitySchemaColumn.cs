@@ -178,6 +178,7 @@ namespace DorraVex.Core.Entities
 			set {
 				// The value names depend on the data type, so both caches must be recomputed after
 				// the type changes.
+				_displayValueType = null;
 				_isColumnValueNameInitialized = false;
 				_isDisplayColumnValueNameInitialized = false;
 				base.DataValueType = value;
