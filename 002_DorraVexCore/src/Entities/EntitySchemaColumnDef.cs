@@ -356,7 +356,7 @@ namespace DorraVex.Core.Entities
 		}
 
 		private string GetConstDisplayValue() {
-			return Value.ToString();
+			return Value?.ToString() ?? string.Empty;
 		}
 
 		private int GetValueListItemValue(Guid valueListSchemaUId, Guid valueListSchemaItemUId) {
