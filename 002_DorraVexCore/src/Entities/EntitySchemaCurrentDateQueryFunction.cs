@@ -27,11 +27,12 @@ namespace DorraVex.Core.Entities
 		}
 
 		/// <summary>
-		/// Copies Offset but not the expression. A clone therefore always forces the parameter type
-		/// from the system value, never from a column.
+		/// Copies Offset and the expression, so a clone forces the parameter type the same way as
+		/// the source.
 		/// </summary>
 		protected EntitySchemaBaseCurrentDateQueryFunction(EntitySchemaBaseCurrentDateQueryFunction source) : base(source) {
 			Offset = source.Offset;
+			_expression = source._expression;
 		}
 
 		private readonly EntitySchemaQueryExpression _expression;
