@@ -91,8 +91,8 @@ namespace DorraVex.Core.Entities
 			}
 
 			public override bool GetIsSupportedDataValueType(DataValueType dataValueType) {
-				// Only integer targets are supported, which matches the integer result type.
-				return (dataValueType is IntegerDataValueType);
+				// Only date-time arguments are supported, since the function compares dates.
+				return (dataValueType is DateTimeDataValueType);
 			}
 
 			public override string GetCaption() {
