@@ -96,7 +96,8 @@ namespace DorraVex.Core.Entities
 			// is passed as a parameter.
 			var dateTime = dbSecurityEngine.UserConnection.CurrentUser.GetCurrentDateTime();
 
-			var queryColumnExpression = Expression.CreateQueryColumnExpression(dbSecurityEngine);
+			var queryColumnExpression = CastExpressionToDateTime(dbSecurityEngine.UserConnection,
+				Expression.CreateQueryColumnExpression(dbSecurityEngine));
 			return GetDateInUserCurrentYearExpression(dateTime.Year, queryColumnExpression);
 		}
 
