@@ -384,9 +384,9 @@ namespace DorraVex.Core.Entities
 				var parentColumn = parentSchema.GetSchemaColumnByMetaPath(kvp.Value);
 				var parentColumnPath = parentSchema.GetSchemaColumnPathByMetaPath(kvp.Value);
 				var columnName = StringUtilities.CleanUpColumnName(parentColumnPath);
-				// Checked against the parent schema's columns, so a path whose cleaned name
+				// Checked against the virtual schema's own columns, so a path whose cleaned name
 				// already exists there adds no virtual column.
-				if (parentSchema.Columns.FindByName(columnName) == null) {
+				if (columnCollection.FindByName(columnName) == null) {
 					// The column copies the parent column but takes the UId given as the
 					// dictionary key.
 					var column = new EntitySchemaColumn(parentColumn) {UId = kvp.Key};
