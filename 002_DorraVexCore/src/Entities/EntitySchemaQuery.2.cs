@@ -729,10 +729,10 @@ namespace DorraVex.Core.Entities
 						QueryCondition rightCondition = GetRightCondition(schema,
 							rightSourceAlias, rightSchema.GetDBPrimaryColumnName());
 						if (rightCondition != null) {
-							// The rights condition is attached with OR inside the join's ON
+							// The rights condition is attached with AND inside the join's ON
 							// clause. Failing rows become null-joined rather than filtered from
 							// the result.
-							rightCondition.LogicalOperation = LogicalOperation.Or;
+							rightCondition.LogicalOperation = LogicalOperation.And;
 							join.Condition.Add(rightCondition);
 						}
 					}
