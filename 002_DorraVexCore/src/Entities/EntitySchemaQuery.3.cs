@@ -459,9 +459,11 @@ namespace DorraVex.Core.Entities {
 			// it was added.
 			AddInactiveRecordCondition(selectQuery);
 			if (_filters == null) {
+				AddRightCondition(selectQuery);
 				return;
 			}
 			if (!_filters.IsEnabled) {
+				AddRightCondition(selectQuery);
 				return;
 			}
 			QueryCondition queryCondition = CreateQueryCondition(_filters);
@@ -739,8 +741,17 @@ namespace DorraVex.Core.Entities {
 					filterItem.IsEnabled = true;
 					Filters.Add(filterItem);
 				}
+				filterItem.IsEnabled = true;
+				IEntitySchemaQueryFilterItem otherFilterItem = Filters.FindByName(ParentIsEqualFilter);
+				if (otherFilterItem != null) {
+					otherFilterItem.IsEnabled = false;
+				}
 			}
 			else {
+				IEntitySchemaQueryFilterItem otherFilterItem = Filters.FindByName(ParentIsNullFilter);
+				if (otherFilterItem != null) {
+					otherFilterItem.IsEnabled = false;
+				}
 				filterItem = Filters.FindByName(ParentIsEqualFilter);
 				if (filterItem == null) {
 					filterItem = CreateFilterWithParameters(FilterComparisonType.Equal, options.HierarchicalColumnName,
@@ -748,6 +759,7 @@ namespace DorraVex.Core.Entities {
 					filterItem.Name = ParentIsEqualFilter;
 					Filters.Add(filterItem);
 				}
+				filterItem.IsEnabled = true;
 			}
 			DorraVex.Core.DB.Select selectQuery = GetSelectQuery(userConnection, options);
 			return sync
