@@ -1223,6 +1223,14 @@ namespace DorraVex.Core.Entities
 			return _dataValueTypeManager ?? (_dataValueTypeManager = userConnection.DataValueTypeManager);
 		}
 
+		private DataValueTypeManager GetMetaDataValueTypeManager()
+		{
+			return _dataValueTypeManager
+				?? (RootSchema?.Manager.Provider.GetManager("DataValueTypeManager") as DataValueTypeManager)
+				?? LeftArithmeticOperand?.GetMetaDataValueTypeManager()
+				?? RightArithmeticOperand?.GetMetaDataValueTypeManager();
+		}
+
 		private string GetParentQueryRootSchemaAlias()
 		{
 			// This returns null when there is no parent query, and the caller then falls back to
@@ -1355,7 +1363,7 @@ namespace DorraVex.Core.Entities
 					{
 						return;
 					}
-					var dataValueTypeManager = RootSchema.Manager.Provider.GetManager("DataValueTypeManager") as DataValueTypeManager;
+					var dataValueTypeManager = GetMetaDataValueTypeManager();
 					ParameterValueForcedType = dataValueTypeManager.GetInstanceByUId(guid);
 					break;
 
@@ -1375,7 +1383,7 @@ namespace DorraVex.Core.Entities
 					Type forcedType;
 					if (ParameterValueForcedType == null)
 					{
-						var dVTManager = RootSchema.Manager.Provider.GetManager("DataValueTypeManager") as DataValueTypeManager;
+						var dVTManager = GetMetaDataValueTypeManager();
 						forcedType = dVTManager.GetInstanceByUId(_parameterValueTypeUId).ValueType;
 					}
 					else
@@ -1417,14 +1425,18 @@ namespace DorraVex.Core.Entities
 					break;
 
 				case LeftArithmeticOperandPropertyName:
-					LeftArithmeticOperand = new EntitySchemaQueryExpression();
+					LeftArithmeticOperand = new EntitySchemaQueryExpression {
+						_dataValueTypeManager = GetMetaDataValueTypeManager()
+					};
 					reader.ReadInto();
 					LeftArithmeticOperand.ReadMetaData(reader);
 					reader.ReadOut();
 					break;
 
 				case RightArithmeticOperandPropertyName:
-					RightArithmeticOperand = new EntitySchemaQueryExpression();
+					RightArithmeticOperand = new EntitySchemaQueryExpression {
+						_dataValueTypeManager = GetMetaDataValueTypeManager()
+					};
 					reader.ReadInto();
 					RightArithmeticOperand.ReadMetaData(reader);
 					reader.ReadOut();
@@ -1622,7 +1634,7 @@ namespace DorraVex.Core.Entities
 				// converted back to the same type on load.
 				if (ParameterValueForcedType == null)
 				{
-					var dataValueTypeManager = RootSchema.Manager.Provider.GetManager("DataValueTypeManager") as DataValueTypeManager;
+					var dataValueTypeManager = GetMetaDataValueTypeManager();
 					var resultType = GetResultDataValueType(dataValueTypeManager);
 					writer.WriteValue(ParameterValueTypeUIdPropertyName, resultType.UId, Guid.Empty);
 				}
@@ -1643,12 +1655,14 @@ namespace DorraVex.Core.Entities
 			writer.WriteValue(ArithmeticOperationPropertyName, ArithmeticOperation, ArithmeticOperation.Add);
 			if (LeftArithmeticOperand != null)
 			{
+				LeftArithmeticOperand._dataValueTypeManager = LeftArithmeticOperand._dataValueTypeManager ?? GetMetaDataValueTypeManager();
 				writer.WriteStartObject(LeftArithmeticOperandPropertyName);
 				LeftArithmeticOperand.WriteMetaData(writer);
 				writer.WriteFinishObject();
 			}
 			if (RightArithmeticOperand != null)
 			{
+				RightArithmeticOperand._dataValueTypeManager = RightArithmeticOperand._dataValueTypeManager ?? GetMetaDataValueTypeManager();
 				writer.WriteStartObject(RightArithmeticOperandPropertyName);
 				RightArithmeticOperand.WriteMetaData(writer);
 				writer.WriteFinishObject();
