@@ -80,6 +80,7 @@ namespace DorraVex.Core.Entities
 				_rightExpressions = new EntitySchemaQueryExpressionCollection(source.RightExpressions);
 			}
 			ComparisonType = source.ComparisonType;
+			TrimDateTimeParameterToDate = source.TrimDateTimeParameterToDate;
 			IsEnabled = source.IsEnabled;
 			ParentQuery = source.ParentQuery;
 		}
@@ -468,10 +469,9 @@ namespace DorraVex.Core.Entities
 					if (leftType is TextDataValueType && RightExpressions.Count == 1) {
 						EntitySchemaQueryExpression rightExpression = RightExpressions[0];
 						if (rightExpression.ExpressionType == EntitySchemaQueryExpressionType.Parameter) {
-							// Compares with == on object, which is reference equality, so this
-							// holds only when the parameter is the very same object as the default
-							// value or the empty string.
-							return rightExpression.ParameterValue == (leftType.DefValue ?? string.Empty);
+							// Compares by value, so this holds when the parameter equals the
+							// default value or the empty string.
+							return Equals(rightExpression.ParameterValue, leftType.DefValue ?? string.Empty);
 						}
 					}
 				}
