@@ -68,11 +68,14 @@ namespace DorraVex.Core.Entities
 		}
 
 		/// <summary>
-		/// Copies ParentQuery and deep-clones each item, but Name, IsEnabled, IsNot and
-		/// LogicalOperation are not copied and keep their defaults.
+		/// Copies ParentQuery, IsEnabled, IsNot and LogicalOperation and deep-clones each item, but
+		/// Name is not copied and keeps its default.
 		/// </summary>
 		public EntitySchemaQueryFilterCollection(EntitySchemaQueryFilterCollection source) {
 			ParentQuery = source.ParentQuery;
+			_isEnabled = source.IsEnabled;
+			IsNot = source.IsNot;
+			LogicalOperation = source.LogicalOperation;
 			foreach (IEntitySchemaQueryFilterItem item in source) {
 				Add((IEntitySchemaQueryFilterItem)item.Clone());
 			}
