@@ -527,6 +527,7 @@ namespace DorraVex.Core.Entities
 			if (source.HasExpressions) {
 				_expressions = new EntitySchemaQueryExpressionCollection(source.Expressions);
 			}
+			_queryAlias = source.QueryAlias;
 		}
 
 		#endregion
