@@ -19,6 +19,7 @@ namespace DorraVex.Core.Entities
 
 		public EntitySchemaStartOfCurrentHourQueryFunction(EntitySchemaStartOfCurrentHourQueryFunction source)
 			: base(source) {
+			_expression = source._expression;
 		}
 
 		private TimeSpan SpecifyStartOfHour(DateTime currentDateTime) {
