@@ -498,17 +498,17 @@ namespace DorraVex.Core
 			}
 			if (valueType == typeof(double))
 			{
-				// The suffix follows the value's ToString under the current culture. A culture
-				// with a comma decimal separator would produce "1,5d".
-				return value + "d";
+				// The suffix follows the value's text under the invariant culture, so the decimal
+				// separator is always a dot.
+				return Convert.ToString(value, CultureInfo.InvariantCulture) + "d";
 			}
 			if (valueType == typeof(decimal))
 			{
-				return value + "m";
+				return Convert.ToString(value, CultureInfo.InvariantCulture) + "m";
 			}
 			if (valueType == typeof(float))
 			{
-				return value + "f";
+				return Convert.ToString(value, CultureInfo.InvariantCulture) + "f";
 			}
 			if (valueType == typeof(LocalizableString))
 			{
@@ -778,6 +778,12 @@ namespace DorraVex.Core
 			}
 			if (type == typeof(string)) {
 				return "string";
+			}
+			if (type == typeof(long) || type == typeof(ulong)) {
+				return type == typeof(long) ? "long" : "ulong";
+			}
+			if (type == typeof(short) || type == typeof(ushort)) {
+				return type == typeof(short) ? "short" : "ushort";
 			}
 			if (type.IsPrimitive) {
 				// Digits are stripped from lower-cased names, so "Int32" becomes "int" and
