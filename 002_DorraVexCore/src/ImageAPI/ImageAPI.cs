@@ -15,10 +15,10 @@ namespace DorraVex.Core.ImageAPI
 	public class ImageAPI : IImageAPI
 	{
 		/// <summary>
-		/// Non-greedy match removes each script element separately; case-sensitive, so upper-case
-		/// tags are kept.
+		/// Non-greedy match removes each script element separately; case-insensitive, so upper-case
+		/// tags are removed too.
 		/// </summary>
-		private static readonly Regex _scriptRegex = new Regex("<script[^>]*>[\\s\\S]*?</script>", RegexOptions.Compiled);
+		private static readonly Regex _scriptRegex = new Regex("<script[^>]*>[\\s\\S]*?</script>", RegexOptions.Compiled | RegexOptions.IgnoreCase);
 
 		public ImageAPI(UserConnection userConnection) {
 			ValidateUtilities.CheckArgumentNull(userConnection, nameof(userConnection));
