@@ -111,12 +111,16 @@ namespace DorraVex.Core
 
 				var beginBytes = beginIP.GetAddressBytes();
 				var endBytes = endIP.GetAddressBytes();
-				bool isMatch = true;
-				for (int i = 0; i < endBytes.Length; i++) {
-					if (userIPAddressBytes[i] < beginBytes[i] || userIPAddressBytes[i] > endBytes[i]) {
+				bool isMatch = beginBytes.Length == userIPAddressBytes.Length && endBytes.Length == userIPAddressBytes.Length;
+				bool isAboveBegin = false;
+				bool isBelowEnd = false;
+				for (int i = 0; isMatch && i < endBytes.Length; i++) {
+					if ((!isAboveBegin && userIPAddressBytes[i] < beginBytes[i]) || (!isBelowEnd && userIPAddressBytes[i] > endBytes[i])) {
 						isMatch = false;
 						break;
 					}
+					isAboveBegin |= userIPAddressBytes[i] > beginBytes[i];
+					isBelowEnd |= userIPAddressBytes[i] < endBytes[i];
 				}
 
 				// One matching range is enough to allow access.
