@@ -66,7 +66,7 @@ namespace DorraVex.Core
 			using (DataReader reader = getReader.Invoke()) {
 				string name = reader.Read();
 				if (string.CompareOrdinal("MetaData", name) != 0) {
-					yield return null;
+					yield break;
 				}
 				name = reader.ReadInto();
 				while (!string.IsNullOrEmpty(name)) {

@@ -549,7 +549,7 @@ namespace DorraVex.Core
 			metaData.Position = 0;
 			using (IMetaDataSerializer metaDataSerializer = GetMetaDataSerializer(userConnection)) {
 				// Only the first deserialized item is used.
-				return (ISchemaManagerItem<TSchemaManagerSchema>)metaDataSerializer.Deserialize(metaData).First();
+				return (ISchemaManagerItem<TSchemaManagerSchema>)metaDataSerializer.Deserialize(metaData).FirstOrDefault();
 			}
 		}
 
