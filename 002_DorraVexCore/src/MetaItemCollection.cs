@@ -116,9 +116,13 @@ namespace DorraVex.Core
 				}
 			}
 			// The old key is removed before the new one is added, so an item can be replaced by
-			// another with the same UId.
-			_columnsCacheByUId.Remove(oldItem.UId);
-			_columnsCacheByUId.Add(item.UId, item);
+			// another with the same UId. An item still held at another position keeps its key.
+			if (!Contains(oldItem)) {
+				_columnsCacheByUId.Remove(oldItem.UId);
+			}
+			if (_columnsCacheByUId.Find(item.UId) == null) {
+				_columnsCacheByUId.Add(item.UId, item);
+			}
 		}
 
 		protected virtual void SetUniqueNameAndCaptionForItem(IDesignItem designItem) {
