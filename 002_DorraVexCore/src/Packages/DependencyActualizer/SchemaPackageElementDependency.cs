@@ -21,9 +21,6 @@ namespace DorraVex.Core.Packages.DependencyActualizer
 		public ISet<Guid> GetRequiredPackageUIds(AppConnection appConnection)
 		{
 			var requiredPackagesUIds = new HashSet<Guid>();
-			if (requiredPackagesUIds.Count == 0) {
-                return requiredPackagesUIds;
-            }
 			if (SchemaUId.IsEmpty()) {
                 return requiredPackagesUIds;
 			}
