@@ -984,7 +984,7 @@ namespace DorraVex.Core.Packages
 			// A name must be a valid identifier and unused by other data records in the same
 			// package.
 			return schemaDataName.IsValidIdentifier() && !GetIsSchemaDataNameAlreadyExist(schemaDataName,
-					elementUId, sysPackageId);
+					elementUId, GetPackageUIdById(sysPackageId));
 		}
 
 		internal virtual PackageElementLocker GetPackageElementLocker(PackageStorageObjectType packageElementType) {
