@@ -1642,6 +1642,7 @@ namespace DorraVex.Core.Packages
 					package.AppInfo.Maintainer = ReadStringValue(reader);
 					break;
 				case "IconId":
+				case AppIconPropertyName:
 					package.AppInfo.Icon = ReadStringValue(reader);
 					break;
 				case AppIconBackgroundPropertyName:
@@ -2081,6 +2082,7 @@ namespace DorraVex.Core.Packages
 			}
 			writer.WriteValue(SchemaExtendParentPropertyName, descriptor.ExtendParent, false);
 			writer.WriteValue(SchemaDenyExtendingPropertyName, descriptor.DenyExtending, false);
+			writer.WriteValue(SchemaIsNetStandardPropertyName, descriptor.IsNetStandard, true);
 			if (descriptor.ManagerName != null) {
 				writer.WriteValue(SchemaManagerNamePropertyName, descriptor.ManagerName, String.Empty);
 			}
