@@ -151,7 +151,10 @@ namespace DorraVex.Core.Packages
 					{ "Name", packageName },
 					{ "SysWorkspace", UserConnection.Workspace.Id }};
 			var package = new SysPackage(UserConnection);
-			package.FetchFromDB(filters, true);
+			if (!package.FetchFromDB(filters, true))
+			{
+				return null;
+			}
 			return package;
 		}
 
