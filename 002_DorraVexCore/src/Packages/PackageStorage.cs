@@ -912,10 +912,8 @@ namespace DorraVex.Core.Packages
 			GenerateConflictedObjects(conflictPaths, out ICollection<string> conflictedPackages,
 				out ICollection<string> conflictedSchemas);
 			var currentChangeResults = new PackageStorageChangeCollection();
-			// These handlers are added on every call and never removed. A later Save therefore
-			// also fires handlers from earlier calls, which write into the result collections of
-			// those earlier calls.
-			PackageSaving += (sender, args) => {
+			// These handlers are added for this call and removed once the save completes.
+			EventHandler<PackageStoragePackageSavingEventArgs> packageSavingHandler = (sender, args) => {
 				// The conflict check runs before the package is recorded. The change is then
 				// recorded with the Conflicted state.
 				if (conflictedPackages.Contains(args.Package.Name)) {
@@ -927,10 +925,12 @@ namespace DorraVex.Core.Packages
 				}
 				currentChangeResults.AddChange(args.Package);
 			};
-			PackageSaved += (sender, args) => {
+			PackageSaving += packageSavingHandler;
+			EventHandler<PackageStoragePackageSavingEventArgs> packageSavedHandler = (sender, args) => {
 				currentChangeResults.AddChange(args.Package);
 			};
-			SchemaSaving += (sender, args) => {
+			PackageSaved += packageSavedHandler;
+			EventHandler<PackageStorageSchemaSavingEventArgs> schemaSavingHandler = (sender, args) => {
 				// Schemas are matched by Name only. A schema with the same name in a package that
 				// is not in conflict is marked as well.
 				if (conflictedSchemas.Contains(args.Schema.Name)) {
@@ -938,24 +938,30 @@ namespace DorraVex.Core.Packages
 				}
 				currentChangeResults.AddChange(args.Schema);
 			};
-			SchemaSaved += (sender, args) => {
+			SchemaSaving += schemaSavingHandler;
+			EventHandler<PackageStorageSchemaSavingEventArgs> schemaSavedHandler = (sender, args) => {
 				currentChangeResults.AddChange(args.Schema);
 			};
-			AssemblySaved += (sender, args) => {
+			SchemaSaved += schemaSavedHandler;
+			EventHandler<PackageStorageAssemblySavedEventArgs> assemblySavedHandler = (sender, args) => {
 				currentChangeResults.AddChange(args.Assembly);
 			};
-			SqlScriptSaved += (sender, args) => {
+			AssemblySaved += assemblySavedHandler;
+			EventHandler<PackageSqlScriptSavedEventArgs> sqlScriptSavedHandler = (sender, args) => {
 				currentChangeResults.AddChange(args.SqlScript);
 			};
-			SchemaDataSaved += (sender, args) => {
+			SqlScriptSaved += sqlScriptSavedHandler;
+			EventHandler<PackageSchemaDataSavedEventArgs> schemaDataSavedHandler = (sender, args) => {
 				currentChangeResults.AddChange(args.SchemaData);
 			};
-			FileContentChanged += (sender, args) => {
+			SchemaDataSaved += schemaDataSavedHandler;
+			EventHandler<FileContentSavedEventArgs> fileContentChangedHandler = (sender, args) => {
 				FileContentDescriptor fileContent = args.FileContent;
 				MarkAsConflictedIfExists(fileContent, conflictPaths);
 				currentChangeResults.AddChange(fileContent);
 			};
-			ResourceSaved += (sender, args) => {
+			FileContentChanged += fileContentChangedHandler;
+			EventHandler<PackageStorageResourceSavingEventArgs> resourceSavedHandler = (sender, args) => {
 				Package package = args.Package;
 				// The package change entry is created if it is absent, so the resource items
 				// always have a parent entry to go under.
@@ -965,9 +971,23 @@ namespace DorraVex.Core.Packages
 				AddResourceChangesToPackageChanges(package.CoreResources, packageChange.Items,
 					descriptor => new PackageStorageChange((CoreResourceDescriptor)descriptor));
 			};
+			ResourceSaved += resourceSavedHandler;
 			// The abstract Save raises the events above. changeResults is filled by the handlers
 			// during this call.
-			var isPackageSaved = Save(packageContentProvider);
+			bool isPackageSaved;
+			try {
+				isPackageSaved = Save(packageContentProvider);
+			} finally {
+				PackageSaving -= packageSavingHandler;
+				PackageSaved -= packageSavedHandler;
+				SchemaSaving -= schemaSavingHandler;
+				SchemaSaved -= schemaSavedHandler;
+				AssemblySaved -= assemblySavedHandler;
+				SqlScriptSaved -= sqlScriptSavedHandler;
+				SchemaDataSaved -= schemaDataSavedHandler;
+				FileContentChanged -= fileContentChangedHandler;
+				ResourceSaved -= resourceSavedHandler;
+			}
 			changeResults = currentChangeResults;
 			LogInfoOperationEnd();
 			return isPackageSaved;
