@@ -42,8 +42,8 @@ namespace DorraVex.Core.Packages
 		/// </summary>
 		public bool IsReady {
 			get {
-				// Not-installed and virtual packages are never ready, whatever their version.
-				if (State == PackageState.NotInstalled || State == PackageState.Virtual) {
+				// Not-installed packages are never ready, whatever their version.
+				if (State == PackageState.NotInstalled) {
 					return false;
 				}
 				// A package carrying the empty version is treated as not ready.
