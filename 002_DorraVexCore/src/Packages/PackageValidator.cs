@@ -1694,8 +1694,8 @@ namespace DorraVex.Core.Packages
 					});
 					package.PackageData.ForEach(data => {
 						CheckNoDataSchemaDependencyBroken(package, abovePackages, data);
-						// Uses currentPackage rather than the package that owns the data.
-						CheckNoLookupColumnsReferencesBroken(currentPackage, abovePackages, data);
+						// Uses the package that owns the data.
+						CheckNoLookupColumnsReferencesBroken(package, abovePackages, data);
 					});
 					package.SqlScripts.ForEach(sql => {
 						CheckNoSqlScriptDependenciesBroken(package, abovePackages, sql);
