@@ -288,11 +288,10 @@ namespace DorraVex.Core
 			string userName = authData.UserName;
 			ValidatePassword(authData.UserPassword, userConnection, userName);
 			SaveCurrentUserPreviousPassword(userConnection, userName);
-			// This lookup matches the name exactly, while the update below matches it
-			// case-insensitively.
+			// This lookup matches the name case-insensitively, as does the update below.
 			Guid contactId = (new Select(userConnection)
 				.Column("SysAdminUnit", "ContactId").From("SysAdminUnit")
-				.Where("SysAdminUnit", "Name").IsEqual(Column.Parameter(userName))
+				.Where(Func.Upper("Name")).IsEqual(Func.Upper(Column.Parameter(userName)))
 			as Select)
 			.ExecuteScalar<Guid>();
 			Update update = new Update(userConnection, "SysAdminUnit")
