@@ -506,8 +506,8 @@ namespace DorraVex.Core.Process
 			}
 			foreach (EntityColumnMappingItem item in collectionMapping) {
 				ProcessSchemaParameterValue targetValue = item.Value;
-				// Mapping items with no value are treated like script items; reading
-				// targetValue.Value then requires a non-null value.
+				// Mapping items with no value are treated like script items with an empty
+				// value.
 				if (targetValue == null || targetValue.Source == ProcessSchemaParameterValueSource.Script) {
 					SchemaColumnInfo schemaColumnInfo = GetSchemaColumnInfo(item.SchemaUId, string.Empty, 
 						item.ColumnMetaPath);
@@ -516,9 +516,9 @@ namespace DorraVex.Core.Process
 					var parameterInfo = new ProcessParameterInfo {
 						Name = targetParameterName,
 						Source = ProcessSchemaParameterValueSource.Script,
-						Value = targetValue.Value,
+						Value = targetValue?.Value ?? string.Empty,
 						DataValueTypeUId = schemaColumnInfo.DataValueTypeUId,
-						InitialValue = targetValue.Value,
+						InitialValue = targetValue?.Value ?? string.Empty,
 						InitialSource = ProcessSchemaParameterValueSource.Script,
 						ErrorInfo = schemaColumnInfo.ErrorInfo
 					};
@@ -657,9 +657,10 @@ namespace DorraVex.Core.Process
 			// A value that is exactly one parameter macro, after trimming braces, zero-width
 			// spaces and spaces, is treated as a plain binding and rewritten to a Mapping source
 			// pointing at that target path; any other text stays a Script with its macro map.
-			if (GetIsProcessParameterBinding(parameterMapData, parameterInfo.InitialValue)) {
-				// The binding check guarantees exactly one map entry, and a non-null map, when the
-				// value is a single macro.
+			if (parameterPathMacrosMap != null
+					&& GetIsProcessParameterBinding(parameterMapData, parameterInfo.InitialValue)) {
+				// The binding check guarantees exactly one map entry when the value is a single
+				// macro.
 				KeyValuePair<string, string> parameterMapInfo = parameterPathMacrosMap.First();
 				parameterInfo.Value = parameterMapInfo.Key;
 				parameterInfo.Source = ProcessSchemaParameterValueSource.Mapping;
