@@ -364,8 +364,11 @@ namespace DorraVex.Core.Process
 
 		private bool TryGetCachedFlowSchema(out FlowSchema flowSchema) {
 			if (_isInitializedFlowSchemaData) {
-				flowSchema = FlowSchema.Deserialize(_flowSchemaData);
-				return true;
+				var flowSchemaData = _flowSchemaData;
+				if (flowSchemaData != null) {
+					flowSchema = FlowSchema.Deserialize(flowSchemaData);
+					return true;
+				}
 			}
 			flowSchema = null;
 			return false;
