@@ -35,8 +35,8 @@ namespace DorraVex.Core.Process
 		/// <param name="source">The metadata manager element process schema that allows you to perform operations on schemas.</param>
 		/// <param name="isShallowClone">Indicates whether a clone is being created based on the schema process.</param>
 		public BaseProcessSchemaManagerItem(ISchemaManagerItem<TBaseProcessSchema> source, bool isShallowClone = false) : base(source, isShallowClone) {
-			// Clones also get a fresh empty descriptor rather than sharing the source's.
-			Descriptor = new SchemaManagerItemDescriptor();
+			// Clones keep the descriptor copied by the base constructor, or get an empty one if none was copied.
+			Descriptor = Descriptor ?? new SchemaManagerItemDescriptor();
 		}
 
 		#endregion
