@@ -575,8 +575,11 @@ namespace DorraVex.Core.Process
 
 			// Returns true with a null process when "HN1" exists but is empty; JSON is parsed when
 			// "HN1" holds data.
-			if (data.TryGetValue("HN1", out string paramsJson)
-					&& paramsJson.IsNullOrEmpty())
+			if (!data.TryGetValue("HN1", out string paramsJson))
+			{
+				return false;
+			}
+			if (paramsJson.IsNullOrEmpty())
 			{
 				return true;
 			}
