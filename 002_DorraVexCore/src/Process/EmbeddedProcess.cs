@@ -85,12 +85,9 @@ namespace DorraVex.Core.Process
 		/// </summary>
 		protected override bool CompleteProcess() {
 
-			// Completion counts as success only if stored property data existed; a missing entry
-			// throws ItemNotFoundException.
-			return UserConnection.ProcessEngine.RemoveProcessPropertiesData(InstanceUId)
-				? true
-				: throw new ItemNotFoundException(new LocalizableString("DorraVex.Core",
-					"MetaItemCollection.Exception.ItemNotFoundBy.UId"), InstanceUId.ToString());
+			// Stored property data is removed if present; a missing entry does not block completion.
+			UserConnection.ProcessEngine.RemoveProcessPropertiesData(InstanceUId);
+			return true;
 		}
 
 		/// <summary>
