@@ -107,10 +107,10 @@ namespace DorraVex.Core.Process
 				if (!_isParentSchemaInitialized) {
 					Guid emptyUId = Guid.Empty;
 					// With no explicit parent UId the owner's parent events schema is used; when
-					// the owner's parent is null this line throws NullReferenceException.
+					// the owner's parent is null the default below applies.
 					if (emptyUId.Equals(ParentSchemaUId)) {
 						if (OwnerSchema != null) {
-							_parentSchema = OwnerSchema.ParentProcessBasedSchema.EventsProcessSchema;
+							_parentSchema = OwnerSchema.ParentProcessBasedSchema?.EventsProcessSchema;
 						}
 					} else if (_parentSchema == null && OwnerSchema != null && OwnerSchema.ParentProcessBasedSchema != null) {
 						_parentSchema = OwnerSchema.ParentProcessBasedSchema.EventsProcessSchema;
@@ -279,14 +279,14 @@ namespace DorraVex.Core.Process
 			if (!HasUserDefinedCode) {
 				return;
 			}
+			string userDefinedCode = UserDefinedCode;
 			savingAction(schemaContentSaver => {
 				var descriptor = CreateContentDescriptor();
-				// The code is captured by the closure; it is read when the caller runs the action.
-				schemaContentSaver.SaveCs(descriptor, _userDefinedCode.ToStream());
+				// The code is captured before the action is handed to the caller.
+				schemaContentSaver.SaveCs(descriptor, userDefinedCode.ToStream());
 			});
-			// Cleared to empty, not null, so later reads return empty instead of reloading from
-			// storage.
-			_userDefinedCode = string.Empty;
+			// Cleared to null, so later reads reload from storage.
+			_userDefinedCode = null;
 		}
 
 		internal string ForceGetUserDefinedCode() {
