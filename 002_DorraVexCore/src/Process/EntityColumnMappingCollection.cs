@@ -160,10 +160,12 @@ namespace DorraVex.Core.Process
 				string reservedDisplayValue = value.DisplayValue;
 				// Value and DisplayValue are blanked so the serialized parameterValue carries only
 				// metadata; they are stored separately as possibly localizable entries. The
-				// blanked values are not restored, so the items in this collection lose them.
+				// blanked values are restored after serialization, so the items keep them.
 				value.Value = string.Empty;
 				value.DisplayValue = string.Empty;
 				string valueToSave = SerializeObject(value);
+				value.Value = reservedValue;
+				value.DisplayValue = reservedDisplayValue;
 				// Manual productivity optimization.
 				bool isLocaizable = !value.IsFormula;
 				if (isLocaizable) {
