@@ -68,6 +68,7 @@ namespace DorraVex.Core.Process
 			InstanceParameterStore = flowElement.InstanceParameterStore;
 			FlowService = flowElement.FlowService;
 			IgnoreErrors = flowElement.IgnoreErrors;
+			IsUsedInEventSubProcess = flowElement.IsUsedInEventSubProcess;
 		}
 
 		#endregion
