@@ -776,6 +776,10 @@ namespace DorraVex.Core.Process
 				SetParameterValue(processUId, parameterPath, (LocalizableString) (object) value);
 				return;
 			}
+			if (type.IsEnum) {
+				SetParameterValue(processUId, parameterPath, (Enum) (object) value);
+				return;
+			}
 			if (SetValue(processUId, parameterPath, value, type, true)) {
 				return;
 			}
