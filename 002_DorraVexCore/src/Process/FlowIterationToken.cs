@@ -32,12 +32,13 @@ namespace DorraVex.Core.Process
         #region Constructors: Private
 
         /// <summary>
-        /// Only IterableElementUId is copied; Type is left at its default in the clone.
+        /// IterableElementUId and Type are copied to the clone.
         /// </summary>
         private FlowIterationToken(FlowIterationToken source)
             : base(source)
         {
             IterableElementUId = source.IterableElementUId;
+            Type = source.Type;
         }
 
         #endregion
