@@ -34,8 +34,7 @@ namespace DorraVex.Core.Process
 		private Dictionary<Guid, EventBasedGatewayInfo> _eventBasedGateways;
 		/// <summary>
 		/// Keyed by schema activity, so each activity with multi-instance options is registered
-		/// once per generator; a second Generate on the same instance would throw on the duplicate
-		/// key, because this map is never cleared.
+		/// once per generation; Generate clears this map before each run.
 		/// </summary>
 		private readonly Dictionary<ProcessSchemaActivity, FlowElement> _multiInstanceElements =
 			new Dictionary<ProcessSchemaActivity, FlowElement>();
@@ -384,8 +383,9 @@ namespace DorraVex.Core.Process
 		/// Generates schema by metadata.
 		/// </summary>
 		public override FlowSchema Generate() {
-			// Clears the gateway info so a repeated Generate starts from an empty set.
+			// Clears the gateway info and multi-instance map so a repeated Generate starts from an empty set.
 			EventBasedGateways.Clear();
+			_multiInstanceElements.Clear();
 			var flowSchema = new FlowSchema(Schema.Id, Schema.Name);
 			var sequenceFlowGroups = new Dictionary<Guid, SequenceFlowGroup>();
 			foreach (ProcessSchemaFlowElement schemaFlowElement in Schema.FlowElements) {
