@@ -165,7 +165,7 @@ namespace DorraVex.Core.Process
 				BaseProcessSchemaElement processSchemaElement = processSchema.BaseElements.GetByName(elementName);
 				UpdateProcessSchemaElement(processSchemaElement, formulaValue);
 				// A conditional flow stores the formula as its condition and reports a Boolean
-				// type. The parameter is then kept on the schema, still created with the requested
+				// type. The parameter is then kept on the schema, created with the Boolean
 				// type.
 				if (processSchemaElement is ProcessSchemaConditionalFlow) {
 					valueTypeUId = DataValueType.BooleanDataValueTypeUId;
@@ -174,7 +174,7 @@ namespace DorraVex.Core.Process
 				}
 			}
 			var processParameter = ForceGetProcessParameter(parametrizedElement ?? (IProcessElementMetaInfo)processSchema, parameterName,
-				formulaValue, resultDataValueTypeUId);
+				formulaValue, valueTypeUId);
 			string metaPath = parametrizedElement == null
 				? GetProcessParameterPath(processParameter.UId)
 				: GetProcessParameterPath(processParameter.UId, parametrizedElement.UId);
