@@ -128,10 +128,13 @@ namespace DorraVex.Core.Process
 			int spacing = LaneSpacingBetween;
 			while (laneSets.Count > 1) {
 				ProcessSchemaLaneSet laneSet = laneSets[1];
-				// ConvertLaneElement reparents the lane; the loop relies on that to empty
-				// laneSet.Lanes, since nothing here removes the lane from it.
+				// ConvertLaneElement reparents the lane; the lane is then moved from
+				// laneSet.Lanes to the main set, which empties laneSet.Lanes.
 				while (laneSet.Lanes.Count > 0){
-					ConvertLaneElement(laneSet.Lanes[0], laneSet, mainLaneSet);
+					ProcessSchemaLane lane = laneSet.Lanes[0];
+					ConvertLaneElement(lane, laneSet, mainLaneSet);
+					laneSet.Lanes.Remove(lane);
+					mainLaneSet.Lanes.Add(lane);
 				}
 				// The merged height grows by each removed set plus one gap: 100 and 80 give 100 +
 				// 5 + 80 = 185.
