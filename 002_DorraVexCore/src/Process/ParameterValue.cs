@@ -28,7 +28,7 @@ namespace DorraVex.Core.Process
 					return;
 				}
 				// A value set again after Created stays Created rather than becoming Modified.
-				State = State == ParameterChangeState.Loaded
+				State = State == ParameterChangeState.Loaded || State == ParameterChangeState.Modified
 					? ParameterChangeState.Modified
 					: ParameterChangeState.Created;
 				_value = value;
