@@ -67,7 +67,7 @@ namespace DorraVex.Core.Process
 			// The copy is cloned only if the source already holds a process, so cloning never
 			// triggers lazy creation on the source.
 			IsEventsProcessSchemaInitialized = source.IsEventsProcessSchemaInitialized;
-			if (IsEventsProcessSchemaInitialized) {
+			if (IsEventsProcessSchemaInitialized && source.EventsProcessSchema != null) {
 				_eventsProcessSchema = (EmbeddedProcessSchema)source.EventsProcessSchema.Clone();
 				// The clone still points at the source schema until its owner is reset to this
 				// copy.
@@ -238,8 +238,10 @@ namespace DorraVex.Core.Process
 
 		public override void GetMetaItems(ICollection<IMetaItem> metaItems) {
 			base.GetMetaItems(metaItems);
-			// There is no null check here, unlike WriteMetaData and GetSchemaReferences.
-			EventsProcessSchema.GetMetaItems(metaItems);
+			// A null process adds no meta items, as in WriteMetaData and GetSchemaReferences.
+			if (EventsProcessSchema != null) {
+				EventsProcessSchema.GetMetaItems(metaItems);
+			}
 		}
 
 		public void InitializeEventsProcessSchemaLocalizableValues() {
