@@ -90,7 +90,7 @@ namespace DorraVex.Core.Process
 			JsonWriter.WriteRaw(properties);
 			// Raw text does not change the underlying writer's state, so its next property would
 			// have no separator. The comma is added here instead.
-			if (isFirstProperty) {
+			if (isWriterClosedBracket) {
 				JsonWriter.WriteRaw(",");
 			}
 		}
