@@ -92,7 +92,7 @@ namespace DorraVex.Core.Process
 			DataValueType type = parameter.DataValueType;
 			Type parameterValueType = type.ValueType;
 			string propertyName = parameter.Name;
-			if (parameterValueType.IsSubclassOf(typeof(IMetaDataSerializable))) {
+			if (typeof(IMetaDataSerializable).IsAssignableFrom(parameterValueType)) {
 				writeParameterMethodBody = new Collection<string> {
 					propertyName + ".WritePropertiesData(writer);"
 				};
