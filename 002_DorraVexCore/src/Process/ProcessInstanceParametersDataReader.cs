@@ -226,7 +226,7 @@ namespace DorraVex.Core.Process {
 		}
 
 		private object ConvertToEntityColumnMappingValues() {
-			var mappingCollection = EntityColumnMappingCollection.DeserializeValue(Enumerator.Current.SourceValue);
+			var mappingCollection = EntityColumnMappingCollection.DeserializeValue(CurrentParameter.SourceValue);
 			var result = new EntityColumnMappingValues(new Dictionary<string, object>(), new Dictionary<string, string>());
 			Dictionary<string, object> columnValues = result.Values;
 			foreach (var mappingItem in mappingCollection) {
@@ -552,7 +552,7 @@ namespace DorraVex.Core.Process {
 			// Entity and column mapping targets are built directly and skip the empty check, so
 			// they are produced even when the parameter has no value.
 			if (type == typeof(Core.Entities.Entity)) {
-				ProcessSchemaParameter parameter = Enumerator.Current;
+				ProcessSchemaParameter parameter = CurrentParameter;
 				return (TValue)_valueProvider.CreateEntity(parameter.ReferenceSchemaUId);
 			}
 			if (type == typeof(EntityColumnMappingValues)) {
