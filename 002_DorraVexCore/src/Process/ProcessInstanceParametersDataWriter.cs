@@ -350,12 +350,14 @@ namespace DorraVex.Core.Process
 
 		/// <summary>
 		/// Starts a composite object only if its path resolves and is mapped. ForceWrite is not
-		/// honoured here. An object that does not start leaves the current composite as it is, yet
-		/// its WriteFinishObject still pops or clears.
+		/// honoured here. An object that does not start leaves the current composite as it is and
+		/// saves it, so its WriteFinishObject restores it.
 		/// </summary>
 		public override void WriteStartObject(string name) {
 			if (!TryGetProcessParameterPath(name, out string parameterPath) ||
 				!_parameterStore.GetContainsMapPath(parameterPath)) {
+				_compositeObjectStack.Push(new Tuple<string, ProcessParameterInfo>(_compositeParameterPath,
+					_compositeParameterInfo));
 				return;
 			}
 			// Nested start: the outer composite is pushed so that the matching finish can restore
