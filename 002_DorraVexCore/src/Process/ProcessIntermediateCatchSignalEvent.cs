@@ -129,33 +129,40 @@ namespace DorraVex.Core.Process
 			base.ApplyPropertiesDataValues(reader);
 			var propertyName = reader.CurrentName;
 			switch (propertyName) {
-				case "Message": {
+				case "Message":
+				case MessagePropertyName: {
 					Message = reader.GetStringValue();
 					break;
 				}
-				case "WaitingRandomSignal": {
+				case "WaitingRandomSignal":
+				case WaitingRandomSignalPropertyName: {
 					WaitingRandomSignal = reader.GetBoolValue();
 					break;
 				}
-				case "WaitingEntitySignal": {
+				case "WaitingEntitySignal":
+				case WaitingEntitySignalPropertyName: {
 					WaitingEntitySignal = reader.GetBoolValue();
 					break;
 				}
-				case "EntitySignal": {
+				case "EntitySignal":
+				case EntitySignalPropertyName: {
 					EntitySignal = (Core.Entities.EntityChangeType)reader.GetIntValue();
 					break;
 				}
-				case "HasEntityColumnChange": {
+				case "HasEntityColumnChange":
+				case HasEntityColumnChangePropertyName: {
 					HasEntityColumnChange = reader.GetBoolValue();
 					break;
 				}
-				case "HasEntityFilters": {
+				case "HasEntityFilters":
+				case HasEntityFiltersPropertyName: {
 					HasEntityFilters = reader.GetBoolValue();
 					break;
 				}
 				// The "NewEntityChangedColumns" key fills EntityChangedColumns, not the
 				// NewEntityChangedColumns property.
-				case "NewEntityChangedColumns": {
+				case "NewEntityChangedColumns":
+				case EntityChangedColumnsPropertyName: {
 					EntityChangedColumns = reader.GetStringValue();
 					break;
 				}
