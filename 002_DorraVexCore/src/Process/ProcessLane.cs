@@ -2,6 +2,7 @@ namespace DorraVex.Core.Process
 {
 	using System;
 	using System.Collections.Generic;
+	using System.Globalization;
 	using System.Text;
 	using DorraVex.Common;
 	using DorraVex.Core;
@@ -167,9 +168,9 @@ namespace DorraVex.Core.Process
 				sb.Append("\"");
 				return;
 			}
-			// Other types, including numbers, are written with their default ToString, so decimals
-			// follow the current culture.
-			sb.Append(value);
+			// Other types, including numbers, are written with the invariant culture, so decimals
+			// always use a dot.
+			sb.Append(Convert.ToString(value, CultureInfo.InvariantCulture));
 		}
 
 		/// <summary>
