@@ -496,11 +496,11 @@ namespace DorraVex.Core.Process
 					context.VirtualKeyword + "EntityColumnMappingValues",
 					new Collection<string> {
 						string.Format("return {0} ?? ( {0} = new EntityColumnMappingValues (", context.FieldName),
-						"\tnew Dictionary<string, object>()",
-						"\tnew Dictionary<string, string>());"
+						"\tnew Dictionary<string, object>(),",
+						"\tnew Dictionary<string, string>()));"
 					},
 					new Collection<string> { string.Format("{0} = value;", context.FieldName) },
-					new FieldToken(context.FieldName, context.TypeName));
+					new FieldToken(context.FieldName, "EntityColumnMappingValues"));
 				return;
 			}
 			if (context.ValueType == typeof(DorraVex.Core.Entities.Entity)) {
