@@ -179,6 +179,7 @@ namespace DorraVex.Core.Process
 			IsCreatedInSvg = source.IsCreatedInSvg;
 			CultureName = source.CultureName;
 			MethodsBody = source.MethodsBody;
+			CompiledMethodsBody = source.CompiledMethodsBody;
 		}
 
 		#endregion
