@@ -72,12 +72,10 @@ namespace DorraVex.Core.Process
                 if (_isContainerInitialized && _container != null) {
                     return _container;
                 }
-                // This association assignment is overwritten by the branch below, so the container
-                // is still taken from ContainerUId.
+                // An association always belongs to the process schema itself.
                 if (this is ProcessSchemaAssociation) {
                     _container = ProcessSchema;
-                }
-                if (ContainerUId.Equals(ProcessSchema.UId)) {
+                } else if (ContainerUId.Equals(ProcessSchema.UId)) {
                     _container = ProcessSchema;
                 } else {
                     ProcessSchemaBaseElement container = ProcessSchema.FindBaseElementByUId(ContainerUId);
@@ -112,7 +110,7 @@ namespace DorraVex.Core.Process
             if (group != null) {
                 // A group whose ContainerUId names another group is also registered in that
                 // group's categorized elements.
-                var processSchemaGroup = ProcessSchema.GetBaseElementByUId(ContainerUId) as ProcessSchemaGroup;
+                var processSchemaGroup = ProcessSchema.FindBaseElementByUId(ContainerUId) as ProcessSchemaGroup;
                 processSchemaGroup?.CategorizedFlowElements.Add(this);
             }
         }
