@@ -47,8 +47,14 @@ namespace DorraVex.Core.Process
 
 		public ProcessSchemaConditionalFlow(ProcessSchemaConditionalFlow source)
 			: base(source) {
-			// The selected results and branching decisions are not copied, so a clone starts with
-			// them empty.
+			// The selected results and branching decisions are copied into new collections.
+			foreach (var item in source.ProcessActivitiesSelectedResults) {
+				ProcessActivitiesSelectedResults[item.Key] = item.Value == null ? null
+					: new System.Collections.ObjectModel.Collection<Guid>(new List<Guid>(item.Value));
+			}
+			foreach (var decision in source._matchBranchingDecisions) {
+				_matchBranchingDecisions.Add(decision);
+			}
 			Initialize();
 		}
 
