@@ -61,6 +61,8 @@ namespace DorraVex.Core.Process
 			// The parameter collection is copied only if the source has already created it;
 			// otherwise the copy builds it lazily on first access.
 			IsCollection = source.IsCollection;
+			DataStateName = source.DataStateName;
+			EntitySchemaUId = source.EntitySchemaUId;
 			ProcessSchemaParameterCollection sourceParameters = source._parameters;
 			if (sourceParameters != null) {
 				// The source collection's parent is switched to the source element's parent schema
@@ -168,9 +170,9 @@ namespace DorraVex.Core.Process
 		/// </summary>
 		public override void WriteMetaData(DataWriter writer) {
 			base.WriteMetaData(writer);
-			// The third argument is taken to be the default value; IsCollection passes true and
+			// The third argument is taken to be the default value; IsCollection passes false and
 			// DataStateName passes an empty string.
-			writer.WriteValue(IsCollectionPropertyName, IsCollection, true);
+			writer.WriteValue(IsCollectionPropertyName, IsCollection, false);
 			writer.WriteValue(DataStateNamePropertyName, DataStateName, string.Empty);
 			writer.WriteStartCollection(ParametersPropertyName);
 			Parameters.WriteMetaData(writer);
