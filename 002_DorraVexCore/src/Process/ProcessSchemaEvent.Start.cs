@@ -260,7 +260,7 @@ namespace DorraVex.Core.Process
 			// text into the explicit field. The copy then keeps that string even if its
 			// localizable filters later change.
 			EntityFilters = source.EntityFilters;
-			EntityChangedColumns = source.EntityChangedColumns;
+			EntityChangedColumns = new Collection<string>(new List<string>(source.EntityChangedColumns));
 			Initialize();
 		}
 
