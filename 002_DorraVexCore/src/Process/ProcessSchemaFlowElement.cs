@@ -275,6 +275,8 @@ namespace DorraVex.Core.Process
 			base.WriteMetaData(writer);
 			writer.WriteValue(IsExpandedPropertyName, IsExpanded, false);
 			writer.WriteValue(SizePropertyName, typeof(Size), Size, Size.Empty);
+			writer.WriteValue(ImageListPropertyName, ImageList ?? string.Empty, string.Empty);
+			writer.WriteValue(ImageNamePropertyName, ImageName ?? string.Empty, string.Empty);
 		}
 
 		public override void WriteUIData(DataWriter writer) {
