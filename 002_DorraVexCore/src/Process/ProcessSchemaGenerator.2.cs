@@ -321,7 +321,7 @@ namespace DorraVex.Core.Process
 								if(entitySchemaColumn != null) {
 									// The path built so far names the entity object that the
 									// column read goes on.
-									var parameterPath = propertyPath.ToString();
+									var parameterPath = propertyPath.ToString().TrimStart('.');
 									if(getDisplayPropertyPath) {
 										propertyPath.Append("." + (string)entitySchemaColumn.Caption);
 									} else {
