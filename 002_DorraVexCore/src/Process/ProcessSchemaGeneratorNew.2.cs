@@ -60,15 +60,15 @@ namespace DorraVex.Core.Process
 					GenerateEntityColumnMappingFieldName(parameter.Name, entitySchemaColumn.Name);
 				string columnValueType = GeneratorUtilities.GenerateTypeAlias(entitySchemaColumn.ValueType);
 				// A sampling mapping is stored as Func<Entity, object> and is added to the
-				// dictionary as is. Any other mapping is a typed Func<T>, which is wrapped so that
-				// it fits Func<object>.
+				// dictionary through a getter that returns that function. Any other mapping is a
+				// typed Func<T>, which is wrapped so that it fits Func<object>.
 				if (item.Value.Source == ProcessSchemaParameterValueSource.SamplingEntityMapping) {
 					string samplingEntityMappingFunctionType = "Func<Entity, object>";
 					// The new field is added to internalFields. The caller's collection therefore
 					// grows by one field for each mapping that resolves.
 					internalFields.Add(new CodeGenerator.FieldCollectionItem(columnDataValueFieldName,
 						samplingEntityMappingFunctionType));
-					getColumnValueFunctionsBody.AppendFormat("\t\t\t\t\t\t{0}.Add(\"{1}\", {1});\n",
+					getColumnValueFunctionsBody.AppendFormat("\t\t\t\t\t\t{0}.Add(\"{1}\", () => {1});\n",
 						"_getColumnValueFunctions", columnDataValueFieldName);
 				} else {
 					internalFields.Add(new CodeGenerator.FieldCollectionItem(columnDataValueFieldName,
@@ -283,7 +283,7 @@ namespace DorraVex.Core.Process
 					Collection<string> setPropertyBody = new Collection<string> {
 						string.Format("{0} = value;", parameterFieldName)
 					};
-					var classProperty = new CodeGenerator.PropertyCollectionItem(name, returnTypeAlias, isOverrided,
+					var classProperty = new CodeGenerator.PropertyCollectionItem(name, virtualDirective + returnTypeAlias, isOverrided,
 						new Collection<string>(new[] {
 							string.Format(getPropertyBodyFormat, parameterFieldName)
 						}), setPropertyBody,
@@ -390,7 +390,7 @@ namespace DorraVex.Core.Process
 					Collection<string> getPropertyBody = new Collection<string> {
 						string.Format("return {0} ?? ( {0} = new EntityColumnMappingValues (", parameterFieldName),
 						"\tnew Dictionary<string, object>(),",
-						"\tnew Dictionary<string, string>());"
+						"\tnew Dictionary<string, string>()));"
 					};
 					Collection<string> setPropertyBody = new Collection<string> {
 						string.Format("{0} = value;", parameterFieldName)
