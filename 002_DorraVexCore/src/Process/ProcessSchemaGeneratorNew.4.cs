@@ -572,7 +572,7 @@ namespace DorraVex.Core.Process
 				if (laneSet.IsInherited || laneSet.ParentLane == null) {
 					continue;
 				}
-				constructorBody.Add($"schema{laneSet.Name}.ParentLane = schema{laneSet.ParentLane.Name}();");
+				constructorBody.Add($"schema{laneSet.Name}.ParentLane = schema{laneSet.ParentLane.Name};");
 			}
 			foreach (ProcessSchemaLaneSet laneSet in processSchema.LaneSets) {
 				if (laneSet.IsInherited) {
@@ -580,7 +580,7 @@ namespace DorraVex.Core.Process
 				}
 				foreach (ProcessSchemaLane lane in laneSet.Lanes) {
 					if (lane.ChildLaneSet != null) {
-						constructorBody.Add($"schema{lane.Name}.ChildLaneSet = schema{lane.ChildLaneSet.Name}();");
+						constructorBody.Add($"schema{lane.Name}.ChildLaneSet = schema{lane.ChildLaneSet.Name};");
 					}
 				}
 			}
