@@ -296,18 +296,21 @@ namespace DorraVex.Core.Process {
 					if (intermediateCatchSignalEvent != null) {
 						PrepareNextIntermediateCatchSignalEvent(flowNode, intermediateCatchSignalEvent, executedMethodBody,
 							flowNodeIsConditional);
+						flowNodeIsConditional = false;
 						continue;
 					}
 					var intermediateCatchTimerEvent = targetFlowNode as ProcessSchemaIntermediateCatchTimerEvent;
 					if (intermediateCatchTimerEvent != null) {
 						PrepareNextIntermediateCatchTimerEvent(flowNode, intermediateCatchTimerEvent, executedMethodBody,
 							flowNodeIsConditional);
+						flowNodeIsConditional = false;
 						continue;
 					}
 					var intermediateCatchMessageEvent = targetFlowNode as ProcessSchemaIntermediateCatchMessageEvent;
 					if (intermediateCatchMessageEvent != null) {
 						PrepareNextIntermediateCatchMessageEvent(flowNode, intermediateCatchMessageEvent, executedMethodBody,
 							flowNodeIsConditional);
+						flowNodeIsConditional = false;
 						continue;
 					}
 				}
