@@ -134,9 +134,9 @@ namespace DorraVex.Core.Process
 			}
 			set
 			{
-				// Assigning the same instance is a no-op; otherwise the ID is kept in step and the
-				// cache is marked valid.
-				if (ReferenceEquals(_attachedTo, value))
+				// Assigning the already cached instance is a no-op; otherwise the ID is kept in step
+				// and the cache is marked valid.
+				if (_isAttachedToInitialized && ReferenceEquals(_attachedTo, value))
 				{
 					return;
 				}
