@@ -73,6 +73,10 @@ namespace DorraVex.Core.Process
 			Size = source.Size;
 			ChildLaneSetUId = source.ChildLaneSetUId;
 			LaneSetUId = source.LaneSetUId;
+			IsUsedParentUserContexts = source.IsUsedParentUserContexts;
+			foreach (ProcessSchemaUserContext userContext in source.UserContexts) {
+				UserContexts.Add(new ProcessSchemaUserContext(userContext));
+			}
 		}
 
 		#endregion
