@@ -371,7 +371,7 @@ namespace DorraVex.Core.Process
 				.ExecuteScalar<Guid>();
 			var sysSchema = new SysSchema(userConnection);
 			if (id.IsEmpty()) {
-				sysSchema.Id = id;
+				sysSchema.Id = Guid.NewGuid();
 				sysSchema.UId = processSchema.UId;
 				sysSchema.ManagerName = this.Name;
 			} else {
