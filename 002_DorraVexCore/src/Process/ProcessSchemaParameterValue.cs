@@ -536,10 +536,9 @@ namespace DorraVex.Core.Process {
 			info.AddValue("DataValueTypeUId", dataValueTypeUId);
 			info.AddValue("ReferenceSchemaUId", ReferenceSchemaUId);
 			info.AddValue("DisplayValue", DisplayValue);
-			// Only the LocalizableParameterValuesList type writes the collection. Other complex
-			// types write MetaDataValue and Value, while the constructor expects the collection
-			// for all complex types.
-			if (dataValueTypeUId == DataValueType.LocalizableParameterValuesListDataValueTypeUId) {
+			// Complex localizable types write the collection. Other types write MetaDataValue
+			// and Value, as the constructor expects.
+			if (DataValueType.GetIsComplexLocalizableValueType(dataValueTypeUId)) {
 				info.AddValue("LocalizableCollectionValue", LocalizableCollectionValue);
 			} else {
 				info.AddValue("MetaDataValue", MetaDataValue);
