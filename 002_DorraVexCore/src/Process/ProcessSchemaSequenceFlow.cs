@@ -90,10 +90,12 @@ namespace DorraVex.Core.Process
 			VisualType = source.VisualType;
 			SourceSequenceFlowPointLocalPosition = source.SourceSequenceFlowPointLocalPosition;
 			TargetSequenceFlowPointLocalPosition = source.TargetSequenceFlowPointLocalPosition;
+			SequenceFlowStartPointPosition = source.SequenceFlowStartPointPosition;
+			SequenceFlowEndPointPosition = source.SequenceFlowEndPointPosition;
 			CurveCenterPosition = source.CurveCenterPosition;
 			// The bend points go into a new collection, so editing the copy's points leaves the
 			// source's points unchanged.
-			_polylinePointPositions = new Collection<Point>(source.PolylinePointPositions);
+			_polylinePointPositions = new Collection<Point>(new List<Point>(source.PolylinePointPositions));
 			Initialize();
 		}
 
