@@ -91,9 +91,9 @@ namespace DorraVex.Core.Process
 		/// <exclude/>
 		public override void WriteMetaData(DataWriter writer) {
 			base.WriteMetaData(writer);
-			// True is the omit-default while new events start as false. So a true value is never
-			// written, and a false one always is.
-			writer.WriteValue(IsInterruptingPropertyName, IsInterrupting, true);
+			// False is the omit-default, matching new events, so only a true value is
+			// written.
+			writer.WriteValue(IsInterruptingPropertyName, IsInterrupting, false);
 		}
 
 		/// <exclude/>
