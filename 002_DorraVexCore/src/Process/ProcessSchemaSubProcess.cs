@@ -67,6 +67,7 @@ namespace DorraVex.Core.Process
 		public ProcessSchemaSubProcess(ProcessSchemaSubProcess source) : base(source) {
 			SchemaUId = source.SchemaUId;
 			TriggeredByEvent = source.TriggeredByEvent;
+			UseLastSchemaVersion = source.UseLastSchemaVersion;
 			if (source._flowElements != null) {
 				_flowElements = new ProcessSchemaFlowElementCollection(source._flowElements);
 			}
