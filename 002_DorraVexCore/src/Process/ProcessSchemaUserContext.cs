@@ -44,11 +44,13 @@ namespace DorraVex.Core.Process
 		}
 
 		/// <summary>
-		/// Only the client unit UId is copied; Parameters are not, so a clone starts with an empty
-		/// parameter collection.
+		/// Copies the client unit UId and a clone of each parameter of the source.
 		/// </summary>
 		public ProcessSchemaUserContext(ProcessSchemaUserContext source) : base(source) {
 			ClientUnitSchemaUId = source.ClientUnitSchemaUId;
+			foreach (ProcessSchemaParameter parameter in source.Parameters) {
+				Parameters.Add((ProcessSchemaParameter)parameter.Clone());
+			}
 		}
 		#endregion
 
