@@ -372,7 +372,7 @@ namespace DorraVex.Core.Process
 				WriteDefValues = false
 			};
 			using (var writer = new JsonDataWriter(settings, new System.IO.StringWriter(sb))) {
-				WritePropertiesData(writer);
+				WritePropertiesData(writer, writeFlowElements);
 			}
 			return sb.ToString();
 		}
