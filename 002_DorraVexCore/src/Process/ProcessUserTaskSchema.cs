@@ -183,6 +183,12 @@ namespace DorraVex.Core.Process
 				NotificationImage = new LocalizableImage(source.NotificationImage);
 			}
 			Color = source.Color;
+			ExecuteBody = source.ExecuteBody;
+			SerializeToDB = source.SerializeToDB;
+			IsUserTask = source.IsUserTask;
+			EnableCustomEventHandlers = source.EnableCustomEventHandlers;
+			IsPartial = source.IsPartial;
+			HasUserDefinedCode = source.HasUserDefinedCode;
 			UsageType = source.UsageType;
 			EntitySchemaUId = source.EntitySchemaUId;
 			IsInteractive = source.IsInteractive;
@@ -568,17 +574,16 @@ namespace DorraVex.Core.Process
 		}
 		
 		// Does nothing when HasUserDefinedCode is false. After the caller runs the save, the cache
-		// is set to an empty string, so later reads of UserDefinedCode return empty until reloaded
-		// via ForceGetUserDefinedCode or assignment.
+		// is cleared, so the next read of UserDefinedCode loads the stored content again.
 		internal void SaveUserDefinedCode(Action<Action<ISchemaContentSaver>> savingAction) {
 			if (!HasUserDefinedCode) {
 				return;
 			}
 			savingAction.Invoke(schemaContentSaver => {
 				var contentDescriptor = CreateContentDescriptor();
-				schemaContentSaver.SaveCs(contentDescriptor, StringUtilities.ToStream(_userDefinedCode, null));
+				schemaContentSaver.SaveCs(contentDescriptor, StringUtilities.ToStream(UserDefinedCode, null));
 			});
-			_userDefinedCode = string.Empty;
+			_userDefinedCode = null;
 		}
 
 		internal string ForceGetUserDefinedCode() {
