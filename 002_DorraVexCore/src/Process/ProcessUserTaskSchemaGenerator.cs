@@ -427,14 +427,17 @@ namespace DorraVex.Core.Process {
 				Collection<MethodCollectionItem> protectedMethods) {
 			// Processes schema's parameters.
 			foreach (ProcessSchemaParameter schemaParameter in processTaskSchema.Parameters) {
-				// FindByName looks the name up in the same Parameters collection being iterated,
-				// so parentParameter is normally the same parameter. Its DataValueType and Caption
-				// are then compared against themselves.
-				ProcessSchemaParameter parentParameter = processTaskSchema.Parameters.FindByName(schemaParameter.Name);
+				// FindByName looks the name up in the parent schema's Parameters, so parentParameter
+				// is the inherited definition whose DataValueType and Caption are compared.
+				var parentSchema = processTaskSchema.ParentSchema as ProcessUserTaskSchema;
+				ProcessSchemaParameter parentParameter = parentSchema?.Parameters.FindByName(schemaParameter.Name);
+				if (!schemaParameter.IsInherited || parentParameter == null) {
+					continue;
+				}
 				DataValueType parent = parentParameter.DataValueType;
 				DataValueType current = schemaParameter.DataValueType;
 				// Gets current parameter's DataValueType all properties.
-				System.Reflection.PropertyInfo[] properties = parent.GetType().GetProperties();
+				System.Reflection.PropertyInfo[] properties = current.GetType().GetProperties();
 				bool diffDataTypes = false;
 				bool diffCaption;
 				// DataValueTypes with different names count as different without comparing any
@@ -461,7 +464,7 @@ namespace DorraVex.Core.Process {
 					continue;
 				}
 				// Generates createParameter method for parameter by his DataValueType and Caption.
-				Type type = parent.GetType();
+				Type type = current.GetType();
 				var parameterBody = new Collection<string> {
 					"ProcessSchemaParameter parameter = base.Create" + parentParameter.Name + "Parameter();"
 				};
@@ -469,8 +472,8 @@ namespace DorraVex.Core.Process {
 					parameterBody.Add("parameter.DataValueType =");
 					// The override works on a clone from DataValueTypeManager so that the
 					// following property assignments do not change the shared type instance. The
-					// cast uses the runtime type name of the parent DataValueType.
-					parameterBody.Add("\tDataValueTypeManager.GetDataValueTypeClone(parameter.DataValueType.Name);");
+					// clone and the cast use the parameter's own DataValueType.
+					parameterBody.Add("\tDataValueTypeManager.GetDataValueTypeClone(\"" + current.Name + "\");");
 					parameterBody.Add(string.Format("{0} dataValueType = parameter.DataValueType as {0};", type.Name));
 					foreach (System.Reflection.PropertyInfo property in properties) {
 						if (property.Name == "Name") {
@@ -482,7 +485,7 @@ namespace DorraVex.Core.Process {
 						if (metaPropertyAttr == null) {
 							continue;
 						}
-						object value = property.ForceGetValue(parent);
+						object value = property.ForceGetValue(current);
 						//Passing property to parameterBody only if it is not default value.
 						if (!Equals(value, metaPropertyAttr.DefValue)) {
 							parameterBody.Add(string.Format("dataValueType.{0} = {1};", property.Name,
@@ -491,7 +494,7 @@ namespace DorraVex.Core.Process {
 					}
 				}
 				if (diffCaption) {
-					parameterBody.Add(string.Format("parameter.Caption = {0};", GeneratorUtilities.GenerateValue(parentParameter.Caption,
+					parameterBody.Add(string.Format("parameter.Caption = {0};", GeneratorUtilities.GenerateValue(schemaParameter.Caption,
 										null, 3)));
 				}
 				parameterBody.Add("return parameter;");
