@@ -18,6 +18,7 @@ namespace DorraVex.Core.Process
 		/// </summary>
 		public BranchingDecision(BranchingDecision cv) : base(cv) {
 			Caption = cv.Caption;
+			DefChecked = cv.DefChecked;
 		}
 		#endregion
 
@@ -137,7 +138,7 @@ namespace DorraVex.Core.Process
 		/// <param name="writer">Data writer.</param>
 		public override void WriteMetaData(DataWriter writer) {
 			base.WriteMetaData(writer);
-			writer.WriteValue(DefCheckedPropertyName, DefChecked);
+			writer.WriteValue(DefCheckedPropertyName, DefChecked, false);
 		}
 
 		/// <summary>
