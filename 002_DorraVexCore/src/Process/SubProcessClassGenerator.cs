@@ -58,11 +58,15 @@ namespace DorraVex.Core.Process
 				PropertyCollectionItem propertyCollectionItem = data.Item3;
 				// With no value but a property, the call targets the private GetXInitialValue
 				// method that WritePrivateMethods emits for the same tuple.
-				if ((parameterValue == null) && (propertyCollectionItem != null)) {
+				if ((parameterValue == null) && (propertyCollectionItem != null) &&
+						!CollectionUtilities.IsNullOrEmpty(propertyCollectionItem.GetValueBody)) {
 					string methodName = GetPropertyInitialValueMethodName(parameterName);
 					parameterValue = methodName + "()";
 				}
-				// A null value with no property is written as an empty argument.
+				// With neither a value nor a getter method there is nothing to set.
+				if (parameterValue == null) {
+					continue;
+				}
 				methodBody.Add(string.Format("SetParameterValue(\"{0}\", {1});", parameterName, parameterValue));
 			}
 			var item = new MethodCollectionItem("InitializeParameterValues", true, string.Empty,
