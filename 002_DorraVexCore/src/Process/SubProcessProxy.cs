@@ -102,10 +102,10 @@ namespace DorraVex.Core.Process {
 		}
 
 		/// <summary>
-		/// IsForceLogging has no entry in _lazyProperties, so this getter throws
-		/// KeyNotFoundException when called.
+		/// IsForceLogging has no entry in _lazyProperties, so this getter reads it from the
+		/// nested instance.
 		/// </summary>
-		internal override bool IsForceLogging => GetLazyValue<bool>(nameof(IsForceLogging));
+		internal override bool IsForceLogging => Instance.IsForceLogging;
 
 		internal override ProcessParametersDataWriterSettings ProcessParametersDataWriterSettings => Instance.ProcessParametersDataWriterSettings;
 
