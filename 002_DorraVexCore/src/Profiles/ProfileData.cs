@@ -44,8 +44,10 @@ namespace DorraVex.Core.Profiles
 				writer.WriteStartObject(itemKey);
 				var values = item.Values;
 				foreach (var valueKey in values.Keys) {
-					// A null value would throw here, because its runtime type is taken with
-					// GetType.
+					// A null value has no runtime type to take with GetType, so it is not written.
+					if (values[valueKey] == null) {
+						continue;
+					}
 					writer.WriteValue(valueKey, values[valueKey].GetType(), values[valueKey], string.Empty);
 				}
 				writer.WriteFinishObject();
