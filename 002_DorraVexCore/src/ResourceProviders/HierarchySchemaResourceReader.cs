@@ -279,9 +279,9 @@ namespace DorraVex.Core.ResourceProviders {
 			Select resourceSelect = CreateBaseSelect();
 			resourceSelect.And("LocalizableValue", "SysPackageId").In(packageIdsSelect);
 			AddSelectFilters(resourceSelect, resourceFilters);
-			// Package ordering applies only when more than one schema id is given. With one id,
-			// rows come in database order and the first row per key and culture is kept.
-			if (schemaHierarchyIds.Count() > 1) {
+			// Package ordering applies when more than one schema id or an extra package id is given.
+			// Otherwise rows come in database order and the first row per key and culture is kept.
+			if (schemaHierarchyIds.Count() > 1 || includeResourcesFromPackageId.IsNotEmpty()) {
 				resourceSelect = CreateOrderedByPackageResourcesSelect(resourceSelect);
 			}
 			_queryExecutor.ExecuteReader(resourceSelect, reader => ReadResources(reader, resourceDataAction));
