@@ -127,9 +127,9 @@ namespace DorraVex.Core
 			if (source.LocalizableStrings.Count > 0) {
 				_localizableStrings = new SchemaLocalizableStringCollection(source.LocalizableStrings) { ParentMetaSchema = this };
 			}
-			// A copy records the executing assembly version rather than the source's value, which
-			// makes GetIsPrefixRequired judge the copy by the current version.
-			CreatedInVersion = AssemblyUtilities.GetExecutingAssemblyVersion().ToString();
+			// A copy keeps the source's creation version, so GetIsPrefixRequired judges the copy
+			// the same way as the source.
+			CreatedInVersion = source.CreatedInVersion;
 		}
 
 		#endregion

@@ -327,10 +327,12 @@ namespace DorraVex.Core
 				processBasedSchema.EventsProcessSchema.RealUId = processBasedSchema.EventsProcessSchema.UId;
 			}
 			schema.SetDefInheritance();
-			// Schemas rebuilt from metadata keep their stored version and caption. Only new
-			// schemas get the running assembly version and a generated unique caption.
+			// The clone keeps the base schema's version, so the new schema takes the running
+			// assembly version; one rebuilt from metadata then reads its stored version over it.
+			schema.CreatedInVersion = AssemblyUtilities.GetExecutingAssemblyVersion().ToString();
+			// Schemas rebuilt from metadata keep their stored caption. Only new schemas get a
+			// generated unique caption.
 			if (!fromMetaData) {
-				schema.CreatedInVersion = AssemblyUtilities.GetExecutingAssemblyVersion().ToString();
 				Guid workspaceId = SystemUserConnectionInject.Workspace.Id;
 				string uniqueCaption = SchemaUniqueNameGenerator.CreateCaption(ItemCaption, Name, workspaceId);
 				ReflectionUtilities.SetPropertyValue(schema, "Caption", new LocalizableString(uniqueCaption));
