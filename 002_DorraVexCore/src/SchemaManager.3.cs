@@ -196,8 +196,8 @@ namespace DorraVex.Core
 
 		/// <summary>
 		/// Saves the schema row, content and generated sources inside one transaction. The commit
-		/// runs only when source generation was skipped or failed; when it was attempted and
-		/// succeeded, the method returns false before the commit, and the using block then disposes
+		/// runs only when source generation was skipped or succeeded; when it was attempted and
+		/// failed, the method returns false before the commit, and the using block then disposes
 		/// the executor without committing. In that case the item-saved event is not raised.
 		/// </summary>
 		private bool InternalSaveSchemaInDb(ISchemaManagerItem<TSchemaManagerSchema> designItem, bool removeDesignItem, UserConnection userConnection,
@@ -212,7 +212,7 @@ namespace DorraVex.Core
 					schemaInfo.IsSchemaNew = isNew;
 					SetMetaItemsCreatedInPackage(designItem.Instance, packageId);
 					SaveSchemaContent(designItem, schemaInfo, userConnection);
-					bool isGenerationFailed = false;
+					bool isGenerationSucceeded = false;
 					// Generation is skipped only for the manager named "EntitySchemaManager" when
 					// the package is an assembly package and the generator setting is off. Every
 					// other manager always generates.
@@ -220,12 +220,12 @@ namespace DorraVex.Core
 						|| Name != "EntitySchemaManager" 
 						|| (Name == "EntitySchemaManager" && !(schemaInfo.PackageType == PackageType.Assembly));
 					if (isGenerateSchemaSource) {
-						isGenerationFailed = GenerateSchemaSources(designItem.Instance, schemaInfo.SchemaId, userConnection);
+						isGenerationSucceeded = GenerateSchemaSources(designItem.Instance, schemaInfo.SchemaId, userConnection);
 					}
 					if (GlobalAppSettings.FeatureUseODataV4BackRefProperties) {
 						GenerateAdditionalSources(designItem.Instance, userConnection);
 					}
-					if (isGenerateSchemaSource && !isGenerationFailed) {
+					if (isGenerateSchemaSource && !isGenerationSucceeded) {
 						if (removeDesignItem) {
 							RemoveDesignedItemFromSessionData(designItem);
 						}
