@@ -44,6 +44,9 @@ namespace DorraVex.Core
 			Direction = source.Direction;
 			ValueTypeName = source.ValueTypeName;
 			IsParams = source.IsParams;
+			if (source.Caption != null) {
+				Caption = new LocalizableString(source.Caption);
+			}
 		}
 		#endregion
 		/// <summary>
