@@ -34,14 +34,16 @@ namespace DorraVex.Core
 
 		public SchemaUsing(string path)
 		{
+			Name = path;
 		}
 
 		/// <summary>
-		/// Path is accepted but not stored by these constructors.
+		/// Path is stored as the name.
 		/// </summary>
 		public SchemaUsing(string alias, string path)
 		{
 			Alias = alias;
+			Name = path;
 		}
 
 		public SchemaUsing(SchemaUsing source) : base(source)
