@@ -52,13 +52,8 @@ namespace DorraVex.Core
 
 			systemUserConnection = CreateScopedSystemUserConnection();
 
-			// Reusing the existing weak reference updates the slot already seen by this flow.
-			if (_instance.Value != null) {
-				_instance.Value.SetTarget(systemUserConnection);
-			} else {
-				var systemUserConnectionWeakReference = new WeakReference<SystemUserConnection>(systemUserConnection);
-				_instance.Value = systemUserConnectionWeakReference;
-			}
+			// A fresh weak reference keeps the new connection local to this flow.
+			_instance.Value = new WeakReference<SystemUserConnection>(systemUserConnection);
 			// The login runs after the connection is stored, since it asks for the system user connection.
 			if (_doLogin) {
 				systemUserConnection.Login(null, null);
