@@ -81,6 +81,7 @@ namespace DorraVex.Core.SystemSettings.Cache
 				}
 				else
 				{
+					cache = new Dictionary<TKey, TValue>(cache, cache.Comparer);
 					cache.Remove(key);
 					TValue valueFromDb = loader.Load(key);
 					if (valueFromDb != null)
