@@ -1417,12 +1417,10 @@ namespace DorraVex.Core
 		/// </summary>
 		private DBExecutor GetOrCreateExecutorWithMars(QueryKind queryKind) {
 			DBExecutor dbExecutor;
-			if (!_dbExecutors.TryGetValue(queryKind, out dbExecutor)) {
-				lock (_lock) {
-					if (!_dbExecutors.TryGetValue(queryKind, out dbExecutor)) {
-						dbExecutor = (DBExecutor) Activator.CreateInstance(DBExecutorType, this, queryKind);
-						_dbExecutors[queryKind] = dbExecutor;
-					}
+			lock (_lock) {
+				if (!_dbExecutors.TryGetValue(queryKind, out dbExecutor)) {
+					dbExecutor = (DBExecutor) Activator.CreateInstance(DBExecutorType, this, queryKind);
+					_dbExecutors[queryKind] = dbExecutor;
 				}
 			}
 			return dbExecutor;
