@@ -61,11 +61,13 @@ namespace DorraVex.Core
 
 		/// <summary>
 		/// A shallow clone leaves _items null, so Items is rebuilt lazily on first access.
-		/// AutoValues and Flags are not copied here.
+		/// AutoValues and Flags are copied from the source.
 		/// </summary>
 		public ValueListSchema(ValueListSchema source, bool isShallowClone) : base(source) {
 			_valueListSchemaManager = source.ValueListSchemaManager;
 			ParentSchemaUId = source.ParentSchemaUId;
+			AutoValues = source.AutoValues;
+			Flags = source.Flags;
 			if (!isShallowClone) {
 				_items = new ValueListSchemaItemCollection(source.Items);
 			}
@@ -226,9 +228,10 @@ namespace DorraVex.Core
 
 		public override void WriteMetaData(DataWriter writer) {
 			base.WriteMetaData(writer);
+			writer.WriteValue(ParentSchemaUIdPropertyName, ParentSchemaUId, Guid.Empty);
 			// AutoValues is written with a default of true, unlike Flags.
 			writer.WriteValue(AutoValuesPropertyName, AutoValues, true);
-			writer.WriteValue(FlagsPropertyName, Flags);
+			writer.WriteValue(FlagsPropertyName, Flags, false);
 			writer.WriteStartCollection(ItemsPropertyName);
 			Items.WriteMetaData(writer);
 			writer.WriteFinishCollection();
