@@ -137,10 +137,10 @@ namespace DorraVex.Core
 		#region Methods: Public
 
 		/// <summary>
-		/// Returns a fresh empty item; no fields of this item are copied.
+		/// Returns a copy of this item with a new UId.
 		/// </summary>
 		public override object Clone() {
-			return new ValueListSchemaItem();
+			return new ValueListSchemaItem(this);
 		}
 
 		public override void WriteMetaData(DataWriter writer) {
