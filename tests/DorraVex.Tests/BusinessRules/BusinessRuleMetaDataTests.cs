@@ -97,6 +97,14 @@ namespace DorraVex.Tests.BusinessRules
 		}
 
 		[Fact]
+		public void Case_CloneThenEditCondition_LeavesSourceCondition() {
+			BusinessRuleCase ruleCase = CreateCase(new DefaultValueBusinessRuleAction());
+			var copy = (BusinessRuleCase)ruleCase.Clone();
+			((ComparisonBusinessRuleCondition)copy.Condition).RightExpression = CreateConstant("Integer", 5);
+			Assert.Equal(4, ((ConstantBusinessRuleExpression)((ComparisonBusinessRuleCondition)ruleCase.Condition).RightExpression).Value);
+		}
+
+		[Fact]
 		public void Action_DefaultsOmittedOnWrite_OthersKeptOnRead() {
 			string metaData = Write(CreateCase(new DefaultValueBusinessRuleAction()));
 			Assert.DoesNotContain("Enabled", metaData);
