@@ -68,6 +68,16 @@ namespace DorraVex.Tests.PostgreSql
 		}
 
 		[Fact]
+		public void Close_ThenRollback_UndoesInsert() {
+			DBExecutor dbExecutor = _userConnection.EnsureDBConnection();
+			dbExecutor.Close();
+			dbExecutor.StartTransaction();
+			Guid id = InsertUnit("Rolled back after close");
+			dbExecutor.RollbackTransaction();
+			Assert.Null(SelectName(id));
+		}
+
+		[Fact]
 		public void OffsetFetch_ReturnsPageInOrder() {
 			string prefix = "Page " + Guid.NewGuid() + " ";
 			foreach (string letter in new[] { "D", "B", "A", "C" }) {
