@@ -3,6 +3,7 @@ namespace DorraVex.Tests.DB
 	using System;
 	using System.Collections.Generic;
 	using System.Data;
+	using System.Text;
 	using DorraVex.Core;
 	using DorraVex.Core.DB;
 	using DorraVex.Core.Entities;
@@ -106,6 +107,18 @@ namespace DorraVex.Tests.DB
 			} finally {
 				GlobalAppSettings.UseDbStructureReaderInComparer = false;
 			}
+		}
+
+		[Fact]
+		public void ForeignKey_CascadeColumnBesideHierarchyColumn_DeletesCascaded() {
+			EntitySchema schema = CreateSchema();
+			schema.HierarchyColumn = schema.AddColumn("Lookup", "Parent");
+			schema.HierarchyColumn.ReferenceSchema = schema;
+			EntitySchemaColumn ownerColumn = schema.Columns.GetByName("Owner");
+			ownerColumn.IsCascade = true;
+			var sb = new StringBuilder();
+			_userConnection.DBEngine.BuildCreateForeignKeySqlText(sb, new ForeignKeyAction(_userConnection, schema, ownerColumn));
+			Assert.EndsWith(" ON DELETE CASCADE", sb.ToString());
 		}
 
 		public void Dispose() {
