@@ -85,8 +85,8 @@ namespace DorraVex.Core
 		/// <param name="value">Значение объекта.</param>
 		/// <returns>Строка, которая должна отображаться для указанного значения объекта.</returns>
 		public override string GetDisplayValue(object value) {
-			// A value must be a DateTime here. A TimeSpan or null throws.
-			return ((DateTime)value).ToShortTimeString();
+			// A value must be a DateTime or null here. A TimeSpan throws.
+			return value != null ? ((DateTime)value).ToShortTimeString() : string.Empty;
 		}
 		
 		#endregion
