@@ -78,6 +78,17 @@ namespace DorraVex.Tests.PostgreSql
 		}
 
 		[Fact]
+		public void InsertCopy_InsertsEveryRow() {
+			var insert = new Insert(_userConnection).Into("SysAdminUnit");
+			foreach (string name in new[] { "Copied row 1", "Copied row 2" }) {
+				insert.Values()
+					.Set("Id", Column.Parameter(Guid.NewGuid()))
+					.Set("Name", Column.Parameter(NamePrefix + name));
+			}
+			Assert.Equal(2, new Insert(insert).Execute());
+		}
+
+		[Fact]
 		public void OffsetFetch_ReturnsPageInOrder() {
 			string prefix = "Page " + Guid.NewGuid() + " ";
 			foreach (string letter in new[] { "D", "B", "A", "C" }) {
