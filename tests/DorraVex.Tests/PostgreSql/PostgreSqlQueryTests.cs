@@ -89,6 +89,15 @@ namespace DorraVex.Tests.PostgreSql
 		}
 
 		[Fact]
+		public void GetDBRowsCount_ReturnsNumberOfRows() {
+			InsertUnit("Counted 1");
+			InsertUnit("Counted 2");
+			int count = new Select(_userConnection).Column(Func.Count("Id")).From("SysAdminUnit")
+				.ExecuteScalar<int>();
+			Assert.Equal(count, _userConnection.DBMetaScript.GetDBRowsCount("SysAdminUnit"));
+		}
+
+		[Fact]
 		public void OffsetFetch_ReturnsPageInOrder() {
 			string prefix = "Page " + Guid.NewGuid() + " ";
 			foreach (string letter in new[] { "D", "B", "A", "C" }) {
