@@ -23,7 +23,7 @@ namespace DorraVex.Core.Entities
 			
 			/// <summary>
 			/// Defaults to "DatePart"; SpecifyQueryAlias can replace it per instance, and the copy
-			/// constructor does not carry the replaced value over.
+			/// constructor carries the replaced value over.
 			/// </summary>
 			private string _queryAlias = "DatePart";
 
@@ -44,6 +44,7 @@ namespace DorraVex.Core.Entities
 			public EntitySchemaDatePartQueryFunction(EntitySchemaDatePartQueryFunction source)
 					: base(source) {
 				Interval = source.Interval;
+				_queryAlias = source._queryAlias;
 				if (source.Expression != null) {
 					Expression = new EntitySchemaQueryExpression(source.Expression);
 				}
