@@ -58,5 +58,14 @@ namespace DorraVex.Tests.Entities
 			Assert.Equal(new { Name = "Supervisor", Contact = "Supervisor" }, unit);
 		}
 
+		[Fact]
+		public void Linq_ChainedWhereWithOr_KeepsEarlierWhere() {
+			var names = new EntityQuery<SysAdminUnit>(_userConnection)
+				.Where(u => u.Name == "Supervisor")
+				.Where(u => u.Name == "NoSuchUnit1" || u.Name == "NoSuchUnit2")
+				.Select(u => u.Name);
+			Assert.Empty(names);
+		}
+
 	}
 }
