@@ -76,9 +76,10 @@ namespace DorraVex.Tests.DB
 			return userConnection;
 		}
 
-		private ISet<Guid> Read(UserConnection userConnection) {
+		private ISet<Guid> Read(UserConnection userConnection, bool filtersEnabled = true) {
 			var esq = new EntitySchemaQuery(_schema);
 			string idColumnName = esq.AddColumn("Id").Name;
+			esq.Filters.IsEnabled = filtersEnabled;
 			return new HashSet<Guid>(esq.GetEntityCollection(userConnection)
 				.Select(entity => entity.GetTypedColumnValue<Guid>(idColumnName))
 				.Where(_records.Contains));
@@ -110,6 +111,13 @@ namespace DorraVex.Tests.DB
 			AddRight(_records[1], _userId, 1, 0);
 			_system.DBSecurityEngine.SetEntitySchemaAdministratedByRecords(SchemaName, true);
 			Assert.Equal(new HashSet<Guid> { _records[1] }, Read(LogIn()));
+		}
+
+		[Fact]
+		public void Query_FiltersDisabled_UserStillReadsOnlyGrantedRecords() {
+			AddRight(_records[0], _userId, 1, 0);
+			_system.DBSecurityEngine.SetEntitySchemaAdministratedByRecords(SchemaName, true);
+			Assert.Equal(new HashSet<Guid> { _records[0] }, Read(LogIn(), false));
 		}
 
 	}
