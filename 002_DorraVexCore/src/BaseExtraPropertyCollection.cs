@@ -341,10 +341,15 @@ namespace DorraVex.Core
 
 		protected override void SetItem(int index, T item) {
 			// The old item's name is evicted before the new one is added, so replacing an item
-			// with one of the same name works.
-			_columnsCacheByName.Remove(this[index].Name);
-			_columnsCacheByName.Add(item.Name, item);
+			// with one of the same name works. An item still held at another position keeps its key.
+			T oldItem = this[index];
 			base.SetItem(index,item);
+			if (!Contains(oldItem)) {
+				_columnsCacheByName.Remove(oldItem.Name);
+			}
+			if (_columnsCacheByName.Find(item.Name) == null) {
+				_columnsCacheByName.Add(item.Name, item);
+			}
 		}
 
 		public override T FindByName(string name) {
