@@ -89,6 +89,26 @@ namespace DorraVex.Tests.Core
 		}
 
 		[Fact]
+		public void MoveUp_DesignedSchemaColumnsAreStillFoundByUId() {
+			var manager = (EntitySchemaManager)_userConnection.GetSchemaManager("EntitySchemaManager");
+			var schema = (EntitySchema)((ISchemaManager)manager).CreateSchema("UsrMoved", null, _userConnection, true).Instance;
+			EntitySchemaColumn title = schema.AddColumn("MediumText", "UsrTitle");
+			EntitySchemaColumn amount = schema.AddColumn("Money", "UsrAmount");
+			schema.Columns.MoveUp(amount);
+			Assert.Same(title, schema.Columns.FindByUId(title.UId));
+		}
+
+		[Fact]
+		public void MoveUp_DesignedSchemaColumnsAreStillFoundByName() {
+			var manager = (EntitySchemaManager)_userConnection.GetSchemaManager("EntitySchemaManager");
+			var schema = (EntitySchema)((ISchemaManager)manager).CreateSchema("UsrMoved", null, _userConnection, true).Instance;
+			EntitySchemaColumn title = schema.AddColumn("MediumText", "UsrTitle");
+			EntitySchemaColumn amount = schema.AddColumn("Money", "UsrAmount");
+			schema.Columns.MoveUp(amount);
+			Assert.Same(title, schema.Columns.FindByName("UsrTitle"));
+		}
+
+		[Fact]
 		public void SaveSchema_SchemaOfCoreParentLoadsBackWithItsContactLookup() {
 			var manager = (EntitySchemaManager)_userConnection.GetSchemaManager("EntitySchemaManager");
 			Assert.True(manager.IsInheritedFrom(Constants.SysAdminUnitSchemaUId, Constants.SysBaseLookupSchemaUId));
