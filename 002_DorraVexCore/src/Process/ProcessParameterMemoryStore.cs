@@ -365,6 +365,12 @@ namespace DorraVex.Core.Process
 				return;
 			}
 
+			if (type.IsEnum)
+			{
+				SetParameterValue(processUId, parameterPath, (Enum)(object)value);
+				return;
+			}
+
 			// This branch writes the value but does not record the path, so ContainsParameterPath
 			// and GetParameterValue will not see it. The cast fails unless T is exactly a mapped
 			// type.
