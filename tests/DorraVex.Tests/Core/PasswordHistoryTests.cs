@@ -55,5 +55,16 @@ namespace DorraVex.Tests.Core
 			}
 		}
 
+		[Fact]
+		public void UpdatePassword_NameInOtherCase_WritesUsersContactAsModifier() {
+			UserConnection userConnection = LogInNewUser();
+			string name = userConnection.CurrentUser.Name;
+			Assert.True(PasswordUtilities.UpdatePassword(userConnection,
+				new AuthData { UserName = name.ToUpperInvariant(), UserPassword = "Secret-2" }));
+			var select = new Select(_app.UserConnection).Column("ModifiedById").From("SysAdminUnit")
+				.Where("Name").IsEqual(Column.Parameter(name)) as Select;
+			Assert.Equal(userConnection.CurrentUser.ContactId, select.ExecuteScalar<Guid>());
+		}
+
 	}
 }
