@@ -144,5 +144,15 @@ namespace DorraVex.Tests.Process
 			Assert.Equal((SchemaName, ProcessStatus.Running), (process.Schema.Name, process.Status));
 		}
 
+		[Fact]
+		public void SetParameterValue_ConcreteEnumValue_IsStoredAsEnum() {
+			var stateService = new FlowEngineStateService(null, DorraVex.Core.Store.Store.Cache,
+				new PersistentStoreDBProvider(_userConnection, "SysPrcPersistentStore"));
+			Guid processUId = Guid.NewGuid();
+			stateService.SetParameterValue(processUId, "Status", ProcessStatus.Done);
+			Assert.True(stateService.TryGetParameterValue(processUId, "Status", out Enum value));
+			Assert.Equal(ProcessStatus.Done, value);
+		}
+
 	}
 }
