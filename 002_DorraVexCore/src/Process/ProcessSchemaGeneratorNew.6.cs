@@ -245,7 +245,7 @@ namespace DorraVex.Core.Process {
 			// just "Result".
 			string parameterName = StringUtilities.IsNullOrEmpty(flowElementName) ? parameter.Name :
 				string.Join(".", new string[] {flowElementName, parameter.Name});
-			if (valueType.IsSubclassOf(typeof(IMetaDataSerializable))) {
+			if (typeof(IMetaDataSerializable).IsAssignableFrom(valueType)) {
 				writeParameters = new Collection<string> {parameterName + ".WritePropertiesData(writer);"};
 				readParameters = new Collection<string> {parameterName + ".ReadPropertiesData(reader);"};
 			} else if (dataType.Name == "Object") {
