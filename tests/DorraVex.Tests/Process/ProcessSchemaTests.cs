@@ -126,5 +126,18 @@ namespace DorraVex.Tests.Process
 			Assert.NotNull(compilation.GetTypeByMetadataName(_manager.Namespace + ".UsrProcessTest"));
 		}
 
+		[Fact]
+		public void GeneratedSource_LaneWithChildLaneSet_Compiles() {
+			ProcessSchema schema = CreateSchema();
+			ProcessSchemaLane lane = schema.LaneSets.First().Lanes.First();
+			var childLaneSet = new ProcessSchemaLaneSet(schema) { UId = Guid.NewGuid(), Name = "LaneSet2", ParentLane = lane };
+			lane.ChildLaneSet = childLaneSet;
+			schema.LaneSets.Add(childLaneSet);
+			var resource = _manager.GetSchemaCodeGeneratorResource(schema, Guid.NewGuid());
+			EntityCollection sources = _manager.GetGenerator(_userConnection).GenerateSources(resource);
+			CSharpCompilation compilation = GeneratedSources.Compile(sources, schema.Name, resource.ParentName);
+			Assert.Empty(compilation.GetDiagnostics().Where(d => d.Severity == DiagnosticSeverity.Error));
+		}
+
 	}
 }
