@@ -135,7 +135,7 @@ namespace DorraVex.Core.Process
 				return _childLaneSet;
 			}
 			set {
-				if (ReferenceEquals(_childLaneSet, value)) {
+				if (_isChildLaneSetInitialized && ReferenceEquals(_childLaneSet, value)) {
 					return;
 				}
 				_childLaneSet = value;
@@ -174,7 +174,7 @@ namespace DorraVex.Core.Process
 				return _laneSet;
 			}
 			set {
-				if (ReferenceEquals(_laneSet, value)) {
+				if (_isLaneSetInitialized && ReferenceEquals(_laneSet, value)) {
 					return;
 				}
 				_laneSet = value;
