@@ -121,7 +121,7 @@ namespace DorraVex.Core.Process
 				return _sourceRef;
 			}
 			set {
-				if (_sourceRef == value) {
+				if (_isSourceRefInitialized && _sourceRef == value) {
 					return;
 				}
 				// Setting the node directly updates only the cached node and its id. It does not
@@ -172,7 +172,7 @@ namespace DorraVex.Core.Process
 				return _targetRef;
 			}
 			set {
-				if (_targetRef == value) {
+				if (_isTargetRefInitialized && _targetRef == value) {
 					return;
 				}
 				// Changes the cached target and its id without updating any node's Incomings.
