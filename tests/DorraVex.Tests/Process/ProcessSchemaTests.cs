@@ -139,5 +139,27 @@ namespace DorraVex.Tests.Process
 			Assert.Empty(compilation.GetDiagnostics().Where(d => d.Severity == DiagnosticSeverity.Error));
 		}
 
+		/// <summary>
+		/// The script task's conditional flow to a message catch event closes its block, so the task's next
+		/// target is written unwrapped.
+		/// </summary>
+		[Fact]
+		public void GeneratedSource_ConditionalFlowToCatchEventThenAnotherTarget_Compiles() {
+			ProcessSchema schema = CreateSchema();
+			ProcessSchemaFlowElement script = schema.FlowElements.GetByName("ScriptTask1");
+			ProcessSchemaFlowElement end = schema.FlowElements.GetByName("End1");
+			var catchEvent = new ProcessSchemaIntermediateCatchMessageEvent(schema) {
+				UId = Guid.NewGuid(), Name = "CatchMessage1", ContainerUId = script.ContainerUId
+			};
+			schema.FlowElements.Add(catchEvent);
+			AddFlow(schema, script, catchEvent, ProcessSchemaEditSequenceFlowType.Conditional,
+				"[#" + schema.Parameters.First().GetMetaPath() + "#] > 1");
+			AddFlow(schema, script, end, ProcessSchemaEditSequenceFlowType.Sequence, null);
+			var resource = _manager.GetSchemaCodeGeneratorResource(schema, Guid.NewGuid());
+			EntityCollection sources = _manager.GetGenerator(_userConnection).GenerateSources(resource);
+			CSharpCompilation compilation = GeneratedSources.Compile(sources, schema.Name, resource.ParentName);
+			Assert.Empty(compilation.GetDiagnostics().Where(d => d.Severity == DiagnosticSeverity.Error));
+		}
+
 	}
 }
