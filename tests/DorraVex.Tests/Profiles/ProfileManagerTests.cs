@@ -76,6 +76,17 @@ namespace DorraVex.Tests.Profiles
 		}
 
 		[Fact]
+		public void SaveProfile_ItemWithNullValue_SavesTheOtherValues() {
+			ProfileManager manager = _userConnection.ProfileManager;
+			Guid objectId = Guid.NewGuid();
+			ProfileData profile = CreateProfile(objectId, 120);
+			profile["Grid"].Values["Filter"] = null;
+			Assert.True(manager.SaveProfile(_userConnection, profile, "Columns"));
+			Assert.Equal(120, Convert.ToInt32(ReadProfile(objectId, "Columns")["Grid"].Values["Width"]));
+			manager.ClearProfile(_userConnection, new[] { objectId });
+		}
+
+		[Fact]
 		public void Profile_IsKeptPerContact_AnotherContactDoesNotReadIt() {
 			Guid objectId = Guid.NewGuid();
 			Guid contactId = Guid.NewGuid();
