@@ -48,6 +48,18 @@ namespace DorraVex.Tests.CodeGeneration
 		}
 
 		[Fact]
+		public void ValueListSchema_SerializeThenDeserialize_KeepsParentSchemaUId() {
+			var manager = (ValueListSchemaManager)_userConnection.GetSchemaManager("ValueListSchemaManager");
+			var schema = (ValueListSchema)((ISchemaManager)manager).CreateSchema("UsrColor", null, _userConnection, true)
+				.Instance;
+			Guid parentSchemaUId = Guid.NewGuid();
+			schema.ParentSchemaUId = parentSchemaUId;
+			ValueListSchema read =
+				DorraVex.Tests.Core.SchemaMetaDataTests.SerializeThenDeserialize(manager, _userConnection, schema);
+			Assert.Equal(parentSchemaUId, read.ParentSchemaUId);
+		}
+
+		[Fact]
 		public void ImageListSchema_SerializeThenDeserialize_KeepsItems() {
 			var manager = (ImageListSchemaManager)_userConnection.GetSchemaManager("ImageListSchemaManager");
 			var schema = (ImageListSchema)((ISchemaManager)manager).CreateSchema("UsrIcons", null, _userConnection, true)
