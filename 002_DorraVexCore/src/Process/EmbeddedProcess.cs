@@ -227,7 +227,7 @@ namespace DorraVex.Core.Process
 			var jsonWriterSettings = new JsonDataWriterSettings {WriteDefValues = false};
 			using (var writer = new JsonDataWriter(jsonWriterSettings, new StringWriter(stringBuilder))) {
 				writer.WriteStartObject(Name);
-				WritePropertiesData(writer);
+				WritePropertiesData(writer, writeFlowElements);
 				writer.WriteFinishObject();
 			}
 			return stringBuilder.ToString();
