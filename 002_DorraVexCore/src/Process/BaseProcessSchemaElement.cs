@@ -45,6 +45,7 @@ namespace DorraVex.Core.Process
 
 		protected BaseProcessSchemaElement(BaseProcessSchemaElement source) : base(source) {
 			ContainerUId = source.ContainerUId;
+			UseBackgroundMode = source.UseBackgroundMode;
 			// The caption is copied into a new LocalizableString so the clone and the source do
 			// not share one caption object.
 			if (source.Caption != null) {
