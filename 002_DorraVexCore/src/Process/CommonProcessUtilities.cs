@@ -214,8 +214,8 @@ namespace DorraVex.Core.Process
 			else
 			{
 				//the following is correct as all remaining process activities are derived from Schema-activity couple classes
-				bool isComponentSetChild = processActivity.Owner != null && !(processActivity.Owner is ProcessComponentSet);
-				if (isComponentSetChild)
+				bool hasNonComponentSetOwner = processActivity.Owner != null && !(processActivity.Owner is ProcessComponentSet);
+				if (hasNonComponentSetOwner)
 				{
 					schemaName = processActivity.GetType().BaseType?.Name;
 				}

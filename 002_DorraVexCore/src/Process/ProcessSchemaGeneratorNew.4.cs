@@ -475,7 +475,7 @@ namespace DorraVex.Core.Process
 			// True when the schema's loop limit differs from the current engine's. Only then is
 			// "MaxLoopCount" kept off the exclusion list below, so a schema that matches the
 			// engine carries no value of its own.
-			bool isReduceSize = (processSchema.MaxLoopCount != engineMaxLoopCount);
+			bool differsFromEngineMaxLoopCount = (processSchema.MaxLoopCount != engineMaxLoopCount);
 
 			// Both method bodies are emitted as byte-array expressions and assigned to the Zip
 			// properties below. The plain and zip properties are excluded from the generic
@@ -494,7 +494,7 @@ namespace DorraVex.Core.Process
 					// the schema's MaxLoopCount property is set differently from the engine.
 					// During initialization, the value of the MaxLoopCount property of the schema is
 					// is recalculated, starting from the value of the MaxLoopCount property.
-					!isReduceSize ? "MaxLoopCount" : null,
+					!differsFromEngineMaxLoopCount ? "MaxLoopCount" : null,
 					"MethodsBody", "CompiledMethodsBody", "ZipMethodsBody", "ZipCompiledMethodsBody"
 				)
 			};

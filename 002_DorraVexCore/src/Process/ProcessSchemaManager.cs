@@ -601,14 +601,14 @@ namespace DorraVex.Core.Process
 		public override void Verify(ProcessStartType startType) {
 			// This is true unless the item is known to use the flow engine, so items with an
 			// unknown answer also take the compiled-instance path.
-			bool hasFlowEngine = !CommonProcessUtilities.TryGetCanUseFlowEngine(this, out var useFlowEngine) || !useFlowEngine;
-			if (hasFlowEngine && SafeInstance == null) {
+			bool needsCompiledInstance = !CommonProcessUtilities.TryGetCanUseFlowEngine(this, out var useFlowEngine) || !useFlowEngine;
+			if (needsCompiledInstance && SafeInstance == null) {
 				Assembly assemblyForInitialize = Manager.IsAssemblyInitialized ? Manager.Assembly : null;
 				Instance = (ProcessSchema)Manager.InitializeSafeSchema(this, assemblyForInitialize);
 			}
 			// Still having no instance means the process cannot run. Named invalid elements are
 			// reported first, and otherwise the process is reported as not published.
-			if (hasFlowEngine && Instance == null) {
+			if (needsCompiledInstance && Instance == null) {
 				List<string> invalidElementNames = Manager.GetInstanceFromMetaData(UId).GetInvalidElementNames();
 				if (invalidElementNames.IsNotEmpty()) {
 					throw new ProcessSchemaNotValidException(invalidElementNames);
