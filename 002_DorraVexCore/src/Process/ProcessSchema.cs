@@ -1122,8 +1122,8 @@ namespace DorraVex.Core.Process
 			} else {
 				var group = baseElement as ProcessSchemaGroup;
 				if (group != null) {
-					foreach (ProcessSchemaBaseElement probm in group.CategorizedFlowElements) {
-						PrepareForRemoveElement(probm, dependedElements);
+					foreach (ProcessSchemaBaseElement categorizedElement in group.CategorizedFlowElements) {
+						PrepareForRemoveElement(categorizedElement, dependedElements);
 					}
 				} else {
 					var parametrizedElement = baseElement as IParametrizedProcessSchemaElement;
