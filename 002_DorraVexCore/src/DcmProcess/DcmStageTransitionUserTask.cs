@@ -50,7 +50,7 @@ namespace DorraVex.Core.DcmProcess
 			// Only targets placed after this stage in the Stages order and not alternative count,
 			// so the walk never goes backwards and always ends.
 			int position = Stages.IndexOf(stage);
-			var nextNexts = connections.Where(
+			var nextConnections = connections.Where(
 				item => {
 					if (item.Source != stage.UId) {
 						return false;
@@ -61,7 +61,7 @@ namespace DorraVex.Core.DcmProcess
 					var targetStage = Stages.GetByUId(item.Target);
 					return Stages.IndexOf(targetStage);
 				});
-			return nextNexts;
+			return nextConnections;
 		}
 
 		#endregion
