@@ -619,8 +619,8 @@ namespace DorraVex.Core.Entities
 			}
 			CoalesceQueryFunction function = new CoalesceQueryFunction();
 			bool allExpressionsIsNull = true;
-			foreach (EntitySchemaQueryExpression faqExpression in Expressions) {
-				QueryColumnExpression expr = faqExpression.CreateQueryColumnExpression(dbSecurityEngine);
+			foreach (EntitySchemaQueryExpression argumentExpression in Expressions) {
+				QueryColumnExpression expr = argumentExpression.CreateQueryColumnExpression(dbSecurityEngine);
 				function.Expressions.Add(expr);
 				if (!IsExpressionNull(expr)) {
 					allExpressionsIsNull = false;
