@@ -75,7 +75,7 @@ namespace DorraVex.Core.DB {
 			rightId = Guid.NewGuid();
 			var now = new QueryParameter("now", DateTime.Now, "DateTime");
 			var currentUserId = new QueryParameter("currentUserId", _currentUserId);
-			var insert = (Insert)new Insert(UserConnection)
+			var insert = new Insert(UserConnection)
 				.Into("SysEntitySchemaColumnRight")
 					.Set("Id", Column.Parameter(rightId))
 					.Set("CreatedOn", now)
@@ -209,7 +209,7 @@ namespace DorraVex.Core.DB {
 			var currentUserId = new QueryParameter("currentUserId", _currentUserId);
 			// Id, Operation and RightLevel are left as named parameters. One insert object is
 			// reused, once for each operation.
-			var insert = (Insert)new Insert(UserConnection)
+			var insert = new Insert(UserConnection)
 				.Into("SysEntitySchemaRecordDefRight")
 					.Set("Id", new QueryParameter("Id", null))
 					.Set("CreatedOn", now)
@@ -259,7 +259,7 @@ namespace DorraVex.Core.DB {
 			}
 			var now = new QueryParameter("now", DateTime.Now, "DateTime");
 			var currentUserId = new QueryParameter("currentUserId", _currentUserId);
-			var insert = (Insert)new Insert(UserConnection)
+			var insert = new Insert(UserConnection)
 				.Into("SysEntitySchemaRecordDefRight")
 					.Set("Id", new QueryParameter("Id", null))
 					.Set("CreatedOn", now)
@@ -305,7 +305,7 @@ namespace DorraVex.Core.DB {
 			}
 			var now = new QueryParameter("now", DateTime.Now, "DateTime");
 			var currentUserId = new QueryParameter("currentUserId", _currentUserId);
-			var insert = (Insert)new Insert(UserConnection)
+			var insert = new Insert(UserConnection)
 				.Into("SysEntitySchemaRecordDefRight")
 					.Set("Id", new QueryParameter("Id", null))
 					.Set("CreatedOn", now)
@@ -376,7 +376,7 @@ namespace DorraVex.Core.DB {
 			}
 			var now = new QueryParameter("now", DateTime.Now, "DateTime");
 			var currentUserId = new QueryParameter("currentUserId", _currentUserId);
-			var insert = (Insert)new Insert(UserConnection)
+			var insert = new Insert(UserConnection)
 				.Into("SysEntitySchemaRecordDefRight")
 					.Set("Id", new QueryParameter("Id", null))
 					.Set("CreatedOn", now)

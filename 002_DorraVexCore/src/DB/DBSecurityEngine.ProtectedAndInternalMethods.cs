@@ -34,8 +34,7 @@ namespace DorraVex.Core.DB
 				.From( "SysAdminOperationGrantee").As("MinPosition")
 				.InnerJoin("SysAdminUnitInRole").On("SysAdminUnitInRole", "SysAdminUnitRoleId").IsEqual("MinPosition", "SysAdminUnitId")
 				.Where("SysAdminUnitInRole", "SysAdminUnitId").IsEqual(Column.Parameter(_currentUserId))
-				.GroupBy("MinPosition", "SysAdminOperationId")
-				as Select;
+				.GroupBy("MinPosition", "SysAdminOperationId");
 			// Keeps only grantee rows whose Position equals that minimum. Distinct collapses rows
 			// that share the same operation and CanExecute value at that position.
 			Select adminOperationGrantee = (Select)new Select(UserConnection)
@@ -45,8 +44,7 @@ namespace DorraVex.Core.DB
 				.From("SysAdminOperationGrantee").As("OperationGrantee")
 				.InnerJoin(minAdminOperationPositions).As("MinPosition")
 				.On("MinPosition", "SysAdminOperationId").IsEqual("OperationGrantee", "SysAdminOperationId")
-				.And("MinPosition", "MinPosition").IsEqual("OperationGrantee", "Position")
-				as Select;
+				.And("MinPosition", "MinPosition").IsEqual("OperationGrantee", "Position");
 			// The left join keeps every operation code even when the user holds no grantee row for
 			// it, so the result always has a key for each operation.
 			Select sysAdminOperationGrantee = (Select)new Select(UserConnection)
@@ -55,8 +53,7 @@ namespace DorraVex.Core.DB
 				.Column(isSystemOperationsRestricted).As("UseSystemOperationRestrictions")
 				.From( "SysAdminOperation")
 				.LeftOuterJoin(adminOperationGrantee).As("OperationGrantee")
-				.On("SysAdminOperation", "Id").IsEqual("OperationGrantee", "SysAdminOperationId")
-				as Select;
+				.On("SysAdminOperation", "Id").IsEqual("OperationGrantee", "SysAdminOperationId");
 			Dictionary<string, bool> result = new Dictionary<string, bool>();
 			using (DBExecutor dbExecutor = UserConnection.EnsureDBConnection()) {
 				using (IDataReader dr = sysAdminOperationGrantee.ExecuteReader(dbExecutor)) {
@@ -134,7 +131,7 @@ namespace DorraVex.Core.DB
 					.Where("SysAdminUnitInRole", "SysAdminUnitId")
 						.IsEqual(new QueryParameter("CurrentUserIdParam", adminUnitGuid))
 					.And("SysAdminUnitInRole", "SysAdminUnitRoleId")
-					.IsEqual(recordRightSchemaName, "SysAdminUnitId") as Select;
+					.IsEqual(recordRightSchemaName, "SysAdminUnitId");
 						
 					// None and All add no filter. Any other value keeps only memberships whose
 					// Source bits overlap the requested flags. For example, Source 5 and flags 4
@@ -157,7 +154,7 @@ namespace DorraVex.Core.DB
 					.And(recordRightSchemaName, "RightLevel")
 						.IsGreaterOrEqual(Column.Const(1))
 					.And(recordRightSchemaName, "Operation")
-						.IsEqual(Column.Const((int)options.Operation)) as Select;
+						.IsEqual(Column.Const((int)options.Operation));
 			HintsHelper.SpecifyNoLockHints(innerSubQuery, hintIfMsSql: true);
 			result.Exists(innerSubQuery);
 			return result;
@@ -214,7 +211,7 @@ namespace DorraVex.Core.DB
 						.Where("SysAdminUnitInRole", "SysAdminUnitId").IsEqual(Column.Parameter(_currentUserId))
 						.And("SysAdminUnitInRole", "SysAdminUnitRoleId").IsEqual("MinRightPosition", "SysAdminUnitId") as Select)
 					.And("MinRightPosition", "SubjectSchemaUId").IsEqual(EntitySchemaOperationsRightSchemaName, "SubjectSchemaUId");
-			var select = (Select)new Select(UserConnection)
+			var select = new Select(UserConnection)
 				.Column("SubjectSchemaUId")
 				.Column("CanRead")
 				.Column("CanAppend")

@@ -315,7 +315,7 @@ namespace DorraVex.Core.DB
 			var delete = HintsHelper.WithHints(new Delete(UserConnection).From(recordRightsSchemaName), Hints.RowLock)
 				.Where("SysAdminUnitId").IsEqual(Column.Parameter(adminUnitId))
 				.And("RecordId").IsEqual(Column.Parameter(recordId))
-				.And("Operation").IsEqual(Column.Parameter((int)operation)) as Query;
+				.And("Operation").IsEqual(Column.Parameter((int)operation));
 			OperationLogger.Instance.LogEntitySchemaRecordRightDelete(UserConnection,
 				schemaName, recordRightsSchemaName, adminUnitId, operation, recordId);
 			delete.Execute();

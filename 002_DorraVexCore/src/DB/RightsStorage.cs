@@ -95,7 +95,7 @@ namespace DorraVex.Core.DB
 			var select = new Select(userConnection)
 					.Column("Id")
 					.Column("Code")
-					.From("SysEntitySchemaRecRightSource").WithHints(Hints.NoLock) as Select;
+					.From("SysEntitySchemaRecRightSource").WithHints(Hints.NoLock);
 			var entitySchemaRecordRightSource = new EntitySchemaRecordRightSource();
 			var initializedPropertiesCount = 0;
 			using (DBExecutor dbExecutor = userConnection.EnsureDBConnection()) {
