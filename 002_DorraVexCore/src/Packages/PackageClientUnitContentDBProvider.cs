@@ -40,7 +40,7 @@ namespace DorraVex.Core.Packages
 				).Where("SysSchemaContent", "ContentType")
 				.In(
 					Column.Parameter(SchemaContentType.Js),
-					Column.Parameter(SchemaContentType.Less)) as Select;
+					Column.Parameter(SchemaContentType.Less));
 		}
 
 		/// <summary>

@@ -210,7 +210,7 @@ namespace DorraVex.Core.Packages
 				.InnerJoin("SysPackage").On("SysPackage", "Id").IsEqual("SysSchema", SysPackageIdParameter)
 					.And("SysPackage", "SysWorkspaceId").IsEqual(new QueryParameter(userConnection.Workspace.Id))
 				.Where("SysSchema", "ExtendParent").IsEqual(Column.Parameter(false))
-					.And("SysSchema", SysSchemaNameParameter).In(Column.Parameters(schemaNames)) as Select;
+					.And("SysSchema", SysSchemaNameParameter).In(Column.Parameters(schemaNames));
 			result.InitializeParameters();
 			return result;
 		}
@@ -330,7 +330,7 @@ namespace DorraVex.Core.Packages
 					.Where(SysPackageIdParameter).IsEqual(new QueryParameter(SysPackageIdParameter, _sysPackageId, GuidTypeName))
 					.And(SysSchemaIdParameter).IsEqual(new QueryParameter(SysSchemaIdParameter, null, GuidTypeName))
 					.And(SysCultureIdParameter).IsEqual(new QueryParameter(SysCultureIdParameter, null, GuidTypeName))
-					.And(KeyNameParameter).IsEqual(new QueryParameter(KeyNameParameter, null, StringTypeName)) as Delete;
+					.And(KeyNameParameter).IsEqual(new QueryParameter(KeyNameParameter, null, StringTypeName));
 			AddNotChangedValuesExpressionIfNecessary(result, overwriteChangedValues);
 			result.InitializeParameters();
 			return result;
@@ -361,7 +361,7 @@ namespace DorraVex.Core.Packages
 				.Where(KeyNameParameter).IsEqual(new QueryParameter(KeyNameParameter, null, StringTypeName))
 					.And(SysPackageIdParameter).IsEqual(new QueryParameter(SysPackageIdParameter, _sysPackageId, GuidTypeName))
 					.And(SysCultureIdParameter).IsEqual(new QueryParameter(SysCultureIdParameter, null, GuidTypeName))
-					.And(SysSchemaIdParameter).IsEqual(new QueryParameter(SysSchemaIdParameter, null, GuidTypeName)) as Update;
+					.And(SysSchemaIdParameter).IsEqual(new QueryParameter(SysSchemaIdParameter, null, GuidTypeName));
 			AddNotChangedValuesExpressionIfNecessary(result, overwriteChangedValues);
 			result.InitializeParameters();
 			return result;
@@ -375,7 +375,7 @@ namespace DorraVex.Core.Packages
 				.Where(KeyNameParameter).IsEqual(new QueryParameter(KeyNameParameter, null, StringTypeName))
 					.And(SysPackageIdParameter).IsEqual(new QueryParameter(SysPackageIdParameter, _sysPackageId, GuidTypeName))
 					.And(SysCultureIdParameter).IsEqual(new QueryParameter(SysCultureIdParameter, null, GuidTypeName))
-					.And(SysSchemaIdParameter).IsEqual(new QueryParameter(SysSchemaIdParameter, null, GuidTypeName)) as Update;
+					.And(SysSchemaIdParameter).IsEqual(new QueryParameter(SysSchemaIdParameter, null, GuidTypeName));
 			AddNotChangedValuesExpressionIfNecessary(result, overwriteChangedValues);
 			result.InitializeParameters();
 			return result;
@@ -392,7 +392,7 @@ namespace DorraVex.Core.Packages
 				.And(SysPackageIdParameter).IsEqual(new QueryParameter(SysPackageIdParameter, _sysPackageId, GuidTypeName))
 				.And(SysCultureIdParameter).IsEqual(new QueryParameter(SysCultureIdParameter, null, GuidTypeName))
 				.And(ResourceManagerParameter).IsEqual(new QueryParameter(ResourceManagerParameter, null, StringTypeName))
-				.And("IsChanged").IsEqual(Column.Parameter(false)) as Update;
+				.And("IsChanged").IsEqual(Column.Parameter(false));
 			result.InitializeParameters();
 			return result;
 		}
@@ -405,7 +405,7 @@ namespace DorraVex.Core.Packages
 				.And(SysPackageIdParameter).IsEqual(new QueryParameter(SysPackageIdParameter, _sysPackageId, GuidTypeName))
 				.And(SysCultureIdParameter).IsEqual(new QueryParameter(SysCultureIdParameter, null, GuidTypeName))
 				.And(ResourceManagerParameter).IsEqual(new QueryParameter(ResourceManagerParameter, null, StringTypeName))
-				.And("IsChanged").IsEqual(Column.Parameter(false)) as Update;
+				.And("IsChanged").IsEqual(Column.Parameter(false));
 			result.InitializeParameters();
 			return result;
 		}
@@ -442,7 +442,7 @@ namespace DorraVex.Core.Packages
 				.Set(ModifiedByIdParameter, new QueryParameter(ModifiedByIdParameter, null))
 				.Where(SysPackageIdParameter).IsEqual(new QueryParameter(SysPackageIdParameter, _sysPackageId, GuidTypeName))
 					.And(SysSchemaIdParameter).IsEqual(new QueryParameter(SysSchemaIdParameter, null, GuidTypeName))
-					.And(SysCultureIdParameter).IsEqual(new QueryParameter(SysCultureIdParameter, null, GuidTypeName)) as Update;
+					.And(SysCultureIdParameter).IsEqual(new QueryParameter(SysCultureIdParameter, null, GuidTypeName));
 			result.InitializeParameters();
 			return result;
 		}
@@ -455,7 +455,7 @@ namespace DorraVex.Core.Packages
 				.Where(SysPackageIdParameter).IsEqual(new QueryParameter(SysPackageIdParameter, _sysPackageId, GuidTypeName))
 				.And(SysSchemaIdParameter).IsNull()
 				.And(SysCultureIdParameter).IsEqual(new QueryParameter(SysCultureIdParameter, null, GuidTypeName))
-				.And(ResourceManagerParameter).IsEqual(new QueryParameter(ResourceManagerParameter, null, StringTypeName)) as Update;
+				.And(ResourceManagerParameter).IsEqual(new QueryParameter(ResourceManagerParameter, null, StringTypeName));
 			result.InitializeParameters();
 			return result;
 		}

@@ -907,7 +907,7 @@ namespace DorraVex.Core.Packages
 			Dictionary<Guid, Package> packagesMap = GetPackagesMap(packages);
 			Select select = CreateWorkspaceSelect("SysPackageSqlScript")
 				.Column("SysPackageSqlScript", "DBEngineType").As("DBEngineType")
-				.Column("SysPackageSqlScript", "InstallType").As("InstallType") as Select;
+				.Column("SysPackageSqlScript", "InstallType").As("InstallType");
 			select.ExecuteReader(dataReader => {
 				FindPackage(packagesMap, dataReader)?.AddSqlScript(new SqlScriptDescriptor(
 						dataReader.GetColumnValue<Guid>("UId"), dataReader.GetColumnValue<string>("Name")) {

@@ -110,7 +110,7 @@ namespace DorraVex.Core.Packages
 		private DB.Insert InitializeSysInstalledPackageDataInsert() {
 			// The same parameter names double as column names, so renaming a constant changes both
 			// the column written and the parameter bound.
-			var insert = (Insert)new Insert(_userConnection)
+			var insert = new Insert(_userConnection)
 				.Into("SysInstalledPackageData")
 				.Set(SysSchemaIdParameterName, new QueryParameter(SysSchemaIdParameterName, null, GuidTypeName))
 				.Set(SysPackageIdParameterName, new QueryParameter(SysPackageIdParameterName, null, GuidTypeName))

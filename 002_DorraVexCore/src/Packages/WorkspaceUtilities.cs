@@ -1111,7 +1111,7 @@ namespace DorraVex.Core.Packages {
 			Update update = new Update(SystemUserConnection, tableName)
 				.Set(IsLockedParameterName, Column.Parameter(isLocked))
 				.Where("Id").In(Column.Parameters(packageElementIds)) as Update;
-			return update as Update;
+			return update;
 		}
 
 		#endregion
