@@ -952,7 +952,7 @@ namespace DorraVex.Core
 			IDictionary<Guid, int> packageHierarchy = GetTopologyPackagePositions(workspaceId);
 			IDictionary<string, DateTime> resourcesModifiedOn = GetLastSchemaResourceModification(SystemUserConnectionInject,
 				workspaceId);
-			var select = (Select)GetSysSchemaSelect(itemUId, workspaceId);
+			var select = GetSysSchemaSelect(itemUId, workspaceId);
 			// The reader and connection stay open only while the caller keeps enumerating, because
 			// this is an iterator; abandoning the enumeration early disposes them, and nothing
 			// here runs until the first MoveNext.
@@ -1062,7 +1062,7 @@ namespace DorraVex.Core
 				.And("SysSchema", "ManagerName").IsEqual(Column.Parameter(Name))
 				.OrderByAsc("SysSchema", SysSchemaNameParameterName)
 				.OrderByAsc("SysSchema", SysSchemaUIdParameterName)
-				.OrderByAsc("SysPackage", SysSchemaNameParameterName) as Select;
+				.OrderByAsc("SysPackage", SysSchemaNameParameterName);
 			// When itemUId is empty, the filter is skipped and every schema of this manager in the
 			// workspace is selected.
 			if (!GuidUtilities.IsEmpty(itemUId)) {

@@ -851,7 +851,7 @@ namespace DorraVex.Core
 		private ConcurrentDictionary<string, KeyValuePair<Guid, object>[]> GetAllCacheableSettingsValuesFromDb() {
 			Select settingsQuery = GetSettingsQueryColumns(new Select(this));
 			settingsQuery = GetSettingsQueryJoin(settingsQuery);
-			settingsQuery = GetIsCacheableSettingsQueryFilter(settingsQuery.Where()) as Select;
+			settingsQuery = GetIsCacheableSettingsQueryFilter(settingsQuery.Where());
 			// Get configuration items name and its position
 			settingsQuery = settingsQuery.OrderByAsc(SysSettingsCodeColumnName).OrderByAsc(SysSettingsValuePositionColumnName) as Select;
 			var tempDictionary = new Dictionary<string, Dictionary<Guid, object>>();

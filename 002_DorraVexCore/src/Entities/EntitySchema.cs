@@ -575,7 +575,7 @@ namespace DorraVex.Core.Entities
 				.And(Func.Cast("SysSchemaProperty", "Value", longTextDataValueType)).IsEqual(Column.Parameter("True")).And()
 				.OpenBlock("SysSchema", "Id").IsEqual(schemaIdParameter).Or().OpenBlock("SysSchema", "ParentId")
 				.IsEqual(schemaIdParameter).And("SysSchema", "ExtendParent").IsEqual(Column.Parameter(true)).CloseBlock().CloseBlock();
-			return select as Select;
+			return select;
 		}
 
 		private void InitializeIsTrackChangesInDBIncludeParentsSelect()

@@ -575,11 +575,11 @@ namespace DorraVex.Core.Process
 			// SysSchemaId matches the parameter and walks ParentId links down to all child process
 			// records.
 			if (string.IsNullOrEmpty(_sysProcessDataHierarchicalSelectText)) {
-				Select select = (Select)(new Select(systemUserConnection)
+				Select select = new Select(systemUserConnection)
 					.Column("SysProcessData", IdParameterName).As(IdParameterName)
 					.Column("SysProcessData", "ParentId").As("ParentId")
 					.Column("SysProcessData", SysSchemaIdParameterName).As(SysSchemaIdParameterName)
-					.From("SysProcessData"));
+					.From("SysProcessData");
 				select.InitializeParameters();
 				var queryOptions = new HierarchicalSelectOptions {
 					PrimaryColumnName = IdParameterName,

@@ -104,7 +104,7 @@ namespace DorraVex.Core.Process
 				.Into("SysProcessDisabled")
 				.Set("CreatedById", userIdParameter)
 				.Set("ModifiedById", userIdParameter)
-				.Set("SysSchemaId", disabledProcessId) as Insert;
+				.Set("SysSchemaId", disabledProcessId);
 			insert.InitializeParameters();
 			// The count check and the insert are separate queries, so two concurrent calls can
 			// both insert.

@@ -35,8 +35,7 @@ namespace DorraVex.Core.SystemSettings.DbLoaders
 				.Column("SysSettingsCode")
 				.Column("ReadOperationCode")
 				.Column("ReadWriteOperationCode")
-				.From("SysSettingsRights")
-				as Select;
+				.From("SysSettingsRights");
 		}
 		
 		private Select BuildSettingsRightsValueQuery(string code) {
