@@ -88,7 +88,7 @@ namespace DorraVex.Core
 			Collection<ProcessListener> processListeners) {
 			foreach (ProcessListener processListener in processListeners) {
 				string processDataUId = processListener.SysProcessDataId.ToString();
-				Process.Process childProcess = ((ProcessEngine)userConnection.ProcessEngine)
+				Process.Process childProcess = userConnection.ProcessEngine
 					.FindProcessByUId(processDataUId, true);
 				if (childProcess != null) {
 					Process.Process ownerProcess = childProcess.GetParentProcess();

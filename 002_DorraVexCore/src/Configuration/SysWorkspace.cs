@@ -361,7 +361,7 @@ namespace DorraVex.Core.Configuration
 						var recordId = converter.DBValueToGuid(reader["RecordId"]);
 						var entitySchemaUId = converter.DBValueToGuid(reader["EntitySchemaUId"]);
 						var changeType = (EntityChangeType)converter.DBValueToInt(reader["RecordChangeType"]);
-						((ProcessEngine)UserConnection.ProcessEngine).RemoveProcessListener(recordId, entitySchemaUId, processElementId,
+						UserConnection.ProcessEngine.RemoveProcessListener(recordId, entitySchemaUId, processElementId,
 							changeType, Id);
 					}
 				}

@@ -1426,7 +1426,7 @@ namespace DorraVex.Core.Entities
 		/// </summary>
 		private async Task<bool> InternalDeleteAsync(object keyValue, bool isSync) {
 			var primaryColumnValue = (Guid)keyValue;
-			_deleteProcessListeners = ((ProcessEngine)ProcessEngine).GetProcessListeners(UserConnection, this, primaryColumnValue, 
+			_deleteProcessListeners = ProcessEngine.GetProcessListeners(UserConnection, this, primaryColumnValue, 
 				EntityChangeType.Updated, false);
 			ProcessEngineUtilities.CheckEntityUsedByProcess(this, primaryColumnValue, _deleteProcessListeners);
 			Action runProcessListeners = GetProcessListenersRunner(EntityChangeType.Deleted);

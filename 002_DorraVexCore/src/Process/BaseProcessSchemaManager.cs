@@ -604,7 +604,7 @@ namespace DorraVex.Core.Process
 			IQueryExecutor queryExecutor = CreateQueryExecutor(userConnection);
 			queryExecutor.ExecuteReader(sysEntityCommonPrcElSelect, reader => {
 				while (reader.Read()) {
-					((ProcessEngine)userConnection.ProcessEngine).RemoveProcessListener(
+					userConnection.ProcessEngine.RemoveProcessListener(
 						dbTypeConverter.DBValueToGuid(reader["RecordId"]),
 						dbTypeConverter.DBValueToGuid(reader["EntitySchemaUId"]),
 						processElementId,

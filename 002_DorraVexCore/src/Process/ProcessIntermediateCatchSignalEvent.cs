@@ -239,7 +239,7 @@ namespace DorraVex.Core.Process
 			DeleteRandomSignal();
 			// A completed element no longer waits for its record.
 			if (WaitingEntitySignal) {
-				((ProcessEngine)UserConnection.ProcessEngine).RemoveProcessListener(RecordId, EntitySchemaUId, UId,
+				UserConnection.ProcessEngine.RemoveProcessListener(RecordId, EntitySchemaUId, UId,
 					EntitySignal);
 			}
 			return result;

@@ -62,7 +62,7 @@ namespace DorraVex.Nui.ServiceModel.DataContract
 			var resultColumnUId = new Guid(
 				serializedFilters.Substring(ProcessConvertorUtilities.FinalActivityStatusFilterMarker.Length + 1));
 			Dictionary<ProcessStatus, Guid> activityStatuses =
-				((ProcessEngine)_userConnection.ProcessEngine).ProcessActivityStatus;
+				_userConnection.ProcessEngine.ProcessActivityStatus;
 			return esq.CreateFilterWithParameters(FilterComparisonType.Equal,
 				esq.RootSchema.Columns.GetByUId(resultColumnUId).Name,
 				_finalStatuses.Where(activityStatuses.ContainsKey).Select(status => (object)activityStatuses[status]));
