@@ -704,7 +704,7 @@ namespace DorraVex.Core.Process
 
 		protected internal override T GetParameterValue<T>(string parameterName) {
 			var mapInfo = new ProcessParameterMapInfo(GetParametersMetaInfo().GetByName(parameterName).UId.ToString());
-			object value = ((IProcessParameterValueProvider)ValueProvider).GetParameterValue(mapInfo, false);
+			object value = ValueProvider.GetParameterValue(mapInfo, false);
 			if (value != null) {
 				return DataTypeUtilities.ValueAsType<T>(value);
 			}
@@ -1331,7 +1331,7 @@ namespace DorraVex.Core.Process
 					continue;
 				}
 				string conditionExpression = condition.Item2;
-				bool conditionResult = ((IProcessParameterValueProvider)ValueProvider).EvalExpression<bool>(conditionExpression);
+				bool conditionResult = ValueProvider.EvalExpression<bool>(conditionExpression);
 				if (conditionResult) {
 					var resultCondition =
 						new Tuple<Guid, string, bool>(condition.Item1, conditionExpression, true);

@@ -245,7 +245,7 @@ namespace DorraVex.Core.Process {
 					// parsing.
 					if (isProcessParameterBinding) {
 						ProcessParameterMapInfo mapItem = mapInfo.First.Value;
-						object columnValue = ((IProcessParameterValueProvider)_valueProvider).GetParameterValue(mapItem, false);
+						object columnValue = _valueProvider.GetParameterValue(mapItem, false);
 						columnValues.Add(metaPath, columnValue);
 					} else {
 						FillEntityColumnValues(columnValues, metaPath, mappingItem.Value);
@@ -263,8 +263,8 @@ namespace DorraVex.Core.Process {
 			if (GetIsScriptValueSource(parameterValue.Source)) {
 				DataValueType dataValueType = parameterValue.DataValueType;
 				columnValue = dataValueType == null 
-					? ((IProcessParameterValueProvider)_valueProvider).EvalExpression<object>(parameterValue.Value)
-					: ((IProcessParameterValueProvider)_valueProvider)
+					? _valueProvider.EvalExpression<object>(parameterValue.Value)
+					: _valueProvider
 						.EvalExpression(parameterValue.Value, dataValueType.ValueType);
 				columnValues.Add(metaPath, columnValue);
 				return;
@@ -466,7 +466,7 @@ namespace DorraVex.Core.Process {
 			}
 			if (parameter.DataValueTypeUId != DataValueType.CompositeObjectListDataValueTypeUId) {
 				ProcessSchemaParameter itemParameter = parameter.ItemProperties.First();
-				return ((IProcessParameterValueProvider)_valueProvider).GetParameterValue(itemParameter, schemaElementUId,
+				return _valueProvider.GetParameterValue(itemParameter, schemaElementUId,
 					row, isReExecution);
 			}
 			var compositeObject = new CompositeObject();
@@ -474,7 +474,7 @@ namespace DorraVex.Core.Process {
 				// Item properties with Default source get the default of their value type instead
 				// of being read from the row.
 				object itemValue = item.SourceValue.Source == ProcessSchemaParameterValueSource.Default
-					? ReflectionUtilities.GetDefValue(item.DataValueType.ValueType) : ((IProcessParameterValueProvider)_valueProvider)
+					? ReflectionUtilities.GetDefValue(item.DataValueType.ValueType) : _valueProvider
 						.GetParameterValue(item, schemaElementUId, row, isReExecution);
 				compositeObject.Add(item.Name, itemValue);
 			}
@@ -528,7 +528,7 @@ namespace DorraVex.Core.Process {
 				return DefaultValue;
 			}
 			if (GetIsScriptValueSource(_source)) {
-				return ((IProcessParameterValueProvider)_valueProvider).EvalExpression(_currentStringValue, type);
+				return _valueProvider.EvalExpression(_currentStringValue, type);
 			}
 			if (TryGetStringOrLocalizedStringValue(type, out var value)) {
 				return value;
@@ -564,7 +564,7 @@ namespace DorraVex.Core.Process {
 				return DataTypeUtilities.ValueAsType<TValue>(null);
 			}
 			if (GetIsScriptValueSource(_source)) {
-				return ((IProcessParameterValueProvider)_valueProvider).EvalExpression<TValue>(_currentStringValue);
+				return _valueProvider.EvalExpression<TValue>(_currentStringValue);
 			}
 			if (TryGetStringOrLocalizedStringValue(type, out object value)) {
 				return (TValue)value;
@@ -668,7 +668,7 @@ namespace DorraVex.Core.Process {
 				return string.Empty;
 			}
 			if (GetIsScriptValueSource(_source)) {
-				return ((IProcessParameterValueProvider) _valueProvider).EvalExpression<string>(_currentStringValue);
+				return _valueProvider.EvalExpression<string>(_currentStringValue);
 			}
 			if (TryGetStringValue(out string value)) {
 				return value;
@@ -690,7 +690,7 @@ namespace DorraVex.Core.Process {
 				return Guid.Empty;
 			}
 			if (GetIsScriptValueSource(_source)) {
-				return ((IProcessParameterValueProvider) _valueProvider).EvalExpression<Guid>(_currentStringValue);
+				return _valueProvider.EvalExpression<Guid>(_currentStringValue);
 			}
 			return new Guid(_currentStringValue);
 		}
@@ -704,7 +704,7 @@ namespace DorraVex.Core.Process {
 				return 0;
 			}
 			if (GetIsScriptValueSource(_source)) {
-				return ((IProcessParameterValueProvider) _valueProvider).EvalExpression<int>(_currentStringValue);
+				return _valueProvider.EvalExpression<int>(_currentStringValue);
 			}
 			return int.Parse(_currentStringValue);
 		}
@@ -718,7 +718,7 @@ namespace DorraVex.Core.Process {
 				return 0;
 			}
 			if (GetIsScriptValueSource(_source)) {
-				return ((IProcessParameterValueProvider) _valueProvider).EvalExpression<double>(_currentStringValue);
+				return _valueProvider.EvalExpression<double>(_currentStringValue);
 			}
 			// Throws if parsing yields no value, since Value is read without checking HasValue.
 			return (double)ParseResult(typeof(double)).Value;
@@ -733,7 +733,7 @@ namespace DorraVex.Core.Process {
 				return DateTime.MinValue;
 			}
 			if (GetIsScriptValueSource(_source)) {
-				return ((IProcessParameterValueProvider) _valueProvider).EvalExpression<DateTime>(_currentStringValue);
+				return _valueProvider.EvalExpression<DateTime>(_currentStringValue);
 			}
 			return ProcessParameterDataUtils.ParseDateTimeValue(_currentStringValue);
 		}
@@ -747,7 +747,7 @@ namespace DorraVex.Core.Process {
 				return false;
 			}
 			if (GetIsScriptValueSource(_source)) {
-				return ((IProcessParameterValueProvider) _valueProvider).EvalExpression<bool>(_currentStringValue);
+				return _valueProvider.EvalExpression<bool>(_currentStringValue);
 			}
 			return bool.Parse(_currentStringValue);
 		}
@@ -771,7 +771,7 @@ namespace DorraVex.Core.Process {
 				return storedValue;
 			}
 			if (GetIsScriptValueSource(_source)) {
-				return ((IProcessParameterValueProvider) _valueProvider).EvalExpression<LocalizableString>(_currentStringValue);
+				return _valueProvider.EvalExpression<LocalizableString>(_currentStringValue);
 			}
 			if (TryGetLocalizedStringValue(out var value)) {
 				return value;
