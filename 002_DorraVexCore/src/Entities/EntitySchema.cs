@@ -2517,7 +2517,7 @@ namespace DorraVex.Core.Entities
 						currentSchema = column.ReferenceSchema;
 						if (currentSchema == null) {
 							throw new InvalidObjectStateException(new LocalizableString("DorraVex.Core",
-								"EntitySchemaColumn.Exception.ReferenceSchemaEmpty"), (LocalizableString)column.Caption);
+								"EntitySchemaColumn.Exception.ReferenceSchemaEmpty"), column.Caption);
 						}
 					}
 				}
@@ -2559,7 +2559,7 @@ namespace DorraVex.Core.Entities
 					currentSchema = column.ReferenceSchema;
 					if (currentSchema == null) {
 						throw new InvalidObjectStateException(new LocalizableString("DorraVex.Core",
-							"EntitySchemaColumn.Exception.ReferenceSchemaEmpty"), (LocalizableString)column.Caption);
+							"EntitySchemaColumn.Exception.ReferenceSchemaEmpty"), column.Caption);
 					}
 				}
 			}
@@ -2726,7 +2726,7 @@ namespace DorraVex.Core.Entities
 						currentSchema = column.ReferenceSchema;
 						if (currentSchema == null) {
 							throw new InvalidObjectStateException(new LocalizableString("DorraVex.Core",
-								"EntitySchemaColumn.Exception.ReferenceSchemaEmpty"), (LocalizableString)column.Caption);
+								"EntitySchemaColumn.Exception.ReferenceSchemaEmpty"), column.Caption);
 						}
 					}
 				}
@@ -2793,7 +2793,7 @@ namespace DorraVex.Core.Entities
 					currentSchema = column.ReferenceSchema;
 					if (currentSchema == null) {
 						throw new InvalidObjectStateException(new LocalizableString("DorraVex.Core",
-							"EntitySchemaColumn.Exception.ReferenceSchemaEmpty"), (LocalizableString)column.Caption);
+							"EntitySchemaColumn.Exception.ReferenceSchemaEmpty"), column.Caption);
 					}
 					localizedNames.Add(column.Caption);
 					localizedNames.Add(localizableDelimiter);
@@ -2864,7 +2864,7 @@ namespace DorraVex.Core.Entities
 					currentSchema = column.ReferenceSchema;
 					if (currentSchema == null) {
 						throw new InvalidObjectStateException(new LocalizableString("DorraVex.Core",
-							"EntitySchemaColumn.Exception.ReferenceSchemaEmpty"), (LocalizableString)column.Caption);
+							"EntitySchemaColumn.Exception.ReferenceSchemaEmpty"), column.Caption);
 					}
 					columnPathBuilder.Append(column.UId.ToString());
 				}
@@ -2938,7 +2938,7 @@ namespace DorraVex.Core.Entities
 					currentSchema = column.ReferenceSchema;
 					if (currentSchema == null) {
 						throw new InvalidObjectStateException(new LocalizableString("DorraVex.Core",
-							"EntitySchemaColumn.Exception.ReferenceSchemaEmpty"), (LocalizableString)column.Caption);
+							"EntitySchemaColumn.Exception.ReferenceSchemaEmpty"), column.Caption);
 					}
 					columnPathBuilder.Append(column.Name);
 				}
@@ -2998,7 +2998,7 @@ namespace DorraVex.Core.Entities
 					currentSchema = column.ReferenceSchema;
 					if (currentSchema == null) {
 						throw new InvalidObjectStateException(new LocalizableString("DorraVex.Core",
-							"EntitySchemaColumn.Exception.ReferenceSchemaEmpty"), (LocalizableString)column.Caption);
+							"EntitySchemaColumn.Exception.ReferenceSchemaEmpty"), column.Caption);
 					}
 					columnPathBuilder.Append(column.Name);
 				}
