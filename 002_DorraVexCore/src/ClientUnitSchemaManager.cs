@@ -74,7 +74,7 @@ namespace DorraVex.Core
             // mark so later reads reuse the new instance.
             if (!item.IsInstanceInitialized || CachedManagerItems.Contains(item.UId))
             {
-                ((IManagerItem<ClientUnitSchema>)item).Instance =
+                item.Instance =
                     CreateRuntimeSchemaFromMetaData(item.UId, AppConnection.SystemUserConnection);
                 CachedManagerItems.Remove(item.UId);
             }

@@ -178,7 +178,7 @@ namespace DorraVex.Core {
 				if (!TryDesignItem(SystemUserConnectionInject, schemaUId, out schema)) {
 					throw new InvalidOperationException(SchemaUIdParameterName);
 				}
-				Schema schemaInstance = (Schema)schema.Instance;
+				Schema schemaInstance = schema.Instance;
 				// The Id is resolved from the UId so that the save updates the existing record
 				// instead of inserting a new one.
 				schemaInstance.Id = schema.Id = GetItemIdByUId(schemaUId);

@@ -133,7 +133,7 @@ namespace DorraVex.Core
 				Guid workspaceId = Workspace.IsColumnValueLoaded(SysSchemaIdParameterName)
 					? Workspace.Id
 					: Guid.Empty;
-				var select = new Select((UserConnection)SystemUserConnectionInject)
+				var select = new Select(SystemUserConnectionInject)
 					.Column("SysSchema", SysSchemaUIdParameterName).As("RealUId")
 					.Column("SysCulture", SysSchemaNameParameterName).As("CultureName")
 					.Column("SysSchemaLcz", "Caption").As("Caption")

@@ -802,7 +802,7 @@ namespace DorraVex.Core
 		/// <param name="userConnection">Объект подключения пользователя.</param>
 		/// <returns>Поток содержащий мета данные схемы в формате JSON.</returns>
 		public Stream GetReadableSchemaMetaData(Guid schemaUId, UserConnection userConnection) {
-			MetaSchema schema = (MetaSchema) GetInstanceFromMetaData(schemaUId);
+			MetaSchema schema = GetInstanceFromMetaData(schemaUId);
 			return GetReadableSchemaMetaData(schema, userConnection);
 		}
 
@@ -864,7 +864,7 @@ namespace DorraVex.Core
 		public string GetReadableSchemaMetaDataText(Guid schemaUId, UserConnection userConnection) {
 			ValidateUtilities.CheckArgumentEmpty(schemaUId, SchemaUIdParameterName);
 			ValidateUtilities.CheckArgumentNull(userConnection, "userConnection");
-			MetaSchema schema = (MetaSchema) GetInstanceFromMetaData(schemaUId);
+			MetaSchema schema = GetInstanceFromMetaData(schemaUId);
 			return GetReadableSchemaMetaDataText(schema, userConnection, false, true);
 		}
 

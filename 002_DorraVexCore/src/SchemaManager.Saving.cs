@@ -117,7 +117,7 @@ namespace DorraVex.Core
 		private void ActualizeResourceForDefCulture<T>(LocalizableValueCollection defResources, CultureInfo defCulture,
 			CultureInfo currentCulture, LocalizableValue<T> resource) where T : class
 		{
-			string resourceItemName = ((LocalizableValue) resource).ResourceItemName;
+			string resourceItemName = resource.ResourceItemName;
 			var defResource = defResources.FindByItemName(resourceItemName) as LocalizableValue<T>;
 			if (defResource?.GetCultureValue(defCulture, false) != null) {
 				return;
@@ -127,7 +127,7 @@ namespace DorraVex.Core
 			{
 				if (defResource == null)
 				{
-					defResource = (LocalizableValue<T>) ((LocalizableValue) resource).Clone();
+					defResource = (LocalizableValue<T>) resource.Clone();
 					defResources.Add(defResource);
 				}
 				defResource.SetCultureValue(defCulture, resourceValue);
@@ -152,7 +152,7 @@ namespace DorraVex.Core
 						cultureName)
 					);
 				}
-				var localizableValue = (LocalizableValueCollection) schemaResourceElement.Value;
+				var localizableValue = schemaResourceElement.Value;
 				resourceWriter.WriteResources(localizableValue, cultureInfo, baseSchemaId, packageId);
 			}
 		}
@@ -502,13 +502,13 @@ namespace DorraVex.Core
 
 		/// <inheritdoc />
 		protected override TSchemaManagerSchema InitializeInstance(ISchemaManagerItem<TSchemaManagerSchema> item) {
-			((IManagerItem<TSchemaManagerSchema>) item).Instance = InitializeSchema(item, Assembly) as TSchemaManagerSchema;
+			item.Instance = InitializeSchema(item, Assembly) as TSchemaManagerSchema;
 			return item.Instance;
 		}
 
 		/// <inheritdoc />
 		protected override TSchemaManagerSchema InitializeSafeInstance(ISchemaManagerItem<TSchemaManagerSchema> item) {
-			((IManagerItem<TSchemaManagerSchema>) item).Instance =
+			item.Instance =
 				InitializeSafeSchema(item, IsAssemblyInitialized ? Assembly : null) as TSchemaManagerSchema;
 			return item.Instance;
 		}

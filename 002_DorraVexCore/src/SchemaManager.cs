@@ -465,7 +465,7 @@ namespace DorraVex.Core
 		internal IPackageValidator PackageValidator {
 			get {
 				return _packageValidator ??
-					(_packageValidator = new PackageValidator((UserConnection)SystemUserConnectionInject));
+					(_packageValidator = new PackageValidator(SystemUserConnectionInject));
 			}
 			set {
 				_packageValidator = value;

@@ -50,7 +50,7 @@ namespace DorraVex.Core.Entities
 		/// <param name="item">Элемент диспетчера схем, описывающий схему.</param>
 		/// <returns>Схема сущности.</returns>
 		protected override EntitySchema InitializeInstance(ISchemaManagerItem<EntitySchema> item) {
-			((IManagerItem<EntitySchema>)item).Instance = InitializeSchema(item, item.Assembly) as EntitySchema;
+			item.Instance = InitializeSchema(item, item.Assembly) as EntitySchema;
 			// Returns the instance stored on the item above, which is null when InitializeSchema
 			// returns something other than an EntitySchema.
 			return item.Instance;
