@@ -715,7 +715,7 @@ namespace DorraVex.Core.Process
 			// Every textual occurrence of the source UId in the serialized metadata is replaced
 			// with the new UId before the copy is read back, so the clone refers to itself instead
 			// of to the source.
-			serializedBuilder.Replace(((MetaItem)sourceSchema).UId.ToString(), designItem.UId.ToString());
+			serializedBuilder.Replace(sourceSchema.UId.ToString(), designItem.UId.ToString());
 			TBaseProcessSchema targetSchema = designItem.Instance;
 			using (var reader = new ProcessJsonDataReader(serializedBuilder.ToString())) {
 				// Read then ReadInto twice moves the reader past the wrapping objects to the

@@ -216,7 +216,7 @@ namespace DorraVex.Core.Process
 		}
 
 		public Entities.EntitySchema GetSchema(UserConnection userConnection, Guid packageUId) {
-			Entities.EntitySchema entitySchema = (Entities.EntitySchema)userConnection.EntitySchemaManager
+			Entities.EntitySchema entitySchema = userConnection.EntitySchemaManager
 				.GetInstanceFromMetaData(SchemaUId, userConnection, packageUId);
 
 			return entitySchema;

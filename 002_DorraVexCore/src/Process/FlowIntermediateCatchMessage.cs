@@ -44,7 +44,7 @@ namespace DorraVex.Core.Process
 
         public override FlowElement Clone()
         {
-            return new FlowIntermediateCatchMessage((FlowIntermediateCatchMessage)this);
+            return new FlowIntermediateCatchMessage(this);
         }
 
         #endregion

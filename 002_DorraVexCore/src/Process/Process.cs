@@ -813,7 +813,7 @@ namespace DorraVex.Core.Process
 				Process subProcessElementInstance) {
 			foreach (ProcessSchemaParameter parameter in subProcessElementSchema.ForceGetParameters()) {
 				if (ReflectionUtilities.TryGetPropertyValue(subProcessElementInstance, parameter.Name, out object value)) {
-					SetParameterValue(subProcessElementSchema as IProcessParametersMetaInfo, parameter, value, null);
+					SetParameterValue(subProcessElementSchema, parameter, value, null);
 				}
 			}
 		}

@@ -65,7 +65,7 @@ namespace DorraVex.Core.Process {
 				var oldMetaSchema = sourceCollection.ParentMetaSchema;
 				sourceCollection.ParentMetaSchema = (MetaSchema)source.ParentMetaSchema;
 				_parameters = new ProcessSchemaParameterCollection(sourceCollection);
-				sourceCollection.ParentMetaSchema = (MetaSchema)oldMetaSchema;
+				sourceCollection.ParentMetaSchema = oldMetaSchema;
 			}
 		}
 

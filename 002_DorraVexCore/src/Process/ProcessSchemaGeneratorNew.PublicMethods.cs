@@ -321,7 +321,7 @@ namespace DorraVex.Core.Process
                             {
                                 EntitySchema referenceEntitySchema =
                                     GeneratorUtilities.FindEntitySchemaByUIdOrName(schema.PackageUId,
-                                        (Guid) currentParameter.ReferenceSchemaUId,
+                                        currentParameter.ReferenceSchemaUId,
                                         currentParameter.ReferenceSchemaName, UserConnection);
                                 if (referenceEntitySchema == null)
                                 {
@@ -332,7 +332,7 @@ namespace DorraVex.Core.Process
                                         ProcessDesignLog.Warn("Can't find Entity schema with UId" +
                                                               $" '{currentParameter.ReferenceSchemaUId}'.");
                                         throw new EntitySchemaNotFoundException(
-                                            (Guid) currentParameter.ReferenceSchemaUId);
+                                            currentParameter.ReferenceSchemaUId);
                                     }
                                 }
                                 else

@@ -77,11 +77,11 @@ namespace DorraVex.Core.Process
 		#region Methods: Public
 
 		public ProcessUserTaskSchemaExtension GetSchemaExtension() {
-			return _schemaExtensionFactory((IManagerItem) _item);
+			return _schemaExtensionFactory(_item);
 		}
 
 		public ProcessUserTask CreateUserTask(UserConnection userConnection) {
-			return _userTaskFactory((IManagerItem) _item).Invoke(userConnection);
+			return _userTaskFactory(_item).Invoke(userConnection);
 		}
 
 		#endregion

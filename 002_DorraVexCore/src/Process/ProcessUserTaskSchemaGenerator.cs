@@ -429,7 +429,7 @@ namespace DorraVex.Core.Process {
 			foreach (ProcessSchemaParameter schemaParameter in processTaskSchema.Parameters) {
 				// FindByName looks the name up in the parent schema's Parameters, so parentParameter
 				// is the inherited definition whose DataValueType and Caption are compared.
-				var parentSchema = processTaskSchema.ParentSchema as ProcessUserTaskSchema;
+				var parentSchema = processTaskSchema.ParentSchema;
 				ProcessSchemaParameter parentParameter = parentSchema?.Parameters.FindByName(schemaParameter.Name);
 				if (!schemaParameter.IsInherited || parentParameter == null) {
 					continue;
