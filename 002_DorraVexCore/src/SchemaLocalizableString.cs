@@ -112,15 +112,15 @@ namespace DorraVex.Core
 		/// </summary>
 		internal void InitializeLocalizableValues(IResourceStorage storage, string resourceManagerName,
 			string resourceGroupName, bool resetCachedValues = false) {
-			((LocalizableValue)Value).SetResourceInfo(storage, resourceManagerName,
+			Value.SetResourceInfo(storage, resourceManagerName,
 				StringUtilities.ConcatIfNotEmpty(resourceGroupName, "Value", "."), resetCachedValues);
-			((LocalizableValue)Caption).SetResourceInfo(storage, resourceManagerName,
+			Caption.SetResourceInfo(storage, resourceManagerName,
 				StringUtilities.ConcatIfNotEmpty(resourceGroupName, "Caption", "."), resetCachedValues);
 		}
 
 		internal void GetLocalizableValues(ICollection<LocalizableValue> values) {
-			values.Add((LocalizableValue)Value);
-			values.Add((LocalizableValue)Caption);
+			values.Add(Value);
+			values.Add(Caption);
 		}
 
 		/// <summary>
@@ -131,8 +131,8 @@ namespace DorraVex.Core
 		}
 
 		internal void LoadLocalizableValues(IEnumerable<CultureInfo> culturesInfo) {
-			((LocalizableValue)Value).LoadCultureValues(culturesInfo);
-			((LocalizableValue)Caption).LoadCultureValues(culturesInfo);
+			Value.LoadCultureValues(culturesInfo);
+			Caption.LoadCultureValues(culturesInfo);
 		}
 
 		#region Methods: Public
