@@ -799,7 +799,7 @@ namespace DorraVex.Core.Packages
 		{
 			// Counts records with this name in the package of the current workspace, not counting
 			// the record with the given UId.
-			var packageCount = (int)(new Select(_userConnection)
+			var packageCount = (new Select(_userConnection)
 				.Column(Func.Count(Column.Asterisk()))
 				.From("SysPackageSchemaData")
 				.InnerJoin("SysPackage")
