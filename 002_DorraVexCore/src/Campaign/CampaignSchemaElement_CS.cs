@@ -378,7 +378,7 @@ namespace DorraVex.Core.Campaign
 			// schema so the two agree.
 			CampaignSchema schema = InternalCreateCampaignSchema(schemaDataItem.Id, schemaDataItem.UId, schemaDataItem.RealUId, schemaDataItem.Name, baseSchema);
 			schema.ManagerItem = schemaDataItem;
-			((IManagerItem<CampaignSchema>)schemaDataItem).Instance = schema;
+			schemaDataItem.Instance = schema;
 			return schemaDataItem;
 		}
 		
@@ -478,7 +478,7 @@ namespace DorraVex.Core.Campaign
 			// reflects what was stored rather than the copy in memory.
 			CampaignSchema schema = GetItemFromMetaData(managerItem.UId, userConnection).Instance;
 			schema.ManagerItem = managerItem;
-			((IManagerItem<CampaignSchema>)managerItem).Instance = schema;
+			managerItem.Instance = schema;
 			var resourceManager = Workspace.ResourceStorage.GetManager(schema.GetResourceManagerName());
 			schema.ResourceManager = resourceManager;
 			// Cached resources are dropped so localizable values load again from the saved copy.
