@@ -244,7 +244,7 @@ namespace DorraVex.Core.DB
 		/// </summary>
 		/// <param name="schemaNames">Имена схем, сведения по которым нужно загрузить.</param>
 		internal override void InitializeDbMetaInfoCache(IEnumerable<string> schemaNames) {
-			((IDbMetaInfoCacheStore)DbMetaCommentsCache).Initialize(schemaNames);
+			DbMetaCommentsCache.Initialize(schemaNames);
 		}
 
 		/// <summary>
@@ -252,7 +252,7 @@ namespace DorraVex.Core.DB
 		/// </summary>
 		/// <param name="schemaUIds">Уникальные идентификаторы схем, сведения по которым нужно загрузить.</param>
 		internal override void InitializeDbMetaInfoCache(IEnumerable<Guid> schemaUIds) {
-			((IDbMetaInfoCacheStore)DbMetaCommentsCache).Initialize(schemaUIds);
+			DbMetaCommentsCache.Initialize(schemaUIds);
 		}
 
 		internal DBMetaProperty ReadMetaPropertyByName(string name, ColumnAction action, ActionType actionType) {
