@@ -816,7 +816,7 @@ namespace DorraVex.Core
 		}
 
 		private string ImportExistingSchema(SysSchema sysSchema, Guid existingSysSchemaRecordId, SchemaDataDescriptor schemaDescriptor, UserConnection userConnection) {
-			var existingSysSchema = new SysSchema((UserConnection)userConnection.AppConnection.SystemUserConnection);
+			var existingSysSchema = new SysSchema(userConnection.AppConnection.SystemUserConnection);
 			existingSysSchema.FetchFromDB(existingSysSchemaRecordId, true);
 			Guid existingSysSchemaPackageId = existingSysSchema.SysPackageId;
 			string existingSysSchemaPackageName = existingSysSchema.SysPackageName;
