@@ -758,8 +758,7 @@ namespace DorraVex.Core.DB
 		protected Task<TResult> ExecuteCommandAsync<TResult>(Func<DbCommand, Task<TResult>> commandExecutionCallbackAsync,
 			string sqlText, QueryParameterCollection queryParameters, CancellationToken cancellationToken)
 		{
-			var result = ExecuteCommandAsync(null, commandExecutionCallbackAsync, sqlText, queryParameters, cancellationToken, false);
-			return result;
+			return ExecuteCommandAsync(null, commandExecutionCallbackAsync, sqlText, queryParameters, cancellationToken, false);
 		}
 
 		#endregion

@@ -956,8 +956,7 @@ namespace DorraVex.Core.DB
 			var select = new Select(UserConnection)
 				.Column(Func.Count(Column.Asterisk())).As("RowsCount")
 				.From(entitySchemaName);
-			int result = select.ExecuteScalar<int>();
-			return result;
+			return select.ExecuteScalar<int>();
 		}
 
 		public virtual int ApplyTypesCastOptions() {
@@ -1006,8 +1005,7 @@ namespace DorraVex.Core.DB
 			}
 			using (DBExecutor dbExecutor = UserConnection.EnsureDBConnection()) {
 				using (IDataReader dataReader = _entitySchemaExistQuery.InternalExecuteReader(dbExecutor)) {
-					bool result = dataReader.Read();
-					return result;
+					return dataReader.Read();
 				}
 			}
 		}
@@ -1079,8 +1077,7 @@ namespace DorraVex.Core.DB
 						return null;
 					}
 					int ordinal = dataReader.GetOrdinal("PARENT_COLUMN_NAME");
-					string value = dataReader.IsDBNull(ordinal) ? null : dataReader.GetString(ordinal);
-					return value;
+					return dataReader.IsDBNull(ordinal) ? null : dataReader.GetString(ordinal);
 				}
 			}
 		}
@@ -1118,8 +1115,7 @@ namespace DorraVex.Core.DB
 				var groupAction = groupItem as GroupAction;
 				if (groupAction.Actions.Count == 1) {
 					DBMetaAction action = groupAction.Actions[0];
-					string result1 = action.ActionModifyType.ToString() + action.ActionType.ToString();
-					return result1;
+					return action.ActionModifyType.ToString() + action.ActionType.ToString();
 				}
 
 				bool isEqualActionTypes = true;
@@ -1134,8 +1130,7 @@ namespace DorraVex.Core.DB
 					return "CreateQuery";
 				}
 
-				string result = firstAction.ActionModifyType.ToString() + firstAction.ActionType.ToString();
-				return result;
+				return firstAction.ActionModifyType.ToString() + firstAction.ActionType.ToString();
 			}
 			return groupItemActionModifyTypeStr + groupItemActionType.ToString();
 		}
@@ -2429,8 +2424,7 @@ namespace DorraVex.Core.DB
 						return null;
 					}
 					int ordinal = dataReader.GetOrdinal("CONSTRAINT_NAME");
-					string value = dataReader.IsDBNull(ordinal) ? null : dataReader.GetString(ordinal);
-					return value;
+					return dataReader.IsDBNull(ordinal) ? null : dataReader.GetString(ordinal);
 				}
 			}
 		}
