@@ -96,8 +96,7 @@ namespace DorraVex.Core.Formula
 					NumberDecimalSeparator = ".",
 					NumberGroupSeparator = string.Empty
 				};
-				decimal result = Convert.ToDecimal(obj, nfi);
-				return result;
+				return Convert.ToDecimal(obj, nfi);
 			} catch {
 				throw new FormulaOperandConversionException(
 					FormulaOperandConversionErrorKind.TypeMismatchError, _formula, decimalFormulaItem);
@@ -167,13 +166,11 @@ namespace DorraVex.Core.Formula
 		}
 
 		private object Visit(OperandFormulaItem operand) {
-			object result = _dataProvider.GetValue(operand);
-			return result;
+			return _dataProvider.GetValue(operand);
 		}
 
 		private object Visit(ParenthesesOperatorFormulaItem operation) {
-			object result = Visit(operation.Expression);
-			return result;
+			return Visit(operation.Expression);
 		}
 
 		/// <summary>
@@ -306,8 +303,7 @@ namespace DorraVex.Core.Formula
 		/// <exception cref="FormulaCalculationException"></exception>
 		public object Interpret() {
 			// Exceptions from conversion or calculation propagate to the caller.
-			object result = Visit(_formula);
-			return result;
+			return Visit(_formula);
 		}
 
 		#endregion
