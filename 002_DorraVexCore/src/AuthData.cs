@@ -94,8 +94,7 @@ namespace DorraVex.Core
 			if (GlobalAppSettings.UseAuthCookieId) {
 				AppendElement(source, CookieId);
 			}
-			string result = source.ToString();
-			return result;
+			return source.ToString();
 		}
 	}
 

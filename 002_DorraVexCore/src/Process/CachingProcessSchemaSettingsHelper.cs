@@ -66,8 +66,7 @@ namespace DorraVex.Core.Process
 		/// <param name="sysSchemaId"><see cref="IBaseProcessSchema.UId"/></param>
 		public bool GetIsProcessEnabled(Guid sysSchemaId) {
 			var disabledProcesses = GetDisabledProcesses();
-			var result = !disabledProcesses.ContainsKey(sysSchemaId);
-			return result;
+			return !disabledProcesses.ContainsKey(sysSchemaId);
 		}
 
 		/// <summary>
