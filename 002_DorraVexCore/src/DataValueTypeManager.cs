@@ -535,6 +535,19 @@ namespace DorraVex.Core
 		}
 
 		/// <summary>
+		/// Creates a new instance of the data value type by its name, not shared with the manager's item.
+		/// </summary>
+		/// <param name="name">DataValueType name.</param>
+		/// <returns>New DataValueType instance.</returns>
+		public DataValueType GetDataValueTypeClone(string name) {
+			// The item keeps its own instance; the new one only links back to the item.
+			DataValueTypeManagerItem item = GetItemByName(name);
+			var dataValueType = (DataValueType)Activator.CreateInstance(Type.GetType(item.TypeName), this);
+			dataValueType.ManagerItem = item;
+			return dataValueType;
+		}
+
+		/// <summary>
 		/// Get instance by type.
 		/// </summary>
 		/// <param name="type">Instance type.</param>
