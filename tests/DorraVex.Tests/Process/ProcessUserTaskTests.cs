@@ -2,11 +2,16 @@ namespace DorraVex.Tests.Process
 {
 	using System;
 	using System.Collections.Generic;
+	using System.Linq;
 	using DorraVex.Common;
 	using DorraVex.Core;
 	using DorraVex.Core.DB;
 	using DorraVex.Core.Process;
+	using DorraVex.Tests.CodeGeneration;
 	using DorraVex.Tests.PostgreSql;
+	using Microsoft.CodeAnalysis;
+	using Microsoft.CodeAnalysis.CSharp;
+	using Microsoft.CodeAnalysis.CSharp.Syntax;
 	using Xunit;
 
 	/// <summary>
@@ -117,6 +122,45 @@ namespace DorraVex.Tests.Process
 				ProcessJobSchemas.DeletePackage(started.UserConnection);
 				_app.MakeCurrent();
 			}
+		}
+
+		/// <summary>
+		/// A user task derived from another, whose inherited parameter takes another data type, gets a
+		/// Create&lt;Name&gt;Parameter override that sets the parameter a new instance of the type from the schema's
+		/// DataValueTypeManager, so setting it leaves the manager's shared instance as it is.
+		/// </summary>
+		[Fact]
+		public void GeneratedSource_InheritedParameterOfAnotherType_TakesNewInstanceOfType() {
+			UserConnection userConnection = _app.UserConnection;
+			ProcessUserTaskSchemaManager manager = userConnection.ProcessUserTaskSchemaManager;
+			DataValueTypeManager dataValueTypeManager = userConnection.DataValueTypeManager;
+			ISchemaManagerItem parentItem = ((ISchemaManager)manager).CreateSchema("UsrParentTask", null,
+				userConnection, true);
+			var parent = (ProcessUserTaskSchema)parentItem.Instance;
+			parent.Parameters.Add(new ProcessSchemaParameter {
+				UId = Guid.NewGuid(), Name = "Amount", Caption = new DorraVex.Common.LocalizableString("Amount"),
+				DataValueType = dataValueTypeManager.GetInstanceByName("Integer")
+			});
+			var child = (ProcessUserTaskSchema)((ISchemaManager)manager).CreateSchema("UsrChildTask", parentItem,
+				userConnection, true).Instance;
+			child.Parameters.GetByName("Amount").DataValueType = dataValueTypeManager.GetInstanceByName("Text");
+			CSharpCompilation compilation = null;
+			foreach (ProcessUserTaskSchema schema in new[] { parent, child }) {
+				var resource = manager.GetSchemaCodeGeneratorResource(schema, Guid.NewGuid());
+				CSharpCompilation schemaCompilation = GeneratedSources.Compile(
+					manager.GetGenerator(userConnection).GenerateSources(resource), schema.Name, resource.ParentName);
+				compilation = compilation?.AddSyntaxTrees(schemaCompilation.SyntaxTrees) ?? schemaCompilation;
+			}
+			SyntaxTree childTree = compilation.SyntaxTrees.Last();
+			InvocationExpressionSyntax call = childTree.GetRoot().DescendantNodes().OfType<InvocationExpressionSyntax>()
+				.Single(invocation => invocation.ToString().Contains("GetDataValueTypeClone(\"Text\")"));
+			var method = compilation.GetSemanticModel(childTree).GetSymbolInfo(call).Symbol as IMethodSymbol;
+			Assert.Equal(("DorraVex.Core.DataValueTypeManager", "DorraVex.Core.DataValueType"),
+				(method?.ContainingType.ToDisplayString(), method?.ReturnType.ToDisplayString()));
+			var created = (TextDataValueType)dataValueTypeManager.GetDataValueTypeClone("Text");
+			created.Size = 50;
+			var shared = (TextDataValueType)dataValueTypeManager.GetInstanceByName("Text");
+			Assert.Equal((false, 250), (ReferenceEquals(created, shared), shared.Size));
 		}
 
 	}
