@@ -542,7 +542,7 @@ namespace DorraVex.Core.Process {
 						GeneratorUtilities.GenerateValue(parameter.IsLazy, null, parameter.IsLazy.GetType(), 4));
 				createParameterBody.Add("};");
 				protectedMethods.Add(new MethodCollectionItem("Create" + parameter.Name + "Parameter", 
-						nameof(ProcessSchemaParameter), string.Empty, false, string.Empty, createParameterBody));
+						"virtual " + nameof(ProcessSchemaParameter), string.Empty, false, string.Empty, createParameterBody));
 			}
 		}
 
