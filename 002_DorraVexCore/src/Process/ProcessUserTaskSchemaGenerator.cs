@@ -494,8 +494,8 @@ namespace DorraVex.Core.Process {
 					}
 				}
 				if (diffCaption) {
-					parameterBody.Add(string.Format("parameter.Caption = {0};", GeneratorUtilities.GenerateValue(schemaParameter.Caption,
-										null, 3)));
+					parameterBody.Add(string.Format("parameter.Caption = new LocalizableString(Storage, GetResourceManagerName(), " +
+							"\"{0}\");", schemaParameter.Caption.ResourceItemName));
 				}
 				parameterBody.Add("return parameter;");
 				protectedMethods.Add(new MethodCollectionItem("Create" + parentParameter.Name + "Parameter", true,
