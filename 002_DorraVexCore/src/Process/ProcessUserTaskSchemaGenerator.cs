@@ -459,7 +459,7 @@ namespace DorraVex.Core.Process {
 				} else {
 					diffDataTypes = true;
 				}
-				diffCaption = !Equals(schemaParameter.Caption, parentParameter.Caption);
+				diffCaption = string.CompareOrdinal(schemaParameter.Caption, parentParameter.Caption) != 0;
 				if (!diffDataTypes && !diffCaption) {
 					continue;
 				}
