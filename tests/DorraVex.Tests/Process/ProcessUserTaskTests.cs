@@ -2,7 +2,9 @@ namespace DorraVex.Tests.Process
 {
 	using System;
 	using System.Collections.Generic;
+	using System.IO;
 	using System.Linq;
+	using System.Reflection;
 	using DorraVex.Common;
 	using DorraVex.Core;
 	using DorraVex.Core.DB;
@@ -11,7 +13,6 @@ namespace DorraVex.Tests.Process
 	using DorraVex.Tests.PostgreSql;
 	using Microsoft.CodeAnalysis;
 	using Microsoft.CodeAnalysis.CSharp;
-	using Microsoft.CodeAnalysis.CSharp.Syntax;
 	using Xunit;
 
 	/// <summary>
@@ -125,9 +126,9 @@ namespace DorraVex.Tests.Process
 		}
 
 		/// <summary>
-		/// A user task derived from another, whose inherited parameter takes another data type, gets a
-		/// Create&lt;Name&gt;Parameter override that sets the parameter a new instance of the type from the schema's
-		/// DataValueTypeManager, so setting it leaves the manager's shared instance as it is.
+		/// User tasks derived from another compile: one whose inherited parameter is unchanged gets no
+		/// Create&lt;Name&gt;Parameter override, and one whose parameter takes another data type and caption gets an
+		/// override that sets them, the type a new instance from the schema's DataValueTypeManager.
 		/// </summary>
 		[Fact]
 		public void GeneratedSource_InheritedParameterOfAnotherType_TakesNewInstanceOfType() {
@@ -141,26 +142,33 @@ namespace DorraVex.Tests.Process
 				UId = Guid.NewGuid(), Name = "Amount", Caption = new DorraVex.Common.LocalizableString("Amount"),
 				DataValueType = dataValueTypeManager.GetInstanceByName("Integer")
 			});
-			var child = (ProcessUserTaskSchema)((ISchemaManager)manager).CreateSchema("UsrChildTask", parentItem,
-				userConnection, true).Instance;
+			ProcessUserTaskSchema CreateChild(string name) => (ProcessUserTaskSchema)((ISchemaManager)manager)
+				.CreateSchema(name, parentItem, userConnection, true).Instance;
+			ProcessUserTaskSchema sameChild = CreateChild("UsrSameTask"), child = CreateChild("UsrChildTask");
 			child.Parameters.GetByName("Amount").DataValueType = dataValueTypeManager.GetInstanceByName("Text");
+			child.Parameters.GetByName("Amount").Caption.Value = "Sum";
 			CSharpCompilation compilation = null;
-			foreach (ProcessUserTaskSchema schema in new[] { parent, child }) {
+			foreach (ProcessUserTaskSchema schema in new[] { parent, sameChild, child }) {
 				var resource = manager.GetSchemaCodeGeneratorResource(schema, Guid.NewGuid());
 				CSharpCompilation schemaCompilation = GeneratedSources.Compile(
 					manager.GetGenerator(userConnection).GenerateSources(resource), schema.Name, resource.ParentName);
 				compilation = compilation?.AddSyntaxTrees(schemaCompilation.SyntaxTrees) ?? schemaCompilation;
 			}
-			SyntaxTree childTree = compilation.SyntaxTrees.Last();
-			InvocationExpressionSyntax call = childTree.GetRoot().DescendantNodes().OfType<InvocationExpressionSyntax>()
-				.Single(invocation => invocation.ToString().Contains("GetDataValueTypeClone(\"Text\")"));
-			var method = compilation.GetSemanticModel(childTree).GetSymbolInfo(call).Symbol as IMethodSymbol;
-			Assert.Equal(("DorraVex.Core.DataValueTypeManager", "DorraVex.Core.DataValueType"),
-				(method?.ContainingType.ToDisplayString(), method?.ReturnType.ToDisplayString()));
-			var created = (TextDataValueType)dataValueTypeManager.GetDataValueTypeClone("Text");
-			created.Size = 50;
-			var shared = (TextDataValueType)dataValueTypeManager.GetInstanceByName("Text");
-			Assert.Equal((false, 250), (ReferenceEquals(created, shared), shared.Size));
+			var stream = new MemoryStream();
+			Assert.Empty(compilation.Emit(stream).Diagnostics.Where(diagnostic =>
+				diagnostic.Severity == DiagnosticSeverity.Error));
+			Type[] types = Assembly.Load(stream.ToArray()).GetTypes();
+			MethodInfo GetCreateAmountParameter(string typeName) => types.Single(type => type.Name == typeName)
+				.GetMethod("CreateAmountParameter", BindingFlags.Instance | BindingFlags.NonPublic | BindingFlags.DeclaredOnly);
+			Assert.Null(GetCreateAmountParameter("UsrSameTaskSchema"));
+			var childSchema = (ProcessUserTaskSchema)Activator.CreateInstance(
+				types.Single(type => type.Name == "UsrChildTaskSchema"), manager);
+			var parameter = (ProcessSchemaParameter)GetCreateAmountParameter("UsrChildTaskSchema")
+				.Invoke(childSchema, null);
+			Assert.Equal((typeof(TextDataValueType), false, childSchema.GetResourceManagerName()),
+				(parameter.DataValueType.GetType(),
+					ReferenceEquals(parameter.DataValueType, dataValueTypeManager.GetInstanceByName("Text")),
+					parameter.Caption.ResourceManagerName));
 		}
 
 	}
