@@ -74,6 +74,14 @@ namespace DorraVex.Tests.Process
 			schema.FlowElements.Add(flow);
 		}
 
+		private CSharpCompilation CompileGeneratedSource(ProcessSchema schema) {
+			var resource = _manager.GetSchemaCodeGeneratorResource(schema, Guid.NewGuid());
+			EntityCollection sources = _manager.GetGenerator(_userConnection).GenerateSources(resource);
+			CSharpCompilation compilation = GeneratedSources.Compile(sources, schema.Name, resource.ParentName);
+			Assert.Empty(compilation.GetDiagnostics().Where(d => d.Severity == DiagnosticSeverity.Error));
+			return compilation;
+		}
+
 		private static IEnumerable<object> Describe(ProcessSchema schema) {
 			return schema.FlowElements.Select(element => (object)(element.GetType().Name, element.UId, element.Name,
 					(element as ProcessSchemaSequenceFlow)?.SourceRefUId, (element as ProcessSchemaSequenceFlow)?.TargetRefUId,
@@ -119,10 +127,7 @@ namespace DorraVex.Tests.Process
 		[Fact]
 		public void GeneratedSource_Compiles() {
 			ProcessSchema schema = CreateSchema();
-			var resource = _manager.GetSchemaCodeGeneratorResource(schema, Guid.NewGuid());
-			EntityCollection sources = _manager.GetGenerator(_userConnection).GenerateSources(resource);
-			CSharpCompilation compilation = GeneratedSources.Compile(sources, schema.Name, resource.ParentName);
-			Assert.Empty(compilation.GetDiagnostics().Where(d => d.Severity == DiagnosticSeverity.Error));
+			CSharpCompilation compilation = CompileGeneratedSource(schema);
 			Assert.NotNull(compilation.GetTypeByMetadataName(_manager.Namespace + ".UsrProcessTest"));
 		}
 
@@ -133,10 +138,7 @@ namespace DorraVex.Tests.Process
 			var childLaneSet = new ProcessSchemaLaneSet(schema) { UId = Guid.NewGuid(), Name = "LaneSet2", ParentLane = lane };
 			lane.ChildLaneSet = childLaneSet;
 			schema.LaneSets.Add(childLaneSet);
-			var resource = _manager.GetSchemaCodeGeneratorResource(schema, Guid.NewGuid());
-			EntityCollection sources = _manager.GetGenerator(_userConnection).GenerateSources(resource);
-			CSharpCompilation compilation = GeneratedSources.Compile(sources, schema.Name, resource.ParentName);
-			Assert.Empty(compilation.GetDiagnostics().Where(d => d.Severity == DiagnosticSeverity.Error));
+			CompileGeneratedSource(schema);
 		}
 
 		/// <summary>
@@ -155,10 +157,7 @@ namespace DorraVex.Tests.Process
 			AddFlow(schema, script, catchEvent, ProcessSchemaEditSequenceFlowType.Conditional,
 				"[#" + schema.Parameters.First().GetMetaPath() + "#] > 1");
 			AddFlow(schema, script, end, ProcessSchemaEditSequenceFlowType.Sequence, null);
-			var resource = _manager.GetSchemaCodeGeneratorResource(schema, Guid.NewGuid());
-			EntityCollection sources = _manager.GetGenerator(_userConnection).GenerateSources(resource);
-			CSharpCompilation compilation = GeneratedSources.Compile(sources, schema.Name, resource.ParentName);
-			Assert.Empty(compilation.GetDiagnostics().Where(d => d.Severity == DiagnosticSeverity.Error));
+			CompileGeneratedSource(schema);
 		}
 
 	}
