@@ -89,22 +89,13 @@ namespace DorraVex.Tests.Core
 		}
 
 		[Fact]
-		public void MoveUp_DesignedSchemaColumnsAreStillFoundByUId() {
+		public void MoveUp_DesignedSchemaColumnsAreStillFoundByUIdAndName() {
 			var manager = (EntitySchemaManager)_userConnection.GetSchemaManager("EntitySchemaManager");
 			var schema = (EntitySchema)((ISchemaManager)manager).CreateSchema("UsrMoved", null, _userConnection, true).Instance;
 			EntitySchemaColumn title = schema.AddColumn("MediumText", "UsrTitle");
 			EntitySchemaColumn amount = schema.AddColumn("Money", "UsrAmount");
 			schema.Columns.MoveUp(amount);
 			Assert.Same(title, schema.Columns.FindByUId(title.UId));
-		}
-
-		[Fact]
-		public void MoveUp_DesignedSchemaColumnsAreStillFoundByName() {
-			var manager = (EntitySchemaManager)_userConnection.GetSchemaManager("EntitySchemaManager");
-			var schema = (EntitySchema)((ISchemaManager)manager).CreateSchema("UsrMoved", null, _userConnection, true).Instance;
-			EntitySchemaColumn title = schema.AddColumn("MediumText", "UsrTitle");
-			EntitySchemaColumn amount = schema.AddColumn("Money", "UsrAmount");
-			schema.Columns.MoveUp(amount);
 			Assert.Same(title, schema.Columns.FindByName("UsrTitle"));
 		}
 
