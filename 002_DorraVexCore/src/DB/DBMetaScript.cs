@@ -1108,7 +1108,7 @@ namespace DorraVex.Core.DB
 				if (propertyGroupAction != null) {
 					action = propertyGroupAction.Action;
 				} else {
-					action = (groupItem as DBMetaPropertyGroupAction).Action;
+					action = groupItem;
 				}
 				return "Create" + action.ActionType.ToString() + groupItemActionType.ToString();
 			} else if (groupItemActionType == ActionType.Group) {

@@ -113,6 +113,12 @@ namespace DorraVex.Tests.PostgreSql
 		}
 
 		[Fact]
+		public void GetGroupActionTypeText_NamesMetaInfoItemThatIsNoPropertyGroup() {
+			var action = new DBMetaAction(_userConnection, null) { ActionType = ActionType.DBMetaInfoItem };
+			Assert.Equal("CreateDBMetaInfoItemDBMetaInfoItem", _userConnection.DBMetaScript.GetGroupActionTypeText(action));
+		}
+
+		[Fact]
 		public void PerfSqlLog_WritesQueryOverThreshold() {
 			string directory = System.IO.Path.Combine(System.IO.Path.GetTempPath(), "PerfSqlLog " + Guid.NewGuid());
 			string marker = "Perf " + Guid.NewGuid();
