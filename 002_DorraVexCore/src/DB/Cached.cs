@@ -210,12 +210,12 @@ namespace DorraVex.Core.DB
 		}
 
 		/// <summary>
-		/// The scalar result is read but not returned to the caller.
+		/// Returns the scalar result of the query.
 		/// </summary>
-		public void ExecuteScalar<TResult>(DBExecutor dbExecutor, TParameter parameterValues) {
+		public TResult ExecuteScalar<TResult>(DBExecutor dbExecutor, TParameter parameterValues) {
 			var parameters = GetParameters();
 			_initParameterValuesAction(parameters, parameterValues);
-			ExecuteScalar<TResult>(dbExecutor, parameters);
+			return ExecuteScalar<TResult>(dbExecutor, parameters);
 		}
 	}
 
