@@ -414,8 +414,8 @@ namespace DorraVex.Core.DB
 			if (source.HasPrimaryCondition) {
 				_primaryCondition = new PageableSelectCondition(source._primaryCondition);
 			}
-			// RowsOffset is not copied here, so the copy starts with offset 0.
 			RowCount = source.RowCount;
+			RowsOffset = source.RowsOffset;
 			Direction = source.Direction;
 			// Builds a new list holding the same condition objects; the conditions themselves are
 			// not cloned. An empty list is not copied, so the copy gets a fresh one when it is
