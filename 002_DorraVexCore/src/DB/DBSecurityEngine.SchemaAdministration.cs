@@ -412,19 +412,19 @@ namespace DorraVex.Core.DB
 				EntitySchemaIndexColumn sourceIndexColumn =
 					EntitySchemaIndexUtilities.CreateEntitySchemaIndexColumn(sourceColumn);
 
+				// Index over Record and Source, for finding or removing the rights of a record
+				// that came from a given source.
+				EntitySchemaIndexColumnCollection recordsRightSourceColumnCollections = new EntitySchemaIndexColumnCollection {
+					recordIndexColumn,
+					sourceIndexColumn
+				};
 				// Index over Record, SysAdminUnit, Operation and RightLevel, matching lookups of
 				// one record's rights for a role, operation and level.
-				EntitySchemaIndexColumnCollection recordsRightSourceColumnCollections = new EntitySchemaIndexColumnCollection {
+				EntitySchemaIndexColumnCollection recordsRightAdminUnitOperationLevelColumnCollections = new EntitySchemaIndexColumnCollection {
 					recordIndexColumn,
 					sysAdminUnitIndexColumn,
 					operationIndexColumn,
 					rightLevelIndexColumn
-				};
-				// Index over Record and Source, for finding or removing the rights of a record
-				// that came from a given source.
-				EntitySchemaIndexColumnCollection recordsRightAdminUnitOperationLevelColumnCollections = new EntitySchemaIndexColumnCollection {
-					recordIndexColumn,
-					sourceIndexColumn
 				};
 				EntitySchemaIndex recordsRightSourceIndex = EntitySchemaIndexUtilities.CreateEntitySchemaIndex(
 					recordsRightSourceColumnCollections, false, false, RecordSourceIndexName);

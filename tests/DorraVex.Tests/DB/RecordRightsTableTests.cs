@@ -30,6 +30,14 @@ namespace DorraVex.Tests.DB
 			return query.ExecuteScalar<long>();
 		}
 
+		private string GetIndexColumns(string tableName, string indexNamePrefix) {
+			var query = new CustomQuery(_userConnection, "SELECT substring(indexdef from '\\(.*\\)') FROM pg_indexes"
+				+ " WHERE schemaname = current_schema() AND tablename = @TableName AND indexname LIKE @IndexName");
+			query.Parameters.Add("TableName", tableName);
+			query.Parameters.Add("IndexName", indexNamePrefix + "%");
+			return query.ExecuteScalar<string>();
+		}
+
 		[Fact]
 		public void SavingActions_TwoSchemasAdministratedByRecords_CreateTheirRightsTables() {
 			foreach (string schemaName in SchemaNames) {
@@ -41,6 +49,20 @@ namespace DorraVex.Tests.DB
 				actions.Execute();
 			}
 			Assert.All(SchemaNames, schemaName => Assert.Equal(2, CountIndexes(schemaName + "Right")));
+		}
+
+		[Fact]
+		public void SavingActions_RightsTable_IndexesNamedForTheirColumns() {
+			string schemaName = SchemaNames[0];
+			EntitySchema schema = _userConnection.EntitySchemaManager.GetInstanceByName(schemaName);
+			_userConnection.DBSecurityEngine.SetEntitySchemaAdministratedByRecords(schema, true);
+			var actions = new DBMetaActionCollection(_userConnection);
+			_userConnection.DBMetaScript.AddEntitySchemaSavingActions(actions,
+				_userConnection.DBSecurityEngine.GetRecordRightsSchema(schema), false);
+			actions.Execute();
+			Assert.Equal("(\"RecordId\", \"SourceId\")", GetIndexColumns(schemaName + "Right", "IRecordSource"));
+			Assert.Equal("(\"RecordId\", \"SysAdminUnitId\", \"Operation\", \"RightLevel\")",
+				GetIndexColumns(schemaName + "Right", "IRecordLevel"));
 		}
 
 		public void Dispose() {
