@@ -573,7 +573,8 @@ namespace DorraVex.Core.DB
         /// Column rights for an arbitrary user. The operation must first be allowed on the schema,
         /// or the result is Deny. Schemas not administered by columns grant CanEdit on every
         /// column. Results are cached in LoadedColumnRightLevels per user id string, keyed
-        /// "SchemaName.ColumnValueName", for example "Contact.Name".
+        /// "SchemaName.ColumnValueName", for example "Contact.Name", and a lookup column also
+        /// "SchemaName.ColumnName", for example "Contact.Account".
         /// </summary>
         public virtual EntitySchemaColumnRightLevel GetEntitySchemaColumnRightLevel(Guid userId, string schemaName, string columnName, SchemaOperationRightLevels operation) {
             if (userId == _currentUserId) {
@@ -630,7 +631,7 @@ namespace DorraVex.Core.DB
 						stringBuilder.Length = 0;
 						stringBuilder.Append(schema.Name);
 						stringBuilder.Append(".");
-						stringBuilder.Append(entitySchemaColumn.ColumnValueName);
+						stringBuilder.Append(entitySchemaColumn.Name);
 						rightKey = stringBuilder.ToString();
 						loadedRightLevels[rightKey] = EntitySchemaColumnRightLevel.CanEdit;
 					}
@@ -664,6 +665,7 @@ namespace DorraVex.Core.DB
 				using (IDataReader defIdsReader = select.ExecuteReader(dbExecutor)) {
 					while (defIdsReader.Read()) {
 						var subjectSchemaUId = defIdsReader.GetColumnValue<Guid>("SubjectSchemaUId");
+						var subjectColumnUId = defIdsReader.GetColumnValue<Guid>("SubjectColumnUId");
 						string entitySchemaName = FindEntitySchemaNameByUId(subjectSchemaUId);
 						// Rows for deleted schemas, or for schemas no longer administered by
 						// columns, are skipped.
@@ -673,7 +675,7 @@ namespace DorraVex.Core.DB
 						stringBuilder.Length = 0;
 						stringBuilder.Append(entitySchemaName);
 						stringBuilder.Append(".");
-						stringBuilder.Append(GetEntitySchemaColumnValueName(subjectSchemaUId, defIdsReader.GetColumnValue<Guid>("SubjectColumnUId")));
+						stringBuilder.Append(GetEntitySchemaColumnValueName(subjectSchemaUId, subjectColumnUId));
 						var rightKey = stringBuilder.ToString();
 						// A row overrides the CanEdit default; of several rows for one key, the first
 						// read is kept.
@@ -685,6 +687,11 @@ namespace DorraVex.Core.DB
 						// are cached that way, so the return below does not apply them again.
 						defaultRightLevel = ApplyEverythingEntitySchemaColumnRightLevel(defaultRightLevel, userId);
 						loadedRightLevels[rightKey] = defaultRightLevel;
+						EntitySchemaColumn subjectColumn = FindEntitySchemaManagerItem(subjectSchemaUId)?.ForceGetInstance()
+							.Columns.FindByUId(subjectColumnUId);
+						if (subjectColumn != null && subjectColumn.IsLookupType) {
+							loadedRightLevels[entitySchemaName + "." + subjectColumn.Name] = defaultRightLevel;
+						}
 					}
 				}
 			}

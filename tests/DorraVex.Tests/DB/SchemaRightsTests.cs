@@ -57,5 +57,23 @@ namespace DorraVex.Tests.DB
 			}
 		}
 
+		[Fact]
+		public void ColumnRight_OfLookupColumnByColumnName_WhenAnotherUserAsks() {
+			DBSecurityEngine system = _app.UserConnection.DBSecurityEngine;
+			EntitySchema schema = _app.UserConnection.EntitySchemaManager.GetInstanceByName("Contact");
+			var (readerId, reader) = LogIn();
+			var (otherId, other) = LogIn();
+			system.SetEntitySchemaColumnRightLevel(readerId, "Contact", "AccountId", EntitySchemaColumnRightLevel.CanRead);
+			system.SetEntitySchemaAdministratedByColumns(schema, true);
+			try {
+				Assert.Equal(EntitySchemaColumnRightLevel.CanEdit, reader.DBSecurityEngine.GetEntitySchemaColumnRightLevel(
+					otherId, "Contact", "Account", SchemaOperationRightLevels.CanRead));
+				Assert.Equal(EntitySchemaColumnRightLevel.CanRead, other.DBSecurityEngine.GetEntitySchemaColumnRightLevel(
+					readerId, "Contact", "Account", SchemaOperationRightLevels.CanRead));
+			} finally {
+				system.SetEntitySchemaAdministratedByColumns(schema, false);
+			}
+		}
+
 	}
 }
