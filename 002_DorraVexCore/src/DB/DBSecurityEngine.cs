@@ -546,7 +546,7 @@ namespace DorraVex.Core.DB
 				return schemaName;
 			}
 			EntitySchema instance = systemSchemaManagerItem.ForceGetInstance();
-			RealRecordRightSchemaNames.Add(instance.Name, instance.Name);
+			RealRecordRightSchemaNames.Add(schemaName, instance.Name);
 			return instance.Name;
 		}
 

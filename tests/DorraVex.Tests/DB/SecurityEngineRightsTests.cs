@@ -89,5 +89,13 @@ namespace DorraVex.Tests.DB
 			}
 		}
 
+		[Fact]
+		public void RecordRightLevel_OfSchemaNamedOtherThanItsInstance_ReadTwice() {
+			DBSecurityEngine userEngine = LogIn(CreateUser());
+			Guid recordId = _system.CurrentUser.Id;
+			SchemaRecordRightLevels first = userEngine.GetEntitySchemaRecordRightLevel("SysUserInfo", recordId);
+			Assert.Equal(first, userEngine.GetEntitySchemaRecordRightLevel("SysUserInfo", recordId));
+		}
+
 	}
 }
