@@ -258,11 +258,13 @@ namespace DorraVex.Core
 				return null;
 			}
 
-			if (!DataTypeUtilities.ValueIsNullOrEmpty(value)) {
+			// Only the full date-and-time kind is shifted, mirroring GetValueForSave. Date and time
+			// kinds are returned as stored.
+			if (Kind == DateTimeValueKind.DateTime && !DataTypeUtilities.ValueIsNullOrEmpty(value)) {
 				var dateTime = (DateTime)value;
 
 				// Values not marked Local are taken as UTC from storage and moved into the user's
-				// zone, mirroring GetValueForSave. Values marked Local are returned unchanged.
+				// zone. Values marked Local are returned unchanged.
 				if (dateTime.Kind != DateTimeKind.Local) {
 					var currentUserTimezone = userConnection.CurrentUser.TimeZone;
 					return TimeZoneInfo.ConvertTimeFromUtc(dateTime, currentUserTimezone);

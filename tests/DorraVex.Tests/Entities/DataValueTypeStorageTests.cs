@@ -2,6 +2,7 @@ namespace DorraVex.Tests.Entities
 {
 	using System;
 	using System.IO;
+	using DorraVex.Common;
 	using DorraVex.Core;
 	using DorraVex.Core.DB;
 	using DorraVex.Core.Entities;
@@ -114,6 +115,34 @@ namespace DorraVex.Tests.Entities
 			Assert.Equal("#102030", fetched.GetTypedColumnValue<string>("UsrColor"));
 			Assert.Equal(bytes, fetched.GetBytesValue("UsrBinary"));
 			Assert.Equal(lookupId, fetched.GetTypedColumnValue<Guid>("UsrLookupId"));
+		}
+
+		[Fact]
+		public void Entity_SaveThenFetch_KeepsDateOfDateTimeTypeOfDateKind() {
+			var schema = new EntitySchema(_userConnection.EntitySchemaManager) {
+				UId = Guid.NewGuid(),
+				Name = TableName,
+				IsVirtual = false
+			};
+			schema.PrimaryColumn = schema.AddColumn("Guid", "Id");
+			EntitySchemaColumn dateColumn = schema.AddColumn("DateTime", "UsrDate");
+			dateColumn.DataValueType = new DateTimeDataValueType(_userConnection.DataValueTypeManager) {
+				Kind = DateTimeValueKind.Date
+			};
+			var actions = new DBMetaActionCollection(_userConnection);
+			_userConnection.DBMetaScript.AddEntitySchemaSavingActions(actions, schema, false);
+			actions.Execute();
+			_userConnection.CurrentUser.TimeZoneId = "America/New_York";
+			var id = Guid.NewGuid();
+			var date = new DateTime(2024, 2, 29);
+			Entity entity = schema.CreateEntity(_userConnection);
+			entity.SetDefColumnValues();
+			entity.SetColumnValue("Id", id);
+			entity.SetColumnValue("UsrDate", date);
+			Assert.True(entity.Save());
+			Entity fetched = schema.CreateEntity(_userConnection);
+			Assert.True(fetched.FetchFromDB(id));
+			Assert.Equal(date, fetched.GetTypedColumnValue<DateTime>("UsrDate"));
 		}
 
 		public void Dispose() {
