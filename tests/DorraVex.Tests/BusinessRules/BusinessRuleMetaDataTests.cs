@@ -1,8 +1,10 @@
 namespace DorraVex.Tests.BusinessRules
 {
+	using System.Collections.Generic;
 	using System.IO;
 	using DorraVex.Common;
 	using DorraVex.Core;
+	using DorraVex.Core.BusinessRules.Meta.Abstract.Conditions;
 	using DorraVex.Core.BusinessRules.Meta.Concrete.Actions;
 	using DorraVex.Core.BusinessRules.Meta.Concrete.Cases;
 	using DorraVex.Core.BusinessRules.Meta.Concrete.Conditions;
@@ -102,6 +104,23 @@ namespace DorraVex.Tests.BusinessRules
 			var copy = (BusinessRuleCase)ruleCase.Clone();
 			((ComparisonBusinessRuleCondition)copy.Condition).RightExpression = CreateConstant("Integer", 5);
 			Assert.Equal(4, ((ConstantBusinessRuleExpression)((ComparisonBusinessRuleCondition)ruleCase.Condition).RightExpression).Value);
+		}
+
+		[Fact]
+		public void Case_WriteThenRead_KeepsConditionsOfGroup() {
+			BusinessRuleCase ruleCase = CreateCase(new DefaultValueBusinessRuleAction());
+			var comparison = (ComparisonBusinessRuleCondition)ruleCase.Condition;
+			var otherComparison = (ComparisonBusinessRuleCondition)comparison.Clone();
+			otherComparison.RightExpression = CreateConstant("Integer", 6);
+			ruleCase.Condition = new BusinessRuleConditionGroup {
+				EntitySchema = _schema,
+				LogicalOperation = BusinessRuleLogicalOperation.Or,
+				Items = new List<BaseBusinessRuleCondition> { comparison, otherComparison }
+			};
+			var group = (BusinessRuleConditionGroup)Read(Write(ruleCase)).Condition;
+			Assert.Equal(BusinessRuleLogicalOperation.Or, group.LogicalOperation);
+			Assert.Equal(new object[] { 4, 6 }, group.Items.ConvertAll(item =>
+				((ConstantBusinessRuleExpression)((ComparisonBusinessRuleCondition)item).RightExpression).Value));
 		}
 
 		[Fact]

@@ -15,7 +15,8 @@ namespace DorraVex.Core.BusinessRules.Meta.Concrete.Conditions
 		#region Constants: Private
 
 		/// <summary>
-		/// LogicalOperation is the only key read or written here.
+		/// Keys of the serialized form. Each item of Items is stored wrapped, as an object of the
+		/// collection.
 		/// </summary>
 		private const string LogicalOperationPropertyName = "LogicalOperation";
 		private const string ItemsPropertyName = "Items";
@@ -72,9 +73,18 @@ namespace DorraVex.Core.BusinessRules.Meta.Concrete.Conditions
 		/// <param name="reader">Объект чтения данных</param>
 		protected override void ApplyMetaDataValue(DataReader reader) {
 			base.ApplyMetaDataValue(reader);
-			// Items is never read from metadata here.
-			if (reader.CurrentName == LogicalOperationPropertyName) {
-				LogicalOperation = reader.GetEnumValue<BusinessRuleLogicalOperation>();
+			switch (reader.CurrentName) {
+				case LogicalOperationPropertyName:
+					LogicalOperation = reader.GetEnumValue<BusinessRuleLogicalOperation>();
+					break;
+				case ItemsPropertyName:
+					Items = new List<BaseBusinessRuleCondition>();
+					while (reader.ReadNextCollectionItem()) {
+						reader.ReadInto();
+						Items.Add(ReadWrappedValue<BaseBusinessRuleCondition>(reader));
+						reader.ReadOut();
+					}
+					break;
 			}
 		}
 
@@ -96,8 +106,17 @@ namespace DorraVex.Core.BusinessRules.Meta.Concrete.Conditions
 		/// <param name="writer">Объект записи структурированных данных</param>
 		public override void WriteMetaData(DataWriter writer) {
 			base.WriteMetaData(writer);
-			// Items is never written. Only a non-default operation appears in the output.
+			// Only a non-default operation appears in the output.
 			writer.WriteValue(LogicalOperationPropertyName, LogicalOperation, BusinessRuleLogicalOperation.And);
+			if (Items != null) {
+				writer.WriteStartCollection(ItemsPropertyName);
+				foreach (BaseBusinessRuleCondition item in Items) {
+					writer.WriteStartObject();
+					WriteWrappedValue<BaseBusinessRuleCondition>(writer, item);
+					writer.WriteFinishObject();
+				}
+				writer.WriteFinishCollection();
+			}
 		}
 
 		#endregion
