@@ -23,9 +23,9 @@ namespace DorraVex.Core.Configuration
         /// Initializes a new instance of the <see cref="TotpSetupToken"/> class.
         /// </summary>
         /// <param name="source">Source instance.</param>
-        public TotpSetupToken(TotpSecret source) : base(source) {
-            // Schema is set here, so the new entity is bound to the setup token schema, not the
-            // schema of its source.
+        public TotpSetupToken(TotpSetupToken source) : base(source) {
+            // Set again here, so a copy is always bound to this schema, along with its copied
+            // lookup properties.
             SchemaName = TotpSetupTokenSchema.TotpSetupTokenSchemaName;
             this.CopyEntityLookupProperties(source);
         }
