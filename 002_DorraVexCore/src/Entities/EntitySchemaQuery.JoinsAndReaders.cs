@@ -758,9 +758,13 @@ namespace DorraVex.Core.Entities {
 						options.HierarchicalColumnValue);
 					filterItem.Name = ParentIsEqualFilter;
 					Filters.Add(filterItem);
+				} else {
+					((EntitySchemaQueryFilter)filterItem).RightExpressions[0].ParameterValue = options.HierarchicalColumnValue;
 				}
 				filterItem.IsEnabled = true;
 			}
+			// The parent filters change between calls, so the select query is built anew with them.
+			ResetSelectQuery();
 			DorraVex.Core.DB.Select selectQuery = GetSelectQuery(userConnection, options);
 			return sync
 				? GetDataReader(userConnection, selectQuery)

@@ -1,9 +1,11 @@
 namespace DorraVex.Tests.Entities
 {
 	using System;
+	using System.Collections.Generic;
 	using System.Linq;
 	using DorraVex.Core;
 	using DorraVex.Core.Configuration;
+	using DorraVex.Core.DB;
 	using DorraVex.Core.Entities;
 	using DorraVex.Tests.PostgreSql;
 	using Xunit;
@@ -50,6 +52,27 @@ namespace DorraVex.Tests.Entities
 		}
 
 		[Fact]
+		public void HierarchicalPaging_SecondParent_ReadsItsChildren() {
+			Guid firstParentId = SaveUnit("Parent", Guid.Empty);
+			Guid secondParentId = SaveUnit("Parent", Guid.Empty);
+			Guid firstChildId = SaveUnit("Child", firstParentId);
+			Guid secondChildId = SaveUnit("Child", secondParentId);
+			var esq = new EntitySchemaQuery(_userConnection.EntitySchemaManager, "SysAdminUnit");
+			esq.PrimaryQueryColumn.IsAlwaysSelect = true;
+			esq.AddColumn("Name");
+			var options = new EntitySchemaQueryOptions {
+				HierarchicalColumnName = "ParentRole",
+				HierarchicalColumnValue = firstParentId,
+				PageableRowCount = 10,
+				PageableDirection = PageableSelectDirection.Next,
+				PageableConditionValues = new Dictionary<string, object> { { "Id", Guid.Empty } }
+			};
+			Assert.Equal(firstChildId, Assert.Single(esq.GetEntityCollection(_userConnection, options)).PrimaryColumnValue);
+			options.HierarchicalColumnValue = secondParentId;
+			Assert.Equal(secondChildId, Assert.Single(esq.GetEntityCollection(_userConnection, options)).PrimaryColumnValue);
+		}
+
+		[Fact]
 		public void Linq_FiltersByCapturedValue_ProjectsThroughLookup() {
 			string name = "Supervisor";
 			var unit = Assert.Single(new EntityQuery<SysAdminUnit>(_userConnection)
@@ -65,6 +88,17 @@ namespace DorraVex.Tests.Entities
 				.Where(u => u.Name == "NoSuchUnit1" || u.Name == "NoSuchUnit2")
 				.Select(u => u.Name);
 			Assert.Empty(names);
+		}
+
+		private Guid SaveUnit(string name, Guid parentRoleId) {
+			Entity unit = _userConnection.EntitySchemaManager.GetInstanceByName("SysAdminUnit").CreateEntity(_userConnection);
+			unit.SetDefColumnValues();
+			unit.SetColumnValue("Name", PostgreSqlApp.NamePrefix + name + " " + unit.PrimaryColumnValue);
+			if (parentRoleId != Guid.Empty) {
+				unit.SetColumnValue("ParentRoleId", parentRoleId);
+			}
+			Assert.True(unit.Save());
+			return unit.PrimaryColumnValue;
 		}
 
 	}
