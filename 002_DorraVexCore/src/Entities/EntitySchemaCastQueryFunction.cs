@@ -2,6 +2,7 @@ namespace DorraVex.Core.Entities
 {
 	#region Using Directives
 
+	using System;
 	using DorraVex.Common;
 
 	#endregion
@@ -15,8 +16,7 @@ namespace DorraVex.Core.Entities
 		{
 			private const string ExpressionPropertyName = "HB1";
 			/// <summary>
-			/// Key for the cast type; on load only the expression key is read back, so CastType is
-			/// not restored from metadata.
+			/// Key for the UId of the cast type.
 			/// </summary>
 			private const string CastTypePropertyName = "HB2";
 
@@ -65,6 +65,8 @@ namespace DorraVex.Core.Entities
 					reader.ReadInto();
 					Expression.ReadMetaData(reader);
 					reader.ReadOut();
+				} else if (reader.CurrentName == CastTypePropertyName) {
+					CastType = (DBDataValueType)ParentQuery.DataValueTypeManager.GetInstanceByUId(reader.GetGuidValue());
 				}
 			}
 
@@ -90,12 +92,8 @@ namespace DorraVex.Core.Entities
 					Expression.WriteMetaData(writer);
 					writer.WriteFinishObject();
 				}
-				// This writes the expression again under the cast-type key, so Expression must be
-				// set whenever CastType is.
 				if (CastType != null) {
-					writer.WriteStartObject(CastTypePropertyName);
-					Expression.WriteMetaData(writer);
-					writer.WriteFinishObject();
+					writer.WriteValue(CastTypePropertyName, CastType.UId, Guid.Empty);
 				}
 			}
 

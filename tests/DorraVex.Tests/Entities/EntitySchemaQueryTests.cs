@@ -2,7 +2,9 @@ namespace DorraVex.Tests.Entities
 {
 	using System;
 	using System.Collections.Generic;
+	using System.IO;
 	using System.Linq;
+	using DorraVex.Common;
 	using DorraVex.Core;
 	using DorraVex.Core.Configuration;
 	using DorraVex.Core.DB;
@@ -73,6 +75,18 @@ namespace DorraVex.Tests.Entities
 		}
 
 		[Fact]
+		public void CastFunction_MetaData_ReadsBackCastTypeAndExpression() {
+			var esq = new EntitySchemaQuery(_userConnection.EntitySchemaManager, "SysAdminUnit");
+			var castType = (DBDataValueType)esq.DataValueTypeManager.GetInstanceByName("ShortText");
+			EntitySchemaCastQueryFunction read = ReadCastFunction(esq, esq.CreateCastFunction("Name", castType));
+			Assert.Same(castType, read.CastType);
+			Assert.Equal("Name", read.Expression.Path);
+			read = ReadCastFunction(esq, new EntitySchemaCastQueryFunction(esq, castType));
+			Assert.Same(castType, read.CastType);
+			Assert.Null(read.Expression);
+		}
+
+		[Fact]
 		public void Linq_FiltersByCapturedValue_ProjectsThroughLookup() {
 			string name = "Supervisor";
 			var unit = Assert.Single(new EntityQuery<SysAdminUnit>(_userConnection)
@@ -88,6 +102,21 @@ namespace DorraVex.Tests.Entities
 				.Where(u => u.Name == "NoSuchUnit1" || u.Name == "NoSuchUnit2")
 				.Select(u => u.Name);
 			Assert.Empty(names);
+		}
+
+		private static EntitySchemaCastQueryFunction ReadCastFunction(EntitySchemaQuery esq,
+				EntitySchemaCastQueryFunction function) {
+			using (var output = new StringWriter()) {
+				using (var writer = new JsonDataWriter(new JsonDataWriterSettings(), output)) {
+					function.WriteMetaData(writer);
+				}
+				var read = new EntitySchemaCastQueryFunction(esq, null);
+				using (var reader = new JsonDataReader(new StringReader(output.ToString()))) {
+					reader.Read();
+					read.ReadMetaData(reader);
+				}
+				return read;
+			}
 		}
 
 		private Guid SaveUnit(string name, Guid parentRoleId) {
