@@ -248,8 +248,7 @@ namespace DorraVex.Core.Entities
 				}
 				entitySchemaQueryOptions.PageableConditionValues = new Dictionary<string, object>();
 			}
-			entitySchemaQueryOptions.PageableDirection = GlobalAppSettings.FeatureUseEsqOffsetPagingInEntityQueryProvider &&
-				IsFirstPage ? PageableSelectDirection.Next : PageableSelectDirection.Prev;
+			entitySchemaQueryOptions.PageableDirection = PageableSelectDirection.Next;
 			return entitySchemaQueryOptions;
 		}
 

@@ -104,6 +104,19 @@ namespace DorraVex.Tests.Entities
 			Assert.Empty(names);
 		}
 
+		[Fact]
+		public void Linq_ContinuationToken_ReadsNextPage() {
+			Guid parentId = SaveUnit("Parent", Guid.Empty);
+			var unitIds = new[] { SaveUnit("Page", parentId), SaveUnit("Page", parentId), SaveUnit("Page", parentId) };
+			var query = new EntityQuery<SysAdminUnit>(_userConnection);
+			IQueryable<Guid> page = query.Where(u => u.ParentRole.Id == parentId)
+				.OrderBy(u => u.Id).Take(2).Select(u => u.Id);
+			var readIds = page.ToList();
+			query.Provider.SkipTokenValue = query.Provider.NextSkipTokenValue;
+			readIds.AddRange(page.ToList());
+			Assert.Equal(unitIds.OrderBy(id => id.ToString()), readIds.OrderBy(id => id.ToString()));
+		}
+
 		private static EntitySchemaCastQueryFunction ReadCastFunction(EntitySchemaQuery esq,
 				EntitySchemaCastQueryFunction function) {
 			using (var output = new StringWriter()) {
