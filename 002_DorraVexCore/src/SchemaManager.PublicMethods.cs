@@ -818,11 +818,10 @@ namespace DorraVex.Core
 			string schemaMetaData = GetReadableSchemaMetaDataText(schema, userConnection, toLowerCamelCase, false);
 			var stream = new MemoryStream();
 			// The writer is not disposed, since closing it would also close the returned stream.
-			// The stream position is left at the end of the written text, so readers must rewind
-			// it first.
 			var writer = new StreamWriter(stream);
 			writer.Write(schemaMetaData);
 			writer.Flush();
+			stream.Position = 0;
 			return stream;
 		}
 

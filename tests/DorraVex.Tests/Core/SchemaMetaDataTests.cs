@@ -126,5 +126,15 @@ namespace DorraVex.Tests.Core
 			}
 		}
 
+		[Fact]
+		public void EntitySchema_ReadableMetaDataStream_ReadsTheReadableText() {
+			EntitySchema schema = CreateSchema("UsrMetaDataReadableTest", "Guid", "ShortText");
+			string text = _manager.GetReadableSchemaMetaDataText(schema, _userConnection, false, false);
+			using (var reader = new StreamReader(_manager.GetReadableSchemaMetaData(schema, _userConnection))) {
+				Assert.Equal(text, reader.ReadToEnd());
+			}
+			Assert.Contains("UsrShortText", text);
+		}
+
 	}
 }
