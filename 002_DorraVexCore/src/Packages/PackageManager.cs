@@ -353,13 +353,11 @@ namespace DorraVex.Core.Packages
 		private bool CanDeleteSchemasInPackageBeforeDelete(IEnumerable<Guid> packageIds) {
 			using (DBExecutor dbExecutor = _userConnection.EnsureDBConnection()) {
 				Dictionary<Guid, string> schemasIdsAndManagerNames = GetSchemasIdsAndManagerNames(dbExecutor, packageIds);
-				// Process data is removed before the transaction starts, so the rollback below
-				// does not restore it.
-				DeleteProcessData(schemasIdsAndManagerNames);
-				// The update, the data removal and the schema removal all run inside this
-				// transaction only to see whether they succeed.
+				// The process data removal, the update, the data removal and the schema removal all
+				// run inside this transaction only to see whether they succeed.
 				dbExecutor.StartTransaction();
 				try {
+					DeleteProcessData(schemasIdsAndManagerNames);
 					UpdateSchemasInPackageBeforeDelete(packageIds);
 					WorkspaceUtilities.DeleteSchemasDataInPackages(packageIds);
 					RemoveSchemasByIdAndManagerName(schemasIdsAndManagerNames);

@@ -307,6 +307,34 @@ namespace DorraVex.Tests.Packages
 		}
 
 		[Fact]
+		public void CanDeletePackages_KeepsRunningProcessDataOfThePackagesSchemas() {
+			Guid packageId = PackageId(DorraVex.Tests.Core.SchemaDesignTests.CreatePackage(_userConnection,
+				"UsrCheck" + _suffix));
+			Guid schemaId = Guid.NewGuid();
+			Guid processDataId = Guid.NewGuid();
+			new Insert(_userConnection).Into("SysSchema").Set("Id", Column.Parameter(schemaId))
+				.Set("UId", Column.Parameter(Guid.NewGuid())).Set("Name", Column.Parameter("UsrCheckCase" + _suffix))
+				.Set("ManagerName", Column.Parameter("DcmSchemaManager")).Set("SysPackageId", Column.Parameter(packageId))
+				.Execute();
+			new Insert(_userConnection).Into("SysProcessData").Set("Id", Column.Parameter(processDataId))
+				.Set("SysSchemaId", Column.Parameter(schemaId)).Set("ManagerName", Column.Parameter("DcmSchemaManager"))
+				.Execute();
+			try {
+				var package = new DorraVex.Core.Configuration.SysPackage(_userConnection);
+				Assert.True(package.FetchFromDB(packageId));
+				Assert.True(new PackageManager(_userConnection).CanDeletePackages(new[] { package }, out string message),
+					message);
+				Assert.Equal(new[] { schemaId }, Read<Guid>(new Select(_userConnection).Column("Id").From("SysSchema")
+					.Where("SysPackageId").IsEqual(Column.Parameter(packageId)) as Select));
+				Assert.Equal(new[] { processDataId }, Read<Guid>(new Select(_userConnection).Column("Id")
+					.From("SysProcessData").Where("SysSchemaId").IsEqual(Column.Parameter(schemaId)) as Select));
+			} finally {
+				new Delete(_userConnection).From("SysProcessData").Where("Id").IsEqual(Column.Parameter(processDataId))
+					.Execute();
+			}
+		}
+
+		[Fact]
 		public void CopyWorkspace_CopiesPackagesIntoAnotherWorkspace() {
 			Install();
 			Guid targetId = Guid.NewGuid();
