@@ -60,18 +60,14 @@ namespace DorraVex.Core.DcmProcess
 
 		protected override void ApplyMetaDataValue(DataReader reader) {
 			base.ApplyMetaDataValue(reader);
-			// Reads values until an empty name is met, advancing the reader after each one; other
-			// names are skipped.
-			while (reader.CurrentName != string.Empty) {
-				if (reader.CurrentName == SourcePropertyName) {
-					string className = reader.GetStringValue();
-					// The stored string must be a valid Guid, or the constructor throws.
-					Source = new Guid(className);
-				} else if (reader.CurrentName == TargetPropertyName) {
-					string className = reader.GetStringValue();
-					Target = new Guid(className);
-				}
-				reader.Read();
+			// Applies the current value only; ReadMetaData advances the reader.
+			if (reader.CurrentName == SourcePropertyName) {
+				string className = reader.GetStringValue();
+				// The stored string must be a valid Guid, or the constructor throws.
+				Source = new Guid(className);
+			} else if (reader.CurrentName == TargetPropertyName) {
+				string className = reader.GetStringValue();
+				Target = new Guid(className);
 			}
 		}
 

@@ -94,6 +94,24 @@ namespace DorraVex.Tests.DcmProcess
 		}
 
 		[Fact]
+		public void DcmSchema_StageConnectionsWithNames_ReadsEveryConnection() {
+			DcmSchema schema = CreateSchema();
+			List<DcmSchemaStageConnection> connections = schema.StageConnections.Connections;
+			for (int i = 0; i < connections.Count; i++) {
+				connections[i].UId = Guid.NewGuid();
+				connections[i].Name = "Connection" + (i + 1);
+			}
+			DcmSchema result =
+				DorraVex.Tests.Core.SchemaMetaDataTests.SerializeThenDeserialize(_manager, _userConnection, schema);
+			Assert.Equal(
+				schema.StageConnections.Connections.Select(connection => (connection.UId, connection.Name,
+					connection.Source, connection.Target)),
+				result.StageConnections.Connections.Select(connection => (connection.UId, connection.Name,
+					connection.Source, connection.Target)));
+			Assert.Equal(Describe(schema), Describe(result));
+		}
+
+		[Fact]
 		public void RequiredElements_RunningRequiredElement_IsReportedUncompleted() {
 			DcmSchema schema = CreateSchema();
 			DcmSchemaStage stage = schema.Stages[0];
