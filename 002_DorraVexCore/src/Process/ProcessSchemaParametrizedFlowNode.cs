@@ -12,6 +12,12 @@ namespace DorraVex.Core.Process
 	/// </summary>
 	/// <seealso cref="DorraVex.Core.Process.ProcessSchemaFlowNode" />
 	public class ProcessSchemaParametrizedFlowNode : ProcessSchemaFlowNode {
+		#region Fields: Private
+
+		private ProcessSchemaParameterCollection _parameters;
+
+		#endregion
+
 		#region Constructors: Protected
 
 		/// <summary>
@@ -48,8 +54,11 @@ namespace DorraVex.Core.Process
 		/// Предоставляет доступ к параметрам схемы бизнес-процесса.
 		/// </summary>
 		public virtual ProcessSchemaParameterCollection Parameters {
-			get;
-			private set;
+			get {
+				return _parameters ?? (_parameters = new ProcessSchemaParameterCollection {
+					ParentMetaSchema = BaseProcessSchema
+				});
+			}
 		}
 		#endregion
 

@@ -3,6 +3,7 @@ namespace DorraVex.Tests.Process
 	using System;
 	using System.Collections.Generic;
 	using System.Linq;
+	using DorraVex.Common;
 	using DorraVex.Core;
 	using DorraVex.Core.CodeGeneration;
 	using DorraVex.Core.Entities;
@@ -122,6 +123,32 @@ namespace DorraVex.Tests.Process
 			} finally {
 				ProcessJobSchemas.DeletePackage(_userConnection);
 			}
+		}
+
+		/// <summary>
+		/// A host's own element derived from the parametrized flow node.
+		/// </summary>
+		private class UsrParametrizedElement : ProcessSchemaParametrizedFlowNode
+		{
+			public UsrParametrizedElement(ProcessSchema processSchema) : base(processSchema) {
+			}
+		}
+
+		[Fact]
+		public void GetLocalizableValues_HostParametrizedElement_IncludesItsParameterCaption() {
+			ProcessSchema schema = CreateSchema();
+			var element = new UsrParametrizedElement(schema) { UId = Guid.NewGuid(), Name = "UsrElement1" };
+			schema.FlowElements.Add(element);
+			var values = new List<LocalizableValue>();
+			schema.GetLocalizableValues(values);
+			var parameter = new ProcessSchemaParameter(schema) {
+				UId = Guid.NewGuid(), Name = "UsrText", Caption = new DorraVex.Common.LocalizableString("Text"),
+				DataValueType = _userConnection.DataValueTypeManager.GetInstanceByName("Text")
+			};
+			element.Parameters.Add(parameter);
+			values.Clear();
+			schema.GetLocalizableValues(values);
+			Assert.Contains(parameter.Caption, values);
 		}
 
 		[Fact]
