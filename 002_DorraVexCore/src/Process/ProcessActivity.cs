@@ -423,11 +423,12 @@ namespace DorraVex.Core.Process
 				return;
 			}
 
-			IDataWriter dataWriter = Owner.CreateParametersDataWriter(SchemaElementUId, parameterValueMap.Keys);
-			foreach (var keyValuePair in parameterValueMap) {
-				ProcessSchemaParameter parameter = keyValuePair.Key;
-				Type type = parameter.DataValueType.ValueType;
-				dataWriter.WriteValue(parameter.Name, type, keyValuePair.Value, null);
+			using (IDataWriter dataWriter = Owner.CreateParametersDataWriter(SchemaElementUId, parameterValueMap.Keys)) {
+				foreach (var keyValuePair in parameterValueMap) {
+					ProcessSchemaParameter parameter = keyValuePair.Key;
+					Type type = parameter.DataValueType.ValueType;
+					dataWriter.WriteValue(parameter.Name, type, keyValuePair.Value, null);
+				}
 			}
 		}
 
