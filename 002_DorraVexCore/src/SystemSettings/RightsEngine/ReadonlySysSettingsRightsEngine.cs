@@ -72,7 +72,7 @@ namespace DorraVex.Core.SystemSettings.RightsEngine
 				return SysSettingsRightsOperations.None;
 			}
 
-			return SysSettingsRightsOperations.ReadSelfHierarchyValue;
+			return SysSettingsRightsOperations.ReadValue;
 		}
 
 		#endregion
