@@ -341,6 +341,11 @@ namespace DorraVex.Core.Users
 				bool isUpdated = notification.ModifiedColumnValues.Any(cv =>
 					cv.Name == "ContactId" || cv.Name == "SysCultureId");
 				if (isUpdated) {
+					// The entry of the contact the user had before is dropped, so it no longer
+					// finds this user.
+					if (notification.ModifiedColumnValues.FindByName("ContactId")?.OldValue is Guid oldContactId) {
+						RemoveUserInfoCache(oldContactId);
+					}
 					// The user entry is rebuilt from the entity itself, so no query against a
 					// possibly stale read is needed.
 					UserInfo userInfo = ActualizeUserInfoCache(notification);

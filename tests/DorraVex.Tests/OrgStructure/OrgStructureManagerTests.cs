@@ -5,6 +5,7 @@ namespace DorraVex.Tests.OrgStructure
 	using DorraVex.Core;
 	using DorraVex.Core.DB;
 	using DorraVex.Core.DI;
+	using DorraVex.Core.Entities;
 	using DorraVex.Core.OrgStructure;
 	using DorraVex.Core.Users;
 	using DorraVex.Tests.PostgreSql;
@@ -12,15 +13,19 @@ namespace DorraVex.Tests.OrgStructure
 
 	/// <summary>
 	/// Adds roles under parents and a user into them, actualizes the users' roles with the org structure manager and
-	/// reads them back, with the change notice reaching the admin unit repository's role cache.
+	/// reads them back, with the change notice reaching the admin unit repository's role cache; a user saved with
+	/// another contact is found by that contact alone.
 	/// </summary>
 	[Collection("AppConnection")]
 	public class OrgStructureManagerTests
 	{
 
+		private readonly PostgreSqlApp _app;
+
 		private readonly UserConnection _userConnection;
 
 		public OrgStructureManagerTests(PostgreSqlApp app) {
+			_app = app;
 			_userConnection = app.UserConnection;
 		}
 
@@ -40,6 +45,15 @@ namespace DorraVex.Tests.OrgStructure
 				.Set("SysUserId", Column.Parameter(userId))
 				.Set("SysRoleId", Column.Parameter(roleId))
 				.Execute();
+		}
+
+		private Guid AddContact(string name) {
+			Guid id = Guid.NewGuid();
+			new Insert(_userConnection).Into("Contact")
+				.Set("Id", Column.Parameter(id))
+				.Set("Name", Column.Parameter(PostgreSqlApp.NamePrefix + name))
+				.Execute();
+			return id;
 		}
 
 		[Fact]
@@ -72,6 +86,37 @@ namespace DorraVex.Tests.OrgStructure
 			} finally {
 				GlobalAppSettings.UseOrgStructureManagerForActualizeUsersRoles = useManager;
 				GlobalAppSettings.FeatureUseGroupCacheInAdminUnitRepository = useGroupCache;
+			}
+		}
+
+		/// <summary>
+		/// The user's listener is attached to the saved entity as the entity event dispatcher attaches it, since
+		/// SysAdminUnit is a core schema here.
+		/// </summary>
+		[Fact]
+		public void SavedUserWithOtherContact_IsNotFoundByOldContact() {
+			Guid oldContactId = AddContact("Old contact");
+			Guid newContactId = AddContact("New contact");
+			Entity user = null;
+			try {
+				user = _app.CreateUser("Contact change", contactId: oldContactId);
+				var repository = CoreApiContainer.Resolve<IAdminUnitRepository>();
+				Assert.Equal(user.PrimaryColumnValue, repository.GetAdminUnitIdByContactId(oldContactId));
+				user.Updated += new SysAdminUnitListener().OnUpdated;
+				user.SetColumnValue("ContactId", newContactId);
+
+				Assert.True(user.Save());
+
+				Assert.Equal(Guid.Empty, repository.GetAdminUnitIdByContactId(oldContactId));
+				Assert.Null(repository.FindCultureByContactId(oldContactId));
+				Assert.Equal(user.PrimaryColumnValue, repository.GetAdminUnitIdByContactId(newContactId));
+			} finally {
+				if (user != null) {
+					new Delete(_userConnection).From("SysAdminUnit")
+						.Where("Id").IsEqual(Column.Parameter(user.PrimaryColumnValue)).Execute();
+				}
+				new Delete(_userConnection).From("Contact")
+					.Where("Id").In(Column.Parameters(oldContactId, newContactId)).Execute();
 			}
 		}
 
