@@ -235,9 +235,9 @@ namespace DorraVex.Core
 			if (null != DBEngine && DBEngine.DBEngineType == DBEngineType.PostgreSQL) {
 				return base.EnsureDBConnection(queryKind);
 			}
-			// With query kinds turned off, every request shares the ReadUncommitted executor.
+			// With query kinds turned off, every request shares the Default executor.
 			if (!GlobalAppSettings.UseQueryKinds) {
-				queryKind = QueryKind.ReadUncommitted;
+				queryKind = QueryKind.Default;
 			}
 			return GetOrCreateExecutorFromRequestData(queryKind);
 		}
