@@ -9,7 +9,8 @@ namespace DorraVex.Tests.DB
 
 	/// <summary>
 	/// Two schemas administered by records: the system user saves the structure of each one's rights schema, and each
-	/// gets its rights table with the two indexes of a rights table, named for that table.
+	/// gets its rights table with the two indexes of a rights table, named for that table and each over the columns its
+	/// name says.
 	/// </summary>
 	[Collection("AppConnection")]
 	public class RecordRightsTableTests : IDisposable
@@ -49,20 +50,11 @@ namespace DorraVex.Tests.DB
 				actions.Execute();
 			}
 			Assert.All(SchemaNames, schemaName => Assert.Equal(2, CountIndexes(schemaName + "Right")));
-		}
-
-		[Fact]
-		public void SavingActions_RightsTable_IndexesNamedForTheirColumns() {
-			string schemaName = SchemaNames[0];
-			EntitySchema schema = _userConnection.EntitySchemaManager.GetInstanceByName(schemaName);
-			_userConnection.DBSecurityEngine.SetEntitySchemaAdministratedByRecords(schema, true);
-			var actions = new DBMetaActionCollection(_userConnection);
-			_userConnection.DBMetaScript.AddEntitySchemaSavingActions(actions,
-				_userConnection.DBSecurityEngine.GetRecordRightsSchema(schema), false);
-			actions.Execute();
-			Assert.Equal("(\"RecordId\", \"SourceId\")", GetIndexColumns(schemaName + "Right", "IRecordSource"));
-			Assert.Equal("(\"RecordId\", \"SysAdminUnitId\", \"Operation\", \"RightLevel\")",
-				GetIndexColumns(schemaName + "Right", "IRecordLevel"));
+			Assert.All(SchemaNames, schemaName => {
+				Assert.Equal("(\"RecordId\", \"SourceId\")", GetIndexColumns(schemaName + "Right", "IRecordSource"));
+				Assert.Equal("(\"RecordId\", \"SysAdminUnitId\", \"Operation\", \"RightLevel\")",
+					GetIndexColumns(schemaName + "Right", "IRecordLevel"));
+			});
 		}
 
 		public void Dispose() {
