@@ -49,6 +49,8 @@ namespace DorraVex.Tests.Entities
 			}
 			schema.AddColumn("Lookup", "UsrLookup").ReferenceSchema =
 				_userConnection.EntitySchemaManager.GetInstanceByName("SysAdminUnit");
+			schema.AddColumn("DateTime", "UsrDateKind").DataValueType =
+				new DateTimeDataValueType(_userConnection.DataValueTypeManager) { Kind = DateTimeValueKind.Date };
 			var actions = new DBMetaActionCollection(_userConnection);
 			_userConnection.DBMetaScript.AddEntitySchemaSavingActions(actions, schema, false);
 			actions.Execute();
@@ -85,6 +87,7 @@ namespace DorraVex.Tests.Entities
 			entity.SetColumnValue("UsrMoney", 1234567.895m);
 			entity.SetColumnValue("UsrDateTime", dateTime);
 			entity.SetColumnValue("UsrDate", date);
+			entity.SetColumnValue("UsrDateKind", date);
 			entity.SetColumnValue("UsrTime", time);
 			entity.SetColumnValue("UsrBoolean", true);
 			entity.SetColumnValue("UsrColor", "#102030");
@@ -110,39 +113,12 @@ namespace DorraVex.Tests.Entities
 			Assert.Equal(new DateTime(2024, 7, 1, 10, 30, 15, 123), new Select(_userConnection).Column("UsrDateTime")
 				.From(TableName).Where("Id").IsEqual(Column.Parameter(id)).ExecuteScalar<DateTime>());
 			Assert.Equal(date, fetched.GetTypedColumnValue<DateTime>("UsrDate"));
+			Assert.Equal(date, fetched.GetTypedColumnValue<DateTime>("UsrDateKind"));
 			Assert.Equal(time.TimeOfDay, fetched.GetTypedColumnValue<TimeSpan>("UsrTime"));
 			Assert.True(fetched.GetTypedColumnValue<bool>("UsrBoolean"));
 			Assert.Equal("#102030", fetched.GetTypedColumnValue<string>("UsrColor"));
 			Assert.Equal(bytes, fetched.GetBytesValue("UsrBinary"));
 			Assert.Equal(lookupId, fetched.GetTypedColumnValue<Guid>("UsrLookupId"));
-		}
-
-		[Fact]
-		public void Entity_SaveThenFetch_KeepsDateOfDateTimeTypeOfDateKind() {
-			var schema = new EntitySchema(_userConnection.EntitySchemaManager) {
-				UId = Guid.NewGuid(),
-				Name = TableName,
-				IsVirtual = false
-			};
-			schema.PrimaryColumn = schema.AddColumn("Guid", "Id");
-			EntitySchemaColumn dateColumn = schema.AddColumn("DateTime", "UsrDate");
-			dateColumn.DataValueType = new DateTimeDataValueType(_userConnection.DataValueTypeManager) {
-				Kind = DateTimeValueKind.Date
-			};
-			var actions = new DBMetaActionCollection(_userConnection);
-			_userConnection.DBMetaScript.AddEntitySchemaSavingActions(actions, schema, false);
-			actions.Execute();
-			_userConnection.CurrentUser.TimeZoneId = "America/New_York";
-			var id = Guid.NewGuid();
-			var date = new DateTime(2024, 2, 29);
-			Entity entity = schema.CreateEntity(_userConnection);
-			entity.SetDefColumnValues();
-			entity.SetColumnValue("Id", id);
-			entity.SetColumnValue("UsrDate", date);
-			Assert.True(entity.Save());
-			Entity fetched = schema.CreateEntity(_userConnection);
-			Assert.True(fetched.FetchFromDB(id));
-			Assert.Equal(date, fetched.GetTypedColumnValue<DateTime>("UsrDate"));
 		}
 
 		public void Dispose() {
