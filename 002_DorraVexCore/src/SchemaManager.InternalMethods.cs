@@ -57,11 +57,13 @@ namespace DorraVex.Core
 			}
 			// Each package gets its own inner dictionary, created on first use. A later add for
 			// the same schema UId replaces the earlier instance.
-			if (!MetaDataInstances.TryGetValue(packageId, out var packageMetaDataInstances)) {
-				packageMetaDataInstances = new Dictionary<Guid, TSchemaManagerSchema>();
-				MetaDataInstances[packageId] = packageMetaDataInstances;
+			lock (_lockIndex) {
+				if (!MetaDataInstances.TryGetValue(packageId, out var packageMetaDataInstances)) {
+					packageMetaDataInstances = new Dictionary<Guid, TSchemaManagerSchema>();
+					MetaDataInstances[packageId] = packageMetaDataInstances;
+				}
+				packageMetaDataInstances[schemaUId] = metaDataInstance;
 			}
-			packageMetaDataInstances[schemaUId] = metaDataInstance;
 			return true;
 		}
 

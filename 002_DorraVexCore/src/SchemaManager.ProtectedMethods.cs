@@ -673,8 +673,10 @@ namespace DorraVex.Core
 			if (excludeSchemaUId != null) {
 				return false;
 			}
-			return MetaDataInstances.TryGetValue(packageId, out var schemasForPackageId)
-				&& schemasForPackageId.TryGetValue(schemaUId, out schema);
+			lock (_lockIndex) {
+				return MetaDataInstances.TryGetValue(packageId, out var schemasForPackageId)
+					&& schemasForPackageId.TryGetValue(schemaUId, out schema);
+			}
 		}
 		#endregion
 

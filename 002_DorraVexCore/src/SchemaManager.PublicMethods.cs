@@ -98,25 +98,25 @@ namespace DorraVex.Core
 		protected internal void RemoveSchemaFromMetaDataCache(ISchemaManagerItem<TSchemaManagerSchema> designItem) {
 			Guid realUId = designItem.UId;
 			Guid parentRealUId = designItem.ParentUId;
-			// Only the MetaItems removal is guarded by the index lock; the per-workspace instance
-			// dictionaries below are changed outside it.
+			// The MetaItems removal and the per-workspace instance dictionaries below are guarded
+			// by the index lock, which the cache's readers and writers take too.
 			lock (_lockIndex) {
 				ISchemaManagerItem<TSchemaManagerSchema> metaItem =  MetaItems.FindByUId(realUId);
 				if (metaItem != null) {
 					int itemIndex = MetaItems.IndexOf(metaItem);
 					MetaItems.RemoveAt(itemIndex);
 				}
-			}
-			// The same schema may be cached in every workspace, so it is evicted from each
-			// workspace dictionary, not only the current one.
-			foreach (KeyValuePair<Guid, Dictionary<Guid, TSchemaManagerSchema>> pair in MetaDataInstances) {
-				Dictionary<Guid, TSchemaManagerSchema> workspaceMetaDataInstances = pair.Value;
-				workspaceMetaDataInstances.Remove(realUId);
-				// A schema that extends its parent is cached under the parent UId as well, so that
-				// entry is dropped too; otherwise readers would keep getting the pre-change merged
-				// instance.
-				if (designItem.ExtendParent) {
-					workspaceMetaDataInstances.Remove(parentRealUId);
+				// The same schema may be cached in every workspace, so it is evicted from each
+				// workspace dictionary, not only the current one.
+				foreach (KeyValuePair<Guid, Dictionary<Guid, TSchemaManagerSchema>> pair in MetaDataInstances) {
+					Dictionary<Guid, TSchemaManagerSchema> workspaceMetaDataInstances = pair.Value;
+					workspaceMetaDataInstances.Remove(realUId);
+					// A schema that extends its parent is cached under the parent UId as well, so that
+					// entry is dropped too; otherwise readers would keep getting the pre-change merged
+					// instance.
+					if (designItem.ExtendParent) {
+						workspaceMetaDataInstances.Remove(parentRealUId);
+					}
 				}
 			}
 		}
