@@ -80,9 +80,9 @@ namespace DorraVex.Core.Packages
 		private readonly ILog _debugInstallDataLog = LogManager.GetLogger("DebugInstallData");
 
 		private ConcurrentDictionary<Guid, SchemaDataLookupValues> _packageSchemaDataLookupValues;
-		private Dictionary<string, EntitySchema> _schemasCache;
+		private ConcurrentDictionary<string, EntitySchema> _schemasCache;
 		private Dictionary<Guid, Guid> _packageUIdToIdMap;
-		private Dictionary<Guid, string> _packageDataSysSettingsIdToCodeMap;
+		private ConcurrentDictionary<Guid, string> _packageDataSysSettingsIdToCodeMap;
 		private bool _isExistingSysSettingsIdByCodeMapInitialized;
 		private Dictionary<string, Guid> _existingSysSettingsIdByCodeMap;
 		private readonly string _schemaOperationRightsSchemaName = "SysEntitySchemaOperationRight";
@@ -151,9 +151,9 @@ namespace DorraVex.Core.Packages
 			}
 		}
 
-		private Dictionary<string, EntitySchema> SchemasCache {
+		private ConcurrentDictionary<string, EntitySchema> SchemasCache {
 			get {
-				return _schemasCache ?? (_schemasCache = new Dictionary<string, EntitySchema>());
+				return _schemasCache ?? (_schemasCache = new ConcurrentDictionary<string, EntitySchema>());
 			}
 		}
 
@@ -163,10 +163,10 @@ namespace DorraVex.Core.Packages
 			}
 		}
 
-		private Dictionary<Guid, string> PackageDataSysSettingsIdToCodeMap {
+		private ConcurrentDictionary<Guid, string> PackageDataSysSettingsIdToCodeMap {
 			get {
 				return _packageDataSysSettingsIdToCodeMap ?? (_packageDataSysSettingsIdToCodeMap =
-					new Dictionary<Guid, string>());
+					new ConcurrentDictionary<Guid, string>());
 			}
 		}
 
@@ -558,7 +558,7 @@ namespace DorraVex.Core.Packages
 				} else {
 					result = _userConnection.EntitySchemaManager.GetInstanceFromMetaData(schemaUId);
 				}
-				SchemasCache.Add(cacheKey, result);
+				SchemasCache.TryAdd(cacheKey, result);
 				return result;
 			}
 		}
@@ -657,7 +657,7 @@ namespace DorraVex.Core.Packages
 			var entityId = dataPackageEntity.GetTypedColumnValue<Guid>(IdParameterName);
 			var entityCode = dataPackageEntity.GetTypedColumnValue<string>("Code");
 			if (!PackageDataSysSettingsIdToCodeMap.ContainsKey(entityId)) {
-				PackageDataSysSettingsIdToCodeMap.Add(entityId, entityCode);
+				PackageDataSysSettingsIdToCodeMap.TryAdd(entityId, entityCode);
 			}
 		}
 
