@@ -157,14 +157,15 @@ namespace DorraVex.Tests.Packages
 			return target;
 		}
 
-		private void InstallData(PackageInstallUtilities install) {
+		private void InstallData(PackageInstallUtilities install, bool isAppInstalling = false) {
 			// Package data is written in the primary culture; the database names none yet (no PrimaryCulture setting
 			// before the resource texts ship), so the start falls back to a culture that it does not hold.
 			System.Globalization.CultureInfo primaryCulture = GeneralResourceStorage.DefCulture;
 			Guid primaryCultureId = GeneralResourceStorage.DefCultureId;
 			GeneralResourceStorage.SetDefCulture(EnglishCultureId, new System.Globalization.CultureInfo("en-US"));
 			try {
-				Assert.True(install.InstallData(new[] { _dataUId }, false));
+				Assert.True(isAppInstalling ? install.InstallSortedData(new[] { _dataUId }, false, isAppInstalling: true)
+					: install.InstallData(new[] { _dataUId }, false));
 			} finally {
 				GeneralResourceStorage.SetDefCulture(primaryCultureId, primaryCulture);
 			}
@@ -194,6 +195,17 @@ namespace DorraVex.Tests.Packages
 			Assert.True(install.SaveSchemaDBStructure(new[] { _schemaUId }, false));
 			InstallData(install);
 			Assert.Equal(new[] { "Also by data", "By data", "By script" }, Read<string>(titles));
+		}
+
+		[Fact]
+		public void InstallSortedData_AppInstallingSavesHistoryOfNewRecords() {
+			SavePackage();
+			var install = new PackageInstallUtilities(_userConnection);
+			Assert.True(install.SaveSchemaDBStructure(new[] { _schemaUId }, false));
+			InstallData(install, true);
+			var records = new Select(_userConnection).Column("RecordId").From("SysInstalledPackageData")
+				.Where("SysPackageId").IsEqual(Column.Parameter(PackageId(_packageUId))) as Select;
+			Assert.Equal(new[] { _dataRowId, _secondDataRowId }.OrderBy(id => id), Read<Guid>(records).OrderBy(id => id));
 		}
 
 		private static List<T> Read<T>(Select select) {
