@@ -683,6 +683,16 @@ CREATE TABLE "SysPackageSchemaDataColumn" (
 	"IsKey" boolean NOT NULL DEFAULT false,
 	"IsForceUpdate" boolean NOT NULL DEFAULT false
 );
+CREATE TABLE "SysInstalledPackageData" (
+	"Id" uuid PRIMARY KEY DEFAULT gen_random_uuid(),
+	"CreatedOn" timestamp DEFAULT now(),
+	"CreatedById" uuid,
+	"ModifiedOn" timestamp DEFAULT now(),
+	"ModifiedById" uuid,
+	"SysSchemaId" uuid REFERENCES "SysSchema"("Id") ON DELETE CASCADE,
+	"SysPackageId" uuid REFERENCES "SysPackage"("Id") ON DELETE CASCADE,
+	"RecordId" uuid
+);
 CREATE TABLE "SysPackageDataLcz" (
 	"Id" uuid PRIMARY KEY DEFAULT gen_random_uuid(),
 	"CreatedOn" timestamp DEFAULT now(),
