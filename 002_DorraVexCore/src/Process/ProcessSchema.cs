@@ -1659,11 +1659,10 @@ namespace DorraVex.Core.Process
 			if (IsModifiedInSchemaUIdInitialized) {
 				return;
 			}
-			var processSchemaType = GetType();
 			foreach (SchemaMethod method in Methods) {
-				// This compares a Guid with a Type, so Equals always returns false and IsOverride
-				// is always cleared.
-				method.IsOverride = method.ModifiedInSchemaUId.Equals(processSchemaType);
+				// An inherited method modified in this schema overrides the parent's one; the
+				// schema's own methods have no parent method to override.
+				method.IsOverride = method.IsInherited && method.ModifiedInSchemaUId.Equals(UId);
 			}
 			IsModifiedInSchemaUIdInitialized = true;
 		}

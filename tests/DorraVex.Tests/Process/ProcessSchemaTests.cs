@@ -169,6 +169,28 @@ namespace DorraVex.Tests.Process
 		}
 
 		/// <summary>
+		/// Only the inherited method modified in the child schema is an override, and its body is generated.
+		/// </summary>
+		[Fact]
+		public void InitializeModifiedInSchemaUId_ChildModifiesParentMethod_MarksOnlyItOverride() {
+			ProcessSchema parent = CreateSchema();
+			parent.Methods.Add(new SchemaMethod { UId = Guid.NewGuid(), Name = "UsrCompute", ResultValueTypeName = "int",
+				Body = "return 1;" });
+			var child = (ProcessSchema)((ISchemaManager)_manager)
+				.CreateSchema("UsrProcessTestChild", (ISchemaManagerItem)parent.ManagerItem, _userConnection, true).Instance;
+			SchemaMethod overridden = child.Methods.GetByName("UsrCompute");
+			overridden.ModifiedInSchemaUId = child.UId;
+			overridden.Body = "return 42;";
+			child.Methods.Add(new SchemaMethod { UId = Guid.NewGuid(), Name = "UsrOwn", Body = "" });
+			child.InitializeModifiedInSchemaUId();
+			Assert.Equal(new[] { true, false }, new[] { overridden.IsOverride, child.Methods.GetByName("UsrOwn").IsOverride });
+			var resource = _manager.GetSchemaCodeGeneratorResource(child, Guid.NewGuid());
+			EntityCollection sources = _manager.GetGenerator(_userConnection).GenerateSources(resource);
+			Assert.Contains(sources, source => new System.IO.StreamReader(source.GetStreamValue("Source")).ReadToEnd()
+				.Contains("return 42;"));
+		}
+
+		/// <summary>
 		/// The script task's conditional flow to a message catch event closes its block, so the task's next
 		/// target is written unwrapped.
 		/// </summary>
